@@ -1,0 +1,28 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Xml;
+using System.Xml.Serialization;
+using System.ComponentModel;
+
+namespace PRIDALIN.FabLink.API.Internal.Messages {
+    [Serializable()]
+    [XmlInclude(typeof(JobManager_EventNotify_ToolToJm_Request))]
+    [DesignerCategory("code")]
+    [DebuggerStepThrough()]
+    [GeneratedCode("xsd", "4.8.3928.0")]
+    public abstract partial class JobManager_EventNotify_RequestBase : RequestBase {
+        
+        private JobManager_EventNotify_RequestBaseName nameField;
+        
+        [XmlAttribute()]
+        public JobManager_EventNotify_RequestBaseName Name {
+            get {
+                return this.nameField;
+            }
+            set {
+                this.nameField = value;
+            }
+        }
+    }
+}

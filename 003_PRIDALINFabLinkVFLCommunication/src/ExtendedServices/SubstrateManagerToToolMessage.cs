@@ -1,0 +1,7 @@
+namespace PRIDALIN.FabLink.VFLCommunication.ExtendedServices {
+   /// <summary>
+   /// Carries only the Message and RequestName members of the base class.
+   /// </summary>
+   public class SubstrateManagerToToolMessage : ManagerMessageBase {
+   }
+}

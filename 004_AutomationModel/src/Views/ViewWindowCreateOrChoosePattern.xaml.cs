@@ -1,0 +1,34 @@
+using System;
+using System.Windows;
+using AutomationModel.ViewModels;
+using WELRORA.UtilsManaged;
+using WELRORA.UtilsManaged45;
+
+namespace AutomationModel.Views
+{
+    public partial class ViewWindowCreateOrChoosePattern : Window
+    {
+        public ViewWindowCreateOrChoosePattern(ViewModelCreateChoosePattern viewmodel)
+        {
+            InitializeComponent();
+            DataContext = viewmodel;
+        }
+
+        private void buttonOK_Click(object sender, RoutedEventArgs e)
+        {
+            Utils45.OperatorLogSend(this, @"buttonOK_Click");
+
+            try
+            {
+                // Setting DialogResult on a modal window ends ShowDialog with true; Cancel uses
+                // IsCancel and returns false.
+                DialogResult = true;
+                Close();
+            }
+            catch (Exception ex)
+            {
+                Utils.HandleException(ex, false);
+            }
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using WELRORA.UtilsManaged;
+using WELRORA.UtilsManaged45;
+
+namespace AutomationModel.Views
+{
+    /// <summary>
+    /// Interaction logic for ViewWindowMatrixSelection.xaml
+    /// </summary>
+    public partial class ViewWindowMatrixSelection : Window
+    {
+        #region constructors
+        /// <summary>
+        /// This window only initialises its XAML and has no code-behind logic of its own.
+        /// </summary>
+        public ViewWindowMatrixSelection()
+        {
+            InitializeComponent();
+        }
+
+        #endregion constructors
+    }
+}

@@ -1,0 +1,1 @@
+[assembly: System.Reflection.AssemblyVersion("5.17.26194.1")]

@@ -1,0 +1,12 @@
+namespace WELRORA.solbenix
+{
+    /// <summary>
+    /// Also caught by handlers for ForceOffsetException.
+    /// </summary>
+    public class TimeoutInitializeException : ForceOffsetException
+    {
+        public TimeoutInitializeException()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using WELRORA.UtilsManaged;
+
+namespace WELRORA.BridgeInterfaces
+{
+    /// <summary>
+    /// Requires an inner exception; the category, code and Error severity come from the base.
+    /// </summary>
+    [Serializable]
+    public class TemporarilyImageProcessingException : ImageProcessingException
+    {
+        public TemporarilyImageProcessingException(String message, ImageProcessingErrors applicationError, Exception inner) :
+            base(message, applicationError, inner)
+        {
+        }
+    }
+}

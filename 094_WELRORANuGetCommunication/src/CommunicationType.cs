@@ -1,0 +1,15 @@
+namespace WELRORA.NuGet.Communication
+{
+    public enum CommunicationType
+    {
+        None,
+        NamedPipeClient,
+        NamedPipeServer,
+        TcpIpClient,
+        TcpIpServer,
+        /// <summary>
+        /// Shares the value of NamedPipeServer, so the two cannot be told apart.
+        /// </summary>
+        SerialPort = NamedPipeServer
+    }
+}

@@ -1,0 +1,13 @@
+namespace WELRORA.NuGet.Communicators
+{
+    /// <summary>
+    /// Lists communicator kinds, including TCP ones with no class here.
+    /// </summary>
+    public enum CommunicatorTypes
+    {
+        NamedPipeServerCommunicator,
+        NamedPipeClientCommunicator,
+        TcpListenerCommunicator,
+        TcpClientCommunicator
+    }
+}

@@ -1,0 +1,12 @@
+namespace WELRORA.SecsGemUsingFabLink.Helper
+{
+    /// <summary>
+    /// One tracker for each module: loading, testing and unloading.
+    /// </summary>
+    public enum EPTTrackerModule
+    {
+        LoadingModuleEPTTracker,
+        TestingModuleEPTTracker,
+        UnloadingModuleEPTTracker,
+    }
+}

@@ -1,0 +1,13 @@
+namespace WELRORA.SecsGemUsingFabLink.Helper
+{
+    public enum EPTTrackerModuleBlockedReason
+    {
+        Unknown,
+        SafetyThreshold,
+        ErrorCondition,
+        ParametricException,
+        Aborted,
+        Paused,
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace Alraro.Talranix.SecsLib.Data
+{
+    /// <summary>
+    /// Numbering starts at zero, unlike the control job commands, so don't cast between them.
+    /// </summary>
+    public enum ProcessJobCommand
+    {
+        Start=0,
+        Abort=1,
+        Stop=2,
+        Cancel=3,
+        Pause=4,
+        Resume=5
+    }
+}

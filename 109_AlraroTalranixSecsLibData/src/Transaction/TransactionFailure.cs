@@ -1,0 +1,14 @@
+namespace Alraro.Talranix.SecsLib.Data.Transaction
+{
+    /// <summary>
+    /// Explicit values keep stored or logged failures stable; NoFailure is three, not zero.
+    /// </summary>
+    public enum TransactionFailure
+    {
+        ProtocolTimeout = 0,
+        ReplyTimeout = 1,
+        Unknown = 2,
+        NoFailure = 3,
+        InvalidMessage = 4
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using WELRORA.SigmaInterfaces;
+
+namespace WELRORA.CondorSigma
+{
+	/// <summary>
+	/// Interaction logic for MainWindow.xaml
+	/// </summary>
+	public sealed partial class MainWindow : Window, INotifyPropertyChanged, IMefCompositionRoot, IUserRightsEvaluator, IWindowWithRemoteControlIndication, IDisposable, IUserControlWithAuthorisations, ICalibrationPropertiesProvider, IKnownModuleEPTStatus
+	{
+	}
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace WELRORA.CondorSigma.Views.Service_configuration
+{
+    /// <summary>
+    /// Interaction logic for MockDigitalIoConfigurationView.xaml
+    /// </summary>
+    public partial class MockDigitalIoConfigurationView : UserControl
+    {
+        /// <summary>
+        /// The view has no code-behind logic, so its behaviour comes from its XAML and bindings.
+        /// </summary>
+        public MockDigitalIoConfigurationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace WELRORA.CondorSigma.Views.Service_configuration
+{
+    /// <summary>
+    /// Interaction logic for SecsGemConfigurationView.xaml
+    /// </summary>
+    public partial class SecsGemConfigurationView : UserControl
+    {
+
+        /// <summary>
+        /// The view has no code-behind logic, so its behaviour comes from its XAML and bindings.
+        /// </summary>
+        public SecsGemConfigurationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using WELRORA.GUI.Styles.ControlBaseClasses;
+using WELRORA.SharedClasses;
+using WELRORA.Depot.Resources;
+using WELRORA.CondorSigma;
+using WELRORA.Wpf.MVVM;
+
+
+
+namespace WELRORA.GradingOverview.View
+{
+    /// <summary>
+    /// Interaction logic for ViewWindowGradingOverview.xaml
+    /// </summary>
+    public partial class ViewWindowGradingOverview : Window
+    {
+        /// <summary>
+        /// Markup and element names come from the XAML file, so InitializeComponent must run before
+        /// any named element is used.
+        /// </summary>
+        public ViewWindowGradingOverview()
+        {
+            InitializeComponent();
+        }
+    }
+}

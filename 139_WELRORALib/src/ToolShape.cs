@@ -1,0 +1,14 @@
+using System;
+using System.Runtime.InteropServices;
+namespace WELRORA.Lib
+{
+    [Flags]
+    [ComVisible(false)]
+    public enum ToolShape
+    {
+       /// <summary>
+       /// Only one shape is defined so far, but it is declared as flags.
+       /// </summary>
+       Straight = 1,
+    }
+}

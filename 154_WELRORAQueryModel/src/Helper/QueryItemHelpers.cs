@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Runtime.Serialization.Formatters.Binary;
+using UtilsSQLServer;
+using WELRORA.CondorSigma;
+using WELRORA.QueryModel.Models;
+using WELRORA.UtilsManaged;
+
+namespace WELRORA.QueryModel.Helper
+{
+    public static class QueryItemHelpers
+    {
+        public static string FilterClauseToQueryString(bool? filterClause)
+        {
+            var returnValue = !filterClause.HasValue ? string.Empty :
+                filterClause.GetValueOrDefault() ? " AND " : " OR ";
+            if (returnValue == null) returnValue = "";
+            return returnValue;
+        }
+
+        public static UnitSettings GetUnitSettingsFromByteArray(byte[] unitsettingsbytearray)
+        {
+            string us = Utils.ByteArrayToString(unitsettingsbytearray);
+            if (us != null)
+            {
+                using (var stringReader = new StringReader(us))
+                {
+                    using (XmlReader reader = XmlReader.Create(stringReader))
+                    {
+                        var unitSettings = new UnitSettings();
+                        unitSettings.ReadXml(reader);
+                        unitSettings.DisableAutoRanging();
+                        return unitSettings;
+                    }
+                }
+            }
+            return null;
+        }
+
+        public static byte[] SaveUnitSettingsToByteArray(UnitSettings unitsettings)
+        {
+            string xml = XmlUtils.XmlWriteWithTypeInfo("UnitSettings", unitsettings);
+            return Utils.StringToByteArray(xml);
+        }
+
+        public static void SetModificationDateTime(ModelQueryEntity queryentity)
+        {
+            int inttdatemodification;
+            int inttimemodification;
+            DateTimeConversions.DateTimeOffsettoIntDateIntTime(DateTimeOffset.Now, out inttdatemodification,
+                out inttimemodification);
+            queryentity.ModificationDate = inttdatemodification;
+            queryentity.ModificationTime = inttimemodification;
+        }
+
+        public static string CreateUniqueFieldName(int fieldnr, string fieldname)
+        {
+            return $"[{fieldnr} {fieldname}]";
+        }
+
+        public static string CreateFieldPreQuery(int fieldnr, string fieldname)
+        {
+            return $"dbo.GetItemValueforSampleNrFieldNr(SAMP_SampNr, {fieldnr},'') as {CreateUniqueFieldName(fieldnr, fieldname)}";
+        }
+
+        public static string CreateResultNrFilterStringFromTesterResultType(TestResultType resulttype)
+        {
+            byte resulttypebyte = (byte)resulttype;
+            return string.Format("MRES_ResultNr = {0}", resulttypebyte);
+        }
+
+        public static byte[] Serialize<T>(this T m)
+        {
+            try
+            {
+                using (var stream = new MemoryStream())
+                {
+                    new BinaryFormatter().Serialize(stream, m);
+                    return stream.ToArray();
+                }
+            }
+            catch (Exception e)
+            {
+                SpcQueryStaticLogger.HandleException(e);
+                return null;
+            }
+        }
+
+        public static T Deserialize<T>(this byte[] byteArray)
+        {
+            try
+            {
+                using (var stream = new MemoryStream(byteArray))
+                {
+                    return (T)new BinaryFormatter().Deserialize(stream);
+                }
+            }
+            catch (Exception e)
+            {
+                SpcQueryStaticLogger.HandleException(e);
+                return default(T);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WELRORA.CondorSigma
+{
+    public interface IHasTweezer
+    {
+        string SerialNoCorrespondingTweezer { get; }
+    }
+}

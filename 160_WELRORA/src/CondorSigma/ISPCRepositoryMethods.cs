@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace WELRORA.CondorSigma
+{
+    public interface ISPCRepositoryMethods
+    {
+        List<IMethod> GetAllMethods();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace WELRORA.SharedClasses
+{
+	public class AutomationEditOrRunWindowOpenException : Exception
+	{
+		public AutomationEditOrRunWindowOpenException(string message)
+			: base(message)
+		{ }
+	}
+}

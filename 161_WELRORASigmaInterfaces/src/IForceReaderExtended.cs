@@ -1,0 +1,11 @@
+namespace WELRORA.SigmaInterfaces
+{
+    public interface IForceReaderExtended : IForceReader
+    {
+        /// <summary>
+        /// Raw count before the zero offset is removed.
+        /// </summary>
+        double CurrentForceCountUnNulled { get; }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace WELRORA.SigmaInterfaces
+{
+    /// <summary>
+    /// Gives a serial number.
+    /// </summary>
+    public interface IHasSerialNumber
+    {
+        string SerialNumber { get; }
+    }
+}

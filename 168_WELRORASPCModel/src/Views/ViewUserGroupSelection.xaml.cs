@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using WELRORA.UtilsManaged45;
+
+namespace WELRORA.SPCModel.Views
+{
+    public partial class ViewUserGroupSelection : Window
+    {
+        public ViewUserGroupSelection()
+        {
+            InitializeComponent();
+        }
+
+        private void BtnOK_Click(object sender, RoutedEventArgs e)
+        {
+            // The operator action is logged first; a true DialogResult then closes the dialog as
+            // accepted.
+            Utils45.OperatorLogSend(this);
+            DialogResult = true;
+        }
+    }
+}

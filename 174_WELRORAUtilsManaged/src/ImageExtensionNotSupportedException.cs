@@ -1,0 +1,10 @@
+using System;
+
+namespace WELRORA.UtilsManaged
+{
+    [Serializable()]
+    public class ImageExtensionNotSupportedException : UtilsManagedException
+    {
+        public ImageExtensionNotSupportedException(string msg) : base(msg, UtilsManagedApplicationErrors.ImageExtensionNotSupported) { }
+    }
+}
