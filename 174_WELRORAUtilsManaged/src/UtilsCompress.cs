@@ -10,7 +10,7 @@ namespace WELRORA.UtilsManaged
         /// Output is a GZip stream. The GZipStream must be disposed before ToArray, or the trailer
         /// is missing.
         /// </summary>
-        public static byte[] compress ( byte[] @in )
+        public static byte[] compress ( this byte[] @in )
         {
             using (var ms = new MemoryStream ())
             {
@@ -23,7 +23,7 @@ namespace WELRORA.UtilsManaged
             }
         }
 
-        public static byte[] decompress ( byte[] @in )
+        public static byte[] decompress ( this byte[] @in )
         {
             using (var ms = new MemoryStream ( @in ))
             {

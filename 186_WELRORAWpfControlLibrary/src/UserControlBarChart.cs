@@ -79,7 +79,7 @@ namespace WELRORA.Wpf.ControlLibrary
                             TextBlock textBlock2 = new TextBlock();
                             // The inverse of the canvas transform keeps the value text upright and
                             // unscaled on a transformed canvas.
-                            textBlock2.RenderTransform = graphCanvas.RenderTransform.Inverse;
+                            textBlock2.RenderTransform = (Transform)graphCanvas.RenderTransform.Inverse;
                             textBlock2.Text = barData.Value.ToString("F3", CultureInfo.InvariantCulture);
                             textBlock2.SetValue(Canvas.LeftProperty, barStart + barWidth / 2);
                             textBlock2.SetValue(Canvas.TopProperty, barHeight + 0.0);

@@ -7,6 +7,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Shapes;
 using WELRORA.UtilsManaged;
+using UtilsBitRanges = WELRORA.NuGet.BinaryUtilities.UtilsBitRanges;
 namespace WELRORA.Wpf.ControlLibrary
 {
     /// <summary>
@@ -40,13 +41,13 @@ namespace WELRORA.Wpf.ControlLibrary
         /// </summary>
         public bool Bit15
         {
-            get => UtilsBitRanges.extractBit(Word, 15);
+            get => UtilsBitRanges.ExtractBit(Word, 15);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 15) != value) 
+                if (UtilsBitRanges.ExtractBit(temp, 15) != value) 
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 15);
+                    UtilsBitRanges.SetBit(ref temp, value, 15);
                     Word = temp;
                     OnPropertyChanged("Bit15");
                 }
@@ -55,13 +56,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit14
         {
-            get => UtilsBitRanges.extractBit(Word, 14);
+            get => UtilsBitRanges.ExtractBit(Word, 14);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 14) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 14) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 14);
+                    UtilsBitRanges.SetBit(ref temp, value, 14);
                     Word = temp;
                     OnPropertyChanged("Bit14");
                 }
@@ -70,13 +71,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit13
         {
-            get => UtilsBitRanges.extractBit(Word, 13);
+            get => UtilsBitRanges.ExtractBit(Word, 13);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 13) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 13) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 13);
+                    UtilsBitRanges.SetBit(ref temp, value, 13);
                     Word = temp;
                     OnPropertyChanged("Bit13");
                 }
@@ -85,13 +86,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit12
         {
-            get => UtilsBitRanges.extractBit(Word, 12);
+            get => UtilsBitRanges.ExtractBit(Word, 12);
             set
             {
-                if (UtilsBitRanges.extractBit(Word, 12) != value) 
+                if (UtilsBitRanges.ExtractBit(Word, 12) != value) 
                 {
                     ushort temp = Word;
-                    UtilsBitRanges.setBit(ref temp, value, 12);
+                    UtilsBitRanges.SetBit(ref temp, value, 12);
                     Word = temp;
                     OnPropertyChanged("Bit12");
                 }
@@ -100,13 +101,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit11
         {
-            get => UtilsBitRanges.extractBit(Word, 11);
+            get => UtilsBitRanges.ExtractBit(Word, 11);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 11) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 11) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 11);
+                    UtilsBitRanges.SetBit(ref temp, value, 11);
                     Word = temp;
                     OnPropertyChanged("Bit11");
                 }
@@ -115,13 +116,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit10
         {
-            get => UtilsBitRanges.extractBit(Word, 10);
+            get => UtilsBitRanges.ExtractBit(Word, 10);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 10) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 10) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 10);
+                    UtilsBitRanges.SetBit(ref temp, value, 10);
                     Word = temp;
                     OnPropertyChanged("Bit10");
                 }
@@ -130,13 +131,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit09
         {
-            get => UtilsBitRanges.extractBit(Word, 9);
+            get => UtilsBitRanges.ExtractBit(Word, 9);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 9) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 9) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 9);
+                    UtilsBitRanges.SetBit(ref temp, value, 9);
                     Word = temp;
                     OnPropertyChanged("Bit09");
                 }
@@ -145,13 +146,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit08
         {
-            get => UtilsBitRanges.extractBit(Word, 8);
+            get => UtilsBitRanges.ExtractBit(Word, 8);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 8) != value) 
+                if (UtilsBitRanges.ExtractBit(temp, 8) != value) 
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 8);
+                    UtilsBitRanges.SetBit(ref temp, value, 8);
                     Word = temp;
                     OnPropertyChanged("Bit08");
                 }
@@ -160,13 +161,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit07
         {
-            get => UtilsBitRanges.extractBit(Word, 7);
+            get => UtilsBitRanges.ExtractBit(Word, 7);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 7) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 7) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 7);
+                    UtilsBitRanges.SetBit(ref temp, value, 7);
                     Word = temp;
                     OnPropertyChanged("Bit07");
                 }
@@ -175,13 +176,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit06
         {
-            get => UtilsBitRanges.extractBit(Word, 6);
+            get => UtilsBitRanges.ExtractBit(Word, 6);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 6) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 6) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 6);
+                    UtilsBitRanges.SetBit(ref temp, value, 6);
                     Word = temp;
                     OnPropertyChanged("Bit06");
                 }
@@ -190,13 +191,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit05
         {
-            get => UtilsBitRanges.extractBit(Word, 5);
+            get => UtilsBitRanges.ExtractBit(Word, 5);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 5) != value) 
+                if (UtilsBitRanges.ExtractBit(temp, 5) != value) 
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 5);
+                    UtilsBitRanges.SetBit(ref temp, value, 5);
                     Word = temp;
                     OnPropertyChanged("Bit05");
                 }
@@ -205,13 +206,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit04
         {
-            get => UtilsBitRanges.extractBit(Word, 4);
+            get => UtilsBitRanges.ExtractBit(Word, 4);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 4) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 4) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 4);
+                    UtilsBitRanges.SetBit(ref temp, value, 4);
                     Word = temp;
                     OnPropertyChanged("Bit04");
                 }
@@ -220,13 +221,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit03
         {
-            get => UtilsBitRanges.extractBit(Word, 3);
+            get => UtilsBitRanges.ExtractBit(Word, 3);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 3) != value)
+                if (UtilsBitRanges.ExtractBit(temp, 3) != value)
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 3);
+                    UtilsBitRanges.SetBit(ref temp, value, 3);
                     Word = temp;
                     OnPropertyChanged("Bit03");
                 }
@@ -235,13 +236,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit02
         {
-            get => UtilsBitRanges.extractBit(Word, 2);
+            get => UtilsBitRanges.ExtractBit(Word, 2);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 2) != value) 
+                if (UtilsBitRanges.ExtractBit(temp, 2) != value) 
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 2);
+                    UtilsBitRanges.SetBit(ref temp, value, 2);
                     Word = temp;
                     OnPropertyChanged("Bit02");
                 }
@@ -250,13 +251,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit01
         {
-            get => UtilsBitRanges.extractBit(Word, 1);
+            get => UtilsBitRanges.ExtractBit(Word, 1);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 1) != value) 
+                if (UtilsBitRanges.ExtractBit(temp, 1) != value) 
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 1);
+                    UtilsBitRanges.SetBit(ref temp, value, 1);
                     Word = temp;
                     OnPropertyChanged("Bit01");
                 }
@@ -265,13 +266,13 @@ namespace WELRORA.Wpf.ControlLibrary
 
         public bool Bit00
         {
-            get => UtilsBitRanges.extractBit(Word, 0);
+            get => UtilsBitRanges.ExtractBit(Word, 0);
             set
             {
                 ushort temp = Word;
-                if (UtilsBitRanges.extractBit(temp, 0) != value) 
+                if (UtilsBitRanges.ExtractBit(temp, 0) != value) 
                 {
-                    UtilsBitRanges.setBit(ref temp, value, 0);
+                    UtilsBitRanges.SetBit(ref temp, value, 0);
                     Word = temp;
                     OnPropertyChanged("Bit00");
                 }
