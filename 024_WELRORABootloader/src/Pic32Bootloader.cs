@@ -49,6 +49,11 @@ namespace WELRORA.Bootloader
         BootloaderProtocolEror,
         AnswerTooSmall,
         CrcError,
+        DSP_Pic32InternalError,
+        Programm_Called_without_filename = HexFileNotSpecified,
+        Programm_cannot_open_file = HexFilecannotBeOpened,
+        Erase_error = NotErased,
+        Verify_cannot_verify = VerificationFailed,
 #pragma warning restore 1591
     };
 

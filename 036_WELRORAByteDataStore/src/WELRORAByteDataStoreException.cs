@@ -19,7 +19,8 @@ namespace WELRORA.ByteDataStore
 		DecompressionError,
 		HeaderTooSmall,
 		NotInitialized,
-		VerificationError
+		VerificationError,
+		InvalidDataStructure
 	}
 
 	[Serializable]
