@@ -10,6 +10,10 @@ namespace WELRORA.NuGet.Communication
         /// <summary>
         /// Shares the value of NamedPipeServer, so the two cannot be told apart.
         /// </summary>
-        SerialPort = NamedPipeServer
+        SerialPort = NamedPipeServer,
+        /// <summary>
+        /// The TCP/IP client as the application resolves it (SocketClientCommunicationServiceAsync).
+        /// </summary>
+        Socket_Client = TcpIpClient
     }
 }

@@ -8,6 +8,8 @@ namespace WELRORA.NuGet.Communicators
         NamedPipeServerCommunicator,
         NamedPipeClientCommunicator,
         TcpListenerCommunicator,
-        TcpClientCommunicator
+        TcpClientCommunicator,
+        TCP_CLIENT = TcpClientCommunicator,
+        Tcp = TcpClientCommunicator
     }
 }

@@ -52,7 +52,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
             // task is started.
             _stream.Connect((int)TimeSpan.FromSeconds(0.5).TotalMilliseconds);
             // ReadMode can only be set after Connect, which is why it follows it.
-            _stream.ReadMode = PipeTransmissionMode.Message;
+            _stream.ReadMode = NamedPipeTransmission.Mode;
 
             Task.Factory.StartNew(() =>
             {

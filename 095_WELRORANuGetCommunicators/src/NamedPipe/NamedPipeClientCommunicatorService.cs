@@ -28,7 +28,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
         {
             _stream = new NamedPipeClientStream(_computer, _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
             _stream.Connect((int)TimeSpan.FromSeconds(0.5).TotalMilliseconds);
-            _stream.ReadMode = PipeTransmissionMode.Message;
+            _stream.ReadMode = NamedPipeTransmission.Mode;
 
             Task.Factory.StartNew(() =>
             {

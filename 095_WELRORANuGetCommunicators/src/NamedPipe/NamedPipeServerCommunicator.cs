@@ -50,7 +50,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
         public void Initialize(CancellationToken cancellationToken)
         {
             // The 1 permits only one client instance of this pipe name at a time.
-            _stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, _inBufferSize, _outBufferSize);
+            _stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, NamedPipeTransmission.Mode, PipeOptions.Asynchronous, _inBufferSize, _outBufferSize);
 
             Task.Factory.StartNew(() =>
             {
@@ -141,7 +141,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
                         
                         // A message larger than the buffer arrives in several reads, each passed
                         // on separately as its own chunk.
-                        if (readBytes > 0 && !_stream.IsMessageComplete)
+                        if (readBytes > 0 && NamedPipeTransmission.Mode == PipeTransmissionMode.Message && !_stream.IsMessageComplete)
                         {
                             continue;
                         }

@@ -29,7 +29,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
         public void Initialize(CancellationToken cancellationToken)
         {
             // One instance only, so a second client cannot connect while the first is attached.
-            _stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, _inBufferSize, _outBufferSize);
+            _stream = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, NamedPipeTransmission.Mode, PipeOptions.Asynchronous, _inBufferSize, _outBufferSize);
 
             Task.Factory.StartNew(() =>
             {
@@ -88,7 +88,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
 
                             // Chunks of a message longer than the buffer are handed on separately;
                             // nothing joins them.
-                            if (readBytes > 0 && !_stream.IsMessageComplete)
+                            if (readBytes > 0 && NamedPipeTransmission.Mode == PipeTransmissionMode.Message && !_stream.IsMessageComplete)
                             {
                                 continue;
                             }

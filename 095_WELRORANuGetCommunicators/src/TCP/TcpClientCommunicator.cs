@@ -65,7 +65,7 @@ namespace WELRORA.NuGet.Communicators.TCP
 
         /// <summary>
         /// The token passed in is not used. The loop runs on a fresh default token that is never
-        /// cancelled, so it retries until a connect succeeds.
+        /// cancelled, so it retries until a connect succeeds or the communicator is disposed.
         /// </summary>
         private void InitiateConnection(CancellationToken e)
         {
@@ -74,7 +74,7 @@ namespace WELRORA.NuGet.Communicators.TCP
             {
                 try
                 {
-                    while (!cancellationToken.IsCancellationRequested)
+                    while (!cancellationToken.IsCancellationRequested && !_disposed)
                     {
                         try
                         {

@@ -14,7 +14,7 @@ namespace WELRORA.NuGet.Communicators.TCP
     /// Variant of the TCP client that reports through handler delegates from the base class instead
     /// of an IReceiver.
     /// </summary>
-    public class TcpClientCommunicatorService : CommunicatorServiceBase, ICommunicator, IDisposable
+    public class TcpClientCommunicatorService : CommunicatorServiceBase, ICommunicatorServiceBase, ICommunicator, IDisposable
     {
         private TcpClient _tcpClient;
         private Stream _stream;
@@ -36,7 +36,8 @@ namespace WELRORA.NuGet.Communicators.TCP
         }
 
         /// <summary>
-        /// The parameter is ignored. Retries run on a never-cancelled default token.
+        /// The parameter is ignored. Retries run on a never-cancelled default token until a connect
+        /// succeeds or the communicator is disposed.
         /// </summary>
         private void InitiateConnection(CancellationToken e)
         {
@@ -45,7 +46,7 @@ namespace WELRORA.NuGet.Communicators.TCP
             {
                 try
                 {
-                    while (!cancellationToken.IsCancellationRequested)
+                    while (!cancellationToken.IsCancellationRequested && !_disposed)
                     {
                         try
                         {

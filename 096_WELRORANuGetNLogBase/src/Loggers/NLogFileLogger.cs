@@ -107,10 +107,11 @@ namespace WELRORA.NuGet.NLogBase.Loggers
 
 		private void CheckForTraceLogging()
 		{
-			var section = ConfigurationManager.GetSection("system.diagnostics");
-			// The mere presence of the section switches every message to Trace; its contents are
+			var section = ConfigurationManager.GetSection("system.diagnostics") as ConfigurationSection;
+			// machine.config declares the section, so GetSection never returns null: only a section
+			// present in the configuration files switches every message to Trace; its contents are
 			// not read.
-			this._useTraceLogging = section != null;
+			this._useTraceLogging = section?.ElementInformation.IsPresent == true;
 		}
 
 		/// <summary>

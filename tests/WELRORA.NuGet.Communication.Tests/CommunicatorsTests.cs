@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using WELRORA.NuGet.Communicators.Interfaces;
+using WELRORA.NuGet.Communicators.Models;
+using WELRORA.NuGet.Communicators.NamedPipe;
+using WELRORA.NuGet.Communicators.TCP;
+using Xunit;
+
+namespace WELRORA.NuGet.Communication.Tests
+{
+    /// <summary>
+    /// The communicators of 095 over loopback: the TCP client service as the device services
+    /// resolve it (ICommunicatorServiceBase), the TCP listener and the named pipes as the peers.
+    /// </summary>
+    public class CommunicatorsTests
+    {
+        private readonly TestLog _log = new TestLog();
+
+        /// <summary>An IReceiver that keeps what arrives and each online change.</summary>
+        private sealed class Receiver : IReceiver
+        {
+            public readonly BlockingCollection<byte[]> Data = new BlockingCollection<byte[]>();
+            public readonly BlockingCollection<bool> Online = new BlockingCollection<bool>();
+
+            public void Receive(ICommunicator communicator, byte[] data, CancellationToken cancellationToken) => Data.Add(data);
+
+            public void OnlineStateChanged(ICommunicator communicator, bool online) => Online.Add(online);
+        }
+
+        private TcpClientCommunicatorService Client(int port, BlockingCollection<ConnectionState> states, BlockingCollection<bool> online, BlockingCollection<byte[]> received)
+        {
+            var client = new TcpClientCommunicatorService("sensor", "127.0.0.1", port, 1024, _log);
+            client.RegisterConnectionState(r => { states.Add(r.ConnectionState); return new ConnectionStateResponse(); });
+            ICommunicatorServiceBase communicator = client;
+            communicator.RegisterOnlineState(r => { online.Add(r.OnlineState); return new OnlineStateResponse(); });
+            communicator.RegisterAsyncReceiver(r => { received.Add(r.ReceivedMessage); return Task.FromResult(new ReceiverResponse()); });
+            return client;
+        }
+
+        [Fact]
+        public void TcpClientServiceAndTcpListenerExchangeMessages()
+        {
+            var port = Loopback.FreePort();
+            var device = new Receiver();
+            var states = new BlockingCollection<ConnectionState>();
+            var online = new BlockingCollection<bool>();
+            var received = new BlockingCollection<byte[]>();
+            using (var listener = new TcpListenerCommunicator("device", false, "127.0.0.1", port, 1024, _log))
+            using (var client = Client(port, states, online, received))
+            {
+                listener.RegisterReceiver(device);
+                listener.Initialize(CancellationToken.None);
+                ICommunicatorServiceBase communicator = client;
+                communicator.Initialize(CancellationToken.None);
+
+                Assert.True(Loopback.Next(online));
+                Assert.True(Loopback.Next(device.Online));
+                // Connecting on each attempt (the listener may not be up yet), then Connected.
+                Assert.Equal(ConnectionState.Connecting, Loopback.Next(states));
+                ConnectionState state;
+                while ((state = Loopback.Next(states)) == ConnectionState.Connecting) { }
+                Assert.Equal(ConnectionState.Connected, state);
+
+                communicator.Send(Encoding.ASCII.GetBytes("M0\r\n"));
+                Assert.Equal("M0\r\n", Encoding.ASCII.GetString(Loopback.Next(device.Data)));
+
+                listener.Send(Encoding.ASCII.GetBytes("M0,+00012345\r\n"));
+                Assert.Equal("M0,+00012345\r\n", Encoding.ASCII.GetString(Loopback.Next(received)));
+            }
+        }
+
+        [Fact]
+        public void RefusedTcpConnectionIsReportedNotThrown()
+        {
+            var states = new BlockingCollection<ConnectionState>();
+            var online = new BlockingCollection<bool>();
+            using (var client = Client(Loopback.FreePort(), states, online, new BlockingCollection<byte[]>()))
+            {
+                ((ICommunicatorServiceBase)client).Initialize(CancellationToken.None);
+
+                Assert.Equal(ConnectionState.Connecting, Loopback.Next(states));
+                Assert.Contains("refused", Loopback.Next(_log.Errors), StringComparison.OrdinalIgnoreCase);
+                Assert.False(client.Online);
+            }
+        }
+
+        [Fact]
+        public void NamedPipeServerAndClientExchangeMessages()
+        {
+            var pipeName = "welrora-test-" + Guid.NewGuid().ToString("N");
+            var serverSide = new Receiver();
+            var clientSide = new Receiver();
+            using (var server = new NamedPipeServerCommunicator(pipeName, 1024, 1024, _log))
+            using (var client = new NamedPipeClientCommunicator(".", pipeName, 1024, _log))
+            {
+                server.RegisterReceiver(serverSide);
+                server.Initialize(CancellationToken.None);
+                client.RegisterReceiver(clientSide);
+                client.Initialize(CancellationToken.None);
+
+                Assert.True(Loopback.Next(serverSide.Online));
+
+                client.Send(new byte[] { 0x10, 0x20, 0x30 });
+                Assert.Equal(new byte[] { 0x10, 0x20, 0x30 }, Loopback.Next(serverSide.Data));
+
+                server.Send(new byte[] { 0x40, 0x50 });
+                Assert.Equal(new byte[] { 0x40, 0x50 }, Loopback.Next(clientSide.Data));
+                Assert.True(Loopback.Next(clientSide.Online));
+            }
+        }
+    }
+}
