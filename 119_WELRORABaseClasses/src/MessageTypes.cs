@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using WELRORA.SigmaPluginsInterfaces;
 using System.IO.IsolatedStorage;
 
 

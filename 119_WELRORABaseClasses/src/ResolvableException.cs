@@ -3,7 +3,6 @@ using System.Windows;
 
 using WELRORA.UtilsManaged;
 
-using WELRORA.SigmaInterfaces.Diagnostics;
 
 using Trace = WELRORA.UtilsManaged.Tracer;
 
