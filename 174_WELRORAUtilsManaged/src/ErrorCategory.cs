@@ -158,10 +158,12 @@ namespace WELRORA.UtilsManaged
         powerLoss,
     }
 
-    public enum CommunicationErrorCategories
+    /// <summary>
+    /// The categories of the communication libraries' errors.
+    /// </summary>
+    public static class CommunicationErrorCategories
     {
-        Unspecified = 0,
-        ApplicationCommunications,
+        public const ErrorCategory ApplicationCommunications = ErrorCategory.Communication;
     }
 
     [ErrorCategory(ErrorCategory.Software)]
