@@ -16,6 +16,8 @@ namespace Alraro.Talranix.SecsLib.CarrierManagement
 
         [AttributeItemValueAttribute(0)]
         NotAccessed = 0,
+        [AttributeItemValueAttribute(0)]
+        CarrierNotAccessed = NotAccessed,
 
         [AttributeItemValueAttribute(1)]
         InAccess = 1,

@@ -283,11 +283,11 @@ namespace Alraro.Talranix.SecsLib.CarrierManagement
                         LoadPorts[e.Request.MaterialPortNumber].Associate(carrier);
                         break;
 
-                    case CarrierAction.Cancel:
+                    case CarrierAction.CancelCarrier:
                         LoadPorts[e.Request.MaterialPortNumber].CancelAssociation();
                         break;
 
-                    case CarrierAction.Proceed:
+                    case CarrierAction.ProceedWithCarrier:
                         // Proceed with no carrier on the port does nothing, because
                         // ProceedWithCarrier ignores null.
                         ProceedWithCarrier(LoadPorts[e.Request.MaterialPortNumber].Carrier);

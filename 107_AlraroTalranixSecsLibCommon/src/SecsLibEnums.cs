@@ -17,6 +17,18 @@ namespace Alraro.Talranix.SecsLib.Common
 		ProcessingManagement,
 		CarrierManagement,
 		ObjectService,
+		CommunicationIdentifier = SecsCommunication,
+		COMMUNICATIONSTATE = CommStateModel,
+		S02 = ControlStateModel,
+		S06 = EventStateModel,
+		AlarmReportSendMessage = AlarmStateModel,
+		EquipmentProcessProgram = ProcessRecipeManagement,
+		DataCollectionIdentifier = TraceManagement,
+		LimitMonitoring = LimitsMonitoring,
+		TerminalServiceIdentifier = TerminalServices,
+		CommunicationProcessing = ProcessingManagement,
+		F = CarrierManagement,
+		S14 = ObjectService,
 	};
 
 	/// <summary>
@@ -30,6 +42,13 @@ namespace Alraro.Talranix.SecsLib.Common
 		HostOffline,
 		OnlineLocal,
 		OnlineRemote,
+		/// <summary>
+		/// Either online state (OnlineLocal or OnlineRemote), e.g. where a remote command is allowed.
+		/// </summary>
+		Online,
+		EquipmentOffline = EqOffline,
+		LOCAL = OnlineLocal,
+		REMOTE = OnlineRemote,
 	};
 
   public enum CommunicationRole

@@ -63,6 +63,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms.Enums
     public enum STypes
     {
         DATA_MESSAGE = 0,
+        DATA = DATA_MESSAGE,
         SELECT_REQ = 1,
         SELECT_RSP = 2,
         LINKTEST_REQ = 5,

@@ -7,6 +7,7 @@ namespace Alraro.Talranix.SecsLib.Data
     {
         AcceptForDisplay=0,
         MessageWillNotBeDisplayed=1,
-        TerminalNotAvailable=2
+        TerminalNotAvailable=2,
+        NotAccepted = MessageWillNotBeDisplayed
     }
 }

@@ -12,6 +12,11 @@ namespace Alraro.Talranix.SecsLib.Data
         PPIDNotFound=4,
         ModeUnsupported=5,
         CommandPerformedLater=6,
-        OtherError=7
+        OtherError=7,
+        Permitted = Accepted,
+        Acknowledge = Accepted,
+        PermissionDenied = PermissionNotGranted,
+        RecipeDoesNotExit = PPIDNotFound,
+        FileError = OtherError
     }
 }

@@ -12,5 +12,9 @@ namespace Alraro.Talranix.SecsLib.Data
         AcknowledgeLater = 4,
         Rejected = 5,
         CommandPerformedWithErrors = 6,
+        Acknowledge = OK,
+        WrongModeNotRemote = CanNotPerformNow,
+        InvalidObject = InvalidDataOrArgument,
+        Denied = Rejected,
     }
 }

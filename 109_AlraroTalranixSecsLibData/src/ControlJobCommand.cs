@@ -12,6 +12,18 @@ namespace Alraro.Talranix.SecsLib.Data
         CJDeselect=5,
         CJStop=6,
         CJAbort=7,
-        CJHOQ=8
+        CJHOQ=8,
+        StartJob = CJStart,
+        /// <summary>
+        /// Cancels a queued control job (removes it).
+        /// </summary>
+        DeselectJobs = CJCancel,
+        /// <summary>
+        /// Returns a selected control job to the head of the queue.
+        /// </summary>
+        SelectloadedJobs = CJDeselect,
+        HOQStop = CJStop,
+        AbortJob = CJAbort,
+        SetHOQ = CJHOQ
     }
 }

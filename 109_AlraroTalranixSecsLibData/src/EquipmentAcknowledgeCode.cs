@@ -10,6 +10,10 @@ namespace Alraro.Talranix.SecsLib.Data
         NoMoreTracesAllowed=2,
         InvalidPeriod=3,
         UnknownSVID=4,
-        InvalidREPSGZ=5
+        InvalidREPSGZ=5,
+        TDACK_NoError = OK,
+        TDACK_InvalidPeriod = InvalidPeriod,
+        TDACK_UnknownSVID = UnknownSVID,
+        TDACK_InvalidREPSGZ = InvalidREPSGZ
     }
 }

@@ -11,6 +11,7 @@ namespace Alraro.Talranix.SecsLib.Data
         ParameterInvalid=3,
         CommandWillBePerformed=4,
         Rejected=5,
-        UnknownObject=6
+        UnknownObject=6,
+        CAnowNotEnough = CannotPerformNow
     }
 }

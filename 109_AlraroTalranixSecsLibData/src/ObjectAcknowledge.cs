@@ -6,6 +6,8 @@ namespace Alraro.Talranix.SecsLib.Data
     public enum ObjectAcknowledge : byte
     {
         Successful = 0,
-        Error = 1
+        Error = 1,
+        Acknowledge = Successful,
+        DeniedAtLeastOneObjectSpecified = Error
     }
 }

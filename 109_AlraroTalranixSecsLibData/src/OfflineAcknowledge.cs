@@ -5,6 +5,7 @@ namespace Alraro.Talranix.SecsLib.Data
     /// </summary>
     public enum OfflineAcknowledge
     {
-        Offline=0
+        Offline=0,
+        OK = Offline
     }
 }

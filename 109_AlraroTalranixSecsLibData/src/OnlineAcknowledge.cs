@@ -7,6 +7,9 @@ namespace Alraro.Talranix.SecsLib.Data
     {
         OnlineAccepted=0,
         OnlineNotAllowed=1,
-        EquipmentAlreadyOnline=2
+        EquipmentAlreadyOnline=2,
+        OK = OnlineAccepted,
+        NotAllowed = OnlineNotAllowed,
+        AlreadyOnline = EquipmentAlreadyOnline
     }
 }

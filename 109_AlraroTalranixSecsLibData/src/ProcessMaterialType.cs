@@ -7,5 +7,13 @@ namespace Alraro.Talranix.SecsLib.Data
     {
         Carrier = 13,
         Substrate = 14,
+        /// <summary>
+        /// Entries are lists whose first item is the carrier ID (format 13).
+        /// </summary>
+        Object_Id_Format = Carrier,
+        /// <summary>
+        /// Entries are the material IDs themselves (format 14).
+        /// </summary>
+        Slot_Format = Substrate,
     }
 }

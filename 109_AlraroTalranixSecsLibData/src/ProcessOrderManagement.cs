@@ -7,6 +7,10 @@ namespace Alraro.Talranix.SecsLib.Data
     {
         ARRIVAL=1,
         OPTIMIZE=2,
-        LIST=3
+        LIST=3,
+        /// <summary>
+        /// The equipment orders the processing.
+        /// </summary>
+        Managed = OPTIMIZE
     }
 }

@@ -11,6 +11,9 @@ namespace Alraro.Talranix.SecsLib.Data
         InvalidPPID=3,
         BusyTryLater=4,
         WillNotAccept=5,
-        OtherError=6
+        OtherError=6,
+        Ok = OK,
+        SendsLength = OK,
+        AlreadyHasSpace = AlreadyHave
     }
 }

@@ -8,6 +8,8 @@ namespace Alraro.Talranix.SecsLib.Data
         OK = 0,
         LimitAttributeDefinitionError,
         CannotPerformNow,
-        OtherError
+        OtherError,
+        Successful = OK,
+        InvalidParameter = LimitAttributeDefinitionError
     }
 }

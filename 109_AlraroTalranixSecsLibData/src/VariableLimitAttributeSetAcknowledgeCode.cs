@@ -12,6 +12,11 @@ namespace Alraro.Talranix.SecsLib.Data
         IllegalFormatUpperDbLowerDb,
         AsciiValueCannotBeParsed,
         DuplicateLimitDefinition,
-        OtherError
+        OtherError,
+        UpperBoundViolation = UpperDbAboveMax,
+        LowerBoundViolation = LowerDbBeneathMin,
+        VidHomogenousConstraint = IllegalFormatUpperDbLowerDb,
+        InvalidLimitValues = AsciiValueCannotBeParsed,
+        OutsideLimits = OtherError
     }
 }

@@ -8,6 +8,10 @@ namespace Alraro.Talranix.SecsLib.Data
         VariableNotExists = 1,
         NoLimitsCapability,
         VariableRepeated,
-        ErrorDescribedinLimitAck
+        ErrorDescribedinLimitAck,
+        VidIsNotDefined = VariableNotExists,
+        AttributeDoesNotExist = NoLimitsCapability,
+        VidIsRepeated = VariableRepeated,
+        LimitValueError = ErrorDescribedinLimitAck
     }
 }

@@ -87,6 +87,11 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         /// </summary>
         MessageRecognition,
         /// <summary>
+        /// Collection event named ConnectionChange (communication state changed); the last
+        /// standard event
+        /// </summary>
+        ConnectionChange,
+        /// <summary>
         /// Gem spec 5.3, collection event named CustomEvent
         /// </summary>
         CustomEvent

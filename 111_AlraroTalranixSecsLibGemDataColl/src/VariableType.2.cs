@@ -12,5 +12,9 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         DynamicVariable ,
         EquipmentConstant  ,
         Unknown  ,
+        Status = StatusVariable,
+        SV = StatusVariable,
+        DV = DynamicVariable,
+        EC = EquipmentConstant,
     }
 }

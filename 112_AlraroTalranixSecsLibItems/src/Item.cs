@@ -617,7 +617,7 @@ namespace Alraro.Talranix.SecsLib.Items
             if (type == typeof(string))
                 retItem = new AsciiItem(value.ToString());
             else if (isICustomAttributeType)
-                retItem = Item.Create(((Alraro.Talranix.SecsLib.Common.ICustomAttributeType)value).GetValue());
+                retItem = Item.Create(((ICustomAttributeType)value).GetValue());
             else if (isIDictionary)
             {
                 // The result is one outer list holding one inner list of alternating keys and

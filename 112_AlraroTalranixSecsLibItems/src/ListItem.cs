@@ -96,6 +96,15 @@ namespace Alraro.Talranix.SecsLib.Items
             this.items.Add(item);
         }
 
+        /// <summary>
+        /// Adds an item given through one of its interfaces (INumericItem, INumericOrAsciiItem);
+        /// every IItem is an Item.
+        /// </summary>
+        public void AddItem(IItem item)
+        {
+            this.items.Add((Item)item);
+        }
+
         public void RemoveItem(Item item)
         {
             // List.Remove matches by Equals and removes only the first match. With value-equal
@@ -180,6 +189,17 @@ namespace Alraro.Talranix.SecsLib.Items
             {
                 this.items.AddRange(items);
             }
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the ListItem class. Like ListItem(string), the string
+        /// (the list format setting) is ignored.
+        /// </summary>
+        /// <param name="s">Ignored.</param>
+        /// <param name="items">The sub items to use.</param>
+        public ListItem(string s, params Item[] items)
+            : this(items)
+        {
         }
 
         public ListItem(string tp, int count)

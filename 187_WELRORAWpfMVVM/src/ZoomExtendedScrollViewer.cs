@@ -293,8 +293,8 @@ namespace WELRORA.Wpf.MVVM
         private void InitCommands()
         {
             string base_id_command_name = "ZoomExtendedScrollViewer";
-            ZoomToFitCommand = new DelegateCommand(ZoomToFit(), $"{base_id_command_name}.ZoomToFit", raise_can_execute_changed: true);
-            ZoomingScrollPreviewMouseWheelCommand = new DelegateCommand(ZoomingScrollPreviewMouseWheel(), "callername.ZoomingScrollPreviewMouseWheel", raise_can_execute_changed: false);
+            ZoomToFitCommand = new DelegateCommand(ZoomToFit(), $"{base_id_command_name}.ZoomToFit", logging: true);
+            ZoomingScrollPreviewMouseWheelCommand = new DelegateCommand(ZoomingScrollPreviewMouseWheel(), "callername.ZoomingScrollPreviewMouseWheel", logging: false);
             Zoom100ProcentCommand = new RelayCommand(Zoom100Procent, $"{base_id_command_name}.Zoom100Procent", true);
             ZoomInCommand = new RelayCommand(ZoomIn, $"{base_id_command_name}.ZoomIn", true);
             ZoomOutCommand = new RelayCommand(ZoomOut, $"{base_id_command_name}.ZoomOut", true);

@@ -5,7 +5,9 @@ namespace Alraro.Talranix.SecsLib.Common.CustomAttributes
   public enum Access
   {
     ReadOnly,
-    ReadWrite
+    ReadWrite,
+    Read = ReadOnly,
+    RW = ReadWrite
   }
 
   /// <summary>

@@ -48,5 +48,14 @@ namespace Alraro.Talranix.SecsLib.Common.Properties {
                 return ((bool)(this["Simulation"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("L")]
+        public string LFormatList {
+            get {
+                return ((string)(this["LFormatList"]));
+            }
+        }
     }
 }

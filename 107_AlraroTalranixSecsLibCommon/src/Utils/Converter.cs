@@ -275,6 +275,15 @@ namespace Alraro.Talranix.SecsLib.Common.Utils
     }
 
     /// <summary>
+    /// Transforms a time variable to a string in time format 1 (yyyyMMddHHmmssff), the format
+    /// trace reports use.
+    /// </summary>
+    public static string TimeToString(DateTime time)
+    {
+      return TimeToString(time, 1);
+    }
+
+    /// <summary>
     /// Transforms a Time string using the format in item #2 of Equipment constant ECID
     /// 1 into a DateTime variable
     /// </summary>

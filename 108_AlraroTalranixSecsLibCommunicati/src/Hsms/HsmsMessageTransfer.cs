@@ -6,9 +6,10 @@ using Alraro.Talranix.SecsLib.Communication.Hsms.ControlMessages;
 using Alraro.Talranix.SecsLib.Common.CustomException;
 using Alraro.Talranix.SecsLib.Data.Messages;
 using Alraro.Talranix.SecsLib.Common;
-using Alraro.Talranix.SecsLib.Common.DataConversion;
 using Alraro.Talranix.SecsLib.Data.Transaction;
 using Alraro.Logger;
+using ControlMessageType = Alraro.Talranix.SecsLib.Communication.Hsms.Enums.STypes;
+using MessageType = Alraro.Talranix.SecsLib.Communication.Hsms.Enums.STypes;
 
 namespace Alraro.Talranix.SecsLib.Communication.Hsms
 {

@@ -7,6 +7,7 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
     {
         HostToEquipmentOnly=1,
         EquipmentToHostOnly,
-        Both
+        Both,
+        HostToEquipment = HostToEquipmentOnly
     }
 }

@@ -7,6 +7,7 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
     {
         Never=0,
         Optional,
-        Required     
+        Required,
+        WITHREPLY = Required     
     }
 }

@@ -36,8 +36,8 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
             {
                 ListItem vItem = new ListItem();
                 vItem.AddItem(item.VId);
-                vItem.AddItem(item.Name);
-                vItem.AddItem(item.Unit);
+                vItem.AddItem(new AsciiItem(item.Name));
+                vItem.AddItem(new AsciiItem(item.Unit));
                 l.AddItem(vItem);
             }
 

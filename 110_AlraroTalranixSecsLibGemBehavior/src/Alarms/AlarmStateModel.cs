@@ -77,13 +77,13 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
             // Host replies and host requests both arrive through this handler.
             MessageReceivedEvent += new EventHandler<MessageEventArgs>(EventStateModel_MessageReceivedEvent);
 
-            AddState(new State((long)SubStates.Idle, new StateDelegate(StateIdle)));
-            AddState(new State((long)SubStates.SendAlarm, new StateDelegate(StateSendAlarm)));
-            AddState(new State((long)SubStates.WaitForResponse, new StateDelegate(StateWaitForResponse)));
-            AddState(new State((long)SubStates.RaiseEvent, new StateDelegate(StateRaiseEvent)));
+            AddState(new State((int)SubStates.Idle, new StateDelegate(StateIdle)));
+            AddState(new State((int)SubStates.SendAlarm, new StateDelegate(StateSendAlarm)));
+            AddState(new State((int)SubStates.WaitForResponse, new StateDelegate(StateWaitForResponse)));
+            AddState(new State((int)SubStates.RaiseEvent, new StateDelegate(StateRaiseEvent)));
 
             // The machine starts in Idle and leaves it only when the queue has reports.
-            TriggerTransition((long)SubStates.Idle);
+            TriggerTransition((int)SubStates.Idle);
             logger.Debug("Created alarm state module");
 
         }
@@ -110,18 +110,18 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
             
             // A message counts as the alarm reply only in WaitForResponse, on a closed transaction
             // whose secondary is S5F2. Anything else is treated as a host request.
-            if ((CurrentState.Key == (long)SubStates.WaitForResponse) && !e.Transaction.IsOpen && e.Transaction.Secondary.IsMessage(5, 2))
+            if ((CurrentState.Key == (int)SubStates.WaitForResponse) && !e.Transaction.IsOpen && e.Transaction.Secondary.IsMessage(5, 2))
             {
                 // A reply with no report in flight returns to Idle and raises no collection event.
                 if (currentSendAlarm == null)
                 {
                     logger.Error("Invalid message");
-                    TriggerTransition((long)SubStates.Idle);
+                    TriggerTransition((int)SubStates.Idle);
                     return;
                 }
                 // Set releases the wait in StateWaitForResponse before RaiseEvent is entered.
                 alarmSent.Set();
-                TriggerTransition((long)SubStates.RaiseEvent);
+                TriggerTransition((int)SubStates.RaiseEvent);
             }
             else
             {
@@ -287,7 +287,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
             currentSendAlarm = null;
             if (sendAlarm.Count > 0)
             {
-                TriggerTransition((long)SubStates.SendAlarm);
+                TriggerTransition((int)SubStates.SendAlarm);
             }
             else
             {
@@ -305,7 +305,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
             // lock.
             if (sendAlarm.Count == 0)
             {
-                TriggerTransition((long)SubStates.Idle);
+                TriggerTransition((int)SubStates.Idle);
                 return;
             }
 
@@ -343,12 +343,12 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
                 m_messageHandler.SendMessage(m_transactionEq, 5000);
 
                 // Goto new state
-                TriggerTransition((long)SubStates.WaitForResponse);
+                TriggerTransition((int)SubStates.WaitForResponse);
             }
             // Goto to new state
             else
             {
-                TriggerTransition((long)SubStates.Idle);
+                TriggerTransition((int)SubStates.Idle);
             }
         }
 
@@ -364,7 +364,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
             if (!alarmSent.WaitOne(5000, false))
             {
                 logger.Error("Timout will waiting for S5F2");
-                TriggerTransition((long)SubStates.Idle);
+                TriggerTransition((int)SubStates.Idle);
             }
         }
 
@@ -392,7 +392,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Alarms
                 }
             }
             // The machine always returns to Idle, which picks up the next queued report.
-            TriggerTransition((long)SubStates.Idle);
+            TriggerTransition((int)SubStates.Idle);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap application_osx {
             get {
                 object obj = ResourceManager.GetObject("application_osx", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -63,7 +63,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap application_xp_terminal {
             get {
                 object obj = ResourceManager.GetObject("application_xp_terminal", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -73,7 +73,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap clock {
             get {
                 object obj = ResourceManager.GetObject("clock", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -83,7 +83,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap exclamation {
             get {
                 object obj = ResourceManager.GetObject("exclamation", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -93,7 +93,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap information {
             get {
                 object obj = ResourceManager.GetObject("information", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -103,7 +103,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap magnifier {
             get {
                 object obj = ResourceManager.GetObject("magnifier", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -113,7 +113,7 @@ namespace Alraro.Logger.Properties {
         internal static System.Drawing.Bitmap warning {
             get {
                 object obj = ResourceManager.GetObject("warning", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return obj == null ? null : new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
     }
