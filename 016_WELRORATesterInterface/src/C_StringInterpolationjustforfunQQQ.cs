@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using WELRORA.UtilsManaged;
+using WELRORA.NuGet.BinaryUtilities;
 
 namespace WELRORA.TesterInterface
 {
