@@ -3,7 +3,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.Helper;
 
 
 namespace WELRORA.SemiE10SystemStateManager

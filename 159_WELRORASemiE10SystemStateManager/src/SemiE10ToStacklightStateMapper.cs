@@ -31,6 +31,14 @@ namespace WELRORA.SemiE10SystemStateManager
 		/// presentation state.
 		/// </summary>
 		private object _viewModel;
+
+		/// <summary>
+		/// The editor's view model of this mapper, made on first use.
+		/// </summary>
+		public object ViewModel
+		{
+			get { return _viewModel ?? (_viewModel = new SemiE10ToStacklightStateMapperViewModel(this, dialogService)); }
+		}
 		#endregion
 
 		#region Deep clone

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.Helper;
-using WELRORA.SigmaInterfaces.Helpers;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 

@@ -4,6 +4,7 @@ namespace WELRORA.SemiE10SystemStateManager
    using System.Windows.Controls;
    using System.Windows.Input;
    using MvvmFoundation.Wpf;
+   using WELRORA.UtilsManaged;
    using WELRORA.UtilsManaged45;
 
 /// <summary>

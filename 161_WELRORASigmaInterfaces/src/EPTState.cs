@@ -13,5 +13,9 @@ namespace WELRORA.SigmaInterfaces
         Blocked,
         /// <summary>The State of the EPT is not available/unknown</summary>
         NoState,
+        /// <summary>SEMI E10 standby, as the system state manager reports it</summary>
+        SBY_Standby,
+        /// <summary>SEMI E10 scheduled productive time, as the system state manager reports it</summary>
+        ScheduledProductive_SP,
     }
 }

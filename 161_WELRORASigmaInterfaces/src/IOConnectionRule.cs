@@ -348,7 +348,7 @@ namespace WELRORA.SigmaInterfaces {
             // objects themselves are added, not copies.
             foreach (var rule in toApply) {
                 var container1 = container;
-                if (!ContainsRuleForFunction(in container1, in rule))
+                if (!ContainsRuleForFunction(container1, in rule))
                     container.Add(rule);
             }
         }
@@ -409,7 +409,7 @@ namespace WELRORA.SigmaInterfaces {
             }
             foreach (var ioConnectionRule in ioConnectionRules) {
                 var ioPins = listOfIOPins;
-                AssignNamesToIOPin(in ioConnectionRule, in ioPins);
+                AssignNamesToIOPin(in ioConnectionRule, ioPins);
             }
         }
         #endregion public and internal methods

@@ -4,6 +4,20 @@ using System.Windows.Data;
 using System.Globalization;
 
 namespace WELRORA.SigmaInterfaces {
+    /// <summary>
+    /// What the current user may do, and the window that dialogs opened on its behalf belong to.
+    /// </summary>
+    public interface IUserRightsEvaluator {
+        bool IsDebug { get; }
+        bool IsDeveloper { get; }
+        bool IsWELRORAUser { get; }
+        bool IsEngineer { get; }
+        bool IsSupervisor { get; }
+        bool IsOperator { get; }
+        IUser User { get; }
+        Window ParentWindow { get; }
+    }
+
     public class UserRightsEvaluatorSimple : IUserRightsEvaluator {
         public bool IsDebug => false;
         public bool IsDeveloper { get; private set; }

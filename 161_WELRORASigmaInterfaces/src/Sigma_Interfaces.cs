@@ -453,15 +453,6 @@ namespace WELRORA.SigmaInterfaces
 		IStacklightSegment Clone();
 	}
 
-	public interface IBackup
-	{
-		/// <summary>
-		/// Store, in the specified directory, configuration files that belong to this object.
-		/// </summary>
-		/// <param name="directory"></param>
-		void BackupConfigToDirectory(String directory);
-	}
-
 	public interface ISupportsBackup
 	{
 		void BackupConfigToDirectory(String directory);
@@ -513,10 +504,6 @@ namespace WELRORA.SigmaInterfaces
 		IStacklightState StacklightStateFromSubState(SystemStateSubStateProductiveTime subState); 
 	}
 
-	public interface IAbortable
-	{
-		ICommand AbortCommand { get; }
-	}
 
 	/// <summary>
 	/// Every implementer is exported as ITouchdownProvider; the clamping provider is handed over
@@ -764,15 +751,6 @@ namespace WELRORA.SigmaInterfaces
 		StagePosition StagePosition { get; }
 	}
 
-	public interface IClampingProvider: IServoControllerStatusEventHandler
-	{
-		ICommand JoystickRocker2FesaCommand { get; }
-		bool JoystickDesiredOn { set; }
-		void SetJoystickOffIfNotBlocked();
-		void ReportJoystickClampingActiveChanged();
-		void RegisterJoystickActiveChangedEventHandler(Action<bool> joystickActiveChangedEventHandler);
-	}
-
 	public interface ISupportsGetOverView
 	{
 		UIElement GetOverView(IUserRightsEvaluator userRightsEvaluator);
@@ -1001,11 +979,6 @@ namespace WELRORA.SigmaInterfaces
 		void ShowMessageBox(Window owner, bool onlyIfExpired = false);
 	}
 
-	public interface ILightCurtain
-	{
-		bool ObjectInLightCurtain { get; }
-	}
-
 	public interface ICheckEMO
 	{
 		void CheckEMO();
@@ -1022,23 +995,6 @@ namespace WELRORA.SigmaInterfaces
 		/// </summary>
 		IBincodeData[,] BincodeMatrix { get; set; }
 		ISubstrateMapData Clone();
-	}
-
-	/// <summary>
-	/// Define the allowed input for the Bin Code according to the UI
-	/// Bin Code range from 0-9 and string of 1
-	/// </summary>
-	public interface IBincodeData
-	{
-		int PGM_BincodeA { get; set; }
-		int PGM_BincodeB { get; set; }
-		int PGM_BincodeC { get; set; }
-		int PGM_BincodeD { get; set; }
-		String PGM_Mark { get; set; }
-		void Clear(bool canselRequiredAlso);
-		IBincodeData Clone();
-		bool IsBincodeDefined();
-		bool IsAnyBinCodeChanged { get; }
 	}
 
 	public interface IStatistics

@@ -61,7 +61,7 @@ namespace WELRORA.SigmaOptions
             catch (Exception ex)
             {
                 // Failures are handled without a popup.
-                Utils.HandleException(ex, showPopup: false);
+                Utils.HandleException(ex, showMessage: false);
             }
         }
 
@@ -74,7 +74,7 @@ namespace WELRORA.SigmaOptions
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, showPopup: false);
+                Utils.HandleException(ex, showMessage: false);
             }
         }
 

@@ -67,7 +67,7 @@ namespace WELRORA.SigmaOptions
             catch (Exception ex)
             {
                 // Failures, including a null context, are handled without a popup.
-                Utils.HandleException(ex, showPopup: false);
+                Utils.HandleException(ex, showMessage: false);
             }
         }
 
@@ -80,7 +80,7 @@ namespace WELRORA.SigmaOptions
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, showPopup: false);
+                Utils.HandleException(ex, showMessage: false);
             }
         }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using WELRORA.SigmaInterfaces;
 
-namespace WELRORA.CondorSigma
+namespace WELRORA.MoveApi
 {
   public interface ILinearMoveApi
   {

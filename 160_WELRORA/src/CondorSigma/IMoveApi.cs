@@ -1,7 +1,7 @@
 using System;
 using WELRORA.SigmaInterfaces;
 
-namespace WELRORA.CondorSigma
+namespace WELRORA.MoveApi
 {
   /// <summary>
   /// This interface was created e.g. for better mock objects.
@@ -96,9 +96,7 @@ namespace WELRORA.CondorSigma
     /// </summary>
     /// <param name="distance">in meters</param>
     void MoveRelativePELVILIA(double distance, double speedXY, double speedZ, double angle);
-	
-	///<summary>Move to Z Test height to clamp sensor but for speed and force limits are used</summary>  
-    void MoveToTestHeightWithClampDistanceCorrection(double shearHeight);
+
     /// <summary>
     /// Location for the XY table map data, next to XYTableMapDataDir in the machine parameters.
     /// </summary>

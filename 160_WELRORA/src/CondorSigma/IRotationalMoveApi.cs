@@ -1,4 +1,4 @@
-namespace WELRORA.CondorSigma
+namespace WELRORA.MoveApi
 {
   public interface IRotationalMoveApi
   {

@@ -1,6 +1,6 @@
 using WELRORA.SigmaInterfaces;
 
-namespace WELRORA.CondorSigma
+namespace WELRORA.MoveApi
 {
   public interface ISimpleMoveApi : ISimplePositionApi, IWrapAroundJoystick
   {
@@ -11,5 +11,11 @@ namespace WELRORA.CondorSigma
     void GotoPositionMaxSpeed(PositionWithEnabledAxes position);
 
     void MoveToSensorSpecificPosition(BasePELVILIAVector vector, string positionName);
+
+    /// <summary>
+    /// Runs the action with the joysticks disabled, and enables them again afterwards. While the
+    /// machine is busy (and no automation runs) the action is skipped, unless disRegardMachineBosy.
+    /// </summary>
+    void WrapAroundJoyStick(System.Action action, bool waitOnDisabling = true, bool waitOnEnabling = true, bool disRegardMachineBosy = false);
   }
 }

@@ -1,4 +1,4 @@
-namespace WELRORA.SharedClasses
+namespace WELRORA.MoveApi
 {
   using UtilsManaged;
   using System;
@@ -15,7 +15,7 @@ namespace WELRORA.SharedClasses
 
     public string ToolTip { get; set; }
 
-    public CondorSigma.PositionWithEnabledAxes Position { get; set; }
+    public PositionWithEnabledAxes Position { get; set; }
 
     public bool UseZHeightOfPark { get; set; }
 
@@ -47,7 +47,7 @@ namespace WELRORA.SharedClasses
     public NamedSpecialPosition()
     { }
 
-    public void Evaluate(CondorSigma.Position currentPosition, double margin)
+    public void Evaluate(Position currentPosition, double margin)
     {
       // AtPosition raises PropertyChanged only when the result flips, since its setter compares
       // first.
@@ -119,7 +119,7 @@ namespace WELRORA.SharedClasses
                   UseZHeightOfPark = bool.Parse(reader.ReadString());
                   break;
                 case "Position":
-                  Position = new CondorSigma.PositionWithEnabledAxes();
+                  Position = new PositionWithEnabledAxes();
                   Position.ReadXml(reader);
                   break;
                 case "Dummy":

@@ -1,0 +1,72 @@
+using WELRORA.UtilsManaged;
+
+namespace WELRORA.SigmaInterfaces
+{
+    /// <summary>
+    /// Error codes of the SigmaInterfaces layer. The names are the ones the code raises; the numbers
+    /// are only kept unique within the SigmaInterfaces category.
+    /// </summary>
+    [ErrorCategory(ErrorCategory.SigmaInterfaces)]
+    public enum SigmaInterfaceApplicationErrors
+    {
+        AUTOMATION_NAME_AMBIGIOUS = 1,
+        AUTOMATION_NOT_FOUND_BY_THAT_NAME = 2,
+        AutomationMethodFromDatabaseHasAProblem = 3,
+        AutomationNameNotFound = 4,
+        AutomationNotFoundInDatabase = 5,
+        AxisIsLocked = 6,
+        BARCODE_MULTIMATCH = 7,
+        BARCODE_NOTFOUND = 8,
+        BarcodeScanner = 9,
+        BarcodeScannerCommunicationError = 10,
+        BarcodeScannerNotConnected = 11,
+        BincodeHasIncomsistentSize = 12,
+        BincodeIsMissing = 13,
+        BogusTemperatureMeasured = 14,
+        BogusTemperatureMeasurement = 15,
+        CalculationOfDiePositionInBondtesterWaferMap_ReferencePoint1NotSet = 16,
+        CalculationOfDiePositionInBondtesterWaferMap_ReferencePoint2NotSet = 17,
+        CameraAutoBrightnessEnabled = 18,
+        CameraFieldOfViewNotSet = 19,
+        CannotFindAutomationRecipe = 20,
+        CannotFindOverlaytypeInXML = 21,
+        CockpitAlreadyOpened = 22,
+        CommandExecutionFailed = 23,
+        ConfigurationErrorException = 24,
+        ConnectionError = 25,
+        ConnectionRuleException = 26,
+        CorruptMethod = 27,
+        CouldNotInstantiateBarcodeScanner = 28,
+        DriveNotOn = 29,
+        EntityNotFound = 30,
+        ErrorInGeneralPurposeTcpCommunicationClassImplementation = 31,
+        EvaluationPeriodExpired = 32,
+        FieldOfViewNotFixed = 33,
+        FieldOfViewNotSet = 34,
+        FocussingAbortedException = 35,
+        IOError = 36,
+        IOProviderException = 37,
+        JoystickCannotBeEnabledWhenOnlineRemoteException = 38,
+        JoystickControlException = 39,
+        MULTIMATCH = 40,
+        MethodIsProbablyNotMappedToSampleDefinition = 41,
+        ModuleCockpitIsAlreadyOpened = 42,
+        MultipleAutomationsWithSameBarcode = 43,
+        MultipleAutomationsWithWithSameName = 44,
+        MustBeHomedFirst = 45,
+        NOTFOUND = 46,
+        NoCameraAssignedException = 47,
+        NoRecipeWithCriteriumFound = 48,
+        SlotProcessingFailed = 49,
+        StripmapHasNoSubstrateMap = 50,
+        StripmapHasTooManyOverlays = 51,
+        StripmapHasTooManySubstrateMaps = 52,
+        TemperatureMeasurement = 53,
+        UnableToReadMapDataFromFile = 54,
+        UnableToReadStripmapXmlDocumento = 55,
+        UnhandledTouchdownSensorResponse = 56,
+        UseOfPixelsizeDespiteCameraHasNoFixedFieldOfView = 57,
+        UseOfPixelsizeDespiteWrongMaximumFieldOfView = 58,
+        WrongIOAssignment = 59,
+    }
+}
