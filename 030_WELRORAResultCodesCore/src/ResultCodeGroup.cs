@@ -15,7 +15,7 @@ namespace WELRORA.ResultCodesCore
     /// for each group of result codes
     /// </summary>
     [Serializable, ComVisible(false)]
-    public class ResultCodeGroup : IEquatable<ResultCodeGroup>
+    public partial class ResultCodeGroup : IEquatable<ResultCodeGroup>
     {
         #region Properties
 

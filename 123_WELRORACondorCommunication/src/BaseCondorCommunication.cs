@@ -15,7 +15,17 @@ namespace WELRORA.CondorCommunication
 		Checksum = 0x01,
 		Timeout = 0x02,
 		ProtectionError = 0x04,
-		VoltageError = 0x08
+		VoltageError = 0x08,
+		/// <summary>
+		/// The names the parallel port channel reads the same status byte with. No values are
+		/// known for the last two; they take the next free bits.
+		/// </summary>
+		ALL_OK = 0x00,
+		COMMAND_PARAMETERS_CORRUPTED = Checksum,
+		WATCHDOG_TIMER_TIMEOUT_OCCURRED = Timeout,
+		TOOL_PROTECTION_QUIT = ProtectionError,
+		COMMAND_STATUS_CORRUPTED = 0x10,
+		NEW_ANSWER_IS_READY = 0x20
 	}
 	/// <summary>
 	/// Contains the size of the union 'FromPcToNodeDataStruct' and 'UnionPcNodeDataStruct' in the file 'MessagesPcAndNode.h'.
@@ -54,6 +64,13 @@ namespace WELRORA.CondorCommunication
 		/// </summary>
 		/// <param name="status"></param>
 		/// <param name="previousStatus"></param>
+		public static void AnalyzeStatusChanges(EnCondorCommunicationStatus status, EnCondorCommunicationStatus previousStatus, Boolean traceVerbose, Boolean ignoreTimeOuts)
+		{
+			// As in RetryAdvised, a lone Timeout does not count when time-outs are ignored.
+			if (ignoreTimeOuts && status == EnCondorCommunicationStatus.Timeout)
+				return;
+			AnalyzeStatusChanges(status, previousStatus, traceVerbose);
+		}
 		public static void AnalyzeStatusChanges(EnCondorCommunicationStatus status, EnCondorCommunicationStatus previousStatus, Boolean traceVerbose)
 		{
 			Byte condorCommunicationStatus = (Byte)status;

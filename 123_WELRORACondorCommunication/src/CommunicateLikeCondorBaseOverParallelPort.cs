@@ -836,12 +836,12 @@ namespace WELRORA.CondorCommunication
         {
             switch (busAddress)
             {
-                case BusAddress.NODE_BUS_0: return NibbleCommand.NODE_BUS0;
-                case BusAddress.NODE_BUS_1: return NibbleCommand.NODE_BUS1;
-                case BusAddress.NODE_BUS_2: return NibbleCommand.NODE_BUS2;
+                case BusAddress.NODE_BUS0: return NibbleCommand.NODE_BUS0;
+                case BusAddress.NODE_BUS1: return NibbleCommand.NODE_BUS1;
+                case BusAddress.NODE_BUS2: return NibbleCommand.NODE_BUS2;
             }
             // Only the three defined buses map to a nibble command. Any other value throws.
-            throw new ApplicationException(string.Format("non existing bus address 0x{0:X2}, only accepting addresses in the range [0x{1:X2} .. 0x{2:X2}]", (byte)busAddress, (byte)BusAddress.NODE_BUS_0, (byte)BusAddress.NODE_BUS_2));
+            throw new ApplicationException(string.Format("non existing bus address 0x{0:X2}, only accepting addresses in the range [0x{1:X2} .. 0x{2:X2}]", (byte)busAddress, (byte)BusAddress.NODE_BUS0, (byte)BusAddress.NODE_BUS2));
         }
 
         private bool testCommunication()

@@ -177,7 +177,7 @@ namespace WELRORA.CondorCommunication
                     // other exceptions pass straight out.
                     if (++retryCntr > 3)
                     {
-                        throw new CondorCommunicationShared.CondorDisconnectedException(exp.ErrorMsg.ErrorString);
+                        throw new CondorDisconnectedException(exp.ErrorMsg.ErrorString);
                     }
 
                     Thread.Sleep(TimeSpan.FromMilliseconds(20.0));

@@ -96,7 +96,7 @@ namespace WELRORA.Lib
 
         public virtual UserControl GetUserControlEditMUInfo(IToolHolder toolHolder, MachineParameters machineParameters)
         {
-            return new UserControlEditMUInfo(this, machineParameters);
+            return new UserControlEditMUInfo(this, null, machineParameters);
         }
 
         public override string ToString()

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using WELRORA.Interfaces;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
 using System.ComponentModel;
@@ -131,10 +131,10 @@ namespace WELRORA.Lib {
 		/// those bits leaves earlier values as they are.
 		/// </summary>
 		public void ApplyResultCode() {
-			if ((ResultCode.FailCode & ResultCode.ResultCodes.NoStatisticsClass) == ResultCode.ResultCodes.NoStatisticsClass) {
+			if ((ResultCode.FailCode & ENResultCodeActions.Disabled) == ENResultCodeActions.Disabled) {
 				UseInStatistics = false;
 			}
-			if ((ResultCode.FailCode & ResultCode.ResultCodes.Failed) == ResultCode.ResultCodes.Failed) {
+			if ((ResultCode.FailCode & ENResultCodeActions.Failed) == ENResultCodeActions.Failed) {
 				Failed = true;
 			}
 		}

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using WELRORA.Interfaces;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using System.Runtime.InteropServices;
 
 namespace WELRORA.Lib

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using WELRORA.Interfaces;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 
 namespace WELRORA.Lib

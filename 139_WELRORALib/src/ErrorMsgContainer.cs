@@ -5,7 +5,7 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using WELRORA.Interfaces;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 
 namespace WELRORA.Lib
 {

@@ -1,6 +1,4 @@
 using System;
-using Measurements;
-using Methods;
 using WELRORA.Interfaces;
 using System.Runtime.InteropServices;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
+using WELRORA.Interfaces;
 namespace WELRORA.Lib
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Windows;
 using System.Xml.Serialization;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 using System.Collections.ObjectModel;
 using System;

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 
 /// <summary>

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using WELRORA.UtilsManaged;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 
 namespace WELRORA.Lib
 {

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using WELRORA.UtilsManaged;
+using WELRORA.ResultCodesCore;
 
 namespace WELRORA.Lib
 {

@@ -25,8 +25,8 @@ namespace WELRORA.Lib
         public override string ToString()
         {
             var result = new StringBuilder();
-            // A null SensorType also differs from Undefined, so it prints as SensorType='';.
-            if (SensorType != WELRORA.Lib.SensorType.Undefined)
+            // A null SensorType also differs from None, so it prints as SensorType='';.
+            if (SensorType != WELRORA.Lib.SensorType.None)
             {
                 result.AppendFormat("SensorType='{0}';", SensorType);
             }
@@ -62,8 +62,8 @@ namespace WELRORA.Lib
         public override string ToString()
         {
             var result = new StringBuilder();
-            // A null ToolType or ToolShape differs from Undefined, so it prints as an empty value.
-            if (ToolType != WELRORA.Lib.ToolType.Undefined)
+            // A null ToolType or ToolShape differs from None (Undefined for ToolShape), so it prints as an empty value.
+            if (ToolType != WELRORA.Lib.ToolType.None)
             {
                 result.AppendFormat("ToolType='{0}';", ToolType);
             }

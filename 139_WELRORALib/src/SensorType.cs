@@ -14,5 +14,7 @@ namespace WELRORA.Lib
         Shear = 0x02,
         Touchdown = 0x4,
         Impact = 0x8,
+        ve150Newton = 0x10,
+        MosforceInlineShearWBMS = 0x20,
     }
 }

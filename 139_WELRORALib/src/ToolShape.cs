@@ -6,6 +6,7 @@ namespace WELRORA.Lib
     [ComVisible(false)]
     public enum ToolShape
     {
+       Undefined = 0,
        /// <summary>
        /// Only one shape is defined so far, but it is declared as flags.
        /// </summary>

@@ -88,7 +88,7 @@ namespace WELRORA.Lib
             }
             // Opens the finished file in its associated application without waiting. This runs
             // only after the writer has been disposed, so the file is complete.
-            Utils.LaunchUrl(path, wait: false);
+            Utils.LaunchUrl(path, waitForExit: false);
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 using System.Runtime.InteropServices;
 

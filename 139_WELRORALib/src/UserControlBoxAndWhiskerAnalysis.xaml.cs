@@ -61,7 +61,7 @@ namespace WELRORA.Lib
                         tot.Max = stat.Max;
 
                     // Calculate blocked missfit
-                    double diff = GeneralStatistics.ControlLimitFactor * stat.StdDev;
+                    double diff = GeneralStatistics.DefaultControlLimitFactor * stat.StdDev;
                     
                     if (minControl > (stat.Avg - diff))
                         minControl = (stat.Avg - diff);

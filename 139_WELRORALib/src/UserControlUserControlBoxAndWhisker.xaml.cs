@@ -70,8 +70,8 @@ namespace WELRORA.Lib
             if (dataSeries.Tot >= 2)
             {
                 // derive the two border control limits
-                double borderControlLimit1 = dataSeries.Avg - GeneralStatistics.ControlLimitFactor * dataSeries.StdDev;
-                double borderControlLimit2 = dataSeries.Avg + GeneralStatistics.ControlLimitFactor * dataSeries.StdDev;
+                double borderControlLimit1 = dataSeries.Avg - GeneralStatistics.DefaultControlLimitFactor * dataSeries.StdDev;
+                double borderControlLimit2 = dataSeries.Avg + GeneralStatistics.DefaultControlLimitFactor * dataSeries.StdDev;
                 // Draw a rectangle for control limits
                 if (ShowControlLimitsAsRectangle)
                 {

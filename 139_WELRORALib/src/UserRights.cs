@@ -121,16 +121,16 @@ namespace WELRORA.Lib
 
         public void SetAll( EnOperatorLevel level )
         {
-            // Compares the underlying enum values: the first four rights need at least Super_User,
-            // the last two at least Technician. Reordering EnOperatorLevel changes who gets which
+            // Compares the underlying enum values: the first four rights need at least SuperVisor,
+            // the last two at least WelroraService. Reordering EnOperatorLevel changes who gets which
             // rights.
-            bool maylevels = (level >= EnOperatorLevel.Super_User);
+            bool maylevels = (level >= EnOperatorLevel.SuperVisor);
             MayAddChangeDeleteMethod = maylevels;
             MayModifyMeasurementRangeUnits = maylevels;
             MayChangeUserAuthorizations = maylevels;
             MayManuallyControlMeasurementUnits = maylevels;
 
-            maylevels = (level >= EnOperatorLevel.Technician);
+            maylevels = (level >= EnOperatorLevel.WelroraService);
             MayManuallyControlADC = maylevels;
             MayEditCalibrationData = maylevels;
         }

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Diagnostics;
 
 using WELRORA.UtilsManaged;
+using WELRORA.ResultCodesCore;
 
 namespace WELRORA.Lib
 {

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using WELRORA.ResultCodes;
+using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 
 namespace WELRORA.Lib
