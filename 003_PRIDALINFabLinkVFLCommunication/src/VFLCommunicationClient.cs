@@ -4,7 +4,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Text;
-using PRIDALIN.Core.Diagnostics;
 using PRIDALIN.Core.IO;
 using PRIDALIN.FabLink.VFLCommunication.Client;
 using PRIDALIN.FabLink.VFLCommunication.Client.Requests;

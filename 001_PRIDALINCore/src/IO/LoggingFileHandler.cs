@@ -304,7 +304,7 @@ namespace PRIDALIN.Core.IO
                                 var readHeaderBytes = logfile.Read(headerBytes, 0, 4);
                                 if (readHeaderBytes >= 2)
                                 {
-                                    encoding = FileEncoding.DetectEncoding(headerBytes);
+                                    encoding = Core.Encoder.EncodingDetector.Detect(headerBytes) ?? encoding;
                                 }
                             }
                             else

@@ -57,7 +57,17 @@ namespace PRIDALIN.Core.IO
         /// <summary>
         /// Every message is handled.
         /// </summary>
-        All = SoftwareTiming
+        All = SoftwareTiming,
+
+        // Short names that the FabLink libraries and their callers use for the levels above.
+        Critical = UserError,
+        Error = SoftwareError,
+        Exception = SoftwareError,
+        Warning = SoftwareWarning,
+        Info = SoftwareMessage,
+        Debug = SoftwareTracing,
+        Trace = SoftwareTracing,
+        Verbose = SoftwareTiming
     }
 
 }

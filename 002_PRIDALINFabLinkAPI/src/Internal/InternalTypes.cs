@@ -3,7 +3,6 @@ using PRIDALIN.FabLink.API.GEM300.EquipmentPerformanceTracking;
 using PRIDALIN.FabLink.API.GEM300.SubstrateManagement;
 using System;
 using System.Xml.Serialization;
-using PRIDALIN.FabLink.API.GEM300.PortManagement;
 using PRIDALIN.FabLink.API.Internal;
 using PRIDALIN.FabLink.API.Internal.Messages;
 using System.Collections.Concurrent;

@@ -175,7 +175,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
             {
                 // An ErrorReply from the remote side becomes NotImplementedException for
                 // SerializationNotImplemented and InvalidOperationException for any other code.
-                responseArguments = errorReply.ErrorCode == (uint)CommunicationError.SerializationNotImplemented
+                responseArguments = errorReply.ErrorCode == ErrorCodes.NotImplemented
                     ? new MessageReceivedArgs(dataId, this.request, new NotImplementedException(errorReply.ErrorMessage))
                     : new MessageReceivedArgs(dataId, this.request, new InvalidOperationException(errorReply.ErrorMessage));
             }

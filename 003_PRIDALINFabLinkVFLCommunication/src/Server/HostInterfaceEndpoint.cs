@@ -213,7 +213,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Server
 
 
                 // A faulted channel cannot be closed cleanly, so Close is skipped for it.
-                if (channel.State != CommunicationState.Faulted)
+                if (channel.State != System.ServiceModel.CommunicationState.Faulted)
                 {
                     channel.Close();
                 }

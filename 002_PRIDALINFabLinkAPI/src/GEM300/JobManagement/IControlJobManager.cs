@@ -114,5 +114,10 @@ namespace PRIDALIN.FabLink.API.GEM300.JobManagement
         Paused,
 
         Completed,
+
+        /// <summary>
+        /// The tool's request to remove the job; never reported back as a state of a job.
+        /// </summary>
+        Deleting,
     }
 }

@@ -5,7 +5,7 @@ using PRIDALIN.FabLink.API.GEM300.CarrierManagement;
 using PRIDALIN.FabLink.API.GEM300.Common;
 using PRIDALIN.FabLink.API.GEM300.JobManagement;
 
-using ControlJobData = PRIDALIN.FabLink.API.GEM300.JobManagement.ControlJobDetails.ControlJobData;
+using ControlJobData = PRIDALIN.FabLink.API.Internal.ControlJobData;
 
 namespace PRIDALIN.FabLink.API.Internal.Messages {
     /// <summary>
