@@ -690,7 +690,7 @@ namespace WELRORA.CameraService.BackwardsCompatibility
 			}
 			catch (Exception ex)
 			{
-				Utils.HandleException(ex, leaveApp:false);
+				Utils.HandleException(ex);
 			}
 
 			// The pixel sizes are read while the single-trigger mode is still active, before the

@@ -9,7 +9,7 @@ namespace WELRORA.NuGet.CameraService.Common.ServiceUI
     /// is, opening and closing it, streaming, the field of view, and the stream of images.
     /// Each camera implementation extends it with its own members.
     /// </summary>
-    public interface ICameraServiceUi
+    public partial interface ICameraServiceUi
     {
         string GetCameraId();
         string GetCameraHandleId();

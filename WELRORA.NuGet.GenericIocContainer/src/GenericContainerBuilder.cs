@@ -16,7 +16,7 @@ namespace WELRORA.NuGet.GenericIocContainer
     /// registered service: an interface proxy intercepts every member of the service interface, a
     /// class proxy every virtual member of the class.
     /// </summary>
-    public class GenericContainerBuilder
+    public partial class GenericContainerBuilder
     {
         private readonly ContainerBuilder _builder = new ContainerBuilder();
         private IContainer _container;

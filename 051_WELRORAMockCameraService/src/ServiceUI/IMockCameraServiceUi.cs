@@ -1,4 +1,5 @@
 using WELRORA.ApplicationService.Models;
+using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.SigmaInterfaces;
 

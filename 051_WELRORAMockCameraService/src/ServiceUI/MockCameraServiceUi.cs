@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading.Tasks;
 using WELRORA.ApplicationService.Models;
+using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.Mock.CameraService.Bootstrapper;
 using WELRORA.Mock.CameraService.Services;
 using WELRORA.NuGet.CameraService.Common.Helper;
@@ -131,32 +132,32 @@ namespace WELRORA.Mock.CameraService.ServiceUI
         /// Add and Remove pairs must be called with the same delegate instance, or removal has no
         /// effect under normal .NET event semantics.
         /// </summary>
-        public void AddOnModeChangeHandler(EventHandler onCameraModeChange)
+        public void AddOnModeChangeHandler(Action<CameraMode> onCameraModeChange)
         {
             _cameraService.AddOnModeChangeHandler(onCameraModeChange);
         }
 
-        public void RemoveOnModeChangeHandler(EventHandler onCameraModeChange)
+        public void RemoveOnModeChangeHandler(Action<CameraMode> onCameraModeChange)
         {
             _cameraService.RemoveOnModeChangeHandler(onCameraModeChange);
         }
 
-        public void AddOnFrameRateUpdatedHandler(EventHandler onFrameRateUpdate)
+        public void AddOnFrameRateUpdatedHandler(Action<double> onFrameRateUpdate)
         {
             _cameraService.AddOnFrameRateUpdatedHandler(onFrameRateUpdate);
         }
 
-        public void RemoveOnFrameRateUpdatedHandler(EventHandler onFrameRateUpdate)
+        public void RemoveOnFrameRateUpdatedHandler(Action<double> onFrameRateUpdate)
         {
             _cameraService.RemoveOnFrameRateUpdatedHandler(onFrameRateUpdate);
         }
 
-        public void AddOnImageFormatUpdatedHandler(EventHandler onImageFormatUpdate)
+        public void AddOnImageFormatUpdatedHandler(Action<ImageFormatType> onImageFormatUpdate)
         {
             _cameraService.AddOnImageFormatUpdatedHandler(onImageFormatUpdate);
         }
 
-        public void RemoveOnImageFormatUpdatedHandler(EventHandler onImageFormatUpdate)
+        public void RemoveOnImageFormatUpdatedHandler(Action<ImageFormatType> onImageFormatUpdate)
         {
             _cameraService.RemoveOnImageFormatUpdatedHandler(onImageFormatUpdate);
         }
@@ -175,12 +176,17 @@ namespace WELRORA.Mock.CameraService.ServiceUI
             _cameraService.RemoveOnNewImageHandler(onNewImage);
         }
 
-        public void AddOnParameterChangeHandler(EventHandler onParameterChange)
+        public int GetNumberOfNewImageSubscribers()
+        {
+            return _cameraService.GetNumberOfNewImageSubscribers();
+        }
+
+        public void AddOnParameterChangeHandler(Action<GenICamParameterId, object> onParameterChange)
         {
             _cameraService.AddOnParameterChangeHandler(onParameterChange);
         }
 
-        public void RemoveOnParameterChangeHandler(EventHandler onParameterChange)
+        public void RemoveOnParameterChangeHandler(Action<GenICamParameterId, object> onParameterChange)
         {
             _cameraService.RemoveOnParameterChangeHandler(onParameterChange);
         }
@@ -271,9 +277,9 @@ namespace WELRORA.Mock.CameraService.ServiceUI
         /// <summary>
         /// Out parameters are passed straight through; their units come from the wrapped service.
         /// </summary>
-        public void GetPixelSizes(out double pixelWidth, out double pixelHeight)
+        public void GetCurrentPixelSizes(out double pixelWidth, out double pixelHeight)
         {
-            _cameraService.GetPixelSizes(out pixelWidth, out pixelHeight);
+            _cameraService.GetCurrentPixelSizes(out pixelWidth, out pixelHeight);
         }
 
         public double GetDefaultFrameRate()
@@ -286,14 +292,14 @@ namespace WELRORA.Mock.CameraService.ServiceUI
             _cameraService.SetDefaultFrameRate(frameRate);
         }
 
-        public double GetFieldOfViewWidth()
+        public double GetCurrentFieldOfViewWidth()
         {
-            return _cameraService.GetFieldOfViewWidth();
+            return _cameraService.GetCurrentFieldOfViewWidth();
         }
 
-        public double GetFieldOfViewHeight()
+        public double GetCurrentFieldOfViewHeight()
         {
-            return _cameraService.GetFieldOfViewHeight();
+            return _cameraService.GetCurrentFieldOfViewHeight();
         }
 
         public double GetMaxFieldOfViewWidth()

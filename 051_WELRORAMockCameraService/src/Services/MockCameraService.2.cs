@@ -13,7 +13,6 @@ using WELRORA.NuGet.MainLogger.Services;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using WELRORA.NuGet.SerializationService.Factory;
 using WELRORA.NuGet.SerializationService.ServiceUI;
 using WELRORA.SigmaInterfaces;
 using System.Drawing.Imaging;
@@ -52,26 +51,26 @@ namespace WELRORA.Mock.CameraService.Services
             // raises a parameter change notification. Initialize must run before this, because
             // _parameterHandler is used.
             SetParameterValue(GenICamParameterId.AcquisitionFrameRate, 25);
-            SetParameterValue(GenICamParameterId.AutoExposure, CameraAutoSetting.Continous.ToString());
-            SetParameterValue(GenICamParameterId.ColorCorrectionMatrix, ColorCorrectionMatrixType.Srgb.ToString());
+            SetParameterValue(GenICamParameterId.AutoExposure, CameraAutoSetting.Continuous.ToString());
+            SetParameterValue(GenICamParameterId.ColorCorrectionMatrix, ColorCorrectionMatrixType.sRGB.ToString());
             SetParameterValue(GenICamParameterId.ColorCorrectionMode, ColorCorrectionMode.IntensityDependend.ToString());
             SetParameterValue(GenICamParameterId.DecimationHorizontal, 1);
             SetParameterValue(GenICamParameterId.DecimationSource, SubSamplingSource.Sensor.ToString());
             SetParameterValue(GenICamParameterId.DecimationVertical, 1);
             SetParameterValue(GenICamParameterId.ExposureTime, 118000000);
             SetParameterValue(GenICamParameterId.FirmwareVersion, "1.0");
-            SetParameterValue(GenICamParameterId.FrameID, cameraId);
+            SetParameterValue(GenICamParameterId.DeviceSerialNumber, cameraId);
             SetParameterValue(GenICamParameterId.DeviceVendorName, "WELRORA");
-            SetParameterValue(GenICamParameterId.GainAuto, CameraAutoSetting.Continous.ToString());
+            SetParameterValue(GenICamParameterId.GainAuto, CameraAutoSetting.Continuous.ToString());
             SetParameterValue(GenICamParameterId.Gain, 33);
             SetParameterValue(GenICamParameterId.GammaValue, 0);
-            SetParameterValue(GenICamParameterId.ImageAcquisition, CameraAutoSetting.Continous.ToString());
+            SetParameterValue(GenICamParameterId.ImageAcquisition, CameraAutoSetting.Continuous.ToString());
             SetParameterValue(GenICamParameterId.ForceCameraIOs, GainType.All.ToString());
-            SetParameterValue(GenICamParameterId.OffsetHeight, 1080);
+            SetParameterValue(GenICamParameterId.Height, 1080);
             SetParameterValue(GenICamParameterId.OffsetX, 0);
             SetParameterValue(GenICamParameterId.OffsetY, 0);
-            SetParameterValue(GenICamParameterId.SensorHeight, 1080);
-            SetParameterValue(GenICamParameterId.SensorWidth, 1920);
+            SetParameterValue(GenICamParameterId.HeightMax, 1080);
+            SetParameterValue(GenICamParameterId.WidthMax, 1920);
             SetParameterValue(GenICamParameterId.Width, 1920);
             // Built after the parameters are set, so the vendor name set above is already in
             // place.
@@ -372,7 +371,7 @@ namespace WELRORA.Mock.CameraService.Services
                 // ForceCameraIOs is stored without raising the parameter change notification.
                 if (parameterId != GenICamParameterId.ForceCameraIOs)
                 {
-                    OnParameterChange();
+                    OnParameterChange(parameterId, value);
                 }
 
                 return true;
@@ -502,8 +501,7 @@ namespace WELRORA.Mock.CameraService.Services
 
             // get the required size of the result bitmap
             this.GetParameterValue(GenICamParameterId.Width, out long sensorWidthPixels );
-            // OffsetHeight is used as the image height here, and OpenCamera sets it to 1080.
-            this.GetParameterValue(GenICamParameterId.OffsetHeight, out long offsetHeightPixels );
+            this.GetParameterValue(GenICamParameterId.Height, out long offsetHeightPixels );
             int visiblePixel = Convert.ToInt32(sensorWidthPixels);
             int visiblePixelsY = Convert.ToInt32(offsetHeightPixels);
 
@@ -519,17 +517,17 @@ namespace WELRORA.Mock.CameraService.Services
             }
 
             // Calculate the camera bounds in absolute world coordinates (mm)
-            double cameraLeft = _mockSpecificSettings.CameraPositionX - GetFieldOfViewWidth() / 2;
+            double cameraLeft = _mockSpecificSettings.CameraPositionX - GetCurrentFieldOfViewWidth() / 2;
             // Y is added because world Y points up while bitmap rows go down. Top is the centre
             // plus half the field of view.
-            double cameraTop = _mockSpecificSettings.CameraPositionY + GetFieldOfViewHeight() / 2;
+            double cameraTop = _mockSpecificSettings.CameraPositionY + GetCurrentFieldOfViewHeight() / 2;
 
             // get the stage positions
             pixelSizeXMm = _xAxis.AbsPosition;
             double pixelSizeYMm = _yAxis.AbsPosition;
 
             // Calculate the pixel offsets of the camera in the loaded bitmap
-            GetPixelSizes(out double pixelSizeX, out double pixelSizeY);
+            GetCurrentPixelSizes(out double pixelSizeX, out double pixelSizeY);
             // Converts millimetres to pixels. For example, cameraLeft 10 mm, stage 4 mm and pixel
             // size 0.01 mm give an offset of 600 px. The cast truncates toward zero.
             int offsetX = (int)((cameraLeft - pixelSizeXMm) / pixelSizeX);

@@ -3,7 +3,6 @@ namespace ImageMeasurementTool.Shapes
     using System;
     using System.Windows;
     using System.Xml.Serialization;
-    using Microsoft.Research.DynamicDataDisplay;
     using WELRORA.UtilsManaged;
     using WELRORA.UtilsManaged45;
 

@@ -23,7 +23,6 @@ using WELRORA.NuGet.MainLogger.Services;
 using WELRORA.NuGet.SerializationService.Helper;
 using WELRORA.NuGet.SerializationService.ServiceUI;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.Attributes;
 using WELRORA.UtilsManaged;
 using peak;
 using peak.core;
@@ -276,8 +275,8 @@ namespace WELRORA.CameraManagementService.Services
             {
                 // Folders of removed cameras are deleted later, in SaveIndividualCameraSettings.
                 _removedCameras.Add(serialNumber);
-                RemoveLight(LightType.IlluminationLight, serialNumber);
-                RemoveLight(LightType.BackLight, serialNumber);
+                RemoveLight(LightType.Coaxial, serialNumber);
+                RemoveLight(LightType.Dome, serialNumber);
                 
                 var cameraUi = _openedCameras.FirstOrDefault(c => c.GetSerialNumber().Equals(serialNumber));
                 if (cameraUi != null)

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Threading.Tasks;
 using WELRORA.CameraService.GenICam.Peak.Bootstrapper;
 using WELRORA.CameraService.GenICam.Peak.Services;
-using WELRORA.NuGet.CameraService.Common.HandlelingCollection;
 using WELRORA.NuGet.CameraService.Common.Helper;
 using WELRORA.NuGet.CameraService.Common.Models;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;

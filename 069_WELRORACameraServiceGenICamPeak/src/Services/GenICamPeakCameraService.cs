@@ -1,4 +1,3 @@
-using std;
 using peak;
 using peak.core;
 using peak.core.nodes;
@@ -12,6 +11,7 @@ using System.Threading.Tasks;
 using WELRORA.NuGet.CameraService.Common.Models;
 using WELRORA.NuGet.CameraService.Common.Services;
 using WELRORA.NuGet.GenICam;
+using WELRORA.NuGet.Gpio;
 using WELRORA.NuGet.I2C;
 using WELRORA.NuGet.MainLogger.Services;
 using WELRORA.NuGet.SerializationService.ServiceUI;
@@ -487,6 +487,14 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
         }
         #endregion
         #endregion
+
+        /// <summary>
+        /// The peak service has no software trigger: pictures come from the stream.
+        /// </summary>
+        public override void ExecuteSoftwareTrigger() => throw new NotSupportedException();
+
+        /// <inheritdoc cref="ExecuteSoftwareTrigger" />
+        public override Bitmap ExecuteSoftwareTriggerPicture() => throw new NotSupportedException();
 
         public override II2CProtocolService GetI2CService()
         {

@@ -1,6 +1,5 @@
 using peak.core.nodes;
 using peak.core;
-using std;
 using System.Linq;
 using System;
 using WELRORA.NuGet.GenICam;

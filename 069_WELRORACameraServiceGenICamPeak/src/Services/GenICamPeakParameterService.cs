@@ -259,7 +259,7 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
                 Description = node.Description(),
                 DisplayName = node.DisplayName(),
                 IsStreamable = node.IsStreamable(),
-                Visibility = node.Visibility(),
+                Visibility = (GenICamVisibility)node.Visibility(),
 				GenICamParameterType = GenICamParameterType.Int,
                 Range = new GenICamRange<long>
                 {
@@ -300,7 +300,7 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
                 Description = node.Description(),
                 DisplayName = node.DisplayName(),
                 IsStreamable = node.IsStreamable(),
-                Visibility = node.Visibility(),
+                Visibility = (GenICamVisibility)node.Visibility(),
 				GenICamParameterType = GenICamParameterType.Float,
                 Range = new GenICamRange<double>
                 {
@@ -327,7 +327,7 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
                 Description = node.Description(),
                 DisplayName = node.DisplayName(),
                 IsStreamable = node.IsStreamable(),
-                Visibility = node.Visibility(),
+                Visibility = (GenICamVisibility)node.Visibility(),
 				GenICamParameterType = GenICamParameterType.Boolean,
             };
             return parameter;
@@ -346,7 +346,7 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
                 Description = node.Description(),
                 DisplayName = node.DisplayName(),
                 IsStreamable = node.IsStreamable(),
-                Visibility = node.Visibility(),
+                Visibility = (GenICamVisibility)node.Visibility(),
 				GenICamParameterType = GenICamParameterType.String,
             };
             return parameter;
@@ -367,7 +367,7 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
                 Description = node.Description(),
                 DisplayName = node.DisplayName(),
                 IsStreamable = node.IsStreamable(),
-                Visibility = node.Visibility(),
+                Visibility = (GenICamVisibility)node.Visibility(),
 				GenICamParameterType = GenICamParameterType.String,
             };
 

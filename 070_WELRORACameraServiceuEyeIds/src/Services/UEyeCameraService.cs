@@ -286,6 +286,50 @@ namespace WELRORA.CameraService.uEyeIds.Services
             HasStreamedBefore = true;
         }
 
+        /// <summary>
+        /// Frame handler of the capture: the newest image memory is copied into a bitmap that goes
+        /// to the new-image subscribers, and the frame rate is measured. The first frame after
+        /// StopStreaming detaches the handler and ends streaming.
+        /// </summary>
+        private void OnNewCameraFrame(object sender, EventArgs e)
+        {
+            if (!IsCameraTaskRunning)
+            {
+                _camera.EventFrame -= OnNewCameraFrame;
+                IsCameraStreaming = false;
+                StreamingStoppedEvent.Set();
+                ResetFrameRateCalculation();
+                return;
+            }
+
+            if (!HasOnNewImageSubscribers())
+            {
+                return;
+            }
+
+            _errorHandler.CheckStatus(_camera.Memory.GetLast, out int memoryId);
+            if (_errorHandler.CheckStatus(_camera.Memory.Lock, memoryId) != Status.SUCCESS)
+            {
+                return;
+            }
+
+            try
+            {
+                if (_errorHandler.CheckStatus(_camera.Memory.ToBitmap, memoryId, out Bitmap bitmap) == Status.SUCCESS)
+                {
+                    // The bitmap is this frame's own copy, so the last subscriber may keep it.
+                    ReportNewBitmap(bitmap, true);
+                }
+            }
+            finally
+            {
+                _errorHandler.CheckStatus(_camera.Memory.Unlock, memoryId);
+            }
+
+            UpdateActualFrameRate(_frameRateTimer.ElapsedMilliseconds);
+            _frameRateTimer.Restart();
+        }
+
         /// <inheritdoc/>
         protected override Task RunBeforeStreamingTask()
         {
@@ -393,5 +437,14 @@ namespace WELRORA.CameraService.uEyeIds.Services
         private Status ReadBasePersistentMemory(out byte[] data) => _camera.PersistentMemory.Read(out data, 0u);
 
         private Status ReadExtendedPersistentMemory(out byte[] data) => _camera.PersistentMemory.Extended.Read(out data, 0u);
+
+        /// <summary>
+        /// The uEye service has no software trigger: its parameters offer no trigger mode, so
+        /// pictures always come from the stream.
+        /// </summary>
+        public override void ExecuteSoftwareTrigger() => throw new NotSupportedException();
+
+        /// <inheritdoc cref="ExecuteSoftwareTrigger" />
+        public override Bitmap ExecuteSoftwareTriggerPicture() => throw new NotSupportedException();
     }
 }
