@@ -1,4 +1,4 @@
-namespace WELRORA.Dsp
+namespace WELRORA.Interfaces
 {
     /// <summary>
     /// Common contract so filters can be applied and copied interchangeably.

@@ -21,7 +21,9 @@ namespace WELRORA.Hermes
         IRemoteOnline,
         ISupportsSanityCheck,
         ISupportsReportConfiguration,
-        ISupportsGetOverView
+        ISupportsGetOverView,
+        IPeripheral,
+        IDisposable
     {
         #region Interface implementation
 
@@ -134,7 +136,7 @@ namespace WELRORA.Hermes
 
         private void ParseUplineMachine(Byte[] bytes)
         {
-            LogReceive("UplineMachine", bytes.ByteArrayToString());
+            LogReceive("UplineMachine", Utils.ByteArrayToString(bytes));
         }
         #endregion
 
@@ -175,6 +177,8 @@ namespace WELRORA.Hermes
         private bool _online;
 
         private System.Windows.UIElement _userControl;
+
+        public System.Windows.UIElement UserControl => _userControl;
         #endregion
 
         #region Usercontrol settings
@@ -227,6 +231,52 @@ namespace WELRORA.Hermes
         public bool SigmaIsReady { get; private set; }
         public bool SigmaHasBoardAvailable { get; private set; }
         public bool SigmaHasFailedBoardAvailable { get; private set; }
+
+        /// <summary>Tells the upline machine that this machine can (no longer) take a board.</summary>
+        public void SetSigmaIsReady(bool ready)
+        {
+            SendToUplineMachine(ready ? "<MachineReady FailedBoard=\"0\" />" : "<RevokeMachineReady />");
+            SigmaIsReady = ready;
+        }
+
+        /// <summary>Offers a good board to the downline machine, or revokes the offer.</summary>
+        public void SetSigmaHasBoardAvailable(bool available)
+        {
+            tcpServerForDownlineMachine.Send(HermesMessage(available ? BoardAvailable(1) : "<RevokeBoardAvailable />"));
+            SigmaHasBoardAvailable = available;
+        }
+
+        /// <summary>Offers a failed board to the downline machine, or revokes the offer.</summary>
+        public void SetSigmaHasFailedBoardAvailable(bool available)
+        {
+            tcpServerForDownlineMachine.Send(HermesMessage(available ? BoardAvailable(2) : "<RevokeBoardAvailable />"));
+            SigmaHasFailedBoardAvailable = available;
+        }
+
+        /// <summary>FailedBoard: 1 good board, 2 failed board; a new board id each offer.</summary>
+        private static string BoardAvailable(int failedBoard)
+        {
+            return $"<BoardAvailable BoardId=\"{Guid.NewGuid()}\" BoardIdCreatedBy=\"{Environment.MachineName}\" FailedBoard=\"{failedBoard}\" FlippedBoard=\"1\" />";
+        }
+
+        /// <summary>Wraps one message in the Hermes envelope (IPC-HERMES-9852), UTF-8.</summary>
+        private static byte[] HermesMessage(string message)
+        {
+            var timestamp = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
+            return System.Text.Encoding.UTF8.GetBytes($"<Hermes Timestamp=\"{timestamp}\">{message}</Hermes>");
+        }
+
+        private void SendToUplineMachine(string message)
+        {
+            var client = tcpClientToUpstreamMachine;
+            if (client == null || !client.Connected)
+            {
+                Trace.WriteLine(Utils.Timestamp + " > Hermes_UplineMachine not connected, not sent: " + message);
+                return;
+            }
+            var bytes = HermesMessage(message);
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
         #endregion
     }
 
@@ -294,6 +344,7 @@ namespace WELRORA.Hermes
                     Utils.ReportProgress("Waiting for '" + NameOtherEntity + "'");
                     tcpClientFromOtherEntity = tcpListener.AcceptTcpClient();
                     var stream = tcpClientFromOtherEntity.GetStream();
+                    _stream = stream;
                     Utils.ReportProgress("'" + NameOtherEntity + "' connected");
                     // Online goes true only after a client is accepted, and the finally resets it
                     // for every way the session can end.
@@ -319,6 +370,7 @@ namespace WELRORA.Hermes
                     }
                     finally
                     {
+                        _stream = null;
                         Online = false;
                     }
                 }
@@ -374,6 +426,18 @@ namespace WELRORA.Hermes
                 ApplicationErrors.OtherEntityHasShutDownSocket);
         }
 
+        /// <summary>Sends to the connected client; without one the bytes are logged and dropped.</summary>
+        public void Send(byte[] bytes)
+        {
+            var stream = _stream;
+            if (stream == null)
+            {
+                Trace.WriteLine(Utils.Timestamp + " > Hermes_" + NameOtherEntity + " not connected, not sent");
+                return;
+            }
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
         #region Logging
         private void LogReceive(String msg)
         {
@@ -404,6 +468,7 @@ namespace WELRORA.Hermes
         #region Fields
         private bool disposedValue;
         private TcpListener tcpListener;
+        private Stream _stream;
         private bool _online;
         #endregion
     }

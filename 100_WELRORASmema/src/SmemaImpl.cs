@@ -14,7 +14,8 @@ namespace WELRORA.Smema
     /// inputs as events. Pins are assigned by function name from configuration, and Online becomes
     /// true once the inputs have been assigned.
     /// </summary>
-    public sealed class SmemaImpl : SimpleINotifyPropertyChangedImplementation, ISimpleInlineMachineMef
+    public sealed class SmemaImpl : SimpleINotifyPropertyChangedImplementation, ISimpleInlineMachineMef, IPeripheral,
+        IDigitalInputConsumer, IDigitalOutputConsumer, IInputConsumer, IOutputConsumer, IDisposable
     {
         public string TypeName => GetType().Name;
 
@@ -144,6 +145,8 @@ namespace WELRORA.Smema
         private Timer boardNoLongerAvailableTimer;
 
         private UIElement _userControl;
+
+        public UIElement UserControl => _userControl;
 
         private IDigitalOutput _pinSigmaIsReady;
 

@@ -33,7 +33,9 @@ namespace WELRORA.TriggerByDigitalInput
     public class TriggerByDigitalInput :
         SimpleINotifyPropertyChangedImplementation,
         IExternalInputTrigger,
-        IDigitalInputConsumer
+        IDigitalInputConsumer,
+        IInputConsumer,
+        IPeripheral
     {
         #region Static
             

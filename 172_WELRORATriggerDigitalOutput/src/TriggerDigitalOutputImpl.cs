@@ -23,7 +23,8 @@ namespace WELRORA.TriggerDigitalOutput
   /// field names serve as XML element names, rule names and associated function names, so renaming
   /// a field breaks saved configurations and rules.
   /// </summary>
-  public class TriggerDigitalOutputImpl : SimpleINotifyPropertyChangedImplementation, IDoTrigger
+  public class TriggerDigitalOutputImpl : SimpleINotifyPropertyChangedImplementation, IDoTrigger, IPeripheral,
+    IDigitalOutputConsumer, IOutputConsumer, ISavesConfigurationExternally
   {
     /// <summary>
     /// Runs once per type before first use. Errors are handled here so that a settings failure does
@@ -129,7 +130,7 @@ namespace WELRORA.TriggerDigitalOutput
       {
         try
         {
-          Utils45.LogStartBackgroundTask(null);
+          Utils45.LogStartBackgroundTask((string)null);
           // Pulse mode sets the level, waits, then writes the opposite level. Otherwise the level
           // is set and held.
           if (triggerDefinition.Trigger)
@@ -236,6 +237,20 @@ namespace WELRORA.TriggerDigitalOutput
         if (triggerDefinition.IsEnabled)
           r.Add(triggerDefinition.NameInRules);
       return r;
+    }
+
+    //##############################################################################################
+
+    /// <summary>
+    /// Sets the output of the trigger named function (its NameInRules) and holds it, e.g. from a
+    /// manually executed IO connection rule; no pulse.
+    /// </summary>
+    public void ExecuteOutputFunction(string function, bool value)
+    {
+      var digitalOutput = TriggerDefinitions.Find(t => t.NameInRules == function)?.DigitalOutput;
+      if (digitalOutput == null)
+        throw new ConfigurationException($"No output assigned to '{function}' in '{GetType().Name}'", UtilsManagedApplicationErrors.DigitalOutputIsNull);
+      digitalOutput.Write(value);
     }
 
     //##############################################################################################

@@ -44,7 +44,7 @@ namespace WELRORA.TriggerDigitalOutput
         if (o is TriggerDefinition triggerDefinition)
           await System.Threading.Tasks.Task.Run(() =>
           {
-            Utils45.LogStartBackgroundTask(null);
+            Utils45.LogStartBackgroundTask((string)null);
             triggerDigitalOutputImpl.SendTrigger(triggerDefinition, default);
           }).ConfigureAwait(false);
       }

@@ -16,7 +16,8 @@ namespace WELRORA.VacuumOnDigitalIO
     /// Drives two valves whose positions are fixed: item 0 belongs to ApplyValve1 and item 1 to
     /// ApplyValve2, and every index-based method assumes exactly these two items.
     /// </summary>
-    public class AirValveImpl : SimpleINotifyPropertyChangedImplementation, IAirValve, ILaunchableAssemblyBase
+    public class AirValveImpl : SimpleINotifyPropertyChangedImplementation, IAirValve, ILaunchableAssemblyBase, IPeripheral,
+        IDigitalOutputConsumer, IOutputConsumer, ISavesConfigurationExternally, ISupportsConfigFromFunction, ISupportsGettingDefaultConfig
     {
         public event EventHandler<SaveConfigurationRequestEventArgs> SaveConfigurationRequested;
 

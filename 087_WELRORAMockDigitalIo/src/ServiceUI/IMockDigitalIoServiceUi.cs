@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using WELRORA.ApplicationService.Models;
 using WELRORA.Mock.DownlineMachine.ServiceUI;
 using WELRORA.Mock.UplineMachine.ServiceUI;
+using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.MainLogger.Services;
 using WELRORA.SigmaInterfaces;
 

@@ -6,6 +6,7 @@ using WELRORA.Mock.DigitalIo.Services;
 using WELRORA.Mock.DownlineMachine.ServiceUI;
 using WELRORA.Mock.UplineMachine.ServiceUI;
 using WELRORA.NuGet.GenericIocContainer;
+using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.MainLogger.Services;
 using WELRORA.SigmaInterfaces;
 
