@@ -16,6 +16,10 @@ namespace WELRORA.SigmaInterfaces
 	{
 		string Description { get; }
 		string SerialNumber { get; }
+		/// <summary>
+		/// The camera's settings view: exposure, lights and resolution.
+		/// </summary>
+		UIElement GetUIElement_Exposure_Lights_Resolution();
 		bool IsRecording { get; }
 		bool FixedFieldOfView { get; }
 		/// <summary>
