@@ -247,8 +247,8 @@ namespace WELRORA.WaferCleanerAndPusher
 		/// </summary>
 		public void ClearDigitalInputs()
 		{
-			if (WaferCleanerDown != null) this.WaferCleanerDown.DigitalInputChanged -= new EventHandler<DigitalInputChangedEventArgs>(WaferCleanerDown_DigitalInputChanged);
-			if (WaferCleanerUp != null) this.WaferCleanerUp.DigitalInputChanged -= new EventHandler<DigitalInputChangedEventArgs>(WaferCleanerUp_DigitalInputChanged);
+			if (WaferCleanerDown != null) this.WaferCleanerDown.DigitalInputChanged -= new EventHandler<DigitalInputChangedEventArgs1>(WaferCleanerDown_DigitalInputChanged);
+			if (WaferCleanerUp != null) this.WaferCleanerUp.DigitalInputChanged -= new EventHandler<DigitalInputChangedEventArgs1>(WaferCleanerUp_DigitalInputChanged);
 		}
 
 		void SetDigitalInput(IDigitalInput pin)
@@ -259,11 +259,11 @@ namespace WELRORA.WaferCleanerAndPusher
 			switch (pin.Function)
 			{
 				case "WaferCleanerUp": WaferCleanerUp = pin;
-					WaferCleanerUp.DigitalInputChanged += new EventHandler<DigitalInputChangedEventArgs>(WaferCleanerUp_DigitalInputChanged);
+					WaferCleanerUp.DigitalInputChanged += new EventHandler<DigitalInputChangedEventArgs1>(WaferCleanerUp_DigitalInputChanged);
 					CleanerUp = WaferCleanerUp.Value;
 					break;
 				case "WaferCleanerDown": WaferCleanerDown = pin;
-					WaferCleanerDown.DigitalInputChanged += new EventHandler<DigitalInputChangedEventArgs>(WaferCleanerDown_DigitalInputChanged);
+					WaferCleanerDown.DigitalInputChanged += new EventHandler<DigitalInputChangedEventArgs1>(WaferCleanerDown_DigitalInputChanged);
 					CleanerDown = WaferCleanerDown.Value;
 					break;
 				default:
@@ -331,12 +331,12 @@ namespace WELRORA.WaferCleanerAndPusher
 
 		#endregion
 
-		void WaferCleanerUp_DigitalInputChanged(object sender, DigitalInputChangedEventArgs e)
+		void WaferCleanerUp_DigitalInputChanged(object sender, DigitalInputChangedEventArgs1 e)
 		{
 			CleanerUp = e.Value;
 		}
 
-		void WaferCleanerDown_DigitalInputChanged(object sender, DigitalInputChangedEventArgs e)
+		void WaferCleanerDown_DigitalInputChanged(object sender, DigitalInputChangedEventArgs1 e)
 		{
 			CleanerDown = e.Value;
 		}
@@ -361,7 +361,7 @@ namespace WELRORA.WaferCleanerAndPusher
 		public UIElement GetOverView(IUserRightsEvaluator userRightsEvaluator)
 		{
 			var executionEngine = this as IPeripheral;
-			return new ExecutionEngine.Peripheral.UserControlPeripheralOverview(executionEngine, userRightsEvaluator);
+			return new UserControlPeripheralOverview(executionEngine, userRightsEvaluator);
 		}
 
 		static void LogSend(string msg)

@@ -411,7 +411,6 @@ namespace WELRORA.WaferPusher
             case "WaferPusher08InchDown":
                 if (!HasMultiplePushers) break;
             WaferPusher08InchDown = pin;
-                    WaferPusherDown.DigitalInputChanged += WaferPusherDown_DigitalInputChanged;
             WaferPusher08InchDown.DigitalInputChanged += WaferPusher08InchDown_DigitalInputChanged;
                     Pusher08Inch.PusherDown = WaferPusher08InchDown.Value;
                     break;
