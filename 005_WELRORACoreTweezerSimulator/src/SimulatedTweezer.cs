@@ -145,7 +145,9 @@ namespace WELRORA.CoreTweezerSimulator
                         // Parse receives the whole buffer, whatever n is.
                         Parse(buffer);
 
-                        if (n > 0 && !stream.IsMessageComplete)
+                        // Only a pipe in message mode knows message ends (byte mode, as under Mono,
+                        // throws on IsMessageComplete).
+                        if (n > 0 && stream.ReadMode == PipeTransmissionMode.Message && !stream.IsMessageComplete)
                             continue;
                     }
                 }

@@ -1,5 +1,4 @@
 using WELRORA.SigmaInterfaces;
-using WELRORA.TweezerInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 

@@ -101,8 +101,9 @@ namespace WELRORA.Tweezer
         }
 
         /// <summary>
-        /// Returns an empty list, never null, when no matching device is attached. In that case
-        /// GetAll returns an empty list and Initialize has nothing to start.
+        /// Without a USB tweezer, the tweezer that 005 simulates on its pipe is taken when the simulator
+        /// runs. Returns an empty list, never null, when neither is there. In that case GetAll returns
+        /// an empty list and Initialize has nothing to start.
         /// </summary>
         public List<Tweezer> sGetAllTweezers()
         {
@@ -125,6 +126,15 @@ namespace WELRORA.Tweezer
             catch (DllNotFoundException ex)
             {
                 throw new TweezerException("Installation error", ApplicationErrors.InstallationError, ex);
+            }
+
+            if (newTweezers.Count == 0)
+            {
+                TweezerSimulatorConnection simulator = TweezerSimulatorConnection.TryConnect();
+                if (simulator != null)
+                {
+                    newTweezers.Add(new Tweezer(simulator));
+                }
             }
 
             return newTweezers;

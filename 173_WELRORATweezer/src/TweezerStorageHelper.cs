@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using WELRORA.UtilsManaged45;
-using WELRORA.SigmaInterfaces.CameraSupport;
 using System.Collections.Concurrent;
 
 namespace WELRORA.Tweezer

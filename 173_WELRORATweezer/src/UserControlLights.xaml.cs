@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SigmaInterfaces;
 

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using WELRORA.CommunicationsManaged;
+using WELRORA.CoreTweezerSimulator;
+using WELRORA.UtilsManaged;
+using Xunit;
+
+namespace WELRORA.Tweezer.Tests
+{
+    // Tweezer (the peripheral) carries WPF views and does not load under Mono; the device beneath it,
+    // TweezerInADCounts, is what talks to the tweezer.
+    public class TweezerTests
+    {
+        // Job: with no USB tweezer attached, the tweezer container takes the one 005 simulates on the
+        // pipe "simTweezer" (the way TweezerContainer.sGetAllTweezers connects), and it opens and closes.
+        [Fact]
+        public void TweezerOnTheSimulatorPipeIsFoundAndOpensAndCloses()
+        {
+            var received = new ReceivedCommands();
+            Trace.Listeners.Add(received);
+            try
+            {
+                Assert.Null(TweezerSimulatorConnection.TryConnect());
+
+                using (new SimulatedTweezer())
+                using (var tweezer = new TweezerInADCounts(TweezerSimulatorConnection.TryConnect()))
+                {
+                    // The simulator's EEPROM is blank: no serial number, no configuration (defaults).
+                    Assert.Equal(UsbCommunicator.SerialNumberNone, tweezer.SerialNumber);
+                    tweezer.Initialize(CancellationToken.None);
+                    Assert.True(tweezer.Initialized);
+
+                    tweezer.CloseTweezer();
+                    Assert.True(tweezer.IsClosed);
+                    tweezer.OpenTweezer();
+                    Assert.False(tweezer.IsClosed);
+
+                    // The pipe still answers in step after the two commands.
+                    Assert.Throws<EmptyEepromException>(() => tweezer.RetrieveConfiguration());
+                    Assert.Equal(2, received.Lines.Count(l => l.EndsWith("< " + TweezerCommands.SetTarget)));
+                }
+            }
+            finally
+            {
+                Trace.Listeners.Remove(received);
+            }
+        }
+
+        // The sample targets of the tweezer's manual control: fully closed with 20 N is
+        // {PARM_SET_ENCODER_MAX, 0, 300}, closing to 40 µm with 2 N {max - 40, 120, 120}, fully opened
+        // {0, 1023, 0}, opening 1 mm {max - 1000, 1023, 0}; a force above the max force is refused.
+        [Fact]
+        public void OpenAndCloseBecomeTargetsInCounts()
+        {
+            var channel = new Eeprom();
+            var tweezer = new TweezerInADCounts(channel);
+
+            tweezer.CloseTweezer(true, 20.0, 0.0);
+            tweezer.CloseTweezer(false, 2.0, 40e-6);
+            tweezer.OpenTweezer(true, 0.0);
+            tweezer.OpenTweezer(false, 1e-3);
+            Assert.Throws<TweezerForceProtectionException>(() => tweezer.CloseTweezer(true, 60.0, 0.0));
+
+            Assert.Equal(new[] { "4000 0 300", "3960 120 120", "0 1023 0", "3000 1023 0" }, channel.Targets);
+        }
+
+        // The configuration goes into the EEPROM as XML behind its length, in as many writes and reads
+        // as the USB reports need, and a tweezer initialized later takes it from there.
+        [Fact]
+        public void StoredConfigurationIsLoadedOnInitialize()
+        {
+            var channel = new Eeprom();
+            var tweezer = new TweezerInADCounts(channel) { OpeningDistance = 0.0025, ManufacturingDate = new DateTime(2020, 2, 29) };
+            tweezer.StoreConfiguration(tweezer.GetConfigAsBytes());
+
+            var again = new TweezerInADCounts(channel);
+            again.Initialize(CancellationToken.None);
+            Assert.Equal(0.0025, again.OpeningDistance);
+            Assert.Equal(new DateTime(2020, 2, 29), again.ManufacturingDate);
+
+            channel.ReadOnly = true;
+            again.OpeningDistance = 0.003;
+            Assert.Throws<EepromVerificationException>(() => again.StoreConfiguration(again.GetConfigAsBytes()));
+        }
+
+        private class ReceivedCommands : TraceListener
+        {
+            public readonly List<string> Lines = new List<string>();
+            public override void Write(string message) { }
+            public override void WriteLine(string message) { lock (Lines) Lines.Add(message); }
+        }
+
+        /// <summary>
+        /// A tweezer's EEPROM behind the USB commands; it records the targets it is sent.
+        /// </summary>
+        private class Eeprom : ICommunicator
+        {
+            private readonly byte[][] banks = { new byte[1024], new byte[1024] };
+            public readonly List<string> Targets = new List<string>();
+            public bool ReadOnly;
+
+            public byte[] WriteFile(byte[] cmd, bool getAnswer)
+            {
+                int address = (cmd.Length > 5) ? (cmd[2] << 8) + cmd[3] : 0, length = (cmd.Length > 5) ? (cmd[4] << 8) + cmd[5] : 0;
+                Assert.True(cmd.Length <= UsbCommunicator.USBGEN_EP_SIZE);
+                switch ((TweezerCommands)cmd[0])
+                {
+                    case TweezerCommands.ReadEeprom:
+                        return banks[cmd[1]].Skip(address).Take(length).ToArray();
+                    case TweezerCommands.WriteImageEeprom:
+                        if (!ReadOnly) Array.Copy(cmd, 6, banks[cmd[1]], address, length);
+                        return null;
+                    case TweezerCommands.SetTarget:
+                        Targets.Add(string.Join(" ", Enumerable.Range(0, 3).Select(i => (short)((cmd[1 + 2 * i] << 8) + cmd[2 + 2 * i]))));
+                        return null;
+                    default:
+                        return null;
+                }
+            }
+        }
+    }
+}
