@@ -11,7 +11,7 @@ namespace WELRORA.CondorSigma {
     /// Holds an inclusive character range and cuts it out of the barcode of an attached container;
     /// equality and the hash cover only the saved settings, never the attached container.
     /// </summary>
-    public class BarcodeStringParser : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<BarcodeStringParser>  {
+    public class BarcodeStringParser : OCRStringParser, IXmlSerializable, IEquatable<BarcodeStringParser>  {
 
         public int FromCharPosition {
             get {
@@ -92,7 +92,7 @@ namespace WELRORA.CondorSigma {
         /// </summary>
         /// <param name="barcodeString"></param>
         /// <returns></returns>
-        public string Parse(string barcodeString) {
+        public override string Parse(string barcodeString) {
 
             if (barcodeString == null) {
                 return null;

@@ -2,6 +2,7 @@ using System;
 using WELRORA.BaseClasses;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
+using WELRORA.TesterInterface;
 
 namespace WELRORA.CondorSigma;
 

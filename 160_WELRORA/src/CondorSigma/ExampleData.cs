@@ -28,7 +28,7 @@ public static class ExampleData {
     /// UI and formatting cultures kept equal.
     /// </summary>
     public static List<User> GetSampleOperators() {
-        var operatorLevel = EnOperatorLevel.OPERATOR;
+        var operatorLevel = EnOperatorLevel.Operator;
         return new List<User>() {
             new User()
             {
@@ -64,7 +64,7 @@ public static class ExampleData {
     /// A single engineer in the invariant culture.
     /// </summary>
     public static List<User> GetSampleEngineers() {
-        var operatorLevel = EnOperatorLevel.ENGINEER;
+        var operatorLevel = EnOperatorLevel.Engineer;
         return new List<User>() {
             new User() {
                 Name = "Default engineer",
@@ -79,7 +79,7 @@ public static class ExampleData {
     /// Korean and French.
     /// </summary>
     public static List<User> GetSampleSupervisors() {
-        var operatorLevel = EnOperatorLevel.SUPERVISOR;
+        var operatorLevel = EnOperatorLevel.Supervisor;
         return new List<User>() {
             new User() {
                 Name = "Default supervisor",

@@ -2,6 +2,7 @@ using System.Windows;
 using WELRORA.UtilsManaged;
 using WELRORA.SigmaInterfaces;
 using System.Threading;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

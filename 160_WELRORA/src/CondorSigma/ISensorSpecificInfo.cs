@@ -1,4 +1,5 @@
 using WELRORA.SigmaInterfaces;
+using WELRORA.MoveApi;
 namespace WELRORA.CondorSigma
 {
   public interface ISensorSpecificInfo

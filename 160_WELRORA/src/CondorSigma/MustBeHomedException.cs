@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using WELRORA.UtilsManaged;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

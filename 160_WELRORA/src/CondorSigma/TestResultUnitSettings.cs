@@ -27,6 +27,19 @@ namespace WELRORA.CondorSigma
     /// The static unitsettings need to be selected first.
     /// </summary>
     /// <param name="type"></param>
+    /// <summary>
+    /// Selects the unit settings of the user (when the user has any) and sets the preset for
+    /// the testresult type.
+    /// </summary>
+    public static void SetUserUnitforTestResult(User user, TestResultType type)
+    {
+      if (user?.UserUnitSettings != null)
+      {
+        _unitsettings = user.UserUnitSettings;
+      }
+      SetUserUnitforTestResult(type);
+    }
+
     public static void SetUserUnitforTestResult(TestResultType type)
     {
 
@@ -84,18 +97,8 @@ namespace WELRORA.CondorSigma
           UnitCurrentTestResultPreset.Set(UnitCustomPreset.Unit, UnitCustomPreset.Factor, UnitCustomPreset.Format);
           break;
         default:
-          // Depends on the numeric order of the enum: every member from ForceEndValue to
-          // ForceDeviation is shown as a percentage. Reordering or inserting enum members changes
-          // which types fall in this range.
-          if (_type >= TestResultType.ForceEndValue && _type <= TestResultType.ForceDeviation)
-          {
-            UnitCurrentTestResultPreset.Set(UnitPercentagePreset.Unit, UnitPercentagePreset.Factor, UnitPercentagePreset.Format);
-          }
-          else // force as default
-          {
-            // Any other type, including one added later, is shown in the preferred force unit.
-            UnitCurrentTestResultPreset.Set(_unitsettings.PreferredForceUnit);
-          }
+          // Any other type, including one added later, is shown in the preferred force unit.
+          UnitCurrentTestResultPreset.Set(_unitsettings.PreferredForceUnit);
           break;
       }
     }

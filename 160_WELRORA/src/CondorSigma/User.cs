@@ -257,7 +257,7 @@ namespace WELRORA.CondorSigma
         {
             get
             {
-                if ((String.Compare(this.Name, "welrora", ignoreCase: true) == 0) && (this.OperatorLevel == EnOperatorLevel.Developer))
+                if ((String.Compare(this.Name, "welrora", ignoreCase: true) == 0) && (this.OperatorLevel == EnOperatorLevel.DeveloperWelrora))
                 {
                     return true;
                 }
@@ -341,10 +341,13 @@ namespace WELRORA.CondorSigma
                                 reader.ReadString();
                                 break;
                             case "UserRights":
-                                // Parsed only to skip past its content. The rights are then
-                                // discarded.
-                                UserRights x = new UserRights();
-                                x.ReadXml(reader);
+                                // Only skipped up to its end element; the old rights are not
+                                // used any more.
+                                if (!reader.IsEmptyElement)
+                                {
+                                    int depth = reader.Depth;
+                                    while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)) { }
+                                }
                                 break;
                             case "Culture":
                                 string cultureString = reader.ReadString();

@@ -7,6 +7,7 @@ using System.Windows.Documents;
 using WELRORA.CondorSigma;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.Methods
 {
@@ -116,8 +117,8 @@ namespace WELRORA.Methods
                         // Example: 3 s elapsed of a 10 s measurement gives 30 %. The last pass can
                         // report slightly over 100 %.
                         int percent = (int)Math.Round(100 * elapsedTime.TotalSeconds / _measurementtime);
-                        Utils.ReportProgress(new System.ComponentModel.ProgressChangedEventArgs(percent, 
-                            String.Format(CultureInfo.InvariantCulture, "Wait until measurement is stable ... ({0,3} %)", percent)));
+                        Utils.ReportProgress(percent, 
+                            String.Format(CultureInfo.InvariantCulture, "Wait until measurement is stable ... ({0,3} %)", percent));
 
                         try
                         {

@@ -103,9 +103,9 @@ namespace WELRORA.SharedClasses
                     {
                         // in case we didn't manage to create the database, log the exception
                         if (i < tries - 1)
-                            Utils.HandleExpectedException(ex, terminateProgram: false, reportToInsights: false);    // just warning, we will retry
+                            Utils.HandleExpectedException(ex);    // just warning, we will retry
                         else
-                            Utils.HandleException(ex, terminateProgram: false);     // the real thing, unsuccessful final try
+                            Utils.HandleException(ex);     // the real thing, unsuccessful final try
                     }
                     finally
                     {

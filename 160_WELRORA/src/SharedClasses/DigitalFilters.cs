@@ -200,7 +200,7 @@ namespace WELRORA.SharedClasses
             // Header lines are matched in lowercase. The structure line has to come before the "%
             // stable" line, because reading that line checks the type and then hands the rest of
             // the reader to the section parser.
-            DspFilterDefinedByCoefficientsType dspFilterDefinedByCoefficientsType = DspFilterDefinedByCoefficientsType.NoFilter;
+            DspFilterDefinedByCoefficientsType dspFilterDefinedByCoefficientsType = DspFilterDefinedByCoefficientsType.Unknown;
             bool? stable = null;
 
             string line;
@@ -241,8 +241,8 @@ namespace WELRORA.SharedClasses
                         stable = stableString == "yes";
                         System.Diagnostics.Trace.WriteLine($"stable = {stable}");
 
-                        if (dspFilterDefinedByCoefficientsType != DspFilterDefinedByCoefficientsType.DirectFormI_or_II_SecondOrderSections
-                            && dspFilterDefinedByCoefficientsType != DspFilterDefinedByCoefficientsType.DirectFormI_or_II_SecondOrderSections___New
+                        if (dspFilterDefinedByCoefficientsType != DspFilterDefinedByCoefficientsType.Direct_Form_I_Second_Order_Sections
+                            && dspFilterDefinedByCoefficientsType != DspFilterDefinedByCoefficientsType.Direct_Form_II_Second_Order_Sections
                             )
                         {
                             throw new FilterFormatException($"Reading filter of type '{dspFilterDefinedByCoefficientsType}' not yet implemented");

@@ -268,7 +268,7 @@ namespace WELRORA.SharedClasses
         /// </summary>
         public bool IsValidFilter()
         {
-            if (DspFilterDefinedByCoefficientsType == DspFilterDefinedByCoefficientsType.Invalid)
+            if (DspFilterDefinedByCoefficientsType == DspFilterDefinedByCoefficientsType.Unknown)
             {
                 Trace.WriteLine(String.Format("A '{0}' filter is not valid", DspFilterDefinedByCoefficientsType));
                 return false;

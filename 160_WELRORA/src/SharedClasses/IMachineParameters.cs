@@ -6,7 +6,6 @@ using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses.Users;
 using System.Windows;
 using WELRORA.BaseClasses;
-using WELRORA.SharedClasses.ApplicationStorage;
 
 namespace WELRORA.SharedClasses
 {
@@ -44,7 +43,7 @@ namespace WELRORA.SharedClasses
         BaseXYZPVector GetSensorSpecificOffsetFromToolToCamera(string serialNumber, StagePosition stagePosition);
         void SetSensorSpecificOffsetFromToolToCamera(StagePosition stagePosition, string serialNumber, BaseXYZPVector offset);
         IEvaluator Evaluator { get;  }
-        ISensorSpecificInfo GetSensorSpecificInfo(string serialNumber);
+        CondorSigma.ISensorSpecificInfo GetSensorSpecificInfo(string serialNumber);
         string AdditionalInfoForMeasurement { get; }
         void SaveConfigurationFile();
         IDetermineConcentricityCorrectionParameters SelectedAlgorithmToDetermineConcentricityCorrectionParameters { get; }

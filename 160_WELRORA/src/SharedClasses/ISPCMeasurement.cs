@@ -2,7 +2,6 @@ namespace WELRORA.SharedClasses
 {
     using ViewModels;
     using CondorSigma;
-    using SpcContents;
     using WELRORA.SigmaInterfaces;
     using System;
     using System.Collections.Generic;

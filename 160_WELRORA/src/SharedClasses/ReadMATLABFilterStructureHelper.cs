@@ -25,13 +25,13 @@ namespace WELRORA.SharedClasses
             switch (lowerCaseFilterType)
             {
                 case "direct-form i, second-order sections":
-                    return Matlab_FilterType.Direct_Form_I_second_order_sections;
+                    return Matlab_FilterType.Direct_Form_I_Second_Order_Sections;
                 case "direct-form ii":
                     return Matlab_FilterType.Direct_Form_II;
                 case "lattice autoregressive moving-average (arma)":
-                    return Matlab_FilterType.Direct_Form_ARMA;
+                    return Matlab_FilterType.Lattice_Autoregressive_Moving_Average;
                 case "direct-form ii, second-order sections":
-                    return Matlab_FilterType.LatticeARMA;
+                    return Matlab_FilterType.Direct_Form_II_Second_Order_Sections;
                 default:
                     throw new FilterFormatException(String.Format("Reading filter of type '{0}' not yet implemented", lowerCaseFilterType));
             }
@@ -57,7 +57,7 @@ namespace WELRORA.SharedClasses
         {
             // The type starts as Invalid. If the "stable" line comes before the "filter structure"
             // line, the switch below throws.
-            dspFilterDefinedByCoefficientsType = Matlab_FilterType.Invalid;
+            dspFilterDefinedByCoefficientsType = Matlab_FilterType.Unknown;
 
             string line;
 
@@ -99,13 +99,13 @@ namespace WELRORA.SharedClasses
                         // after it.
                         switch (dspFilterDefinedByCoefficientsType)
                         {
-                            case Matlab_FilterType.Direct_Form_I_second_order_sections:
+                            case Matlab_FilterType.Direct_Form_I_Second_Order_Sections:
                                 ReadDirectFormI_SecondOrderSections(textReader, out num, out den);
                                 return;
                             case Matlab_FilterType.Direct_Form_II:
                                 ReadDirectFormII(textReader, out num, out den);
                                 return;
-                            case Matlab_FilterType.Direct_Form_ARMA:
+                            case Matlab_FilterType.Lattice_Autoregressive_Moving_Average:
                                 ReadLattice(textReader, out num, out den);
                                 return;
                             default:

@@ -183,8 +183,8 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
 
                 Thickness thickness = new Thickness
                 {
-                    Left = (PixelCol - 0.5 * Width).ValidateThicknessComponent(),
-                    Top = (PixelRow - 0.5 * Height).ValidateThicknessComponent()
+                    Left = WpfControlExtensions.ValidateThicknessComponent(PixelCol - 0.5 * Width),
+                    Top = WpfControlExtensions.ValidateThicknessComponent(PixelRow - 0.5 * Height)
                 };
 
                 return thickness;

@@ -91,7 +91,7 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
         {
             get
             {
-                return string.Format(WELRORA.SharedClasses.AOIOverView.Resources.AOI_Sample_Overview_MeasurementTooltip, _measurementAOI.SequenceNr, ValueString, Unit, PassFailText);
+                return string.Format(WELRORA.SharedClasses.Resources.AOI_Sample_Overview_MeasurementTooltip, _measurementAOI.SequenceNr, ValueString, Unit, PassFailText);
             }
         }
 
@@ -115,7 +115,7 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
         {
             get
             {
-                return (!Fail) ? WELRORA.SharedClasses.AOIOverView.Resources.AOI_Sample_Overview_Pass : WELRORA.SharedClasses.AOIOverView.Resources.AOI_Sample_Overview_Fail;
+                return (!Fail) ? WELRORA.SharedClasses.Resources.AOI_Sample_Overview_Pass : WELRORA.SharedClasses.Resources.AOI_Sample_Overview_Fail;
             }
         }
 
@@ -146,7 +146,7 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
             }
         }
 
-        private SPCWarnings Warnings { get; set; }
+        private CondorSigma.SPCWarnings Warnings { get; set; }
 
         public ViewModelAOIMeasurementResult(User user, TestResultType resulttype, IMeasurementAOI aoimeasurement, IContainAOIOverviewInformation aoioverviewinformation, IMethodAOI method)
         {

@@ -279,7 +279,7 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
             get
             {
                 FormatterPercentageToUserPreference fppup = new FormatterPercentageToUserPreference();
-                return string.Format(WELRORA.SharedClasses.AOIOverView.Resources.AOI_Sample_Overview_ZoomPercentage, fppup.Convert(100 * ZoomFactor, typeof(string), null, UnitPercentagePreset.Culture), UnitPercentagePreset.UnitInBrackets);
+                return string.Format(WELRORA.SharedClasses.Resources.AOI_Sample_Overview_ZoomPercentage, fppup.Convert(100 * ZoomFactor, typeof(string), null, UnitPercentagePreset.Culture), UnitPercentagePreset.UnitInBrackets);
             }
         }
 
@@ -307,7 +307,7 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
         {
             get
             {
-                return string.Format(WELRORA.SharedClasses.AOIOverView.Resources.AOI_Sample_Overview, _sampleNr, _method?.Name);
+                return string.Format(WELRORA.SharedClasses.Resources.AOI_Sample_Overview, _sampleNr, _method?.Name);
             }
         }
 
@@ -480,7 +480,7 @@ namespace WELRORA.SharedClasses.AOIOverView.ViewModels
 
         public void ShowMeasurementAOI(Window parent, ViewModelAOIMeasurement vmmeasaoi)
         {
-            var w = WELRORA.UtilsManaged.Utils.GetSimpleWindowClose(WELRORA.SharedClasses.AOIOverView.Resources.WindowMeasurementAOI_Title, new ViewAOIMeasurement() { DataContext = vmmeasaoi }, parent, false);
+            var w = WELRORA.UtilsManaged.Utils.GetSimpleWindowClose(WELRORA.SharedClasses.Resources.WindowMeasurementAOI_Title, new ViewAOIMeasurement() { DataContext = vmmeasaoi }, parent, false);
             w.ShowDialog();
         }
 

@@ -111,7 +111,7 @@ namespace WELRORA.SharedClasses.SPCWarnings.ViewModels
             }
         }
 
-        public SPCWarnings SPC_Warnings { get; set; }
+        public CondorSigma.SPCWarnings SPC_Warnings { get; set; }
         #endregion Public properties
 
 
@@ -122,7 +122,7 @@ namespace WELRORA.SharedClasses.SPCWarnings.ViewModels
         /// </summary>
         /// <param name="_spc_Warnings">spc warnings collection, a mandatory argument</param>
         /// <param name="method">method, a mandatory argument, test result definition collection is in</param>
-        public ViewModelSPCWarnings(SPCWarnings _spc_Warnings, IMethod method)
+        public ViewModelSPCWarnings(CondorSigma.SPCWarnings _spc_Warnings, IMethod method)
         {
             // A null method is accepted. Syncing then only updates the selection.
             _method = method;
@@ -134,7 +134,7 @@ namespace WELRORA.SharedClasses.SPCWarnings.ViewModels
             SyncViewModelSPCWarningsWithMethod();
         }
 
-        void PrepareWarningsAndLinkCollectionChanged(SPCWarnings _spc_Warnings)
+        void PrepareWarningsAndLinkCollectionChanged(CondorSigma.SPCWarnings _spc_Warnings)
         {
             //Clear and add warnings as decorator on base warning's
             SPC_Warnings = _spc_Warnings;
