@@ -314,8 +314,8 @@ namespace WELRORA.Lights.Calibration.UI.ViewModels
             // The GR&R report uses CalibrationData as it stands; unlike the calibration report it
             // does not recalculate first, so a SaveGrr or other recalculation must come before it.
             _reportGenerator.ShowCalibrationReport(file, "GR&R of brightness", "lux",
-                customRefObj: null, 
-                customCalRefObj: CalibrationData,
+                previousCalibrationData: null, 
+                calibrationData: CalibrationData,
                 edit);
         }
 
@@ -356,8 +356,8 @@ namespace WELRORA.Lights.Calibration.UI.ViewModels
                 throw new Exception("There seems to be no module that implements generating a report");
 
             _reportGenerator.ShowCalibrationReport(file, "Calibration of brightness", "lux",
-                customRefObj: null,
-                customCalRefObj: CalibrationData,
+                previousCalibrationData: null,
+                calibrationData: CalibrationData,
                 edit);
         }
 
