@@ -368,9 +368,9 @@ namespace WELRORA.UtilsManaged
         /// LL, UL, UR and LR draw a corner bracket with its vertex at the point; each name is the
         /// corner that the point marks.
         /// </summary>
-        public enum Marker { Circle, LL, UL, UR, LR };
+        public enum Marker { Circle, LL, UL, UR, LR, SquareLarge, TriangleDown, TriangleUp };
 
-        public static void MarkPointsOnBitmap(Image bitmap, IEnumerable<System.Drawing.Point> points, Brush brush, Marker marker, int size)
+        public static void MarkPointsOnBitmap(Image bitmap, IEnumerable<System.Drawing.Point> points, Brush brush, Marker marker = Marker.Circle, int size = 50)
         {
             using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
             using (var pen = new Pen(brush, 2))
@@ -427,6 +427,19 @@ namespace WELRORA.UtilsManaged
                                 new System.Drawing.Point{ X=p.X, Y=p.Y-size },
                                 new System.Drawing.Point{ X=p.X, Y=p.Y },
                                 new System.Drawing.Point{ X=p.X-size, Y=p.Y }
+                            });
+                            break;
+                        case Marker.SquareLarge:
+                            graphics.DrawRectangle(pen, p.X - size, p.Y - size, 2 * size, 2 * size);
+                            break;
+                        case Marker.TriangleDown:
+                        case Marker.TriangleUp:
+                            int tip = marker == Marker.TriangleDown ? size : -size;
+                            graphics.DrawPolygon(pen, new System.Drawing.Point[]
+                            {
+                                new System.Drawing.Point{ X=p.X-size, Y=p.Y-tip },
+                                new System.Drawing.Point{ X=p.X+size, Y=p.Y-tip },
+                                new System.Drawing.Point{ X=p.X, Y=p.Y+tip }
                             });
                             break;
                     }
