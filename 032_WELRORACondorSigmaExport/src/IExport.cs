@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using System.Windows;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.IO;
 
 namespace WELRORA.CondorSigmaExport
 {

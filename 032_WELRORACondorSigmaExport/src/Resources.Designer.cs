@@ -1,4 +1,4 @@
-namespace WELRORA.CondorSigmaExport {
+namespace WELRORA.CondorSigmaExport.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -263,7 +263,7 @@ namespace SQLExport
                     SPCWarnings spcWarnings = firstMeasurement.Method.SPCWarnings;
                     // The limits and header fields come from the first measurement of the group
                     // and are applied to every row. The group key is the method name only.
-                    const TestResultType SsbTestResultType = TestResultType.SsbCustom;
+                    const TestResultType SsbTestResultType = TestResultType.Custom;
                     double? lfl = spcWarnings.GetLowerFailLimit(SsbTestResultType);
                     double? ufl = spcWarnings.GetUpperFailLimit(SsbTestResultType);
                     int lastSequenceNr = -1;
