@@ -37,7 +37,12 @@ namespace PRIDALIN.FabLink.VFLCommunication
         /// <summary>
         /// On-Line Remote
         /// </summary>
-        OnlineRemote = 5
+        OnlineRemote = 5,
+
+        // Names of the same states in newer FabLink versions.
+        ON_LINE_LOCAL = OnlineLocal,
+        ON_LINE_REMOTE = OnlineRemote,
+        ONLINE_REMOTE = OnlineRemote,
         #endregion
     }
 }

@@ -37,7 +37,10 @@ namespace PRIDALIN.FabLink.VFLCommunication
         /// <summary>
         /// COMMUNICATING
         /// </summary>
-        Communicating = 5
+        Communicating = 5,
+
+        // Name of the same state in newer FabLink versions.
+        CONNECTED = Communicating,
         #endregion
     }
 }

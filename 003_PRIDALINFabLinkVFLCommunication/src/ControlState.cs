@@ -28,7 +28,12 @@ namespace PRIDALIN.FabLink.VFLCommunication
         /// On Line Remote
         /// </summary>
         [EnumMember]
-        OnlineRemote = 2
+        OnlineRemote = 2,
+
+        // Names of the same states in newer FabLink versions.
+        OffLine = Offline,
+        OnLine_Local = OnlineLocal,
+        OnLine_Remote = OnlineRemote,
         #endregion
     }
 }

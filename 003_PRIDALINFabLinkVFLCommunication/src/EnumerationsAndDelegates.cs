@@ -63,6 +63,14 @@ namespace PRIDALIN.FabLink.VFLCommunication
         /// No such object exist.
         /// </summary>
         NoSuchObjectExist,
+
+        // Names of the same codes in newer FabLink versions (HCACK 0, 1, 2, 4, 5).
+        OK = Ok,
+        UnknownCommand = CommandNotExist,
+        DoesNotExist = CommandNotExist,
+        CannotPerform = CannotPerformNow,
+        EnterApprovedState = WillPerfomLater,
+        AlreadyInDesiredCondition = Rejected,
     }
 
     /// <summary>

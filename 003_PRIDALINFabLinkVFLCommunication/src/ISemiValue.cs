@@ -51,6 +51,10 @@ namespace PRIDALIN.FabLink.VFLCommunication
         /// </summary>
         [EnumMember]
         L,
+
+        // Names of the same formats in newer FabLink versions.
+        ASCII = A,
+        Boolean = BOOLEAN,
     }
 
     /// <summary>

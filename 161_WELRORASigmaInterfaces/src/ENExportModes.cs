@@ -15,5 +15,9 @@ namespace WELRORA.SigmaInterfaces
         Sample,
         [Description("Automation entry based")]
         Automation,
+        [Description("Summary")]
+        SummaryMode,
+        [Description("One merged file")]
+        OneMergedFile,
     }
 }

@@ -14,6 +14,9 @@ namespace PRIDALIN.FabLink.VFLCommunication.PPM
         /// </summary>
         Ascii = 0,
         Binary = 1,
+
+        // Name in newer FabLink versions.
+        BlockDataChunk = Binary,
     }
 
     /// <summary>
@@ -34,6 +37,10 @@ namespace PRIDALIN.FabLink.VFLCommunication.PPM
         UnsupportedMode = 5,
         WillPerformLater = 6,
         OtherError = 7,
+
+        // Names in newer FabLink versions.
+        Acknowledge = Accepted,
+        DeclineNotFound = IdentifierNotFound,
     }
 
     /// <summary>
@@ -53,6 +60,10 @@ namespace PRIDALIN.FabLink.VFLCommunication.PPM
         Busy = 4,
         NotAccepted = 5,
         OtherError = 6,
+
+        // Names in newer FabLink versions.
+        Accept = Ok,
+        DeclineAlreadyExists = AlreadyHave,
     }
 
     /// <summary>
@@ -70,5 +81,10 @@ namespace PRIDALIN.FabLink.VFLCommunication.PPM
         UnsupportedMode = 5,
         WillPerformLater = 6,
         OtherError = 7,
+
+        // Names in newer FabLink versions.
+        Acknowledge = Accepted,
+        DeclineFailedLoadProcessProgramLength = LengthError,
+        DeclineRequestHostNotAllowed = PermissionNotGranted,
     }
 }

@@ -35,6 +35,11 @@ namespace PRIDALIN.FabLink.VFLCommunication.TerminalServices
         /// </summary>
         Accepted,
         WillNotBeDisplayed,
-        InvalidTerminal
+        InvalidTerminal,
+
+        // Names of the same codes in newer FabLink versions.
+        Ok = Accepted,
+        InvalidText = WillNotBeDisplayed,
+        TerminalIdUnknown = InvalidTerminal,
     }
 }

@@ -11,6 +11,9 @@ namespace WELRORA.SecsGemUsingWeitblick
 		private const UtilsManaged.ErrorCategory errorCategory = UtilsManaged.ErrorCategory.SecsGem;
 		private const UtilsManaged.ErrorSeverity defaultErrorSeverity = UtilsManaged.ErrorSeverity.Warning;
 
+		/// <summary>The alarm the host is told of for this error.</summary>
+		public UtilsManaged.SecsGemErrorClassification SecsGemErrorClassification { get; set; }
+
 		/// <summary>
 		/// The parameterless constructor leaves category, severity and number at their base values.
 		/// </summary>

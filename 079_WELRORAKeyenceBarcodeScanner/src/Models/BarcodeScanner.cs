@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net.Sockets;
 using WELRORA.NuGet.InfrastructureModels;
+using WELRORA.Keyence.ScannerIII;
 
 
 namespace WELRORA.Keyence.Barcode.Scanner.Models

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using WELRORA.Keyence.Barcode.Scanner.Models;
+using WELRORA.Keyence.ScannerIII;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 

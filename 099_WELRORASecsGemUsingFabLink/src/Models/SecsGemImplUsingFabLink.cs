@@ -16,6 +16,7 @@ using WELRORA.SecsGemUsingFabLink.Helper;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SecsGemUsingFabLink.Models;
+using WELRORA.SecsGemUsingFabLink.Properties;
 using ComponentModel = System.ComponentModel;
 
 namespace WELRORA.SecsGemUsingFabLink.Models

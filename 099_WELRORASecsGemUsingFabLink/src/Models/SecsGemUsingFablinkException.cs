@@ -15,6 +15,9 @@ namespace WELRORA.SecsGemUsingFabLink.Models
         private const ErrorCategory errorCategory = ErrorCategory.TestSystem;
         private const ErrorSeverity defaultErrorSeverity = ErrorSeverity.ProductImpact;
 
+        /// <summary>The alarm the host is told of for this error.</summary>
+        public SecsGemErrorClassification SecsGemErrorClassification { get; set; }
+
         /// <summary>
         /// The parameterless constructor leaves the category, severity and number at their base
         /// defaults.

@@ -4,6 +4,7 @@ using WELRORA.SecsGemUsingFabLink.Helper;
 using WELRORA.SecsGemUsingFabLink.Models;
 using WELRORA.SecsGemUsingFabLink.Services;
 using WELRORA.NuGet.GenericIocContainer;
+using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.ApplicationService.Models;
 using WELRORA.SecsGemDataStructures;
 using System;

@@ -618,7 +618,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         Utils.ReportProgress("Calling LoadPortSensorsChangedAsync...");
         LoadPortSensorsChangedResult result = await _fabLinkCarrierManager.LoadPortSensorsChangedAsync(
              new LoadPortSensorsChangedArguments(_secsGemImplUsingFabLink.LoadPortIdentifier,
-                  transferBlock: false, present: false,
+                  present: false, placed: false,
                   _secsGemImplUsingFabLink.LoadportAccessMode), CancellationToken.None).ConfigureAwait(false);
         if (result.Acknowledge)
         {
@@ -668,7 +668,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
       if (result.Acknowledge)
       {
         CarrierDoorStatusResult carrierDoorStatusResult = await _fabLinkCarrierManager.CarrierDoorStatusAsync(
-            new CarrierDoorStatusArguments(_secsGemImplUsingFabLink.CarrierIdentifier, _secsGemImplUsingFabLink.CarrierProcessingLocation, doorOpen: false),
+            new CarrierDoorStatusArguments(_secsGemImplUsingFabLink.CarrierIdentifier, _secsGemImplUsingFabLink.CarrierProcessingLocation, opened: false),
             CancellationToken.None).ConfigureAwait(false);
 
         if (carrierDoorStatusResult.Acknowledge)
@@ -711,13 +711,13 @@ namespace WELRORA.SecsGemUsingFabLink.Services
       byte loadportIdentifier = _secsGemImplUsingFabLink.IsLoadingProcessCompleted ?
           _secsGemImplUsingFabLink.UnloadPortIdentifier : _secsGemImplUsingFabLink.LoadPortIdentifier;
       CarrierClampedResult carrierClampedResult = await _fabLinkCarrierManager.CarrierClampedAsync(
-          new CarrierClampedArguments(loadportIdentifier, _secsGemImplUsingFabLink.CarrierUnloadLocation, isClamped: false),
+          new CarrierClampedArguments(loadportIdentifier, _secsGemImplUsingFabLink.CarrierUnloadLocation, clamped: false),
           CancellationToken.None).ConfigureAwait(false);
 
       if (carrierClampedResult.Acknowledge)
       {
         LoadPortSensorsChangedResult result = await _fabLinkCarrierManager.LoadPortSensorsChangedAsync(
-            new LoadPortSensorsChangedArguments(loadportIdentifier, transferBlock: true, present: true,
+            new LoadPortSensorsChangedArguments(loadportIdentifier, present: true, placed: true,
                 _secsGemImplUsingFabLink.LoadportAccessMode), CancellationToken.None).ConfigureAwait(false);
         if (result.Acknowledge)
         {
@@ -748,7 +748,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
       if (setMaterialAvailabilityResult.Acknowledge)
       {
         LoadPortSensorsChangedResult result = await _fabLinkCarrierManager.LoadPortSensorsChangedAsync(
-            new LoadPortSensorsChangedArguments(_secsGemImplUsingFabLink.UnloadPortIdentifier, transferBlock: false, present: false,
+            new LoadPortSensorsChangedArguments(_secsGemImplUsingFabLink.UnloadPortIdentifier, present: false, placed: false,
                 _secsGemImplUsingFabLink.LoadportAccessMode), CancellationToken.None).ConfigureAwait(false);
         if (result.Acknowledge)
         {

@@ -6,20 +6,15 @@ using System.Xml.XPath;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
-using PRIDALIN.Utils;
 using PRIDALIN.FabLink.API;
-using PRIDALIN.FabLink.CoreControlDomain;
 using PRIDALIN.FabLink.VFLCommunication;
 using PRIDALIN.FabLink.VFLCommunication.PPM;
 
 using WELRORA.UtilsManaged;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SecsGemUsingFabLink.App;
-using WELRORA.SecsGemUsingFabLink.Event;
 using WELRORA.SecsGemUsingFabLink.Helper;
 using WELRORA.SecsGemUsingFabLink.Models;
 using WELRORA.NuGet.GenericIocContainer;
-using WELRORA.SecsGemDataStructures.Models;
 
 namespace WELRORA.SecsGemUsingFabLink.Services
 {

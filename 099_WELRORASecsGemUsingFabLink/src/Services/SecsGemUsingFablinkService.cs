@@ -1,5 +1,3 @@
-using FabLink.VFL;
-using FabLink.VFLUtility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

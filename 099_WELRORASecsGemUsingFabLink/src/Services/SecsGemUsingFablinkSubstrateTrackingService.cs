@@ -1,5 +1,3 @@
-using PRIDALIN.FabLink.API.GEM300.MaterialManagement;
-using PRIDALIN.FabLink.API.GEM300.MaterialManagement.Responses;
 using PRIDALIN.FabLink.API.GEM300.SubstrateManagement;
 using PRIDALIN.FabLink.API.GEM300.SubstrateManagement.Notifications;
 using PRIDALIN.FabLink.API.GEM300.SubstrateManagement.Requests;
@@ -12,11 +10,6 @@ using System.Threading.Tasks;
 namespace WELRORA.SecsGemUsingFabLink.Services
 {
     using PRIDALIN.FabLink.API.GEM300.Common;
-    using PRIDALIN.FabLink.API.GEM300.CommunicationManagement;
-    using PRIDALIN.FabLink.API.GEM300.PortManagement;
-    using PRIDALIN.FabLink.API.GEM300.TransferJobManagement;
-    using PRIDALIN.FabLink.API.GEM300.TransferJobManagement.Requests;
-    using PRIDALIN.FabLink.API.GEM300.TransferJobManagement.Responses;
     using System.Diagnostics;
     using System.Linq;
     using WELRORA.SecsGemUsingFabLink.Helper;

@@ -288,9 +288,11 @@ namespace WELRORA.SecsGemUsingFabLink.Services
 					this.SetVariable(CustomVariable.AlarmMajorErrorNumber, ((ushort)xte.ErrorCategory).ToString());
 					this.SetVariable(CustomVariable.AlarmMinorErrorNumber, ((ushort)xte.ErrorNumber).ToString());
 					this.SetVariable(CustomVariable.AlarmDetailedMessage, xte.Message);
-					this.AlarmSet(xte.SecsGemErrorClassification, (int)xte.ErrorCategory, xte.ErrorNumber, xte.Message);
-					report.SecsGemErrorClassification = xte.SecsGemErrorClassification;
-					report.CombinedErrorNumber = xte.CombinedErrorNumber;
+					// Only this module's exceptions carry a classification; other errors are application errors.
+					var classification = (xte as SecsGemUsingFablinkException)?.SecsGemErrorClassification ?? SecsGemErrorClassification.ApplicationError;
+					this.AlarmSet(classification, (int)xte.ErrorCategory, xte.ErrorNumber, xte.Message);
+					report.SecsGemErrorClassification = classification;
+					report.CombinedErrorNumber = string.Format("{0}.{1}", (int)xte.ErrorCategory, xte.ErrorNumber);
 				}
 
 				report.ErrorString = _secsGemImplUsingFabLink.AlarmMessage;

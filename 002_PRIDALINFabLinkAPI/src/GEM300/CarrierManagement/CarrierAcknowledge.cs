@@ -29,6 +29,11 @@ namespace PRIDALIN.FabLink.API.GEM300.CarrierManagement
         InvalidState = 5,
 
         [Description("Cannot perform.")]
-        Error = 6
+        Error = 6,
+
+        // Names of the same codes in newer FabLink versions.
+        Ok = Acknowledge,
+        SlotNotAvailable = InvalidData,
+        CarrierIdentifierUnknown = InvalidData,
     }
 }

@@ -26,6 +26,17 @@ namespace PRIDALIN.FabLink.API.GEM300.CarrierManagement
         /// Pseudo carrier ID state. Should only be used for host synchronization purposes.
         /// </summary>
         [Description("No carrier ID state.")]
-        NoState = 254
+        NoState = 254,
+
+        // Name of VerificationOk in newer FabLink versions.
+        Verified = VerificationOk,
+
+        /// <summary>
+        /// States that newer FabLink servers report besides 0 to 3: the ID was already set (the
+        /// carrier was bound before it was read), and the ID is a virtual tag the server made up.
+        /// </summary>
+        AlreadySet = 4,
+
+        VirtualTag = 5,
     }
 }

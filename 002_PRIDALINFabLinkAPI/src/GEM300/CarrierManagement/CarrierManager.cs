@@ -245,5 +245,8 @@ namespace PRIDALIN.FabLink.API.GEM300.CarrierManagement
         DoubleSlotted,
 
         CrossSlotted,
+
+        // Name in newer FabLink versions.
+        Correctly = CorrectlyOccupied,
     }
 }

@@ -12,6 +12,11 @@ namespace PRIDALIN.FabLink.API.GEM300.Common
     {
         private readonly string rootPath;
 
+        public FolderPersistentStorage(string rootPath)
+        {
+            this.rootPath = rootPath;
+        }
+
         public string LoadData(string key)
         {
             string file = GetFullPath(key);

@@ -34,6 +34,9 @@ namespace PRIDALIN.FabLink.API.GEM300.EquipmentPerformanceTracking
         Aborted,
 
         Paused,
+
+        // Name in newer FabLink versions.
+        Unspecified = Unknown,
     }
 
     public enum TaskType

@@ -96,6 +96,11 @@ namespace PRIDALIN.FabLink.API.GEM300.JobManagement
         Abort,
 
         HeadOfQueue,
+
+        // Names of the same commands in newer FabLink versions.
+        AbortJob = Abort,
+        CancelJob = Cancel,
+        StopJob = Stop,
     }
 
     /// <summary>

@@ -69,11 +69,13 @@ namespace PRIDALIN.FabLink.API.GEM300.JobManagement
     }
 
     /// <summary>
-    /// The values start at 1 and match ProcessJobOrder number for number, so zero is not a valid
-    /// member and a default-initialised field holds no named value.
+    /// The values match ProcessJobOrder number for number; NoOrder (zero) is the default before
+    /// the host sets an order.
     /// </summary>
     public enum JobMaterialOrder
     {
+        NoOrder = 0,
+
         Arrival = 1,
 
         Optimize = 2,
@@ -101,6 +103,8 @@ namespace PRIDALIN.FabLink.API.GEM300.JobManagement
     /// </summary>
     public enum ProcessJobOrder
     {
+        NoOrder = 0,
+
         Arrival = 1,
 
         Optimize = 2,

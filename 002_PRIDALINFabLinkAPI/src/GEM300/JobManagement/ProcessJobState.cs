@@ -25,5 +25,6 @@ namespace PRIDALIN.FabLink.API.GEM300.JobManagement
         Complete = ProcessComplete,
         ProcessJobStopped = Stopped,
         ProcessJobAborted = Aborted,
+        Failed = Aborted,
     }
 }

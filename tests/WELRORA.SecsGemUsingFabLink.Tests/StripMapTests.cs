@@ -1,0 +1,76 @@
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using WELRORA.E142_1_V0211_Schema;
+using WELRORA.SecsGemDataStructures;
+using WELRORA.SecsGemUsingFabLink.Helper;
+using WELRORA.SigmaInterfaces;
+using Xunit;
+using static WELRORA.SecsGemUsingFabLink.Tests.FabLinkLoopback;
+
+namespace WELRORA.SecsGemUsingFabLink.Tests
+{
+    [Collection(nameof(FabLinkLoopback))]
+    public class StripMapTests
+    {
+        private const string V0211 = "urn:semi-org:xsd.E142-1.V0211.SubstrateMap";
+        private readonly FabLinkLoopback loopback;
+
+        public StripMapTests(FabLinkLoopback loopback)
+        {
+            this.loopback = loopback;
+        }
+
+        private static string StripMap(string id, string ns = V0211) =>
+            "<MapData xmlns=\"" + ns + "\"><Substrates><Substrate SubstrateType=\"Type2Data\" SubstrateId=\"" + id + "\" /></Substrates>" +
+            "<SubstrateMaps><SubstrateMap SubstrateType=\"Type2Data\" SubstrateId=\"" + id + "\" OriginLocation=\"LowerLeft\"><Overlay MapName=\"CellStatus\">" +
+            "<BinCodeMap BinType=\"Soft\" MapType=\"ProcessResult\" NullBin=\".\"><BinCode>1.1</BinCode><BinCode>11.</BinCode></BinCodeMap>" +
+            "</Overlay></SubstrateMap></SubstrateMaps></MapData>";
+
+        /// <summary>
+        /// The host's E142 strip map comes in through the object services (E39), 158 reads it into
+        /// the cell matrix, and the processed map 158 writes back goes out as ProcessedMapData.
+        /// </summary>
+        [Fact]
+        public async Task AStripMapIsReadFromTheHostAndTheProcessedMapReported()
+        {
+            loopback.Replies["GetAttributesFromHost"] = "<Reply AckCode=\"0\"><Objects><Object ID=\"S1\"><AttributeValue Name=\"MapData\">" +
+                "<Element Format=\"A\" Value=\"" + SecurityElement.Escape(StripMap("S1")) + "\" /></AttributeValue></Object></Objects></Reply>";
+
+            string fromHost = await loopback.Objects.GetAttributesFromHostAsync("S1", new CancellationTokenSource(MaxWait).Token);
+            var request = Next(loopback.ToolRequests, r => (string)r.Attribute("Name") == "GetAttributesFromHost");
+            Assert.Contains("StripMap", request.ToString());
+
+            var mapData = MapData.ReadMapDataTypeFromXmlMultipleNamespaces(fromHost, "S1");
+            var strip = (StripmapData)MapData.ParseE142MapData(mapData, "S1", loopback.Impl.BincodesIncomingMapData);
+            Assert.Equal((3, 2), (strip.SubstrateMapSizeX, strip.SubstrateMapSizeY));
+            Assert.Equal(new[] { "1.1", "11." }, StripmapData.BincodeArrayStringFromBincodeMatrix(strip));
+
+            var bins = loopback.Impl.BinDefinitionsOutgoingMapData;
+            MapData.OverWriteBincodeMap(mapData, MapData.BincodeStringsToBitmapType(new[] { "T.T", "TS." }, bins[1], bins[0]));
+            var text = new StringWriter();
+            new XmlSerializer(typeof(MapDataType)).Serialize(text, mapData);
+            loopback.Client.SetVariable(CustomVariable.ProcessedMapData, text.ToString());
+
+            var reported = MapData.ReadMapDataTypeFromXmlMultipleNamespaces((string)Next(loopback.Variables, v => v.Name == "ProcessedMapData").Value, "S1");
+            var processed = (BinCodeMapType)reported.SubstrateMaps[0].Overlay[0].Items[0];
+            Assert.Equal(new[] { "T.T", "TS." }, processed.BinCode.Select(b => b.Value));
+            Assert.Equal(new[] { "S", "T" }, processed.BinDefinitions.Select(b => b.BinCode).OrderBy(b => b));
+        }
+
+        /// <summary>A V1016 map is read as V0211; a map of another substrate is refused.</summary>
+        [Fact]
+        public void MapsOfTheNewerVersionAreReadAndMapsOfAnotherSubstrateRefused()
+        {
+            var newer = MapData.ReadMapDataTypeFromXmlMultipleNamespaces(StripMap("S2", "urn:semi-org:xsd.E142-1.V1016.SubstrateMap"), "S2");
+            Assert.Equal(2, MapData.ParseE142MapData(newer, "S2", "1").SubstrateMapSizeY);
+
+            var other = MapData.ReadMapDataTypeFromXmlMultipleNamespaces(StripMap("S3"), "S3");
+            var refused = Assert.Throws<StripmapException>(() => MapData.ParseE142MapData(other, "S4", "1"));
+            Assert.Equal((int)SigmaInterfaceApplicationErrors.EntityNotFound, refused.ErrorNumber);
+        }
+    }
+}
