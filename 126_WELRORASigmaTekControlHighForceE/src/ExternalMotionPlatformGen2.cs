@@ -23,7 +23,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
     /// constructor and connected in Initialize. Touchdown and clamping become active only after
     /// Initialize, SetEventHandler and SetClampingProvider have all been called, in any order.
     /// </summary>
-    public class ExternalMotionPlatformGen2 : SigmaTekBase, ILaunchableAssembly, ILaunchableAssemblyBase, IExternalMotionPlatform, IMotionPart, IJoystickPart, IStacklightMef, IStacklight, IExternalTouchdownProvider, ITouchdownProvider, IExternalProgressIndicator, IProgressIndicator, IHasUIElementForStatusbar, IPeripheral, ISupportsSanityCheck, ISupportsReportConfiguration, ISupportsGetOverView, IRotatingAxisControl, IServoControllerStatusEventHandler, ITouchdownDetectedEventHandler, ISlowSpeedModeProvider, ISavesConfigurationExternally, IBackup, IRestore, IPositionEventHandler2
+    public partial class ExternalMotionPlatformGen2 : SigmaTekBase, ILaunchableAssembly, ILaunchableAssemblyBase, IExternalMotionPlatform, IMotionPart, IJoystickPart, IStacklightMef, IStacklight, IExternalTouchdownProvider, ITouchdownProvider, IExternalProgressIndicator, IProgressIndicator, IHasUIElementForStatusbar, IPeripheral, ISupportsSanityCheck, ISupportsReportConfiguration, ISupportsGetOverView, IRotatingAxisControl, IServoControllerStatusEventHandler, ITouchdownDetectedEventHandler, ISlowSpeedModeProvider, ISavesConfigurationExternally, IBackup, IRestore, IPositionEventHandler2
     {
         internal const double TensOfNanoMeterPerMeter = 100000000.0;
         /// <summary>
@@ -252,35 +252,35 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             PLC_Info1 = new PLC_Info(this) { ServerName = "PLC_Info" };
             allServers.Add(PLC_Info1);
 
-            _LMCAxis_X = new LMCAxis(this, ExternalMotionPlatformMotionAxes.MotionAxis_X) { ServerName = "_LMCAxis_X", LMCPositionUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
+            _LMCAxis_X = new LMCAxis(this, ExternalMotionPlatformMotionAxes.X) { ServerName = "_LMCAxis_X", LMCPositionUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
             allServers.Add(_LMCAxis_X);
             // A linear axis uses false with the 1e8 scale. The P axis below uses true with the
             // 1000 scale.
-            ServoController_Xaxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.MotionAxis_X, _LMCAxis_X, false, LinearAxisSIUnitsToInternalPositionUnits) { ServerName = "ServoController_Xaxis" };
+            ServoController_Xaxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.X, _LMCAxis_X, false, LinearAxisSIUnitsToInternalPositionUnits) { ServerName = "ServoController_Xaxis" };
             allServers.Add(ServoController_Xaxis);
-            JoystickConverter_X = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.MotionAxis_X, true) { ServerName = "JoystickConverter_Xaxis", JoystickConverterInternalUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
+            JoystickConverter_X = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.X, true) { ServerName = "JoystickConverter_Xaxis", JoystickConverterInternalUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
             allServers.Add(JoystickConverter_X);
 
-            _LMCAxis_Y = new LMCAxis(this, ExternalMotionPlatformMotionAxes.MotionAxis_Y) { ServerName = "_LMCAxis_Y", LMCPositionUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
+            _LMCAxis_Y = new LMCAxis(this, ExternalMotionPlatformMotionAxes.Y) { ServerName = "_LMCAxis_Y", LMCPositionUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
             allServers.Add(_LMCAxis_Y);
-            ServoController_Yaxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.MotionAxis_Y, _LMCAxis_Y, false, LinearAxisSIUnitsToInternalPositionUnits) { ServerName = "ServoController_Yaxis" };
+            ServoController_Yaxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.Y, _LMCAxis_Y, false, LinearAxisSIUnitsToInternalPositionUnits) { ServerName = "ServoController_Yaxis" };
             allServers.Add(ServoController_Yaxis);
-            JoystickConverter_Y = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.MotionAxis_Y, true) { ServerName = "JoystickConverter_Yaxis", JoystickConverterInternalUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
+            JoystickConverter_Y = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.Y, true) { ServerName = "JoystickConverter_Yaxis", JoystickConverterInternalUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
             allServers.Add(JoystickConverter_Y);
 
-            _LMCAxis_Z = new LMCAxis(this, ExternalMotionPlatformMotionAxes.MotionAxis_Z) { ServerName = "_LMCAxis_Z", LMCPositionUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
+            _LMCAxis_Z = new LMCAxis(this, ExternalMotionPlatformMotionAxes.Z) { ServerName = "_LMCAxis_Z", LMCPositionUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
             allServers.Add(_LMCAxis_Z);
-            ServoController_Zaxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.MotionAxis_Z, _LMCAxis_Z, false, LinearAxisSIUnitsToInternalPositionUnits) { ServerName = "ServoController_Zaxis" };
+            ServoController_Zaxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.Z, _LMCAxis_Z, false, LinearAxisSIUnitsToInternalPositionUnits) { ServerName = "ServoController_Zaxis" };
             allServers.Add(ServoController_Zaxis);
-            JoystickConverter_Z = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.MotionAxis_Z, true) { ServerName = "JoystickConverter_Zaxis", JoystickConverterInternalUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
+            JoystickConverter_Z = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.Z, true) { ServerName = "JoystickConverter_Zaxis", JoystickConverterInternalUnitsToSIUnits = LinearAxisInternalPositionUnitsToSIUnits };
             allServers.Add(JoystickConverter_Z);
 
-            _LMCAxis_P = new LMCAxis(this, ExternalMotionPlatformMotionAxes.MotionAxis_P) { ServerName = "_LMCAxis_P", LMCPositionUnitsToSIUnits = RotationalAxisInternalPositionUnitsToDegrees    // 0.001 [°]
+            _LMCAxis_P = new LMCAxis(this, ExternalMotionPlatformMotionAxes.P) { ServerName = "_LMCAxis_P", LMCPositionUnitsToSIUnits = RotationalAxisInternalPositionUnitsToDegrees    // 0.001 [°]
             };
             allServers.Add(_LMCAxis_P);
-            ServoController_Paxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.MotionAxis_P, _LMCAxis_P, true, RotationalAxisDegreesToInternalPositionUnits) { ServerName = "ServoController_Paxis" };
+            ServoController_Paxis = new ServoController(this, this, this, ExternalMotionPlatformMotionAxes.P, _LMCAxis_P, true, RotationalAxisDegreesToInternalPositionUnits) { ServerName = "ServoController_Paxis" };
             allServers.Add(ServoController_Paxis);
-            JoystickConverter_P = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.MotionAxis_P, true) { ServerName = "JoystickConverter_Paxis", JoystickConverterInternalUnitsToSIUnits = RotationalAxisInternalPositionUnitsToDegrees };
+            JoystickConverter_P = new JoystickConverter(this, ExternalMotionPlatformMotionAxes.P, true) { ServerName = "JoystickConverter_Paxis", JoystickConverterInternalUnitsToSIUnits = RotationalAxisInternalPositionUnitsToDegrees };
             allServers.Add(JoystickConverter_P);
 
             KeyenceDistanceSensor = new KeyenceData(this, this) { ServerName = "KeyenceData" };
@@ -379,7 +379,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             }
             else
             {
-                _motionPlatformEventHandler?.HandleEventAxisPowered(powered: true, unpoweredAxesAsString: null);
+                _motionPlatformEventHandler?.HandleEventAxisPowered(allAxesPowered: true, msg: null);
             }
         }
 
@@ -411,10 +411,10 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
                 // Initialize the axes and its servo
                 Axes = new List<Axis>
                 {
-                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.MotionAxis_X},
-                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.MotionAxis_Y},
-                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.MotionAxis_Z},
-                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.MotionAxis_P},
+                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.X},
+                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.Y},
+                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.Z},
+                    new Axis { MotionAxis = ExternalMotionPlatformMotionAxes.P},
                 };
 
                 SigmaTecServerConfigurationInfoEMPv2 sigmaTecServerConfigurationInfo = null;
@@ -483,9 +483,9 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         /// </summary>
         public void PrepareMoveAbsPositionLinear(ExternalMotionPlatformMotionAxes motionAxis, double targetPositionInMeter, double speedInMeterPerSec)
         {
-            if ( motionAxis == ExternalMotionPlatformMotionAxes.MotionAxis_X ||
-                 motionAxis == ExternalMotionPlatformMotionAxes.MotionAxis_Y ||
-                 motionAxis == ExternalMotionPlatformMotionAxes.MotionAxis_Z)
+            if ( motionAxis == ExternalMotionPlatformMotionAxes.X ||
+                 motionAxis == ExternalMotionPlatformMotionAxes.Y ||
+                 motionAxis == ExternalMotionPlatformMotionAxes.Z)
             {
                 // Both the position and the speed are scaled by 1e8. For example, 0.02 m at 0.01
                 // m/s becomes 2,000,000 units at 1,000,000 units/s.
@@ -499,7 +499,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
         public void PrepareMoveAbsPositionRotational(ExternalMotionPlatformMotionAxes motionAxis, double targetPosInDeg, double speedInDegPerSec)
         {
-            if (motionAxis == ExternalMotionPlatformMotionAxes.MotionAxis_P)
+            if (motionAxis == ExternalMotionPlatformMotionAxes.P)
             {
                 // Degrees are divided by the P axis scale (0.001), so 45.5° becomes 45,500 units.
                 double targetPositionInInternalPositionUnits = targetPosInDeg / _LMCAxis_P.LMCPositionUnitsToSIUnits;
@@ -785,7 +785,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
         public void SubscribeToJoystickInput(ExternalMotionPlatformMotionAxes motionAxis, bool enabled)
         {
-            if (motionAxis == ExternalMotionPlatformMotionAxes.MotionAxis_P)
+            if (motionAxis == ExternalMotionPlatformMotionAxes.P)
             {
                 // Only the P axis can stream joystick output. Every other axis throws.
                 JoystickConverter_P.EnableJoystickOutput(enabled);
@@ -839,7 +839,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         {
             if (_motionPlatformEventHandler != null)
             {
-                _motionPlatformEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.MotionAxis_Z, tdActive);
+                _motionPlatformEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.Z, tdActive);
             }
             else
             {
@@ -877,7 +877,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
             if (_deferredTouchdownEvent != null)
             {
-                _motionPlatformEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.MotionAxis_Z, (bool)_deferredTouchdownEvent);
+                _motionPlatformEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.Z, (bool)_deferredTouchdownEvent);
             }
 
             // Touchdown setup needs the handler, so it is retried here once the handler is set.
@@ -988,8 +988,8 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
         private void BlockZAxisDownAndSendUnsafeEvent()
         {
-            ServoController servoController = GetServoControllerForAxis(ExternalMotionPlatformMotionAxes.MotionAxis_Z);
-            servoController?.BlockAxisInDirection(ExternalMotionPlatformMotionDirection.NegativeDirection);
+            ServoController servoController = GetServoControllerForAxis(ExternalMotionPlatformMotionAxes.Z);
+            servoController?.BlockAxisInDirection(ExternalMotionPlatformMotionDirection.Neg);
             touchdownUnsafe = true;
         }
 
@@ -1246,7 +1246,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
         public void EnableTouchdownDetection(bool enable)
         {
-            ServoController servoControllerZ = GetServoControllerForAxis(ExternalMotionPlatformMotionAxes.MotionAxis_Z);
+            ServoController servoControllerZ = GetServoControllerForAxis(ExternalMotionPlatformMotionAxes.Z);
             // Until touchdown is initialised only the requested state is stored. It is applied
             // from InitialiseTouchdownAndClamping.
             if (servoControllerZ == null || !isTouchdownInitialized)
@@ -1355,7 +1355,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
         public double GetPositionRotational(RotationalAxis rotationalAxis, bool updateNowAndWait)
         {
-            if (rotationalAxis == RotationalAxis.RotationalAxis_P && _LMCAxis_P != null)
+            if (rotationalAxis == RotationalAxis.Phi && _LMCAxis_P != null)
             {
                 // Returns the P axis position. Any other axis, or a missing P axis, gives 0.
                 return _LMCAxis_P.ActualPosition;   // [°], 0.001° resolution
@@ -1534,10 +1534,10 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             switch (motionAxis)
             {
                 // The analogue inputs are not in axis order: Z uses AI4 and P uses AI3.
-                case ExternalMotionPlatformMotionAxes.MotionAxis_X: return AI075_Server.AnalogueInputId.AI1;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Y: return AI075_Server.AnalogueInputId.AI2;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Z: return AI075_Server.AnalogueInputId.AI4;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_P: return AI075_Server.AnalogueInputId.AI3;
+                case ExternalMotionPlatformMotionAxes.X: return AI075_Server.AnalogueInputId.AI1;
+                case ExternalMotionPlatformMotionAxes.Y: return AI075_Server.AnalogueInputId.AI2;
+                case ExternalMotionPlatformMotionAxes.Z: return AI075_Server.AnalogueInputId.AI4;
+                case ExternalMotionPlatformMotionAxes.P: return AI075_Server.AnalogueInputId.AI3;
                 default: return AI075_Server.AnalogueInputId.AI_Undefined;
             }
         }
@@ -1591,10 +1591,10 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         {
             switch (motionAxis)
             {
-                case ExternalMotionPlatformMotionAxes.MotionAxis_X: return ServoController_Xaxis;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Y: return ServoController_Yaxis;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Z: return ServoController_Zaxis;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_P: return ServoController_Paxis;
+                case ExternalMotionPlatformMotionAxes.X: return ServoController_Xaxis;
+                case ExternalMotionPlatformMotionAxes.Y: return ServoController_Yaxis;
+                case ExternalMotionPlatformMotionAxes.Z: return ServoController_Zaxis;
+                case ExternalMotionPlatformMotionAxes.P: return ServoController_Paxis;
                 // Only X, Y, Z and P are mapped. Any other value throws NotImplementedException.
                 default: throw new NotImplementedException(string.Format("{0} for axis {1}, NYI", Utils45.GetNameOfCallingFunction(), motionAxis));
             }
@@ -1604,10 +1604,10 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         {
             switch (motionAxis)
             {
-                case ExternalMotionPlatformMotionAxes.MotionAxis_X: return JoystickConverter_X;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Y: return JoystickConverter_Y;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Z: return JoystickConverter_Z;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_P: return JoystickConverter_P;
+                case ExternalMotionPlatformMotionAxes.X: return JoystickConverter_X;
+                case ExternalMotionPlatformMotionAxes.Y: return JoystickConverter_Y;
+                case ExternalMotionPlatformMotionAxes.Z: return JoystickConverter_Z;
+                case ExternalMotionPlatformMotionAxes.P: return JoystickConverter_P;
                 default: throw new NotImplementedException(string.Format("{0} for axis {1}, NYI", Utils45.GetNameOfCallingFunction(), motionAxis));
             }
         }
@@ -1616,10 +1616,10 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         {
             switch (motionAxis)
             {
-                case ExternalMotionPlatformMotionAxes.MotionAxis_X: return _LMCAxis_X;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Y: return _LMCAxis_Y;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_Z: return _LMCAxis_Z;
-                case ExternalMotionPlatformMotionAxes.MotionAxis_P: return _LMCAxis_P;
+                case ExternalMotionPlatformMotionAxes.X: return _LMCAxis_X;
+                case ExternalMotionPlatformMotionAxes.Y: return _LMCAxis_Y;
+                case ExternalMotionPlatformMotionAxes.Z: return _LMCAxis_Z;
+                case ExternalMotionPlatformMotionAxes.P: return _LMCAxis_P;
                 default: throw new NotImplementedException(string.Format("GetLMCAxisForAxis for axis {0}, NYI", motionAxis));
             }
         }

@@ -72,11 +72,11 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
                 {
                     // A touchdown is always reported on the Z axis, whatever axis the stage is
                     // moving.
-                    touchdownDetectedEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.MotionAxesZ, true);
+                    touchdownDetectedEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.Z, true);
                 }
                 else
                 {
-                    touchdownDetectedEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.MotionAxesZ, false);
+                    touchdownDetectedEventHandler.HandleEventTouchdownDetected(ExternalMotionPlatformMotionAxes.Z, false);
                 }
             }
         }

@@ -511,13 +511,13 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
                 if (!IsJoystickOn)
                 {
                     IsJoystickOn = true;
-                    servoControllerStatusEventHandler.AxisJoystickStatusChanged(MotionAxis, newJoystickStatus: true);
+                    servoControllerStatusEventHandler.AxisJoystickStatusChanged(MotionAxis, on: true);
                 }
             }
             else if (IsJoystickOn)
             {
                 IsJoystickOn = false;
-                servoControllerStatusEventHandler.AxisJoystickStatusChanged(MotionAxis, newJoystickStatus: false);
+                servoControllerStatusEventHandler.AxisJoystickStatusChanged(MotionAxis, on: false);
             }
         }
 

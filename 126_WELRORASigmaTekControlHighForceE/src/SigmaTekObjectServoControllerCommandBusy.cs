@@ -49,7 +49,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             }
             else
             {
-                sigmaTekBase.Write(this, (uint)ServoControllerCommandBusyFlag.ServoControllerCommandBusyFlagNotActive);
+                sigmaTekBase.Write(this, (uint)ServoControllerCommandBusyFlag.ServoControllerCommandBusyFlagInActive);
             }
         }
 

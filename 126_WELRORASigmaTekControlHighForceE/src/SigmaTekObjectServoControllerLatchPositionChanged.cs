@@ -48,7 +48,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             }
             else
             {
-                sigmaTekBase.Write(this, (uint)ServoControllerLatchPositionChangedFlag.ServoControllerCommandLatchPositionNotSet);
+                sigmaTekBase.Write(this, (uint)ServoControllerLatchPositionChangedFlag.ServoControllerCommandLatchPositionCleared);
             }
         }
 

@@ -35,6 +35,14 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         public SigmaTekObjectUInt SafetyGuardsOk { get; private set; }
         public SigmaTekObjectBoolean SlowSpeedConfirmed { get; private set; }
 
+        public SystemMaster(SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+            ISystemMasterEventHandler systemMasterEventHandler = this;
+            SystemState = new SigmaTekObjectSystemState(in systemMasterEventHandler) { ObjectName = nameof(SystemState), MonitorContinuously = true };
+            AlarmNr.MonitorContinuously = true;
+        }
+
         protected override void CreateAllServers(SigmaTecServerConfigurationInfoBase configInfo)
         {
             allServerObjects =

@@ -202,7 +202,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
             try
             {
-                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.AxisX, ZeroOffsetXValue, AnalogueInXValue);
+                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.X, ZeroOffsetXValue, AnalogueInXValue);
             }
             catch (Exception ex)
             {
@@ -216,7 +216,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
             try
             {
-                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.AxisY, ZeroOffsetYValue, AnalogueInYValue);
+                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.Y, ZeroOffsetYValue, AnalogueInYValue);
             }
             catch (Exception ex)
             {
@@ -230,7 +230,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
             try
             {
-                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.AxisZ, ZeroOffsetZValue, AnalogueInZValue);
+                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.Z, ZeroOffsetZValue, AnalogueInZValue);
             }
             catch (Exception ex)
             {
@@ -244,7 +244,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
 
             try
             {
-                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.AxisP, ZeroOffsetPValue, AnalogueInPValue);
+                SetZeroOffsetOrZeroPoint(ExternalMotionPlatformMotionAxes.P, ZeroOffsetPValue, AnalogueInPValue);
             }
             catch (Exception ex)
             {
@@ -268,18 +268,18 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
                 // centre value.
                 UpdateReferenceVoltage();
 
-                AnalogueInXValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.AxisX);
+                AnalogueInXValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.X);
                 // Offset is the distance from centre to the current reading. With a 10.0 V
                 // reference and an X input of 4.8 V, the offset is 5.0 - 4.8 = 0.2 V.
                 ZeroOffsetXValue = AnalogueInRefValue / 2 - AnalogueInXValue;
 
-                AnalogueInYValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.AxisY);
+                AnalogueInYValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.Y);
                 ZeroOffsetYValue = AnalogueInRefValue / 2 - AnalogueInYValue;
 
-                AnalogueInZValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.AxisZ);
+                AnalogueInZValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.Z);
                 ZeroOffsetZValue = AnalogueInRefValue / 2 - AnalogueInZValue;
 
-                AnalogueInPValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.AxisP);
+                AnalogueInPValue = externalMotionPlatform.GetCurrentAnalogueJoystickInput(ExternalMotionPlatformMotionAxes.P);
                 ZeroOffsetPValue = AnalogueInRefValue / 2 - AnalogueInPValue;
             }
             catch (Exception ex)

@@ -26,6 +26,12 @@ namespace WELRORA.LeadframeIndexerWithSigmatek
         public       SigmaTekObjectInt            SetSpeedDrive     { get; private set; }
         public       SigmaTekObjectInt            SetAccDrive       { get; private set; }
 
+        public Control(WELRORA.SigmaTek.Base.SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+            AxisState.PropertyChanged += AxisState_PropertyChanged;
+        }
+
         public override  UIElement                  UIElementManualControl { get { return new UserControlControl(sigmaTek, this); } }
 
         private bool _mustBeHomed;
@@ -59,7 +65,7 @@ namespace WELRORA.LeadframeIndexerWithSigmatek
             }
             catch (LeadframeHandlingModuleTimeoutException ex)
             {
-                UtilsManaged.ReportError(ex, showMessageBox: true);
+                UtilsManaged.Utils.ReportError(ex, showInMessageBox: true);
                 System.Diagnostics.Trace.WriteLine($"Assume the workholder has been replaced, for example with a waffle tray. Homing will never finish. Switch off the motor");
                 // Writing 4 switches the motor off, as in EnableMotor(false), so a failed homing
                 // does not leave it powered; the exception is then rethrown so callers still see
@@ -111,7 +117,7 @@ namespace WELRORA.LeadframeIndexerWithSigmatek
                 // maxWaitTime seconds.
                 if (endTime - DateTime.Now < TimeSpan.FromSeconds(0))
                 {
-                    throw new LeadframeHandlingModuleTimeoutException(String.Format(CultureInfo.InvariantCulture, "{0}: Timeout while waiting {1:F1} [s] for {2} = {3}", nameof(LeadframeHandlingModuleWithSigmatekImpl), maxWaitTime, axisState.ToString(), expectedValue), ApplicationErrors.TimeoutWhileWaitingForAxisState);
+                    throw new LeadframeHandlingModuleTimeoutException(String.Format(CultureInfo.InvariantCulture, "{0}: Timeout while waiting {1:F1} [s] for {2} = {3}", "LeadframeHandlingModuleWithSigmatekImpl", maxWaitTime, axisState.ToString(), expectedValue), ApplicationErrors.TimeoutWhileWaitingForAxisState);
                 }
 
                 // Waiting on the token's handle instead of sleeping lets a cancel request end the

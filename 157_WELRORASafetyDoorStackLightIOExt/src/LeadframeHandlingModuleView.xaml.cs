@@ -1,4 +1,3 @@
-using WELRORA.SigmaTek.Devices;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using System.Windows;

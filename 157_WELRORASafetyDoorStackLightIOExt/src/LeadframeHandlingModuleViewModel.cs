@@ -7,7 +7,6 @@ using WELRORA.UtilsManaged45;
 using System.Threading;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using WELRORA.SigmaTek.Devices;
 
 
 namespace WELRORA.SafetyDoor_StackLight_IOExtension
@@ -75,7 +74,7 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 				// also passed to Task.Run so a pre-cancelled start skips the work.
 				await Task.Run(() =>
 				{
-					Utils45.LogStartBackgroundTask(ownerPath: nameof(StartHoming_Click));
+					Utils45.LogStartBackgroundTask(functionName: nameof(StartHoming_Click));
 
 					OptionalExtensions.Home(cancellationToken);
 
@@ -108,11 +107,11 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 
 				await Task.Run(() =>
 				{
-					Utils45.LogStartBackgroundTask(ownerPath: nameof(SetWidth_Click));
+					Utils45.LogStartBackgroundTask(functionName: nameof(SetWidth_Click));
 
 					// Only the width is adjusted here, with thickness fixed at zero;
 					// NewLeadframeWidth is read on the background thread when the task runs.
-					OptionalExtensions.AdjustToStripSize(stripThickness: 0, NewLeadframeWidth, cancellationToken);
+					OptionalExtensions.AdjustToStripSize(length: 0, NewLeadframeWidth, cancellationToken);
 
 				}, cancellationToken)
 				.ConfigureAwait(continueOnCapturedContext: false); // fehlender Scope-context ist erwünscht

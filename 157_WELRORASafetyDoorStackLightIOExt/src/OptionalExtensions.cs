@@ -1,5 +1,5 @@
 using MvvmFoundation.Wpf;
-using OnlineSigmatek.LasalDllWrapper;
+using static OnlineSigmatek.LasalDllWrapper;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -18,7 +18,7 @@ using Utils = WELRORA.UtilsManaged45.Utils45;
 
 namespace WELRORA.SafetyDoor_StackLight_IOExtension
 {
-    public class OptionalExtensions : WELRORA.SigmaTek.Base.SigmaTekBase, ISafetyControl, IStacklightMef, IStacklight, IWorkholderForLeadframesAdjustable, IWorkholderForLeadframes, IWorkholder, IDigitalIOProvider, IIOProvider, IMustBeHomed, IHasUIElementForStatusbar, ISystemInputsOrOutputsChangedEventHandler, IMustBeHomedEventHandler, ISavesConfigurationExternally, IBackup, IRestore, IPeripheral, ISupportsSanityCheck, ISupportsReportConfiguration, ISupportsGetOverView, ILaunchableAssemblyBase, ILaunchableAssembly
+    public partial class OptionalExtensions : WELRORA.SigmaTek.Base.SigmaTekBase, ISafetyControl, IStacklightMef, IStacklight, IWorkholderForLeadframesAdjustable, IWorkholderForLeadframes, IWorkholder, IDigitalIOProvider, IIOProvider, IMustBeHomed, IHasUIElementForStatusbar, ISystemInputsOrOutputsChangedEventHandler, IMustBeHomedEventHandler, ISavesConfigurationExternally, IBackup, IRestore, IPeripheral, ISupportsSanityCheck, ISupportsReportConfiguration, ISupportsGetOverView, ILaunchableAssemblyBase, ILaunchableAssembly
     {
         /// <summary>
         /// The value is fixed at false.
@@ -712,7 +712,7 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
                 WaitMaskUp();
             }
         }
-        public void ClampMaskUnconditionaly(bool clamp, CancellationToken cancellationToken)
+        public void ClampMaskUnconditionaly(bool clamp, CancellationToken cancellationToken = default)
         {
             Utils.LogFunctionCall("clamp: " + clamp, GetType());
             if (clamp)
@@ -721,7 +721,7 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
                 SystemMaster.SetOutput(tSystemOutputs.oClampMask, clamp);
         }
 
-        public void ClampGrippers(bool clamp, CancellationToken cancellationToken)
+        public void ClampGrippers(bool clamp, CancellationToken cancellationToken = default)
         {
             Utils.LogFunctionCall("clamp: " + clamp, GetType());
             // With the mask down no 'grippers open' sensor is expected, so the output is written
@@ -756,7 +756,7 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
         #endregion IWorkholderForLeadframes
 
         #region IWorkholder
-        public void ClampLeadframeWithVacuum(bool clamp, CancellationToken cancellationToken)
+        public void ClampLeadframeWithVacuum(bool clamp, CancellationToken cancellationToken = default)
         {
             Utils.LogFunctionCall("clamp: " + clamp, GetType());
             // The output is always written, but the 0.5 s wait and the IsVacuumOn notification

@@ -40,6 +40,15 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 
         #endregion
 
+        public ServoController(SigmaTekBase sigmaTek, in IMustBeHomedEventHandler mustBeHomedEventHandler)
+        {
+            this.sigmaTek = sigmaTek;
+            maxWaitTimeHoming = 60;
+            ServoState = new SigmaTekObjectServoState(mustBeHomedEventHandler) { ObjectName = nameof(ServoState), MonitorContinuously = true };
+            ServoActPos.MonitorContinuously = true;
+            ActionStep.MonitorContinuously = true;
+        }
+
         #region sigmatek
         public class SigmaTekObjectServoControllerCommand : SigmaTekObject
         {

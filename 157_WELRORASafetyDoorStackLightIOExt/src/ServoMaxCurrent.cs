@@ -23,6 +23,11 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 
         #endregion
 
+        public ServoMaxCurrent(SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+        }
+
         #region sigmatek
         #endregion
 

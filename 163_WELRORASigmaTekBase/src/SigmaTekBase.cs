@@ -393,7 +393,7 @@ namespace WELRORA.SigmaTek.Base {
 
 
         // for backward compatibility with old config files
-        public virtual void Initialize(string expectedApplicationName, string namePlcInfo, string deviceName, bool assertApplicationName) {
+        public virtual void Initialize(string expectedApplicationName, string namePlcInfo, string deviceName, bool assertApplicationName = true) {
 
             this.deviceName = deviceName;
 

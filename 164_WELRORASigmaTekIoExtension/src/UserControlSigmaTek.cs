@@ -8,6 +8,8 @@ using RoutedEventArgs = System.Windows.RoutedEventArgs;
 
 namespace WELRORA.SigmaTek.IoExtension
 {
+    using SigmaTek = WELRORA.SigmaTek.Base.SigmaTekBase;
+
     public partial class UserControlSigmaTek
     {
         private SigmaTek sigmaTek;
@@ -46,11 +48,11 @@ namespace WELRORA.SigmaTek.IoExtension
                 Button button = sender as Button;
                 // The DataTemplate gives each button its DigitalOutput as DataContext; any other
                 // context is ignored and nothing is written.
-                DigitalOutput digitalOutput = button.DataContext as DigitalOutput;
+                DigitalOutputProviderPin digitalOutput = button.DataContext as DigitalOutputProviderPin;
                 if (digitalOutput != null)
                 {
                     // Off writes false to the output at this index; the On handler writes true.
-                    sigmaTek.WriteDigitalOutput(digitalOutput.Index, false);
+                    ((IDigitalIOProvider)sigmaTek).WriteDigitalOutput(digitalOutput.Index, false);
                 }
             }
             catch (System.Exception ex)
@@ -67,10 +69,10 @@ namespace WELRORA.SigmaTek.IoExtension
             try
             {
                 Button button = sender as Button;
-                DigitalOutput digitalOutput = button.DataContext as DigitalOutput;
+                DigitalOutputProviderPin digitalOutput = button.DataContext as DigitalOutputProviderPin;
                 if (digitalOutput != null)
                 {
-                    sigmaTek.WriteDigitalOutput(digitalOutput.Index, true);
+                    ((IDigitalIOProvider)sigmaTek).WriteDigitalOutput(digitalOutput.Index, true);
                 }
             }
             catch (System.Exception ex)

@@ -142,12 +142,11 @@ namespace WELRORA.WorkholderForLeadframesAutoAdjustable.ServiceUI
         }
 
         /// <summary>
-        /// The adjustment runs inside the move API's joystick wrapper with the given flags. The
-        /// cast requires the supplied move API to implement IWrapAroundJoystick.
+        /// The adjustment runs inside the move API's joystick wrapper with the given flags.
         /// </summary>
         public void AdjustToStripSize(double length, double width, CancellationToken cancellationToken)
         {
-            (this._simpleMoveApi as IWrapAroundJoystick).WrapAroundJoyStick(() => this._workholderService.AdjustToStripSize(length, width, cancellationToken), true, true, false);
+            this._simpleMoveApi.WrapAroundJoyStick(() => this._workholderService.AdjustToStripSize(length, width, cancellationToken), true, true, false);
         }
 
         public void Stop()
