@@ -473,7 +473,7 @@ namespace SimulatorWaferloaderRorze
             }
         }
 
-        public void Initialize()
+        public void Initialize(System.Threading.CancellationToken cancellationToken)
         {
         }
 

@@ -558,8 +558,8 @@ namespace WELRORA.Keyence.Scanner
                         var newException = new BarcodeScannerException(
                             "Error while connecting to Keyence scanner: " +
                             $"failed to connect to data socket {DataEndPoint.ToString()}",
-                            errorId: SigmaInterfaceApplicationErrors.ErrorInGeneralPurposeTcpCommunicationClassImplementation,
-                            innerException: exception);
+                            applicationError: SigmaInterfaceApplicationErrors.ErrorInGeneralPurposeTcpCommunicationClassImplementation,
+                            inner: exception);
                         newException.HandleException();
                     }
                 }
@@ -570,8 +570,8 @@ namespace WELRORA.Keyence.Scanner
                 throw new BarcodeScannerException(
                     "Error while connecting to Keyence scanner: " +
                             $"failed to connect to command socket {CommandEndPoint.ToString()}",
-                            errorId: SigmaInterfaceApplicationErrors.ErrorInGeneralPurposeTcpCommunicationClassImplementation,
-                            innerException: exception);
+                            applicationError: SigmaInterfaceApplicationErrors.ErrorInGeneralPurposeTcpCommunicationClassImplementation,
+                            inner: exception);
             }
         }
 

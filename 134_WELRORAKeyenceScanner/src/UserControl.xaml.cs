@@ -107,7 +107,7 @@ namespace WELRORA.Keyence.Scanner
                 // touch controls.
                 await Task.Factory.StartNew(() =>
                 {
-                    Utils45.LogStartBackgroundTask(caption: "Scan");
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: "Scan");
                     scanner.ScanAndWait(5.0);
                 }).ConfigureAwait(false);
             }
@@ -167,7 +167,7 @@ namespace WELRORA.Keyence.Scanner
                 Utils.OperatorLogSend($"{Utils45.GetNameOfCallingFunction()}('{command}')");
                 await Task.Factory.StartNew(() =>
                 {
-                    Utils45.LogStartBackgroundTask(caption: "Connect");
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: "Connect");
                     scanner.SendConnect(command);
                 }).ConfigureAwait(false);
             }
@@ -189,7 +189,7 @@ namespace WELRORA.Keyence.Scanner
             {
                 await Task.Factory.StartNew(() =>
                 {
-                    Utils45.LogStartBackgroundTask(caption: "Initialize");
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: "Initialize");
                     scanner.Initialize(default);
                 }).ConfigureAwait(false);
             }

@@ -23,7 +23,6 @@ using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using Utils = WELRORA.UtilsManaged45.Utils45;
-using WELRORA.UtilsManaged.ClassicServiceUI;
 
 namespace WELRORA.Rorze.WaferLoader
 {
@@ -1009,7 +1008,7 @@ namespace WELRORA.Rorze.WaferLoader
         /// </summary>
         private async void ListenLoop()
         {
-            Utils.LogStartBackgroundTask(null);
+            Utils.LogStartBackgroundTask((string)null);
 
             int sleepTime = 1;
 
@@ -1974,7 +1973,7 @@ namespace WELRORA.Rorze.WaferLoader
 
             IsRemoteLocked = true;
 
-            _bondTester.UnloadSubstrate(forceBeforeWaferTableClean: false, writeToDb: true);
+            _bondTester.UnloadSubstrate(recovery: false, explicitCommandToRecoverFromWaferLoader: true);
 
             reportIdleToRorzeToAllowTransport = true;
 

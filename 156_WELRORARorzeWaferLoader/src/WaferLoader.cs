@@ -5,8 +5,6 @@ using System.Timers;
 
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.UtilsManaged.Extensions;
-using WELRORA.UtilsManaged45.Extensions;
 using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.Rorze.WaferLoader

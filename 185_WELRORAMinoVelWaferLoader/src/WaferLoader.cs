@@ -19,13 +19,13 @@ using WELRORA.UtilsManaged45;
 
 namespace WELRORA.MinoVel.WaferLoader
 {
-    public class WaferLoader : SimpleINotifyPropertyChangedImplementation, IWaferLoader
+    public class WaferLoader : SimpleINotifyPropertyChangedImplementation, IWaferLoader, IPeripheral
     {
         IUserRightsEvaluator userRightsEvaluator;
         #region Variables
 
         static readonly Encoding encoding = Encoding.UTF8;
-        CoreCondorSigma _bondTester;
+        WELRORA.CoreCondorSigma.CoreCondorSigma _bondTester;
 
         static TcpListener tcpListener;
 
@@ -440,7 +440,7 @@ namespace WELRORA.MinoVel.WaferLoader
                     if (_bondTester.WaferTable == null)
                     {
                         Utils.HandleExpectedException(
-                            new WaferLoaderRelatedException("No wafer table configured", SubstrateLoadingErrors.NoWaferTableConfigured) { Accumulate = true }, accumulate: false, isUserWarning: false);
+                            new WaferLoaderRelatedException("No wafer table configured", SubstrateLoadingErrors.NoWaferTableConfigured) { Accumulate = true }, displayMessageToUser: false);
                     }
                     else
                     {
@@ -454,7 +454,7 @@ namespace WELRORA.MinoVel.WaferLoader
                         Trace.WriteLine(string.Format("{0}: {1}", nameof(_bondTester.SpecialPositionRobotLoadUnload), _bondTester.SpecialPositionRobotLoadUnload.AtPosition));
                         if (_bondTester.SpecialPositionRobotLoadUnload.AtPosition == false)
                         {
-                            if (MessageBoxResult.OK != Utils.MessageBoxImpl.MessageBoxShow("About to move to the load/unload position. Is that OK? Is it safe?", MessageBoxButton.OKCancel, MessageBoxImage.Warning))
+                            if (MessageBoxResult.OK != Utils.MessageBoxImpl.MessageBoxShow("About to move to the load/unload position. Is that OK? Is it safe?", MessageBoxButton.OKCancel, MessageBoxImage.Warning, MessageBoxResult.OK))
                                 return;
                             if (!Task.Factory.StartNew(() =>
                          {
@@ -479,12 +479,12 @@ namespace WELRORA.MinoVel.WaferLoader
                     if (!this.IgnoreWaferPresent && _bondTester.WaferTable.AnyWaferOnWorkholder)
                         throw new WaferLoaderException("Please remove the wafer from the workholder. Cannot go online remote to receive a wafer", ApplicationErrors.CannotGoOnlineRemoteSinceThereIsAWaferOnTheWorkholder) { ShowInMessageBox = true };
 
-                    _bondTester.WaferTable.HoldWaferToWorkholder(hold: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                    _bondTester.WaferTable.HoldWaferToWorkholder(hold: false, check: true, cancellationToken: CancellationToken.None);
                 }
 
                 else if (_bondTester.WaferTable != null)
                 {
-                    _bondTester.WaferTable.HoldWaferToPins(hold: false, ensureLocalPressureDetectionIsOff: false, cancellationToken: CancellationToken.None);
+                    _bondTester.WaferTable.HoldWaferToPins(hold: false, check: false, cancellationToken: CancellationToken.None);
                     _bondTester.WaferTable.ConfigureForAutomaticOperation(false);
                     _bondTester.WaferTable.EjectWaferPins(false, false, default(CancellationToken));
                 }
@@ -578,7 +578,7 @@ namespace WELRORA.MinoVel.WaferLoader
 
         public void InjectBondtester(object bondTester)
         {
-            _bondTester = bondTester as CoreCondorSigma;
+            _bondTester = bondTester as WELRORA.CoreCondorSigma.CoreCondorSigma;
         }
 
         public void InjectMapVariableNamesToFieldNamesService(object mapVariableNamesToFieldNamesObject)
@@ -660,13 +660,13 @@ namespace WELRORA.MinoVel.WaferLoader
                     }
                     catch (SocketException ex)
                     {
-                        Utils.HandleExpectedException(ex, accumulate: false, isUserWarning: false);
+                        Utils.HandleExpectedException(ex, displayMessageToUser: false);
                         await this.HandleDisconnection().ConfigureAwait(false);
                         continue;
                     }
                     catch (MinoVelWaferLoaderDisconnectedException ex)
                     {
-                        Utils.HandleExpectedException(ex, accumulate: false, isUserWarning: false);
+                        Utils.HandleExpectedException(ex, displayMessageToUser: false);
                         await this.HandleDisconnection().ConfigureAwait(false);
                         continue;
                     }
@@ -911,7 +911,7 @@ namespace WELRORA.MinoVel.WaferLoader
 
                 _bondTester.SelectRecipeForExecution(barcodeCaptureMode, string.IsNullOrEmpty(recipeName) ? barcode : recipeName);
 
-                _bondTester.PrepareToReceiveWafer(liftWafer, withWaferOnMagazine: false, cancellationToken: CancellationToken.None);
+                _bondTester.PrepareToReceiveWafer(liftWafer, applyVacuumToPinsBeforeReceivingWafer: false, cancellationToken: CancellationToken.None);
             }
             catch (WaferLoaderRelatedException)
             {
@@ -937,10 +937,10 @@ namespace WELRORA.MinoVel.WaferLoader
                 var waferTable = _bondTester.WaferTable;
                 if (waferTable == null)
                     throw new MinoVelWaferLoaderException("No wafer table configured", ApplicationErrors.NoWaferTableConfigured) { Accumulate = true };
-                waferTable.HoldWaferToPins(hold: liftWafer, ensureLocalPressureDetectionIsOff: false, cancellationToken: CancellationToken.None);
-                waferTable.HoldWaferToWorkholder(hold: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: default(CancellationToken));
+                waferTable.HoldWaferToPins(hold: liftWafer, check: false, cancellationToken: CancellationToken.None);
+                waferTable.HoldWaferToWorkholder(hold: false, check: true, cancellationToken: default(CancellationToken));
                 Utils.Wait("Wait for vacuum on workholder to leak", TimeSpan.FromSeconds(2), CancellationToken.None);
-                waferTable.EjectWaferPins(eject: true, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                waferTable.EjectWaferPins(eject: true, check: true, cancellationToken: CancellationToken.None);
             }
         }
 
@@ -957,10 +957,10 @@ namespace WELRORA.MinoVel.WaferLoader
             {
                 if (!this.MovePinsUpEarlier)
                 {
-                    waferTable.HoldWaferToPins(hold: liftWafer, ensureLocalPressureDetectionIsOff: false, cancellationToken: CancellationToken.None);
-                    waferTable.HoldWaferToWorkholder(hold: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: default(CancellationToken));
+                    waferTable.HoldWaferToPins(hold: liftWafer, check: false, cancellationToken: CancellationToken.None);
+                    waferTable.HoldWaferToWorkholder(hold: false, check: true, cancellationToken: default(CancellationToken));
                     Utils.Wait("Wait for vacuum on workholder to leak", TimeSpan.FromSeconds(2), CancellationToken.None);
-                    waferTable.EjectWaferPins(eject: true, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                    waferTable.EjectWaferPins(eject: true, check: true, cancellationToken: CancellationToken.None);
                 }
             }
             catch (Exception)
@@ -978,9 +978,9 @@ namespace WELRORA.MinoVel.WaferLoader
             {
                 if (waferTable == null)
                     throw new MinoVelWaferLoaderException("No wafer table configured", ApplicationErrors.NoWaferTableConfigured) { Accumulate = true };
-                waferTable.EjectWaferPins(eject: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
-                waferTable.HoldWaferToWorkholder(hold: true, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
-                waferTable.HoldWaferToPins(hold: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                waferTable.EjectWaferPins(eject: false, check: true, cancellationToken: CancellationToken.None);
+                waferTable.HoldWaferToWorkholder(hold: true, check: true, cancellationToken: CancellationToken.None);
+                waferTable.HoldWaferToPins(hold: false, check: true, cancellationToken: CancellationToken.None);
             }
             finally
             {
@@ -990,7 +990,7 @@ namespace WELRORA.MinoVel.WaferLoader
             //This statement SHOULD match logic 'hold to wafer', because otherwise 'Test DIE positions' will lead to wafer being moved to pins
             if (waferTable.AnyWaferOnWorkholder == false)
             {
-                waferTable.HoldWaferToWorkholder(hold: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                waferTable.HoldWaferToWorkholder(hold: false, check: true, cancellationToken: CancellationToken.None);
                 throw new MinoVelWaferLoaderException("The Minovel waferloader indicated that it has put a wafer on the workholder, but the Sigma cannot detect it",
                     ApplicationErrors.NoWaferOnWorkholder) { ErrorSeverity = WELRORA.UtilsManaged.ErrorSeverity.WarningWhichShouldBeFixedAsoonAsPossible };
             }
@@ -1018,7 +1018,7 @@ namespace WELRORA.MinoVel.WaferLoader
                                 _bondTester.WaferPusher.MovePusherDown(waferSize);
 
                                 if (_bondTester.WaferTable != null)
-                                    _bondTester.WaferTable.HoldWaferToWorkholder(hold: true, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                                    _bondTester.WaferTable.HoldWaferToWorkholder(hold: true, check: true, cancellationToken: CancellationToken.None);
                                 //the pushers with mems are able to vaccum the wafer to the workholder
                             }
                             finally
@@ -1051,7 +1051,7 @@ namespace WELRORA.MinoVel.WaferLoader
             try
             {
                 var waferTable = _bondTester.WaferTable;
-                waferTable.HoldWaferToPins(hold: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                waferTable.HoldWaferToPins(hold: false, check: true, cancellationToken: CancellationToken.None);
                 waferTable.CheckConditionsForUnloadingAWafer();
             }
             catch (Exception)
@@ -1067,7 +1067,7 @@ namespace WELRORA.MinoVel.WaferLoader
             try
             {
                 _bondTester.WaferHasBeenRemoved();
-                _bondTester.WaferTable.EjectWaferPins(eject: false, ensureLocalPressureDetectionIsOff: true, cancellationToken: CancellationToken.None);
+                _bondTester.WaferTable.EjectWaferPins(eject: false, check: true, cancellationToken: CancellationToken.None);
             }
             finally
             {
@@ -1142,13 +1142,13 @@ namespace WELRORA.MinoVel.WaferLoader
                     {
                         if (++retryCounter >= 3)
                             throw;
-                        Utils.HandleExpectedException(ex, accumulate: false, isUserWarning: false); //The message is re-send
+                        Utils.HandleExpectedException(ex, displayMessageToUser: false); //The message is re-send
                     }
                     catch (TimeoutException ex)
                     {
                         if (++retryCounter >= 3)
                             throw;
-                        Utils.HandleExpectedException(ex, accumulate: false, isUserWarning: false); //The message is re-send
+                        Utils.HandleExpectedException(ex, displayMessageToUser: false); //The message is re-send
                     }
                     Utils.ReportProgress($"Retry attempt no {retryCounter} sending data to wafer loader");
                 }

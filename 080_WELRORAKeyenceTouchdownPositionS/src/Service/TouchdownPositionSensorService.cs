@@ -89,7 +89,7 @@ namespace WELRORA.Keyence.TouchdownPositionSensor.Service
                     
 		            return new ReceiverResponse(); 
 	            }, 
-	            _cancellationToken, taskCreationOptions: TaskCreationOptions.LongRunning, scheduler: TaskScheduler.Default)
+	            _cancellationToken, creationOptions: TaskCreationOptions.LongRunning, scheduler: TaskScheduler.Default)
 	            .ConfigureAwait(false);
         }
 

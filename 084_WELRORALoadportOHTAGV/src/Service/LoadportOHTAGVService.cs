@@ -100,7 +100,7 @@ namespace WELRORA.Loadport_OHT_AGV.Service
 
                 if (_secsGemUsingFablinkServiceUI != null)
                 {
-                    if (_secsGemUsingFablinkServiceUI.GetModuleServiceState(EPTTrackerModule.Load) == EPTTrackerModuleState.In_Service)
+                    if (_secsGemUsingFablinkServiceUI.GetModuleServiceState(EPTTrackerModule.LoadingModuleEPTTracker) != EPTTrackerModuleState.Blocked)
                     {
                         if (_secsGemUsingFablinkServiceUI.SecsGemImplUsingFabLink.ControlState == _onlineRemote)
                         {
@@ -352,7 +352,7 @@ namespace WELRORA.Loadport_OHT_AGV.Service
 
                     break;
 
-                case CarrierManagementState.WaitingForCarrierToBeRead:
+                case CarrierManagementState.CarrierIdConfirmed:
                     {
                         Utils.ReportProgress("Carrier id is valid and move to leadframe loader ...");
 
@@ -364,7 +364,7 @@ namespace WELRORA.Loadport_OHT_AGV.Service
 
                     break;
 
-                case CarrierManagementState.WaitingForHostCarrierRemoved:
+                case CarrierManagementState.ReadyToUnload:
                     {
                         Utils.ReportProgress("Load-LoadPort should be 'Ready To Load'. Awaiting that carrier arrives unload port ...");
 
@@ -375,23 +375,12 @@ namespace WELRORA.Loadport_OHT_AGV.Service
 
                     break;
 
-                case CarrierManagementState.Unknown: // startup
+                case CarrierManagementState.Empty: // startup
                     {
                     }
 
                     break;
 
-                case CarrierManagementState.Idle:
-                    {
-                    }
-
-                    break;
-
-                case CarrierManagementState.WaitingForHost:
-                    {
-                    }
-
-                    break;
             }
 
             // The response is always empty, whatever the state, including states that are not

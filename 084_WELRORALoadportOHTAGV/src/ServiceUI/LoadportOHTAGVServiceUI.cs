@@ -9,6 +9,7 @@ using WELRORA.ApplicationService.Models;
 using WELRORA.SecsGemUsingFabLink.ServiceUI;
 using WELRORA.NuGet.Communicators.Models;
 using WELRORA.NuGet.GenericIocContainer;
+using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.Communicators;
 using WELRORA.NuGet.Communicators.Interfaces;
 using WELRORA.SigmaInterfaces;
