@@ -107,7 +107,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 		
 		private void buttonAdd_Click(object sender, System.EventArgs e)
 		{
-			AddVariableForm addVariable = new AddVariableForm(this.listViewVariable.Tag as Type, GemVariableItem.SystemControlled);
+			AddVariableForm addVariable = new AddVariableForm(this.listViewVariable.Tag as Type, GemVariableItem.CustomVariableItem);
 			// This proposes a free ID, but the user can change it, so it is checked again after
 			// the dialog closes.
 			addVariable.Id = MainForm.GetInstace().EqConfig.CreateNewVid().ToString();
@@ -136,17 +136,17 @@ namespace Alraro.Talranix.SecsLib.GemCC
 					
 					if (this.listViewVariable.Tag == typeof(StatusVariable))
 					{
-						StatusVariable newItem = new StatusVariable(statusVariableId, addVariable.Description, addVariable.Unit, value, GemVariableItem.SystemControlled);
+						StatusVariable newItem = new StatusVariable(statusVariableId, addVariable.Description, addVariable.Unit, value, GemVariableItem.CustomVariableItem);
 						MainForm.GetInstace().EqConfig.VariableCollection.Add(newItem);
 					}
 					else if (this.listViewVariable.Tag == typeof(DataVariable))
 					{
-						DataVariable newItem = new DataVariable(statusVariableId, addVariable.Description, addVariable.Unit, value, GemVariableItem.SystemControlled);
+						DataVariable newItem = new DataVariable(statusVariableId, addVariable.Description, addVariable.Unit, value, GemVariableItem.CustomVariableItem);
 						MainForm.GetInstace().EqConfig.VariableCollection.Add(newItem);
 					}
 					else
 					{
-						EquipmentConstant newItem = new EquipmentConstant(statusVariableId, addVariable.Description, addVariable.Unit, value, GemVariableItem.SystemControlled);
+						EquipmentConstant newItem = new EquipmentConstant(statusVariableId, addVariable.Description, addVariable.Unit, value, GemVariableItem.CustomVariableItem);
 						MainForm.GetInstace().EqConfig.VariableCollection.Add(newItem);
 					}
 					
@@ -161,7 +161,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 		
 		private void buttonEdit_Click(object sender, System.EventArgs e)
 		{
-			AddVariableForm addVariable = new AddVariableForm(this.listViewVariable.Tag as Type, GemVariableItem.SystemControlled);
+			AddVariableForm addVariable = new AddVariableForm(this.listViewVariable.Tag as Type, GemVariableItem.CustomVariableItem);
 			
 			if (this.listViewVariable.SelectedItems.Count > 0)
 			{
@@ -277,7 +277,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 					
 					// Only system-controlled variables can be deleted. Others are reported and
 					// skipped, and the loop carries on.
-					if (varItem.Qualifier != GemVariableItem.SystemControlled)
+					if (varItem.Qualifier != GemVariableItem.CustomVariableItem)
 					{
 						MessageBox.Show("GEM variables may not be deleted");
 						continue;

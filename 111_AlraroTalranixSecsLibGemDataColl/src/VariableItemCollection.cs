@@ -535,18 +535,20 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
 				if (reader.LocalName.ToLower().Equals("variable")) 
 				{
                     VariableItem item = null;
-					String type = reader.GetAttribute("class");
-					// Only these three class names are loaded; "DynamicVariable" maps to
-					// DataVariable, and anything else is skipped without a log entry.
-					if (type == "StatusVariable")
+					// Only these three classes are loaded, under any of their enum names (WriteXml
+					// may write an alias such as "Status"); "DynamicVariable" maps to DataVariable,
+					// and anything else is skipped without a log entry.
+					VariableType type;
+					if (!Enum.TryParse(reader.GetAttribute("class"), out type)) type = VariableType.Unknown;
+					if (type == VariableType.StatusVariable)
                     {
                         item = new StatusVariable();
                     }
-                    else if (type == "DynamicVariable")
+                    else if (type == VariableType.DynamicVariable)
 					{ 
 						item = new DataVariable();
                     }
-					else if (type == "EquipmentConstant")
+					else if (type == VariableType.EquipmentConstant)
 					{
 						item = new EquipmentConstant();
                     }

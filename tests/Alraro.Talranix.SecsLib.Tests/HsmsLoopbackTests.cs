@@ -9,6 +9,7 @@ using Alraro.Talranix.SecsLib.Communication.Hsms;
 using Alraro.Talranix.SecsLib.Communication.Hsms.Enums;
 using Alraro.Talranix.SecsLib.Data.Messages;
 using Alraro.Talranix.SecsLib.Data.Transaction;
+using Alraro.Talranix.SecsLib.Items;
 using Xunit;
 
 namespace Alraro.Talranix.SecsLib.Tests
@@ -61,7 +62,9 @@ namespace Alraro.Talranix.SecsLib.Tests
 
                 Assert.True(replied.Wait(TimeSpan.FromSeconds(15)), "no S1F2 reply");
                 var reply = Assert.IsType<OnLineDataMessage>(answered.Secondary);
-                Assert.Equal("MDLN", reply.Mdln);
+                // Both ends run as equipment here, so the reply reads as if from a host (Mdln is
+                // null for those): the model name is taken from the item.
+                Assert.Equal("MDLN", ((AsciiItem)((ListItem)reply.Item)[0]).Value);
             }
             finally
             {

@@ -602,6 +602,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                             Timers.CancelControlTransactionTimer();
                             socket.Close();
                             Timers.SetSeperationTimer();
+                            currentStateMain = STATE_MAIN.NOT_CONNECTED;
 
                         }
                         else
@@ -1162,7 +1163,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                         newHsmsMessages[0].Stream,
                         newHsmsMessages[0].Function,
                         newHsmsMessages[0].ItemDataToArray(),
-                        Alraro.Talranix.SecsLib.Common.Properties.Settings.Default.IsHost ? MessageDirection.HOST_TO_EQUIPMENT : MessageDirection.EQUIPMENT_TO_HOST);
+                        Alraro.Talranix.SecsLib.Common.Properties.Settings.Default.IsHost ? MessageDirection.EQUIPMENT_TO_HOST : MessageDirection.HOST_TO_EQUIPMENT);
                 }
 
                 // Check if message is valid, if not...
@@ -1295,8 +1296,9 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
         {
             if (this.currentStateMain == STATE_MAIN.NOT_CONNECTED || this.currentStateMain == STATE_MAIN.WAIT_FOR_CLIENT)
             {
-                this.logHsms.Error("TCP connection error. Try reconnect in 2 seconds");
-                socket.StartConnect(parameter.RemoteIp, parameter.RemotePort);
+                this.logHsms.Error("TCP connection error. Try reconnect after T5");
+                Timers.SetSeperationTimer();
+                this.currentStateMain = STATE_MAIN.NOT_CONNECTED;
             }
         }
         #endregion

@@ -897,7 +897,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
         else { itembytes = null; }
 
         Message msg = Message.Parse(blockMessage.GetBlock(0).BlockHeader.Stream, blockMessage.GetBlock(0).BlockHeader.Function, itembytes,
-          Alraro.Talranix.SecsLib.Common.Properties.Settings.Default.IsHost ? MessageDirection.HostToEquipment : MessageDirection.EquipmentToHost);
+          Alraro.Talranix.SecsLib.Common.Properties.Settings.Default.IsHost ? MessageDirection.EquipmentToHost : MessageDirection.HostToEquipment);
 
         logSecsII.Info(string.Format("Recv (0x{0:x8}) <- {1}", blockMessage.GetBlock(0).BlockHeader.SystemBytes, msg.ToString()));
 

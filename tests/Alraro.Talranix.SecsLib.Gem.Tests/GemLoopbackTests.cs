@@ -1,0 +1,83 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Alraro.Talranix.SecsLib.Communication.Hsms.Enums;
+using Xunit;
+
+namespace Alraro.Talranix.SecsLib.Gem.Tests
+{
+    public class GemLoopbackTests
+    {
+        [Fact]
+        public void Equipment_and_host_connect_select_and_establish_communication()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.PASSIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.ACTIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+                Assert.NotNull(host.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+            }
+        }
+
+        [Fact]
+        public void A_refused_connect_is_retried_after_T5_and_an_unselected_link_dropped_after_T7()
+        {
+            int port = GemPeer.FreePort();
+            var clock = Stopwatch.StartNew();
+            using (GemPeer.Start(false, ConnectMode.ACTIVE, port, t5: 3000))
+            {
+                // The port is closed at the first attempt; the next one comes T5 later.
+                Thread.Sleep(500);
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                try
+                {
+                    Assert.True(listener.Server.Poll(8000000, SelectMode.SelectRead), "no second connect");
+                    Assert.InRange(clock.ElapsedMilliseconds, 2500, 6000);
+                    listener.AcceptTcpClient().Close();
+                }
+                finally { listener.Stop(); }
+            }
+
+            port = GemPeer.FreePort();
+            using (GemPeer.Start(false, ConnectMode.PASSIVE, port, t7: 2000))
+            using (var client = new TcpClient())
+            {
+                Thread.Sleep(500);
+                client.Connect(IPAddress.Loopback, port);
+                clock.Restart();
+                // No Select.req is sent: the equipment closes the connection after T7.
+                client.ReceiveTimeout = 8000;
+                Assert.Equal(0, client.GetStream().Read(new byte[16], 0, 16));
+                Assert.InRange(clock.ElapsedMilliseconds, 1500, 6000);
+            }
+        }
+
+        [Fact]
+        public void Event_report_alarms_and_remote_command_pass_between_equipment_and_host()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.ACTIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.PASSIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+
+                // CE 100 is linked to report 10 (SV 1001 = 42) in EqConfig.xml; S6F12 ends the wait.
+                Assert.True(equipment.Peer.RaiseEvent(100, 10000));
+                Assert.Equal("S6F11 CEID 100 RPT 10 V 42", host.Peer.WaitFor("S6F11", 5000));
+
+                equipment.Peer.AlarmSet(7);
+                Assert.NotNull(host.Peer.WaitFor("S5F1 SET ALID 7", 10000));
+                equipment.Peer.AlarmClear(7);
+                Assert.NotNull(host.Peer.WaitFor("S5F1 CLEAR ALID 7", 10000));
+
+                Assert.Equal(0, host.Peer.RemoteCommand("START"));
+                Assert.Equal("RCMD START", equipment.Peer.WaitFor("RCMD", 1000));
+                // A command the configuration does not hold never reaches the handler.
+                Assert.Equal(1, host.Peer.RemoteCommand("UNKNOWN"));
+            }
+        }
+    }
+}

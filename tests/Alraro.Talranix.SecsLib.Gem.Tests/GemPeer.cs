@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Alraro.Logger;
+using Alraro.Talranix.SecsLib.Common.Properties;
+using Alraro.Talranix.SecsLib.Communication;
+using Alraro.Talranix.SecsLib.Communication.Hsms.Enums;
+using Alraro.Talranix.SecsLib.Data;
+using Alraro.Talranix.SecsLib.Data.Messages;
+using Alraro.Talranix.SecsLib.Items;
+
+namespace Alraro.Talranix.SecsLib.Gem.Tests
+{
+    /// <summary>
+    /// One side (host or equipment) of a loopback link: a GemController in its own application
+    /// domain. The state models are singletons and the role is the process-wide IsHost setting,
+    /// so each side needs a domain of its own (the library's MarshalByRefObject hosting design).
+    /// The peer writes what its controller reports into a log the test waits on.
+    /// </summary>
+    public class GemPeer : MarshalByRefObject
+    {
+        private GemController gem;
+        private readonly List<string> log = new List<string>();
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Writes the side's HSMS settings file (127.0.0.1 only) and starts its controller in a
+        /// new domain; T5/T7 in milliseconds.
+        /// </summary>
+        public static PeerDomain Start(bool isHost, ConnectMode mode, int port, uint t5 = 1000, uint t7 = 1000)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "gemtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var comm = new CommunicationSettings { CommType = SecsCommType.Hsms };
+            comm.HsmsParam.ConnectMd = mode;
+            comm.HsmsParam.LocalPort = port;
+            comm.HsmsParam.RemoteIp = "127.0.0.1";
+            comm.HsmsParam.RemotePort = port;
+            comm.HsmsParam.ReplyTo = 5000;
+            comm.HsmsParam.SeperationsTo = t5;
+            comm.HsmsParam.NotSelectedTo = t7;
+            comm.Save(Path.Combine(dir, "EqComm.xml"));
+
+            string baseDir = Path.GetDirectoryName(typeof(GemPeer).Assembly.Location);
+            AppDomain domain = AppDomain.CreateDomain(isHost ? "host" : "equipment", null,
+                new AppDomainSetup { ApplicationBase = baseDir });
+            var peer = (GemPeer)domain.CreateInstanceAndUnwrap(typeof(GemPeer).Assembly.FullName, typeof(GemPeer).FullName);
+            var side = new PeerDomain { Domain = domain, Peer = peer, Dir = dir };
+            try
+            {
+                peer.Run(isHost, Path.Combine(baseDir, "EqConfig.xml"), Path.Combine(dir, "EqComm.xml"));
+            }
+            catch
+            {
+                AppDomain.Unload(domain);
+                Directory.Delete(dir, true);
+                throw;
+            }
+            return side;
+        }
+
+        /// <summary>
+        /// Runs inside the peer's domain: the settings a GemCC.exe.config would give.
+        /// </summary>
+        public void Run(bool isHost, string eqConfig, string commConfig)
+        {
+            Settings.Default["IsHost"] = isHost;
+            Settings.Default["EqConfigFile"] = eqConfig;
+            Settings.Default["CommConfig"] = commConfig;
+            gem = new GemController();
+            gem.CommStateChangedEvent += (s, e) => Add("COMM " + e.State);
+            gem.RemoteCommandEvent += (s, e) =>
+            {
+                Add("RCMD " + e.RemoteCommand.Rcmd);
+                e.Result = HostCommandAcknowledge.CommandHasBeenPerformed;
+            };
+            // The host's side of S6F11 and S5F1: log and acknowledge.
+            gem.UnhandledMessageEvent += (s, e) =>
+            {
+                if (e.Primary is EventReportSendMessage ers)
+                {
+                    Add("S6F11 CEID " + ers.Ceid + " " + string.Join(" ", ers.ReportList.Select(r => "RPT " + r.Rptid + " V " + string.Join(",", r.V))));
+                    e.Secondary = EventReportAcknowledgeMessage.Create(0);
+                }
+                else if (e.Primary is AlarmReportSendMessage ars)
+                {
+                    Add("S5F1 " + ((ars.Alcd.Data[0] & 0x80) != 0 ? "SET" : "CLEAR") + " ALID " + ars.Alid.ToString());
+                    e.Secondary = AlarmReportAcknowledgeMessage.Create(new BinaryItem((byte)0));
+                }
+            };
+        }
+
+        private void Add(string entry)
+        {
+            lock (log) { log.Add(entry); Monitor.PulseAll(log); }
+        }
+
+        /// <summary>
+        /// Waits until an entry starting with the text is logged.
+        /// </summary>
+        public string WaitFor(string start, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            lock (log)
+            {
+                while (true)
+                {
+                    string hit = log.FirstOrDefault(l => l.StartsWith(start));
+                    TimeSpan left = end - DateTime.Now;
+                    if (hit != null || left <= TimeSpan.Zero)
+                        return hit;
+                    Monitor.Wait(log, left);
+                }
+            }
+        }
+
+        public bool RaiseEvent(uint ceid, uint waitMs) { return gem.RaiseEvent(ceid, waitMs); }
+        public void AlarmSet(uint alid) { gem.AlarmSet(alid); }
+        public void AlarmClear(uint alid) { gem.AlarmClear(alid); }
+
+        /// <summary>
+        /// Host side: sends S2F41 and returns HCACK, or -1 without a reply.
+        /// </summary>
+        public int RemoteCommand(string rcmd)
+        {
+            var msg = HostCommandSendMessage.Create(new ListItem(new AsciiItem(rcmd), new ListItem()));
+            var reply = gem.SendMessage(msg, 10000) as HostCommandAcknowledgeMessage;
+            return reply == null ? -1 : reply.Hcack.Data[0];
+        }
+
+        public void Stop()
+        {
+            gem.Dispose();
+            LogManager.GetInstance().Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The test's handle on a peer: stops its controller and unloads its domain.
+    /// </summary>
+    public class PeerDomain : IDisposable
+    {
+        public AppDomain Domain;
+        public GemPeer Peer;
+        public string Dir;
+
+        public void Dispose()
+        {
+            try { Peer.Stop(); }
+            finally
+            {
+                AppDomain.Unload(Domain);
+                Directory.Delete(Dir, true);
+            }
+        }
+    }
+}
