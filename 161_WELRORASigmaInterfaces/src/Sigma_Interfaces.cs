@@ -530,7 +530,7 @@ namespace WELRORA.SigmaInterfaces
 		void MoveZ(double zPos, double speed);
 		void SendMoveCommand(double zPos, double speed);
 		void WaitReadyPositioning(TimeSpan timeout);
-		double GetZPosition(bool updateAndWait);
+		double GetZPosition(bool updateAndWait = false);
 		void StopAllMotion();
 	}
 

@@ -205,7 +205,7 @@ namespace WELRORA.SPCDatabase
     [global::System.Serializable()]
     [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SPCDatabaseModel", Name="MACR_FiducialEntries")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
-    public partial class MACR_FiducialEntries : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
+    public partial class MACR_FiducialEntries : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject, global::WELRORA.SigmaInterfaces.IAutomationEntry
     {
         #region Factory Method
     
@@ -584,7 +584,7 @@ namespace WELRORA.SPCDatabase
     [global::System.Serializable()]
     [global::System.Data.Entity.Core.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="SPCDatabaseModel", Name="MACR_PatternEntries")]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
-    public partial class MACR_PatternEntries : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject
+    public partial class MACR_PatternEntries : global::System.Data.Entity.Core.Objects.DataClasses.EntityObject, global::WELRORA.SigmaInterfaces.IAutomationEntry
     {
         #region Factory Method
     

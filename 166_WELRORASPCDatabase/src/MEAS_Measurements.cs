@@ -13,7 +13,6 @@ using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.ViewModels;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.ModelRepository;
 using WELRORA.UtilsManaged;
 using EntityState = System.Data.Entity.EntityState;
 
@@ -1293,13 +1292,13 @@ namespace WELRORA.SPCDatabase
             // A measurement counts as disabled if either its result code's action is Disable or
             // its own stored flag is set. A null SPCResultcode makes the left comparison false, so
             // only MEAS_Disabled decides then.
-            get { return SPCResultcode?.Action == (int)ResultcodeAction.Disable || MEAS_Disabled; }
+            get { return SPCResultcode?.Action == (int)WELRORA.ResultCodesCore.ENResultCodeActions.Disabled || MEAS_Disabled; }
             set
             {
                 // While the result code's action is Disable, assignments are dropped without a
                 // change event and MEAS_Disabled keeps its stored value. The stored flag can only
                 // be changed while no result code, or a code with another action, is set.
-                if (!(SPCResultcode?.Action == (int)ResultcodeAction.Disable) && MEAS_Disabled != value)
+                if (!(SPCResultcode?.Action == (int)WELRORA.ResultCodesCore.ENResultCodeActions.Disabled) && MEAS_Disabled != value)
                 {
                     MEAS_Disabled = value;
                     OnSPCMeasurementPropertyChanged();

@@ -378,7 +378,7 @@ namespace WELRORA.SPCDatabase
                     int? dbTime;
                     // The single offset is split back into the two integer columns; both are
                     // always written together so they never disagree.
-                    WELRORA.SharedClasses.DatabaseDateTimeSupport.DateTimeOffsetToIntDatabaseDateIntDatabaseTime(value, out dbDate, out dbTime);
+                    DatabaseDateTimeSupport.DateTimeOffsetToIntDatabaseDateIntDatabaseTime(value, out dbDate, out dbTime);
                     QUER_ModificationDate = dbDate;
                     QUER_ModificationTime = dbTime;
                     // Date and time are computed views of this value, so bound views are told that

@@ -14,7 +14,7 @@ namespace WELRORA.SPCDatabase {
     [EdmEntityTypeAttribute(NamespaceName="SPCDatabaseModel", Name="MACR_AutomationEntries")]
     [Serializable()]
     [DataContractAttribute(IsReference=true)]
-    public partial class MACR_AutomationEntries : EntityObject {
+    public partial class MACR_AutomationEntries : EntityObject, global::WELRORA.SigmaInterfaces.IAutomationEntry {
 
         /// <summary>
         /// Create a new MACR_AutomationEntries object.

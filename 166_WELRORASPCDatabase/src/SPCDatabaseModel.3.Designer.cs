@@ -704,6 +704,7 @@ namespace WELRORA.SPCDatabase
                 }
             }
         }
+        int? ISPCUsers.GroupNr => GroupNr;
         public byte? GroupNr
         {
             get

@@ -11,15 +11,12 @@ using System.Xml;
 
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
-using WELRORA.SignalProcessing;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.JobControl;
 using WELRORA.UtilsManaged45;
 
 using UtilsSQLServer;
 using System.ComponentModel.Composition.Hosting;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SqlServerBackedResultStorage;
 
 namespace WELRORA.SPCDatabase
 {
@@ -404,7 +401,7 @@ namespace WELRORA.SPCDatabase
         {
             // User settings are stored as bytes holding XML, which are read back through
             // User.ReadXml.
-            var byteArrayToString = dboUser.USER_UserSettings.ByteArrayToString();
+            var byteArrayToString = Utils.ByteArrayToString(dboUser.USER_UserSettings);
             using (StringReader reader = new StringReader(byteArrayToString))
             using (XmlReader xmlReader = XmlReader.Create(reader))
             {

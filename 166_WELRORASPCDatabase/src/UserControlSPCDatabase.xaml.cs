@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
 using WELRORA.CondorSigma;
-using WELRORA.SharedControls;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
@@ -87,8 +86,7 @@ namespace WELRORA.SPCDatabase
                     // control.
                     Window methodWindow = new Window
                     {
-                        Content = ((IMethodRequiringBondTester)iMethod).GetUserControlMethod(Window.GetWindow(this)
-                                .Create_UserRightsEvaluatorNothingAllowed(), null)
+                        Content = ((IMethodRequiringBondTester)iMethod).GetUserControlMethod(UserRightsEvaluatorSimple.Create_UserRightsEvaluatorNothingAllowed(Window.GetWindow(this)), null)
 
                     };
 

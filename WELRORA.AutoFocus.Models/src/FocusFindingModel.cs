@@ -1,3 +1,5 @@
+using WELRORA.NuGet.CameraService.Common.Models;
+
 namespace WELRORA.AutoFocus.Models
 {
     /// <summary>
@@ -6,11 +8,33 @@ namespace WELRORA.AutoFocus.Models
     /// </summary>
     public class FocusFindingModel
     {
+        public FocusFindingModel()
+        {
+        }
+
+        /// <summary>A copy of another model (its focus area copied too); null gives an empty model.</summary>
+        public FocusFindingModel(FocusFindingModel other)
+        {
+            if (other == null)
+            {
+                return;
+            }
+            MaximumSearchDistance = other.MaximumSearchDistance;
+            DistanceBetweenConsecutiveFrames = other.DistanceBetweenConsecutiveFrames;
+            ImageFormat = other.ImageFormat;
+            if (other.FocusArea != null)
+            {
+                FocusArea = new FocusArea { X = other.FocusArea.X, Y = other.FocusArea.Y, Width = other.FocusArea.Width, Height = other.FocusArea.Height };
+            }
+        }
+
         public double MaximumSearchDistance { get; set; }
 
         public double DistanceBetweenConsecutiveFrames { get; set; }
 
         public FocusArea FocusArea { get; set; }
+
+        public ImageFormatType ImageFormat { get; set; }
     }
 
     /// <summary>

@@ -20,6 +20,11 @@ namespace WELRORA.SPCDatabase.Extensions
         }
 
         /// <summary>
+        /// The provider (SQL Server) connection string inside an entity connection string.
+        /// </summary>
+        public static string ToSQLConnectionString(this string entityConnectionString) => new EntityConnectionStringBuilder(entityConnectionString).ProviderConnectionString;
+
+        /// <summary>
         /// Case-insensitive substring match, so any data source containing the LocalDb prefix
         /// counts. Null or empty gives false.
         /// </summary>
