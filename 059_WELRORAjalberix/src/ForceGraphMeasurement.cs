@@ -10,12 +10,24 @@ using System.Diagnostics;
 
 namespace WELRORA.jalberix
 {
-	class ForceGraphMeasurement
+	public class ForceGraphMeasurement
 	{
 		public uint Number { get; set; }
 		public double Time { get; set; }
 		public double Force { get; set; }
 		public double Distance { get; set; }
+
+		public ForceGraphMeasurement()
+		{
+		}
+
+		public ForceGraphMeasurement(ForceGraphMeasurement m)
+		{
+			Number = m.Number;
+			Time = m.Time;
+			Force = m.Force;
+			Distance = m.Distance;
+		}
 
 		public static List<MeasurementsFromOneFile> LoadDataFromXmlFiles(string dir, string searchpattern, double storageFactor)
 		{

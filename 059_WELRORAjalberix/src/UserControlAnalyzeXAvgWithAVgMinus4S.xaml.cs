@@ -59,7 +59,7 @@ namespace WELRORA.jalberix {
 			tbMin.Text = statOverStats.Min.ToString(format);
 			tbMax.Text = statOverStats.Max.ToString(format);
 			tbAvg.Text = statOverStats.Avg.ToString(format);
-			tbStandardDev.Text = statOverStats.StandardDev.ToString(format);
+			tbStandardDev.Text = statOverStats.StandardDev?.ToString(format);
 			// Range is Max minus Min of the statistics over all samples, e.g. Min 10.2 and Max
 			// 14.7 give 4.50.
 			tbRange.Text = (statOverStats.Max - statOverStats.Min).ToString(format);
@@ -101,7 +101,7 @@ namespace WELRORA.jalberix {
 			title.Content = verticalAxisText;
 			plotter.Children.Add(title);
 		}
-		static void AddHorizontalLine(ChartPlotter plotter, Pen pen, uint x1, uint x2, double y, string title) {
+		static void AddHorizontalLine(ChartPlotter plotter, Pen pen, double x1, double x2, double y, string title) {
 			Point[] horizontalLine = new[] { new Point() { X = x1, Y = y }, new Point() { X = x2, Y = y } };
 			var ds = new EnumerableDataSource<Point>(horizontalLine);
 			ds.SetXMapping(p => p.X);

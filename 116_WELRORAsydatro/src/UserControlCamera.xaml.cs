@@ -12,6 +12,7 @@ using DirectShowLib;
 using WPFMediaKit.DirectShow.Controls;
 using WPFMediaKit.DirectShow.MediaPlayers;
 using WELRORA.UtilsManaged;
+using Path = System.IO.Path;
 
 namespace WELRORA.sydatro {
 	/// <summary>
