@@ -120,14 +120,14 @@ namespace WELRORA.CondorSigma
         public void SendCommandMUClearEeprom(MuChip chip)
         {
             LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), chip));
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChipEepromClear, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.ClearEeprom, (byte)chip };
             SendData(bytes);
         }
 
         private void SendCommandMUGetEepromConfig(MuChip chip)
         {
             LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), chip));
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChipEepromConfig, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.GetEepromConfig, (byte)chip };
             SendData(bytes);
         }
 
@@ -153,7 +153,7 @@ namespace WELRORA.CondorSigma
 
             // Frame: major, group, chip, destAddress (4), n (4), then n payload bytes. The order
             // must match what the device expects.
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChipEepromStore, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.StoreEepromData, (byte)chip };
             bytes.AddRange(TesterBitConverter.GetBytes(destAddress));
             bytes.AddRange(TesterBitConverter.GetBytes(n));
             for (int i = 0; i < n; ++i)
@@ -172,7 +172,7 @@ namespace WELRORA.CondorSigma
                     Utils45.GetNameOfCallingFunction(), chip, n, destAddress));
             }
 
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChipEepromRetrieve, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.RetrieveEepromData, (byte)chip };
             // Here n comes before destAddress, which is the reverse of the store frame.
             bytes.AddRange(TesterBitConverter.GetBytes(n));
             bytes.AddRange(TesterBitConverter.GetBytes(destAddress));
@@ -184,32 +184,32 @@ namespace WELRORA.CondorSigma
         {
             LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), chip));
 
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChipEepromPush, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.PushEepromData, (byte)chip };
             SendData(bytes);
 
-            lastOperationOnEeprom = commandGroupMU.muChipEepromPush;
+            lastOperationOnEeprom = commandGroupMU.PushEepromData;
         }
 
         protected void SendCommandMUPushSectionEepromData(MuChip chip, uint destinationAddress, uint n)
         {
             LogSend(string.Format("{0}({1}, {2}, {3})", Utils45.GetNameOfCallingFunction(), chip, destinationAddress, n));
 
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChip_EEPROMPushSection, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.PushSectionEepromData, (byte)chip };
             bytes.AddRange(TesterBitConverter.GetBytes(destinationAddress));
             bytes.AddRange(TesterBitConverter.GetBytes(n));
             SendData(bytes);
 
-            lastOperationOnEeprom = commandGroupMU.muChip_EEPROMPushSection;
+            lastOperationOnEeprom = commandGroupMU.PushSectionEepromData;
         }
 
         protected void SendCommandMURebuildCache(MuChip chip)
         {
             LogSend(Utils45.GetNameOfCallingFunction());
 
-            List<byte> bytes = new List<byte>() { (byte)commandMajorMU.muChip, (byte)commandGroupMU.muChip_EEPROMRebuildCache, (byte)chip };
+            List<byte> bytes = new List<byte>() { (byte)commandGroups.MU, (byte)commandGroupMU.RebuildCache, (byte)chip };
             SendData(bytes);
 
-            lastOperationOnEeprom = commandGroupMU.muChip_EEPROMRebuildCache;
+            lastOperationOnEeprom = commandGroupMU.RebuildCache;
         }
         #endregion
 
@@ -518,7 +518,7 @@ namespace WELRORA.CondorSigma
 
             // The measurement unit's own EEPROM gets no serial number or push here. Still,
             // ConfigIsDirty is cleared for every chip.
-            if (chip0 != MuChip.muChip)
+            if (chip0 != MuChip.EepromAssignedToMuConfiguration)
             {
                 lock (syncObjectFECommunication)
                 {
@@ -604,18 +604,18 @@ namespace WELRORA.CondorSigma
         {
             switch (chip)
             {
-                case MuChip.muChip:
+                case MuChip.EepromAssignedToMuConfiguration:
                     return "Eeprom configuration measurement unit";
 
-                case MuChip.muChipEeprom1:
-                case MuChip.muChipEeprom2:
-                case MuChip.muChipEeprom3:
-                case MuChip.muChipEeprom4:
-                case MuChip.muChipEeprom5:
-                case MuChip.muChipEeprom6:
-                    // Gives a 1-based sensor number: muChipEeprom1 is "Eeprom sensor 1", and
-                    // muChipEeprom6 is "Eeprom sensor 6".
-                    return string.Format("Eeprom sensor {0}", (byte)((byte)chip - (byte)MuChip.muChipEeprom1 + 1));
+                case MuChip.EepromSensor0:
+                case MuChip.EepromSensor1:
+                case MuChip.EepromSensor2:
+                case MuChip.EepromSensor3:
+                case MuChip.EepromSensor4:
+                case MuChip.EepromSensor5:
+                    // Gives a 1-based sensor number: EepromSensor0 is "Eeprom sensor 1", and
+                    // EepromSensor5 is "Eeprom sensor 6".
+                    return string.Format("Eeprom sensor {0}", (byte)((byte)chip - (byte)MuChip.EepromSensor0 + 1));
                 default:
                     return chip.ToString();
             }
@@ -625,18 +625,18 @@ namespace WELRORA.CondorSigma
         {
             switch (muChip)
             {
-                case MuChip.muChipEeprom1:
-                    return SensorId.sensor1;
-                case MuChip.muChipEeprom2:
-                    return SensorId.sensor2;
-                case MuChip.muChipEeprom3:
-                    return SensorId.sensor3;
-                case MuChip.muChipEeprom4:
-                    return SensorId.sensor4;
-                case MuChip.muChipEeprom5:
-                    return SensorId.sensor5;
-                case MuChip.muChipEeprom6:
-                    return SensorId.sensor6;
+                case MuChip.EepromSensor0:
+                    return SensorId.SENSOR0;
+                case MuChip.EepromSensor1:
+                    return SensorId.SENSOR1;
+                case MuChip.EepromSensor2:
+                    return SensorId.SENSOR2;
+                case MuChip.EepromSensor3:
+                    return SensorId.SENSOR3;
+                case MuChip.EepromSensor4:
+                    return SensorId.SENSOR4;
+                case MuChip.EepromSensor5:
+                    return SensorId.SENSOR5;
                 default:
                     throw new EepromException(string.Format("Cannot map {0} to a sensorId", muChip), ApplicationErrorsStorage.ERR_EEPROM_COULD_NOT_MAP_SENSOR_ID);
             }
@@ -644,16 +644,16 @@ namespace WELRORA.CondorSigma
 
         protected static MuChip SensorIdToMuChip(SensorId sensorId)
         {
-            // Assumes the sensor and chip enums are contiguous in the same order, so sensor1 maps
-            // to muChipEeprom1. A sensorId below sensor1 wraps through the byte cast.
-            return IndexToMuChip((byte)((int)sensorId - (int)SensorId.sensor1));
+            // Assumes the sensor and chip enums are contiguous in the same order, so SENSOR0 maps
+            // to EepromSensor0. A sensorId below SENSOR0 wraps through the byte cast.
+            return IndexToMuChip((byte)((int)sensorId - (int)SensorId.SENSOR0));
         }
 
         public static MuChip IndexToMuChip(int index)
         {
-            // Index 0 gives muChipEeprom1. There is no range check, so an out-of-range index
+            // Index 0 gives EepromSensor0. There is no range check, so an out-of-range index
             // produces an undefined MuChip value.
-            return (MuChip)((byte)((byte)MuChip.muChipEeprom1 + (byte)index));
+            return (MuChip)((byte)((byte)MuChip.EepromSensor0 + (byte)index));
         }
 
 

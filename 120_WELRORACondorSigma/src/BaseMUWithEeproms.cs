@@ -25,7 +25,7 @@ namespace WELRORA.CondorSigma
             
             switch ((eventGroupMU) minorCommand)
             {
-                case eventGroupMU.muChipEepromCleared:
+                case eventGroupMU.EepromCleared:
                     {
                         // Layout: chip byte, then sensor state byte; 2 bytes in all.
                         MuChip chip = (MuChip) data[i++];
@@ -33,7 +33,7 @@ namespace WELRORA.CondorSigma
                         HandleMUEventEepromCleared(chip, sensorStatus);
                         return i;
                     }
-                case eventGroupMU.muChipEepromConfig:
+                case eventGroupMU.EepromConfig:
                     {
                         // Layout: chip (1), size (4), totallyStored (4), max package (4),
                         // uninitialized byte value (1), so 14 bytes consumed.
@@ -49,7 +49,7 @@ namespace WELRORA.CondorSigma
                         HandleMUEventEepromConfig(chip, size, totallyStored, maxNrOfBytesToSendInOnePackage, byteValueWhenNotInitialized);
                         return i;
                     }
-                case eventGroupMU.muChipEepromStored:
+                case eventGroupMU.EepromStored:
                     {
                         // Layout: chip (1), size (4), stored (4), totallyStored (4), so 13 bytes
                         // consumed.
@@ -64,7 +64,7 @@ namespace WELRORA.CondorSigma
                         HandleMUEventEepromStored(chip, size, stored, totallyStored);
                         return i;
                     }
-                case eventGroupMU.muChipEepromData:
+                case eventGroupMU.EepromData:
                     {
                         // Layout: chip (1), destAddress (4), n (4), then n payload bytes that stay
                         // in data at the current index.

@@ -14,6 +14,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
 using WELRORA.SigmaInterfaces;
+using WELRORA.MeasurementUnitInterface;
 
 namespace WELRORA.FrontEnd
 {
@@ -242,7 +243,7 @@ public class ADCFrontEnd : ADCFrontEndShared, IVRefProvider
 	/// The conversion is linear at 1/16 °C per count with no offset. Example: 400 counts gives 25
 	/// °C.
 	/// </summary>
-	public static ITemperatureConverter temperatureConverterInternalDiode = new TemperatureConverterLinear(1.0 / 16, 0.0);
+	public static ITemperatureConverter temperatureConverterInternalDiode = new TemperatureConverterLinear(1.0 / 16, 0.0, null);
 
 	public double InternalTemperatureInCelsiusAssumingInternalDiode
 	{

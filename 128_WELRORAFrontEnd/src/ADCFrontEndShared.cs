@@ -133,10 +133,11 @@ namespace WELRORA.FrontEnd
         internal static double[] InternalVRefValues = { 4.096, 2.5 };
 
         /// <summary>
-        /// Write-only. A 2.5 V reference (index 1) sets RS, and 4.096 V clears it.
+        /// A 2.5 V reference (index 1) sets RS, and 4.096 V clears it.
         /// </summary>
         public double InternalVRef
         {
+            get { return InternalVRefValues[Reg03_Bit09_RS ? 1 : 0]; }
             set
             {
                 UInt16 index = (UInt16)Utils.GetIndex(InternalVRefValues, value);

@@ -10,6 +10,7 @@ namespace WELRORA.FrontEnd
     using System.Windows.Media;
     using Microsoft.Win32;
     using WELRORA.SigmaInterfaces;
+    using WELRORA.MeasurementUnitInterface;
     using WELRORA.UtilsManaged;
     using WELRORA.UtilsManaged45;
 

@@ -3,9 +3,6 @@ using System.Collections.Concurrent;
 using System.Windows.Controls;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.SigmaInterfaces.Commands;
-using WELRORA.SigmaInterfaces.Parameters;
-using WELRORA.SigmaInterfaces.Responses;
 using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.FrontEnd

@@ -13,6 +13,7 @@ using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Statistics;
 using WELRORA.StatisticsSpcAware;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using static WELRORA.SharedClasses.Predicates;
@@ -150,7 +151,7 @@ namespace WELRORA.MeasurementResultStats
 
             foreach (SPCWarning warning in warnings)
             {
-                if (warning.StatisticsType == StatisticsType.NoStatistics) continue;
+                if (warning.StatisticsType == StatisticsType.Value) continue;
                 
                 // The warning's result type is cast to the byte result number used as the key in
                 // result_stats.
@@ -166,29 +167,29 @@ namespace WELRORA.MeasurementResultStats
 
                 switch (warning.StatisticsType)
                 {
-                    case StatisticsType.StandardDev:
+                    case StatisticsType.StdDev:
                         double? stdDev = all_result_stats.StandardDev;
                         // Spread and location figures are divided by unit_factor to compare in
                         // base units, because the statistics hold values already multiplied by it;
                         // Pp and fault figures have no unit and are passed as they are.
                         if (stdDev != null) CheckSPCWarningForValue((double)stdDev / tres.unit_factor, warning);
                         break;
-                    case StatisticsType.RangeOfScatter:
+                    case StatisticsType.Range:
                         CheckSPCWarningForValue(all_result_stats.Range / tres.unit_factor, warning);
                         break;
-                    case StatisticsType.Min:
+                    case StatisticsType.Minimum:
                         CheckSPCWarningForValue(all_result_stats.Min / tres.unit_factor, warning);
                         break;
-                    case StatisticsType.Max:
+                    case StatisticsType.Maximum:
                         CheckSPCWarningForValue(all_result_stats.Max / tres.unit_factor, warning);
                         break;
-                    case StatisticsType.Avg:
+                    case StatisticsType.Average:
                         CheckSPCWarningForValue(all_result_stats.Avg / tres.unit_factor, warning);
                         break;
-                    case StatisticsType.Pp:
+                    case StatisticsType.Pass:
                         CheckSPCWarningForValue(all_result_stats.P, warning);
                         break;
-                    case StatisticsType.Fault:
+                    case StatisticsType.Fails:
                         CheckSPCWarningForValue(all_result_stats.F, warning);
                         break;
                 }
@@ -208,7 +209,7 @@ namespace WELRORA.MeasurementResultStats
 
         private void CheckSPCWarningForValue(double val, SPCWarning warning)
         {
-            if (warning.Action == ENActions.ActionValueFailIfCrossed)
+            if (warning.Action == ENActions.ConsiderFail)
             {
                 bool result = warning.CheckIfValueIsFail(val, warning.TestResultType, warning.StatisticsType);
                 if (result)
@@ -224,7 +225,7 @@ namespace WELRORA.MeasurementResultStats
                 }
             }
 
-            if (warning.Action == ENActions.ActionValueWarnIfCrossed)
+            if (warning.Action == ENActions.ConsiderWarning)
             {
                 bool result = warning.CheckIfValueIsWarning(val, warning.TestResultType, warning.StatisticsType);
                 if (result)
@@ -235,7 +236,7 @@ namespace WELRORA.MeasurementResultStats
                 }
             }
 
-            if (warning.Action == ENActions.ActionValueBlockOperator)
+            if (warning.Action == ENActions.UnlockByEngineer)
             {
                 bool result = warning.CheckIfValueIsUnlockByEngineer(val, warning.TestResultType,
                     warning.StatisticsType);
@@ -573,7 +574,7 @@ namespace WELRORA.MeasurementResultStats
         }
 
         /// <summary>
-        /// Only single-value limits are checked here, by passing NoStatistics; any error counts as
+        /// Only single-value limits are checked here, by passing StatisticsType.Value; any error counts as
         /// a fail rather than a pass.
         /// </summary>
         public bool CheckIfResultIsFail(byte resultnr, double val, double fac)
@@ -588,7 +589,7 @@ namespace WELRORA.MeasurementResultStats
                     SPCWarnings localwarnings = _method.SPCWarnings;
                     if (localwarnings != null)
                     {
-                        if(localwarnings.CheckIfValueIsFail(val, fac, trtype, StatisticsType.NoStatistics))
+                        if(localwarnings.CheckIfValueIsFail(val, fac, trtype, StatisticsType.Value))
                             fail = true;
                     }
                 }
@@ -898,7 +899,7 @@ namespace WELRORA.MeasurementResultStats
         /// </summary>
         private double GetComparer(ISPCMeasurement meas, double val, byte resultnr)
         {
-            if (_grrMode && resultnr == (byte)TestResultType.IsNeutralMass)
+            if (_grrMode && resultnr == (byte)TestResultType.ForcePeakValue)
             {
                 //first, get comparer from measurement
                 if (meas.Comparer == null)

@@ -18,13 +18,9 @@ using WELRORA.SensorAssemblies.Views;
 using WELRORA.SensorAssemblies.ViewModels;
 using System.IO;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.ParameterTypes;
 using WELRORA.SharedClasses;
 using WELRORA.MeasurementUnitInterface;
 using System.Linq;
-using WELRORA.MeterTowerGui.UI;
-using WELRORA.MoveApi.SharedTypes.RobotProfile;
-using WELRORA.CondorSigma.Sensor.SenorComponents;
 
 namespace WELRORA.CondorSigma {
   #region Serialized as xml representation

@@ -349,7 +349,7 @@ namespace WELRORA.CondorSigma
       // Both null and empty serial numbers are reported as a sanity error.
       if (string.IsNullOrEmpty(SerialNoCorrespondingTweezer))
       {
-        Utils.ReportError(new WELRORA.BaseClasses.SanityException("The tool should identify the serial number of the corresponding tweezer"));
+        Utils.ReportError(new SanityException("The tool should identify the serial number of the corresponding tweezer"));
       }
     }
 

@@ -39,13 +39,13 @@ namespace WELRORA.CondorSigma
         /// <summary>
         /// True when filter is operational
         /// </summary>
-        public bool Available => SensorState == SensorState.Available;
+        public bool Available => SensorState == SensorState.NoError;
 
         /// <summary>
         /// Name of the attached sensor.
         /// In the case when no sensor is attached it is "<No sensor>"
         /// </summary>
-        public string Name => Sensor != null ? Sensor.Name : (SensorState == SensorState.Available ? "<Available, cleared eeprom>" : "<No sensor>");
+        public string Name => Sensor != null ? Sensor.Name : (SensorState == SensorState.NoError ? "<Available, cleared eeprom>" : "<No sensor>");
 
         /// <summary>
         /// Filter/Sensor maximum value in current units of force
@@ -700,7 +700,7 @@ namespace WELRORA.CondorSigma
                 }
                 catch (XmlException xe)
                 {
-                    Utils.HandleExpectedException(xe, handleError: true, throwFurther: false);
+                    Utils.HandleExpectedException(xe);
                     Trace.WriteLine("Fallback to read xml string");
                     SetConfigFromBytesUsingXmlString(bytes);
                 }
@@ -950,7 +950,7 @@ namespace WELRORA.CondorSigma
             {
                 writer.WriteStartElement("Sensor");
                 writer.WriteAttributeString("type", Sensor.GetType().FullName);
-                Sensor.ReportConfiguration(writer);
+                (Sensor as ISupportsReportConfiguration)?.ReportConfiguration(writer);
                 writer.WriteEndElement();
             }
             if (Tool != null)

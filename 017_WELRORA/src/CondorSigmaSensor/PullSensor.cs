@@ -13,7 +13,7 @@ namespace WELRORA.CondorSigmaSensor
 	/// Pull sensor whose rotating tool axis is held in Axis; the axis-derived members throw
 	/// PAxisConfigurationException while Axis is null instead of returning a default.
 	/// </summary>
-	public class PullSensor : BaseSensor, IEquatable<PullSensor>, IPullSensor
+	public class PullSensor : BaseSensor, IEquatable<PullSensor>, IPullSensor, IHasPAxis
 	{
 		public RotationalAxisMeasurementUnit Axis { get; set; }
 
@@ -210,9 +210,9 @@ namespace WELRORA.CondorSigmaSensor
 				{
 					throw new PAxisConfigurationException();
 				}
-				// Only an axis that homes on the positive sensor counts as suited, which matches
+				// Only an axis that homes on the pin sensor counts as suited, which matches
 				// the tweezer default.
-				return Axis.HomingSensorType == MeasurementUnitInterface.HomingSensorType.Positive;
+				return Axis.HomingSensorType == MeasurementUnitInterface.HomingSensorType.Pin;
 			}
 		}
 

@@ -288,7 +288,7 @@ namespace WELRORA.CondorSigmaSensor
 			{
 				return new RotationalAxisMeasurementUnit
 				{
-					AxisId = MuMotionAxes.Shear,
+					AxisId = MuMotionAxes.P,
 					MaxSpeed = Math.Min(360, maxSpeed),
 					GearboxRatio = gearboxRatio,
 					DegreesPerStep = degreesPerStep,
@@ -296,7 +296,7 @@ namespace WELRORA.CondorSigmaSensor
 					LimitWorkArea = true,
 					WorkAreaMin = -90,
 					WorkAreaMax = 90,
-					HomingSensorType = HomingSensorType.Positive,
+					HomingSensorType = HomingSensorType.Pin,
 					HomeBeforeChangingSensor = false
 				};
 			}
@@ -305,7 +305,7 @@ namespace WELRORA.CondorSigmaSensor
 			{
 				return new RotationalAxisMeasurementUnit
 				{
-					AxisId = MuMotionAxes.Shear,
+					AxisId = MuMotionAxes.P,
 					MaxSpeed = maxSpeed,
 					GearboxRatio = gearboxRatio,
 					DegreesPerStep = degreesPerStep,
@@ -313,7 +313,7 @@ namespace WELRORA.CondorSigmaSensor
 					LimitWorkArea = true,
 					WorkAreaMin = -180,
 					WorkAreaMax = 180,
-					HomingSensorType = HomingSensorType.Negative,
+					HomingSensorType = HomingSensorType.Disc,
 					HomeBeforeChangingSensor = false
 				};
 			}
@@ -321,7 +321,7 @@ namespace WELRORA.CondorSigmaSensor
 			{
 				return new RotationalAxisMeasurementUnit
 				{
-					AxisId = MuMotionAxes.Shear,
+					AxisId = MuMotionAxes.P,
 					MaxSpeed = maxSpeed,
 
 					GearboxRatio = gearboxRatio,
@@ -332,7 +332,7 @@ namespace WELRORA.CondorSigmaSensor
 					WorkAreaMin = 0,
 					WorkAreaMax = 360,
 
-					HomingSensorType = HomingSensorType.Negative,
+					HomingSensorType = HomingSensorType.Disc,
 					HomeBeforeChangingSensor = false
 				};
 			}
@@ -524,11 +524,11 @@ namespace WELRORA.CondorSigmaSensor
 			{
 				if (WorkAreaMax > expected.WorkAreaMax)
 				{
-					Utils.ReportError(new BaseClasses.SanityException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, the max work-area for the p-axis should be {1} [°] (current value = {2} [°])", prolog, expected.WorkAreaMax, WorkAreaMax)));
+					Utils.ReportError(new SanityException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, the max work-area for the p-axis should be {1} [°] (current value = {2} [°])", prolog, expected.WorkAreaMax, WorkAreaMax)));
 				}
 				if (WorkAreaMin < expected.WorkAreaMin)
 				{
-					Utils.ReportError(new BaseClasses.SanityException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, the min work-area for the p-axis should be {1} [°] (current value = {2} [°])", prolog, expected.WorkAreaMin, WorkAreaMin)));
+					Utils.ReportError(new SanityException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, the min work-area for the p-axis should be {1} [°] (current value = {2} [°])", prolog, expected.WorkAreaMin, WorkAreaMin)));
 				}
 			}
 		}

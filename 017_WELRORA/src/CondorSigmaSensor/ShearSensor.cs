@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using WELRORA.BaseClasses;
 using WELRORA.CondorSigma;
-using WELRORA.MeasurementUnitInterface.Settings;
 using WELRORA.SensorAssemblies;
 using WELRORA.SensorAssemblies.ViewModels;
 using WELRORA.SensorAssemblies.Views;
@@ -418,7 +417,7 @@ namespace WELRORA.CondorSigmaSensor
                     // For front end tuning
                     Utils.ReportError(new SanityException(string.Format("Sensor '{0}': '{1}' is 3x and should have an extra gain > 1 (most likely 3.9) (for front end tuning)",
                         Name, SerialNumber),
-                        WELRORA.BaseClasses.SanityExceptionErrors.WrongConfigurationFile));
+                        SanityExceptionErrors.WrongConfigurationFile));
                 }
             }
         }

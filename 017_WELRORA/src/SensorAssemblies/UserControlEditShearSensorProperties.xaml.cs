@@ -33,8 +33,8 @@ namespace WELRORA.SensorAssemblies
 				// The unit is set before the edit UI is built: voltage for an electrical-contact
 				// touchdown, force for any other provider.
 				calibrationData.CalibrationDataUnit = sensor.TouchdownProviderType == TouchdownProviderType.ElectricalContact
-					? CalibrationDataUnitType.Voltage
-					: CalibrationDataUnitType.Force;
+					? CalibrationDataUnitType.NperAdcCount
+					: CalibrationDataUnitType.NperMicron;
 				placeHolderCalibrationDataTouchdownSensor.Content = calibrationData.GetUIElementCalibrationDataEditProperties();
 			}
 		}

@@ -604,11 +604,11 @@ namespace WELRORA.SensorAssemblies
         {
             if (sensor is IPullSensor)
             {
-                return LinearAxis.Pull;
+                return LinearAxis.Z;
             }
             else
             {
-                return LinearAxis.Shear;
+                return LinearAxis.Y;
             }
         }
 

@@ -34,7 +34,7 @@ namespace WELRORA.CondorSigma
         IDspFilter FilterMeasurement { get; set; }
         string NameFilterMeasurement { get; set; }
         string NameFilterCalibration { get; set; }
-        double DefaultCollisionDetectForce { get; set; }
+        double DefaultCollisionDetectForce { get; }
         double XTraGain { get; set; }
         TouchdownProviderType TouchdownProviderType { get; set; }
         DateTime ManufacturingDate { get; set; }

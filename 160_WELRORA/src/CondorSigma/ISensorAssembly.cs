@@ -12,10 +12,10 @@ namespace WELRORA.CondorSigma
     public interface ISensorAssembly
     {
         bool Disabled { get; set; }
-        string Name { get; set; }
-        double MaxValue { get; set; }
-        double CollisionDetectForce { get; set; }
-        double MaxLandingSpeed { get; set; }
+        string Name { get; }
+        double MaxValue { get; }
+        double CollisionDetectForce { get; }
+        double MaxLandingSpeed { get; }
         ITool Tool { get; set; }
         ISensor Sensor { get; set; }
         bool TemperatureCompensationFEInEffect { get; set; }

@@ -15,7 +15,7 @@ namespace WELRORA.CondorSigma
     /// with tick spacing, a vertical and a horizontal marker line, and the force threshold below
     /// which the start of the graph is left out (null: draw all).
     /// </summary>
-    public class MeasurementGraphSettings : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<MeasurementGraphSettings>
+    public partial class MeasurementGraphSettings : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<MeasurementGraphSettings>
     {
         public bool LimitXAxis { get; set; }
         public double DomainMinX { get; set; }

@@ -186,7 +186,7 @@ namespace WELRORA.SensorAssemblies.ViewModels
         {
             Utils45.OperatorLogSend(this, "PerformHoming_Cmd");
 
-            ((IWrapAroundJoystick)Tester)?.WrapAroundJoyStick(() => measurementUnit?.Home(true), true, true, false);
+            ((ISimpleMoveApi)Tester)?.WrapAroundJoyStick(() => measurementUnit?.Home(true), true, true, false);
         }
 
         private void ResetRelativePositionIndicators_Cmd()
@@ -229,7 +229,7 @@ namespace WELRORA.SensorAssemblies.ViewModels
                 // command do nothing.
                 if (x is Window w)
                 {
-                    new WindowModalPleaseWait(w, Resources.Please_wait_while_sensor_data_is_stored, null).doAction(() =>
+                    new WindowModalPleaseWait(w, Properties.Resources.Please_wait_while_sensor_data_is_stored, null).doAction(() =>
                     {
                         // After a successful store the snapshot is refreshed, so closing the
                         // window below does not prompt about changes that were just saved.

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using WELRORA.CondorSigmaSensor;
-using WELRORA.CondorSigmaSensorPerformance;
 using WELRORA.MoveApi;
 using WELRORA.SharedClasses;
-using WELRORA.Sigma.Dialogs.ViewModels;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
@@ -17,10 +15,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Media3D;
 using WELRORA.FrontEnd;
 using WELRORA.Wpf.ControlLibrary;
-using WELRORA.WELRORA.Communication.SensorElectronicInterface;
-using IMeasurementUnit = WELRORA.MeasurementUnitInterface.IMeasurementUnit;
-using WELRORA.CondorSigmaSensorPerformance.Resources;
-using WELRORA.SigmaInterfaces.TesterOperations;
 
 
 namespace WELRORA.SensorAssemblies.ViewModels
@@ -141,37 +135,37 @@ namespace WELRORA.SensorAssemblies.ViewModels
         /// </summary>
         private void Rotate0()
         {
-            Tester.PerformAction(() =>
+            ((IPerformActionAroundJoystick)Tester).PerformAction(() =>
             {
                 Tester.RotationalAxisMoveAbsolute(0);
-            }
+            }, System.Threading.CancellationToken.None
             );
         }
 
         private void Rotate90()
         {
-            Tester.PerformAction(() =>
+            ((IPerformActionAroundJoystick)Tester).PerformAction(() =>
             {
                 Tester.RotationalAxisMoveAbsolute(90);
-            }
+            }, System.Threading.CancellationToken.None
                 );
         }
 
         private void Rotate180()
         {
-            Tester.PerformAction(() =>
+            ((IPerformActionAroundJoystick)Tester).PerformAction(() =>
             {
                 Tester.RotationalAxisMoveAbsolute(180);
-            }
+            }, System.Threading.CancellationToken.None
                 );
         }
 
         private void Rotate270()
         {
-            Tester.PerformAction(() =>
+            ((IPerformActionAroundJoystick)Tester).PerformAction(() =>
             {
                 Tester.RotationalAxisMoveAbsolute(270);
-            }
+            }, System.Threading.CancellationToken.None
                 );
         }
     }

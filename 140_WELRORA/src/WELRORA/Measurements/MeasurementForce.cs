@@ -539,8 +539,8 @@ namespace WELRORA.Measurements
             if (MeasurementEvents != null)
             {
                 // delete previous peaks and troughs
-                MeasurementEvents.RemoveAll(e => e.MeasurementEventType == MeasurementEventType.Peak);
-                MeasurementEvents.RemoveAll(e => e.MeasurementEventType == MeasurementEventType.Trough);
+                MeasurementEvents.RemoveAll(e => e.MeasurementEventType == MeasurementEventType.PeakfinderPeak);
+                MeasurementEvents.RemoveAll(e => e.MeasurementEventType == MeasurementEventType.PeakfinderTrough);
             }
 
             // The peak start sits maxPeakThreshold above Double.MinValue and the trough start sits
@@ -660,7 +660,7 @@ namespace WELRORA.Measurements
                                     // peak search is enabled.
                                     MeasurementEvents.Add(new MeasurementEvent
                                     {
-                                        MeasurementEventType = MeasurementEventType.Peak,
+                                        MeasurementEventType = MeasurementEventType.PeakfinderPeak,
                                         Description = "Peak found",
                                         SampleIndex = e.Index,
                                     });
@@ -704,7 +704,7 @@ namespace WELRORA.Measurements
                                 {
                                     MeasurementEvents.Add(new MeasurementEvent
                                     {
-                                        MeasurementEventType = MeasurementEventType.Trough,
+                                        MeasurementEventType = MeasurementEventType.PeakfinderTrough,
                                         Description = "Trough found",
                                         SampleIndex = e.Index,
                                     });
@@ -867,7 +867,7 @@ namespace WELRORA.Measurements
             else
             {
                 // remove all results but the shear values that are added after the shear method has been completed.
-                TestResults.RemoveAll(t => ((int)t.TestResultType) < (int)TestResultType.PeakOffsetInADCUnits);
+                TestResults.RemoveAll(t => ((int)t.TestResultType) < (int)TestResultType.MaxPeak01);
             }
 
             TestResults.AddRange(
@@ -875,73 +875,73 @@ namespace WELRORA.Measurements
                     {
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.PeakForce,
+                                TestResultType = TestResultType.ForcePeakValue,
                                 Value = maxForce
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.AvgForceMeasured,
+                                TestResultType = TestResultType.ForceAvgValue,
                                 Value = avgForceMeasured,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.EndForce,
+                                TestResultType = TestResultType.ForceEndValue,
                                 Value = ed
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.DistanceTravelled,
+                                TestResultType = TestResultType.Distance,
                                 Value = loopHeight
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.AvgForceMeasuredADC,
+                                TestResultType = TestResultType.ADCAvgValue,
                                 Value = avgADC,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.AvgTemperatureADC,
+                                TestResultType = TestResultType.ADCAvgTempValue,
                                 Value = avgTempADC
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.DeviationBelowPeak,
+                                TestResultType = TestResultType.EnergyEndValue,
                                 Value = deviation,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.Area,
+                                TestResultType = TestResultType.EnergyPeakValue,
                                 Value = area,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.StdForceMeasuredADC,
+                                TestResultType = TestResultType.StandardDeviation,
                                 Value = stdADC,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.MinForce,
+                                TestResultType = TestResultType.ForceMinimum,
                                 Value = minForce,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.Span,
+                                TestResultType = TestResultType.ForceRange,
                                 Value = span,
                             },
                         new TestResultSingleDouble
                             {
-                                TestResultType = TestResultType.DecreaseSlope,
+                                TestResultType = TestResultType.ForceSlope,
                                 Value = decreaseSlope,
                             },
                     }
                 );
 
             // remove all previous peaks and troughs found
-            TestResults.RemoveAll(t => ((int)t.TestResultType) >= (int)TestResultType.PeakOffsetInADCUnits);
+            TestResults.RemoveAll(t => ((int)t.TestResultType) >= (int)TestResultType.MaxPeak01);
 
             if (countPeak > 0)
             {
-                var offsetPeak = (int)TestResultType.PeakOffsetInADCUnits;
+                var offsetPeak = (int)TestResultType.MaxPeak01;
                 for (var i = 0; i < countPeak; i++)
                 {
                     TestResults.Add(
@@ -956,7 +956,7 @@ namespace WELRORA.Measurements
 
             if (countTrough > 0)
             {
-                var offsetTrough = (int)TestResultType.TroughOffsetInADCUnits;
+                var offsetTrough = (int)TestResultType.MinPeak01;
                 for (var i = 0; i < countTrough; i++)
                 {
                     TestResults.Add(
@@ -1063,7 +1063,7 @@ namespace WELRORA.Measurements
             var currentBondArea = shape.GetArea();
             if (currentBondArea != 0 && TestResults != null)
             {
-                ITestResult testResult = TestResults.Find(t => t.TestResultType == TestResultType.PeakForce);
+                ITestResult testResult = TestResults.Find(t => t.TestResultType == TestResultType.ForcePeakValue);
                 if (testResult != null)
                 {
                     var forceValue = testResult.Value;
@@ -1089,7 +1089,7 @@ namespace WELRORA.Measurements
         {
             if (TestResults != null)
             {
-                ITestResult testResult = TestResults.Find(t => t.TestResultType == TestResultType.PeakForce);
+                ITestResult testResult = TestResults.Find(t => t.TestResultType == TestResultType.ForcePeakValue);
                 if (testResult != null)
                 {
                     var forceValue = testResult.Value;
@@ -1191,26 +1191,26 @@ namespace WELRORA.Measurements
                             break;
                         // in all likelihood this is a old measurement file
                         case "PeakForce":
-                            AddTestResultType(TestResultType.PeakForce, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+                            AddTestResultType(TestResultType.ForcePeakValue, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
                             break;
                         // in all likelihood this is a old measurement file
                         case "EndForce":
-                            AddTestResultType(TestResultType.EndForce, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+                            AddTestResultType(TestResultType.ForceEndValue, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
                             break;
                         // in all likelihood this is a old measurement file
                         case "AvgForce":
-                            AddTestResultType(TestResultType.AvgForceMeasured, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+                            AddTestResultType(TestResultType.ForceAvgValue, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
                             break;
                         case "AvgTempADC":
-                            AddTestResultType(TestResultType.AvgTemperatureADC, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+                            AddTestResultType(TestResultType.ADCAvgTempValue, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
                             break;
                         // in all likelihood this is a old measurement file
                         case "Distance":
-                            AddTestResultType(TestResultType.DistanceTravelled, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+                            AddTestResultType(TestResultType.Distance, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
                             break;
                         // in all likelihood this is a old measurement file
                         case "AvgADC":
-                            AddTestResultType(TestResultType.AvgForceMeasuredADC, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
+                            AddTestResultType(TestResultType.ADCAvgValue, double.Parse(reader.ReadString(), CultureInfo.InvariantCulture));
                             break;
                         case "Filter":
                             Filter = LocalXmlUtils.Read<IDspFilter>(reader);
@@ -1354,27 +1354,27 @@ namespace WELRORA.Measurements
             if (!base.Equals(other))
                 return false;
 
-            if (!Utils.CompareLists<List<LinearAxis>>(Axes, other.Axes))
+            if (!Utils.CompareLists(Axes, other.Axes))
                 return false;
             if (SampleFrequency != other.SampleFrequency)
                 return false;
 
-            if (!Utils.CompareLists<List<ITestResult>>(TestResults, other.TestResults))
+            if (!Utils.CompareLists(TestResults, other.TestResults))
                 return false;
 
-            if (!Utils.Equals<IDspFilter>(Filter, other.Filter))
+            if (!Utils.Equals(Filter, other.Filter))
                 return false;
 
-            if (!Utils.CompareLists<List<TemperatureEntry>>(TemperatureEntries, other.TemperatureEntries))
+            if (!Utils.CompareLists(TemperatureEntries, other.TemperatureEntries))
                 return false;
 
-            if (!Utils.CompareLists<List<ForceGraphData>>(MeasurementSamples, other.MeasurementSamples))
+            if (!Utils.CompareLists(MeasurementSamples, other.MeasurementSamples))
                 return false;
             
-            if (!Utils.Equals<Position>(StartPoint, other.StartPoint))
+            if (!Utils.Equals(StartPoint, other.StartPoint))
                 return false;
 
-            if (!Utils.Equals<Position>(EndPoint, other.EndPoint))
+            if (!Utils.Equals(EndPoint, other.EndPoint))
                 return false;
 
             return true;
