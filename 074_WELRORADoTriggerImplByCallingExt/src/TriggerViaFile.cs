@@ -16,7 +16,7 @@ using WELRORA.UtilsManaged45;
 namespace WELRORA.DoTriggerImplByCallingExternalApplication
 {
   [Serializable]
-  public class DoTriggerByCallingExternalApplication : IDoTrigger
+  public class DoTriggerByCallingExternalApplication : IDoTrigger, IPeripheral
   {
     private const string defaultFileName = "TriggerByCallingExternalApplication.xml";
 

@@ -99,6 +99,11 @@ namespace WELRORA.KlarfExport
 			return sampleExport;
 		}
 
+		public UIElement GetUserControlExportSettings()
+		{
+			return new KlarfExportView() { DataContext = new KlarfExportViewModel(this) };
+		}
+
 		public UIElement GetUserControlFormatSettings(IDictionary<string, object> dataSource)
 		{
 			return null;
@@ -188,13 +193,11 @@ namespace WELRORA.KlarfExport
 
 			var spec = new List<DefectRecordSpec>()
 					{
-						DefectRecordSpec.DieXIndex,
-						DefectRecordSpec.DieYIndex,
-						DefectRecordSpec.ClassNumber,
-						DefectRecordSpec.ImageListBegin,
-						DefectRecordSpec.ImageListEnd,
-						DefectRecordSpec.ReferenceImageIndexes,
-						DefectRecordSpec.DefectListEnd
+						DefectRecordSpec.XINDEX,
+						DefectRecordSpec.YINDEX,
+						DefectRecordSpec.CLASSNUMBER,
+						DefectRecordSpec.IMAGECOUNT,
+						DefectRecordSpec.IMAGELIST
 					};
 
 			// The group number comes from the first record only and is applied to the class names
@@ -218,11 +221,11 @@ namespace WELRORA.KlarfExport
 
 			var summarySpec = new List<SummarySpec>()
 					{
-						SummarySpec.CountSpecification,
-						SummarySpec.TestNumberSummarySpecification,
-						SummarySpec.DefectClassSpecification,
-						SummarySpec.DefectsPerDieSpecification,
-						SummarySpec.RegionalDensitySpecification
+						SummarySpec.TESTNO,
+						SummarySpec.NDEFECT,
+						SummarySpec.DEFDENSITY,
+						SummarySpec.NDIE,
+						SummarySpec.NDEFDIE
 					};
 
 			var summaryList = new List<SummaryEntry>()

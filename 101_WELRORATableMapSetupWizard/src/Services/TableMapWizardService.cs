@@ -49,7 +49,7 @@ namespace WELRORA.TableMapSetupWizard.Services
                                 EnableXYTableMap(true, tester);
                             }
 
-                            tester.GotoPositionWithFlyHeight(position, vm.TableMapWizardModel.RecordSettings.FlyHeight);
+                            tester.GotoPositionWithFlyHeight(position, vm.TableMapWizardModel.RecordSettings.FlyHeight, null);
                         }, true, true);
                     }, ct).ConfigureAwait(false);
             }
@@ -576,7 +576,7 @@ namespace WELRORA.TableMapSetupWizard.Services
 
             vm.PauseIfRequested();
             Utils.ReportProgress("== Find offsets - " + String.Format(CultureInfo.InvariantCulture, "Moving to next position-with-offset (x = {0} µm, y = {1} µm, z = {2} µm)", cameraMinusMeasuredOffset.x * 1e6, cameraMinusMeasuredOffset.y * 1e6, cameraMinusMeasuredOffset.z * 1e6));
-            tester.GotoPositionWithFlyHeight(cameraMinusMeasuredOffset, vm.TableMapWizardModel.RecordSettings.FlyHeight);
+            tester.GotoPositionWithFlyHeight(cameraMinusMeasuredOffset, vm.TableMapWizardModel.RecordSettings.FlyHeight, null);
             vm.PauseIfRequested();
 
             // Relative positions are reset only at the first grid point, before any measurement,
@@ -704,7 +704,7 @@ namespace WELRORA.TableMapSetupWizard.Services
 
                 if (res == MessageBoxResult.Cancel)
                 {
-                    throw new AbortedException("Manually aborted");
+                    throw new AbortedException("Manually aborted", SharedClassesApplicationErrors.AbortedException);
                 }
 
                 return false;
@@ -720,7 +720,7 @@ namespace WELRORA.TableMapSetupWizard.Services
 
                 if (res == MessageBoxResult.Cancel)
                 {
-                    throw new AbortedException("Manually aborted");
+                    throw new AbortedException("Manually aborted", SharedClassesApplicationErrors.AbortedException);
                 }
 
                 return false;

@@ -9,6 +9,9 @@ using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TableMapSetupWizard.Models;
 using WELRORA.Wpf.MVVM;
+using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;
+using DelegateCommand = WELRORA.NuGet.MVVM.Commands.DelegateCommand;
+using AsyncRelayCommand = WELRORA.NuGet.MVVM.Commands.AsyncRelayCommand;
 
 namespace WELRORA.TableMapSetupWizard.ViewModels
 {
@@ -304,7 +307,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
         /// </summary>
         private void SaveCalibrationFactorForXAxis(ITester tester, double encoderCalibrationFactorX)
         {
-            tester.SetCalibrationFactorAxis(tester.AxesLinear[0], encoderCalibrationFactorX);
+            tester.SetCalibrationFactorAxis(LinearAxis.X, encoderCalibrationFactorX);
             XStartPosition = 0;
             _distanceToStartPositionX = 0;
             AlignmentMeasurementsX.Clear();
@@ -312,7 +315,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
 
         private void SaveCalibrationFactorForYAxis(ITester tester, double encoderCalibrationFactorY)
         {
-            tester.SetCalibrationFactorAxis(tester.AxesLinear[1], encoderCalibrationFactorY);
+            tester.SetCalibrationFactorAxis(LinearAxis.Y, encoderCalibrationFactorY);
             YStartPosition = 0;
             _distanceToStartPositionY = 0;
             AlignmentMeasurementsY.Clear();

@@ -9,6 +9,7 @@ using WELRORA.NuGet.MVVM.Commands;
 using WELRORA.TableMapSetupWizard.Models;
 using WELRORA.TableMapSetupWizard.Services;
 using WELRORA.Wpf.MVVM;
+using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;
 
 namespace WELRORA.TableMapSetupWizard.ViewModels
 {

@@ -22,6 +22,8 @@ using WELRORA.TableMapSetupWizard.Views;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
+using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;
+using DelegateCommand = WELRORA.NuGet.MVVM.Commands.DelegateCommand;
 
 namespace WELRORA.TableMapSetupWizard.ViewModels
 {
@@ -426,7 +428,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
             }
             if (selectedPositionOffset != null)
             {
-                var actualPositionOnStage = TableMapWizardModel.Tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+                var actualPositionOnStage = TableMapWizardModel.Tester.GetPositionRaw();
                 // The new offset is computed from the nominal grid position of the current point
                 // and the stage position the user moved to by hand while paused.
                 var calculatedNewOffset = Position.SubtractOffset(new Position(selectedPositionOffset.Position), actualPositionOnStage);
@@ -582,7 +584,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
         {
             // Fly height is taken from the Z coordinate of the current raw position, with the axis
             // offset excluded and the position offset included.
-            TableMapWizardModel.RecordSettings.FlyHeight = TableMapWizardModel.Tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true).z;
+            TableMapWizardModel.RecordSettings.FlyHeight = TableMapWizardModel.Tester.GetPositionRaw().z;
         }
         #endregion
 
@@ -597,7 +599,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
                     {
                         // The run is wrapped by the tester's joystick handling and executed off
                         // the UI thread. The command returns immediately.
-                        await TableMapWizardModel.Tester.WrapAroundJoyStickAsync(async () => await AsyncRunTableMap(owner).ConfigureAwait(false), writeHeadTriggersToLceTaskChain: true, enableHeadCurrentBehavior: true).ConfigureAwait(false);
+                        await TableMapWizardModel.Tester.WrapAroundJoyStickAsync(async () => await AsyncRunTableMap(owner).ConfigureAwait(false)).ConfigureAwait(false);
                     }).ConfigureAwait(false);
                 }
             });
@@ -662,7 +664,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
         #region SetLowerLeftPosition
         protected virtual void SetLowerLeftPosition()
         {
-            TableMapWizardModel.CornerPositions.LowerLeftPositionGrid = TableMapWizardModel.Tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+            TableMapWizardModel.CornerPositions.LowerLeftPositionGrid = TableMapWizardModel.Tester.GetPositionRaw();
             // The lower-left corner is stored both as the grid origin and as an absolute position;
             // the absolute value gets its own copy.
             this.TableMapWizardModel.CornerPositions.LowerLeftPositionAbsolute = new Position(this.TableMapWizardModel.CornerPositions.LowerLeftPositionGrid);
@@ -676,7 +678,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
         {
             // Only the absolute upper-right position is stored; the grid is rebuilt from the
             // absolute corners.
-            TableMapWizardModel.CornerPositions.UpperRightPositionAbsolute = TableMapWizardModel.Tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+            TableMapWizardModel.CornerPositions.UpperRightPositionAbsolute = TableMapWizardModel.Tester.GetPositionRaw();
             TableMapWizardModel.CornerPositions.IsUpperRightPositionSet = true;
             UpdateCornerpositionsAndGridData();
         }
@@ -713,7 +715,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
                 {
                     Task.Run(async () =>
                     {
-                        await TableMapWizardModel.Tester.WrapAroundJoyStickAsync(async () => await AsyncVerifyTableMap(owner).ConfigureAwait(false), writeHeadTriggersToLceTaskChain: true, enableHeadCurrentBehavior: true).ConfigureAwait(false);
+                        await TableMapWizardModel.Tester.WrapAroundJoyStickAsync(async () => await AsyncVerifyTableMap(owner).ConfigureAwait(false)).ConfigureAwait(false);
                     }).ConfigureAwait(false);
                 }
             });
@@ -747,16 +749,16 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
                     switch (param)
                     {
                         case "LL":
-                            TableMapWizardModel.CornerPositions.LowerLeftPositionAbsolute = tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+                            TableMapWizardModel.CornerPositions.LowerLeftPositionAbsolute = tester.GetPositionRaw();
                             break;
                         case "UL":
-                            TableMapWizardModel.CornerPositions.UpperLeftPositionAbsolute = tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+                            TableMapWizardModel.CornerPositions.UpperLeftPositionAbsolute = tester.GetPositionRaw();
                             break;
                         case "UR":
-                            TableMapWizardModel.CornerPositions.UpperRightPositionAbsolute = tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+                            TableMapWizardModel.CornerPositions.UpperRightPositionAbsolute = tester.GetPositionRaw();
                             break;
                         case "LR":
-                            TableMapWizardModel.CornerPositions.LowerRightPositionAbsolute = tester.GetPositionRaw(incorporateAxisOffset: false, incorporatePositionOffset: true);
+                            TableMapWizardModel.CornerPositions.LowerRightPositionAbsolute = tester.GetPositionRaw();
                             break;
                     }
                     // Offsets are recalculated after any parameter, including one that matched no
@@ -795,7 +797,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
                                 {
                                     await this._tableMapWizardService.AsyncUpdateSelectedPosition(owner, this, this.TableMapVerify).ConfigureAwait(false);
                                 }
-                            }, writeHeadTriggersToLceTaskChain: true, enableHeadCurrentBehavior: true).ConfigureAwait(false);
+                            }).ConfigureAwait(false);
                         }
                         finally
                         {

@@ -3,7 +3,7 @@ using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.MoveApi
 {
-  public interface ILinearMoveApi
+  public partial interface ILinearMoveApi
   {
     void SetLinearStageScalingFactorAxis(IAxisLinear axis, double scalingFactor);
     void SetCalibrationFactorAxis(LinearAxis axis, double calibrationFactor);

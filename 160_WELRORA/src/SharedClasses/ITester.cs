@@ -20,7 +20,7 @@ namespace WELRORA.SharedClasses
     /// and positions, force measurement, cameras and fiducials, joysticks, lights, IO, the
     /// measurement unit and its sensor assemblies, and the peripherals injected at start-up.
     /// </summary>
-    public interface ITester :
+    public partial interface ITester :
         IMoveApi, ILinearMoveApi, ISimpleMoveApi, ISimplePositionApi, IRotationalMoveApi,
         ITesterSupportForFindingFiducial, ICameraControl, ICameraControlBasic,
         IMoveXY, IMove, IMoveZ, IMoveZWithTDDetection, IMoveApiWaferMap, IResetRelativePositions,
