@@ -3,7 +3,6 @@ using Stimulsoft.Report;
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 
 

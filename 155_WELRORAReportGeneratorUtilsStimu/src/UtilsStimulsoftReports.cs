@@ -9,7 +9,6 @@ using Stimulsoft.Report;
 using Stimulsoft.Report.Export;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.ReportGeneratorUtilsStimulsoft
@@ -237,7 +236,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                 if (!File.Exists(reportPath))
                 {
                     string errorMessageText = string.Format(Resources.F1_report_file_does_not_exist, reportPath);
-                    Utils.MessageBoxImpl.MessageBoxShow(parent, errorMessageText, MessageBoxButton.OK);
+                    Utils.MessageBoxImpl.MessageBoxShow(parent, errorMessageText, null, MessageBoxButton.OK);
                     // The user sees the message first, and the exception then stops the caller
                     // from using an unloaded report.
                     throw new ReportException(errorMessageText);

@@ -16,6 +16,7 @@ using WELRORA.SharedClasses.Calibration;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Statistics;
 using WELRORA.StatisticsSpcAware;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 using WELRORA.UtilsManaged;
 using UtilsSQLServer;
 
@@ -554,7 +555,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                 {
                     // Analog result rows are left out of the per-sample GRR measurements.
                     var pk = (byte)record["MRES_ResultNr"];
-                    if (pk != Convert.ToByte(TestResultType.Analog1) && pk != Convert.ToByte(TestResultType.Analog2))
+                    if (pk != Convert.ToByte(TestResultType.ADCAvgValue) && pk != Convert.ToByte(TestResultType.ADCAvgTempValue))
                     {
                         PrintMeasurementData data = GetPrintMeasurementData(record, calcForceToMass, calcToMass, formatterMassToUserUnit, sensorassembly);
 
@@ -677,7 +678,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                     foreach (DataRowView record in repository.GetRecordsForSensor(sensor.SerialNumber))
                     {
                         var pk = (byte)record["MRES_ResultNr"];
-                        if (pk == Convert.ToByte(TestResultType.Calibration))
+                        if (pk == Convert.ToByte(TestResultType.ForceGaugeForce))
                         {
                             PrintMeasurementData data = GetPrintMeasurementData(record, calcForceToMass, calcToMass, formatterMassToUserUnit, sensorassembly);
 
@@ -1160,8 +1161,8 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
             psta.fail = (int)osta.F;
             psta.pass = (int)osta.P;
             psta.dis = (int)osta.D;
-            psta.min = osta.SafeMin / teststat.unit_factor;
-            psta.calcmin = osta.SafeMin;
+            psta.min = osta.Min / teststat.unit_factor;
+            psta.calcmin = osta.Min;
             psta.formmin = formatter == null ? "" : formatter.Convert(psta.min, typeof(string), null, userculture).ToString();
 
             psta.avg = osta.Avg / teststat.unit_factor;
@@ -1172,12 +1173,12 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
             psta.calcmed = osta.Median;
             psta.formmed = formatter == null ? "" : formatter.Convert(psta.med, typeof(string), null, userculture).ToString();
 
-            psta.max = osta.SafeMax / teststat.unit_factor;
-            psta.calcmax = osta.SafeMax;
+            psta.max = osta.Max / teststat.unit_factor;
+            psta.calcmax = osta.Max;
             psta.formmax = formatter == null ? "" : formatter.Convert(psta.max, typeof(string), null, userculture).ToString();
 
-            psta.rng = osta.SafeRange / teststat.unit_factor;
-            psta.calcrng = osta.SafeRange;
+            psta.rng = osta.Range / teststat.unit_factor;
+            psta.calcrng = osta.Range;
             psta.formrng = formatter == null ? "" : formatter.Convert(psta.rng, typeof(string), null, userculture).ToString();
 
             psta.sdv = (osta.StandardDev != null) ? osta.StandardDev / teststat.unit_factor : null;
@@ -1226,8 +1227,8 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
             printstat.fail = (int)testresultstat.F;
             printstat.pass = (int)testresultstat.P;
             printstat.dis = (int)testresultstat.D;
-            printstat.min = testresultstat.SafeMin / teststat.unit_factor;
-            printstat.calcmin = testresultstat.SafeMin;
+            printstat.min = testresultstat.Min / teststat.unit_factor;
+            printstat.calcmin = testresultstat.Min;
             printstat.formmin = formatter.Convert(printstat.min, typeof(string), null,userculture).ToString();
 
             printstat.avg = testresultstat.Avg / teststat.unit_factor;
@@ -1238,12 +1239,12 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
             printstat.calcmed = testresultstat.Median;
             printstat.formmed = formatter.Convert(printstat.med, typeof(string), null, userculture).ToString();
 
-            printstat.max = testresultstat.SafeMax / teststat.unit_factor;
-            printstat.calcmax = testresultstat.SafeMax;
+            printstat.max = testresultstat.Max / teststat.unit_factor;
+            printstat.calcmax = testresultstat.Max;
             printstat.formmax = formatter.Convert(printstat.max, typeof(string), null, userculture).ToString();
 
-            printstat.rng = testresultstat.SafeRange / teststat.unit_factor;
-            printstat.calcrng = testresultstat.SafeRange;
+            printstat.rng = testresultstat.Range / teststat.unit_factor;
+            printstat.calcrng = testresultstat.Range;
             printstat.formrng = formatter.Convert(printstat.rng, typeof(string), null, userculture).ToString();
 
             printstat.sdv = (testresultstat.StandardDev != null) ? testresultstat.StandardDev / teststat.unit_factor : null;
@@ -1303,7 +1304,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                 {
                     lfl = spcwarnings.GetLowerFailLimit(type);
                     ufl = spcwarnings.GetUpperFailLimit(type);
-                    return !spcwarnings.CheckIfValueIsFail(result, (double)1, type, StatisticsType.TestType);
+                    return !spcwarnings.CheckIfValueIsFail(result, (double)1, type, StatisticsType.Value);
                 }
             }
 
@@ -1606,12 +1607,12 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                     // Other actions change nothing.
                     switch (action)
                     {
-                        case ENResultCodeActions.RCOD_ACT_DISABLE_MEAS:
+                        case ENResultCodeActions.Disabled:
                             {
                                 data.MEAS_Disabled = true;
                                 break;
                             }
-                        case ENResultCodeActions.RCOD_ACT_SET_TP_CORR:
+                        case ENResultCodeActions.Failed:
                             {
                                 if (data.RCOD_ResultcodePercentage == false)
                                 {
@@ -1930,16 +1931,16 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
             {
                 // Analog values have no calculation converter and are shown in raw AD counts.
                 // Callers must handle a null calcconv.
-                case TestResultType.Analog1:
-                case TestResultType.Analog2:
+                case TestResultType.ADCAvgValue:
+                case TestResultType.ADCAvgTempValue:
                     calcconv = null;
                     formconv = new UtilsManaged.FormatterADCToUserPreference();
                     accuconv = new UtilsManaged.FormatterADCToUserPreference();
                     unit = "AD";
                     break;
-                case TestResultType.Displacement:
-                case TestResultType.LinearityDeviation:
-                case TestResultType.LinearityQuotient:
+                case TestResultType.Distance:
+                case TestResultType.Width:
+                case TestResultType.Height:
                     calcconv = new UtilsManaged.CalculateLengthToUserPreference();
                     formconv = new UtilsManaged.FormatterLengthToUserPreference();
                     accuconv = new UtilsManaged.FormatterLengthToUserPreference();
@@ -1957,38 +1958,38 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                     accuconv = new UtilsManaged.FormatterAngleToUserPreference();
                     unit = UnitAnglePreset.Unit;
                     break;
-                case TestResultType.Elongation:
-                case TestResultType.YieldPoint:
+                case TestResultType.EnergyPeakValue:
+                case TestResultType.EnergyEndValue:
                     calcconv = new UtilsManaged.CalculateEnergyToUserPreference();
                     formconv = new UtilsManaged.FormatterEnergyToUserPreference();
                     accuconv = new UtilsManaged.FormatterEnergyToUserPreference();
                     unit = UnitEnergyPreset.Unit;
                     break;
-                case TestResultType.AverageForce://CalPressure
+                case TestResultType.Pressure://CalPressure
                     calcconv = new UtilsManaged.CalculatePressureToUserPreference();
                     formconv = new UtilsManaged.FormatterPressureToUserPreference();
                     accuconv = new UtilsManaged.FormatterPressureToUserPreference();
                     unit = UnitPressurePreset.Unit;
                     break;
-                case TestResultType.Slope:
+                case TestResultType.ForceSlope:
                     calcconv = new UtilsManaged.CalculateForceSlopeToUserPreference();
                     formconv = new UtilsManaged.FormatterForceSlopeToUserPreference();
                     accuconv = new UtilsManaged.FormatterForceSlopeToUserPreference();
                     unit = UnitForceSlopePreset.Unit;
                     break;
-                case TestResultType.ForceAtPeak:
+                case TestResultType.Percentage:
                     calcconv = new UtilsManaged.CalculatePercentageToUserPreference();
                     formconv = new UtilsManaged.FormatterPercentageToUserPreference();
                     accuconv = new UtilsManaged.FormatterPercentageToUserPreference();
                     unit = UnitPercentagePreset.Unit;
                     break;
-                case TestResultType.MaxTorque:
+                case TestResultType.Torque:
                     calcconv = new UtilsManaged.CalculateTorqueToUserPreference();
                     formconv = new UtilsManaged.FormatterTorqueToUserPreference();
                     accuconv = new UtilsManaged.FormatterTorqueToUserPreference();
                     unit = UnitTorquePreset.Unit;
                     break;
-                case TestResultType.AutogradingCustom3:
+                case TestResultType.Custom:
                     calcconv = new UtilsManaged.CalculateCustomToUserPreference();
                     formconv = new UtilsManaged.FormatterCustomToUserPreference();
                     accuconv = new UtilsManaged.FormatterCustomToUserPreference();
@@ -1996,7 +1997,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                     break;
                 // The two custom autograding types are shown as a percentage when their definition
                 // is set, and as force otherwise.
-                case TestResultType.AutogradingCustom1:
+                case TestResultType.Custom1:
                     {
                         if (TestResultUtils.AutogradingCustom1 != null)
                         {
@@ -2014,7 +2015,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                         }
                         break;
                     }
-                case TestResultType.AutogradingCustom2:
+                case TestResultType.Custom2:
                     {
                         if (TestResultUtils.AutogradingCustom2 != null)
                         {

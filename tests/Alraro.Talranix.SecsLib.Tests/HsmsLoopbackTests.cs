@@ -23,6 +23,8 @@ namespace Alraro.Talranix.SecsLib.Tests
             settings.HsmsParam.LocalPort = port;
             settings.HsmsParam.RemoteIp = "127.0.0.1";
             settings.HsmsParam.RemotePort = port;
+            // A connect that comes before the passive end listens is retried after T5.
+            settings.HsmsParam.SeperationsTo = 1000;
             return settings;
         }
 
@@ -57,7 +59,7 @@ namespace Alraro.Talranix.SecsLib.Tests
                 passive.EnableCommunication();
                 active.EnableCommunication();
 
-                Assert.True(connected.Wait(TimeSpan.FromSeconds(10)), "no TCP connection");
+                Assert.True(connected.Wait(TimeSpan.FromSeconds(20)), "no TCP connection");
                 active.SendMessage(new Transaction(MessageIdentifier.SecsCommunication, AreYouThereRequestMessage.Create(), active));
 
                 Assert.True(replied.Wait(TimeSpan.FromSeconds(15)), "no S1F2 reply");

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using WELRORA.GUI.Styles.ControlBaseClasses;
 using WELRORA.SharedClasses;
-using WELRORA.Depot.Resources;
 using WELRORA.CondorSigma;
 using WELRORA.Wpf.MVVM;
 

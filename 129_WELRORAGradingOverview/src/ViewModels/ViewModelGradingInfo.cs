@@ -11,10 +11,8 @@ using WELRORA.ResultCodesCore;
 using WELRORA.SharedClasses;
 using WELRORA.GradingOverview.Models;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigma.License;
 using WELRORA.GradingOverview.View;
 using System.Windows.Controls;
-using WELRORA.Depot.Resources;
 using System.Windows.Media.Imaging;
 
 namespace WELRORA.GradingOverview.ViewModels

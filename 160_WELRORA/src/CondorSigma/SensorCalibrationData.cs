@@ -20,7 +20,7 @@ namespace WELRORA.CondorSigma
     /// newton: force = Factor3·c³ + Factor2·c² + Factor1·c + Factor0 (with CalibrationDataUnit
     /// N/AdcCount). A calibration is due CalibrationIntervalInDays after LastCalibrationTime.
     /// </summary>
-    public class BaseCalibrationData : SimpleINotifyPropertyChangedImplementation, ICalibrationDataPolynominal, IXmlSerializable, IEquatable<BaseCalibrationData>
+    public partial class BaseCalibrationData : SimpleINotifyPropertyChangedImplementation, ICalibrationDataPolynominal, IXmlSerializable, IEquatable<BaseCalibrationData>
     {
         public const string GenericRootElementName = "CalibrationData";
 

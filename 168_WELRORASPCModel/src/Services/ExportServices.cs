@@ -8,7 +8,6 @@ using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged45.Processes;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.SPCModel.Services
@@ -110,19 +109,19 @@ namespace WELRORA.SPCModel.Services
                     // flag below takes the same mode without ToClipBoard, so the two never count
                     // the same exporter.
                     _hasClipboardExports = _availableExports.Exists(a =>
-                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.forSample &&
+                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.Sample &&
                         a.EnableExport &&
                         a.ToClipBoard);
                     _hasSampleExports = _availableExports.Exists(a =>
-                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.forSample &&
+                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.Sample &&
                         a.EnableExport &&
                         !a.ToClipBoard);
                     _hasMeasurementExports = _availableExports.Exists(a =>
-                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.forMeasurement &&
+                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.Measurement &&
                         a.EnableExport &&
                         !a.ToClipBoard);
                     _hasAutomationExports = _availableExports.Exists(a =>
-                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.forAutomation &&
+                        a.ExportMode == WELRORA.SigmaInterfaces.ENExportModes.Automation &&
                         a.EnableExport &&
                         !a.ToClipBoard);
                 }
@@ -153,7 +152,7 @@ namespace WELRORA.SPCModel.Services
 
             var sd = SPCModel.GetSPCDataProviderInterface();
 
-            var clipboardExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.forSample &&
+            var clipboardExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.Sample &&
                                                                   a.EnableExport == true &&
                                                                   a.ToClipBoard == true);
 
@@ -211,7 +210,7 @@ namespace WELRORA.SPCModel.Services
                 return;
             }
 
-            var automationExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.forAutomation &&
+            var automationExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.Automation &&
                                                                   a.EnableExport == true &&
                                                                   a.ToClipBoard == false);
             if (automationExports == null || automationExports.Count == 0) return;
@@ -258,7 +257,7 @@ namespace WELRORA.SPCModel.Services
             if (sample == null || measurementsInSample == null) return;
             if (_availableExports == null || _availableExports.Count == 0) return;
 
-            var sampleExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.forSample &&
+            var sampleExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.Sample &&
                                                                  a.EnableExport == true && 
                                                                  a.ToClipBoard == false);
 
@@ -342,7 +341,7 @@ namespace WELRORA.SPCModel.Services
             if (spcMeasurements?.Count < 1) return;
             if (_availableExports == null || _availableExports.Count == 0) return;
 
-            var measurementExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.forMeasurement &&
+            var measurementExports = _availableExports.FindAll(a => a.ExportMode == ENExportModes.Measurement &&
                                                                     a.EnableExport == true && 
                                                                     a.ToClipBoard == false);
             if (measurementExports?.Count < 1) return;

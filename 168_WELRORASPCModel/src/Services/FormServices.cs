@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Microsoft.Win32;
 using WELRORA.Autograding;
-using WELRORA.ConcentricityCorrectionWizard.ViewModels;
-using WELRORA.ConcentricityCorrectionWizard.Views;
 using WELRORA.MoveApi;
-using WELRORA.MoveApi.Navigation;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCModel.ViewModels;
@@ -91,7 +88,7 @@ namespace WELRORA.SPCModel.Services
                 throw new ArgumentException(@"Argument exception, parameter 'selectedspcform' is empty.");
             }
 
-            string title = string.Format(Properties.Resources.ViewFormsEditor_WindowTitle, selectedspcform.Description);
+            string title = string.Format(Resources.ViewFormsEditor_WindowTitle, selectedspcform.Description);
             var ui = GetFormEditorUI(selectedspcform);
             var result = UtilsParentWindowTracking.WrapWindowShowDialogAroundUIElement(title, ui);
 

@@ -27,8 +27,8 @@ namespace WELRORA.SPCModel.Services
             {
                 ISPCMeasurement selected = selectedMeasurements.First();
                 UtilsManaged.Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(), 
-                    string.Format(SPCModel.SPCModel.Properties.Resources.F2_The_measurement_with_sample_nr_and_sequence_nr_cannot_be_enabled_because, selected.SampleNr, selected.MeasurementNr),
-                    SPCModel.SPCModel.Properties.Resources.Enable_measurement,
+                    string.Format(Resources.F2_The_measurement_with_sample_nr_and_sequence_nr_cannot_be_enabled_because, selected.SampleNr, selected.MeasurementNr),
+                    Resources.Enable_measurement,
                             MessageBoxButton.OK, 
                             MessageBoxImage.Warning, 
                             MessageBoxResult.OK,
@@ -38,8 +38,8 @@ namespace WELRORA.SPCModel.Services
             }
 
             UtilsManaged.Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(), 
-                SPCModel.SPCModel.Properties.Resources.One_or_more_measurements_cannot_be_enabled_because,
-                SPCModel.SPCModel.Properties.Resources.Enable_measurement,
+                Resources.One_or_more_measurements_cannot_be_enabled_because,
+                Resources.Enable_measurement,
                         MessageBoxButton.OK,
                         MessageBoxImage.Warning,
                         MessageBoxResult.OK,
@@ -103,8 +103,8 @@ namespace WELRORA.SPCModel.Services
         {
             // No is the default result, so a dismissed box counts as a refusal.
             return MessageBoxResult.Yes == UtilsManaged.Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(),
-                                                                        SPCModel.SPCModel.Properties.Resources.Apply_remark_multiple_measurements,
-                                                                        SPCModel.SPCModel.Properties.Resources.Change_measurement_remarks,
+                                                                        Resources.Apply_remark_multiple_measurements,
+                                                                        Resources.Change_measurement_remarks,
                                                                         MessageBoxButton.YesNo,
                                                                         MessageBoxImage.Question,
                                                                         MessageBoxResult.No,
@@ -116,8 +116,8 @@ namespace WELRORA.SPCModel.Services
             // A null list counts as a single selection and gets the single measurement wording.
             var multipleMeasurementsSelected = selectedMeasurements?.Count > 1;
             return MessageBoxResult.Yes == UtilsManaged.Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(),
-                              multipleMeasurementsSelected ? SPCModel.SPCModel.Properties.Resources.Delete_measurement_multiple_measurements_are_selected : SPCModel.SPCModel.Properties.Resources.Do_you_wish_to_delete_the_currently_selected_measurement,
-                              SPCModel.SPCModel.Properties.Resources.Delete_measurements,
+                              multipleMeasurementsSelected ? Resources.Delete_measurement_multiple_measurements_are_selected : Resources.Do_you_wish_to_delete_the_currently_selected_measurement,
+                              Resources.Delete_measurements,
                               MessageBoxButton.YesNo,
                               MessageBoxImage.Question,
                               MessageBoxResult.No,

@@ -1,11 +1,9 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using WELRORA.CameraService;
-using WELRORA.CameraService.SingleFrameCaptureOptions;
 using WELRORA.NuGet.MVVM.Commands;
 using WELRORA.SharedClasses;
 using WELRORA.SPCModel.Services;
-using WELRORA.SPCModel.SPCModel.Properties;
 using WELRORA.SPCModel.ViewModels;
 using WELRORA.SPCModel.Views;
 using WELRORA.UtilsManaged;

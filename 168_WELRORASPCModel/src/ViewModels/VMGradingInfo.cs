@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using WELRORA.CondorSigma;
 using WELRORA.ResultCodesCore;
+using WELRORA.GradingOverview.Models;
 using WELRORA.SharedClasses;
 using WELRORA.SPCModel.ViewModels;
 using WELRORA.SPCModel.Views;

@@ -1,6 +1,7 @@
 using WELRORA.SigmaInterfaces;
 using WELRORA.Statistics;
 using WELRORA.StatisticsSpcAware;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 using WELRORA.UtilsManaged;
 using System;
 using System.Collections.ObjectModel;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.Translation;
 using WELRORA.SPCModel.Services;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;

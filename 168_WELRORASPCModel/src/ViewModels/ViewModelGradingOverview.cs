@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using WELRORA.CondorSigma;
+using WELRORA.GradingOverview.Models;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged45;
 

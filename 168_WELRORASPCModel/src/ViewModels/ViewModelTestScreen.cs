@@ -32,6 +32,9 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
 using WELRORA.XceedDatagridExtensions;
+using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;
+using DelegateCommand = WELRORA.NuGet.MVVM.Commands.DelegateCommand;
+using AsyncRelayCommand = WELRORA.NuGet.MVVM.Commands.AsyncRelayCommand;
 using DataGridLayoutSettings = WELRORA.SPCModel.Services.DataGridServices;
 using MeasurementServices = WELRORA.SPCModel.Services.MeasurementServices;
 using IMethodAOI = WELRORA.CondorSigma.IMethodAOI;
@@ -588,8 +591,8 @@ namespace WELRORA.SPCModel.ViewModels
             SetResourceCulture();
 
             //UI concerns
-            TestScreenAuthorisations.Instance.DragColumnHere = Properties.Resources.Drag_column_here;
-            TestScreenAuthorisations.Instance.DragColumnHereTooltip = Properties.Resources.Drag_column_here_tooltip;
+            TestScreenAuthorisations.Instance.DragColumnHere = Resources.Drag_column_here;
+            TestScreenAuthorisations.Instance.DragColumnHereTooltip = Resources.Drag_column_here_tooltip;
             ResultTypeSelectorSingleton.Instance.GrrMode = GrrMode;
 
             if (this.GrrMode)
@@ -1026,7 +1029,7 @@ namespace WELRORA.SPCModel.ViewModels
         /// </summary>
         protected void Edit()
         {
-            this.ReportData(ENReportModes.ShowEditor);
+            this.ReportData(ENReportModes.Edit);
         }
 
         /// <summary>
@@ -1255,7 +1258,7 @@ namespace WELRORA.SPCModel.ViewModels
                                             if (action == remarkresultcodeaction.ActionNr)
                                             {
                                                 //Adjust remark to indicate the grading that resulted in this remark
-                                                editedSPCMeasurement.Remark = TesterServices.Instance.PerformGetRemark(editedSPCMeasurement.Remark, Properties.Resources.TestServices_Measurement_Remark, string.Format(Resources.TestServices_Measurement_Remark_Grading, editedSPCMeasurement.SPCResultcode.CodeName));
+                                                editedSPCMeasurement.Remark = TesterServices.Instance.PerformGetRemark(editedSPCMeasurement.Remark, Resources.TestServices_Measurement_Remark, string.Format(Resources.TestServices_Measurement_Remark_Grading, editedSPCMeasurement.SPCResultcode.CodeName));
                                             }
                                         }
                                     }
@@ -1646,7 +1649,7 @@ namespace WELRORA.SPCModel.ViewModels
         /// </summary>
         private void PerformAutoPrint()
         {
-            this.ReportData(ENReportModes.Print_SilentMode);
+            this.ReportData(ENReportModes.DirectExport);
 
             foreach (ISPCSample newAvailableSample in this.AvailableSamples)
             {
@@ -3028,7 +3031,7 @@ namespace WELRORA.SPCModel.ViewModels
                         if (this.AvailableMeasurements == null || this.AvailableMeasurements.Count == 0)
                         {
                             // cannot print
-                            Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(), Properties.Resources.No_data_available_to_print, Properties.Resources.Print_error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
+                            Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(), Resources.No_data_available_to_print, Resources.Print_error, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
                             return;
                         }
 
@@ -3165,7 +3168,7 @@ namespace WELRORA.SPCModel.ViewModels
                         {
                             // The editor clears the wait cursor first, because it stays open for
                             // user input.
-                            if (reportMode == ENReportModes.ShowEditor)
+                            if (reportMode == ENReportModes.Edit)
                             {
                                 Mouse.OverrideCursor = null;
                                 

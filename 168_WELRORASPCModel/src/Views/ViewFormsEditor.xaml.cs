@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Interactivity;
-using WELRORA.SharedClasses.Utilities;
 using WELRORA.SPCModel.ViewModels;
 
 namespace WELRORA.SPCModel.Views

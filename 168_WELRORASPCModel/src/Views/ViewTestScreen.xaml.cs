@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using WELRORA.CondorSigma;
-using WELRORA.MeasurementResultStatistics;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCModel.ViewModels;

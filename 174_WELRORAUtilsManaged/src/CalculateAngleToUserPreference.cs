@@ -1,0 +1,36 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace WELRORA.UtilsManaged
+{
+    /// <summary>
+    /// Converts an angle in degrees to the number shown in the user's unit (factor from UnitAnglePreset), for calculations and
+    /// charts; the Formatter converters give the same value as text.
+    /// </summary>
+    [ValueConversion(typeof(double), typeof(double))]
+    public class CalculateAngleToUserPreference : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value == null) { return null; }
+
+            if (value is double)
+            {
+                return UnitAnglePreset.Factor * (double)value;
+            }
+
+            return DependencyProperty.UnsetValue;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is double)
+            {
+                return ((double)value) / UnitAnglePreset.Factor;
+            }
+
+            return DependencyProperty.UnsetValue;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Stimulsoft.Report;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
+using WELRORA.SharedClasses;
+using Xunit;
+
+namespace WELRORA.Reports.Tests
+{
+    public class MeasurementReportExportTests
+    {
+        [Fact]
+        public void DirectExport_WritesAnAutoPrintPdfWithTheRegisteredMeasurements()
+        {
+            var directories = new Directories { AutoPrintDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName };
+            using (var report = new StiReport())
+            {
+                report.RegData("CompleteMeasData", new[] { new { SAMP_SampNr = 7, MEAS_MeasurementNr = 1, form_MRES_Result = "12.50 cN" } });
+
+                UtilsStimulsoftReports.ExportReport(report, directories, true);
+            }
+
+            string pdf = Directory.GetFiles(directories.AutoPrintDir).Single();
+            Assert.Matches(@"AutoPrint_\d{4}_\d{2}_\d{2}_\d{2}_\d{2}_\d{2}\.pdf$", pdf);
+            string text = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf));
+            Assert.StartsWith("%PDF", text);
+            Assert.Contains("(7 | 1 | 12.50 cN)", text);
+            Directory.Delete(directories.AutoPrintDir, true);
+        }
+
+        private class Directories : IApplicationDirectories
+        {
+            public string FiducialDir { get; set; }
+            public string BaseDir { get; set; }
+            public string ResultsDir { get; set; }
+            public string CalResultsDir { get; set; }
+            public string ResourceDir { get; set; }
+            public string FiltersDir { get; set; }
+            public string ResultcodeImagesDir { get; set; }
+            public string FieldItemImagesDir { get; set; }
+            public string PictureDir { get; set; }
+            public string SensorDir { get; set; }
+            public string ReportDir { get; set; }
+            public string AutomationDir { get; set; }
+            public string AutoPrintDir { get; set; }
+            public string HalconDir { get; set; }
+            public string XYTableMapDataDir { get; set; }
+            public string QueryDir { get; set; }
+        }
+    }
+}
