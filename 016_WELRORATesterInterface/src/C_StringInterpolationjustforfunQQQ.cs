@@ -521,6 +521,9 @@ namespace WELRORA.TesterInterface
         UseRestructuredMotorDrivers                = (1 << 4),
         HighForce                                  = (1 << 5),
         PidFfAndFbMotionControl                    = (1 << 6),
+        LedsGreenBarHorizontal                     = (1 << 7),
+        LedFocusRedOn                              = (1 << 8),
+        AutolightingOn                             = (1 << 9),
     }
 
     [FirmwareInterfacePassThrough(PrefixEachValue = true)]

@@ -9,6 +9,11 @@ namespace WELRORA.MeasurementUnitInterface
     /// </summary>
     public enum commandGroupBootLoader : byte
     {
+        /// <summary>
+        /// Carries one SOH/EOT-wrapped PIC32 bootloader frame (see Pic32Bootloader) to or from
+        /// the measurement unit's bootloader.
+        /// </summary>
+        Pic32BootloaderProgramming = 0x0,
         READ_BOOT_INFO = 0x1,
         ERASE_FLASH = 0x2,
         PROGRAM_FLASH = 0x3,

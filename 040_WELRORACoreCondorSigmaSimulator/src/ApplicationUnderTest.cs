@@ -193,7 +193,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			};
 		}
 		
-		public UIElement GetUIElementApplication()
+		public object GetUIElementApplication()
 		{
 			return new UserControlApplication { DataContext = this };
 		}

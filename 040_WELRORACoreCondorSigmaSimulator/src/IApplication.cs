@@ -4,9 +4,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 {
     /// <summary>
     /// Supplies a UI element for the host window to display.
+    /// The WPF element is handed out as object, so that the simulator also loads where WPF is
+    /// absent (Mono) and serves its pipe there.
     /// </summary>
     public interface IApplication
     {
-        UIElement GetUIElementApplication();
+        object GetUIElementApplication();
     }
 }

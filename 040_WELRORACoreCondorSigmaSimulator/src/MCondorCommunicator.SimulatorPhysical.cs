@@ -10,6 +10,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
     using WELRORA.UtilsManaged;
     using WELRORA.UtilsManaged45;
     using WELRORA.TesterInterface;
+    using ApplicationId = WELRORA.TesterInterface.ApplicationId;
     using System.Timers;
     using Timer = System.Timers.Timer;
 
@@ -114,7 +115,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             // --- ICD:
             // --- 5 = NO_EVTS = 0x0005000n channel not available (wrong request)
-            SendGenericEventErrorOccurred(errorEnums.NO_EVTS, evnt.ToString());
+            SendGenericEventErrorOccurred(errorEnums.ErrorEventRequestedNotImplemented, evnt.ToString());
         }
 
         private void HandleCommandJoysticksSetZeroPointJoystick(JoystickAxes joystickAxis, ushort zeroPointInADCounts)
@@ -127,10 +128,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
             LogReceive(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), start));
             // Reports fixed zero points, one distinct value per axis, whether start is true or
             // false.
-            SendJoysticksEventZeroPoint(JoystickAxes.AXIS_B, 1000);
-            SendJoysticksEventZeroPoint(JoystickAxes.AXIS_X, 1001);
-            SendJoysticksEventZeroPoint(JoystickAxes.AXIS_Y, 1002);
-            SendJoysticksEventZeroPoint(JoystickAxes.AXIS_Z, 1003);
+            SendJoysticksEventZeroPoint(JoystickAxes.RightJoystick_LeftRight, 1000);
+            SendJoysticksEventZeroPoint(JoystickAxes.LeftJoystick_LeftRight, 1001);
+            SendJoysticksEventZeroPoint(JoystickAxes.LeftJoystick_DownUp, 1002);
+            SendJoysticksEventZeroPoint(JoystickAxes.RightJoystick_DownUp, 1003);
         }
 
         private void HandleCommandJoysticksSimulateButtonPress(JoystickButtons btns)
@@ -179,11 +180,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
             {
                 // currentMessageIndex is the only force event answered on request; all others get
                 // the NO_EVTS error.
-                case eventGroupForceMeasurements.currentMessageIndex: SendForceMeasurementsEventCurrentIndex(messageIndex); break;
+                case eventGroupForceMeasurements.CurrentIndex: SendForceMeasurementsEventCurrentIndex(messageIndex); break;
                 default:
                     // --- ICD:
                     // --- 5 = NO_EVTS = 0x0005000n channel not available (wrong request)
-                    SendGenericEventErrorOccurred(errorEnums.NO_EVTS, evnt.ToString());
+                    SendGenericEventErrorOccurred(errorEnums.ErrorEventRequestedNotImplemented, evnt.ToString());
                     break;
             }
         }
@@ -309,7 +310,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
             LogReceive(Utils45.GetNameOfCallingFunction());
             // Motion on all axes stops before the end-of-test event, which carries the current
             // index without advancing it.
-            this.HandleCommandMotionStop(MotionAxes.AXIS_PELVILIA);
+            this.HandleCommandMotionStop(MotionAxes.All);
             this.SendForceMeasurementsEventEndOfTest(this.messageIndex);
         }
 
@@ -361,34 +362,34 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             switch (evnt)
             {
-                case eventGroupConfiguration.protocolVersionInfo:
+                case eventGroupConfiguration.ProtocolVersionInfo:
                     // The high 16 bits go out as the first word and the low 16 bits as the second;
                     // 0x00020005 is sent as 2 and 5. Bits above 32 are dropped by the casts.
                     SendConfigurationEventProtocolVersionInfo((ushort)(ProtocolVersion >> 16), (ushort)ProtocolVersion); break;
-                case eventGroupConfiguration.softwareVersionInfo:
+                case eventGroupConfiguration.SoftwareVersionInfo:
                     SendConfigurationEventSoftwareVersionInfo((ushort)(SoftwareVersion >> 16), (ushort)SoftwareVersion); break;
-                case eventGroupConfiguration.sampleFrequency:
+                case eventGroupConfiguration.SampleFrequency:
                     SendConfigurationEventSampleFrequency(this.SampleFrequency); break;
-                case eventGroupConfiguration.eepromConfigData:
+                case eventGroupConfiguration.EepromConfig:
                     // A send-once request for EEPROM data always reports the main DSP; other chips
                     // are only reachable through the direct command.
-                    this.HandleCommandConfigurationGetEepromConfig(DspChip.DSP_MAIN); break;
-                case eventGroupConfiguration.buildTime: 
+                    this.HandleCommandConfigurationGetEepromConfig(DspChip.EepromAssignedToTesterConfiguration); break;
+                case eventGroupConfiguration.BuildTime: 
                     this.HandleCommandConfigurationGetBuildTime(); break;
-                case eventGroupConfiguration.joyStickMappingEnabled:
+                case eventGroupConfiguration.JoystickMappingEnabled:
                     this.HandleCommandConfigurationGetJoystickMappingEnabled(); break;
-                case eventGroupConfiguration.currentlyRunningApplication:
+                case eventGroupConfiguration.CurrentlyRunningApplication:
                     // Always reports flash location A and FW8, whatever was requested before.
-                    SendConfigurationEventCurrentlyRunningApplication(FlashImageLocation.FLASH_LOCATION_A, ApplicationId.FW8); break;
-                case eventGroupConfiguration.currentlyRunningMotionControl:
+                    SendConfigurationEventCurrentlyRunningApplication(FlashImageLocation.DspApp, ApplicationId.Application); break;
+                case eventGroupConfiguration.CurrentlyRunningMotionControl:
                     SendConfigurationEventCurrentlyRunningMotionControl(this.motionControl); break;
-                case eventGroupConfiguration.usbDriverVersion:
+                case eventGroupConfiguration.UsbDriverVersion:
                     // The USB driver version is always reported as 1.
                     SendConfigurationEventUsbDriverVersion(1); break;
                 default:
                     // --- ICD:
                     // --- 5 = NO_EVTS = 0x0005000n channel not available (wrong request)
-                    SendGenericEventErrorOccurred(errorEnums.NO_EVTS, evnt.ToString());
+                    SendGenericEventErrorOccurred(errorEnums.ErrorEventRequestedNotImplemented, evnt.ToString());
                     break;
             }
         }
@@ -487,7 +488,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
             {
                 Utils.HandleException(e, false);
             }
-            SendMessageOneInteger(MessageTypes.WARNING, errorEnums.WRONG_PARAMETER, (int)chip, "GetEepromSimulator: DspChip %d not supported");
+            SendMessageOneInteger(MessageTypes.Warning, errorEnums.ErrorNotYetCategorized, (int)chip, "GetEepromSimulator: DspChip %d not supported");
             return null;
         }
 

@@ -74,7 +74,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 				catch (EepromSimulatorException e)
 				{
 				    Utils.HandleExpectedException(e, true, false);
-				    SendGenericEventErrorOccurred(errorEnums.ERROR_EEPROM, logText);
+				    SendGenericEventErrorOccurred(errorEnums.StorageDoesNotFit, logText);
 					// A zeroed stored-event still follows the error so that the host always gets a
 					// reply to the store request.
 					SendConfigurationEventEepromStored(chip, 0, 0, 0);
@@ -110,7 +110,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 				catch (EepromSimulatorException err)
 				{
 				    Utils.HandleExpectedException(err, true, false);
-				    SendGenericEventErrorOccurred(errorEnums.ERROR_EEPROM, err.Message);
+				    SendGenericEventErrorOccurred(errorEnums.StorageAttemptToReadUnInitializedData, err.Message);
 					// On failure the host receives an EEPROM data event with null data and zero
 					// address and occupancy, after the error event.
 					SendConfigurationEventEepromData(chip, 0, null, 0);
@@ -198,10 +198,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		    LogReceive(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), evnt));
 			// HeadAttached is the only event that can be requested once. Any other event is
 			// answered with DSP_VERSION_INVALID, carrying the event name.
-			if (evnt == eventGroupMeasurementUnitControl.MeasurementUnitControl_HeadAttached)
+			if (evnt == eventGroupMeasurementUnitControl.HeadAttached)
 				SendMeasurementUnitControlEventHeadAttached(HeadAttached);
 			else 
-				SendGenericEventErrorOccurred(errorEnums.DSP_VERSION_INVALID, evnt.ToString());
+				SendGenericEventErrorOccurred(errorEnums.ErrorEventRequestedNotImplemented, evnt.ToString());
 		}
 		private void HandleCommandADCNullSensorTimed(EnumADCChannels channel, double timespan, double maxPeakFraction)
 		{
@@ -347,7 +347,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			LogReceiveSmart(string.Format("{0}: {1}", nameof(evnt), evnt), nameof(HandleCommandTestSendEventOnce));
 			// No test event can be requested once. Every request is answered with the
 			// DSP_VERSION_INVALID error.
-			SendGenericEventErrorOccurred(errorEnums.DSP_VERSION_INVALID, evnt.ToString());
+			SendGenericEventErrorOccurred(errorEnums.ErrorEventRequestedNotImplemented, evnt.ToString());
 		}
 
 		private void HandleCommandTestSetSampleInterval(uint periodInTicks)
@@ -398,35 +398,26 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			LogReceive(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), testType));
 			switch (testType)
 			{
-				case TestTypes.testAddTestPoint:
-					break;
-
-				case TestTypes.testEeprom:
-					break;
-
-				case TestTypes.NULL_DATA_TYPE:
+				case TestTypes.SendErrorMessage:
 					// These messages exercise the host's message paths: an error event with
 					// NO_ERROR, then info messages with a double, an integer and no value. The
 					// printf-style placeholders are sent as plain text.
-					SendGenericEventErrorOccurred(errorEnums.NO_ERROR, "No error");
-					SendMessageOneDouble(MessageTypes.MESSAGE_INFO, errorEnums.NO_ERROR, 
+					SendGenericEventErrorOccurred(errorEnums.NoError, "No error");
+					SendMessageOneDouble(MessageTypes.Msg, errorEnums.NoError, 
 					   3.14, "passing value %f to host");
-					SendMessageOneInteger(MessageTypes.MESSAGE_INFO, errorEnums.NO_ERROR, 
+					SendMessageOneInteger(MessageTypes.Msg, errorEnums.NoError, 
 					   22, "passing value %d to host");
-					SendMessage(MessageTypes.MESSAGE_INFO, errorEnums.NO_ERROR, 
+					SendMessage(MessageTypes.Msg, errorEnums.NoError, 
 					   "passing no values to host");
 					break;
 
-				case TestTypes.TEST_MEASURE_CHAIN_RESPONSE:
-					break;
-
-				case TestTypes.TEST_GET_BUILD_NUMBER:
+				case TestTypes.DspPcCommunication:
 					SimulateSendDetailedPositionInformation();
 					break;
 
-				case TestTypes.TEST_SET_DEBUG_LED:
+				case TestTypes.ToggleNextGpLed:
 					// cycle the LEDs
-					SendGenericEventSetLed((byte)ledIndex, ledOn: ledOn);
+					SendGenericEventSetLed((byte)ledIndex, on: ledOn);
 					// ledIndex runs 0..9. After the tenth LED it wraps to 0 and ledOn flips, so
 					// one pass lights all ten LEDs and the next pass clears them.
 					if (++ledIndex % 10 == 0)
@@ -434,19 +425,6 @@ namespace WELRORA.CoreCondorSigmaSimulator
 						ledIndex = 0;
 						ledOn = !ledOn;
 					}
-					break;
-
-				case TestTypes.TEST_GET_HV_LEVEL:
-					break;
-
-				case TestTypes.TEST_GET_OVERLOAD_STATE:
-					break;
-
-				case TestTypes.testRegressionTest:
-				case TestTypes.testMotionTracking:
-				case TestTypes.testMotionTrackingDumpPvt:
-				case TestTypes.testTemperatureSensors:
-				case TestTypes.testReadMemory:
 					break;
 			}
 		}
@@ -501,7 +479,13 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		// Overrides of Commands from abstract base class TesterInterface
 		#region Overrides of Commands from abstract base class TesterInterface
 
-		public void Parse(byte[] bytes)
+		/// <summary>
+		/// Handles the command at the start of bytes and returns its length, so that commands that
+		/// a byte-mode pipe delivers back to back can be parsed one after the other. Commands carry
+		/// no length: a command that is not known, and one for the measurement unit or its
+		/// bootloader, is taken to fill the rest of bytes.
+		/// </summary>
+		public int Parse(byte[] bytes)
 		{
 			// An empty array throws here, because byte 0 is read without a length check.
 			int i = 0;
@@ -511,27 +495,27 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		    
             switch (type)
             {
-                case commandGroups.COMMAND_GENERIC: ParseGenericCommand(bytes, i); return;
-                case commandGroups.COMMAND_MOTION: ParseMotionCommand(bytes, i); return;
-                case commandGroups.COMMAND_JOYSTICKS: ParseJoysticksCommand(bytes, i); return;
-                case commandGroups.COMMAND_FORCE_MEASUREMENTS: ParseForceMeasurementsCommand(bytes, i); return;
-                case commandGroups.COMMAND_CONFIGURATION: ParseConfigurationCommand(bytes, i); return;
-                case commandGroups.COMMAND_MU_CONTROL: ParseMeasurementUnitControlCommand(bytes, i); return;
-                case commandGroups.COMMAND_ADC: ParseADCCommand(bytes, i); return;
-				case commandGroups.COMMAND_MU_AND_MOTION: ParseMUAndMotionCommand(bytes, i); return;
-				case commandGroups.COMMAND_EXTERNAL_MOTION_PLATFORM: ParseExternalMotionPlatformCommand(bytes, i); return;
+                case commandGroups.Generic: return ParseGenericCommand(bytes, i);
+                case commandGroups.Motion: return ParseMotionCommand(bytes, i);
+                case commandGroups.Joysticks: return ParseJoysticksCommand(bytes, i);
+                case commandGroups.ForceMeasurements: return ParseForceMeasurementsCommand(bytes, i);
+                case commandGroups.Configuration: return ParseConfigurationCommand(bytes, i);
+                case commandGroups.MeasurementUnitControl: return ParseMeasurementUnitControlCommand(bytes, i);
+                case commandGroups.ADC: return ParseADCCommand(bytes, i);
+				case commandGroups.MUAndMotion: return ParseMUAndMotionCommand(bytes, i);
+				case commandGroups.ExternalMotionPlatformGen2: return ParseExternalMotionPlatformCommand(bytes, i);
                 // A true result from the measurement unit or bootloader parser ends handling here.
                 // A null parser or a false result falls through to default and is answered as not
                 // implemented.
-                case commandGroups.MEASUREMENT_UNIT:
-                case commandGroups.BOOTLOADER:
+                case commandGroups.MU:
+                case commandGroups.BootLoader:
 		            if (commandParserMeasurementUnitOrBootloader == null)
                         Trace.WriteLine("commandParserMeasurementUnitOrBootloader = null, " +
 		                                "Measurement Unit has just been removed?");
 		            else if (commandParserMeasurementUnitOrBootloader.Parse(bytes))
 		                break;
 		            goto default;
-                case commandGroups.TEST: ParseTestCommand(bytes, i); return;
+                case commandGroups.Test: return ParseTestCommand(bytes, i);
                 default:
                     Trace.WriteLine(string.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction(), type));
                     // bytes[1] is the sub-command byte, so every message is expected to hold at
@@ -539,9 +523,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     SendGenericEventCommandNotImplemented((byte)type, bytes[1]);
                     break;
             }
+			return bytes.Length;
 		}
 
-		private void ParseGenericCommand(byte[] data, int i)
+		private int ParseGenericCommand(byte[] data, int i)
 		{
 			// Every payload offset below is counted from this position.
 			Trace.Assert(i == (int)dataIndices.dataIndexD0);
@@ -549,20 +534,20 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 			switch (cmd)
 			{
-                case commandGroupGeneric.CommandGenericSubscribeToEvent:
+                case commandGroupGeneric.SubscribeToEvent:
                 {
                     eventGroupGeneric evnt = (eventGroupGeneric)data[i++];
                     bool enabled = TesterBitConverter.ToBoolean(data, i++);
                     HandleCommandGenericSubscribeToEvent(evnt, enabled);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericSendEventOnce:
+                case commandGroupGeneric.SendEventOnce:
                 {
                     eventGroupGeneric evnt = (eventGroupGeneric)data[i++];
                     HandleCommandGenericSendEventOnce(evnt);
                     break;
                 }
-			    case commandGroupGeneric.CommandGenericSetUserData:
+			    case commandGroupGeneric.SetUserData:
                 {
 					// Fixed-width fields advance i by their size: 4 bytes for UInt32, 8 for
 					// double, 1 for bool and for enum bytes.
@@ -571,14 +556,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     HandleCommandGenericSetUserData(userData);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericSetLight:
+                case commandGroupGeneric.SetLight:
                 {
                     double lightIntensity = TesterBitConverter.ToDouble(data, i);
                     i += 8;
                     HandleCommandGenericSetLight(lightIntensity);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericSetLightChannel:
+                case commandGroupGeneric.SetLightChannel:
                 {
                     LightChannel lightChannel = (LightChannel)data[i++];
                     double lightIntensity = TesterBitConverter.ToDouble(data, i);
@@ -586,33 +571,33 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     HandleCommandGenericSetLightChannel(lightChannel, lightIntensity);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericSwitch:
+                case commandGroupGeneric.Switch:
                 {
                     OnOffSwitch swtch = (OnOffSwitch)data[i++];
                     bool enabled = TesterBitConverter.ToBoolean(data, i++);
                     HandleCommandGenericSwitch(swtch, enabled);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericGetTemperature:
+                case commandGroupGeneric.GetTemperature:
                 {
                     TemperatureSensorId sensorId = (TemperatureSensorId)data[i++];
                     HandleCommandGenericGetTemperature(sensorId);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericEnableEventOnInputChange:
+                case commandGroupGeneric.EnableEventOnInputChange:
                 {
                     GPIN_port port = (GPIN_port)data[i++];
                     bool enabled = TesterBitConverter.ToBoolean(data, i++);
                     HandleCommandGenericEnableEventOnInputChange(port, enabled);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericGetExternalInput:
+                case commandGroupGeneric.GetExternalInput:
                 {
                     GPIN_port port = (GPIN_port)data[i++];
                     HandleCommandGenericGetExternalInput(port);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericSetExternalOutput:
+                case commandGroupGeneric.SetExternalOutput:
                 {
                     GPOUT_port port = (GPOUT_port)data[i++];
                     double level = TesterBitConverter.ToDouble(data, i);
@@ -620,22 +605,22 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     HandleCommandGenericSetExternalOutput(port, level);
                     break;
                 }
-                case commandGroupGeneric.CommandGenericGetExternalOutput:
+                case commandGroupGeneric.GetExternalOutput:
                 {
                     GPOUT_port port = (GPOUT_port)data[i++];
                     HandleCommandGenericGetExternalOutput(port);
                     break;
                 }
-				case commandGroupGeneric.CommandGenericEnableUsb:
+				case commandGroupGeneric.EnableUsb:
                 {
 					bool enabled = TesterBitConverter.ToBoolean(data, i++);
 					HandleCommandGenericEnableUsb(enabled);
 					break;
 				}
-				case commandGroupGeneric.CommandGenericGetTimeSinceStart:
+				case commandGroupGeneric.GetTimeSinceStart:
 					HandleCommandGenericGetTimeSinceStart();
 					break;
-				case commandGroupGeneric.CommandGenericInsertIntoLog:
+				case commandGroupGeneric.InsertIntoLog:
 				{
 					// The string reader advances i itself through the ref parameter.
 					string logText = TesterBitConverter.ToString(data, ref i);
@@ -643,11 +628,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					break;
 				}
 
-				case commandGroupGeneric.CommandGenericGetSigmaConfigurationFlags:
+				case commandGroupGeneric.GetSigmaConfigurationFlags:
 					HandleCommandGenericGetSigmaConfigurationFlags();
 					break;
 
-				case commandGroupGeneric.CommandGenericSetSigmaConfigurationFlags:
+				case commandGroupGeneric.SetSigmaConfigurationFlags:
 				{
 					// The raw UInt32 is cast straight to the flags enum, so bits without a named
 					// flag are kept.
@@ -656,7 +641,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					HandleCommandGenericSetSigmaConfigurationFlags(flags);
 					break;
 				}
-				case commandGroupGeneric.CommandGenericEnable_Safety_Switch:
+				case commandGroupGeneric.EnableSafetySwitch:
 				{
 					byte safetySwitch = data[i++];
 					bool enabled = TesterBitConverter.ToBoolean(data, i++);
@@ -664,7 +649,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 						break;
 				}
 
-				case commandGroupGeneric.CommandGenericEnableSensorOverHeatedProtection:
+				case commandGroupGeneric.EnableSensorOverHeatedProtection:
 				{
 					bool enabled = TesterBitConverter.ToBoolean(data, i++);
 					HandleCommandGenericEnableSensorOverHeatedProtection(enabled);
@@ -675,8 +660,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					Trace.WriteLine(string.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction(), cmd));
 					// data[0] is the generic group byte and data[1] is the unknown command byte.
 					SendGenericEventCommandNotImplemented(data[0], data[1]);
+					i = data.Length;
 					break;
 			}
+
+		    return i;
 		}
 		#endregion
 

@@ -20,7 +20,6 @@ using WELRORA.SensorAssemblies;
 using System.Xml.Serialization;
 
 using System.Runtime.Serialization.Formatters.Binary;
-using WELRORA.TesterInterface.Simulator;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CoreCondorSigmaSimulator
@@ -33,7 +32,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         /// wire order and advances i by each field's width: 8 for a double, 4 for a 32-bit integer,
         /// 2 for a UInt16, and 1 for a boolean or enum byte.
         /// </summary>
-        private void ParseConfigurationCommand(byte[] data, int i)
+        private int ParseConfigurationCommand(byte[] data, int i)
         {
             // The subcommand must sit at index 1 because the default branches report data[0] and
             // data[1] as the raw command group and command. data[0] is the group byte already used
@@ -100,6 +99,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     // 11, so the payload starts at data[11]. The payload length is not checked
                     // against numberBytes3 here.
                     HandleCommandConfigurationStoreEepromData(dsp3, address3, numberBytes3, data, i);
+                    i += (int)numberBytes3;
                     break;
                 case commandGroupConfiguration.RetrieveEepromData:
                     var dsp4 = (DspChip)data[i++];
@@ -184,7 +184,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     
                     HandleCommandConfigurationSetJoystickMoveSkipVelocities(axis14, velocity114, velocity214);
                     break;
-                case commandGroupConfiguration.LimitJoystickMoveXyAxisIfZAxisIsInSpeedLimitZone:
+                case commandGroupConfiguration.LimitJoystickMoveXYaxesIfZaxisIsInSpeedLimitZone:
                     var enabled15 = TesterBitConverter.ToBoolean(data, i); 
                     i++;
                     
@@ -202,15 +202,18 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     // match the rejected command exactly. No fields after the subcommand are read.
                     Trace.WriteLine(String.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction("ParseConfigurationCommand"), subcommand));
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;            
             }
+
+            return i;
         }
 
         /// <summary>
         /// Decodes measurement unit commands, using the same cursor and reporting rules as the
         /// configuration parser.
         /// </summary>
-        private void ParseMeasurementUnitControlCommand(byte[] data, int i)
+        private int ParseMeasurementUnitControlCommand(byte[] data, int i)
         {
             Trace.Assert(i == 1);
 
@@ -240,14 +243,17 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 default:
                     Trace.WriteLine(String.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction("ParseMeasurementUnitControlCommand"), subcommand));
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;            
             }
+
+            return i;
         }
 
         /// <summary>
         /// Decodes ADC channel commands. Each case starts with the channel byte.
         /// </summary>
-        private void ParseADCCommand(byte[] data, int i)
+        private int ParseADCCommand(byte[] data, int i)
         {
             Trace.Assert(i == 1);
 
@@ -307,15 +313,18 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 default:
                     Trace.WriteLine(String.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction("ParseADCCommand"), subcommand));
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;            
             }
+
+            return i;
         }
 
         /// <summary>
         /// Decodes combined measurement-unit and motion commands, tracing each subcommand as it
         /// arrives.
         /// </summary>
-        private void ParseMUAndMotionCommand(byte[] data, int i)
+        private int ParseMUAndMotionCommand(byte[] data, int i)
         {
             
             Trace.Assert(i == 1);
@@ -353,14 +362,17 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 default:
                     Trace.WriteLine(String.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction("ParseMUAndMotionCommand"), subcommand));
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;            
             }
+
+            return i;
         }
 
         /// <summary>
         /// Decodes position and status updates from the external motion platform.
         /// </summary>
-        private void ParseExternalMotionPlatformCommand(byte[] data, int i)
+        private int ParseExternalMotionPlatformCommand(byte[] data, int i)
         {            
             Trace.Assert(i == 1);
 
@@ -392,7 +404,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     
                     HandleCommandExternalMotionPlatformTouchdown(axes3, touched);
                     break;
-                case commandGroupExternalMotionPlatform.JoystickMappingEnabledUpdate:
+                case commandGroupExternalMotionPlatform.JoystickMappingEnabled:
                     var enabled = TesterBitConverter.ToBoolean(data, i); 
                     i++;
                     
@@ -401,15 +413,18 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 default:
                     Trace.WriteLine(String.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction("ParseExternalMotionPlatformCommand"), subcommand));
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;            
             }
+
+            return i;
         }
 
         /// <summary>
         /// Decodes test-function commands. The echo cases copy their payload after checking its
         /// length against the received array.
         /// </summary>
-        private void ParseTestCommand(byte[] data, int i)
+        private int ParseTestCommand(byte[] data, int i)
         {
             
             Trace.Assert(i == 1);
@@ -461,7 +476,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     
                     HandleCommandTestConfigDriver(axes);
                     break;
-                case commandGroupTest.SendDebugValues1:
+                case commandGroupTest.SendDebugValuesOnce:
                     
                     HandleCommandTestSendDebugValuesOnce();
                     break;
@@ -497,6 +512,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     // The whole array is passed without the cursor, so the handler must find the
                     // payload itself. After the subcommand and the 4-byte count, i is 6.
                     HandleCommandTestBulkDataToDsp(numBytes, data);
+                    i = data.Length;
                     break;
                 case commandGroupTest.BulkEchoData:
                     var typeId254 = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -513,6 +529,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     // A count of zero gives an empty array, and the handler is still called.
                     var parameters254 = new byte[numBytes254];
                     Array.Copy(data, i, parameters254, 0, numBytes254);
+                    i += (int)numBytes254;
                     
                     HandleCommandTestBulkEchoData(typeId254, parameters254);
                     break;
@@ -534,14 +551,18 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     // A count of zero gives an empty array, and the handler is still called.
                     var parameters83 = new byte[numBytes83];
                     Array.Copy(data, i, parameters83, 0, numBytes83);
+                    i += (int)numBytes83;
                     
                     HandleCommandTestControlEchoData(controlMode82, parameters83);
                     break;
                 default:
                     Trace.WriteLine(String.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction("ParseTestCommand"), subcommand));
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;            
             }
+
+            return i;
         }
 
         #region Send-related Methods

@@ -33,8 +33,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // The bytes must stay in this order: class, event ID, sample index, port, state.
             var message = new List<byte>()
             {
-                (byte)MessageClasses.GenericEvent,
-                (byte)GenericEventIDs.GPInChanged
+                (byte)commandGroups.Generic,
+                (byte)eventGroupGeneric.GPInChanged
             };
             message.AddRange(TesterBitConverter.GetBytes(sampleIndex));
             // Enum values are narrowed to a single byte here and in every other header of this
@@ -60,8 +60,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 fraction));
             var message = new List<byte>()
            {
-               (byte)MessageClasses.GenericEvent,
-               (byte)GenericEventIDs.GPOutValue,
+               (byte)commandGroups.Generic,
+               (byte)eventGroupGeneric.GPOutValue,
                (byte)gpOut_port
            };
             message.AddRange(TesterBitConverter.GetBytes(fraction));
@@ -80,8 +80,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 seconds));
             var message = new List<byte>()
                 {
-                    (byte)MessageClasses.GenericEvent,
-                    (byte)GenericEventIDs.TimeSinceStart
+                    (byte)commandGroups.Generic,
+                    (byte)eventGroupGeneric.TimeSinceStart
                 };
             message.AddRange(TesterBitConverter.GetBytes(seconds));
             this.SendData(message);
@@ -96,8 +96,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 flags));
             var message = new List<byte>()
             {
-                (byte)MessageClasses.GenericEvent,
-                (byte)GenericEventIDs.SigmaConfigurationFlags
+                (byte)commandGroups.Generic,
+                (byte)eventGroupGeneric.SigmaConfigurationFlags
             };
             // The flags are narrowed to uint, so only the low 32 bits reach the receiver.
             message.AddRange(TesterBitConverter.GetBytes((uint)flags));
@@ -117,8 +117,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.GenericEvent,
-                (byte)GenericEventIDs.EmergencySwitchApplied,
+                (byte)commandGroups.Generic,
+                (byte)eventGroupGeneric.EmergencySwitchApplied,
                 (byte)(emergencyAlert ? 1 : 0)
             };
 
@@ -138,8 +138,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.GenericEvent,
-                (byte)GenericEventIDs.DoorSwitchStatus,
+                (byte)commandGroups.Generic,
+                (byte)eventGroupGeneric.DoorSwitchStatus,
                 (byte)(gpSafetySwitch1 ? 1 : 0),
                 (byte)(gpSafetySwitch2 ? 1 : 0),
                 (byte)(gpSafetySwitch3 ? 1 : 0)
@@ -158,8 +158,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.PositionLinear,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.PositionLinear,
                 (byte)motionAxis
             };
 
@@ -171,8 +171,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.VelocityLinear,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.VelocityLinear,
                 (byte)motionAxis
             };
 
@@ -192,8 +192,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                  motionAxis, motionState));
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.MotionStatus,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.MotionStatus,
                 (byte)motionAxis,
                 (byte)motionState
             };
@@ -210,8 +210,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.MotionAxisEnabled,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.MotionAxisEnabled,
                 (byte)motionAxis,
                 (byte)motionDirection,
                 (byte)(isEnabled ? 1 : 0)
@@ -235,8 +235,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.HoldForceReached,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.HoldForceReached,
                 (byte)motionAxis,
             };
 
@@ -260,8 +260,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.HoldForceDropped,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.HoldForceDropped,
                 (byte)motionAxis,
             };
 
@@ -280,8 +280,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.EndOfTest,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.EndOfTest,
                 (byte)motionAxis,
             };
 
@@ -306,8 +306,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.FallbackDetected,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.FallbackDetected,
                 (byte)motionAxis,
             };
 
@@ -326,8 +326,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                  homingResult));
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.HomingDone,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.HomingDone,
                 (byte)motionAxis,
                 (byte)homingResult
             };
@@ -350,8 +350,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.PropertiesLinearWorkArea,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.PropertiesLinearWorkArea,
                 (byte)motionAxis,
             };
 
@@ -372,8 +372,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.BlockWithDetailedPositionInformation,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.BlockWithDetailedPositionInformation,
                 (byte)motionAxis,
             };
 
@@ -407,8 +407,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.BlockWithDetailedPositionInformation,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.BlockWithDetailedPositionInformation,
                 (byte)motionAxis,
             };
 
@@ -449,8 +449,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 motionAxis));
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.ReadyPositioning,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.ReadyPositioning,
                 (byte)motionAxis
             };
 
@@ -469,8 +469,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
              {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.Temperature,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.Temperature,
                 (byte)motionAxis
              };
             msg.AddRange(TesterBitConverter.GetBytes((UInt32)index));
@@ -487,8 +487,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 locationFromReference));
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.LocationFromReference,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.LocationFromReference,
                 (byte)motionAxis,
                 (byte)locationFromReference
             };
@@ -504,8 +504,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 motionAxis));
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.CalibrationRunCompleted,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.CalibrationRunCompleted,
                 (byte)motionAxis,
             };
 
@@ -529,8 +529,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var msg = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.SegmentPosition,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.SegmentPosition,
                 (byte)motionAxis,
             };
             msg.AddRange(TesterBitConverter.GetBytes((UInt32)index));
@@ -552,8 +552,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                  version));
             var message = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.DriverFirmwareVersion,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.DriverFirmwareVersion,
                 (byte)motionAxis,
             };
             // Exactly the first four ASCII bytes are sent. A version string shorter than four
@@ -576,8 +576,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 version));
             var message = new List<byte>()
             {
-                (byte)MessageClasses.MotionEvent,
-                (byte)MotionEventIDs.DriverApplicationID,
+                (byte)commandGroups.Motion,
+                (byte)eventGroupMotion.DriverApplicationID,
                 (byte)motionAxis,
             };
             // Same four-byte rule as the firmware version: fewer than four characters throws, more
@@ -601,8 +601,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                  btns));
             var message = new List<byte>()
             {
-                (byte)MessageClasses.JoystickEvent,
-                (byte)JoystickEventIDs.ButtonPressed
+                (byte)commandGroups.Joysticks,
+                (byte)eventGroupJoysticks.ButtonPressed
             };
             // The button set is narrowed to ushort, so only values in the low 16 bits are carried.
             message.AddRange(TesterBitConverter.GetBytes((ushort)btns));
@@ -618,8 +618,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.JoystickEvent,
-                (byte)JoystickEventIDs.ButtonReleased
+                (byte)commandGroups.Joysticks,
+                (byte)eventGroupJoysticks.ButtonReleased
             };
             // Same encoding as the pressed event. Only the event ID differs.
             message.AddRange(TesterBitConverter.GetBytes((ushort)btns));
@@ -630,8 +630,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             var message = new List<byte>()
             {
-                (byte)MessageClasses.JoystickEvent,
-                (byte)JoystickEventIDs.MovementXY
+                (byte)commandGroups.Joysticks,
+                (byte)eventGroupJoysticks.JoystickValue
             };
             message.AddRange(TesterBitConverter.GetBytes(value));
             SendData(message);
@@ -650,8 +650,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.JoystickEvent,
-                (byte)JoystickEventIDs.ZeroPoint,
+                (byte)commandGroups.Joysticks,
+                (byte)eventGroupJoysticks.ZeroPoint,
                 (byte)joystickAxis
             };
             message.AddRange(TesterBitConverter.GetBytes(value));
@@ -667,8 +667,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                   value));
             var message = new List<byte>()
             {
-                (byte)MessageClasses.Joystick,
-                (byte)JoystickIDs.MovementZ,
+                (byte)commandGroups.Joysticks,
+                (byte)eventGroupJoysticks.JoystickValue,
                 (byte)joystickAxis
             };
             message.AddRange(TesterBitConverter.GetBytes(value));
@@ -687,8 +687,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             var message = new List<byte>()
             {
-                (byte)MessageClasses.ForceMeasurementEvent,
-                (byte)ForceMeasurementEventIDs.SampleCalibrated
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.SampleCalibrated
             };
             message.AddRange(TesterBitConverter.GetBytes(index));
             message.AddRange(TesterBitConverter.GetBytes(time));
@@ -709,8 +709,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             var message = new List<byte>()
             {
-                (byte)MessageClasses.ForceMeasurementEvent,
-                (byte)ForceMeasurementEventIDs.SampleRawPositionRaw
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.SampleRawPositionRaw
             };
             message.AddRange(TesterBitConverter.GetBytes(index));
             message.AddRange(TesterBitConverter.GetBytes(time));
@@ -742,8 +742,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.ForceMeasurementEvent,
-                (byte)ForceMeasurementEventIDs.MeasurementUnitForceLimitExceededADCCounts
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.ForceLimitExceededInADCCounts
             };
             message.AddRange(TesterBitConverter.GetBytes(index));
             message.AddRange(TesterBitConverter.GetBytes(limitADCCounts));
@@ -762,8 +762,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.ForceMeasurementEvent,
-                (byte)ForceMeasurementEventIDs.MeasurementUnitForceLimitExceededRevokedADCCounts
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.ForceLimitExceededRevokedInADCCounts
             };
             message.AddRange(TesterBitConverter.GetBytes(index));
             message.AddRange(TesterBitConverter.GetBytes(limitADCCounts));
@@ -788,8 +788,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var message = new List<byte>()
             {
-                (byte)MessageClasses.ForceMeasurementEvent,
-                (byte)ForceMeasurementEventIDs.MeasurementUnitForceLimitSetADCCounts
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.ForceLimitSetInADCCounts
             };
             message.AddRange(TesterBitConverter.GetBytes(limitADCCounts));
             message.AddRange(TesterBitConverter.GetBytes(currentForceADCCounts));

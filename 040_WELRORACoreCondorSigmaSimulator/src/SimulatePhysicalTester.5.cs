@@ -6,6 +6,7 @@ using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
 using WELRORA.TesterInterface;
+using ApplicationId = WELRORA.TesterInterface.ApplicationId;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 
@@ -33,8 +34,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // lengths apart from explicit length prefixes.
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.ForceMeasurements,
-                (byte)Testerprotocol.eventGroupForceMeasurements.LiftDetected
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.LiftDetected
             };
             // The receiver decodes these fields by position. The order must stay index, up, force,
             // diff, x, y, z, and every type must stay as declared, since each field's width comes
@@ -57,8 +58,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.ForceMeasurements,
-                (byte)Testerprotocol.eventGroupForceMeasurements.EndOfTest
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.EndOfTest
             };
             // The end-of-test event carries only the index.
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -73,8 +74,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.ForceMeasurements,
-                (byte)Testerprotocol.eventGroupForceMeasurements.NonDestructivePidEnabled
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.NonDestructivePidEnabled
             };
             // The layout is index first, then the on flag through TesterBitConverter.
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -93,8 +94,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // the receiver's parser changes with it.
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.ForceMeasurements,
-                (byte)Testerprotocol.eventGroupForceMeasurements.NullTrackingOutOfMarginEvent,
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.NullTrackingOutOfMargin,
                 (byte)(outOfMargin ? 1 : 0)
             };
             // The deviation follows the flag byte as a double.
@@ -108,8 +109,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.ForceMeasurements,
-                (byte)Testerprotocol.eventGroupForceMeasurements.CurrentIndex
+                (byte)commandGroups.ForceMeasurements,
+                (byte)eventGroupForceMeasurements.CurrentIndex
             };
             // index is an int here, while the other force events send a UInt32. The receiver reads
             // whichever type this overload writes.
@@ -125,8 +126,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // This event is header only, with no fields after the event group byte.
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.ForceMeasurements,
-                (byte) Testerprotocol.eventGroupForceMeasurements.NothingToFlush
+                (byte)commandGroups.ForceMeasurements,
+                (byte) eventGroupForceMeasurements.NothingToFlush
             };
             SendData(content);
         }
@@ -137,8 +138,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             LogSend($"{Utils45.GetNameOfCallingFunction()}({chip})");
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.EepromCleared,
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.EepromCleared,
                 (byte)chip
             };
             SendData(content);
@@ -150,8 +151,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.ProtocolVersionInfo
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.ProtocolVersionInfo
             };
             // Major is written before minor, and each is a UInt16.
             content.AddRange(TesterBitConverter.GetBytes(major));
@@ -165,8 +166,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.SoftwareVersionInfo
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.SoftwareVersionInfo
             };
             content.AddRange(TesterBitConverter.GetBytes(major));
             content.AddRange(TesterBitConverter.GetBytes(minor));
@@ -180,8 +181,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.SampleFrequency
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.SampleFrequency
             };
             // This event has a single field.
             content.AddRange(TesterBitConverter.GetBytes(actualSampleFrequency));
@@ -194,8 +195,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.BuildTime
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.BuildTime
             };
             // The string's byte form and any length prefix are whatever TesterBitConverter
             // produces for strings. The receiver must decode it the same way.
@@ -215,8 +216,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // receiver unchanged.
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.EepromConfig,
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.EepromConfig,
                 (byte)chip
             };
             content.AddRange(TesterBitConverter.GetBytes(size));
@@ -241,8 +242,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.EepromStored,
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.EepromStored,
                 (byte)chip
             };
             // The field order is size, stored, then totallyStored, all as UInt32.
@@ -266,8 +267,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte)Testerprotocol.eventGroupConfiguration.EepromData,
+                (byte)commandGroups.Configuration,
+                (byte)eventGroupConfiguration.EepromData,
                 (byte) chip
             };
             // The destination address goes before the length prefix and the data.
@@ -296,8 +297,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.Configuration,
-                (byte) Testerprotocol.eventGroupConfiguration.JoystickMappingEnabled,
+                (byte)commandGroups.Configuration,
+                (byte) eventGroupConfiguration.JoystickMappingEnabled,
                 (byte) (enabled ? 1 : 0)
             };
             SendData(content);
@@ -309,8 +310,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.Configuration,
-                (byte) Testerprotocol.eventGroupConfiguration.EventFlashed,
+                (byte) commandGroups.Configuration,
+                (byte) eventGroupConfiguration.Flashed,
                 (byte) dspChip
             };
             SendData(content);
@@ -324,8 +325,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // Location byte first, then validity as 1 or 0.
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.Configuration,
-                (byte) Testerprotocol.eventGroupConfiguration.ValidityOfFlashImageLocation,
+                (byte) commandGroups.Configuration,
+                (byte) eventGroupConfiguration.ValidityFlashImageLocation,
                 (byte) flashImageLocation,
                 (byte) (valid ? 1 : 0)
             };
@@ -340,8 +341,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // Location goes before kind. Both enum values are cast to one byte each.
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.Configuration,
-                (byte) Testerprotocol.eventGroupConfiguration.CurrentlyRunningDspFirmware,
+                (byte) commandGroups.Configuration,
+                (byte) eventGroupConfiguration.CurrentlyRunningApplication,
                 (byte) imageLocationCurrentlyRunningDspFirmware,
                 (byte) kindOfCurrentlyRunningDspFirmware
             };
@@ -354,8 +355,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.Configuration,
-                (byte) Testerprotocol.eventGroupConfiguration.CurrentlyRunningMotionControl,
+                (byte) commandGroups.Configuration,
+                (byte) eventGroupConfiguration.CurrentlyRunningMotionControl,
                 (byte) motionControl
             };
             SendData(content);
@@ -367,8 +368,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.Configuration,
-                (byte) Testerprotocol.eventGroupConfiguration.UsbDriverVersion
+                (byte) commandGroups.Configuration,
+                (byte) eventGroupConfiguration.UsbDriverVersion
             };
             // The version is written as a UInt16.
             content.AddRange(TesterBitConverter.GetBytes(usbDriverVersion));
@@ -384,8 +385,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // attached is sent as a raw byte, 1 or 0.
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.MeasurementUnitControl,
-                (byte)Testerprotocol.eventGroupMeasurementUnitControl.HeadAttached,
+                (byte)commandGroups.MeasurementUnitControl,
+                (byte)eventGroupMeasurementUnitControl.HeadAttached,
                 (byte)(attached ? 1 : 0)
             };
             SendData(content);
@@ -397,8 +398,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // This event has no payload beyond the two header bytes.
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.MeasurementUnitControl,
-                (byte)Testerprotocol.eventGroupMeasurementUnitControl.RecoveringFromCommError
+                (byte)commandGroups.MeasurementUnitControl,
+                (byte)eventGroupMeasurementUnitControl.RecoveringFromCommError
             };
             SendData(content);
         }
@@ -408,8 +409,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             LogSend(Utils45.GetNameOfCallingFunction() + "()");
             var content = new List<byte>
             {
-                (byte)Testerprotocol.InfoType.MeasurementUnitControl,
-                (byte)Testerprotocol.eventGroupMeasurementUnitControl.ChecksumCommError
+                (byte)commandGroups.MeasurementUnitControl,
+                (byte)eventGroupMeasurementUnitControl.ChecksumCommError
             };
             SendData(content);
         }
@@ -428,8 +429,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // index, then calibrated value.
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SampleCalibrated,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SampleCalibrated,
                 (byte) channel
             };
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -451,8 +452,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SensorOverloadDetected,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SensorOverloadDetected,
                 (byte) channel
             };
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -472,8 +473,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SensorOverloadRevoked,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SensorOverloadRevoked,
                 (byte) channel
             };
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -493,8 +494,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SensorOverloadLimitsSet,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SensorOverloadLimitsSet,
                 (byte) channel
             };
             // The enabled flag goes through TesterBitConverter after both limits. This is unlike
@@ -524,8 +525,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SensorNulled,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SensorNulled,
                 (byte) channel
             };
             // The nulled value is the only field after the channel byte.
@@ -549,8 +550,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SensorNulledTimedEx,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SensorNulledTimedEx,
                 (byte) channel
             };
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -581,8 +582,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // The start event carries only the channel and the index, with no value.
             var content = new List<byte>
             {
-                (byte) Testerprotocol.InfoType.ADC,
-                (byte) Testerprotocol.eventGroupADC.SensorNulledTimedStart,
+                (byte) commandGroups.ADC,
+                (byte) eventGroupADC.SensorNulledTimedStart,
                 (byte) channel
             };
             content.AddRange(TesterBitConverter.GetBytes(index));
@@ -602,19 +603,19 @@ namespace WELRORA.CoreCondorSigmaSimulator
             var content = new List<byte>
             {
                 (byte) 0,
-                (byte) Testerprotocol.eventGroupGenericDebugData.Content_0_s8_1_u16_2_s16_3_s32_4_u32_5_s64_6_u64_7_fl32_8_fl64_9_bool_10_tuple_s16s16_11_tuple_u32s32_12_tuple_fl32fl64_13_tuple_s32s32_14_string_10,
-                (byte) Testerprotocol.ValueType.Int32
+                (byte) eventGroupTest.GenericDebugData,
+                (byte) VARENUM.VT_I4
             };
             content.AddRange(TesterBitConverter.GetBytes(i1));
             // The tag-then-value pairs must stay in step. Moving or dropping a tag shifts every
             // later value for the receiver.
-            content.Add((byte) Testerprotocol.ValueType.Int32);
+            content.Add((byte) VARENUM.VT_I4);
             content.AddRange(TesterBitConverter.GetBytes(i2));
-            content.Add((byte) Testerprotocol.ValueType.Bool);
+            content.Add((byte) VARENUM.VT_BOOL);
             content.AddRange(TesterBitConverter.GetBytes(b));
-            content.Add((byte) Testerprotocol.ValueType.Double);
+            content.Add((byte) VARENUM.VT_R8);
             content.AddRange(TesterBitConverter.GetBytes(d));
-            content.Add((byte) Testerprotocol.ValueType.String);
+            content.Add((byte) VARENUM.VT_LPSTR);
             content.AddRange(TesterBitConverter.GetBytes(s));
             SendData(content);
         }

@@ -14,7 +14,7 @@ using System.Xml.Serialization;
 using WELRORA.MeasurementUnitInterface;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
-using Position = WELRORA.TesterInterface.Position;
+using Position = WELRORA.CoreCondorSigmaSimulator.Position;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CoreCondorSigmaSimulator
@@ -252,10 +252,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             stores = new Dictionary<DspChip, IStore>
                          {
-                              {DspChip.Configuration, eepromStoreConfigurationImage}
+                              {DspChip.EepromAssignedToTesterConfiguration, eepromStoreConfigurationImage}
                             , {DspChip.DspFirmwareImage, eepromStoreDspFirmwareImage}
-                            , {DspChip.MotorDriverImage, eepromStoreMotorDriverImage}
-                            , {DspChip.FlashConfiguration, flashStoreConfigurationImage}
+                            , {DspChip.IPosImage, eepromStoreMotorDriverImage}
+                            , {DspChip.FlashAssignedToTesterConfiguration, flashStoreConfigurationImage}
                          };
 
             // The build time reported to clients is the last write time of this assembly file, so
@@ -351,11 +351,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
         private readonly Encoding encodingWaferloaderSimulator = new UTF8Encoding();
         private readonly bool simulateWaferLoaderRelatedHardware = true;
-        private readonly GPIN_port liftWaferPinUpInverted = GPIN_port.GpIn_25;
-        private readonly GPIN_port waferHandleSafeForLoaderInverted = GPIN_port.GpIn_26;
-        private readonly GPIN_port waferOnWorkholder08Inch = GPIN_port.GpIn_26;
-        private readonly GPIN_port waferOnWorkholder12Inch = GPIN_port.GpIn_27;
-        private readonly GPOUT_port liftWaferPins = GPOUT_port.GpOut_27;
+        private readonly GPIN_port liftWaferPinUpInverted = GPIN_port.port_1;
+        private readonly GPIN_port waferHandleSafeForLoaderInverted = GPIN_port.port_2;
+        private readonly GPIN_port waferOnWorkholder08Inch = GPIN_port.port_2;
+        private readonly GPIN_port waferOnWorkholder12Inch = GPIN_port.port_3;
+        private readonly GPOUT_port liftWaferPins = GPOUT_port.port_3;
 
         private SigmaConfigurationFlags sigmaConfigurationFlags = SigmaConfigurationFlags.LedsGreenBarHorizontal
                                                                   | SigmaConfigurationFlags.LedFocusRedOn
@@ -421,7 +421,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
                             cancellationToken.ThrowIfCancellationRequested();
 
-                            if ((nrOfBytesRead > 0) && (!streamToWaferloaderSimulator.IsMessageComplete))
+                            if ((nrOfBytesRead > 0) && streamToWaferloaderSimulator.ReadMode == PipeTransmissionMode.Message && (!streamToWaferloaderSimulator.IsMessageComplete))
                             {
                                 continue;
                             }
@@ -500,14 +500,26 @@ namespace WELRORA.CoreCondorSigmaSimulator
                                 Trace.WriteLine(Utils.Separator2 + Environment.NewLine);
                                 ResumeSimulation();
                             }
-                            else
+                            else if (streamToSigmaApplication.ReadMode == PipeTransmissionMode.Message)
                             {
                                 Parse(buffer);
+                            }
+                            else
+                            {
+                                // A byte-mode pipe (Mono) can deliver several commands in one
+                                // read: each Parse takes the command at the start and returns its
+                                // length.
+                                for (int start = 0; start < nrOfBytesRead;)
+                                {
+                                    byte[] command = new byte[nrOfBytesRead - start];
+                                    Array.Copy(buffer, start, command, 0, command.Length);
+                                    start += Parse(command);
+                                }
                             }
 
                             cancellationToken.ThrowIfCancellationRequested();
 
-                            if ((nrOfBytesRead > 0) && (!streamToSigmaApplication.IsMessageComplete))
+                            if ((nrOfBytesRead > 0) && streamToSigmaApplication.ReadMode == PipeTransmissionMode.Message && (!streamToSigmaApplication.IsMessageComplete))
                             {
                                 continue;
                             }
@@ -630,8 +642,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
         private void StopMotion(MotionAxes motionAxis)
         {
-            // X_Y_Z stops all three axes. Any other value stops the single axis it names.
-            if (motionAxis == MotionAxes.X_Y_Z)
+            // All stops all three axes. Any other value stops the single axis it names.
+            if (motionAxis == MotionAxes.All)
             {
                 for (MotionAxes axis = MotionAxes.X; axis <= MotionAxes.Z; axis++)
                 {
@@ -647,7 +659,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         /// <summary>
         /// Each call creates a new control bound to this simulator.
         /// </summary>
-        public UIElement GetUIElementSimulator()
+        public object GetUIElementSimulator()
         {
             return new UserControlCondorSigmaSimulator(this);
         }
@@ -664,7 +676,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
         public void SimulateError()
         {
-            SendGenericEventErrorOccurred(errorEnums.TrDspTiEvBitProtocol, "just a test propagation of an error");
+            SendGenericEventErrorOccurred(errorEnums.ErrorNotYetCategorized, "just a test propagation of an error");
         }
 
         internal void SimulateTPError()
@@ -896,7 +908,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // Post-increment and post-decrement, so 100 and 200 are the values sent.
             SendGenericDebugDataEvent(sampleIndex++, pause--, flag, testValue, testString);
 
-            var error = errorEnums.TrDspTiEvBitProtocol;
+            var error = errorEnums.ErrorNotYetCategorized;
             SendGenericEventErrorOccurred(error, $"Error '{error}' coming from the motherboard");
         }
 

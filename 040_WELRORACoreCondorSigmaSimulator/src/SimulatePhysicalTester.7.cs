@@ -141,11 +141,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// All three linear axes report the same firmware string. Any other axis throws.
 			switch (motionAxis)
 			{
-				case MotionAxes.MotionAxis_X:
+				case MotionAxes.X:
 					return "508E";
-				case MotionAxes.MotionAxis_Y:
+				case MotionAxes.Y:
 					return "508E";
-				case MotionAxes.MotionAxis_Z:
+				case MotionAxes.Z:
 					return "508E";
 				default:
 					throw new SimulatorException($"Axis {motionAxis} has no IPos driver associated with it");
@@ -162,9 +162,9 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			int version = Settings.Default.versionOfMotorDriverConfigurationFile; //A number from 1 ... 999 inclusive
 			switch (motionAxis)
 			{
-				case MotionAxes.MotionAxis_X:
-				case MotionAxes.MotionAxis_Y:
-				case MotionAxes.MotionAxis_Z:
+				case MotionAxes.X:
+				case MotionAxes.Y:
+				case MotionAxes.Z:
 					//Always 3 digits, so use leading zero's if necessary
 					return String.Format("{0}{1:D3}", motionAxis.ToString(), version);
 				default:

@@ -18,7 +18,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         /// field. A message shorter than its layout makes data[i++] throw IndexOutOfRangeException,
         /// and any bytes after the last field are never looked at.
         /// </summary>
-        private void ParseMotionCommand(byte[] data, int i)
+        private int ParseMotionCommand(byte[] data, int i)
         {
             Trace.Assert(i == 1);    // move past byte that contains index into table of command groups
 
@@ -28,7 +28,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             switch (command)
             {
-                case commandGroupMotion.SUBSCRIBE_TO_EVENT:
+                case commandGroupMotion.SubscribeToEvent:
                     {
                         // The axes and event values are one byte each, so the subscribe flag is at
                         // data[4] and the message is 5 bytes.
@@ -41,7 +41,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SEND_EVENT_ONCE:
+                case commandGroupMotion.SendEventOnce:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
                         eventGroupMotion events = (eventGroupMotion)data[i++];
@@ -50,7 +50,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.MOVE_ABORT:
+                case commandGroupMotion.Abort:
                     {
                         // nothing more to read
 
@@ -58,7 +58,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.MOVE_STOP:
+                case commandGroupMotion.Stop:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
 
@@ -66,7 +66,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.CLEAR_POSITION:
+                case commandGroupMotion.ClearPosition:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
 
@@ -74,7 +74,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.MOVE_ABSOLUTE_LINEAR:
+                case commandGroupMotion.MoveAbsPositionLinear:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         // The axis is at data[2], the position at 3..10 and the speed at 11..18,
@@ -88,7 +88,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.MOVE_RELATIVE_LINEAR:
+                case commandGroupMotion.MoveRelPositionLinear:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double move = TesterBitConverter.ToDouble(data, i);
@@ -100,7 +100,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.START_HOMING:
+                case commandGroupMotion.StartHoming:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
 
@@ -108,7 +108,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_PROPERTIES_LINEAR:
+                case commandGroupMotion.SetPropertiesLinear:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double acceleration = TesterBitConverter.ToDouble(data, i);
@@ -129,7 +129,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_MAX_ACCELERATION_MAX_DECELERATION:
+                case commandGroupMotion.SetMaxAccelMaxDecel:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double maxAcceleration = TesterBitConverter.ToDouble(data, i);
@@ -141,7 +141,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_PROPERTIES_LINEAR_WORK_AREA:
+                case commandGroupMotion.SetPropertiesLinearWorkArea:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double acceleration = TesterBitConverter.ToDouble(data, i);
@@ -153,7 +153,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.START_CALIBRATION_RUN:
+                case commandGroupMotion.StartCalibrationRun:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
 
@@ -161,7 +161,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_SEGMENT_POSITION:
+                case commandGroupMotion.SetSegmentPosition:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
                         // index is 4 bytes wide. The axis is at 2, index at 3..6, targetPosition
@@ -182,7 +182,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_MACHINE_REFERENCE_POSITION:
+                case commandGroupMotion.SetMachineReferencePosition:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
                         double machineReferencePosition = TesterBitConverter.ToDouble(data, i);
@@ -192,7 +192,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.GET_DRIVER_FW_VERSION:
+                case commandGroupMotion.GetDriverFirmwareVersion:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
 
@@ -200,7 +200,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.GET_DRIVER_APP_ID:
+                case commandGroupMotion.GetDriverApplicationID:
                     {
                         MotionAxes axes = (MotionAxes)data[i++];
 
@@ -208,7 +208,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.RESET_MOTOR_DRIVERS:
+                case commandGroupMotion.ResetMotorDrivers:
                     {
                         // nothing more to read
 
@@ -216,7 +216,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_POSITION_DATATYPE:
+                case commandGroupMotion.SetPositionDataType:
                     {
                         // This command carries no axis byte. The data type is the only field, at
                         // data[2].
@@ -226,7 +226,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_PID_PARAMS:
+                case commandGroupMotion.SetPidParams:
                     {
                         // Unlike SET_PID_PARAMS_PER_AXIS this command carries no axis byte, so the
                         // first double starts at data[2] and the message is 34 bytes.
@@ -243,7 +243,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.APPLY_ENCODER_CALIBRATION_FACTOR:
+                case commandGroupMotion.ApplyEncoderCalibrationFactor:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double factor = TesterBitConverter.ToDouble(data, i);
@@ -253,7 +253,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_PID_PARAMS_PER_AXIS:
+                case commandGroupMotion.SetPidParamsPerAxis:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double proportional = TesterBitConverter.ToDouble(data, i);
@@ -269,7 +269,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_FEED_FORWARD_PARAMS_PER_AXIS:
+                case commandGroupMotion.SetFeedForwardParamsPerAxis:
                     {
                         MotionAxes motionAxes = (MotionAxes)data[i++];
                         double torque = TesterBitConverter.ToDouble(data, i);
@@ -281,7 +281,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.START_TRANSMISSION_OF_XY_TABLE_MAP:
+                case commandGroupMotion.StartTransmissionOfXYTableMapValues:
                     {
                         uint xResolutionInMicrons = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
@@ -292,7 +292,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.START_TRANSMISSION_OF_XY_TABLE_MAP_EX:
+                case commandGroupMotion.StartTransmissionOfXYTableMapValuesEx:
                     {
                         uint xResolutionInMicrons = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
@@ -307,7 +307,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_XY_TABLE_MAP_VALUE:
+                case commandGroupMotion.SetXYTableMapValue:
                     {
                         // Two 4-byte positions come first, then four 8-byte values. The doubles
                         // start at data[10], and the message is 42 bytes.
@@ -328,7 +328,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.STOP_TRANSMISSION_OF_XY_TABLE_MAP:
+                case commandGroupMotion.StopTransmissionOfXYTableMapValues:
                     {
                         // nothing more to read
 
@@ -336,7 +336,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.ENABLE_XY_TABLE_MAP:
+                case commandGroupMotion.EnableXYTableMap:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -345,7 +345,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.ENABLE_STAGE_CALIBRATION_MAP_EX:
+                case commandGroupMotion.EnableStageCalibrationMapEx:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -357,7 +357,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.ENABLE_DEBUG_LOGGING_TO_PC:
+                case commandGroupMotion.EnableDebugLoggingToPc:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -366,7 +366,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_MOTOR_CURRENT_STAGES:
+                case commandGroupMotion.SetMotorCurrentStages:
                     {
                         // The three currents carry no axis byte, so they sit at data[2], data[10]
                         // and data[18], making 26 bytes.
@@ -381,7 +381,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.SET_STANDBY_MOTOR_CURRENT_STAGES:
+                case commandGroupMotion.SetStandbyMotorCurrentStages:
                     {
                         double current0 = TesterBitConverter.ToDouble(data, i);
                         i += 8;
@@ -394,7 +394,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.ENABLE_ROLLOUT_DISTANCE:
+                case commandGroupMotion.EnableRolloutDistance:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -409,15 +409,16 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupMotion.PREPARE_MOVES:
+                case commandGroupMotion.PrepareMoves:
                     {
                         bool resolve = TesterBitConverter.ToBoolean(data, i);
+                        i += 1;
 
                         HandleCommandMotionPrepareMoves(resolve);
                         break;
                     }
 
-                case commandGroupMotion.EXECUTE_MOVES:
+                case commandGroupMotion.ExecuteMoves:
                     {
                         HandleCommandMotionExecuteMoves();
                         break;
@@ -430,8 +431,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
                     // send generic event with error code
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;
             }
+
+            return i;
         }
 
         /// <summary>
@@ -439,7 +443,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         /// data[0], command at data[1], then packed fields in read order. Axes travel as one byte,
         /// while buttons travel as two.
         /// </summary>
-        private void ParseJoysticksCommand(byte[] data, int i)
+        private int ParseJoysticksCommand(byte[] data, int i)
         {
             Trace.Assert(i == 1);    // move past byte that contains index into table of command groups
 
@@ -447,7 +451,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             switch (command)
             {
-                case commandGroupJoysticks.SUBSCRIBE_TO_EVENT:
+                case commandGroupJoysticks.SubscribeToEvent:
                     {
                         JoystickAxes axes = (JoystickAxes)data[i++];
                         eventGroupJoysticks events = (eventGroupJoysticks)data[i++];
@@ -458,7 +462,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupJoysticks.SEND_EVENT_ONCE:
+                case commandGroupJoysticks.SendEventOnce:
                     {
                         JoystickAxes axes = (JoystickAxes)data[i++];
                         eventGroupJoysticks events = (eventGroupJoysticks)data[i++];
@@ -467,7 +471,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupJoysticks.SET_ZERO_POINT_JOYSTICK:
+                case commandGroupJoysticks.SetZeroPointJoystick:
                     {
                         JoystickAxes axes = (JoystickAxes)data[i++];
                         // The zero point is 16 bits wide and sits at data[3..4] after the axis
@@ -479,7 +483,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupJoysticks.CALIBRATE_ALL:
+                case commandGroupJoysticks.CalibrateAll:
                     {
                         bool resetCalibration = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -488,7 +492,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupJoysticks.SIMULATE_BUTTON_PRESS:
+                case commandGroupJoysticks.SimulateButtonPress:
                     {
                         // Buttons are read as a 16-bit value, not as a single byte like the axes,
                         // so this payload is 2 bytes.
@@ -499,7 +503,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupJoysticks.SET_PROFILE_PARAMETERS:
+                case commandGroupJoysticks.SetProfileParameters:
                     {
                         JoystickAxes axes = (JoystickAxes)data[i++];
                         // The profile type is 2 bytes, so the five doubles start at data[5] and
@@ -521,7 +525,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupJoysticks.SIMULATE_BUTTON_PRESS_OR_RELEASE:
+                case commandGroupJoysticks.SimulateButtonPressOrRelease:
                     {
                         // The button takes data[2..3], so the press flag is at data[4].
                         JoystickButtons button = (JoystickButtons)TesterBitConverter.ToUInt16(data, i);
@@ -537,8 +541,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     Trace.WriteLine($"{Utils45.GetNameOfCallingFunction()}({command}): N.Y.I.");
                     // send generic event with error code
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;
             }
+
+            return i;
         }
 
         /// <summary>
@@ -546,7 +553,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         /// motion and joysticks, SUBSCRIBE_TO_EVENT and SEND_EVENT_ONCE here carry no axis byte, so
         /// the event byte comes first at data[2].
         /// </summary>
-        private void ParseForceMeasurementsCommand(byte[] data, int i)
+        private int ParseForceMeasurementsCommand(byte[] data, int i)
         {
             Trace.Assert(i == 1);    // move past byte that contains index into table of command groups
 
@@ -554,7 +561,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             switch (command)
             {
-                case commandGroupForceMeasurements.SUBSCRIBE_TO_EVENT:
+                case commandGroupForceMeasurements.SubscribeToEvent:
                     {
                         eventGroupForceMeasurements events = (eventGroupForceMeasurements)data[i++];
                         // With no axis byte the subscribe flag is at data[3], one byte earlier
@@ -566,7 +573,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SEND_EVENT_ONCE:
+                case commandGroupForceMeasurements.SendEventOnce:
                     {
                         eventGroupForceMeasurements events = (eventGroupForceMeasurements)data[i++];
 
@@ -574,7 +581,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SET_ADC_COUNTS_FORCE_LIMIT:
+                case commandGroupForceMeasurements.SetForceLimitADCCounts:
                     {
                         double forceLimit = TesterBitConverter.ToDouble(data, i);
                         i += 8;
@@ -583,13 +590,13 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.RESET_INDEX:
+                case commandGroupForceMeasurements.ResetIndex:
                     {
                         HandleCommandForceMeasurementsResetIndex();
                         break;
                     }
 
-                case commandGroupForceMeasurements.ENABLE_FILTER:
+                case commandGroupForceMeasurements.EnableFilter:
                     {
                         // The signal is one byte at data[2] and the flag is at data[3].
                         FilteredSignal signal = (FilteredSignal)data[i++];
@@ -600,7 +607,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SET_FILTER_COEFFICIENT:
+                case commandGroupForceMeasurements.SetFilterCoefficients:
                     {
                         FilteredSignal signal = (FilteredSignal)data[i++];
                         // The filter type is 16 bits on the wire, even though the signal before it
@@ -641,7 +648,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.START_TRANSMITTING_FILTER_COEFFICIENTS:
+                case commandGroupForceMeasurements.StartTransmittingFilterCoefficients:
                     {
                         FilteredSignal signal = (FilteredSignal)data[i++];
                         DspFilterDefinedByCoefficientsType type = (DspFilterDefinedByCoefficientsType)TesterBitConverter.ToUInt16(data, i);
@@ -657,7 +664,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SENDING_FILTER_NUMERATOR_COEFFICIENTS:
+                case commandGroupForceMeasurements.SendingFilterNumeratorCoefficients:
                     {
                         int numeratorOrder = TesterBitConverter.ToInt32(data, i);
                         i += 4;
@@ -679,7 +686,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SENDING_FILTER_DENOMINATOR_COEFFICIENTS:
+                case commandGroupForceMeasurements.SendingFilterDenominatorCoefficients:
                     {
                         int denominatorOrder = TesterBitConverter.ToInt32(data, i);
                         i += 4;
@@ -701,7 +708,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.END_TRANSMITTING_FILTER_COEFFICIENTS:
+                case commandGroupForceMeasurements.EndTransmittingFilterCoefficients:
                     {
                         // nothing more to read
 
@@ -709,7 +716,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SET_NULL_TRACKING_FEEDBACK_GAIN:
+                case commandGroupForceMeasurements.SetNullTrackingFeedbackGain:
                     {
                         double gain = TesterBitConverter.ToDouble(data, i);
                         i += 8;
@@ -718,7 +725,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.ENABLE_NULL_TRACKING_MOVING_AVERAGE:
+                case commandGroupForceMeasurements.EnableNullTrackingMovingAverage:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -727,7 +734,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.PRIME_FILTER:
+                case commandGroupForceMeasurements.PrimeFilter:
                     {
                         FilteredSignal signal = (FilteredSignal)data[i++];
 
@@ -735,7 +742,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.SET_NULL_TRACKING_MARGIN:
+                case commandGroupForceMeasurements.SetNullTrackingMargin:
                     {
                         double margin = TesterBitConverter.ToDouble(data, i);
                         i += 8;
@@ -747,7 +754,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.ENABLE_LIFT_DETECTION:
+                case commandGroupForceMeasurements.EnableLiftDetection:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -758,7 +765,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.ENABLE_NON_DESTRUCTIVE_ADC_COUNTS:
+                case commandGroupForceMeasurements.EnableNonDestructiveADCCounts:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -769,7 +776,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.ENABLE_FALLBACK_ADC_COUNTS:
+                case commandGroupForceMeasurements.EnableFallbackADCCounts:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -784,7 +791,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.FLUSH:
+                case commandGroupForceMeasurements.Flush:
                     {
                         // nothing more to read
 
@@ -792,7 +799,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.NON_DESTRUCTIVE_PID_SET_PARAMS:
+                case commandGroupForceMeasurements.NonDestructivePidSetParams:
                     {
                         // Like the motion group's SET_PID_PARAMS, these four doubles have no
                         // selector byte in front and start at data[2].
@@ -809,7 +816,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.NON_DESTRUCTIVE_PID_ENABLE:
+                case commandGroupForceMeasurements.NonDestructivePidEnableADCCounts:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -827,7 +834,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.ENABLE_LIFT_DETECTION_EXTENDED:
+                case commandGroupForceMeasurements.EnableLiftDetectionExtended:
                     {
                         bool enable = TesterBitConverter.ToBoolean(data, i);
                         i += 1;
@@ -846,7 +853,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         break;
                     }
 
-                case commandGroupForceMeasurements.STOP_MEASUREMENT_GRACEFULLY:
+                case commandGroupForceMeasurements.StopMeasurementGracefully:
                     {
                         HandleCommandStopMeasurementGracefully();
                         break;
@@ -857,8 +864,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
                     // send generic event with error code
                     SendGenericEventCommandNotImplemented(data[0], data[1]);
+                    i = data.Length;
                     break;
             }
+
+            return i;
         }
         #endregion
     }

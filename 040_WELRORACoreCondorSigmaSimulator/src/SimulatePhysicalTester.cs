@@ -9,6 +9,7 @@ using System.Xml.Serialization;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.TesterInterface;
+using LightChannel = WELRORA.TesterInterface.LightChannel;
 using WELRORA.MeasurementUnitInterface;
 using WELRORA.FrontEnd;
 using System.Collections.Concurrent;
@@ -103,10 +104,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // Events other than the two below are ignored without a reply.
             switch (evnt)
             {
-                case eventGroupGeneric.errorOccurred:
-                    SendGenericEventErrorOccurred(errorEnums.unknownCommand, evnt.ToString()); // just to test the error event - normally you couldn't subscribe to this event  
+                case eventGroupGeneric.ErrorOccurred:
+                    SendGenericEventErrorOccurred(errorEnums.CommandNotImplemented, evnt.ToString()); // just to test the error event - normally you couldn't subscribe to this event  
                     break;
-                case eventGroupGeneric.userData:
+                case eventGroupGeneric.UserData:
                     SendGenericEventUserData(UserData);
                     break;
             }
@@ -141,10 +142,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // Switches other than the two vacuums are logged and otherwise ignored.
             switch (@switch)
             {
-                case OnOffSwitch.vacuum0:
+                case OnOffSwitch.Vacuum0:
                     Vacuum0 = enable;
                     break;
-                case OnOffSwitch.vacuum1:
+                case OnOffSwitch.Vacuum1:
                     Vacuum1 = enable;
                     break;
             }
@@ -158,16 +159,16 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // SimulatorException back to the caller.
             switch (temperatureSensorId)
             {
-                case TemperatureSensorId.temperatureMotorX:
+                case TemperatureSensorId.X_Axis:
                     SendGenericEventTemperature(temperatureSensorId, 25.3);
                     break;
-                case TemperatureSensorId.temperatureMotorY:
+                case TemperatureSensorId.Y_Axis:
                     SendGenericEventTemperature(temperatureSensorId, 26.2);
                     break;
-                case TemperatureSensorId.temperatureMotorZ:
+                case TemperatureSensorId.Z_Axis:
                     SendGenericEventTemperature(temperatureSensorId, 27.312);
                     break;
-                case TemperatureSensorId.temperatureSensorZ:
+                case TemperatureSensorId.DSP_Board:
                     SendGenericEventTemperature(temperatureSensorId, 28.1234);
                     break;
                 default:
@@ -284,17 +285,17 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
             switch (gpOut_port)
             {
-                case GPOUT_port.vacuum0:
+                case GPOUT_port.port_0:
                     // Any nonzero fraction, including negative values, turns the vacuum on. Only
                     // exactly 0 turns it off.
                     Vacuum0 = (fraction != 0);
                     break;
-                case GPOUT_port.vacuum1:
+                case GPOUT_port.port_1:
                     Vacuum1 = (fraction != 0);
                     break;
-                case GPOUT_port.uvLamp:
+                case GPOUT_port.port_2:
                     break;
-                case GPOUT_port.buzzer:
+                case GPOUT_port.port_3:
                     break;
                 default:
                     break;
@@ -386,15 +387,15 @@ namespace WELRORA.CoreCondorSigmaSimulator
             LogReceive(String.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), motionAxis, evnt));
             switch (evnt)
             {
-                case eventGroupMotion.position:
-                    if (motionAxis == MotionAxes.axMotionAll)
+                case eventGroupMotion.PositionLinear:
+                    if (motionAxis == MotionAxes.All)
                     {
-                        // Assumes the axis enum values from axStage to axTipBed are consecutive
-                        // and that simulatedAxes holds one entry per axis in that same order. The
-                        // axis minus axStage is the list index.
-                        for (MotionAxes axis = MotionAxes.axStage; axis <= MotionAxes.axTipBed; axis += 1)
+                        // Assumes the axis enum values from X to Z are consecutive and that
+                        // simulatedAxes holds one entry per axis in that same order. The axis
+                        // minus X is the list index.
+                        for (MotionAxes axis = MotionAxes.X; axis <= MotionAxes.Z; axis += 1)
                         {
-                            SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(axis - MotionAxes.axStage)];
+                            SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(axis - MotionAxes.X)];
                             SendMotionEventPositionLinear(axis, simulatedAxis.Position);
                         }
                     }
@@ -402,27 +403,27 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     {
                         // No range check here. An axis outside the list makes the List indexer
                         // throw ArgumentOutOfRangeException.
-                        SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(motionAxis - MotionAxes.axStage)];
+                        SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(motionAxis - MotionAxes.X)];
                         SendMotionEventPositionLinear(motionAxis, simulatedAxis.Position);
                     }
                     break;
-                case eventGroupMotion.state:
-                    if (motionAxis == MotionAxes.axMotionAll)
+                case eventGroupMotion.MotionStatus:
+                    if (motionAxis == MotionAxes.All)
                     {
-                        for (MotionAxes axis = MotionAxes.axStage; axis <= MotionAxes.axTipBed; axis += 1)
+                        for (MotionAxes axis = MotionAxes.X; axis <= MotionAxes.Z; axis += 1)
                         {
-                            SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(axis - MotionAxes.axStage)];
+                            SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(axis - MotionAxes.X)];
                             SendMotionEventState(axis, simulatedAxis.MotionState);
                         }
                     }
                     else
                     {
-                        SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(motionAxis - MotionAxes.axStage)];
+                        SimulatedAxisLinear simulatedAxis = simulatedAxes[(int)(motionAxis - MotionAxes.X)];
                         SendMotionEventState(motionAxis, simulatedAxis.MotionState);
                     }
                     break;
                 default:
-                    SendGenericEventErrorOccurred(errorEnums.unknownCommand, evnt.ToString()); // just to test the error event - normally you couldn't subscribe to this event  
+                    SendGenericEventErrorOccurred(errorEnums.CommandNotImplemented, evnt.ToString()); // just to test the error event - normally you couldn't subscribe to this event  
                     break;
             }
         }
@@ -431,13 +432,13 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             LogReceive(Utils45.GetNameOfCallingFunction());
             // Simulate immediate stop of all axes
-            for (MotionAxes axis = MotionAxes.axStage; axis <= MotionAxes.axTipBed; axis += 1)
+            for (MotionAxes axis = MotionAxes.X; axis <= MotionAxes.Z; axis += 1)
             {
                 // Every axis is aborted as an emergency, whatever was requested. An error event
                 // follows so the client sees the abort.
-                simulatedAxes[axis - MotionAxes.axStage].Abort(AbortReason.Emergency);
+                simulatedAxes[axis - MotionAxes.X].Abort(AbortReason.Emergency);
             }
-            SendGenericEventErrorOccurred(errorEnums.mapError, String.Format("Abort request received for '{0}'", MotionAxes.axMotionAll));
+            SendGenericEventErrorOccurred(errorEnums.MotionAborted, String.Format("Abort request received for '{0}'", MotionAxes.All));
         }
 
         private void HandleCommandMotionStop(MotionAxes motionAxis)
@@ -451,8 +452,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
             LogReceive(String.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), motionAxis));
             // Both the step count and the metric position are zeroed so the two stay consistent.
             // This index is not range-checked, unlike the property setters below.
-            simulatedAxes[motionAxis - MotionAxes.axStage].PositionSteps = 0;
-            simulatedAxes[motionAxis - MotionAxes.axStage].Position = 0;
+            simulatedAxes[motionAxis - MotionAxes.X].PositionSteps = 0;
+            simulatedAxes[motionAxis - MotionAxes.X].Position = 0;
             Trace.WriteLine(String.Format("ClearPosition('{0}')", motionAxis));
         }
 
@@ -462,7 +463,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
             // Arguments arrive in m and m/s. The log shows µm (x1e6) and mm/s (x1e3).
             LogReceive(String.Format(CultureInfo.InvariantCulture, "{0}({1}, position = {2:F3} [µm], speed = {3} [mm/s])", Utils45.GetNameOfCallingFunction(), motionAxis, 1e6 * position, 1e3 * speed));
 
-            SimulatedAxisLinear simulatedAxis = simulatedAxes[motionAxis - MotionAxes.axStage];
+            SimulatedAxisLinear simulatedAxis = simulatedAxes[motionAxis - MotionAxes.X];
 
             double linearSpeed;
 
@@ -513,7 +514,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
             if (speed == 0)
                 return;
 
-            SimulatedAxisLinear simulatedAxis = simulatedAxes[motionAxis - MotionAxes.axStage];
+            SimulatedAxisLinear simulatedAxis = simulatedAxes[motionAxis - MotionAxes.X];
             double position;
             // A negative speed turns the relative step around. Example: at 5e-3 m, relPosition
             // 1e-3 m with speed -0.01 m/s targets 4e-3 m. The absolute move then derives the
@@ -539,7 +540,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 {
                     // Homing always succeeds after 0.5 s and does not change the axis position.
                     Thread.Sleep(TimeSpan.FromSeconds(0.5)); // Simulate homing duration
-                    SendMotionEventHomingResult(motionAxis, HomingResult.successful);
+                    SendMotionEventHomingResult(motionAxis, HomingResult.Ready);
                 }
                 catch (Exception ex)
                 {
@@ -552,7 +553,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             LogReceive(String.Format(CultureInfo.InvariantCulture, "{0}({1}, maxSpeed={2} [mm/s], workAreaMin={3} [µm], workAreaMax={4} [µm], motorType={5}, meterPerSpindleRevolution={6} [mm/s])", Utils45.GetNameOfCallingFunction(), motionAxis, 1e3 * maxSpeed, 1e6 * workAreaMin, 1e6 * workAreaMax, motorType, 1e3 * meterPerSpindleRevolution));
 
-            int index = motionAxis - MotionAxes.axStage;
+            int index = motionAxis - MotionAxes.X;
             // Axes past the end of the list are only traced, and nothing is stored for them.
             if (index < simulatedAxes.Count)
             {
@@ -578,7 +579,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
         {
             LogReceive(String.Format(CultureInfo.InvariantCulture, "{0}({1}, workAreaMin={2} [µm], workAreaMax={3} [µm])", Utils45.GetNameOfCallingFunction(), motionAxis, 1e6 * workAreaMin, 1e6 * workAreaMax));
 
-            int index = motionAxis - MotionAxes.axStage;
+            int index = motionAxis - MotionAxes.X;
             if (index < simulatedAxes.Count)
             {
                 SimulatedAxisLinear simulatedAxis = simulatedAxes[index];
@@ -633,7 +634,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     Thread.Sleep(TimeSpan.FromSeconds(0.5)); // Simulate calibration duration
 
                     // Don't forget to simulate workAreaMax property change, otherwise calibration result would be detected as erroneous
-                    double workAreaMaxAfterCalibration = (motionAxis == MotionAxes.axStage) ? (0.374 - 0.004) : (0.174 - 0.006);
+                    double workAreaMaxAfterCalibration = (motionAxis == MotionAxes.X) ? (0.374 - 0.004) : (0.174 - 0.006);
                     // The stage reports 0.370 m and every other axis 0.168 m, with workAreaMin
                     // always 0. Only the event is sent; the simulated axis's own work area is not
                     // changed.

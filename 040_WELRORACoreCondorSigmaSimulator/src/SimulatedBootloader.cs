@@ -27,7 +27,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			commandGroupBootLoader command = (commandGroupBootLoader)data[i++];
 			switch (command)
 			{
-				case commandGroupBootLoader.TPGrp_Pic32BootloaderProgramming:
+				case commandGroupBootLoader.Pic32BootloaderProgramming:
 					{
 						// The sub-command is read only to step past it, so the wrapped message
 						// starts at byte 3.
@@ -36,7 +36,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 						HandleMicrochipBootloaderCommand(message);
 						break;
 					}
-				case commandGroupBootLoader.BLGrp_RetrieveMUType:
+				case commandGroupBootLoader.RetrieveType:
 					HandleCommandMURetrieveType();
 					break;
 				default:
@@ -56,14 +56,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		private void HandleMicrochipBootloaderCommand(byte[] data)
 		{
 			int i = 0;
-			commandPic32Bootloader command = (commandPic32Bootloader)data[i++];
+			commandGroupBootLoader command = (commandGroupBootLoader)data[i++];
 			Trace.WriteLine(string.Format("{0}({1})", MethodBase.GetCurrentMethod().Name, command));
 
 			switch (command)
 			{
 				// Only SOH gets a reply, boot info version 1.0. Every other bootloader command is
 				// silently ignored.
-				case commandPic32Bootloader.ASCII_SOH:
+				case commandGroupBootLoader.READ_BOOT_INFO:
 					SendBootInfo(1, 0);
 					break;
 
@@ -74,7 +74,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 		private void SendMUEventType(string fullTypeName)
 		{
-			List<byte> mudbList = new List<byte> { (byte)MUDB.Grp_BootloaderRGrp, (byte)eMUDBBootloader.Evt_MUTypeRResult };
+			List<byte> mudbList = new List<byte> { (byte)commandGroups.BootLoader, (byte)eventGroupMU.Type };
 			mudbList.AddRange(TesterBitConverter.GetBytes(fullTypeName)); // serialized strongly typed class starting name space and full type.
 
 			SendData(mudbList);
@@ -84,7 +84,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		{
 			List<byte> mudbList = new List<byte>();
 
-			byte command = (byte)commandPic32Bootloader.ASCII_SOH;
+			byte command = (byte)commandGroupBootLoader.READ_BOOT_INFO;
 			mudbList.Add(command);
 			mudbList.Add((byte)major);
 			mudbList.Add((byte)minor);
@@ -119,7 +119,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// WriteFile keeps these two leading bytes in front of the length field from protocol 3
 			// on.
 			mudbList.Add(200);
-			mudbList.Add((byte)commandGroupBootLoader.TPGrp_Pic32BootloaderProgramming);
+			mudbList.Add((byte)commandGroupBootLoader.Pic32BootloaderProgramming);
 
 			// Add data
 			mudbList.AddRange(data);

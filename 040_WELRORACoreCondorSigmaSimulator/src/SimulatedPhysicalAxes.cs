@@ -158,17 +158,17 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		{
 			switch (this.MotionState)
 			{
-				case MotionState.MotionState_Inactive:
-				case MotionState.MotionState_ReachedTargetPosition:
-				case MotionState.MotionState_HaltedEmergency:
-				case MotionState.MotionState_HaltedTouchdown:
-				case MotionState.MotionState_HaltedForceLimitExceeded:
-				case MotionState.MotionState_HaltedSoftStopMin:
-				case MotionState.MotionState_HaltedSoftStopMax:
-				case MotionState.MotionState_HaltedSoftStopUnkown:
+				case MotionState.None:
+				case MotionState.Idle:
+				case MotionState.Aborted:
+				case MotionState.AbortedBecauseOfTouchdown:
+				case MotionState.AbortedBecauseForceLimitExceeded:
+				case MotionState.BlockedNeg:
+				case MotionState.BlockedPos:
+				case MotionState.BlockedBoth:
 					return false;
-				case MotionState.MotionState_Decelerating:
-				case MotionState.MotionState_MovingAtConstantVelocity:
+				case MotionState.MovingPositionDecrements:
+				case MotionState.MovingPositionIncrements:
 				default:
 					return true;
 			}
@@ -202,14 +202,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			switch (abortReason)
 			{
 				case AbortReason.Touchdown:
-					MotionState = MotionState.MotionState_HaltedTouchdown;
+					MotionState = MotionState.AbortedBecauseOfTouchdown;
 					break;
 				case AbortReason.ForceLimitExceeded:
-					MotionState = MotionState.MotionState_HaltedForceLimitExceeded;
+					MotionState = MotionState.AbortedBecauseForceLimitExceeded;
 					break;
 				case AbortReason.Emergency:
 				default:
-					MotionState = MotionState.MotionState_HaltedEmergency;
+					MotionState = MotionState.Aborted;
 					break;
 			}
 		}
@@ -218,7 +218,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		/// Movement starts one call after TargetSpeed is set, because the adopting call only stamps
 		/// the time. Travel is Speed times the elapsed seconds. Example: Speed 2 over 0.5 s moves
 		/// 1; from 9.5 towards target 10 that reaches 10.5, so the axis is snapped to 10, stopped
-		/// and reported as ReachedTargetPosition. Work area limits are not applied here.
+		/// and reported as Idle. Work area limits are not applied here.
 		/// </summary>
 		public void CalculateNewValues(DateTime now)
 		{
@@ -249,21 +249,21 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					this.Position = this.TargetPosition;
 					this.Speed = 0;
 					this.TargetSpeed = 0;
-					this.MotionState = MotionState.MotionState_ReachedTargetPosition;
+					this.MotionState = MotionState.Idle;
 				}
 			}
 			else
 			{
 				// Speed jumps straight to TargetSpeed with no ramp. Positive speed is reported as
-				// MovingAtConstantVelocity and negative as Decelerating.
+				// MovingPositionIncrements and negative as MovingPositionDecrements.
 				Speed = TargetSpeed;
 				if (Speed > 0)
 				{
-					MotionState = MotionState.MotionState_MovingAtConstantVelocity;
+					MotionState = MotionState.MovingPositionIncrements;
 				}
 				else if (Speed < 0)
 				{
-					MotionState = MotionState.MotionState_Decelerating;
+					MotionState = MotionState.MovingPositionDecrements;
 				}
 				else
 				{

@@ -17,6 +17,7 @@ using WELRORA.FrontEnd;
 using WELRORA.MeasurementUnitInterface;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
+using LightChannel = WELRORA.MeasurementUnitInterface.LightChannel;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 
@@ -110,13 +111,13 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			{
 				// Outside demo mode, sensor 4's EEPROM starts out corrupted. The other entries
 				// keep the enum default until RebuildCache sets them.
-				this.eepromStates[4] = MuEepromState.muEepromCorrupted;
+				this.eepromStates[4] = MuEepromState.CRC_Error;
 			}
 
-			RMUState = RMUState.muIdle;
+			RMUState = RMUState.Idle;
 		}
 
-		public UIElement GetUIElementSimulatedMU()
+		public object GetUIElementSimulatedMU()
 		{
 			return new UserControlSimulatedRmu(this);
 		}
@@ -153,7 +154,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 			switch (cg)
 			{
-				case commandGroupMU.muSubscribeToEvent:
+				case commandGroupMU.SubscribeToEvent:
 					{
 						eventGroupMU eventId = (eventGroupMU)data[i++];
 						bool enabled = TesterBitConverter.ToBoolean(data, i); i += 1;
@@ -161,39 +162,39 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muSendEventOnce:
+				case commandGroupMU.SendEventOnce:
 					{
 						eventGroupMU eventId = (eventGroupMU)data[i++];
 						HandleCommandMUSendEventOnce(eventId);
 					}
 					break;
 
-				case commandGroupMU.muInitialize:
+				case commandGroupMU.Initialize:
 					HandleCommandMUInitialize();
 					break;
 
-				case commandGroupMU.muClampTool:
+				case commandGroupMU.ClampTool:
 					{
 						bool clamp = TesterBitConverter.ToBoolean(data, i); i += 1;
 						HandleCommandMUClampTool(clamp);
 					}
 					break;
 
-				case commandGroupMU.muClearEeprom:
+				case commandGroupMU.ClearEeprom:
 					{
 						MuChip chip = (MuChip)data[i++];
 						HandleCommandMUClearEeprom(chip);
 					}
 					break;
 
-				case commandGroupMU.muGetEepromConfig:
+				case commandGroupMU.GetEepromConfig:
 					{
 						MuChip chip = (MuChip)data[i++];
 						HandleCommandMUGetEepromConfig(chip);
 					}
 					break;
 
-				case commandGroupMU.muStoreEepromData:
+				case commandGroupMU.StoreEepromData:
 					{
 						MuChip chip = (MuChip)data[i++];
 						uint sourceAddress = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -205,7 +206,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muRetrieveEepromData:
+				case commandGroupMU.RetrieveEepromData:
 					{
 						MuChip chip = (MuChip)data[i++];
 						uint n = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -214,32 +215,32 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muPushEepromData:
+				case commandGroupMU.PushEepromData:
 					{
 						MuChip chip = (MuChip)data[i++];
 						HandleCommandMUPushEepromData(chip);
 					}
 					break;
 
-				case commandGroupMU.muSetUserData:
+				case commandGroupMU.SetUserData:
 					{
 						uint userdata = TesterBitConverter.ToUInt32(data, i); i += 4;
 						HandleCommandMUSetUserData(userdata);
 						break;
 					}
 
-				case commandGroupMU.muStartHoming:
+				case commandGroupMU.StartHoming:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						HandleCommandMUStartHoming(motionAxis);
 					}
 					break;
 
-				case commandGroupMU.muTestTouchdownFunctionality:
+				case commandGroupMU.TestTouchdownFunctionality:
 					HandleCommandMUTestTouchdownFunctionality();
 					break;
 
-				case commandGroupMU.muRetrieveSensorSpecialRegisterValue:
+				case commandGroupMU.RetrieveSensorSpecialRegisterValue:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						FrontEndRegister frontendRegister = (FrontEndRegister)data[i++];
@@ -247,14 +248,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muRetrieveAmbientSensorTemperature:
+				case commandGroupMU.RetrieveAmbientSensorTemperature:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						HandleCommandMURetrieveAmbientSensorTemperature(sensorId);
 					}
 					break;
 
-				case commandGroupMU.muSetSensorSpecialRegisterValue:
+				case commandGroupMU.SetSensorSpecialRegisterValue:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						FrontEndRegister frontendRegister = (FrontEndRegister)data[i++];
@@ -263,25 +264,25 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muEnableFrontEndTestPin:
+				case commandGroupMU.EnableFrontEndTestPin:
 					{
 						bool enable = TesterBitConverter.ToBoolean(data, i); i += 1;
 						HandleCommandMUEnableFrontEndTestPin(enable);
 					}
 					break;
 
-				case commandGroupMU.muRetrieveType:
+				case commandGroupMU.RetrieveType:
 					HandleCommandMURetrieveType();
 					break;
 
-				case commandGroupMU.muSetTypeAndReboot:
+				case commandGroupMU.SetTypeAndReboot:
 					{
 						DeviceType deviceType = (DeviceType)data[i++];
 						HandleCommandSetTypeAndReboot(deviceType);
 					}
 					break;
 
-				case commandGroupMU.muMoveSetWorkArea:
+				case commandGroupMU.SetWorkArea:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						double workAreaMin = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -290,14 +291,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muMoveWithoutProfileRotational:
+				case commandGroupMU.MoveWithoutProfileRotational:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						HandleCommandMUMoveWithoutProfileRotational(motionAxis);
 					}
 					break;
 
-				case commandGroupMU.muMoveAbsPositionRotational:
+				case commandGroupMU.MoveAbsPositionRotational:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						double targetPositionInDegrees = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -306,7 +307,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muMoveAbsPositionRotationalExtended:
+				case commandGroupMU.MoveAbsPositionRotationalExtended:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						double targetPositionInDegrees = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -318,7 +319,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muMoveRelPositionRotational:
+				case commandGroupMU.MoveRelPositionRotational:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						double distanceInDegrees = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -327,7 +328,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muSetHomingSensorType:
+				case commandGroupMU.SetHomingSensorType:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						HomingSensorType homingSensorType = (HomingSensorType)data[i++];
@@ -335,7 +336,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muClearError:
+				case commandGroupMU.ClearError:
 					{
 						// The error code arrives as a 4-byte signed int. The error event writes
 						// codes back as uint.
@@ -344,11 +345,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muStartBootloader:
+				case commandGroupMU.StartBootloader:
 					this.HandleCommandMUStartBootloader();
 					break;
 
-				case commandGroupMU.muOpenCommunicationChannel:
+				case commandGroupMU.OpenCommunicationChannel:
 				{
 						// ToBoolean(data, i++) reads at i and then advances by one, the same as
 						// reading at i and adding 1.
@@ -357,37 +358,37 @@ namespace WELRORA.CoreCondorSigmaSimulator
 				}
 				break;
 
-				case commandGroupMU.muAbortAllMotion:
+				case commandGroupMU.AbortAllMotion:
 					this.HandleCommandMUAbortAllMotion();
 					break;
 
-				case commandGroupMU.muClearWorkArea:
+				case commandGroupMU.ClearWorkArea:
 					this.HandleCommandMUClearWorkArea();
 					break;
 
-				case commandGroupMU.muRetrieveTouchdownsensorADC:
+				case commandGroupMU.RetrieveTouchdownSensorADC:
 					HandleCommandMURetrieveTouchdownsensorADC();
 					break;
 
-				case commandGroupMU.muNullOvertravel:
+				case commandGroupMU.NullOvertravel:
 					HandleCommandMUNullOvertravel();
 					break;
 
-				case commandGroupMU.muSetTouchdownOvertravelLimit:
+				case commandGroupMU.SetTouchdownOvertravelLimit:
 					{
 						double force = TesterBitConverter.ToDouble(data, i); i += 8;
 						HandleCommandMUSetTouchdownOvertravelLimit(force);
 					}
 					break;
 
-				case commandGroupMU.muSetToolProtectUpperLimit:
+				case commandGroupMU.SetToolProtectUpperLimit:
 					{
 						double force = TesterBitConverter.ToDouble(data, i); i += 8;
 						HandleCommandMUSetToolProtectUpperLimit(force);
 					}
 					break;
 
-				case commandGroupMU.muSetOvertravelCalibrationParams:
+				case commandGroupMU.SetOvertravelCalibrationParams:
 					{
 						double f3 = TesterBitConverter.ToDouble(data, i); i += 8;
 						double f2 = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -397,28 +398,28 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muEnableTouchdownOvertravelLimit:
+				case commandGroupMU.EnableTouchdownOvertravelLimit:
 					{
 						bool enable = TesterBitConverter.ToBoolean(data, i++);
 						HandleCommandMUEnableTouchdownOvertravelLimit(enable);
 					}
 					break;
 
-				case commandGroupMU.muEnableToolProtect:
+				case commandGroupMU.EnableToolProtect:
 					{
 						bool enable = TesterBitConverter.ToBoolean(data, i++);
 						HandleCommandMUEnableToolProtect(enable);
 					}
 					break;
 
-				case commandGroupMU.muSetI2tShearHeightClampMotorCurrentLimit:
+				case commandGroupMU.SetI2tShearHeightClampMotorCurrentLimit:
 					{
 						double maxI2tCurrent = TesterBitConverter.ToDouble(data, i); i += 8;
 						HandleCommandMUSetI2tShearHeightClampMotorCurrentLimit(maxI2tCurrent);
 					}
 					break;
 
-				case commandGroupMU.muPushEepromSection:
+				case commandGroupMU.PushSectionEepromData:
 					{
 						MuChip chip = (MuChip)data[i++];
 						uint destination = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -427,11 +428,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muGetTestPin:
+				case commandGroupMU.GetTestPin:
 					HandleCommandMUGetTestPin();
 					break;
 
-				case commandGroupMU.muSetMaxVelocityInDegreesPerSecond:
+				case commandGroupMU.SetMaxVelocityInDegreesPerSecond:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						double maxVelocityInDegreesPerSecond = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -439,21 +440,21 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muRebuildCache:
+				case commandGroupMU.RebuildCache:
 					{
 						MuChip chip = (MuChip)data[i++];
 						HandleCommandMURebuildCache(chip);
 					}
 					break;
 
-				case commandGroupMU.muSetLight:
+				case commandGroupMU.SetLight:
 					{
 						double brightness = TesterBitConverter.ToDouble(data, i); i += 8;
 						HandleCommandMUSetLight(brightness);
 					}
 					break;
 
-				case commandGroupMU.muEnableLight:
+				case commandGroupMU.EnableLight:
 					{
 						LightChannel lightChannel = (LightChannel)data[i++];
 						bool enable = TesterBitConverter.ToBoolean(data, i++);
@@ -461,36 +462,36 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muSetTDTestModePinValue:
+				case commandGroupMU.SetTouchdownFunctionalityTestPinValue:
 					{
 						bool set = TesterBitConverter.ToBoolean(data, i++);
 						HandleSetTouchdownFunctionalityTestPinValue(set);
 					}
 					break;
 
-				case commandGroupMU.muSelectSensorByPosition:
+				case commandGroupMU.SelectSensorByPosition:
 					{
 						byte position = data[i++];
 						HandleCommandMUSelectSensorByPosition(position);
 					}
 					break;
 
-				case commandGroupMU.muGetDeviceType:
+				case commandGroupMU.GetDeviceType:
 					HandleCommandMUGetDeviceType();
 					break;
 
-				case commandGroupMU.muRetrieveState:
+				case commandGroupMU.RetrieveState:
 					HandleCommandMURetrieveState();
 					break;
 
-				case commandGroupMU.muRetrieveSensorState:
+				case commandGroupMU.RetrieveSensorState:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						HandleCommandMURetrieveSensorState(sensorId);
 					}
 					break;
 
-				case commandGroupMU.muSetSensorProperty:
+				case commandGroupMU.SetSensorProperty:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						SensorProperty sensorProperty = (SensorProperty)data[i++];
@@ -499,47 +500,47 @@ namespace WELRORA.CoreCondorSigmaSimulator
 						break;
 					}
 
-				case commandGroupMU.muRetrieveSensorEepromState:
+				case commandGroupMU.RetrieveSensorEepromState:
 					{
 						SensorId sensorId = (SensorId)data[i++];
 						HandleCommandMURetrieveSensorEepromState(sensorId);
 					}
 					break;
 
-				case commandGroupMU.muMoveBetweenSensorsPosition:
+				case commandGroupMU.MoveBetweenSensorsPosition:
 					HandleCommandMUMoveBetweenSensorsPosition();
 					break;
 
-				case commandGroupMU.muMoveBackToSensorPosition:
+				case commandGroupMU.MoveBackToSensorPosition:
 					HandleCommandMUMoveBackToSensorPosition();
 					break;
 
-				case commandGroupMU.muClampHeadRotation:
+				case commandGroupMU.ClampHeadRotation:
 					{
 						bool clamp = TesterBitConverter.ToBoolean(data, i); i += 1;
 						HandleCommandMUClampHeadRotation(clamp);
 					}
 					break;
 
-				case commandGroupMU.muSetShearHeightClampCurrent:
+				case commandGroupMU.SetShearHeightClampCurrent:
 					{
 						double shearHeightClampCurrent = TesterBitConverter.ToDouble(data, i); i += 8;
 						HandleCommandMUSetShearHeightClampCurrent(shearHeightClampCurrent);
 					}
 					break;
 
-				case commandGroupMU.muSendHeadRotationHysteresisCompensation:
+				case commandGroupMU.SendHeadRotationHysteresisCompensation:
 					{
 						ushort hysteresisCompensation = TesterBitConverter.ToUInt16(data, i); i += 2;
 						HandleCommandMUSendHeadRotationHysteresisCompensation(hysteresisCompensation);
 					}
 					break;
 
-				case commandGroupMU.muHeadRotationStartCalibrationRun:
+				case commandGroupMU.HeadRotationStartCalibrationRun:
 					HandleCommandMUHeadRotationStartCalibrationRun();
 					break;
 
-				case commandGroupMU.muSendHeadRotationReferencePositions:
+				case commandGroupMU.SendHeadRotationReferencePositions:
 					{
 						ushort dis0 = TesterBitConverter.ToUInt16(data, i); i += 2;
 						ushort dis1 = TesterBitConverter.ToUInt16(data, i); i += 2;
@@ -550,33 +551,33 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muGetSensorOutput_Analog:
+				case commandGroupMU.GetSensorOutput_Analog:
 					{
 						SensorOutput_Ana sensorOutput_Ana = (SensorOutput_Ana)data[i++];
 						HandleCommandMUGetSensorOutput_Analog(sensorOutput_Ana);
 					}
 					break;
 
-				case commandGroupMU.muGetSensorOutput_Digital:
+				case commandGroupMU.GetSensorOutput_Digital:
 					{
 						SensorOutput_Dig sensorOutput_Dig = (SensorOutput_Dig)data[i++];
 						HandleCommandMUGetSensorOutput_Digital(sensorOutput_Dig);
 					}
 					break;
 
-				case commandGroupMU.muGetSensorOutput_AllDigital:
+				case commandGroupMU.GetSensorOutput_AllDigital:
 					{
 						HandleCommandMUGetSensorOutput_AllDigital();
 					}
 					break;
 
-				case commandGroupMU.muGetShearHeightClampEncoderCounter:
+				case commandGroupMU.GetShearHeightClampEncoderCounter:
 					{
 						HandleGetShearHeightClampEncoderCounter();
 					}
 					break;
 
-				case commandGroupMU.muEnableAxis:
+				case commandGroupMU.EnableAxis:
 					{
 						MuMotionAxes motionAxis = (MuMotionAxes)data[i++];
 						bool enable = TesterBitConverter.ToBoolean(data, i); i += 1;
@@ -584,14 +585,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					}
 					break;
 
-				case commandGroupMU.muSetTypeHeadRotationPositionDetectFlag:
+				case commandGroupMU.SetTypeHeadRotationPositionDetectFlag:
 					{
 						HeadRotationPositionDetectFlag headRotationPositionDetectFlag = (HeadRotationPositionDetectFlag)data[i++];
 						this.HandleCommandMUSetTypeHeadRotationPositionDetectFlag(headRotationPositionDetectFlag);
 					}
 					break;
 
-				case commandGroupMU.muSetTypeHeadRotationBearing:
+				case commandGroupMU.SetTypeHeadRotationBearing:
 					{
 						HeadRotationBearing headRotationBearing = (HeadRotationBearing)data[i++];
                         // The byte after the bearing type is consumed without use, so i stays in
@@ -700,42 +701,42 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 			switch (evnt)
 			{
-				case eventGroupMU.muProtocolVersionInfo:
+				case eventGroupMU.ProtocolVersionInfo:
 					SendMUEventProtocolVersionInfo((ushort)Settings.Default.RmuProtocolVersionMajor,
 								     (ushort)Settings.Default.RmuProtocolVersionMinor);
 					break;
 
-				case eventGroupMU.muSoftwareVersionInfo:
+				case eventGroupMU.SoftwareVersionInfo:
 					SendMUEventSoftwareVersionInfo((ushort)Settings.Default.RmuSoftwareVersionMajor,
 										 (ushort)Settings.Default.RmuSoftwareVersionMinor);
 					break;
 
-				case eventGroupMU.muToolClamped:
+				case eventGroupMU.ToolClamped:
 					SendMUEventToolClamped(this.ToolClamped, this.ShearHeightClampCurrent);
 					break;
 
-				case eventGroupMU.muErrorOccurred:
+				case eventGroupMU.ErrorOccurred:
 					// The error query always answers muNoError with an empty message.
-					SendMUEventErrorOccurred(MUerrorEnums.muNoError, "");
+					SendMUEventErrorOccurred(MUerrorEnums.NoError, "");
 					break;
 
-				case eventGroupMU.muUserData:
+				case eventGroupMU.UserData:
 					SendMUEventUserData(this.UserData);
 					break;
 
-				case eventGroupMU.muCurrentSensor:
+				case eventGroupMU.CurrentSensor:
 					this.SendMUEventCurrentSensor((byte)this.PositionCurrentSensor);
 					break;
 
-				case eventGroupMU.muState:
+				case eventGroupMU.State:
 					this.SendMUEventState(this.RMUState);
 					break;
 
-				case eventGroupMU.muEventTouchdownSensorRange:
+				case eventGroupMU.TouchdownSensorRange:
 					this.SendMUEventTouchdownSensorRange(this.TouchdownSensorForceMin, this.TouchdownSensorForceMax);
 					break;
 
-				case eventGroupMU.muBuildTime:
+				case eventGroupMU.BuildTime:
 					string bt, bd;
 					// The build time comes from the entry assembly, that is the running program.
 					Utils.GetCompilerDateTime(Assembly.GetEntryAssembly(), out bt, out bd);
@@ -743,12 +744,12 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					this.SendMUEventBuildTime(buildTime);
 					break;
 
-				case eventGroupMU.muState_Motion_Head_Rotation:
-					this.SendMUEventPositionRotational(MuMotionAxes.muHeadRotation, this.PositionInDegrees);
+				case eventGroupMU.PositionRotational:
+					this.SendMUEventPositionRotational(MuMotionAxes.P, this.PositionInDegrees);
 					break;
 
 				default:
-					this.SendMUEventErrorOccurred(MUerrorEnums.muNotYetImplemented, evnt.ToString());
+					this.SendMUEventErrorOccurred(MUerrorEnums.ErrorEventRequestedNotImplemented, evnt.ToString());
 					break;
 			}
 		}
@@ -798,7 +799,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		{
 			this.LogReceive(Utils45.GetNameOfCallingFunction() + "(" + sensorId + ")");
 			// The sensor id must be 0..5, because it indexes the six-entry Sensors array.
-			this.SendMUEventSensorState(sensorId, this.Sensors[(int)(byte)sensorId].SensorAvailable ? SensorState.muSensorAvailable : SensorState.muSensorNotAvailable);
+			this.SendMUEventSensorState(sensorId, this.Sensors[(int)(byte)sensorId].SensorAvailable ? SensorState.NoError : SensorState.NotFound);
 		}
 
 		void HandleCommandMUSetSensorProperty(SensorId sensorId, SensorProperty sensorProperty, double value)
@@ -866,7 +867,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 			// The cleared event always reports the sensor as available, whether or not a store
 			// exists.
-			this.SendMUEventEepromCleared(chip, SensorState.muSensorAvailable);
+			this.SendMUEventEepromCleared(chip, SensorState.NoError);
 		}
 
 		void HandleCommandMUGetEepromConfig(MuChip chip)
@@ -914,7 +915,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					// A store failure sends an error event and then a stored event with all zeros,
 					// so the controller always gets a reply to a store command.
 					Utils.HandleExpectedException(e, true);
-					this.SendMUEventErrorOccurred(MUerrorEnums.muEepromNotInitialized, e.Message);
+					this.SendMUEventErrorOccurred(MUerrorEnums.StorageDoesNotFit, e.Message);
 					this.SendMUEventEepromStored(chip, 0, 0, 0);
 				}
 			}
@@ -942,7 +943,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					// Same reply pattern as a failed store: an error event, then an empty data
 					// event with address 0 and no payload.
 					Utils.HandleExpectedException(e, true);
-					this.SendMUEventErrorOccurred(MUerrorEnums.muEepromNotInitialized, e.Message);
+					this.SendMUEventErrorOccurred(MUerrorEnums.StorageAttemptToReadUnInitializedData, e.Message);
 					this.SendMUEventEepromData(chip, 0, null, 0);
 				}
 			}
@@ -952,14 +953,14 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		{
 			// Sends ten progress events, 0 to 90 in steps of 10, spaced 0.1 s apart, so the push
 			// takes about one second. 100 is never sent as progress; the pushed event marks
-			// completion. The reported state is always muEepromNotInitialized.
+			// completion. The reported state is always NoError.
 			for (byte progressValue = 0; progressValue < 100; progressValue += 10)
 			{
-				this.SendMUEventEepromProgress(chip, progressValue, MuEepromState.muEepromNotInitialized);
+				this.SendMUEventEepromProgress(chip, progressValue, MuEepromState.NoError);
 				Thread.Sleep(TimeSpan.FromSeconds(0.1));
 			}
 
-			this.SendMUEventEepromPushed(chip, MuEepromState.muEepromNotInitialized);
+			this.SendMUEventEepromPushed(chip, MuEepromState.NoError);
 		}
 
 		void HandleCommandMUPushEepromData(MuChip chip)
@@ -1029,41 +1030,41 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			ushort value = 0;
 			switch (reg)
 			{
-				case FrontEndRegister.muFrontEndADContTemperatureMonitor:
+				case FrontEndRegister.Reg00_ADC_Out:
 					// The only computed register. 27.8125 °C is turned into ADC counts by the
 					// linear external-diode converter. The other registers answer fixed values.
 					value = temperatureConverterExternalDiode.DegreesCelsiusToADCounts(+27.8125);
 					break;
 
-				case FrontEndRegister.muFrontEndADContSensorleftGainRange:
+				case FrontEndRegister.Reg01_ZeroDAC:
 					value = 0x4000;
 					break;
 
-				case FrontEndRegister.muFrontEndADContForceCorrectionOffsetLeft:
+				case FrontEndRegister.Reg02_GainDAC:
 					value = 0x4000;
 					break;
 
-				case FrontEndRegister.muFrontEndADContForceCorrectionOffsetRight:
+				case FrontEndRegister.Reg03_RefLin:
 					value = 0x07FF;
 					break;
 
-				case FrontEndRegister.muFrontEndADContSupplyVoltageMonitoring:
+				case FrontEndRegister.Reg04_GainVosCfg1:
 					value = 0x6615;
 					break;
 
-				case FrontEndRegister.muFrontEndADContVoutText:
+				case FrontEndRegister.Reg05_Cfg2OverUnder:
 					value = 0x0000;
 					break;
 
-				case FrontEndRegister.muFrontEndADContADC1Monitor:
+				case FrontEndRegister.Reg06_Cfg3:
 					value = 0x1E03;
 					break;
 
-				case FrontEndRegister.muFrontEndADContVersion:
+				case FrontEndRegister.Reg07_OutEnblCounter:
 					value = 0x0000;
 					break;
 
-				case FrontEndRegister.muFrontEndADContFESyndrome:
+				case FrontEndRegister.Reg08_AlarmStatus_Out:
 					value = 0x0000;
 					break;
 
@@ -1273,7 +1274,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// parameters produce no event and are not stored.
 			if (f1 == 0.0)
 			{
-				this.SendMUEventWrongCalibrationParams(commandGroupMU.muSetOvertravelCalibrationParams);
+				this.SendMUEventWrongCalibrationParams(commandGroupMU.SetOvertravelCalibrationParams);
 			}
 		}
 
@@ -1343,10 +1344,10 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// slow commands start tasks instead.
 			Thread.Sleep(TimeSpan.FromSeconds(3.0));
 
-			MuEepromState eepromState = MuEepromState.muEepromNotInitialized;
+			MuEepromState eepromState = MuEepromState.NoError;
 			// The chip is turned into an index by its distance from muSensor0Configuration. Only
 			// sensor chips give an index in 0..5.
-			this.eepromStates[(byte)(chip - (byte)MuChip.muSensor0Configuration)] = eepromState;
+			this.eepromStates[(byte)(chip - (byte)MuChip.EepromSensor0)] = eepromState;
 
 			this.SendMUEventRebuildCacheReady(chip, eepromState);
 		}
@@ -1413,7 +1414,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 						this.SendMUEventCurrentSensor((byte)255);
 						Thread.Sleep(TimeSpan.FromSeconds(1.0));
 
-						SensorId firstSensor = SensorId.muSensor5;
+						SensorId firstSensor = SensorId.SENSOR5;
 						this.PositionCurrentSensor = (int)firstSensor;
 						this.SendMUEventCurrentSensor((byte)firstSensor);
 						this.SendMUEventHeadRotationReferencePositions(dis[0], dis[1], dis[2], dis[3], dis[4]);
@@ -1448,39 +1449,39 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// Values not listed here send no event at all.
 			switch (sensorOutput_Ana)
 			{
-				case SensorOutput_Ana.muWAIO_MUConfiguration:
+				case SensorOutput_Ana.TouchdownSensorVoltage0:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.0);
 					break;
 
-				case SensorOutput_Ana.muWAIO_MU0_Configuration:
+				case SensorOutput_Ana.TouchdownSensorVoltage1:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.1);
 					break;
 
-				case SensorOutput_Ana.muWAIO_MU1_Configuration:
+				case SensorOutput_Ana.TouchdownSensorVoltage2:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.2);
 					break;
 
-				case SensorOutput_Ana.muWAIO_MU2_Configuration:
+				case SensorOutput_Ana.TouchdownSensorVoltage3:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.3);
 					break;
 
-				case SensorOutput_Ana.muWAIO_MU3_Configuration:
+				case SensorOutput_Ana.TouchdownSensorVoltage4:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.4);
 					break;
 
-				case SensorOutput_Ana.muWAIO_MU4_Configuration:
+				case SensorOutput_Ana.TouchdownSensorVoltage5:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.5);
 					break;
 
-				case SensorOutput_Ana.muWAIO_ShearHeightClamp:
+				case SensorOutput_Ana.ShearheightclampCurrent:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 1.327);
 					break;
 
-				case SensorOutput_Ana.muWAIO_ShearHeightClampPower:
+				case SensorOutput_Ana.Powersupply12V:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 11.98);
 					break;
 
-				case SensorOutput_Ana.muWAIO_PowerSupply:
+				case SensorOutput_Ana.Powersupply48V:
 					this.SendMUEventSensorOutput_Analog(sensorOutput_Ana, 48.001);
 					break;
 			}
@@ -1493,63 +1494,63 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// Values not listed here send no event at all.
 			switch (sensorOutput_Dig)
 			{
-				case SensorOutput_Dig.muWDIO_MUConfiguration:
-					// Outputs are offset by one against the position: muWDIO_MUConfiguration is
-					// true at position 0, MU0 at 1, and so on up to MU4 at 5.
+				case SensorOutput_Dig.HeadPositionOpto0:
+					// HeadPositionOpto0 is true at position 0, HeadPositionOpto1 at 1, and so on up
+					// to HeadPositionOpto5 at 5.
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.PositionCurrentSensor == 0);
 					break;
 
-				case SensorOutput_Dig.muWDIO_MU0_Configuration:
+				case SensorOutput_Dig.HeadPositionOpto1:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.PositionCurrentSensor == 1);
 					break;
 
-				case SensorOutput_Dig.muWDIO_MU1_Configuration:
+				case SensorOutput_Dig.HeadPositionOpto2:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.PositionCurrentSensor == 2);
 					break;
 
-				case SensorOutput_Dig.muWDIO_MU2_Configuration:
+				case SensorOutput_Dig.HeadPositionOpto3:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.PositionCurrentSensor == 3);
 					break;
 
-				case SensorOutput_Dig.muWDIO_MU3_Configuration:
+				case SensorOutput_Dig.HeadPositionOpto4:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.PositionCurrentSensor == 4);
 					break;
 
-				case SensorOutput_Dig.muWDIO_MU4_Configuration:
+				case SensorOutput_Dig.HeadPositionOpto5:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.PositionCurrentSensor == 5);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HR_Clamp:
+				case SensorOutput_Dig.HeadRotationClampOpto:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.headRotationClamp);
 					break;
 
-				case SensorOutput_Dig.muWDIO_SHC_Clamp:
+				case SensorOutput_Dig.ShearheightClampOpto:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, this.ToolClamped);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HeadRotation_Detect_5:
+				case SensorOutput_Dig.PaxisHomingOpto0:
 					// All head-rotation detect inputs share one test: true only within ±0.1° of 0.
 					// Positions are not folded, so 0.05° reads true and 359.95° reads false.
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, Math.Abs(this.PositionInDegrees) < 0.1);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HeadRotation_Detect_C:
+				case SensorOutput_Dig.PaxisHomingOpto1:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, Math.Abs(this.PositionInDegrees) < 0.1);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HeadRotation_Detect_3:
+				case SensorOutput_Dig.PaxisHomingOpto2:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, Math.Abs(this.PositionInDegrees) < 0.1);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HeadRotation_Detect_8:
+				case SensorOutput_Dig.PaxisHomingOpto3:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, Math.Abs(this.PositionInDegrees) < 0.1);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HeadRotation_Detect_04:
+				case SensorOutput_Dig.PaxisHomingOpto4:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, Math.Abs(this.PositionInDegrees) < 0.1);
 					break;
 
-				case SensorOutput_Dig.muWDIO_HeadRotation_Detect_37:
+				case SensorOutput_Dig.PaxisHomingOpto5:
 					this.SendMUEventSensorOutput_Digital(sensorOutput_Dig, Math.Abs(this.PositionInDegrees) < 0.1);
 					break;
 			}
@@ -1610,7 +1611,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muCurrentSensor,
+				(byte)eventGroupMU.CurrentSensor,
 				sensorPosition
 			};
 
@@ -1624,7 +1625,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muState,
+				(byte)eventGroupMU.State,
 				(byte)state
 			};
 
@@ -1638,7 +1639,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muDeviceType,
+				(byte)eventGroupMU.DeviceType,
 				(byte)deviceType
 			};
 
@@ -1652,7 +1653,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muSensorState,
+				(byte)eventGroupMU.SensorState,
 				(byte)sensorId,
 				(byte)state
 			};
@@ -1667,7 +1668,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muSensorEepromState,
+				(byte)eventGroupMU.SensorEepromState,
 				(byte)sensorId,
 				(byte)eepromState
 			};
@@ -1682,7 +1683,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muMoveBetweenSensorsPosition,
+				(byte)eventGroupMU.MoveBetweenSensorsPosition,
 				(byte)(ok ? 0x01 : 0x00)
 			};
 
@@ -1696,7 +1697,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muMoveBackToSensorPosition,
+				(byte)eventGroupMU.MoveBackToSensorPosition,
 				(byte)(ok ? 0x01 : 0x00)
 			};
 
@@ -1710,7 +1711,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEepromCleared,
+				(byte)eventGroupMU.EepromCleared,
 				(byte)chip,
 				(byte)sensorStatus
 			};
@@ -1725,7 +1726,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muProtocolVersionInfo
+				(byte)eventGroupMU.ProtocolVersionInfo
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(major));
 			bytes.AddRange(TesterBitConverter.GetBytes(minor));
@@ -1740,7 +1741,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muSoftwareVersionInfo
+				(byte)eventGroupMU.SoftwareVersionInfo
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(major));
 			bytes.AddRange(TesterBitConverter.GetBytes(minor));
@@ -1755,7 +1756,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muToolClamped,
+				(byte)eventGroupMU.ToolClamped,
 				(byte)(clamped ? 0x01 : 0x00)
 			};
 			// The clamp current follows the flag as an 8-byte double.
@@ -1778,7 +1779,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEepromConfig,
+				(byte)eventGroupMU.EepromConfig,
 				(byte)chip
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(size));
@@ -1801,7 +1802,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEepromStored,
+				(byte)eventGroupMU.EepromStored,
 				(byte)chip
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(size));
@@ -1821,7 +1822,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEepromData,
+				(byte)eventGroupMU.EepromData,
 				(byte)chip
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(destAddress));
@@ -1848,7 +1849,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEepromPushed,
+				(byte)eventGroupMU.EepromPushed,
 				(byte)chip,
 				(byte)eepromState
 			};
@@ -1862,7 +1863,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEepromProgress,
+				(byte)eventGroupMU.EepromProgress,
 				(byte)chip,
 				progressValue,
 				(byte)eepromState
@@ -1878,7 +1879,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventToolProtectOvertravelForceExceeded,
+				(byte)eventGroupMU.ToolProtectOvertravelForceExceeded,
 				(byte)sensorId
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(limit));
@@ -1894,7 +1895,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventToolProtectOvertravelRevoked,
+				(byte)eventGroupMU.ToolProtectOvertravelRevoked,
 				(byte)sensorId
 			};
 
@@ -1908,7 +1909,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventNullOvertravelRejectedBecauseOfToolProtect,
+				(byte)eventGroupMU.NullOvertravelRejectedBecauseOfToolProtect,
 				(byte)sensorId
 			};
 
@@ -1922,7 +1923,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventTouchdownForceExceeded,
+				(byte)eventGroupMU.TouchdownForceExceeded,
 				(byte)sensorId
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(limit));
@@ -1938,7 +1939,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventTestTouchdownFunctionalityResult,
+				(byte)eventGroupMU.TestTouchdownFunctionalityResult,
 				(byte)(Ok ? 0x01 : 0x00)
 			};
 
@@ -1951,7 +1952,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventSensorSpecialRegisterValue, (byte)sensorId,
+				(byte)eventGroupMU.SensorSpecialRegisterValue, (byte)sensorId,
 				(byte)reg
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value));
@@ -1965,7 +1966,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventAmbientSensorTemperature,
+				(byte)eventGroupMU.AmbientSensorTemperature,
 				(byte)sensorId
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(temperatureInCelsius));
@@ -1979,7 +1980,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventType
+				(byte)eventGroupMU.Type
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(fullTypeName));
 
@@ -1993,7 +1994,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muBuildTime
+				(byte)eventGroupMU.BuildTime
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(buildTime));
 
@@ -2007,7 +2008,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muErrorOccurred
+				(byte)eventGroupMU.ErrorOccurred
 			};
 			// The error code is written as a 4-byte uint, followed by the message as encoded by
 			// TesterBitConverter.
@@ -2024,7 +2025,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muCommandNotImplemented,
+				(byte)eventGroupMU.CommandNotImplemented,
 				commandGroup,
 				command
 			};
@@ -2039,7 +2040,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventHomingResult,
+				(byte)eventGroupMU.HomingResult,
 				(byte)motionAxis,
 				(byte)(Ok ? 0x01 : 0x00)
 			};
@@ -2054,7 +2055,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventSensorSpecificErrorOccurred,
+				(byte)eventGroupMU.SensorSpecificErrorOccurred,
 				(byte)sensorSpecificError
 			};
 
@@ -2068,7 +2069,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muInitialized
+				(byte)eventGroupMU.Initialized
 			};
 
 			this.SendData(bytes);
@@ -2081,7 +2082,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muReadyMoving,
+				(byte)eventGroupMU.ReadyPositioning,
 				(byte)motionAxis
 			};
 
@@ -2095,7 +2096,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muTouchdownSensorADC
+				(byte)eventGroupMU.TouchdownSensorADC
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value));
 
@@ -2109,7 +2110,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventTouchdownSensorRange
+				(byte)eventGroupMU.TouchdownSensorRange
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(touchdownSensorForceMin));
 			bytes.AddRange(TesterBitConverter.GetBytes(touchdownSensorForceMax));
@@ -2126,7 +2127,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muState_Motion_Head_Rotation,
+				(byte)eventGroupMU.PositionRotational,
 				(byte)motionAxis
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value));
@@ -2141,7 +2142,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muUserData
+				(byte)eventGroupMU.UserData
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(userdata));
 
@@ -2155,7 +2156,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muState_VelocityRotational,
+				(byte)eventGroupMU.VelocityRotational,
 				(byte)motionAxis
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value));
@@ -2170,7 +2171,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muEventWrongCalibrationParams,
+				(byte)eventGroupMU.WrongCalibrationParams,
 				(byte)cmdGroup
 			};
 
@@ -2184,7 +2185,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muTestPinState,
+				(byte)eventGroupMU.TestPinState,
 				(byte)(enabled ? 0x01 : 0x00)
 			};
 
@@ -2198,7 +2199,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muActualTouchdownOvertravelLimit,
+				(byte)eventGroupMU.CurrentTouchdownOvertravelLimit,
 				(byte)sensorId
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(force));
@@ -2213,7 +2214,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muActualToolProtectOvertravelLimit,
+				(byte)eventGroupMU.CurrentToolProtectUpperLimit,
 				(byte)sensorId
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(force));
@@ -2228,7 +2229,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muRebuildCacheReady,
+				(byte)eventGroupMU.RebuildCacheReady,
 				(byte)chip,
 				(byte)muEepromState
 			};
@@ -2243,7 +2244,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muHeadRotationClamped,
+				(byte)eventGroupMU.HeadRotationClamped,
 				(byte)(clamped ? 0x01 : 0x00)
 			};
 
@@ -2257,7 +2258,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muHeadRotationHysteresisCompensation
+				(byte)eventGroupMU.HeadRotationHysteresisCompensation
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(hysteresisCompensation));
 
@@ -2271,7 +2272,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muHeadRotationInitializationRunCompleted,
+				(byte)eventGroupMU.HeadRotationInitializationRunCompleted,
 				(byte)(successful ? 0x01 : 0x00)
 			};
 
@@ -2285,7 +2286,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muHeadRotationReferencePositions
+				(byte)eventGroupMU.HeadRotationReferencePositions
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(dis0));
 			bytes.AddRange(TesterBitConverter.GetBytes(dis1));
@@ -2303,7 +2304,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muSensorOutput_Analog,
+				(byte)eventGroupMU.SensorOutput_Analog,
 				(byte)sensorOutput_Ana
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value));
@@ -2318,7 +2319,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muSensorOutput_Digital,
+				(byte)eventGroupMU.SensorOutput_Digital,
 				(byte)sensorOutput_Dig
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value));
@@ -2333,7 +2334,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muSensorOutput_AllDigital
+				(byte)eventGroupMU.SensorOutput_AllDigital
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(value0));
 			bytes.AddRange(TesterBitConverter.GetBytes(value1));
@@ -2361,7 +2362,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			List<byte> bytes = new List<byte>
 			{
 				100,
-				(byte)eventGroupMU.muShearHeightClampEncoderCounter
+				(byte)eventGroupMU.ShearHeightClampEncoderCounter
 			};
 			bytes.AddRange(TesterBitConverter.GetBytes(encoderCounter));
 
@@ -2373,12 +2374,12 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			// Order matters: Busy, a one-second wait, Idle, and only then the new sensor position.
 			// The controller sees Idle before the current-sensor event. The position byte is not
 			// range-checked.
-			this.RMUState = RMUState.muBusy;
+			this.RMUState = RMUState.ChangingSensor;
 			this.SendMUEventState(this.RMUState);
 
 			Thread.Sleep(TimeSpan.FromSeconds(1.0));
 
-			this.RMUState = RMUState.muIdle;
+			this.RMUState = RMUState.Idle;
 			this.SendMUEventState(this.RMUState);
 
 			this.PositionCurrentSensor = requestedSensorByPosition;
@@ -2389,7 +2390,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		{
 			// Without an EEPROM image directory this store is null. Callers take null as "no
 			// store".
-			if (chip == MuChip.muConfiguration)
+			if (chip == MuChip.EepromAssignedToMuConfiguration)
 			{
 				return storeMUConfiguration;
 			}
@@ -2397,7 +2398,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			{
 				// Same mapping as in RebuildCache: muSensor0Configuration + 2 selects store 2. The
 				// result must lie in 0..5.
-				return this.storeConfigurationSensors[(int)(byte)(chip - MuChip.muSensor0Configuration)];
+				return this.storeConfigurationSensors[(int)(byte)(chip - MuChip.EepromSensor0)];
 			}
 		}
 
@@ -2668,7 +2669,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 									break;
 
 								default:
-									XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), assert: false, stopReading: true);
+									XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwException: false, logError: true);
 									break;
 							}
 						}

@@ -36,7 +36,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			FrontEndRegisterValues = new ushort[Enum.GetValues(typeof(FrontEndRegister)).Length];
 			// Defaults for a 4.096 reference and gain 1. Only registers 3 to 6 are seeded; all
 			// others stay 0.
-			var defaultADCFrontEndEeprom = WELRORA.CondorSigma.SensorAssembly.GetDefaultADCFrontEndEeprom(vRef: 4.096, rGain: 1);
+			var defaultADCFrontEndEeprom = WELRORA.CondorSigma.SensorAssemblyDefaults.GetDefaultADCFrontEndEeprom(vRef: 4.096, xtraGain: 1);
 			for (int i = 0; i < FrontEndRegisterValues.Length; i++)
 			{
 				switch (i)

@@ -1,0 +1,121 @@
+using System;
+using System.IO.Pipes;
+using System.Linq;
+using WELRORA.CoreCondorSigmaSimulator;
+using WELRORA.TesterInterface;
+using Xunit;
+
+namespace WELRORA.CoreCondorSigmaSimulator.Tests
+{
+    public sealed class SimulatorFixture : IDisposable
+    {
+        public SimulatePhysicalTester Simulator { get; } = new SimulatePhysicalTester(false);
+
+        public void Dispose() => Simulator.Dispose();
+    }
+
+    // The tester simulator serves the pipe "simDsp" as the Sigma's DSP board: a command is its group
+    // byte (commandGroups), its command byte and the fields (TesterBitConverter), an event is the
+    // group byte, the event byte and the fields; from protocol 0.3 on a big-endian 16-bit length
+    // follows the event byte. A client here speaks that protocol the way the tester core does.
+    public class SimDspTests : IClassFixture<SimulatorFixture>
+    {
+        private readonly SimulatePhysicalTester simulator;
+
+        public SimDspTests(SimulatorFixture fixture)
+        {
+            simulator = fixture.Simulator;
+        }
+
+        private static NamedPipeClientStream Connect()
+        {
+            var client = new NamedPipeClientStream(".", "simDsp", PipeDirection.InOut);
+            client.Connect(5000);
+            return client;
+        }
+
+        private static byte[] Exchange(NamedPipeClientStream client, byte[] command, int answerLength)
+        {
+            client.Write(command, 0, command.Length);
+            client.Flush();
+            var answer = new byte[answerLength];
+            for (int n = 0; n < answerLength;)
+            {
+                var read = client.ReadAsync(answer, n, answerLength - n);
+                Assert.True(read.Wait(TimeSpan.FromSeconds(5)), $"no answer after {n} of {answerLength} bytes");
+                Assert.True(read.Result > 0, "the simulator closed the pipe");
+                n += read.Result;
+            }
+            return answer;
+        }
+
+        private static byte[] Bytes(params object[] fields) =>
+            fields.SelectMany(f => f is byte b ? new[] { b } : f is ushort u ? TesterBitConverter.GetBytes(u) : TesterBitConverter.GetBytes((uint)f)).ToArray();
+
+        // Job: a version query on "simDsp" is answered with the protocol version the simulator speaks
+        // (0.2); switching to 0.3 is echoed, and from then on events carry their length.
+        [Fact]
+        public void VersionQueryIsAnsweredAndFromProtocol03EventsCarryTheirLength()
+        {
+            using (var client = Connect())
+            {
+                var query = Bytes((byte)commandGroups.Configuration, (byte)commandGroupConfiguration.SendEventOnce, (byte)eventGroupConfiguration.ProtocolVersionInfo);
+                var versionEvent = Bytes((byte)commandGroups.Configuration, (byte)eventGroupConfiguration.ProtocolVersionInfo);
+                Assert.Equal(versionEvent.Concat(Bytes((ushort)0, (ushort)2)), Exchange(client, query, 6));
+
+                var switchTo03 = Bytes((byte)commandGroups.Configuration, (byte)commandGroupConfiguration.SwitchProtocolVersion, (ushort)0, (ushort)2, (ushort)0, (ushort)3);
+                var answer = Exchange(client, switchTo03, 6 + 8);
+                Assert.Equal(versionEvent.Concat(Bytes((ushort)0, (ushort)3)), answer.Take(6));
+                Assert.Equal(versionEvent.Concat(Bytes((ushort)6, (ushort)0, (ushort)3)), answer.Skip(6));
+
+                var backTo02 = Bytes((byte)commandGroups.Configuration, (byte)commandGroupConfiguration.SwitchProtocolVersion, (ushort)0, (ushort)3, (ushort)0, (ushort)2);
+                Assert.Equal(versionEvent.Concat(Bytes((ushort)6, (ushort)0, (ushort)2)), Exchange(client, backTo02, 8 + 6).Take(8));
+            }
+        }
+
+        // Job: the wafer loader's simulator tells the tester simulator, over "simDspForSimWaferLoader",
+        // that a 12 inch wafer lies on the wafer table, and takes it away again.
+        [Fact]
+        public void WaferLoaderSimulatorPutsAWaferOnTheTable()
+        {
+            using (var waferTable = new WELRORA.ControlWaferTableSimulator.ControlWaferTableSimulator())
+            {
+                waferTable.Connect();
+                waferTable.Simulate12InchWaferInSystem(true);
+                Assert.True(SpinWaitUntil(() => simulator.Wafer12InchPresent));
+                waferTable.Simulate12InchWaferInSystem(false);
+                Assert.True(SpinWaitUntil(() => !simulator.Wafer12InchPresent));
+            }
+        }
+
+        private static bool SpinWaitUntil(Func<bool> condition) =>
+            System.Threading.SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(5));
+
+        // A byte-mode pipe (Mono) hands over commands written back to back in one read: the second
+        // command is still found after the first.
+        [Fact]
+        public void CommandsThatArriveTogetherAreParsedOneAfterTheOther()
+        {
+            using (var client = Connect())
+            {
+                var setUserData = Bytes((byte)commandGroups.Generic, (byte)commandGroupGeneric.SetUserData, 0x12345678u);
+                var askUserData = Bytes((byte)commandGroups.Generic, (byte)commandGroupGeneric.SendEventOnce, (byte)eventGroupGeneric.UserData);
+                Assert.Equal(Bytes((byte)commandGroups.Generic, (byte)eventGroupGeneric.UserData, 0x12345678u),
+                    Exchange(client, setUserData.Concat(askUserData).ToArray(), 6));
+            }
+        }
+
+        // A command the simulator does not know, in a known group or in an unknown one, is refused with
+        // the generic CommandNotImplemented event naming the group and command bytes.
+        [Fact]
+        public void UnknownCommandsAreRefused()
+        {
+            using (var client = Connect())
+            {
+                var refused = Bytes((byte)commandGroups.Generic, (byte)eventGroupGeneric.CommandNotImplemented);
+                Assert.Equal(refused.Concat(Bytes((byte)commandGroups.Motion, (byte)0xEE)), Exchange(client, Bytes((byte)commandGroups.Motion, (byte)0xEE), 4));
+                Assert.Equal(refused.Concat(Bytes((byte)99, (byte)5)), Exchange(client, Bytes((byte)99, (byte)5), 4));
+            }
+        }
+    }
+}
