@@ -6,7 +6,6 @@ using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.UtilsManaged.Wpf;
 using System.Windows.Markup;
 
 namespace WELRORA.CondorSigmaMeasurementUnits

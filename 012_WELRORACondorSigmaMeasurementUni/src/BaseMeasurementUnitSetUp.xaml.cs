@@ -13,7 +13,6 @@ using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.UtilsManaged.Wpf;
 using WELRORA.MeasurementUnitInterface;
 
 namespace WELRORA.CondorSigmaMeasurementUnits
@@ -278,7 +277,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private void btnManufacturingDate_Click(object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend();
+            Utils45.OperatorLogSend(this);
             // Takes the local time of this PC.
             Mu.ManufacturingDate = DateTime.Now;
 
@@ -286,7 +285,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private async void btnExecuteAutomaticActionsMu_Click (object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend();
+            Utils45.OperatorLogSend(this);
             try
             {
                 var parentWindow = Window.GetWindow(this);
@@ -327,7 +326,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private void btnSaveMU_Click(object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend();
+            Utils45.OperatorLogSend(this);
 
             // Errors from StoreConfiguration are logged inside the wait window and not rethrown.
             new WindowModalPleaseWait(Window.GetWindow(this)).doAction(() =>
@@ -345,7 +344,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private void btnToolPositionCheck_Check(object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend();
+            Utils45.OperatorLogSend(this);
             try
             {
                 throw new NotImplementedException("Disabled");
@@ -358,7 +357,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private async void btnRotationalFlagPosition_Click(object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend();
+            Utils45.OperatorLogSend(this);
             try
             {
 
@@ -369,7 +368,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     Utils45.LogStartBackgroundTask();
 
                     //selected rotational flag position
-                    this.tester.SelectSensorByPosition((int)MeasurementUnitInterface.SensorId.RotationalFlagPosition, true);
+                    this.tester.SelectSensorByPosition((int)MeasurementUnitInterface.SensorId.SENSOR0, true);
 
                 });
 

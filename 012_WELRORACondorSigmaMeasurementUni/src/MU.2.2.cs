@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using MeasurementUnitException = WELRORA.CondorSigma.MeasurementUnitException;
 using MuSensorState = WELRORA.MeasurementUnitInterface.SensorState;
 using WELRORA.CondorSigma;
 using WELRORA.FrontEnd;
@@ -15,7 +14,6 @@ using WELRORA.MeasurementUnitInterface;
 using WELRORA.SensorAssemblies;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Wpf;
 using WELRORA.Wpf.MVVM;
 using WELRORA.UtilsManaged45;
 using System.Windows;
@@ -73,7 +71,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
                 // The move to the start position uses the axis's MaxSpeed rather than the
                 // requested speed, so only the sweep itself runs slowly.
-                SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, minPosition, axisP.MaxSpeed);
+                SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, minPosition, axisP.MaxSpeed);
                 // Older firmware gets a short pause after the positioning move before the next
                 // motion command is sent.
                 if (VersionFirmware < minimumVersionSolvedRmuReadPositioningTwice)
@@ -87,11 +85,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 switch (mode)
                 {
                     case 0:
-                        SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.Rotation, range, speed);
+                        SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.P, range, speed);
                         break;
 
                     case 1:
-                        SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, maxPosition, speed);
+                        SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, maxPosition, speed);
                         break;
 
                     case 2:
@@ -101,14 +99,14 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                         // goes to -75°, 0°, 75° and then 150°.
                         if (range <= halfRange)
                         {
-                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, maxPosition, speed);
+                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, maxPosition, speed);
                         }
                         else
                         {
-                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, minPosition + 1d * range / 4, speed);
-                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, minPosition + 2d * range / 4, speed);
-                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, minPosition + 3d * range / 4, speed);
-                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.Rotation, maxPosition, speed);
+                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, minPosition + 1d * range / 4, speed);
+                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, minPosition + 2d * range / 4, speed);
+                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, minPosition + 3d * range / 4, speed);
+                            SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P, maxPosition, speed);
                         }
                         break;
                 }
@@ -230,7 +228,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             // On firmware 5.3 and later, all sensors are deselected before the bootloader starts.
             if (VersionFirmware >= version_5_3)
             {
-                SendCommandMUSelectSensorByPosition(SensorId.SensorNone);
+                SendCommandMUSelectSensorByPosition(SensorId.UnKnown);
             }
             SendCommandMUStartBootloader();
 
@@ -285,10 +283,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                         var sensorId = IndexToSensorId(i);
                         var sensorState = SendCommandMURetrieveSensorStateSync(sensorId);
 
-                        if (MuSensorState.MuConnectedSensor == sensorState)
+                        if (MuSensorState.NoError == sensorState)
                         {
                             var eepromState = SendCommandMURetrieveSensorEepromStateSync(sensorId);
-                            if (eepromState == MuEepromState.SensorDataMustBeSynchronized)
+                            if (eepromState == MuEepromState.MustBeSynchronized)
                             {
                                 list.Add(i);
 
@@ -325,7 +323,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // This index counts from zero, relative to Sensor1. It is used in the backup file name
             // and to select the image store.
-            var sensorIndex = (sensorId - SensorId.Sensor1).ToByte();
+            var sensorIndex = (byte)(sensorId - SensorId.SENSOR0);
 
             var muChip = IndexToMuChip(SensorIdToIndex(sensorId));
 
@@ -426,7 +424,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.LogFunctionCall(this);
 
             Utils.ReportProgress("Restoring sensor data from memory (i.e. RMU's cached sensor data)");
-            base.SendCommandMUPushEepromDataSync(muChip);
+            SendCommandMUPushEepromDataSync(muChip);
         }
 
         internal void StoreSensorConfiguration(byte[] bytes, int sensorIndex)
@@ -645,9 +643,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
                 var sensorStateClass = SensorStateClasses[i];
 
-                if (sensorStateClass.SensorState == MuSensorState.MuConnectedSensor)
+                if (sensorStateClass.SensorState == MuSensorState.NoError)
                 {
-                    if (sensorStateClass.MuEepromState != MuEepromState.SensorDataMustBeSynchronized)
+                    if (sensorStateClass.MuEepromState != MuEepromState.MustBeSynchronized)
                     {
                         Trace.WriteLine($"Reading configuration of sensor {i}");
 
@@ -664,13 +662,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                             Utils.ReportError(new ErrorReadingSensorDataException($"Sensor {1 + i} should be configured", e), true, false);
                             // The chip for sensor i is at 0xa + i. This mirrors IndexToMuChip and
                             // must stay in step with it.
-                            var serialNumber = FlashGetSerialNumber((MuChip)0xa + i);
+                            var serialNumber = FlashGetSerialNumber((MuChip)(0xa + i));
                             Trace.WriteLine($"Try to restore with a backup file of sensor with serialnumber '{serialNumber}'");
                         }
                         catch (InvalidDataStructureException e)
                         {
                             Utils.ReportError(new ErrorReadingSensorDataException($"Sensor {1 + i} should be configured", e), true, false);
-                            var serialNumber = FlashGetSerialNumber((MuChip)0xa + i);
+                            var serialNumber = FlashGetSerialNumber((MuChip)(0xa + i));
                             Trace.WriteLine($"Try to restore with a backup file of sensor with serialnumber '{serialNumber}'");
                         }
                         catch (InvalidDataException e)
@@ -848,7 +846,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
                             // Requests a single event when the unit reaches its complete home
                             // position after the homing above.
-                            const eventGroupMU eventGroup = eventGroupMU.CompleteHomePosition;
+                            const eventGroupMU eventGroup = eventGroupMU.HomingResult;
                             SendCommandMUSendEventOnce(eventGroup);
                         }
                     }

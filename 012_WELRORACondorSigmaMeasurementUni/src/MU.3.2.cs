@@ -66,58 +66,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                         // The motor is switched off while optimizing for calibration and switched
                         // back on when leaving that mode.
                         if (optimize)
-                            SendCommandMUEnableAxis(MuMotionAxes.PAxis, false);
+                            SendCommandMUEnableAxis(MuMotionAxes.P, false);
                         else
-                            SendCommandMUEnableAxis(MuMotionAxes.PAxis, true);
+                            SendCommandMUEnableAxis(MuMotionAxes.P, true);
                     }
                 }
-            }
-        }
-
-        /// <summary>
-        /// generate valid defaults for all items that are user specific, typically only names and serial numbers at commissioning
-        /// </summary>
-        internal void GenerateDefaultConfig()
-        {
-            Name = "MU";
-            SerialNumber = "0";
-            ManufacturingDate = DateTime.Now; 
-            HeadRotationBearing = HeadRotationBearing.OnePinOnly;
-            HeadRotationPositionDetectFlag = HeadRotationPositionDetectFlag.Optical;
-        }
-
-        /// <summary>
-        /// Derives HasPAxis, HasTDSensor and AxisP from the sensor assembly, clearing all three
-        /// first so that a sensor swap leaves no stale values. Without a P-axis, or with no
-        /// assembly at all, MustBeHomed is cleared because there is nothing to home. MustBeHomed is
-        /// never set here.
-        /// </summary>
-        private void EvaluateCapabilities(ISensorAssembly sensorAssembly)
-        {
-            HasPAxis = false;
-            HasTDSensor = false;
-            AxisP = null;
-            if (sensorAssembly != null)
-            {
-                var sensor = sensorAssembly.Sensor;
-                if (sensor is IHasTDSensor)
-                {
-                    HasTDSensor = true;
-                }
-                
-                if (sensor is IHasPAxis IHasPAxis)
-                {
-                    HasPAxis = true;
-                    AxisP = IHasPAxis.Axis;
-                }
-                else
-                {
-                    MustBeHomed = false;
-                }
-            }
-            else
-            {
-                MustBeHomed = false;
             }
         }
 
@@ -129,7 +82,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             if ((sensorWithPAxis != null) && (sensorWithPAxis.Axis != null))
             {
-                SendCommandMUSetWorkArea(MuMotionAxes.PAxis, sensorWithPAxis.WorkAreaMinCorrectedForRotationalOffset, sensorWithPAxis.WorkAreaMaxCorrectedForRotationalOffset);
+                SendCommandMUSetWorkArea(MuMotionAxes.P, sensorWithPAxis.WorkAreaMinCorrectedForRotationalOffset, sensorWithPAxis.WorkAreaMaxCorrectedForRotationalOffset);
             }
             else
             {
@@ -150,7 +103,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             // The index is narrowed to a byte for the sensor id. Values outside 0 to 255 wrap
             // without any error.
             var sensorId = (SensorId)(byte)index;
-            if (SendCommandMURetrieveSensorStateSync(sensorId) != SensorState.SensorPresent)
+            if (SendCommandMURetrieveSensorStateSync(sensorId) != SensorState.NoError)
             {
                 Trace.WriteLine("No sensor mount!");
                 return;
@@ -288,7 +241,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     Utils.ReportProgress($"{prefix}step {++i}-{++j}, set calibration value for position P-axis");
                     // The degrees-per-pulse calibration is sent before the work area and the speed
                     // limit, because those limits are given in degrees.
-                    SendCommandMUSetSensorProperty(sensorId, SensorProperty.Position, calibrationValue);
+                    SendCommandMUSetSensorProperty(sensorId, SensorProperty.DegreesPerPulse, calibrationValue);
 
                     if (sensorWithPAxis.LimitWorkArea)
                     {
@@ -310,7 +263,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     SetHomingSensorType(sensorId, sensorWithPAxis.HomingSensorType);
                     // Asks for a single P-axis position event so that the displayed position is
                     // refreshed after setup.
-                    SendCommandMUSendEventOnce(eventGroupMU.ePAxisPosition);
+                    SendCommandMUSendEventOnce(eventGroupMU.PositionRotational);
                 }
             }
 
@@ -328,12 +281,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Trace.WriteLine($"{functionName}({clamp})");
             SendCommandMUClampToolSync(clamp);
             _lastClampSent = clamp;
-        }
-
-        private bool UseExternalTouchdownProvider()
-        {
-            var sensor = ActiveSensorAssembly?.Sensor;
-            return sensor != null && sensor.TouchdownProviderType == TouchdownProviderType.External;
         }
 
         public void SetExternalTouchdownProvider(IExternalTouchdownProvider externalTouchdownProvider)
@@ -376,7 +323,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 {
                     // An old touchdown abort is cleared before unclamping.
                     if (!clamp)
-                        SendCommandMUClearError(MUerrorEnums.TouchdownAbortReported);
+                        SendCommandMUClearError(MUerrorEnums.MUTouchdownForceExceeded);
 
 
                     if (_lastClampSent != clamp || ToolClamped != clamp)
@@ -453,46 +400,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         }
 
 
-        public void SetTouchdownForceLimit(double forceLimit)
-        {
-            // The log shows the limit both in newtons and in gram-force. For example, 0.0981 N
-            // prints as about 10.00 gf.
-            Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}({1:F4} [N] (= {2:F2} [gf]))", Utils45.GetFunctionCallDescriptionWithoutTimeStamp(this), forceLimit, forceLimit / SiUnitsBase.NewtonPerGramForce));
-            if (HasTDSensor)
-            {
-                if (UseExternalTouchdownProvider() && externalTouchdownProvider == null)
-                {
-                    throw new MeasurementUnitException($"{Utils45.GetNameOfCallingFunction()}({forceLimit}) external touchdown provider required but not defined", ApplicationErrors.NoExternalTouchdownProvider);
-                }
-
-                var k = 0;
-                // The sensor is nulled before the limit is set, so the limit is measured from the
-                // current load rather than an earlier zero.
-                Trace.WriteLine("MU SetTouchdownForceLimit " + $"step {++k}: null sensor");
-                if (UseExternalTouchdownProvider())
-                    externalTouchdownProvider.NullTouchdownSensor();
-                else
-                    SendCommandMUNullTouchdownSensor();
-
-                Trace.WriteLine("MU SetTouchdownForceLimit " + $"step {++k}: set limit");
-                if (UseExternalTouchdownProvider())
-                {
-                    externalTouchdownProvider.SetTouchdownForceLimit(forceLimit);
-                }
-                else
-                {
-                    SendCommandMUSetTouchdownDetectionLimitSync(forceLimit);
-                    // The abort is cleared after the new limit is set, so a touchdown reported
-                    // under the old limit does not block the next move.
-                    SendCommandMUClearError(MUerrorEnums.TouchdownAbortReported);
-                }
-            }
-            else
-            {
-                Trace.WriteLine("  .. ignored (no touchdown sensor in sensor module)");
-            }
-        }
-
         public void SetToolprotectForceLimit(double forceLimit, bool wait)
         {
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}({1:F4} [N] (= {2:F2} [gf]))", Utils45.GetFunctionCallDescriptionWithoutTimeStamp(this), forceLimit, forceLimit / SiUnitsBase.NewtonPerGramForce));
@@ -521,14 +428,14 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     {
                         CheckTouchdownSensor(true);
                     }
-                    catch (MeasurementUnitException ex) when (ex.ErrorNumber == (int)ApplicationErrors.ExtreemValueReached)
+                    catch (MeasurementUnitException ex) when (ex.ErrorNumber == (int)ApplicationErrors.ToolTouchingTestPiece)
                     {
                         // should start normal testrun now
                         Trace.WriteLine("Recover from error in touchdown sensor range by re-requesting it after we moved away from the 'tool-touching-testpiece' situation");
                         if (wait)
                             SendCommandMUSendTouchdownSensorRangeSync();
                         else
-                            SendCommandMUSendEventOnce(eventGroupMU.eSensorRange);
+                            SendCommandMUSendEventOnce(eventGroupMU.TouchdownSensorRange);
                     }
 
                     // The sensors are nulled before the upper limit is set and tool protection is
@@ -618,7 +525,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             // GetDeviceType does not exist before version 05.01, default to 'OnePoint'
             if (!CheckSoftwareVersion(5, 1))   // backwards compatible
             {
-                DeviceType = DeviceType.OnePoint;
+                DeviceType = DeviceType.RMU;
                 Trace.WriteLine($"assume DeviceType = {DeviceType}");
                 return DeviceType;
             }
@@ -641,92 +548,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
         }
 
-        public void Home(bool unconditionally)
-        {
-            // A non-short-circuit OR is used here. Both operands are plain bool values, so the
-            // result is the same as with ||.
-            if (MustBeHomed | unconditionally)
-            {
-                try
-                {
-                    const MuMotionAxes axis = MuMotionAxes.PAxis;
-                    if (ActiveSensorAssembly != null)
-                    {
-                        var hw = ActiveSensorAssembly.Sensor as IHasPAxis;
-                        if (hw != null)
-                        {
-                            // The work area is cleared before homing so that the limits cannot
-                            // block the homing travel. Afterwards the axis goes to position 0 and
-                            // the limits are restored.
-                            SendCommandMUClearWorkArea(axis);
-                            SendCommandMUStartHomingSync(axis);
-                            MustBeHomed = false;
-                            if (AxisP != null)
-                            {
-                                SendCommandMUMoveAbsPositionRotationalSync(axis, AxisP.PositionToEncoderPosition(0.0), hw.MaxSpeed);
-                                if (hw.LimitWorkArea)
-                                {
-                                    SetWorkArea(hw);
-                                }
-                            }
-                            SendCommandMUSendEventOnce(eventGroupMU.ePAxisPosition);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    // A failed homing marks the axis as needing homing again, and that state is
-                    // reported before the exception is rethrown.
-                    MustBeHomed = true;
-                    UpdateHomedState(!MustBeHomed); // user data must be set always
-                    throw;
-                }
-                MustBeHomed = false;
-            }
-            // The homed state is always written to the user data, even when no homing was needed.
-            UpdateHomedState(!MustBeHomed); // user data must be set always
-            SendCommandMUSetUserData((uint)UserData);
-        }
-
         public void SetHomingState(bool newState)
         {
             MustBeHomed = !newState;
             UpdateHomedState(!MustBeHomed); // user data must be set always
             SendCommandMUSetUserData((uint)UserData);
-        }
-
-        /// <summary>
-        /// Returns the sensor position to rotate to after parking. It returns -1 when there is no
-        /// active assembly, and otherwise the current position when no rotation is needed. When a
-        /// different park position is configured, that value is returned and the caller is expected
-        /// to rotate to it.
-        /// </summary>
-        public int Park()
-        {
-            var position = (int)sensorPosition;
-
-            if (InBetween2Sensors)
-            {
-                OptimizeForCameraPosition(false);
-            }
-
-            if (EnableRotateToSetSensorPositionAfterPark)
-            {
-                if (ActiveSensorAssembly == null)
-                {
-                    Trace.WriteLine("No sensor assembly active, assume this is a good park position");
-                    return -1;
-                }
-
-                if (position != SensorPositionAfterPark)
-                {
-                    return SensorPositionAfterPark;
-                }
-                Trace.WriteLine("Already in best park position");
-                return position; 
-
-            }
-            return position;
         }
 
         public void Initialize(CancellationToken cancellationToken, string backupDirectory, string firmwareDir) 
@@ -755,7 +581,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // These one-shot event requests refresh the cached state before the version checks and
             // the config read that depend on it.
-            SendCommandMUSendEventOnce(eventGroupMU.eCurrentMuState);
+            SendCommandMUSendEventOnce(eventGroupMU.SoftwareVersionInfo);
             SendCommandMUSendBuildTimeEventSync();
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -764,11 +590,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             CheckFirmwareVersion(firmwareDir);
 
-            SendCommandMUSendEventOnce(eventGroupMU.eInputState);
-            SendCommandMUSendEventOnce(eventGroupMU.eMeasurementUnitTemperature);
+            SendCommandMUSendEventOnce(eventGroupMU.ToolClamped);
+            SendCommandMUSendEventOnce(eventGroupMU.AmbientSensorTemperature);
 
             Utils.ReportProgress(prefix + $"step {++i}, Get state");
-            SendCommandMUSendEventOnce(eventGroupMU.eEventSimple);
+            SendCommandMUSendEventOnce(eventGroupMU.State);
 
             Utils.ReportProgress(prefix + $"step {++i}, Get config");
             RetrieveConfig(cancellationToken, backupDirectory);
@@ -824,8 +650,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            EnableLight(LightChannel.TopView, true);
-            EnableLight(LightChannel.NotTopView, true);
+            EnableLight(LightChannel.Light_0, true);
+            EnableLight(LightChannel.Light_1, true);
 
             if (VersionFirmware >= MinimumVersionRotationBearing)
             {

@@ -17,6 +17,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 	using WELRORA.SensorAssemblies;
 	using WELRORA.SigmaInterfaces;
 	using WELRORA.TesterInterface;
+	using LightChannel = WELRORA.MeasurementUnitInterface.LightChannel;
 	using WELRORA.UtilsManaged;
 	using WELRORA.UtilsManaged45;
 	using WELRORA.Wpf.MVVM;
@@ -153,35 +154,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 		}
 
 
-		private void HandleMUEventHeadRotationReferencePositions( UInt16 dis0, UInt16 dis1, UInt16 dis2, UInt16 dis3, UInt16 dis4)
-		{
-			// Unlike the other handlers, this report is logged whether or not verbose tracing is
-			// on.
-			LogReceive(string.Format("{0}({1}, {2}, {3}, {4}, {5})", Utils45.GetNameOfCallingFunction(), dis0, dis1, dis2, dis3, dis4));
-
-			// The list is rebuilt inside a queued delegate rather than on the receiving thread.
-			// Any exception therefore surfaces later and is handled here, not by the caller of
-			// this handler.
-			WpfControlExtensions.QueueInvoke(() =>
-			{
-				try
-				{
-					// Clear first so the list always holds exactly the five segments of the latest
-					// report, in dis0..dis4 order.
-					this.ReferenceSegments.Clear();
-					this.ReferenceSegments.Add(new MuReferenceSegment(dis0));
-					this.ReferenceSegments.Add(new MuReferenceSegment(dis1));
-					this.ReferenceSegments.Add(new MuReferenceSegment(dis2));
-					this.ReferenceSegments.Add(new MuReferenceSegment(dis3));
-					this.ReferenceSegments.Add(new MuReferenceSegment(dis4));
-				}
-				catch (Exception e)
-				{
-					Utils.HandleException(e, false);
-				}
-			}
-			);
-		}
 		#endregion
 	
 	
@@ -790,10 +762,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 		{
 			switch (lightChannel)
 			{
-				case LightChannel.One:
+				case LightChannel.Light_0:
 					this.LightChannel0Enabled = enable;
 					break;
-				case LightChannel.Two:
+				case LightChannel.Light_1:
 					this.LightChannel1Enabled = enable;
 					break;
 				default:

@@ -8,11 +8,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 	using WELRORA.SharedClasses;
 	using System.Diagnostics;
 	using WELRORA.SigmaInterfaces;
-	using WELRORA.Sensors;
 	using WELRORA.UtilsManaged;
 	using System.Threading.Tasks;
 	using static WELRORA.UtilsManaged45.Utils45;
 	using WELRORA.TesterInterface;
+	using LightChannel = WELRORA.MeasurementUnitInterface.LightChannel;
 	using WELRORA.Wpf.MVVM;
 	using WELRORA.UtilsManaged45;
 
@@ -150,8 +150,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 			SendCommandMUSetUserData((uint)this.UserData);
 			try {
 				ApplyMasterLight(0);
-				SendCommandMUEnableLight(LightChannel.Light1, false);
-				SendCommandMUEnableLight(LightChannel.Light2, false);
+				SendCommandMUEnableLight(LightChannel.Light_0, false);
+				SendCommandMUEnableLight(LightChannel.Light_1, false);
 			}catch(Exception ex) {
 				ex.HandleException();
 			}
@@ -210,7 +210,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					this.EvaluateCapabilities(tmpActiveSensorAssembly);
 					if(tmpActiveSensorAssembly.IsDirty) {
 						Trace.WriteLine("The currently active sensorAssembly's values may have been changed so re-init MU and DSP");
-						if(base.SensorStateClasses[activeSensor].SensorState == SensorState.Accessible) {
+						if(this.SensorStateClasses[activeSensor].SensorState == SensorState.NoError) {
 							Task.Run(()=> {
 								LogStartBackgroundTask(this, "Send sensor specific data to MU (and more)");
 								try {
@@ -242,8 +242,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 		/// </summary>
 		public UIElement GetUserControlMUPicture(double controlwidth, double controlheight) {
 			string filenameEmbeddedResourcePackNotation;
-			switch(base.DeviceType) {
-				case DeviceType.MultiUnit: {
+			switch(this.DeviceType) {
+				case DeviceType.PMU: {
 						if(this.externalClampingProvider != null) {
 							filenameEmbeddedResourcePackNotation = "resources/hf_smu.png";
 						} else {
@@ -251,7 +251,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						}
 					}
 				break;
-				case DeviceType.SingleUnit:
+				case DeviceType.SMU:
 					filenameEmbeddedResourcePackNotation = "resources/core_smu.png";
 				break;
 				default:
@@ -276,7 +276,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 			eventGroupMU minorCommandEnum = (eventGroupMU)minorCommand;
 
 			switch(minorCommandEnum) {
-				case eventGroupMU.TOUCHDOWN_SENSOR_RANGE: {
+				case eventGroupMU.TouchdownSensorRange: {
 						double sensorMax = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
 						double sensorMin = TesterBitConverter.ToDouble(data, i);
@@ -285,7 +285,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						return i;
 					}
 
-				case eventGroupMU.TOOL_CLAMPED: {
+				case eventGroupMU.ToolClamped: {
 						bool clamped = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						double curr = TesterBitConverter.ToDouble(data, i);
@@ -293,7 +293,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						this.HandleMUEventToolClamped(clamped, curr);
 						return i;
 					}
-				case eventGroupMU.TOOL_PROTECT_OVERTRAVEL_FORCE_LIMIT_EXCEEDED: {
+				case eventGroupMU.ToolProtectOvertravelForceExceeded: {
 						// The sensor id is one byte, and the post-increment moves i past it before
 						// the two doubles are read. Here that means 1 + 8 + 8 = 17 payload bytes.
 						SensorId activeSensor = (SensorId)data[(i++)];
@@ -307,18 +307,18 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 
 				// Cases that break instead of returning fall through to the final return i, with
 				// the same effect as returning directly.
-				case eventGroupMU.TOOL_PROTECT_OVERTRAVEL_RE_ENABLED: {
+				case eventGroupMU.ToolProtectOvertravelRevoked: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						this.HandleMUEventToolProtectOvertravelRevoked(activeSensor);
 						break;
 					}
-				case eventGroupMU.NULL_OVERTRAVEL_REJECTED_BECAUSE_OF_TOOL_PROTECT: {
+				case eventGroupMU.NullOvertravelRejectedBecauseOfToolProtect: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						this.HandleMUEventNullOvertravelRejectedBecauseOfToolProtect(activeSensor);
 					}
 				return i;
 
-				case eventGroupMU.TOUCHDOWN_FORCE_LIMIT_EXCEEDED: {
+				case eventGroupMU.TouchdownForceExceeded: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						double currentForce = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
@@ -327,22 +327,22 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						this.HandleMUEventTouchdownForceLimitExceeded(activeSensor, currentForce, limitForce);
 						break;
 					}
-				case eventGroupMU.EXTERNAL_TOUCHDOWN_FORCE_LIMIT_EXCEEDED: {
+				case eventGroupMU.ExternalTouchdownForceExceeded: {
 						HandleMUEventExternalTouchdownForceLimitExceeded();
 						break;
 					}
-				case eventGroupMU.EXTERNAL_TOUCHDOWN_FORCE_LIMIT_RE_ENABLED: {
+				case eventGroupMU.ExternalTouchdownForceExceededRevoked: {
 						HandleMUEventExternalTouchdownForceLimitRevoked();
 						break;
 					}
-				case eventGroupMU.TEST_TOUCHDOWN_RESULT: {
+				case eventGroupMU.TestTouchdownFunctionalityResult: {
 						bool ok = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventTestTouchdownFunctionalityResult(ok);
 					}
 				return i;
 
-				case eventGroupMU.SENSOR_SPECIAL_REGISTER_VALUE: {
+				case eventGroupMU.SensorSpecialRegisterValue: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						FrontEndRegister reg = (FrontEndRegister)data[(i++)];
 						ushort val = TesterBitConverter.ToUInt16(data, i);
@@ -351,7 +351,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					}
 				return i;
 
-				case eventGroupMU.USER_DATA: {
+				case eventGroupMU.UserData: {
 						uint val = TesterBitConverter.ToUInt32(data, i);
 						// The payload is a 4-byte unsigned value; sizeof(int) and sizeof(uint) are
 						// both 4, so the step is the same.
@@ -360,7 +360,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					}
 				return i;
 
-				case eventGroupMU.AMBIENT_SENSOR_TEMPERATURE: {
+				case eventGroupMU.AmbientSensorTemperature: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						double temperature = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
@@ -369,7 +369,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						return i;
 					}
 
-				case eventGroupMU.ERROR_OCCURED: {
+				case eventGroupMU.ErrorOccurred: {
 						MUerrorEnums error = (MUerrorEnums)TesterBitConverter.ToInt32(data, i);
 						i += sizeof(int);
 						// Older controllers send only the error code; newer ones append a message
@@ -384,20 +384,20 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						}
 						break;
 					}
-				case eventGroupMU.COMMAND_NOT_IMPLEMENTED: {
+				case eventGroupMU.CommandNotImplemented: {
 						byte majorCommandNotImplemented = data[(i++)];
 						byte minorCommandNotImplemented = data[(i++)];
 						this.HandleMUEventCommandNotImplemented(majorCommandNotImplemented, minorCommandNotImplemented);
 						return i;
 					}
-				case eventGroupMU.HOMING_RESULT: {
+				case eventGroupMU.HomingResult: {
 						MuMotionAxes axis = (MuMotionAxes)data[(i++)];
 						bool success = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventHomingResult(axis, success);
 						return i;
 					}
-				case eventGroupMU.SENSOR_SPECIFIC_ERROR: {
+				case eventGroupMU.SensorSpecificErrorOccurred: {
 						SensorSpecificError sensorSpecificError = (SensorSpecificError)data[(i++)];
 						// I'm not sure yet if it is a good idea, to open MessageWindow thru this one event
 						// there might be other recommended widgets or dialogs in a future version
@@ -406,45 +406,45 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					}
 				return i;
 
-				case eventGroupMU.INITIALIZED: {
+				case eventGroupMU.Initialized: {
 						this.HandleMUEventInitialized();
 						return i;
 					}
-				case eventGroupMU.BUILDTIME: {
+				case eventGroupMU.BuildTime: {
 						string strbufBuildTimeStamp = TesterBitConverter.ToString(data, ref i);
 						this.HandleMUEventBuildTime(strbufBuildTimeStamp);
 						return i;
 					}
 
-				case eventGroupMU.MEASUREMENT_UNIT_AT_INITIAL_POSITION: {
+				case eventGroupMU.ReadyPositioning: {
 						MuMotionAxes axis = (MuMotionAxes)data[(i++)];
 						this.HandleMUEventReadyPositioning(axis);
 						return i;
 					}
-				case eventGroupMU.NO_HARDWARE_AVAILABLE_TO_DRIVE_MOTOR: {
+				case eventGroupMU.NoHardwareAvailableToDriveMotor: {
 						this.HandleMUEventNoHardwareAvailableToDriveMotor();
 						return i;
 					}
-				case eventGroupMU.POSITION_CANNOT_BE_REACHED: {
+				case eventGroupMU.PositionCannotBeReached: {
 						MuMotionAxes axis = (MuMotionAxes)data[(i++)];
 						this.HandleMUEventPositionCannotBeReached(axis);
 						return i;
 					}
-				case eventGroupMU.TOUCHDOWNSENSOR_ADC: {
+				case eventGroupMU.TouchdownSensorADC: {
 						ushort adc = TesterBitConverter.ToUInt16(data, i);
 						i += sizeof(ushort);
 						this.HandleMUEventTouchdownsensorADC(adc);
 						return i;
 					}
 
-				case eventGroupMU.POSITION_ROTATIONAL: {
+				case eventGroupMU.PositionRotational: {
 						MuMotionAxes axis = (MuMotionAxes)data[(i++)];
 						double position = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
 						this.HandleMUEventPositionRotational(axis, position);
 						return i;
 					}
-				case eventGroupMU.VELOCITY_ROTATIONAL: {
+				case eventGroupMU.VelocityRotational: {
 						MuMotionAxes axis = (MuMotionAxes)data[(i++)];
 						double velocity = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
@@ -452,20 +452,20 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						this.HandleMUEventVelocityRotational(axis, velocity);
 						return i;
 					}
-				case eventGroupMU.WRONG_CALIBRATION_PARAMS: {
+				case eventGroupMU.WrongCalibrationParams: {
 						commandGroupMU commandWithWrongParameter = (commandGroupMU)data[(i++)];
 						this.HandleMUEventWrongCalibrationParams(commandWithWrongParameter);
 						return i;
 					}
 
 
-				case eventGroupMU.INTERNAL_TEST_PIN_STATE: {
+				case eventGroupMU.TestPinState: {
 						bool changed = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventTestPinState(changed);
 						return i;
 					}
-				case eventGroupMU.CURRENT_TOUCHDOWN_OVERTRAVEL_LIMIT: {
+				case eventGroupMU.CurrentTouchdownOvertravelLimit: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						// The value is passed on unchanged; 0.0 has a meaning of its own here and
 						// must not be replaced or clamped.
@@ -475,7 +475,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						return i;
 					}
 
-				case eventGroupMU.CURRENT_TOOL_PROTECT_UPPER_LIMIT: {
+				case eventGroupMU.CurrentToolProtectUpperLimit: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						double vForce = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
@@ -484,79 +484,79 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					}
 
 
-				case eventGroupMU.CURRENT_SENSOR: {
+				case eventGroupMU.CurrentSensor: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						this.HandleMUEventCurrentSensor(activeSensor);
 						break;
 					}
-				case eventGroupMU.STATE: {
+				case eventGroupMU.State: {
 						RMUState ram = (RMUState)data[(i++)];
 						this.HandleMUEventState(ram);
 						break;
 					}
-				case eventGroupMU.SENSOR_STATE: {
+				case eventGroupMU.SensorState: {
 						SensorId activeSensor = (SensorId)data[(i++)];
 						SensorState accessibility = (SensorState)data[(i++)];
 						this.HandleMUEventSensorState(activeSensor, accessibility);
 						break;
 					}
-				case eventGroupMU.SENSOR_EEPROM_STATE: {
+				case eventGroupMU.SensorEepromState: {
 						SensorId sensor = (SensorId)data[(i++)];
 						MuEepromState state = (MuEepromState)data[(i++)];
 						this.HandleMUEventSensorEepromState(sensor, state);
 						break;
 					}
-				case eventGroupMU.MOVE_BETWEEN_SENSORS_POSITION: {
+				case eventGroupMU.MoveBetweenSensorsPosition: {
 						bool changed = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventMoveBetweenSensorsPosition(changed);
 						break;
 					}
-				case eventGroupMU.MOVE_BACK_TO_SENSOR_POSITION: {
+				case eventGroupMU.MoveBackToSensorPosition: {
 						bool changed = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventMoveBackToSensorPosition(changed);
 						break;
 					}
-				case eventGroupMU.EEPROM_INTERNAL_PROGRESS: {
+				case eventGroupMU.EepromProgress: {
 						MuChip chip = (MuChip)data[(i++)];
 						byte progress = (byte)data[(i++)];
 						MuEepromState state = (MuEepromState)data[(i++)];
 						this.HandleMUEventEepromProgress(chip, progress, state);
 					}
 				break;
-				case eventGroupMU.EEPROM_PUSHED: {
+				case eventGroupMU.EepromPushed: {
 						MuChip chip = (MuChip)data[(i++)];
 						MuEepromState state = (MuEepromState)data[(i++)];
 						this.HandleMUEventEepromPushed(chip, state);
 					}
 				break;
-				case eventGroupMU.REBUILD_CACHE_READY: {
+				case eventGroupMU.RebuildCacheReady: {
 						MuChip eepromChip = (MuChip)data[(i++)];
 						MuEepromState state = (MuEepromState)data[(i++)];
 						this.HandleMUEventRebuildCacheReady(eepromChip, state);
 					}
 				break;
 
-				case eventGroupMU.HEAD_ROTATION_READY: {
+				case eventGroupMU.HeadRotationClamped: {
 						bool rotationClamped = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventHeadRotationClamped(rotationClamped);
 						return i;
 					}
-				case eventGroupMU.HEAD_ROTATION_HYSTERESIS_COMPENSATION: {
+				case eventGroupMU.HeadRotationHysteresisCompensation: {
 						ushort hysteresisCompensation = TesterBitConverter.ToUInt16(data, i);
 						i += sizeof(ushort);
 						this.HandleMUEventHeadRotationHysteresisCompensation(hysteresisCompensation);
 						return i;
 					}
-				case eventGroupMU.HEAD_ROTATION_INITIALIZATION_RUN_COMPLETED: {
+				case eventGroupMU.HeadRotationInitializationRunCompleted: {
 						bool hysteresisCompensation = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						this.HandleMUEventHeadRotationInitializationRunCompleted(hysteresisCompensation);
 						return i;
 					}
-				case eventGroupMU.HEAD_ROTATION_REFERENCE_POSITIONS: {
+				case eventGroupMU.HeadRotationReferencePositions: {
 						// Five consecutive 2-byte values make a 10-byte payload, read in the order
 						// the handler expects them.
 						ushort head_ori_zero = TesterBitConverter.ToUInt16(data, i);
@@ -573,14 +573,14 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 						return i;
 					}
 
-				case eventGroupMU.SENSOR_OUTPUT_ANALOG: {
+				case eventGroupMU.SensorOutput_Analog: {
 						SensorOutput_Ana port = (SensorOutput_Ana)data[i++];
 						double d = TesterBitConverter.ToDouble(data, i);
 						i += sizeof(double);
 						this.HandleMUEventSensorOutput_Analog(port, d);
 						return i;
 					}
-				case eventGroupMU.SENSOR_OUTPUT_DIGITAL: {
+				case eventGroupMU.SensorOutput_Digital: {
 						SensorOutput_Dig port = (SensorOutput_Dig)data[i++];
 						bool b = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
@@ -589,7 +589,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					}
 				// Fourteen flags, one byte each, make a 14-byte payload. Eight digital outputs
 				// come first, then six square-wave outputs.
-				case eventGroupMU.SENSOR_OUTPUT_ALLDIGITAL: {
+				case eventGroupMU.SensorOutput_AllDigital: {
 						bool OutDigSig1 = TesterBitConverter.ToBoolean(data, i);
 						i += 1;
 						bool OutDigSig2 = TesterBitConverter.ToBoolean(data, i);
@@ -636,10 +636,32 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 							);
 						return i;
 					}
-				case eventGroupMU.SHEAR_HEIGHT_CLAMP_ENCODER_COUNTER: {
+				case eventGroupMU.ShearHeightClampEncoderCounter: {
 						ushort encoderCounter = TesterBitConverter.ToUInt16(data, i);
 						i += sizeof(ushort);
 						this.HandleMUEventShearHeightClampEncoderCounter(encoderCounter);
+						return i;
+					}
+
+				case eventGroupMU.ProtocolVersionInfo: {
+						ushort major = TesterBitConverter.ToUInt16(data, i);
+						i += sizeof(ushort);
+						ushort minor = TesterBitConverter.ToUInt16(data, i);
+						i += sizeof(ushort);
+						this.HandleMUEventProtocolVersionInfo(major, minor);
+						return i;
+					}
+				case eventGroupMU.SoftwareVersionInfo: {
+						ushort major = TesterBitConverter.ToUInt16(data, i);
+						i += sizeof(ushort);
+						ushort minor = TesterBitConverter.ToUInt16(data, i);
+						i += sizeof(ushort);
+						this.HandleMUEventSoftwareVersionInfo(major, minor);
+						return i;
+					}
+				case eventGroupMU.DeviceType: {
+						DeviceType deviceType = (DeviceType)data[(i++)];
+						this.HandleMUEventDeviceType(deviceType);
 						return i;
 					}
 

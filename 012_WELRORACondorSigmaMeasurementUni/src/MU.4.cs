@@ -75,16 +75,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         }
 
 
-        private void SendCommandMUHeadRotationStartCalibrationRun()
-        {
-            this.LogSend(Utils45.GetNameOfCallingFunction());
-           
-            List<byte> data = new List<byte> { 0x64, 0x8F };
-
-
-            this.SendData(data);
-        }
-
         /// <summary>
         /// The five positions go on the wire in parameter order dis0 to dis4, so callers must keep
         /// that order.
@@ -103,124 +93,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             this.SendData(data);
         }
 
-        /// <summary>
-        /// Before selecting a sensor on a rotating head, the rotation must be referenced and, on
-        /// firmware that supports it, calibrated.
-        /// </summary>
-        private void SendCommandMUSelectSensorByPosition(SensorId sensorId)
-        {
-            this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), sensorId));
-
-
-            // SensorId.NONE skips these checks, so deselecting is always allowed, even on an
-            // unreferenced head.
-            if ((sensorId != SensorId.NONE) && (this.HasHeadRotation))
-            {
-                if(!referenced)
-                {
-                    // This throws before anything is sent, so no select command reaches the head
-                    // while it is unreferenced.
-                    throw new HeadRotationNotReferencedException("Measurement Unit rotation has not yet been referenced");
-                }
-                else
-                {
-                    if(HysteresisCompensation == 0) // No calibration has been started. It would generally work, but might damage the measurement unit
-                    {
-                        // A zero compensation only blocks the select when the firmware supports
-                        // hysteresis compensation. Older firmware cannot have a compensation
-                        // value, so it proceeds.
-                        if (CheckSoftwareVersionAndBuildTime(5, 1, minimumBuildHysterisCompensation))
-                        {
-                            throw new HeadRotationNotReferencedException("Please re start a calibration run (for the measurement unit rotation)");
-                        }
-                    }
-                }
-            }
-
-
-            List<byte> data = new List<byte> { 0x64, 0x80, (byte)sensorId };
-
-            this.SendData(data);
-        }
-
-        private void SendCommandMURetrieveState()
-        {
-            this.LogSend(Utils45.GetNameOfCallingFunction());
-
-            List<byte> data = new List<byte> { 0x64, 0x81 };
-
-            this.SendData(data);
-        }
-
-        private void SendCommandMURetrieveSensorState(SensorId sensorId)
-        {
-            this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), sensorId));
-
-            List<byte> data = new List<byte> { 0x64, 0x82, (byte)sensorId };
-
-            this.SendData(data);
-        }
-
-        private void SendCommandMUSetSensorProperty(SensorId sensorId, SensorProperty sensorProperty, double value)
-        {
-            this.LogSend(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}({1}, '{2}', value = {3})", Utils45.GetNameOfCallingFunction(), sensorId, sensorProperty, value));
-
-            List<byte> data = new List<byte> { 0x64, 0x83, (byte)sensorId };
-            data.Add((byte)sensorProperty);
-            data.AddRange(TesterBitConverter.GetBytes(value));
-
-
-            this.SendData(data);
-        }
-
-        private void SendCommandMURetrieveSensorEepromState(SensorId sensorId)
-        {
-            this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), sensorId));
-
-            List<byte> data = new List<byte> { 0x64, 0x84, (byte)sensorId };
-
-            this.SendData(data);
-        }
-
-        /// <summary>
-        /// On firmware below minimumVersionMoveBetweenSensors this only traces and returns. The
-        /// caller gets no error and the head does not move.
-        /// </summary>
-        private void SendCommandMUMoveBetweenSensorsPosition()
-        {
-            this.LogSend(Utils45.GetNameOfCallingFunction());
-
-            if (VersionFirmware < minimumVersionMoveBetweenSensors)
-            {
-                Trace.WriteLine(string.Format("Supported from version {0}", minimumVersionMoveBetweenSensors));
-                return;
-            }
-
-
-            List<byte> data = new List<byte> { 0x64, 0x86 };
-
-            this.SendData(data);
-        }
-
-        /// <summary>
-        /// Same version rule as SendCommandMUMoveBetweenSensorsPosition: below the minimum it only
-        /// traces and nothing is sent.
-        /// </summary>
-        private void SendCommandMUMoveBackToSensorPosition()
-        {
-            this.LogSend(Utils45.GetNameOfCallingFunction());
-
-            if (VersionFirmware < minimumVersionMoveBetweenSensors)
-            {
-                Trace.WriteLine(string.Format("Supported from version {0}", minimumVersionMoveBetweenSensors));
-                return;
-            }
-
-            List<byte> data = new List<byte> { 0x64, 0x87 };
-
-            this.SendData(data);
-        }
-
         internal void SendCommandMUClampHeadRotation(bool clamp)
         {
             this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), clamp));
@@ -233,87 +105,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             this.SendData(data);
         }
-
-        private void SendCommandMUGetSensorOutput_Analog(SensorOutput_Ana sensorOutput_Ana)
-        {
-            // Output requests are logged only under verbose tracing, unlike the configuration
-            // commands, which always log.
-            if (tsMuCommunication.TraceVerbose)
-            {
-                this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), sensorOutput_Ana));
-            }
-            List<byte> data = new List<byte> { 0x64, 0x92, (byte)sensorOutput_Ana };
-
-            this.SendData(data);
-        }
-
-        private void SendCommandMUGetSensorOutput_AllDigital()
-        {
-            if (tsMuCommunication.TraceVerbose)
-            {
-                this.LogSend(string.Format("{0}()", Utils45.GetNameOfCallingFunction()));
-            }
-            List<byte> data = new List<byte> { 0x64, 0x94 };
-
-            this.SendData(data);
-        }
-
-        private void SendCommandMUGetShearHeightClampEncoderCounter()
-        {
-            // On unsupported firmware nothing is sent and nothing is logged, so callers waiting
-            // for a counter reply get none.
-            if (this.CheckSoftwareVersionAndBuildTime(5, 1, this.minimumBuildTimeGetShearHeightClampEncoderCounter))
-            {
-                if (tsMuCommunication.TraceVerbose)
-                {
-                    this.LogSend(string.Format("{0}()", Utils45.GetNameOfCallingFunction()));
-                }
-                List<byte> data = new List<byte> { 0x64, 0x95 };
-
-                this.SendData(data);
-            }
-        }
-
-        private void SendCommandMUManualSelectSensor(SensorId sensorId)
-        {
-            this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), sensorId));
-
-            List<byte> data = new List<byte> { 0x64, 0x97, (byte)sensorId };
-
-            this.SendData(data);
-        }
-
-		private void SendCommandMUSetTypeHeadRotationPositionDetectFlag(HeadRotationPositionDetectFlag headRotationPositionDetectFlag)
-		{
-			this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), headRotationPositionDetectFlag));
-
-			// Position-detect flag and bearing type share MinimumVersionRotationBearing. Below it
-			// both only trace and send nothing.
-			if (VersionFirmware < MinimumVersionRotationBearing)
-			{
-				Trace.WriteLine(string.Format("Supported from version {0}", MinimumVersionRotationBearing));
-				return;
-			}
-
-            List<byte> data = new List<byte> { 0x64, 0x9B, (byte)headRotationPositionDetectFlag };
-
-			this.SendData(data);
-		}
-
-		private void SendCommandMUSetTypeHeadRotationBearing(HeadRotationBearing headRotationBearing)
-		{
-			this.LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), headRotationBearing));
-
-			if (VersionFirmware < MinimumVersionRotationBearing)
-			{
-				Trace.WriteLine(string.Format("Supported from version {0}", MinimumVersionRotationBearing));
-				return;
-			}
-
-            List<byte> data = new List<byte> { 0x64, 0x9C, (byte)headRotationBearing };
-
-			this.SendData(data);
-		}
 
         /// <summary>
         /// The reported touchdown range is treated as invalid when max &lt;= min, which includes a
@@ -416,102 +207,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
         }
 
-        /// <summary>
-        /// The returned value is whatever the reply stored at index (int)reg. This relies on
-        /// FrontEndRegister values running from 0 to Length-1.
-        /// </summary>
-        private ushort SendCommandMURetrieveSensorSpecialRegisterValueSync(SensorId sensorId, FrontEndRegister reg)
-        {
-            string callingFunction = string.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), sensorId, reg);
-
-
-            if (this._lastFrontEndRegisterValuesReceived == null)
-            {
-                // The array is created on first use with one slot per FrontEndRegister value.
-                this._lastFrontEndRegisterValuesReceived = new ushort[Enum.GetValues(typeof(FrontEndRegister)).Length];
-            }
-
-            // syncObjectFECommunication serialises front-end register requests, so only one such
-            // request and its reply are in flight at a time.
-            lock (this.syncObjectFECommunication)
-            {
-                this.SendCommandSync(() => this.SendCommandMURetrieveSensorSpecialRegisterValue(sensorId, reg), callingFunction, this.waitReadyReceivedFrontEndRegisterValue, "waitReadyReceivedFrontEndRegisterValue", 2.5, tsMuCommunication.TraceVerbose, 2);
-            }
-            return this._lastFrontEndRegisterValuesReceived[(int)reg];
-        }
-
-        /// <summary>
-        /// initializing stays true only for the duration of the request. The finally block clears
-        /// it even when the wait times out or throws. The timeout here is 10 s.
-        /// </summary>
-        private void SendCommandMUInitializeSync()
-        {
-            this.initializing = true;
-            try
-            {
-                string callingFunction = Utils45.GetNameOfCallingFunction(); // Don't overwrite this.callingFunction
-                this.SendCommandSync(() => this.SendCommandMUInitialize(), callingFunction, this.waitReadyInitialize, "waitReadyInitialize", 10, tsMuCommunication.TraceVerbose, 2);
-            }
-            finally
-            {
-                this.initializing = false;
-            }
-        }
-
-        private void SendCommandMUSendTouchdownSensorRangeSync()
-        {
-            string callingFunction = Utils45.GetNameOfCallingFunction(); // Don't overwrite this.callingFunction
-
-            // Check version
-            if (!this.CheckSoftwareVersion(5, 1))
-            {
-                // Firmware below 5.1 cannot report a range. The widest possible range is assumed,
-                // so later range checks always pass and no over-range warning is produced.
-                this.TouchdownSensorForceMin = Double.MinValue;
-                this.TouchdownSensorForceMax = Double.MaxValue;
-                Trace.WriteLine(string.Format("Assume TouchdownSensorForceMin = double.MinValue, TouchdownSensorForceMax = double.MaxValue"));
-                return;
-            }
-
-            // Send
-            this.SendCommandSync(() => this.SendCommandMUSendEventOnce(eventGroupMU.TouchdownSensorRange), callingFunction, this.waitReadyGetTouchdownSensorRange, "waitReadyGetTouchdownSensorRange", 1.0, tsMuCommunication.TraceVerbose, 2);
-
-            // Check
-            this.CheckTouchdownSensor(false);
-        }
-
-
-        private void SendCommandMUSendBuildTimeEventSync()
-        {
-            string callingFunction = Utils45.GetNameOfCallingFunction(); // Don't overwrite this.callingFunction
-
-            this.SendCommandSync(() => this.SendCommandMUSendEventOnce(eventGroupMU.BuildTime), callingFunction, this.waitReadyBuildTimeEventReceived, "waitReadyBuildTimeEventReceived", 2.0, tsMuCommunication.TraceVerbose, 2);
-        }
-
-        private void SendCommandMUClampToolSync(bool clamp)
-        {
-            string callingFunction = string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), clamp);
-            // The error state is cleared before sending so that an error left by an earlier
-            // command cannot trigger the exceptions below.
-            LastError = MUerrorEnums.noError;
-            LastErrorMsg = null;
-            // The acknowledge result is not checked here. Clamp failures arrive through LastError
-            // and are turned into the specific exceptions that follow.
-            this.SendCommandSync(() => this.SendCommandMUClampTool(clamp), callingFunction, this.waitReadyToolClamped, "waitReadyToolClamped", 3.0, tsMuCommunication.TraceVerbose, 2, checkAcknowledgeEventResult:false);
-            if (LastError == MUerrorEnums.maxClampCurrentExceeded)
-            {
-                throw new MaxClampCurrentExceededException(String.Format("Clamping the shear height failed because the clamp motor exceeded its maximum current ({0})", LastErrorMsg));
-            }
-            if (LastError == MUerrorEnums.clampIndexFailure)
-            {
-                throw new ClampIndexFailureException(String.Format("Clamping the shear height failed because of a clamp index failure ({0})", LastErrorMsg));
-            }
-        }
 
         private void SendCommandMUStartHomingSync(MuMotionAxes motionAxis)
         {
             Utils.ReportProgress(string.Format("MU: Homing {0}-axis, please wait ...", motionAxis));
-            this.LastError = MUerrorEnums.noError;
+            this.LastError = MUerrorEnums.NoError;
             this.LastErrorMsg = null;
             string callingFunction = Utils45.GetNameOfCallingFunction();
 
@@ -540,7 +240,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
             // maxTravelExceeded is checked only after a reply arrived, because a timeout has
             // already thrown above.
-            if (LastError == MUerrorEnums.maxTravelExceeded)
+            if (LastError == MUerrorEnums.MUPaxisFindingIndexFailure)
             {
                 throw new HomingFailedException(string.Format("Homing of the {0}-axis failed because of its index could not be found. Maybe the index pin should be extended. ({1})", motionAxis, LastErrorMsg));
             }

@@ -9,15 +9,12 @@ using System.Xml.Serialization;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 
-using WELRORA.Wpf.ControlLibrary.Attributes;
-using WELRORA.Wpf.ControlLibrary.Dialogs;
 
 using WELRORA.SigmaInterfaces;
 
 using WELRORA.CondorSigma;
 
 using WELRORA.BaseClasses;
-using WELRORA.BaseClasses.Configurator;
 
 using WELRORA.MeasurementUnitInterface;
 
@@ -273,7 +270,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // CMD_DONE also arrives through this handler. It updates LastError and the waiters,
             // but it is not reported and not cleared.
-            if (muError != MUerrorEnums.CMD_DONE)
+            if (muError != MUerrorEnums.NoError)
             {
                 Utils.ReportError(new MuFirmwareException(string.Format("{0} ({1})", msg, CustomEnumTypeConverter<MUerrorEnums>.GetDescription(muError)))
                                       {
@@ -304,7 +301,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             var msg = string.Format
                 ("Command (major, minor) = ({0}, {1}) is not implemented (By Measurement Unit)",
                  commandGroup, InterfaceCoreHelper.commandByte2a((commandGroups) commandGroup, command));
-            Utils.ReportError(new MuFirmwareException(string.Format("{0} ({1})", msg, MUerrorEnums.CMD_NOT_IMPLEMENTED)),
+            Utils.ReportError(new MuFirmwareException(string.Format("{0} ({1})", msg, MUerrorEnums.CommandNotImplemented)),
                               false);
         }
 
@@ -755,7 +752,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private SensorStateClass SensorStateClassFromMuChip(MuChip muChip)
         {
-            return SensorStateClassFromId((byte) muChip - (byte) MuChip.SENSOR0);
+            return SensorStateClassFromId((byte) muChip - (byte) MuChip.EepromSensor0);
         }
 
         private void HandleMUEventSensorEepromState(SensorId sensorId, MuEepromState eepromState)
@@ -820,7 +817,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // Completion text is reported only when the chip reports Ready. Progress 0 accompanies
             // the completion text.
-            if (muEepromState == MuEepromState.Ready)
+            if (muEepromState == MuEepromState.NoError)
             {
                 Utils.ReportProgress(0, string.Format("Flashing {0} completed", GetFriendlyName(muChip)));
             }
@@ -861,7 +858,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // While flashing or copying is still in progress, only the waiter is released and no
             // progress is reported. Progress text appears only for events whose state is Ready.
-            if (muEepromState != MuEepromState.Ready)
+            if (muEepromState != MuEepromState.NoError)
             {
                 var waitReadyForEvent = waitReadyPushEepromData;
                 if (waitReadyForEvent != null)
@@ -873,7 +870,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // The text depends on whether the last EEPROM operation copied data into RMU cache or
             // flashed the chip. The progress value itself is passed through unchanged.
-            if (lastOperationOnEeprom == commandGroupMU.PUSH_EE_TO_RAM)
+            if (lastOperationOnEeprom == commandGroupMU.PushEepromData)
             {
                 Utils.ReportProgress(progressValue, string.Format("Copying contents of {0} to RMU cache memory (which is faster) ...", GetFriendlyName(muChip)));
             }

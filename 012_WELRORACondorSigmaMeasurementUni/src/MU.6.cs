@@ -16,11 +16,9 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using WELRORA.BaseClasses;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigmaMeasurementUnits.BaseClasses;
 using WELRORA.CondorSigmaSensor;
 using WELRORA.ImageStoreImpl;
 using WELRORA.MeasurementUnitInterface;
-using WELRORA.MuCommands;
 using WELRORA.SensorAssemblies;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
@@ -32,97 +30,17 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 {
 	public sealed partial class MU : BaseMU, IHasMaintenanceTasks, ILightController, IMeasurementUnit, IMuCommandParser, ISupportsReportConfiguration, ISupportsSanityCheck, ISupportsGetOverView, IRotatingAxisControl, IXmlSerializable, IEquatable<MU>, IFrontEndCommunicator, ISelfStorable, ISanityCheckTemperature, IAngleProvider
 	{
-		public UIElement GetOverView(IUserRightsEvaluator userRightsEvaluator)
-		{
-			var stackPanelDescription = new StackPanel { Orientation = Orientation.Horizontal };
-
-			var textBlockName = new TextBlock();
-			// OneWay bindings keep the header text in step with this unit's property changes.
-			var bindingName = new Binding("Name") { Source = this, Mode = BindingMode.OneWay };
-			textBlockName.SetBinding(TextBlock.TextProperty, bindingName);
-			stackPanelDescription.Children.Add(textBlockName);
-			stackPanelDescription.Children.Add(new TextBlock { Text = " (" });
-
-			var textBlockDeviceType = new TextBlock();
-			var bindingDeviceType = new Binding("DeviceType") { Source = this, Mode = BindingMode.OneWay };
-			textBlockDeviceType.SetBinding(TextBlock.TextProperty, bindingDeviceType);
-			stackPanelDescription.Children.Add(textBlockDeviceType);
-			stackPanelDescription.Children.Add(new TextBlock { Text = ")" });
-
-			stackPanelDescription.Children.Add(new TextBlock { Text = " (v" });
-			var textBlockVersionFirmware = new TextBlock();
-			var bindingVersion = new Binding("VersionFirmware") { Source = this, Mode = BindingMode.OneWay };
-			textBlockVersionFirmware.SetBinding(TextBlock.TextProperty, bindingVersion);
-			stackPanelDescription.Children.Add(textBlockVersionFirmware);
-			stackPanelDescription.Children.Add(new TextBlock { Text = ")" });
-
-			stackPanelDescription.Children.Add(new TextBlock { Text = " (S/N " });
-			var textBlockSerialNumber = new TextBlock();
-			var bindingSerialNumber = new Binding("SerialNumber") { Source = this, Mode = BindingMode.OneWay };
-			textBlockSerialNumber.SetBinding(TextBlock.TextProperty, bindingSerialNumber);
-			stackPanelDescription.Children.Add(textBlockSerialNumber);
-			stackPanelDescription.Children.Add(new TextBlock { Text = ")" });
-			var treeViewItemMU = new TreeViewItem
-			                     {
-				                     Header = stackPanelDescription,
-				                     Tag = this
-			                     };
-
-			// Assemblies that are null are left out of the tree. The Sensors node is added only
-			// when the collection exists.
-			if (SensorAssemblies != null)
-			{
-				TreeViewItem treeViewItemSensors = new TreeViewItem { Header = "Sensors" };
-				foreach (SensorAssembly sensorAssembly in SensorAssemblies)
-				{
-					if (sensorAssembly != null)
-					{
-						treeViewItemSensors.Items.Add(sensorAssembly.GetOverView(userRightsEvaluator));
-					}
-				}
-				treeViewItemMU.Items.Add(treeViewItemSensors);
-
-			}
-			return treeViewItemMU;
-		}
-
-		internal ushort UpdateTouchdownSensorADCount()
-		{
-			// The synchronous command updates _lastSensorOutputADCount, which is then copied to
-			// the property and returned.
-			SendCommandMURetrieveTouchdownSensorADCSync();
-			TouchdownSensorADCount = _lastSensorOutputADCount;
-			return _lastSensorOutputADCount;
-		}
-		private void UpdateTouchdownSensorVoltage()
-		{
-			// The sensor position index is cast directly to SensorOutput_Ana, so the first enum
-			// values must line up with sensor positions. The same holds for the loop in
-			// GetTouchdownSensorOutput.
-			SendCommandMUGetSensorOutput_AnalogSync((SensorOutput_Ana)PositionIndexActiveSensor);
-			TouchdownSensorVoltage = _lastSensorOutputAnalog;
-		}
 		private void UpdatePowerSupply12V_Voltage()
 		{
-			SendCommandMUGetSensorOutput_AnalogSync(SensorOutput_Ana.Voltage_Supply_12V);
+			SendCommandMUGetSensorOutput_AnalogSync(SensorOutput_Ana.Powersupply12V);
 			PowerSupply12V = _lastSensorOutputAnalog;
 		}
 		private void UpdatePowerSupply48V_Voltage()
 		{
-			SendCommandMUGetSensorOutput_AnalogSync(SensorOutput_Ana.Voltage_Supply_48V);
+			SendCommandMUGetSensorOutput_AnalogSync(SensorOutput_Ana.Powersupply48V);
 			PowerSupply48V = _lastSensorOutputAnalog;
 		}
 
-		internal double RetrieveSensorTemperature()
-		{
-			ushort adCounts;
-			return RetrieveSensorTemperature(out adCounts);
-		}
-
-		public double RetrieveSensorTemperature(out ushort temperatureInADCounts)
-		{
-			return RetrieveSensorTemperature((SensorId)PositionIndexActiveSensor, out temperatureInADCounts);
-		}
 		private double RetrieveSensorTemperature(SensorId sensorId, out ushort temperatureInADCounts)
 		{
 			double temperature;
@@ -136,7 +54,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 				ushort registerValueConfigurationMode = RetrieveRegisterValue(sensorId, 6);
 
 				const int ContModeBit = 10;
-				if(!UtilsBitRanges.extractBit(registerValueConfigurationMode, ContModeBit))
+				if(!WELRORA.NuGet.BinaryUtilities.UtilsBitRanges.ExtractBit(registerValueConfigurationMode, ContModeBit))
 				{
 					throw new BogusTemperatureMeasurementException(string.Format("Register 6 of {0} should be configured in continuous temperature conversion mode", sensorId), SigmaInterfaceApplicationErrors.TemperatureMeasurement);
 				}
@@ -160,78 +78,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 			ushort temperatureInADCounts = RetrieveRegisterValue(0);
 			return RetrieveSensorTemperatureInCelsius(temperatureInADCounts);
 		}
-		public double RetrieveSensorTemperatureInCelsius(ushort temperatureInADCounts)
-		{
-			return TemperatureConverter.ADCountsToDegreesCelsius(temperatureInADCounts);
-		}
-
-		public void ApplyMasterLight(double masterLightIntensity)
-		{
-			// The master level scales this unit's own intensity. For example, master 0.5 with
-			// LightIntensity 80 sends 40.
-			SendCommandMUSetLight(masterLightIntensity * LightIntensity);
-		}
-
-		public UIElement GetUIElementLight(IMasterLightProvider masterLightProvider)
-		{
-			return new UserControlLights(this, masterLightProvider);
-		}
-
-		public string LightControllerDescription { get { return "Measurement unit"; } }
-
-		private static List<SensorAssembly> GetExampleSensorAssemblies(string directory)
-		{
-			List<SensorAssembly> newSensorAssemblies = new List<SensorAssembly>();
-			DirectoryInfo dirInfo = new DirectoryInfo(directory);
-			foreach(FileInfo fileInfo in dirInfo.GetFiles())
-			{
-				SensorAssembly sensorAssembly = new SensorAssembly();
-				using(XmlReader xmlReader = XmlReader.Create(fileInfo.FullName))
-				{
-					sensorAssembly.ReadXml(xmlReader);
-				}
-				newSensorAssemblies.Add(sensorAssembly);
-			}
-			return newSensorAssemblies;
-		}
-
-		private static List<T> PickANumber<T>(IList<T> objectsIn, int n)
-		{
-			List<T> result = new List<T>();
-			// With fewer items than requested, all of them are returned in their original order.
-			if(objectsIn.Count < n)
-			{
-				for(int i = 0; i < objectsIn.Count; i++)
-				{
-					result.Add(objectsIn[i]);
-				}
-				return result;
-			}
-
-			// Samples evenly across the list. For example, 10 items with n = 3 gives step 3 and
-			// picks indices 0, 3 and 6. When Count equals n, step is 1 and every item is returned.
-			int step = objectsIn.Count / n;
-			for(int i = 0; i < objectsIn.Count; i += step)
-			{
-				result.Add(objectsIn[i]);
-				if(result.Count >= n)
-				{
-					break;
-				}
-			}
-			return result;
-		}
-
-		public void InitializeRMUWithDefaultsForSimulation(string directoryWithDefaultSensors)
-		{
-			// The unit gets a random serial number and its configuration is stored before any
-			// sensor images are written.
-			SerialNumber = BaseTester.GetRandowSerialNumber();
-			StoreConfiguration();
-
-			InitializeSensors(directoryWithDefaultSensors);
-		}
-
 		private void InitializeSensors(string directoryWithDefaultSensors)
 		{
 			List<SensorAssembly> defaultSensorAssemblies = GetExampleSensorAssemblies(directoryWithDefaultSensors);
@@ -261,27 +107,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 					imageStoreForSensorAssembly.StoreFrontEndData(sensorFrontEndData);
 				}
 			}
-		}
-
-		void ISelfStorable.Store()
-		{
-			Utils.ReportProgress(string.Format("Storing configuration of {0}", imageStoreConfigImage.Name));
-
-			byte[] thisAsBytes = GetConfigAsBytes();
-
-			if(imageStoreConfigImage == null)
-			{
-				throw new MeasurementUnitException("Could not store measurement unit data in eeprom", ApplicationErrors.EepromWriteError);
-			}
-
-			imageStoreConfigImage.Store(thisAsBytes, 0);
-
-			Utils.ReportProgress(string.Format("Configuration of {0} has been stored", imageStoreConfigImage.Name));
-		}
-
-		public List<MaintenanceTaskWithDuration> GetMaintenanceTasks()
-		{
-			return MaintenanceTasksWithDuration;
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
@@ -342,30 +167,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 			} // while
 		}
 
-		private static void GetMinMax(IList<ushort> list, out ushort min, out ushort max)
-		{
-			// An empty list throws. With at least one element, min and max both start at the first
-			// value.
-			if(list.Count < 1)
-			{
-				throw new ArgumentException("list");
-			}
-			// An else-if is enough, because after that start a single value cannot be both a new
-			// minimum and a new maximum.
-			min = max = list[0];
-			for(int i = 1; i < list.Count; i++)
-			{
-				ushort x = list[i];
-				if(min > x)
-				{
-					min = x;
-				}
-				else if(max < x)
-				{
-					max = x;
-				}
-			}
-		}
 		[SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
 		internal void ExecuteTouchdownSensorMechanicalTest1(IMoveZWithTDDetection moveZWithTDDetection, double touchdownSensorMoveDownInTheAirDistance, double touchdownSensorMoveDownInTheAirTestSpeed, int threshold, CancellationToken cancellationToken)
 		{
@@ -440,45 +241,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 			Utils.ReportProgress("Touchdown finished (positioned at surface)");
 		}
 
-		internal void PrepareForProductionAid()
-		{
-			Utils45.LogFunctionCall(this);
-			inProductionMode = true;
-			// Construction-time setup runs first. The flags and the P axis set after it replace
-			// whatever that setup chose, so production tests run with a P axis, a touchdown sensor
-			// and no homing requirement.
-			ThingsToDoWhenObjectIsCompletelyConstructed();
-			HasPAxis = true;
-			HasTDSensor = true;
-			MustBeHomed = false;
-			AxisP = GetDummpyPAxis();
-		}
-
-		private static IAxisRotational GetDummpyPAxis()
-		{
-			// The speed suggestion uses the same 0.2 as GearboxRatio below, so keep the two values
-			// equal.
-			double maxSpeed = RotationalAxisMeasurementUnit.SuggestMaxSpeedInDegreesPerSec(0.2);
-			RotationalAxisMeasurementUnit result = new RotationalAxisMeasurementUnit
-			                                       {
-				                                       AxisId = MuMotionAxes.P,
-				                                       MaxSpeed = maxSpeed,
-				                                       GearboxRatio = 0.2,
-				                                       DegreesPerStep = 18,
-				                                       PulsesPerStep = 8,
-				                                       LimitWorkArea = false,
-				                                       WorkAreaMin = 0,
-				                                       WorkAreaMax = 360,
-				                                       HomingSensorType = HomingSensorType.HomingOPTO,
-				                                       HomeBeforeChangingSensor = false
-			};
-			return result;
-		}
-
 		[TestOkCallableFunctionAttribute(TestOkGroups.HardwarePartD)]
 		public string GetVersion()
 		{
-			SendCommandMUSendEventOnce(eventGroupMU.MU_SEND_SW_VERSION);
+			SendCommandMUSendEventOnce(eventGroupMU.SoftwareVersionInfo);
 			SendCommandMUSendBuildTimeEventSync();
 			Version buildTime = GetVersionFirmwareFromSoftwareVersionAndBuildTime();
 			string string1 = buildTime.ToString();
@@ -497,37 +263,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 		[TestOkCallableFunctionAttribute(TestOkGroups.HardwarePartD)]
 		public string TestEeprom()
 		{
-			return TestEeprom(MuChip.Eeprom);
-		}
-
-		private string TestEeprom(MuChip chip)
-		{
-			byte[] toBeWritten = { 0x00, 0x55, 0xAA, 0xFF };
-			// The current four bytes are saved before the pattern overwrites them, so they can be
-			// written back afterwards.
-			byte[] currentValues = ReadMemoryArea(chip, 0, toBeWritten.Length);
-
-			WriteMemoryArea(chip, 0, toBeWritten);
-
-			byte[] readBack = ReadMemoryArea(chip, 0, toBeWritten.Length);
-			// The original bytes are restored only after a successful pattern read-back. If this
-			// check throws, the pattern stays in the first four bytes.
-			if(!Utils.Compare(toBeWritten, readBack))
-			{
-				throw new MuProductionTestException("Eeprom read/write cycle failed", ApplicationErrors.ProductionTestException);
-			}
-			else
-			{
-				// restore eeprom data
-				WriteMemoryArea(chip, 0, currentValues);
-
-				readBack = ReadMemoryArea(chip, 0, toBeWritten.Length);
-				if(!Utils.Compare(currentValues, readBack))
-				{
-					throw new MuProductionTestException("Re-writing eeprom with original data failed", ApplicationErrors.ProductionTestException);
-				}
-			}
-			return "The eeprom was tested succesfully";
+			return TestEeprom(MuChip.EepromAssignedToMuConfiguration);
 		}
 
 		[TestOkCallableFunctionAttribute(TestOkGroups.HardwarePartD)]
@@ -576,19 +312,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 		public string TestMotorPaxis(string sensorIndexString)
 		{
 			return TestMotorPaxis(sensorIndexString, 270.0);
-		}
-
-		private string TestMotorPaxis(string sensorIndexString, double angleInDegrees)
-		{
-			int sensorIndex = int.Parse(sensorIndexString);
-			SendCommandMUManualSelectSensorSync((SensorId)sensorIndex);
-			// The speed is a third of the angle, so the move takes about 3 s. For example, 270° at
-			// 90°/s takes 3 s, matching the sleep below. Abort stops the axis either way.
-			SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.P, angleInDegrees, Math.Abs(angleInDegrees / 3));
-
-			Thread.Sleep(TimeSpan.FromSeconds(3));
-			Abort();
-			return string.Format(CultureInfo.InvariantCulture, "Rotated p-axis {0} during {1} [s]", sensorIndex, 3.0);
 		}
 
 		[TestOkCallableFunctionAttribute(TestOkGroups.HardwarePartD)]
@@ -679,14 +402,14 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 		[TestOkCallableFunctionAttribute(TestOkGroups.HardwarePartD)]
 		public string TestLights()
 		{
-			EnableLight(LightChannel.Illumination, true);
-			EnableLight(LightChannel.IlluminationCoaxial, true);
+			EnableLight(LightChannel.Light_0, true);
+			EnableLight(LightChannel.Light_1, true);
 			// Master 0 sends 0. After the pause, master 1 sends LightIntensity unchanged.
 			ApplyMasterLight(0);
 			Thread.Sleep(TimeSpan.FromSeconds(0.5));
 			ApplyMasterLight(1);
-			EnableLight(LightChannel.Illumination, false);
-			EnableLight(LightChannel.IlluminationCoaxial, false);
+			EnableLight(LightChannel.Light_0, false);
+			EnableLight(LightChannel.Light_1, false);
 			return string.Format(CultureInfo.InvariantCulture, "Switched 2 lights on during {0} [s] and off again", 0.5);
 		}
 

@@ -162,7 +162,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             // just for debugging
             if (sensorAssembly == null)
             {
-                Trace.WriteLine(string.Format("No sensor detected at current sensor position ({0})", e.Index + 1));
+                Trace.WriteLine(string.Format("No sensor detected at current sensor position ({0})", e.Position + 1));
             }
             else
             {
@@ -171,13 +171,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             EvaluateCapabilities(sensorAssembly);
 
-            SendCommandMUSendEventOnce((eventGroupMU)eventMasks.EM_SENSOR_ASSEMBLY);
+            SendCommandMUSendEventOnce(eventGroupMU.CurrentSensor);
 
             if ((sensorAssembly != null) && (sensorAssembly.Sensor != null))
             {
                 // The final argument is passed as false; the parameter's meaning is defined where
                 // the method is declared.
-                SendSensorSpecificInitialization(sensorAssembly, e.Index, false);
+                SendSensorSpecificInitialization(sensorAssembly, e.Position, false);
             }
             else
             {
@@ -357,7 +357,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             SendCommandSync(
                 new Action(() =>
                 {
-                    SendCommandMUSendEventOnce(eventGroupMU.EG_SENSOR_POSITION); // event SENSOR_POSITION will set PositionIndexActiveSensor
+                    SendCommandMUSendEventOnce(eventGroupMU.CurrentSensor); // event SENSOR_POSITION will set PositionIndexActiveSensor
                 }),
                 name, waitReadyReceivedPositionIndexActiveSensor, nameof(waitReadyReceivedPositionIndexActiveSensor), 1d,
                 tsMuCommunication.TraceVerbose, 2, true);
@@ -371,17 +371,17 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             switch (sensorId)
             {
-                case SensorId.Sensor01:
-                case SensorId.Sensor02:
-                case SensorId.Sensor03:
-                case SensorId.Sensor04:
-                case SensorId.Sensor05:
-                case SensorId.Sensor06:
+                case SensorId.SENSOR0:
+                case SensorId.SENSOR1:
+                case SensorId.SENSOR2:
+                case SensorId.SENSOR3:
+                case SensorId.SENSOR4:
+                case SensorId.SENSOR5:
                 {
                     return (byte)sensorId;
                 }
 
-                case SensorId.NoSensor:
+                case SensorId.UnKnown:
                 {
                     return -1;
                 }
@@ -429,7 +429,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // NoSensor means the head is between positions, so the MU is asked for its state to
             // recover from a missed state change event.
-            if (sensorPosition == SensorId.NoSensor)
+            if (sensorPosition == SensorId.UnKnown)
             {
                 Trace.WriteLine("No sensor selected (in between two sensors, or maybe rotating)");
                 Trace.WriteLine("If this is not expected, 'start calibration run' in RMU manual mode and store the results");
@@ -492,34 +492,23 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         /// <summary>
         /// Errors listed here are not shown to the user in a message box; every other error is.
+        /// MUerrorEnums has none of the errors once listed.
         /// </summary>
         static bool ShowInMessageBox(MUerrorEnums muError)
         {
-            switch (muError)
-            {
-                case MUerrorEnums.mue_no_eeprom_writer_type:
-                case MUerrorEnums.mue_no_sensor_selected:
-                    return false;
-            }
-
+            // The firmware's error list (MUerrorEnums) has no "no EEPROM writer type" or "no sensor
+            // selected" error, so every error it reports is shown.
             return true;
         }
 
         /// <summary>
-        /// Only mue_not_homed is deduplicated, because the user may press the home button several
-        /// times while the message is shown.
+        /// Meant for a "not homed" error, which the user may cause several times while the message
+        /// is shown; MUerrorEnums has none.
         /// </summary>
         static bool PreventMultipleMessages(MUerrorEnums muError)
         {
-            switch (muError)
-            {
-                // if a sensor has been touched down while homed is false, we show this message to the user
-                // he can push the homing button on the sensor
-                // by pressing the home button, homing is retried, this is wrong.
-                case MUerrorEnums.mue_not_homed:
-                    return true;
-            }
-
+            // The firmware's error list (MUerrorEnums) has no "not homed" error, so no error is
+            // deduplicated.
             return false;
         }
 
@@ -531,14 +520,14 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             switch (muError)
             {
-                case MUerrorEnums.mue_home_timeout:
+                case MUerrorEnums.MUPaxisFindingIndexFailure:
                     {
                         waitReadyHoming?.Set();
 
                         break;
                     }
-                case MUerrorEnums.mue_toolHolderNotReady:
-                case MUerrorEnums.OPT_MUE_TOOL_HOLDER_UPPER_LIMIT_NOT_REACHED:
+                case MUerrorEnums.MUShearheightClampIndexFailure:
+                case MUerrorEnums.MUShearheightClampCurrentProtection:
                     {
                         waitReadyToolClamped?.Set();
 
@@ -554,10 +543,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             switch (reg)
             {
-                case FrontEndRegister.OptVoltageScSrc5VTouchdown:
-                case FrontEndRegister.OptVoltageOcOvDetectAndCompensation:
-                case FrontEndRegister.OptStatus:
-                case FrontEndRegister.OptQthTestRange:
+                case FrontEndRegister.Reg08_AlarmStatus_Out:
                     {
                         return true;
                     }

@@ -76,8 +76,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 if (this.versionShipped != this.VersionFirmware)
                 {
                     string msg = this.versionShipped > this.VersionFirmware 
-                        ? String.Format(Properties.Resources.F2_Found_new_mu_firmware_currently_loaded_is, this.VersionFirmware, this.versionShipped)
-                        : String.Format(Properties.Resources.F2_Originally_shipped_with_older_mu_firmware_currently_loaded_is, this.VersionFirmware, this.versionShipped);
+                        ? String.Format(Resources.F2_Found_new_mu_firmware_currently_loaded_is, this.VersionFirmware, this.versionShipped)
+                        : String.Format(Resources.F2_Originally_shipped_with_older_mu_firmware_currently_loaded_is, this.VersionFirmware, this.versionShipped);
 
                     // The path is kept in a field so the deferred resolve delegate can read it
                     // when the user acts on the warning later.
@@ -86,10 +86,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     Utils.ReportError(
                         new ResolvableException(
                             msg,
-                            ResolvableExceptionErrors.Warning_Issue_with_current_system_status,
+                            ResolvableExceptionErrors.UpdateMeasurementUnitFirmware,
                                     delegate(Window parent)
                         {
-                            if (Utils.MessageBoxImpl.MessageBoxShow(parent, Properties.Resources.Warning_update_firmware, Properties.Resources.Title_update_firmware, MessageBoxButton.OKCancel, MessageBoxImage.Question, MessageBoxResult.Cancel, false) == MessageBoxResult.OK)
+                            if (Utils.MessageBoxImpl.MessageBoxShow(parent, Resources.Warning_update_firmware, Resources.Title_update_firmware, MessageBoxButton.OKCancel, MessageBoxImage.Question, MessageBoxResult.Cancel, false) == MessageBoxResult.OK)
                             {
                                 this.LastLocationMuFirmwareImage = this.pathNewestFirmware;
                                 this.StartBootloader(parent);
@@ -114,33 +114,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         #region tweezer assignment
 
         /// <summary>
-        /// A serial number counts as mapped if any non-null assembly's tool implements IHasTweezer
-        /// and carries exactly this serial number. The comparison is a case-sensitive string
-        /// compare.
-        /// </summary>
-        private bool HasTweezerSerialNumberBeenMapped(string serialNumber)
-        {
-            if (this.SensorAssemblies == null)
-            {
-                return false;
-            }
-
-            foreach (var sensorAssembly in this.SensorAssemblies)
-            {
-                if (sensorAssembly == null) {continue;}
-
-
-                var tool = sensorAssembly.Tool as IHasTweezer;
-
-                if (tool != null && tool.SerialNoCorrespondingTweezer == serialNumber)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        /// <summary>
         /// Gets called when we read tweezer info from the MU.
         /// </summary>
         /// <param name="tweezerSerialNumbers">all connected tweezers</param>
@@ -157,11 +130,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             {
                 if (!HasTweezerSerialNumberBeenMapped(tweezerSerialNumber))
                 {
-                    var msg = String.Format(Properties.Resources.F1_Tweezer_with_serial_number_has_not_yet_been_mapped, tweezerSerialNumber);
+                    var msg = String.Format(Resources.F1_Tweezer_with_serial_number_has_not_yet_been_mapped, tweezerSerialNumber);
 
                     Utils.ReportError(new ResolvableException(
                                           msg,
-                                          ResolvableExceptionErrors.Found_untracked_tweezer_please_update_configuration,
+                                          ResolvableExceptionErrors.TweezerMappingError,
                                           delegate(Window parent)
                                           {
                                               return AskUserToAssignTweezerToSensorAssembly(parent, tweezerSerialNumber);
@@ -170,246 +143,29 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
         }
 
-        /// <summary>
-        /// Raise errors for sensor assemblies that are configured while the corresponding tweezer is not plugged in.
-        /// </summary>
-        /// <param name="tweezerSerialNumbers">all connected tweezers</param>
-        private void CheckIfAllMappedTweezersAreAvailable(IEnumerable<string> tweezerSerialNumbers)
-        {
-            if (this.SensorAssemblies == null)
-            {
-                return;
-            }
-
-            // i tracks the array position, including null slots, so the message shows the 1-based
-            // slot number the user sees in the setup.
-            int i = 0;
-            foreach (var sensorAssembly in this.SensorAssemblies)
-            {
-                if(sensorAssembly != null)
-                {
-                    var tool = sensorAssembly.Tool as IHasTweezer;
-
-                    // tweezerSerialNumbers must not be null here. Unlike the mapping check, this
-                    // method does not guard against it.
-                    if (tool != null && !tweezerSerialNumbers.Contains(tool.SerialNoCorrespondingTweezer))
-                    {
-                        // Not yet plugged in
-
-                        string msg = string.Format(Properties.Resources.F3_Sensor_is_configured_with_a_tweezer_not_connected,
-                                                   i + 1, sensorAssembly.Name, tool.SerialNoCorrespondingTweezer);
-
-                        // The sensor of an assembly with a tweezer tool is assumed to implement
-                        // IHasPAxis. Any other sensor type makes this cast yield null.
-                        var sensor = sensorAssembly.Sensor as IHasPAxis;
-                        // Integrated assemblies only get a warning asking the user to plug the
-                        // tweezer in. For all other assemblies, the user is offered to remove the
-                        // tweezer from the configuration instead.
-                        if (sensor.IsSuitedForIntegratedSensorAssembly)
-                        {
-                            var message = new StringBuilder();
-                            message.Append(msg); message.Append(' ');
-                            message.Append(Properties.Resources.Please_plug_in_the_tweezers_USB_connector);
-
-                            Utils.ReportError(new MeasurementUnitException(message.ToString(), ApplicationErrors.TweezerNotConnected)
-                                                  { ErrorSeverity = ErrorSeverity.Warning_Issue_with_current_system_status });
-                        }
-                        else
-                        {
-                            var message = new StringBuilder();
-                            message.Append(msg);            message.Append(' ');
-                            message.Append(Properties.Resources.The_advise_is_to_remove_the_tweezer_from_the_sensor_configuration);
-
-                            Utils.ReportError(new ResolvableException(message.ToString(),
-                                                                      ResolvableExceptionErrors.Found_sensor_configured_but_no_tool_connected,
-                                                                      delegate(Window parent)
-                                                                      {
-                                                                          return AskUserToRemoveTweezerFromSensorAssembly(parent, sensorAssembly);
-                                                                      })
-                                              );
-                        }
-                    }
-                }
-                i++;
-            }
-        }
-
-        /// <summary>
-        /// Called by UCmain when we read tweezer info from the MU
-        /// </summary>
-        /// <param name="tweezerSerialNumbers">all connected tweezers</param>
-        public void CheckTweezerAssignment(IEnumerable<string> tweezerSerialNumbers)
-        {
-            // Both checks run on every call, in both directions: connected tweezers that are not
-            // configured, then configured tweezers that are not connected.
-            CheckWhetherAllTweezersHaveBeenMapped(tweezerSerialNumbers);
-            CheckIfAllMappedTweezersAreAvailable(tweezerSerialNumbers);
-        }
-
         private bool AskUserToRemoveTweezerFromSensorAssembly(Window parent, ISensorAssembly sensorAssembly)
         {
-            var answer = Utils.MessageBoxImpl.MessageBoxShow(parent, Properties.Resources.Resolve_this_error_by_detaching_the_tweezer_from_its_sensor_assembly, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, false);
+            var answer = Utils.MessageBoxImpl.MessageBoxShow(parent, Resources.Resolve_this_error_by_detaching_the_tweezer_from_its_sensor_assembly, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, false);
             if (answer == MessageBoxResult.Yes)
             {
                 // The detach and work-area reset run in the background and are not awaited. The
                 // dialog reports the error as resolved even before they finish or if they fail.
                 var task = Task.Run(() =>
                                     {
-                                        Utils45.LogStartBackgroundTask(launcherMethod: "AskUserToRemoveTweezerFromSensorAssembly");
+                                        Utils45.LogStartBackgroundTask(functionName: "AskUserToRemoveTweezerFromSensorAssembly");
                                         try
                                         {
                                             this.DetachTweezerFromSensorAssembly(sensorAssembly);
                                             // Detaching turns off the work-area limit in the
                                             // model. Clearing the work area on the unit keeps the
                                             // hardware in step with that.
-                                            this.SendCommandMUClearWorkArea(MuMotionAxes.BothAxes);
+                                            this.SendCommandMUClearWorkArea(MuMotionAxes.P);
                                         }
                                         catch (Exception ex)
                                         {
                                             Utils.HandleException(ex, false);
                                         }
                                     });
-
-                return true;
-            }
-
-            return false;
-        }
-
-        private bool AskUserToAssignTweezerToSensorAssembly(Window parent, string tweezerSerialNumber)
-        {
-            Trace.WriteLine(String.Format(@"{0}('{1}')", Utils45.GetNameOfCallingFunction("AskUserToAssignTweezerToSensorAssembly"), tweezerSerialNumber));
-
-            // With no sensor assemblies there is nothing to offer, so the error stays unresolved.
-            if (this.SensorAssemblies == null || this.SensorAssemblies.Length == 0)
-            {
-                Trace.WriteLine(@"We cannot assign a tweezer to a sensor, since there are no sensors");
-
-                return false;
-            }
-
-
-            // GUI: prepare cotainer
-
-            var sp = new StackPanel();
-
-            {
-                var tb = new TextBox
-                        {
-                            Text = Properties.Resources.Assign_this_tweezer_to_any_of_the_following_sensors
-                        };
-
-                sp.Children.Add(tb);
-            }
-
-
-            // GUI: fill cotainer
-
-            SensorAssembly selectedSensorAssembly = null;
-
-            var sensAssemblies = this.GetAllSensorAssembliesThatMayHostATweezer();
-
-            if (sensAssemblies == null || sensAssemblies.Count == 0)
-            {
-                var tb = new TextBox
-                        {
-                            Text = Properties.Resources.This_mu_has_no_sensor_assemblies_that_can_host_a_tweezer
-                        };
-
-                sp.Children.Add(tb);
-            }
-            else
-            {
-                var listView = new ListView();
-
-                // The selection is captured through the item's DataContext, which holds the
-                // SensorAssembly added below.
-                listView.SelectionChanged += delegate(object s, SelectionChangedEventArgs e)
-                {
-                    var item = listView.SelectedItem as ListViewItem;
-
-                    if (item != null)
-                    {
-                        selectedSensorAssembly = item.DataContext as SensorAssembly;
-                    }
-                };
-
-                foreach (var tuple in sensAssemblies)
-                {
-                    var s = tuple.Item2;
-                    // The index is shown 1-based to match the "Sensor n" numbering used in other
-                    // messages, e.g. slot 0 is shown as Sensor 1.
-                    var index = tuple.Item1 + 1;
-
-
-
-
-                    var item = new ListViewItem
-                        {
-                            Content = String.Format(@"Sensor {0}: {1}", index, s.Name),
-                            DataContext = s
-                        };
-
-                    listView.Items.Add(item);
-                }
-
-                if (listView.Items.Count > 0)
-                {
-                    // The first entry is preselected, so pressing OK without touching the list
-                    // assigns the tweezer to the first pull-sensor assembly.
-                    listView.SelectedIndex = 0;
-                }
-
-                sp.Children.Add(listView);
-            }
-
-
-            // GUI: let user make selection
-
-            var result = Utils.GetSimpleWindowOkCancel(Properties.Resources.Found_new_tweezer, sp, parent).ShowDialog();
-            if (result == true)
-            {
-                // OK with nothing selected can still happen when no assembly can host a tweezer.
-                // AssociateTweezerWithSensorAssembly is then called with null and fails on its
-                // Name. The failure is caught and handled inside the task.
-                if (selectedSensorAssembly != null)
-                {
-                    Trace.WriteLine(string.Format("sensorAssembly '{0}' has been selected", selectedSensorAssembly.Name));
-                }
-                else
-                {
-                    Trace.WriteLine(@"Nothing has been selected");
-                }
-
-                var task = Task.Run(() =>
-                                    {
-                                        Utils45.LogStartBackgroundTask(launcherMethod: "AskUserToAssignTweezerToSensorAssembly");
-                                        try
-                                        {
-                                            this.AssociateTweezerWithSensorAssembly(selectedSensorAssembly, tweezerSerialNumber);
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            Utils.HandleException(ex, false);
-                                        }
-                                    });
-
-                // give the async task (above) some time to complete, before the next part executes
-                task.Wait();
-
-
-                // Lets also tell the user how to really start using the tweezer
-
-                if (selectedSensorAssembly != null && this.ActiveSensorAssembly != null && this.ActiveSensorAssembly.Name == selectedSensorAssembly.Name)
-                {
-                    Utils.MessageBoxImpl.MessageBoxShow(parent,
-                                             Properties.Resources.Please_note_that_the_tweezer_can_only_be_used_after_etc,
-                                             MessageBoxButton.OK,
-                                             MessageBoxImage.Exclamation,
-                                             MessageBoxResult.OK,
-                                             false
-                        );
-                }
 
                 return true;
             }
@@ -457,74 +213,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             this.UpdateSensorAssembly(sensorAssembly);
         }
 
-        private void AssociateTweezerWithSensorAssembly(SensorAssembly sensorAssembly, string tweezerSerialNumber)
-        {
-            Trace.WriteLine(String.Format(@"{0}('{1}', '{2}')", Utils45.GetNameOfCallingFunction("AssociateTweezerWithSensorAssembly"), sensorAssembly.Name, tweezerSerialNumber));
-
-            var obj = sensorAssembly.Tool;
-
-            var t = obj as ToolWithTweezerInfo;
-            if (t == null)
-            {
-                // A tool without tweezer info is wrapped into a ToolWithTweezerInfo built from the
-                // existing tool, so it can hold a serial number. If the tool is not a BaseTool,
-                // null is passed.
-                t = new ToolWithTweezerInfo(obj as BaseTool);
-                sensorAssembly.Tool = t;
-                Trace.WriteLine(String.Format(@"Changed the tool's type to '{0}'", t.GetType()));
-            }
-
-
-            t.SerialNoCorrespondingTweezer = tweezerSerialNumber;
-            Trace.WriteLine(String.Format(@"SerialNoCorrespondingTweezer = '{0}'", t.SerialNoCorrespondingTweezer));
-
-            {
-                var sensor = sensorAssembly.Sensor as WELRORA.CondorSigmaSensor.PullSensor;
-                if (sensor != null)
-                {
-                    var axis = sensor.Axis;
-
-                    // A tweezer limits the pull-sensor axis to ±90°.
-                    axis.LimitWorkArea = true;
-                    axis.WorkAreaMin = -90d;
-                    axis.WorkAreaMax = 90d;
-
-                    Trace.WriteLine(string.Format(@"axis: LimitWorkArea = {0}, WorkAreaMin = {1} [°], WorkAreaMax = {2} [°]", axis.LimitWorkArea, axis.WorkAreaMin, axis.WorkAreaMax));
-                }
-            }
-
-            this.UpdateSensorAssembly(sensorAssembly);
-        }
-
-        private List<Tuple<int, SensorAssembly>> GetAllSensorAssembliesThatMayHostATweezer()
-        {
-            if (this.SensorAssemblies == null || this.SensorAssemblies.Length == 0)
-            {
-                // Callers must treat null as "no assemblies at all" and an empty list as "no pull
-                // sensors".
-                return null;
-            }
-
-            var resultThatHostsASensor = new List<Tuple<int, SensorAssembly>>();
-
-
-            int i = 0;
-            foreach (var sa in this.SensorAssemblies)
-            {
-                // Only assemblies whose sensor is an IPullSensor can host a tweezer. i keeps each
-                // assembly's array position, including skipped slots.
-                if(sa?.Sensor is IPullSensor)
-                {
-                    resultThatHostsASensor.Add(new Tuple<int, SensorAssembly>(i, sa));
-
-                }
-                i++;
-            }
-
-
-            return resultThatHostsASensor;
-        }
-
         #endregion
 
         #region concurrency support
@@ -540,30 +228,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             int index = this.GetIndexOfSensorAssembly(serialNumber);
             return this.GetImageStoreForSensorAssembly(index);
-        }
-
-        /// <summary>
-        /// Returns the array position of the first assembly whose sensor has this serial number. If
-        /// none is found it throws instead of returning -1.
-        /// </summary>
-        private int GetIndexOfSensorAssembly(string serialNumber)
-        {
-            int result = 0;
-            foreach (var sa in this.SensorAssemblies)
-            {
-                if (sa != null)
-                {
-                    var sensor = sa.Sensor;
-                    if (sensor != null && sensor.SerialNumber == serialNumber)
-                    {
-                        return result;
-                    }
-                }
-
-                result++;
-            }
-
-            throw new MeasurementUnitException(string.Format(@"Sensor with serialnumber '{0}' cannot be found in measurement unit", serialNumber), ApplicationErrors.NotSpecified);
         }
 
         private ImageStoreForSensorAssembly GetImageStoreForSensorAssembly(SensorAssembly sensorAssembly)
@@ -585,20 +249,20 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             switch (muChip)
             {
-                case MuChip.MaintenanceAndManufacturingSerialNumbers:
+                case MuChip.EepromAssignedToMuConfiguration:
 
                     return @"Configuration RMU";
 
-                case MuChip.EepromSensor01:
-                case MuChip.EepromSensor02:
-                case MuChip.EepromSensor03:
-                case MuChip.EepromSensor04:
-                case MuChip.EepromSensor05:
-                case MuChip.EepromSensor06:
+                case MuChip.EepromSensor0:
+                case MuChip.EepromSensor1:
+                case MuChip.EepromSensor2:
+                case MuChip.EepromSensor3:
+                case MuChip.EepromSensor4:
+                case MuChip.EepromSensor5:
                 {
                     // values are 10, 11, 12, 13, 14, 15
 
-                    return string.Format(@"Eeprom sensor no {0}", 1 + (byte) muChip - (byte) MuChip.EepromSensor01);
+                    return string.Format(@"Eeprom sensor no {0}", 1 + (byte) muChip - (byte) MuChip.EepromSensor0);
                 }
             }
 
@@ -611,20 +275,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         #region IMeasurementUnit methods
 
-        public UIElement GetSetup(ITouchdownExecution touchdownExecution, ISensorController sensorController, ITester tester, IBusyIndicator busyIndicator)
-        {
-            return new UserControlAssemblySetupMU(this, touchdownExecution, sensorController, tester, busyIndicator);
-        }
-
-		public UIElement GetSetupSensors(IBusyIndicator busyIndicator,
-										 string sensorDirectory,
-										 ISensorController sensorController,
-										 IMachineParameters MachineParameters, 
-		                                 IApplyLoadProvider ApplyLoadProvider
-                                        )
-		{
-			return new UserControlAssemblySetupSensor(this, busyIndicator, sensorDirectory, sensorController, MachineParameters, ApplyLoadProvider);
-        }
 		#endregion
 
 		#region BaseMU overrides
@@ -664,7 +314,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private void CreatePlaceHoldersForSensorInfo()
         {
-            this.SensorStateClasses = new SensorStateClass[base.MaxNrOfAssemblies];
+            this.SensorStateClasses = new SensorStateClass[MaxNrOfAssemblies];
 
             for (int i = 0; i < SensorStateClasses.Length; i++)
             {
@@ -700,7 +350,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
 
             this.imageStoreSensorAssemblies = new ImageStoreForSensorAssembly[MaxNrOfAssemblies];
-            var muChip = MuChip.EepromSensor01;
+            var muChip = MuChip.EepromSensor0;
             for (int i = 0; i < this.imageStoreSensorAssemblies.Length; i++)
             {
                 // ReSharper disable once PossibleInvalidCastException
@@ -723,25 +373,17 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // -1 means no sensor position has been reported yet.
             this.PositionIndexActiveSensor  = -1;
-            this.LastError      = MUerrorEnums.errorNo;
+            this.LastError      = MUerrorEnums.NoError;
             this.LastErrorMsg   = null;
         }
 
-        [Conditional(@"DEBUG")]
-        public void TestEepromProgramming()
-        {
-            foreach (var imageStore in this.imageStores)
-            {
-                imageStore.Test();
-            }
-        }
         #endregion
 
         #region IRotatingAxisControl methods
 
         public double GetPositionRotational(RotationalAxis rotationalAxis, bool updateNowAndWait)
         {
-            if (rotationalAxis == RotationalAxis.WorkcellAxis)
+            if (rotationalAxis == RotationalAxis.Phi)
             {
                 // Asks the unit for a fresh position and waits for the reply, up to 1 s. On
                 // timeout it is logged as an expected exception, and the last cached position is
@@ -755,7 +397,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
                         base.SendCommandSync(() =>
                                                  {
-                                                     base.SendCommandMUSendEventOnce(eventGroupMU.EventMUgetPosP);
+                                                     SendCommandMUSendEventOnce(eventGroupMU.PositionRotational);
                                                  },
                                              nameOfCallingMethod,
                                              this.waitReadyGetPosition,
@@ -793,7 +435,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         public double GetMaxRotationalAxisSpeed(RotationalAxis rotationalAxis)
         {
-            if (rotationalAxis == RotationalAxis.WorkcellAxis && this.HasPAxis && this.AxisP != null)
+            if (rotationalAxis == RotationalAxis.Phi && this.HasPAxis && this.AxisP != null)
             {
                 return this.AxisP.MaxSpeed;
             }
@@ -803,7 +445,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         public void GotoAbsPositionRotational(RotationalAxis rotationalAxis, double positionInDegrees, double speedInDegreesPerSec)
         {
-            if (rotationalAxis == RotationalAxis.WorkcellAxis && this.HasPAxis && this.AxisP != null)
+            if (rotationalAxis == RotationalAxis.Phi && this.HasPAxis && this.AxisP != null)
             {
                 Trace.WriteLine(string.Format(CultureInfo.InvariantCulture,
                                               @"{0}({1:F2} [°], {2:F1} [°/s])",
@@ -816,7 +458,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 // wrapped into the range -180 to 180 first; e.g. 270° is sent as -90°.
                 if (this.AxisP.AngleNormalisationDoneByAxisController)
                 {
-                    this.SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.BothAxes,
+                    this.SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P,
                                                                     this.AxisP.PositionToEncoderPosition(positionInDegrees),
                                                                     speedInDegreesPerSec);
                 }
@@ -832,14 +474,14 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     // command that carries the direction. Older firmware picks its own direction.
                     if (this.VersionFirmware > this.minimumVersionMoveAbsPositionExtended)
                     {
-                        this.SendCommandMUMoveAbsPositionRotationalExtendedSync(MuMotionAxes.BothAxes,
+                        this.SendCommandMUMoveAbsPositionRotationalExtendedSync(MuMotionAxes.P,
                                                                                 positionForAxisController,
                                                                                 speedInDegreesPerSec,
                                                                                 direction);
                     }
                     else
                     {
-                        this.SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.BothAxes,
+                        this.SendCommandMUMoveAbsPositionRotationalSync(MuMotionAxes.P,
                                                                         positionForAxisController,
                                                                         speedInDegreesPerSec);
                     }
@@ -861,40 +503,23 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
                 if(async)
                 {
-                    SendCommandMUMoveRelPositionRotationalSyncAsync(MuMotionAxes.BothAxes,
+                    SendCommandMUMoveRelPositionRotationalSyncAsync(MuMotionAxes.P,
                                                                    distanceInDegrees,
                                                                    speedInDegreesPerSec,
                                                                    true);
                 }
                 else
                 {
-                    this.SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.BothAxes,
+                    this.SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.P,
                                                                     distanceInDegrees,
                                                                     speedInDegreesPerSec);
 
                     // The synchronous move refreshes the cached position afterwards. The async
                     // path does not, so AbsPosition may be stale right after it.
-                    this.GetPositionRotational(RotationalAxis.WorkcellAxis, true);
+                    this.GetPositionRotational(RotationalAxis.Phi, true);
                 }
 
             }
-        }
-
-        public void GetDefaultParametersCleanToolProcedure(out double     minPosition,
-                                                           out double     maxPosition,
-                                                           out double     speed,
-                                                           out double     maxSpeed)
-        {
-            var tmp = this.ActiveSensorAssembly?.Sensor as IHasPAxis;
-
-            if(tmp == null)
-            {
-                // The clean-tool procedure needs a rotating axis. An active assembly that is
-                // missing or not rotatable throws instead of returning defaults.
-                throw new BaseMuException(@"This sensor has no possibility to rotate", CondorSigma.BaseMuApplicationErrors.NoPAxis);
-            }
-
-            tmp.GetDefaultParametersCleanToolProcedure(out minPosition, out maxPosition, out speed, out maxSpeed);
         }
 
         #endregion

@@ -9,7 +9,6 @@ using WELRORA.SigmaInterfaces;
 using System.Threading;
 using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
-using WELRORA.UtilsManaged.UtilityClasses;
 using System.Xml.Schema;
 using WELRORA.CondorSigma;
 using WELRORA.TesterInterface;
@@ -128,7 +127,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         /// so the first real index always differs from this value.
         /// </summary>
         private int _lastSensorPositionIndexReportedToUpperLayers = -1;
-        internal SensorId sensorPosition = SensorId.UNDEFINED;
+        internal SensorId sensorPosition = SensorId.UnKnown;
 
         #endregion
 

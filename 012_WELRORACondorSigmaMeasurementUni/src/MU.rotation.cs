@@ -198,7 +198,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // Cleared before sending so that an abort with no position report leaves NONE and
             // leads to the exception below.
-            sensorPosition = SensorId.NONE;
+            sensorPosition = SensorId.UnKnown;
             this.SendCommandMUSelectSensorByPosition( sensorId );
             WaitHandle[] waitHandlesArray = waitHandles.ToArray();
             // The index returned matches the list order: 0 is the position report, 1 the abort, 2
@@ -228,7 +228,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 				// ReSharper restore UnreachableSwitchCase
             }
 
-            if (sensorPosition == SensorId.NONE)
+            if (sensorPosition == SensorId.UnKnown)
             {
                 throw new HeadRotationException( String.Format( "Rotation to sensor no {0} failed", SensorIdToEndUserIndex( sensorId ) ) );
             }
@@ -271,7 +271,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             // Set to undefined first, so a reply that never updates it can be told apart from a
             // fresh result.
-            SensorStateClasses[(int)sensorId].MuEepromState = MuEepromState.UNDEFINEDstate;
+            SensorStateClasses[(int)sensorId].MuEepromState = MuEepromState.Unknown;
 
             string callingFunction = Utils45.GetNameOfCallingFunction( "SendCommandMURetrieveSensorEepromStateSync" );
 

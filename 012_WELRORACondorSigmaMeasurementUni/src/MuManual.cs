@@ -62,9 +62,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             // same lock cannot interleave its commands with them.
             lock (syncObjectFECommunication)
             {
-                SendCommandMUSetSensorSpecialRegisterValue(sensorId, FrontEndRegister.Zero, AdcFrontEnd.Reg01_ZeroDAC);
-                SendCommandMUSetSensorSpecialRegisterValue(sensorId, FrontEndRegister.Gain, AdcFrontEnd.Reg02_GainDAC);
-                SendCommandMUSetSensorSpecialRegisterValue(sensorId, FrontEndRegister.G2Offset, AdcFrontEnd.Reg04_GainVosCfg1);
+                SendCommandMUSetSensorSpecialRegisterValue(sensorId, FrontEndRegister.Reg01_ZeroDAC, AdcFrontEnd.Reg01_ZeroDAC);
+                SendCommandMUSetSensorSpecialRegisterValue(sensorId, FrontEndRegister.Reg02_GainDAC, AdcFrontEnd.Reg02_GainDAC);
+                SendCommandMUSetSensorSpecialRegisterValue(sensorId, FrontEndRegister.Reg04_GainVosCfg1, AdcFrontEnd.Reg04_GainVosCfg1);
             }
         }
 
@@ -98,58 +98,5 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             return temperatures.ToString();
         }
 
-        /// <summary>
-        /// The front-end index must be an integer string, or int.Parse throws. The chip is 10 +
-        /// index, so "2" selects chip value 12. The stored serial number is replaced by a time
-        /// string, read back, and then the original is written back.
-        /// </summary>
-        [TestOkCallableFunction(TestOkGroups.MeasurementUnit)]
-        public string TestFlash(string frontEndIndexString)
-        {
-            var frontEndIndex = int.Parse(frontEndIndexString);
-
-            MuChip chip = (MuChip)(10 + frontEndIndex);
-
-            //Backup current serial number
-            var serialNumber = FlashGetSerialNumber(chip);
-            //We need a dynamic serialnumber
-            var testString = DateTime.Now.ToString("HH:mm:ss");
-            // The test string must differ from the stored serial, otherwise reading it back would
-            // not prove the write took place.
-            if (testString == serialNumber)
-                testString = DateTime.Now.ToString("HH-mm-ss");
-
-            //Erase sectors and EEPROM
-            SendCommandMURebuildCacheSync(chip);
-            //Program new serial number
-            FlashSerialNumber(chip, testString);
-            //Verify new serial number
-            string currentSerialNumber = FlashGetSerialNumber(chip);
-            if (testString != currentSerialNumber)
-                throw new MuProductionTestException(String.Format("Programming {0} failed", chip), ApplicationErrors.ProductionTestException);
-
-            //Write it also from EEPROM towards flash, this also erases flash
-            SendCommandMUPushSectionEepromDataSync(chip, (uint)SensorConstants.offsetToSerialNumber, (uint)testString.Length);
-
-            //Erase sectors and EEPROM again with separate cmd
-            SendCommandMURebuildCacheSync(chip);
-            //Finally read again
-            currentSerialNumber = FlashGetSerialNumber(chip);
-
-            //Restore original serial number
-            Trace.WriteLine("Restoring previous serial number");
-            // The original serial is restored before the second readback is checked, so it is
-            // written back even when that check then throws.
-            FlashSerialNumber(chip, serialNumber);
-            //Write it also from EEPROM towards flash, this also erases flash
-            SendCommandMUPushSectionEepromDataSync(chip, (uint)SensorConstants.offsetToSerialNumber, (uint)testString.Length);
-
-
-            //Verify new serial number
-            if (testString != currentSerialNumber)
-                throw new MuProductionTestException(String.Format("Flashing {0} failed", chip), ApplicationErrors.ProductionTestException);
-
-            return String.Format("Wrote '{0}' in to flash and read it back successfully", testString);
-        }
     }
 }

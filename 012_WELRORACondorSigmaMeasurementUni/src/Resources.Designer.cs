@@ -95,6 +95,15 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Do not switch the Sigma off while still updating.
+        /// </summary>
+        public static string Do_not_switch_the_Sigma_off_while_still_updating {
+            get {
+                return ResourceManager.GetString("Do_not_switch_the_Sigma_off_while_still_updating", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Found new tweezer.
         /// </summary>
         public static string Found_new_tweezer {
@@ -118,6 +127,15 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
         public static string Please_note_that_the_tweezer_can_only_be_used_after_etc {
             get {
                 return ResourceManager.GetString("Please_note_that_the_tweezer_can_only_be_used_after_etc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please wait while flashing.
+        /// </summary>
+        public static string Please_wait_while_Flashing {
+            get {
+                return ResourceManager.GetString("Please_wait_while_Flashing", resourceCulture);
             }
         }
         

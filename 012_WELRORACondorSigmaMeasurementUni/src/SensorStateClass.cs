@@ -9,7 +9,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 	public class SensorStateClass : SimpleINotifyPropertyChangedImplementation {
 		public bool IsEnabled {
 			// Computed from SensorState on every read and raises no notification of its own.
-			get { return SensorState == SensorState.Enabled; }
+			get { return SensorState == SensorState.NoError; }
 		}
 
 		SensorState _sensorState;

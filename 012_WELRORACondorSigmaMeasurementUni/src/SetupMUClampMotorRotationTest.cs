@@ -6,7 +6,6 @@ using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 
-using WELRORA.UtilsManaged.Wpf;
 using WELRORA.CondorSigmaMeasurementUnits.AssemblySetUp;
 
 namespace WELRORA.CondorSigmaMeasurementUnits
@@ -32,7 +31,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             // Done is re-read only after ShowDialog returns. Errors from the dialog are logged,
             // not thrown.
-            new Action(() =>
+            WpfControlExtensions.QueueInvoke(new Action(() =>
             {
                 try
                 {
@@ -44,7 +43,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 {
                     Utils.HandleException(ex, false);
                 }
-            }).QueueInvoke();
+            }));
         }
     }
 }

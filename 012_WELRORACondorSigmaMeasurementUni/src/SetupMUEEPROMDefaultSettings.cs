@@ -7,7 +7,6 @@ using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged45;
 using WELRORA.SigmaInterfaces;
 using WELRORA.MeasurementUnitInterface;
-using WELRORA.UtilsManaged.Wpf;
 
 namespace WELRORA.CondorSigmaMeasurementUnits
 {
@@ -24,11 +23,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         private bool DefaultMuValuesInitialised()
         {
-            if (mu.HeadRotationBearing != HeadRotationBearing.RollerBearing)
+            if (mu.HeadRotationBearing != HeadRotationBearing.Cylindrical)
             {
                 return false;
             }
-            if (mu.HeadRotationPositionDetectFlag != HeadRotationPositionDetectFlag.Yes)
+            if (mu.HeadRotationPositionDetectFlag != HeadRotationPositionDetectFlag.Small)
             {
                 return false;
             }

@@ -22,7 +22,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
         public override void Initialize()
         {
-            if (mu.sensorPosition == SensorId.RotationalFlagPosition)
+            if (mu.sensorPosition == SensorId.SENSOR0)
             {
                 IsDone = true;
             }
@@ -43,7 +43,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 return;
             }
             //Rotational Flag Position
-            tester.SelectSensorByPosition((int)SensorId.RotationalFlagPosition, true);
+            tester.SelectSensorByPosition((int)SensorId.SENSOR0, true);
 
             // Done is re-read after the selection, so it reflects whether sensorPosition took the
             // flag position.

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using WELRORA.BaseClasses;
+using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;

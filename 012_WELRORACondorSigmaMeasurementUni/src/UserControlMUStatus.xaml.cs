@@ -37,16 +37,16 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
         public bool ShowAngleGraphically
         {
             [System.Diagnostics.DebuggerStepThrough]
-            get => Properties.Settings.Default.ShowAngleGraphically;
+            get => Settings.Default.ShowAngleGraphically;
             set
             {
                 // The setting is shared process-wide through Settings.Default and written to disk
                 // on every real change; other instances of this control read the new value but get
                 // no PropertyChanged for it.
-                if (Properties.Settings.Default.ShowAngleGraphically != value)
+                if (Settings.Default.ShowAngleGraphically != value)
                 {
-                    Properties.Settings.Default.ShowAngleGraphically = value;
-                    Properties.Settings.Default.Save();
+                    Settings.Default.ShowAngleGraphically = value;
+                    Settings.Default.Save();
                     OnPropertyChanged(nameof(ShowAngleGraphically));
                 }
             }
@@ -55,13 +55,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
         public bool ShowSensorTemperature
         {
             [System.Diagnostics.DebuggerStepThrough]
-            get => Properties.Settings.Default.ShowSensorTemperature;
+            get => Settings.Default.ShowSensorTemperature;
             set
             {
-                if (Properties.Settings.Default.ShowSensorTemperature != value)
+                if (Settings.Default.ShowSensorTemperature != value)
                 {
-                    Properties.Settings.Default.ShowSensorTemperature = value;
-                    Properties.Settings.Default.Save();
+                    Settings.Default.ShowSensorTemperature = value;
+                    Settings.Default.Save();
                     OnPropertyChanged(nameof(ShowSensorTemperature));
                 }
             }
@@ -70,13 +70,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
         public bool ShowToolProtectForce
         {
             [System.Diagnostics.DebuggerStepThrough]
-            get => Properties.Settings.Default.ShowToolProtectForce;
+            get => Settings.Default.ShowToolProtectForce;
             set
             {
-                if (Properties.Settings.Default.ShowToolProtectForce != value)
+                if (Settings.Default.ShowToolProtectForce != value)
                 {
-                    Properties.Settings.Default.ShowToolProtectForce = value;
-                    Properties.Settings.Default.Save();
+                    Settings.Default.ShowToolProtectForce = value;
+                    Settings.Default.Save();
                     OnPropertyChanged(nameof(ShowToolProtectForce));
                 }
             }

@@ -344,7 +344,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             this.tbNrOfCommands.Text = "10";
 
-            this.placeHolderLights.Content = this.mu.GetUIElementLight();
+            this.placeHolderLights.Content = this.mu.GetUIElementLight(this.sensorController as IMasterLightProvider);
 
             // touchdown
             placeHolderTouchdownSensor.Content = new UserControlTouchdownSensor(mu, sensorController, moveZWithTDDetection);
@@ -589,7 +589,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                                 Utils45.LogStartBackgroundTask(this, "Move rel position rotational");
                                 try
                                 {
-                                    mu.SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.Rotational, distanceInDegrees, speedInDegreesPerSec);
+                                    mu.SendCommandMUMoveRelPositionRotationalSync(MuMotionAxes.P, distanceInDegrees, speedInDegreesPerSec);
                                 }
                                 catch (Exception exc)
                                 {
@@ -625,7 +625,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                             Utils45.LogStartBackgroundTask(this, "Move abs position rotational");
                             try
                             {
-                                mu.SendCommandMUMoveAbsPositionRotationalExtendedSync(MuMotionAxes.Rotational, positionInDegrees, speedInDegreesPerSec, rotationalDirection);
+                                mu.SendCommandMUMoveAbsPositionRotationalExtendedSync(MuMotionAxes.P, positionInDegrees, speedInDegreesPerSec, rotationalDirection);
                             }
                             catch (Exception exc)
                             {
@@ -660,7 +660,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                             Utils45.LogStartBackgroundTask(this, "Move abs position rotational, normated");
                             try
                             {
-                                mu.GotoAbsPositionRotational(RotationalAxis.Default, positionInDegrees, speedInDegreesPerSec);
+                                mu.GotoAbsPositionRotational(RotationalAxis.Phi, positionInDegrees, speedInDegreesPerSec);
                             }
                             catch (Exception exc)
                             {
@@ -700,7 +700,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                             Utils45.LogStartBackgroundTask(this, "Move abs position rotational, normated");
                             try
                             {
-                                mu.GotoAbsPositionRotational(RotationalAxis.Default, positionInDegrees, speedInDegreesPerSec);
+                                mu.GotoAbsPositionRotational(RotationalAxis.Phi, positionInDegrees, speedInDegreesPerSec);
                             }
                             catch (Exception exc)
                             {
@@ -734,7 +734,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                             Utils45.LogStartBackgroundTask(this, "Move abs position rotational, normated");
                             try
                             {
-                                mu.GotoAbsPositionRotational(RotationalAxis.Default, positionInDegrees, speedInDegreesPerSec);
+                                mu.GotoAbsPositionRotational(RotationalAxis.Phi, positionInDegrees, speedInDegreesPerSec);
                             }
                             catch (Exception exc)
                             {
@@ -765,7 +765,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                         () =>
                         {
                             //NOT ON UI THREAD
-                            Utils45.LogStartBackgroundTask(null);
+                            Utils45.LogStartBackgroundTask();
                             pos = positionInfo.GetPosition(true, true);
                         })
                     .ConfigureAwait(false);
@@ -797,7 +797,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                         () =>
                         {
                             //NOT ON UI THREAD
-                            Utils45.LogStartBackgroundTask(null);
+                            Utils45.LogStartBackgroundTask();
                             pos = positionInfo.GetPosition(true, true);
                         })
                     .ConfigureAwait(false);
@@ -1066,7 +1066,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.OperatorLogSend(this);
             try
             {
-                this.mu.SendCommandMUSendEventOnce(eventGroupMU.Error);
+                this.mu.SendCommandMUSendEventOnce(eventGroupMU.ErrorOccurred);
             }
             catch (Exception exc)
             {
@@ -1303,7 +1303,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.OperatorLogSend(this);
             try
             {
-                mu.EnableLight(LightChannel.Channel_1, true);
+                mu.EnableLight(LightChannel.Light_0, true);
             }
             catch (Exception exc)
             {
@@ -1317,7 +1317,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.OperatorLogSend(this);
             try
             {
-                mu.EnableLight(LightChannel.Channel_1, false);
+                mu.EnableLight(LightChannel.Light_0, false);
             }
             catch (Exception exc)
             {
@@ -1330,7 +1330,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.OperatorLogSend(this);
             try
             {
-                mu.EnableLight(LightChannel.Channel_2, true);
+                mu.EnableLight(LightChannel.Light_1, true);
             }
             catch (Exception exc)
             {
@@ -1343,7 +1343,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.OperatorLogSend(this);
             try
             {
-                mu.EnableLight(LightChannel.Channel_2, false);
+                mu.EnableLight(LightChannel.Light_1, false);
             }
             catch (Exception exc)
             {
@@ -1501,7 +1501,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                             if (token.IsCancellationRequested)
                                 break;
 
-                            this.mu.GotoAbsPositionRotational(RotationalAxis.Default, positionInDegrees, rotationVelocityDegreesPerSecond);
+                            this.mu.GotoAbsPositionRotational(RotationalAxis.Phi, positionInDegrees, rotationVelocityDegreesPerSecond);
                             this.DurationTestCounter++;
 
                             Task.Delay(TimeSpan.FromSeconds(1), token).Wait();
@@ -1547,8 +1547,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                                 if (token.IsCancellationRequested)
                                     break;
 
-                                mu.GotoAbsPositionRotational(RotationalAxis.Default, positionInDegrees, rotationVelocityDegreesPerSecond);
-                                mu.GetPositionRotational(RotationalAxis.Default, true);
+                                mu.GotoAbsPositionRotational(RotationalAxis.Phi, positionInDegrees, rotationVelocityDegreesPerSecond);
+                                mu.GetPositionRotational(RotationalAxis.Phi, true);
 
                                 this.DurationTestCounter++;
 
@@ -1579,13 +1579,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         private void btnEnablePAxis_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
-            this.mu.SendCommandMUEnableAxis(MuMotionAxes.Rotational, true);
+            this.mu.SendCommandMUEnableAxis(MuMotionAxes.P, true);
         }
 
         private void btnDisablePAxis_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
-            this.mu.SendCommandMUEnableAxis(MuMotionAxes.Rotational, false);
+            this.mu.SendCommandMUEnableAxis(MuMotionAxes.P, false);
         }
 
         private async void btnSendSensorSpecificInformation_Click(object sender, RoutedEventArgs e)

@@ -159,10 +159,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 
 				if (IsSelected)
 					// ReSharper disable once RedundantArgumentName
-					frontEndUserControl = eeprom.GetUIElementADCFrontEnd(nominalEeprom, FrontEndCommunicator, imageStoreForSensorAssemblyBySensorSerialNumber, forceReader: ForceReader, applyLoadProvider: ApplyLoadProvider, infoProvider: sensorAssembly, parameters: parameters, machineParametersSensors: MachineParametersSensorsWithFilters);
+					frontEndUserControl = eeprom.GetUIElementADCFrontEnd(nominalEeprom, FrontEndCommunicator, imageStoreForSensorAssemblyBySensorSerialNumber, forceReader: ForceReader, applyLoadProvider: ApplyLoadProvider, nameProviderFrontEnd: sensorAssembly, frontEndEditorParameters: parameters, machineParametersSensor: MachineParametersSensorsWithFilters);
 				else
 					// ReSharper disable once RedundantArgumentName
-					frontEndUserControl = eeprom.GetUIElementADCFrontEnd(nominalEeprom, null, imageStoreForSensorAssemblyBySensorSerialNumber, null, parameters: parameters, infoProvider: sensorAssembly, machineParametersSensors: MachineParametersSensorsWithFilters);
+					frontEndUserControl = eeprom.GetUIElementADCFrontEnd(nominalEeprom, null, imageStoreForSensorAssemblyBySensorSerialNumber, null, applyLoadProvider: null, frontEndEditorParameters: parameters, nameProviderFrontEnd: sensorAssembly, machineParametersSensor: MachineParametersSensorsWithFilters);
 
 				var title = string.Format("Frontend of sensor named '{0}'", sensorAssembly.Name);
 				if (sensor != null)
@@ -199,11 +199,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 		}
 
 		/// <summary>
-		/// Pull sensors map to the rear axis; every other sensor, including null, maps to the front
-		/// axis.
+		/// Pull sensors map to the Z axis (the rear axis); every other sensor, including null, maps
+		/// to the Y axis (the front axis).
 		/// </summary>
 		static LinearAxis NaiveSensorToAxisMappingForFECalibration([CanBeNull] ISensor sensor) {
-			return sensor is IPullSensor ? LinearAxis.Rear : LinearAxis.Front;
+			return sensor is IPullSensor ? LinearAxis.Z : LinearAxis.Y;
 		}
 	}
 }

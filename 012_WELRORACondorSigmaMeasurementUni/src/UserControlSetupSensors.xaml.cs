@@ -13,22 +13,6 @@ using WELRORA.Wpf.ControlLibrary;
 
 namespace WELRORA.CondorSigmaMeasurementUnits {
 	/// <summary>
-	/// One row per non-null slot of MU.SensorAssemblies. These properties raise no change
-	/// notifications.
-	/// </summary>
-	public class SensorAndAssignedFile : UtilsManaged45.SimpleINotifyPropertyChangedImplementation {
-		public int SensorNumber { get; set; }
-
-		public SensorAssembly SensorAssembly { get; set; }
-
-		public string SerialNumber { get; set; }
-
-		public DateTime SensorManufacturingDate { get; set; }
-
-		public string AssignedFile { get; set; }
-	}
-	
-	/// <summary>
 	/// Interaction logic for UserControlSetupSensors.xaml
 	/// </summary>
 	public partial class UserControlSetupSensors : UserControlNotifyPropertyChanged {

@@ -116,7 +116,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.OperatorLogSend(this, "btnGetTouchdownSensorRange_Click");
             try
             {
-                mu.SendCommandMUSendEventOnce(WELRORA.MeasurementUnitInterface.eventGroupMU.Touchdown);
+                mu.SendCommandMUSendEventOnce(WELRORA.MeasurementUnitInterface.eventGroupMU.TouchdownSensorRange);
             }
             catch (Exception ex)
             {

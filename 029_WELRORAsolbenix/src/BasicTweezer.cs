@@ -166,10 +166,10 @@ namespace WELRORA.solbenix
       }
       try
       {
-        string version;
+        int version;
         byte[] data;
-        usbCommunicator = new UsbCommunicator(vid, pid, pipeName, "TWE", null, out version, out data);
-        this.version = usbCommunicator.version;
+        usbCommunicator = new UsbCommunicator(vid, pid, pipeName, "TWE", null, out string replyingSerialNumber, out data, out version);
+        this.version = version;
         this.connected = true;
       }
       catch (CannotFindRequestedDeviceException)
@@ -590,7 +590,7 @@ namespace WELRORA.solbenix
           Trace.WriteLine(c);
 
         }
-        byte[] response = usbCommunicator.SendCommand(cmd, getAnswer);
+        byte[] response = usbCommunicator.WriteFile(cmd, getAnswer);
         // A send that returns marks the device connected. With no communicator it is marked
         // disconnected, which also clears Initialized, and then the call throws.
         this.connected = true;

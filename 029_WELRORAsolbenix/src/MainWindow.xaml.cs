@@ -19,6 +19,7 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.solbenix.Properties;
+using WELRORA.CondorSigma;
 
 namespace WELRORA.solbenix
 {
@@ -47,7 +48,7 @@ namespace WELRORA.solbenix
         /// </summary>
         private WelroraUsbDeviceDescriptor descriptorCurrentlyselectedDevice;
 
-        public Tweezer.Tweezer CurrentlySelectedTweezer { get; set; }
+        public global::WELRORA.Tweezer.Tweezer CurrentlySelectedTweezer { get; set; }
 
         ServiceHost host = null;
         private UsbEventWatcher usbEventWatcher;
@@ -229,7 +230,7 @@ namespace WELRORA.solbenix
                         // disconnected.
                         short x, y, z1, z2, p1, p2;
 
-                        ((Tweezer.TweezerInADCounts)CurrentlySelectedTweezer).GetCurrent(out x, out y, out z1, out z2, out p1, out p2);
+                        ((global::WELRORA.Tweezer.TweezerInADCounts)CurrentlySelectedTweezer).GetCurrent(out x, out y, out z1, out z2, out p1, out p2);
                         // At least station is still there to get a position
                         previouslyConnectedTweezerStillConnected = true;
                     }
@@ -349,7 +350,7 @@ namespace WELRORA.solbenix
             // fixed when the instance is constructed.
             Utils.SafeDispose(CurrentlySelectedTweezer);
 
-            CurrentlySelectedTweezer = new Tweezer.Tweezer(level);
+            CurrentlySelectedTweezer = new global::WELRORA.Tweezer.Tweezer(level);
 
             var userRightsevaluator = UserRightsEvaluatorSimple.Create_UserRightsEvaluatorWELRORAUser(this);
 
@@ -357,13 +358,13 @@ namespace WELRORA.solbenix
             // mode. At any other level the whole group is collapsed.
             if (level == TweezerServiceLevel.Inhibit)
             {
-                this.placeHolderProperties.Content = new Tweezer.UserControlTweezerProperties(CurrentlySelectedTweezer, userRightsevaluator, level);
+                this.placeHolderProperties.Content = new global::WELRORA.Tweezer.UserControlTweezerProperties(CurrentlySelectedTweezer, userRightsevaluator, level);
             }
             else
             {
                 uiProperties.Visibility = System.Windows.Visibility.Collapsed;
             }
-            this.placeholderStatusbar.Content = new Tweezer.UserControlTweezerStatusbar(level)
+            this.placeholderStatusbar.Content = new global::WELRORA.Tweezer.UserControlTweezerStatusbar(level)
             {
                 DataContext = CurrentlySelectedTweezer
             };

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using WELRORA.CommunicationsManaged;
 using WELRORA.UtilsManaged;
+using WELRORA.Lib;
 
 namespace WELRORA.solbenix
 {

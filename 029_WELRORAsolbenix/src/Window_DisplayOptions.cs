@@ -23,8 +23,8 @@ namespace WELRORA.solbenix
             // the XAML is loaded.
             this.InitializeComponent();
             WELRORA.UtilsManaged.Utils.CopyWindowStyle(
-                destination: this,
-                source: owner);
+                this,
+                owner);
 
             this.fileForApplicationConfig = fileForApplicationConfig;
             this.applicationConfig = presets;

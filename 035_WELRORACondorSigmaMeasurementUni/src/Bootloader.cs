@@ -82,7 +82,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     {
                         bytes.Add((byte)((Utils.HexCharToNumber(line[i]) << 4) + Utils.HexCharToNumber(line[i + 1])));
                     }
-                    // Each row is sent unchanged as one GRP_BOOT_PROGRAM_FLASH command.
+                    // Each row is sent unchanged as one PROGRAM_FLASH command.
                     rows.Add(bytes.ToArray());
                 }
                 return rows.ToArray();
@@ -490,7 +490,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             Utils45.LogFunctionCall(this, nameof(Erase));
             Utils.ReportProgress("Erasing flash");
-            SendCommand(commandGroupBootLoader.GRP_BOOT_ERASE_FLASH, waitResponseEraseFlash, retries: 3,
+            SendCommand(commandGroupBootLoader.ERASE_FLASH, waitResponseEraseFlash, retries: 3,
                 delayBetweenRetries: TimeSpan.FromMilliseconds(5000), timeOut: TimeSpan.FromMilliseconds(5000));
         }
 
@@ -530,7 +530,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
                 // Every record must be acknowledged before the next is sent. There are up to 3
                 // retries, each waiting 1.6 s.
-                SendCommand(commandGroupBootLoader.GRP_BOOT_PROGRAM_FLASH, dataLine, waitResponseProgramFlash, retries: 3,
+                SendCommand(commandGroupBootLoader.PROGRAM_FLASH, dataLine, waitResponseProgramFlash, retries: 3,
                     delayBetweenRetries: TimeSpan.FromMilliseconds(500), timeOut: TimeSpan.FromMilliseconds(1600));
             }
             sw.Stop();
@@ -546,7 +546,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils.ReportProgress("Read version of boot loader");
             // Many short attempts give the boot loader time to start answering. Fifty retries with
             // a 200 ms timeout and a 200 ms delay cover roughly 20 s.
-            SendCommand(commandGroupBootLoader.GRP_BOOT_INFO, waitResponseReadBootInfo, retries: 50,
+            SendCommand(commandGroupBootLoader.READ_BOOT_INFO, waitResponseReadBootInfo, retries: 50,
                 delayBetweenRetries: TimeSpan.FromMilliseconds(200), timeOut: TimeSpan.FromMilliseconds(200));
         }
 
@@ -569,7 +569,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             data[i++] = (byte)(numBytes >> 16);
             data[i++] = (byte)(numBytes >> 24);
 
-            SendCommand(commandGroupBootLoader.GRP_BOOT_READ_CRC, data, waitResponseReadCrc, retries: 3,
+            SendCommand(commandGroupBootLoader.READ_CRC, data, waitResponseReadCrc, retries: 3,
                 delayBetweenRetries: TimeSpan.FromMilliseconds(5000), timeOut: TimeSpan.FromMilliseconds(5000));
 
             // The CRC reaches this property through ParseAnswer on the receiving side before
@@ -583,7 +583,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             Utils45.LogFunctionCall(this, nameof(JumpToApp));
             // No wait handle is passed because no answer is expected once the device leaves the
             // boot loader. SendCommand accepts a null handle only for this command.
-            SendCommand(commandGroupBootLoader.GRP_BOOT_JUMP_TO_APP, null, retries: 1,
+            SendCommand(commandGroupBootLoader.JMP_TO_APP, null, retries: 1,
                 delayBetweenRetries: TimeSpan.FromMilliseconds(10), timeOut: TimeSpan.FromMilliseconds(10));
             Task.Factory.StartNew(() =>
             {
@@ -626,7 +626,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             var ans = (commandGroupBootLoader)data[i++];
             switch (ans)
             {
-                case commandGroupBootLoader.GRP_BOOT_INFO: // 0x01
+                case commandGroupBootLoader.READ_BOOT_INFO: // 0x01
                     byte major = data[i++];
                     byte minor = data[i++];
                     HandleBootLoaderversion(major, minor);
@@ -635,17 +635,17 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     waitResponseReadBootInfo?.Set();
                     break;
 
-                case commandGroupBootLoader.GRP_BOOT_ERASE_FLASH: // 0x02
+                case commandGroupBootLoader.ERASE_FLASH: // 0x02
                     HandleFlashErased();
                     waitResponseEraseFlash?.Set();
                     break;
 
-                case commandGroupBootLoader.GRP_BOOT_PROGRAM_FLASH: // 0x03
+                case commandGroupBootLoader.PROGRAM_FLASH: // 0x03
                     HandleFlashProgrammed();
                     waitResponseProgramFlash?.Set();
                     break;
 
-                case commandGroupBootLoader.GRP_BOOT_READ_CRC: // 0x04
+                case commandGroupBootLoader.READ_CRC: // 0x04
                     byte ll = data[i++];
                     byte hh = data[i++];
                     // The CRC arrives low byte first, e.g. ll = 0x82 and hh = 0x06 give 0x0682 =
@@ -691,7 +691,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             // Program flash commands are sent once per hex record and are left out of the send
             // log.
-            if (cmd == commandGroupBootLoader.GRP_BOOT_PROGRAM_FLASH)
+            if (cmd == commandGroupBootLoader.PROGRAM_FLASH)
             {
                 return false;
             }
@@ -704,7 +704,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             {
                 if (data != null)
                 {
-                    LogSend($"{cmd} {data.byteArray2a()}");
+                    LogSend($"{cmd} {Utils.byteArray2a(data)}");
                 }
                 else
                 {
@@ -713,15 +713,15 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
 
             List<byte> bytes = WrapWith_SOH_and_EOT_bytes_and_CRC(cmd, data);
-            // The only command allowed without a wait handle is GRP_BOOT_JUMP_TO_APP. After
+            // The only command allowed without a wait handle is JMP_TO_APP. After
             // Dispose, any other such command is silently dropped.
             if (waitHandle == null)
             {
-                if (cmd != commandGroupBootLoader.GRP_BOOT_JUMP_TO_APP)
+                if (cmd != commandGroupBootLoader.JMP_TO_APP)
                 {
                     Trace.WriteLine($"MUBootloader.SendCommand: {nameof(_disposed)} = {_disposed}");
                     if (_disposed) return;
-                    throw new Exception($"bootloader cmd = {cmd}, Expecting {commandGroupBootLoader.GRP_BOOT_JUMP_TO_APP}");
+                    throw new Exception($"bootloader cmd = {cmd}, Expecting {commandGroupBootLoader.JMP_TO_APP}");
                 }
                 SendData(bytes);
             }
@@ -747,7 +747,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 // index 1 in WaitAny.
                 waits.Add(eventDisposing);
 
-                if (cmd != commandGroupBootLoader.GRP_BOOT_PROGRAM_FLASH)
+                if (cmd != commandGroupBootLoader.PROGRAM_FLASH)
                 {
                     Utils.ReportProgress(
                         string.Format(CultureInfo.InvariantCulture,
@@ -764,7 +764,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 switch (index)
                 {
                     case 0:
-                        if (cmd != commandGroupBootLoader.GRP_BOOT_PROGRAM_FLASH)
+                        if (cmd != commandGroupBootLoader.PROGRAM_FLASH)
                         {
                             Utils.ClearReportProgress();
                         }
@@ -782,7 +782,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                                     string.Format(CultureInfo.InvariantCulture,
                                         "Timeout when sending {0}, after {1:F3} [s], despite {2} retry attempts",
                                         cmd, timeOut.TotalSeconds, retries) + Environment.NewLine
-                                        + bytes.ToArray().byteArray2a());
+                                        + Utils.byteArray2a(bytes.ToArray()));
                             }
                         }
                         else

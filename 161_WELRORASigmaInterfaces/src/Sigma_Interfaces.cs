@@ -950,7 +950,7 @@ namespace WELRORA.SigmaInterfaces
 		void ToggleSignalBreak();
 	}
 
-	public interface IVirtualAxesProvider
+	public partial interface IVirtualAxesProvider
 	{
 		void AppendXVirtualAxisDefinition(string s);
 		void AppendYVirtualAxisDefinition(string s);
