@@ -5,8 +5,6 @@ using System.Linq;
 using WELRORA.CondorSigma;
 using WELRORA.Interfaces;
 using WELRORA.Measurements;
-using WELRORA.Utils;
-using WELRORA.Utils45;
 
 namespace WELRORA.DynamicCalibrationEvaluator
 {

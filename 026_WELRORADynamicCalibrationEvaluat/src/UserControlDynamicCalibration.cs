@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using WELRORA.CondorSigma;
-using WELRORA.MeasurementForce;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 

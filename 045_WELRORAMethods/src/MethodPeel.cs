@@ -25,7 +25,7 @@ namespace WELRORA.Methods
     /// <summary>
     /// Implementation of IMethodPeel, uses MethodPeelView for the UI part.
     /// </summary>
-    public sealed class MethodPeel : BaseMethod, IMethodPeel, IEquatable<MethodPeel>
+    public sealed class MethodPeel : BaseMethod, IMethodPeel, IMethodWithPinchParameters, IMethodWithPeakFinder, IMethodHasTestDistance, IMethodHasTestSpeed, IMethodExport, IMethodExportPinch, IEquatable<MethodPeel>
     {
         /// <summary>
         /// Prefix for debug log messages
@@ -205,7 +205,7 @@ namespace WELRORA.Methods
         /// Execute measurement as described in parameters.
         /// </summary>
         /// <param name="recordFullGraph">If true, full graph is recorded. If false - only measurement export.</param>
-        public override Task<IMeasurement> ExecAsync(ITester tester, IMeasurementUnit measurementUnit, bool recordFullGraph = false)
+        public override Task<Tuple<bool, IMeasurement>> ExecAsync(ITester tester, IMeasurementUnit measurementUnit, bool recordFullGraph = false)
         {
             this.measurementFinished = false;
             Utils45.LogFunctionCall(this, "ExecAsync");
@@ -231,7 +231,7 @@ namespace WELRORA.Methods
                     FinishMeasurement(measurement, tester);
                 }
 
-                return Task.FromResult<IMeasurement>(measurement);
+                return Task.FromResult(new Tuple<bool, IMeasurement>(false, measurement));
             }
             catch (Exception ex)
             {
@@ -249,7 +249,7 @@ namespace WELRORA.Methods
                         FinishMeasurement(measurement, tester);
                     }
                     this.TestMessage = "Measurement aborted by user. Abort button clicked in the status bar or Test button pressed during a test. Measurement is not stored.";
-                    return Task.FromResult<IMeasurement>(null);
+                    return Task.FromResult(new Tuple<bool, IMeasurement>(false, null));
                 }
 
                 // An exception before the StartSampling event returns null; after it the partial
@@ -261,14 +261,14 @@ namespace WELRORA.Methods
                         FinishMeasurement(measurement, tester);
                     }
                     this.TestMessage = $"Exception of type '{ex.GetType().Name}' occured. Actual test not yet started before exception. Measurement is not stored.";
-                    return Task.FromResult<IMeasurement>(null);
+                    return Task.FromResult(new Tuple<bool, IMeasurement>(false, null));
                 }
                 if (!IncludeReturnToStartPositionInGraph())
                 {
                     FinishMeasurement(measurement, tester);
                 }
                 this.TestMessage = $"Exception of type '{ex.GetType().Name}' occured. Actual test was already started before exception. Measurement is stored but will be disabled.";
-                return Task.FromResult<IMeasurement>(measurement);
+                return Task.FromResult(new Tuple<bool, IMeasurement>(false, measurement));
             }
             finally
             {
@@ -457,7 +457,7 @@ namespace WELRORA.Methods
                         MeasurementEventType = MeasurementEventType.StartHoldingTime
                     });
                     tester.ReportProgressMethod(prefix + string.Format(CultureInfo.InvariantCulture, "step {0}, holding for {1} [s]", ++milestone, this.HoldTime));
-                    Utils.Wait("Holding", TimeSpan.FromSeconds(this.HoldTime), tester);
+                    Utils.Wait("Holding", TimeSpan.FromSeconds(this.HoldTime), () => tester.AbortInProgress);
                     idx = tester.GetCurrentIndex();
                     measurement.AddMeasurementEvent(new MeasurementEvent
                     {

@@ -131,7 +131,7 @@ namespace WELRORA.Methods
             Utils45.OperatorLogSend(this, nameof(testerSupportForEditingMethods_BtnPressed));
             try
             {
-                if (e.Btn == WELRORA.CondorSigma.Buttons.Middle)
+                if (e.Btn == WELRORA.TesterInterface.JoystickButtons.SpecialFunction)
                 {
                     // The tweezer is only toggled with the method's own pinch parameters. Methods
                     // without them are logged and skipped, so the tweezer is never closed without
@@ -143,7 +143,7 @@ namespace WELRORA.Methods
                         return;
                     }
 
-                    // Middle button runs ToggleTweezer on a LongRunning task with the default
+                    // The special-function button runs ToggleTweezer on a LongRunning task with the default
                     // scheduler, so a tweezer that blocks holds a dedicated thread and leaves the
                     // UI responsive. ConfigureAwait(false) means nothing after the await may touch
                     // controls.

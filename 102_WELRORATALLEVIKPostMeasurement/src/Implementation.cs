@@ -340,6 +340,8 @@ namespace WELRORA.TALLEVIK.PostMeasurement
         }
 
         // Add reference to System.ComponentModel.Composition
+        // The main program exports its container under the CompositionContainer contract.
+        [Import(typeof(System.ComponentModel.Composition.Hosting.CompositionContainer), AllowDefault = true)]
         ICompositionService compositionService;
 
         /// <summary>
@@ -354,7 +356,7 @@ namespace WELRORA.TALLEVIK.PostMeasurement
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, rethrow: false);
+                Utils.HandleException(ex, false);
             }
         }
 
@@ -536,7 +538,7 @@ namespace WELRORA.TALLEVIK.PostMeasurement
             }
             // A file that is not a force measurement yields null here, and the export below then
             // fails on the null measurement.
-            MeasurementForce measurement = BaseMeasurement.ReadMeasurement(
+            MeasurementForce measurement = MeasurementFileReader.ReadMeasurement(
                 fileName, compositionService) as MeasurementForce;
 
             Apply(fileName, measurement, true);

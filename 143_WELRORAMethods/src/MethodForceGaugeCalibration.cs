@@ -494,7 +494,7 @@ namespace WELRORA.Methods
                 {
 
                     TouchdownParameters = new TouchdownParameters();
-                    TouchdownParameters = TouchdownParameters.GetDefault(BaseTouchdownParameters.GetOptimalLandingForceForForceRange(forcerange));
+                    TouchdownParameters = TouchdownParameters.GetDefault(BaseTouchdownParameters.GetOptimalLandingForceForForceRange(forcerange, false));
 
                     // The default surface search distance is replaced with a fixed 0.002.
                     TouchdownParameters.MaxDistanceFindSurface = 0.002; 
@@ -1139,8 +1139,8 @@ namespace WELRORA.Methods
 
                     // Find returns the first event of each type. If either event is missing, the
                     // measurement values below are left unchanged.
-                    MeasurementEvent strtmeasurement = measurement.MeasurementEvents.Find(e => e.MeasurementEventType == MeasurementEventType.Prelift);
-                    MeasurementEvent lastmeasurement = measurement.MeasurementEvents.Find(e => e.MeasurementEventType == MeasurementEventType.TestEnd);
+                    IMeasurementEvent strtmeasurement = measurement.MeasurementEvents.Find(e => e.MeasurementEventType == MeasurementEventType.Prelift);
+                    IMeasurementEvent lastmeasurement = measurement.MeasurementEvents.Find(e => e.MeasurementEventType == MeasurementEventType.TestEnd);
 
                     if (strtmeasurement != null && lastmeasurement != null)
                     {

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using WELRORA.CondorSigma;
-using WELRORA.Materials;
 using WELRORA.UtilsManaged;
 
 namespace WELRORA.Methods

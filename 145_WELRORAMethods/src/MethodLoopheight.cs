@@ -70,7 +70,7 @@ namespace WELRORA.Methods
 		{
 			get
 			{
-				if (propertyName == nameof(TestSpeed))
+				if (propertyName == nameof(MovementSpeed))
 				{
 					return validateTestSpeed(1000);
 				}

@@ -124,7 +124,7 @@ namespace WELRORA.Methods {
                     throw new AbortedException("Aborted while starting probe test", SharedClassesApplicationErrors.AbortedPriorToMethodExecution);
                 }
                 System.Diagnostics.Trace.WriteLine("Probe test: " + string.Format("step {0}, increase the tool protection limits appropriately", ++_stepIndex));
-                tester.SetToolProtectionLimits(ignoreStageMovement: true, ignoreForce: true, comment: "actual test starts");
+                tester.SetToolProtectionLimits(true, true, "actual test starts");
 
                 System.Diagnostics.Trace.WriteLine("Probe test: " + string.Format("step {0}, increasing power to the stages", ++_stepIndex));
 

@@ -852,7 +852,7 @@ namespace WELRORA.Methods
                    nondestructivelimit,
                    nondestructivelimit / SiUnitsBase.NewtonPerGramForce));
 
-                tester.EnableNonDestructive(force, nondestructivelimit, this.HoldTime);
+                tester.EnableNonDestructive(force, nondestructivelimit, this.HoldTime, !IsPushTest());
             }
 
             // set fallback options
@@ -936,7 +936,7 @@ namespace WELRORA.Methods
 
                     LogTiming($"Hold {HoldTime} s", () =>
                     {
-                        Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), tester);
+                        Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), () => tester.AbortInProgress);
                     });
 
                     AddMeasurementEvent(measurement, MeasurementEventType.TestHoldPhaseEnd, tester.GetCurrentIndex());
@@ -1098,7 +1098,7 @@ namespace WELRORA.Methods
 
                         LogTiming($"Hold {HoldTime} s", () =>
                         {
-                            Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), tester);
+                            Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), () => tester.AbortInProgress);
                         });
 
                         AddMeasurementEvent(measurement, MeasurementEventType.TestHoldPhaseEnd, tester.GetCurrentIndex());
@@ -1282,7 +1282,7 @@ namespace WELRORA.Methods
 
                                 LogTiming($"Hold {HoldTime} s", () =>
                                 {
-                                    Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), tester);
+                                    Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), () => tester.AbortInProgress);
                                 });
 
                                 AddMeasurementEvent(measurement, MeasurementEventType.TestHoldPhaseEnd, tester.GetCurrentIndex());
@@ -1684,7 +1684,7 @@ namespace WELRORA.Methods
                 {
                     if (sensor.NrOfTests % BasicCleanParameters.Interval == 0)
                     {
-                        tester.CleanTool(CancellationToken.None, BasicCleanParameters.Duration);
+                        tester.CleanTool(CancellationToken.None);
                     }
                 }
             }

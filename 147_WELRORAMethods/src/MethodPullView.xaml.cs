@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
-using WELRORA.Shapes.Probes;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
@@ -174,7 +173,7 @@ namespace WELRORA.Methods {
     private async void testerSupportForEditingMethods_BtnPressed(object sender, BtnPressedEventArgs e) {
       Utils45.OperatorLogSend(this, nameof(testerSupportForEditingMethods_BtnPressed));
       try {
-        if (e.Btn == BtnEnum.Tweezer) {
+        if (e.Btn == WELRORA.TesterInterface.JoystickButtons.SpecialFunction) {
 
           // Without pinch parameters the tweezer is never toggled, so the tool is not closed
           // blindly.

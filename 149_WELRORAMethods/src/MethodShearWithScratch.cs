@@ -233,7 +233,7 @@ namespace WELRORA.Methods {
                 if (HoldTime > 0) {
                     Utils.ReportProgress("Scratch test based on shear test " + String.Format(CultureInfo.InvariantCulture, "step {0}, holding for {1} [s]", ++stepIndex, HoldTime));
                     AddMeasurementEvent(measurement, MeasurementEventType.StartOfHoldTime, tester.GetCurrentIndex());
-                    Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), tester);
+                    Utils.Wait("Holding", TimeSpan.FromSeconds(HoldTime), () => tester.AbortInProgress);
                     AddMeasurementEvent(measurement, MeasurementEventType.EndOfHoldTime, tester.GetCurrentIndex());
                 }
             }

@@ -275,7 +275,7 @@ namespace WELRORA.Methods
                 Utils.ReportProgress(preMsg + string.Format("step {0}, optimize sampling frequency", ++i_step));
 
                 ISensorAssembly currentSensorAssembly = tester.CurrentlyActiveSensorAssembly;
-                base.SetCalibrationSamplingRate(tester, currentSensorAssembly);
+                SetCalibrationSamplingRate(tester, currentSensorAssembly);
 
                 // NullTolerance is a percentage of range, e.g. 1.5 becomes 0.015.
                 nullToleranceFraction = NullTolerance * 0.01;
@@ -348,7 +348,7 @@ namespace WELRORA.Methods
                 if (!tester.CalibrationModeActive)
                 {
                     Trace.WriteLine(preMsg + string.Format("step {0}, Increase the tool protection limits appropriately", ++i_step));
-                    tester.SetToolProtectionLimits(enableXY: true, enableZ: true, reason: "actual test starts");
+                    tester.SetToolProtectionLimits(true, true, "actual test starts");
                 }
 
                 Trace.WriteLine(preMsg + string.Format("step {0}, increasing power to the stages", ++i_step));
@@ -360,7 +360,7 @@ namespace WELRORA.Methods
                 {
                     maxForce = currentSensorAssembly.MaxValue;
                 }
-                tester.PrepareStages(forceInN: maxForce, axes: new List<LinearAxis> { LinearAxis.Z }, stopMotions: false);
+                tester.PrepareStages(maxForce, new List<LinearAxis> { LinearAxis.Z }, false);
 
                 // Execute the move to lift the weight, while recording:
                 uint startIndex = 0;

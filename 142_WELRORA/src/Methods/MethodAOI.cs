@@ -548,7 +548,7 @@ namespace WELRORA.Methods
                 throw new NoComputerVisionToolInstalledException();
             }
             PicturePathFileName = ImageProcessingService.GetHalconImagePath();
-            var cam = tester.CameraFromStagePosition(CameraStagePosition);
+            var cam = ((ICameraControl)tester).CameraFromStagePosition(CameraStagePosition);
             if (cam == null)
             {
                 // Without a camera for this stage position no picture is taken, and the existing

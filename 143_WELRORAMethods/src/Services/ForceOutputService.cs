@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using WELRORA.CondorSigma;
-using WELRORA.Sigma;
+using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 

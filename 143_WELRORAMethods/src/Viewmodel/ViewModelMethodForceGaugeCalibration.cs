@@ -3,15 +3,12 @@ using System.IO.Ports;
 using System.Text;
 using System.Windows;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigmaGUI;
 using WELRORA.Methods.UIServices;
 using WELRORA.MoveApi;
 using WELRORA.SharedClasses;
-using WELRORA.Sigma;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.UtilsManaged45.SA;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.Methods.Viewmodel
@@ -114,7 +111,7 @@ namespace WELRORA.Methods.Viewmodel
         {
             get
             {
-                return CalibrationMethod?.PictogramForLightBackground;
+                return CalibrationMethod?.PictogramForLightBackground as System.Windows.Media.Imaging.BitmapImage;
             }
         }
 

@@ -1,10 +1,8 @@
 using System;
 using System.Text;
 using WELRORA.CondorSigma;
-using WELRORA.Sigma;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
-using WELRORA.CondorSigmaGUI;
 using System.Windows.Input;
 
 namespace WELRORA.Methods.Viewmodel

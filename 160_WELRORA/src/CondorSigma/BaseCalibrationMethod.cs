@@ -9,7 +9,7 @@ using WELRORA.UtilsManaged;
 
 namespace WELRORA.CondorSigma
 {
-    public abstract class BaseCalibrationMethod : BaseMethod, IMethod, IMethodRequiringBondTester
+    public abstract partial class BaseCalibrationMethod : BaseMethod, IMethod, IMethodRequiringBondTester
     {
         protected Window _parentwindow = null;
         protected string _weighset = null;

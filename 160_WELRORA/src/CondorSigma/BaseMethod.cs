@@ -27,7 +27,7 @@ namespace WELRORA.CondorSigma
     /// method's "Method" element, and offers the steps every execution uses: nulling, sampling,
     /// measurement events and timing. Forces are in newton, times in seconds.
     /// </summary>
-    public abstract class BaseMethod : SimpleINotifyPropertyChangedImplementation, IMethodRequiringBondTester, IXmlSerializable, IDataErrorInfo
+    public abstract partial class BaseMethod : SimpleINotifyPropertyChangedImplementation, IMethodRequiringBondTester, IXmlSerializable, IDataErrorInfo
     {
         public const string RootElementName = "Method";
 

@@ -13,7 +13,7 @@ namespace WELRORA.CondorSigma
     /// position X/Y/Z (m), force (N, with and without the correlation factor), its rate of change
     /// (N/s), the filtered raw AD counts and the sensor temperature in AD counts.
     /// </summary>
-    public class ForceGraphData : IXmlSerializable, IEquatable<ForceGraphData>
+    public partial class ForceGraphData : IXmlSerializable, IEquatable<ForceGraphData>
     {
         public uint Index { get; set; }
         public double Time { get; set; }

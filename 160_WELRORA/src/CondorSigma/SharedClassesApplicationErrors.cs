@@ -42,6 +42,21 @@ namespace WELRORA.CondorSigma
         SensorBodyNotYetTakenIntoAccount = 27,
         UsersCannotOpenFile = 28,
         ErrorDuringMeasurement = 30,
-        NoSamples = 31
+        NoSamples = 31,
+        // Errors of the method plug-ins (045, 142-150).
+        Aborted = 32,
+        AbortRequest = 33,
+        UserAbort = 34,
+        ABORTED_BY_APPLICATION = 35,
+        AbortedPriorToMethodExecution = 36,
+        AbortedDuringPreparationOfMethodExecution = 37,
+        AbortedWhilePrepare = 38,
+        AbortedWhilePerformingScratchTest = 39,
+        MoveApiMovementInterruptedByUser = 40,
+        MoveApiTouchdownInterruptedByUser = 41,
+        CalibrationFailed = 42,
+        InternalErrorInvocationFailed = 43,
+        MethodGetSampleMethodReturnsErrorWhileRetrievingSampleMethod = 44,
+        NOT_YET_SPECIFIED = 45
     }
 }

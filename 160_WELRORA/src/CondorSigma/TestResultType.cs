@@ -35,6 +35,10 @@ namespace WELRORA.CondorSigma
         [Description("Height")] Height = 20,
         [Description("Area")] Area = 21,
         [Description("Angle")] Angle = 22,
+        [Description("Touchdown force")] TouchdownForce = 23,
+        [Description("Touchdown speed")] TouchdownSpeed = 24,
+        [Description("Loop height")] LoopHeight = 25,
+        [Description("Probe distance")] ProbeDistance = 26,
         [Description("Custom 1")] Custom1 = 100,
         /// <summary>
         /// The enum names are generic Custom slots while the Description carries the meaning, so
@@ -71,6 +75,11 @@ namespace WELRORA.CondorSigma
         [Description("Trough 07")] MinPeak07 = 251,
         [Description("Trough 08")] MinPeak08 = 252,
         [Description("Trough 09")] MinPeak09 = 253,
-        [Description("Trough 10")] MinPeak10 = 254
+        [Description("Trough 10")] MinPeak10 = 254,
+        /// <summary>
+        /// From here on (peaks and troughs) the results follow the peak finder settings instead of
+        /// being defined by the user.
+        /// </summary>
+        ValueTestResult = MaxPeak01
     }
 }

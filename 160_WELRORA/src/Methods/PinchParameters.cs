@@ -16,7 +16,7 @@ namespace WELRORA.Methods
     /// How the tweezer grips the sample: close with Force (N) or maximally, to ClosingDistance
     /// (m), hold for HoldTime (s), and open by OpeningDistance (m) or maximally.
     /// </summary>
-    public class PinchParameters : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<PinchParameters>
+    public partial class PinchParameters : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<PinchParameters>
     {
         private double _force;
         private double _holdTime;

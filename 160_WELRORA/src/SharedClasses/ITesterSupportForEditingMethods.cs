@@ -9,7 +9,7 @@ namespace WELRORA.SharedClasses
     /// What a method editor may use of the tester while a method is edited or tried out: joystick
     /// buttons and the tweezer.
     /// </summary>
-    public interface ITesterSupportForEditingMethods
+    public partial interface ITesterSupportForEditingMethods
     {
         event EventHandler<BtnPressedEventArgs> BtnPressed;
         IJoystickButtonFunctionalityHandler GetJoystickButtonFuctionalityHandler();
