@@ -302,7 +302,7 @@ namespace WELRORA.Halcon.VersionIndependent
                             // Unknown element names are handed to HandleUnhandledElement, so a
                             // misspelled step name never becomes a step.
                             default:
-                                reader.HandleUnhandledElement(elementName, imageProcessingCommands.GetType());
+                                XmlUtils.HandleUnhandledElement(reader, elementName, imageProcessingCommands.GetType());
                                 break;
                         }
                         break;

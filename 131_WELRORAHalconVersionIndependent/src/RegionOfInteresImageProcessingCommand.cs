@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Text;
 using WELRORA.UtilsManaged;
 using WELRORA.Halcon.VersionIndependent.ImageProcessingCommandUserInterfaces;
-using WELRORA.SharedClasses.WPFDraw;
 
 namespace WELRORA.Halcon.VersionIndependent
 {

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Globalization;
 using WELRORA.UtilsManaged;
 using WELRORA.Halcon.VersionIndependent.ImageProcessingCommandUserInterfaces;
-using WELRORA.SharedClasses.WPFDraw;
 
 namespace WELRORA.Halcon.VersionIndependent
 {

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Text;
 using WELRORA.UtilsManaged;
 using WELRORA.Halcon.VersionIndependent.ImageProcessingCommandUserInterfaces;
-using WELRORA.SharedClasses.WPFDraw;
 
 namespace WELRORA.Halcon.VersionIndependent
 {

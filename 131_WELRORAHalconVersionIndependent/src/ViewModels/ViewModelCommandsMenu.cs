@@ -57,7 +57,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/channel.png", CommandTooltip = Resources.Sub_Filters_Color_Channel, Command = new AccessChannelImageProcessingCommand()},
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/smooth.png", CommandTooltip = Resources.Sub_Filters_Smoothen_Image, Command = new SmoothenImageProcessingCommand()},
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/anisotropic.png", CommandTooltip = Resources.Sub_Filters_Anisotropic, Command = new AnisotropicDiffusionImageProcessingCommand() },
-                new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/invert.png", CommandTooltip = Resources.Sub_Filters_Invert, Command = new InvertRegionOrImageImageProcessingCommand(invertimage:true) { Image = true } },
+                new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/invert.png", CommandTooltip = Resources.Sub_Filters_Invert, Command = new InvertRegionOrImageImageProcessingCommand(invertImage:true) { Image = true } },
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/selectcolor.png", CommandTooltip = Resources.Sub_Filters_Select_Analysis_Colors, Command = new SetColorImageProcessingCommand()},
             };
             this.RegionBasedCommands = new List<ImageProcessingCommandMenuItem>()
@@ -70,7 +70,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/dilation.png", CommandTooltip = Resources.Sub_Dilation, Command = new DilationImageProcessingCommand()},
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/fillup.png", CommandTooltip = Resources.Sub_FillUp, Command = new FillUpShapeImageProcessingCommand() },
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/transformshape.png", CommandTooltip = Resources.Sub_TransformToShape, Command = new TransformRegionImageProcessingCommand() },
-                new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/invert.png", CommandTooltip = Resources.Sub_Invert_Region, Command = new InvertRegionOrImageImageProcessingCommand(invertimage:true) { Image = false } },
+                new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/invert.png", CommandTooltip = Resources.Sub_Invert_Region, Command = new InvertRegionOrImageImageProcessingCommand(invertImage:true) { Image = false } },
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/remember.png", CommandTooltip = Resources.Sub_Remember, Command = new RememberNewCurrentRegionImageProcessingCommand()},
                 new ImageProcessingCommandMenuItem() { ImageResourceName="../Resources/edges.png", CommandTooltip = Resources.Sub_Edge_Finder, Command = new EdgeFinderBasedonContrast()},
                 

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using WELRORA.BridgeInterfaces;
 using WELRORA.CondorSigma;
+using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
@@ -1274,7 +1275,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
             if (getStagePosition != null)
             {
                 StagePosition stagePos = getStagePosition.CurrentStagePosition;
-                SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos);
+                SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos) as ICameraApi;
             }
             // All pictures use fixed names in the HalconPath folder, so each new picture
             // overwrites the one before it.
@@ -1313,7 +1314,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                 // A failing camera lookup is ignored, so SelectedCamera keeps its earlier value.
                 try
                 {
-                    SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos);
+                    SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos) as ICameraApi;
                 }
                 catch { }
             }
