@@ -342,7 +342,7 @@ namespace WELRORA.CameraUtils {
             if (fiducialRecognitionHostWindow?.ShowFiducial == true && !SetFocusAreaMode) {
                 CandidateFiducialVisible = true;
                 if(!_camera.FieldOfViewHasBeenSet()) {
-                        var cameraFieldException = new CameraFieldOfViewException("The field of view for this camera has not been set, so we should not use it for fiducial recognition or measuring dimensions");
+                        var cameraFieldException = new CameraFieldOfViewException("The field of view for this camera has not been set, so we should not use it for fiducial recognition or measuring dimensions", SigmaInterfaceApplicationErrors.CameraFieldOfViewNotSet);
                         cameraFieldException.ShowInMessageBox = true;
                         throw cameraFieldException;
                 }
@@ -676,14 +676,14 @@ namespace WELRORA.CameraUtils {
         }
 
         #region IUserControlWithAuthorisations
-        public List<UIAuthorisation> GetUIElementsWithAuthorisations() {
+        public List<UIAuthorisation> GetUIElementsWithAuthorizations() {
             // Only the focus-area context menu is subject to authorisation, listed under
             // "Cameras".
             return UIAuthorisation.AddFrameworkElements(new List<FrameworkElement>() { contextMenuFocusArea}, this.Name, "Cameras");
         }
 
         internal void SetUIElementsWithAuthorisations(List<UIAuthorisation> uiAuthorisations) {
-            UIAuthorisation.SetUIElementsWithAuthorisations(this, uiAuthorisations);
+            UIAuthorisation.SetUiElementsWithAuthorizations(this, uiAuthorisations);
         }
 
 

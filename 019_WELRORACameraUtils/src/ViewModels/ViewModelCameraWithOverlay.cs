@@ -10,7 +10,9 @@ using WELRORA.CondorSigma;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using Point = WELRORA.CondorSigma.Position;
+using WELRORA.MoveApi;
+using WELRORA.SharedClasses;
+using Point = WELRORA.MoveApi.Position;
 
 namespace WELRORA.CameraUtils.ViewModels
 {

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using WELRORA.CameraUtils.ViewModels;
 using WELRORA.CondorSigma;
+using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 

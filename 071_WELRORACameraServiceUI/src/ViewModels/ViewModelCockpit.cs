@@ -15,6 +15,7 @@ using System.Linq;
 using System.Collections.Specialized;
 using System.Windows.Forms;
 using WELRORA.CameraService.UI.Properties;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CameraService.UI.ViewModels
 {
