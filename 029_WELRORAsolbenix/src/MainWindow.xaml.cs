@@ -577,7 +577,7 @@ namespace WELRORA.solbenix
                 // BaseError opens details.
                 if (this.lbErrors is ListView lb && lb.SelectedItem is BaseError selecteditem)
                 {
-                    selecteditem.MessageBoxShow(this);
+                    this.MessageBoxShow(selecteditem.ToString(), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 }
             }
             catch (Exception ex)

@@ -16,6 +16,8 @@ using System.Windows.Controls;
 using WELRORA.SigmaInterfaces;
 using System.Diagnostics;
 using HalconDotNet;
+using WELRORA.CameraService.BackwardsCompatibility;
+using WELRORA.NuGet.CameraService.Common.ServiceUI;
 
 
 namespace WELRORA.Halcon.PatternRecognition
@@ -25,7 +27,7 @@ namespace WELRORA.Halcon.PatternRecognition
     /// chosen reference point relative to the image centre and the mark's angle in degrees. A
     /// single HalconViewAreaDrawService is shared by the editor, the monitor and the analysis.
     /// </summary>
-    public class FiducialRecognitionWithHalcon : SimpleINotifyPropertyChangedImplementation, IFiducialRecognitionApi, ICanAnalyseImageProcessing, IIndependentCanAnalyze, IDisposable
+    public partial class FiducialRecognitionWithHalcon : SimpleINotifyPropertyChangedImplementation, IFiducialRecognitionApi, ICanAnalyseImageProcessing, IIndependentCanAnalyze, IDisposable
     {
         #region IFiducialRecognitionApi implementation.
         public string TypeName => GetType().Name;
@@ -155,7 +157,7 @@ namespace WELRORA.Halcon.PatternRecognition
         /// The editor saves its program through the view model's UnLoaded when the control unloads.
         /// It also stores the selected reference point that later analyses use.
         /// </summary>
-        public UIElement GetImageProcessEditorControl(IContainsImagingProcessData control, ENFiducialresults result, string halconPath, string imagePath, ICameraApi selectedCamera)
+        public UIElement GetImageProcessEditorControl(IContainsImagingProcessData control, ENFiducialresults result, string halconPath, string imagePath, ICameraServiceUi selectedCamera)
         {
             fiducialResult = result;
             HalconPath = halconPath;
@@ -163,7 +165,7 @@ namespace WELRORA.Halcon.PatternRecognition
             viewModel.StoreAsFile = false;
             viewModel.LoadImage(imagePath);
             viewModel.SetImagingProgram(control);
-            viewModel.SelectedCamera = selectedCamera;
+            viewModel.SelectedCamera = selectedCamera as ICameraApi;
 
             ViewUserControlImageProcessEditor imageProcessEditor = new ViewUserControlImageProcessEditor(viewModel);
             imageProcessEditor.Unloaded += (s, e) =>
@@ -185,7 +187,7 @@ namespace WELRORA.Halcon.PatternRecognition
             // The ViewModel:
             ViewModelUserControlHalconViewArea viewModel = new ViewModelUserControlHalconViewArea();
             viewModel.Analysis = this;
-            viewModel.ShowState = ENShowStates.result;
+            viewModel.ShowState = ENShowStates.All;
             viewModel.Document = true;
 
             // The UserControl:
@@ -211,13 +213,13 @@ namespace WELRORA.Halcon.PatternRecognition
 
             // The service gets this instance through SetAnalysis, so the run ends up in Analysis
             // below, which fills the results read afterwards.
-            IImageProcessingData procData = HalconExecuteImageProcessing.Analysis(program, _service, imagePath, ENShowStates.result);
+            IImageProcessingData procData = HalconExecuteImageProcessing.Analysis(program, _service, imagePath, ENShowStates.All);
             if (procData == null)
             {
                 return false;
             }
             _service.SetProcessingData(procData);
-            _service.Redraw(ENShowStates.result, null);
+            _service.Redraw(ENShowStates.All, null);
             HalconVersionIndependent.GetHalconExecuteImageProcessing()?.ClearMemoryCache();
             return true;
         }
@@ -227,7 +229,7 @@ namespace WELRORA.Halcon.PatternRecognition
         /// whenever the result is false. The point is relative to the image centre, in pixels,
         /// after the camera's flip correction.
         /// </summary>
-        public bool GetFiducialFromCenter(string imagePath, ICameraApi camera, byte[] fiducialRecognitionParameters, ENFiducialresults result, out double fiducialLocationFromCenterXInPixels, out double fiducialLocationFromCenterYInPixels, out double fiducialAngle)
+        public bool GetFiducialFromCenter(string imagePath, ICameraServiceUi camera, byte[] fiducialRecognitionParameters, ENFiducialresults result, out double fiducialLocationFromCenterXInPixels, out double fiducialLocationFromCenterYInPixels, out double fiducialAngle)
         {
             bool fiducialfound = false;
             // Result files are looked up next to the analysed image.
@@ -530,7 +532,7 @@ namespace WELRORA.Halcon.PatternRecognition
                 foreach (ENFiducialresults res in Enum.GetValues(typeof(ENFiducialresults)))
                 {
                     var s = RelatedCoord[(int)res];
-                    if (res == ENFiducialresults.center)
+                    if (res == ENFiducialresults.ResultX2Y2)
                     {
                         halconWindow.SetColor(colorCircle);
                         HOperatorSet.GenCircle(out cross, s.Y, s.X, 4);
@@ -570,7 +572,8 @@ namespace WELRORA.Halcon.PatternRecognition
 
         public void SetFiducial(byte[] fiducialImage, byte[] fiducialRecognitionParameters)
         {
-            // unused
+            FiducialByteArray = fiducialImage;
+            _fiducialRecognitionParameters = fiducialRecognitionParameters;
         }
 
         public void SetShapeModelDictionary(IDictionary<string, byte[]> dictionary)
@@ -584,7 +587,7 @@ namespace WELRORA.Halcon.PatternRecognition
         /// Selected reference point. It defaults to the centre and is overwritten by each editor,
         /// monitor or analysis call.
         /// </summary>
-        ENFiducialresults fiducialResult = ENFiducialresults.center;
+        ENFiducialresults fiducialResult = ENFiducialresults.ResultX2Y2;
         #region IDisposable implementation according to Microsoft sample code.
         private bool _disposed;
 

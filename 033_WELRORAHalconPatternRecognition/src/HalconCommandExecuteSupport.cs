@@ -181,7 +181,7 @@ namespace WELRORA.Halcon.PatternRecognition
                     HOperatorSet.Union2(rectangle, region, out region);
                 }
 
-                service.Redraw(ENShowStates.SingleShow, null);
+                service.Redraw(ENShowStates.Single, null);
                 (service as HalconViewAreaDrawService)?.ShowRegion(region, color);
             }
 
@@ -516,9 +516,9 @@ namespace WELRORA.Halcon.PatternRecognition
             HObject dilation;
             HObject newRegion;
 
-            // Rectangle1 uses Width and Height; every other element uses a circle of Diameter. The
+            // Rectangle uses Width and Height; every other element uses a circle of Diameter. The
             // result is merged into one region either way.
-            if (command.StructElement == ENStructuringElements.Rectangle1)
+            if (command.StructElement == ENStructuringElements.Rectangle)
             {
                 HOperatorSet.DilationRectangle1(processData.InputRegion, out dilation, (HTuple)command.Width, (HTuple)command.Height);
                 HOperatorSet.Union1(dilation, out newRegion);
@@ -639,7 +639,7 @@ namespace WELRORA.Halcon.PatternRecognition
                 return;
             }
 
-            if (command.StructElement == ENStructuringElements.Rectangle1)
+            if (command.StructElement == ENStructuringElements.Rectangle)
             {
                 HObject erosion;
                 HObject newRegion;
@@ -1446,8 +1446,8 @@ namespace WELRORA.Halcon.PatternRecognition
             HTuple angleextent;
             HTuple anglestep;
 
-            HalconExecuteImageProcessing.GetShapeModelParameters(command, out numberofpyramidlevels, out numberoftemplateshapes, out rotationunit, out rowsize, out colsize,
-                                                            out originrow, out origincol, out anglestart, out angleextent, out anglestep);
+            HalconExecuteImageProcessing.GetShapeModelParameters(command, out numberofpyramidlevels, out anglestart, out angleextent, out anglestep,
+                                                            out _, out _, out _, out _, out _);
 
             // Only the pyramid level count is used from the model parameters.
             return (int)numberofpyramidlevels;

@@ -13,6 +13,7 @@ namespace WELRORA.Halcon.PatternRecognition
         /// In history mode the last entry is treated as the newest and drawn highlighted.
         /// </summary>
         System.Collections.Generic.List<RememberedRegion> RememberedRegions { get; }
+        System.Collections.Generic.List<MeasurementData> MeasurementData { get; }
         bool IsRegionEmpty(HObject region);
         /// <summary>
         /// Results are stored in image pixels; ShowShapeModelScores reads them back and scales them

@@ -131,13 +131,13 @@ namespace WELRORA.Halcon.PatternRecognition
 		public List<MeasurementData> MeasurementData { get; } = new List<MeasurementData>();
 
 
-		public ENColors RegionColor { get; set; } = ENColors.Red;
+		public ENColors RegionColor { get; set; } = ENColors.red;
 
 
-		public ENColors CircleColor { get; set; } = ENColors.Yellow;
+		public ENColors CircleColor { get; set; } = ENColors.yellow;
 
 
-		public ENColors LineColor { get; set; } = ENColors.Green;
+		public ENColors LineColor { get; set; } = ENColors.green;
 
 
 		public List<RememberedRegion> RememberedRegions { get; } = new List<RememberedRegion>();

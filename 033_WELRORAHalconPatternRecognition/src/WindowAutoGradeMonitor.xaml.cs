@@ -7,6 +7,7 @@ using WELRORA.BridgeInterfaces;
 using WELRORA.Halcon.PatternRecognition.ViewModel;
 using WELRORA.Halcon.PatternRecognition.Services;
 using WELRORA.Halcon.PatternRecognition.Views;
+using WELRORA.Halcon.VersionIndependent;
 
 
 namespace WELRORA.Halcon.PatternRecognition
@@ -60,7 +61,7 @@ namespace WELRORA.Halcon.PatternRecognition
                     viewModel.Document = true;
                     // Grading analysis mode must be set before the image is prepared and before
                     // Redraw uses the same mode.
-                    viewModel.ShowState = ENShowStates.GradingAnalysisMode;
+                    viewModel.ShowState = ENShowStates.AnalysisMode;
                     viewModel.ImageFilePath = imageFilePath;
                     ICanAnalyseImageProcessing an = _wireDetect as ICanAnalyseImageProcessing;
                     if (an is ICanAnalyseImageProcessing)
@@ -97,7 +98,7 @@ namespace WELRORA.Halcon.PatternRecognition
                     if (imageProcessingData is IImageProcessingData)
                     {
                         _service.SetProcessingData(imageProcessingData);
-                        _service.Redraw(ENShowStates.GradingAnalysisMode);
+                        _service.Redraw(ENShowStates.AnalysisMode);
                     }
                 }
 

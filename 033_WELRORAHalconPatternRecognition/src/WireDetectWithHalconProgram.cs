@@ -325,13 +325,13 @@ namespace WELRORA.Halcon.PatternRecognition
         /// <param name="additionalUI">Additional UI that will be  shown over the design canvas.</param>
         /// <param name="selectedCamera">set camera</param>
         /// <returns>UIserControl</returns>
-        public UIElement GetImageProcessEditorControl(UIElement additionalUI, ICameraApi selectedCamera)
+        public UIElement GetImageProcessEditorControl(UIElement additionalUI, WELRORA.NuGet.CameraService.Common.ServiceUI.ICameraServiceUi selectedCamera)
         {
             ViewModelImageProcessingEditor vm = new ViewModelImageProcessingEditor(this, UnitAnglePreset.Culture)
             {
                 ImageProcessAnalysis = this,
                 AdditionalUI = additionalUI,
-                SelectedCamera = selectedCamera,
+                SelectedCamera = selectedCamera as ICameraApi,
             };
 
             return new ViewUserControlImageProcessEditor(vm);
@@ -353,8 +353,8 @@ namespace WELRORA.Halcon.PatternRecognition
 
         public UIElement GetHalconScriptMonitor(string halconscript, IConcentricityData concentricitydata)
         {
-            ViewModelHalconScriptOutput model = new ViewModelHalconScriptOutput(halconscript, concentricitydata);
-            return new ViewHalconScriptOutput
+            var model = new WELRORA.Halcon13.PatternRecognition.ViewModel.ViewModelHalconScriptOutput(halconscript, concentricitydata);
+            return new WELRORA.Halcon13.PatternRecognition.Views.ViewHalconScriptOutput
             {
                 DataContext = model
             };
@@ -736,7 +736,7 @@ namespace WELRORA.Halcon.PatternRecognition
                 }
                 // Only the side effects on the draw service are needed here, and the returned
                 // processing data is disposed straight away.
-                using (HalconExecuteImageProcessing.Analysis(imageProcessingprogram, _halconViewAreaDrawService, pictPath, ENShowStates.ShowAll))
+                using (HalconExecuteImageProcessing.Analysis(imageProcessingprogram, _halconViewAreaDrawService, pictPath, ENShowStates.All))
                 {
                 }
             }
@@ -757,7 +757,7 @@ namespace WELRORA.Halcon.PatternRecognition
                 }
                 // ClearProcessingData runs before the percentage analysis, so the draw service no
                 // longer holds this result while it is examined.
-                using (IImageProcessingData tmp = HalconExecuteImageProcessing.Analysis(imageProcessingprogram, _halconViewAreaDrawService, pictPath, ENShowStates.ShowAll))
+                using (IImageProcessingData tmp = HalconExecuteImageProcessing.Analysis(imageProcessingprogram, _halconViewAreaDrawService, pictPath, ENShowStates.All))
                 {
                     _halconViewAreaDrawService.ClearProcessingData();
                     PercentageAnalysis(tmp, out List<MeasurementData> measurements, out double angle, out double cr, out double cc);
@@ -986,7 +986,7 @@ namespace WELRORA.Halcon.PatternRecognition
                     viewModele.Document = true;
                 }
 
-                using (IImageProcessingData procdata = HalconExecuteImageProcessing.Analysis(imageProcessingprogram, _halconViewAreaDrawService, pictPath, ENShowStates.ShowAll))
+                using (IImageProcessingData procdata = HalconExecuteImageProcessing.Analysis(imageProcessingprogram, _halconViewAreaDrawService, pictPath, ENShowStates.All))
                 {
                     try
                     {

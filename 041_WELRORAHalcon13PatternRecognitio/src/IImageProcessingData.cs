@@ -19,6 +19,7 @@ namespace WELRORA.Halcon13.PatternRecognition
         /// Returned as a mutable list, so callers can add or remove remembered regions directly.
         /// </summary>
         List<RememberedRegion> RememberedRegions { get; }
+        List<MeasurementData> MeasurementData { get; }
         IImageProsessingTestOffsets TestOffsets { get; set; }
         /// <summary>
         /// Checks emptiness of any region passed in, not only InputRegion.

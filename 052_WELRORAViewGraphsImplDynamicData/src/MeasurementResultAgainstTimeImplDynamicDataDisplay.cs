@@ -67,13 +67,13 @@ namespace WELRORA.ViewGraphsImplDynamicDataDisplay
             graph.SetXMapping(s => s.Index);
             switch (graphToShow)
             {
-                case GraphsToShowAgainstTime.X:
+                case GraphsToShowAgainstTime.xPos:
                     graph.SetYMapping(s => s.xPos);
                     break;
-                case GraphsToShowAgainstTime.Y:
+                case GraphsToShowAgainstTime.yPos:
                     graph.SetYMapping(s => s.yPos);
                     break;
-                case GraphsToShowAgainstTime.Z:
+                case GraphsToShowAgainstTime.zPos:
                     graph.SetYMapping(s => s.zPos);
                     break;
                 case GraphsToShowAgainstTime.Force:
@@ -82,34 +82,34 @@ namespace WELRORA.ViewGraphsImplDynamicDataDisplay
                 case GraphsToShowAgainstTime.dFdt:
                     graph.SetYMapping(s => s.dFdt);
                     break;
-                case GraphsToShowAgainstTime.ForceWithoutCorrelation:
+                case GraphsToShowAgainstTime.ForceWithoutCorrelationFactor:
                     graph.SetYMapping(s => s.ForceWithoutCorrelationFactor);
                     break;
-                case GraphsToShowAgainstTime.XPosCount:
+                case GraphsToShowAgainstTime.xPosCount:
                     graph.SetYMapping(s => s.XPosCount);
                     break;
-                case GraphsToShowAgainstTime.XPosSin:
+                case GraphsToShowAgainstTime.xPosSin:
                     graph.SetYMapping(s => s.XPosSin);
                     break;
-                case GraphsToShowAgainstTime.XPosCos:
+                case GraphsToShowAgainstTime.xPosCos:
                     graph.SetYMapping(s => s.XPosCos);
                     break;
-                case GraphsToShowAgainstTime.YPosCount:
+                case GraphsToShowAgainstTime.yPosCount:
                     graph.SetYMapping(s => s.YPosCount);
                     break;
-                case GraphsToShowAgainstTime.YPosSin:
+                case GraphsToShowAgainstTime.yPosSin:
                     graph.SetYMapping(s => s.YPosSin);
                     break;
-                case GraphsToShowAgainstTime.YPosCos:
+                case GraphsToShowAgainstTime.yPosCos:
                     graph.SetYMapping(s => s.YPosCos);
                     break;
-                case GraphsToShowAgainstTime.ZPosCount:
+                case GraphsToShowAgainstTime.zPosCount:
                     graph.SetYMapping(s => s.ZPosCount);
                     break;
-                case GraphsToShowAgainstTime.ZPosSin:
+                case GraphsToShowAgainstTime.zPosSin:
                     graph.SetYMapping(s => s.ZPosSin);
                     break;
-                case GraphsToShowAgainstTime.ZPosCos:
+                case GraphsToShowAgainstTime.zPosCos:
                     graph.SetYMapping(s => s.ZPosCos);
                     break;
                 case GraphsToShowAgainstTime.RawForceCounts:
@@ -134,19 +134,19 @@ namespace WELRORA.ViewGraphsImplDynamicDataDisplay
 
             switch (graphToShow)
             {
-                case GraphsToShowAgainstTime.X:
+                case GraphsToShowAgainstTime.xPos:
                     graph.SetYMapping(s => s.xPos);
                     break;
-                case GraphsToShowAgainstTime.Y:
+                case GraphsToShowAgainstTime.yPos:
                     graph.SetYMapping(s => s.yPos);
                     break;
-                case GraphsToShowAgainstTime.Z:
+                case GraphsToShowAgainstTime.zPos:
                     graph.SetYMapping(s => s.zPos);
                     break;
                 case GraphsToShowAgainstTime.Force:
                     graph.SetYMapping(s => s.Force);
                     break;
-                case GraphsToShowAgainstTime.ForceWithoutCorrelation:
+                case GraphsToShowAgainstTime.ForceWithoutCorrelationFactor:
                     graph.SetYMapping(s => s.ForceWithoutCorrelationFactor);
                     break;
                 case GraphsToShowAgainstTime.RawForceCounts:

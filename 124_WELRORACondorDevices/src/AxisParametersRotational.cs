@@ -108,7 +108,7 @@ namespace WELRORA.CondorDevices
 
         #region GUI
         [XmlIgnore]
-        public override AxisParameters.EnAxisType AxisType => AxisParameters.EnAxisType.Rotational;
+        public override EnAxisType AxisType => EnAxisType.Rotational;
 
         #region GUI AlgorithmicRepresentation
 

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.Text;
 using System.Globalization;
 using WELRORA.CondorCommunicationShared;
+using WELRORA.CondorCommunication;
 using WELRORA.Lib;
 using WELRORA.UtilsManaged;
 using System.Threading;

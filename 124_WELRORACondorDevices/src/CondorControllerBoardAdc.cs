@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using WELRORA.CondorCommunicationShared;
+using WELRORA.CondorCommunication;
 using WELRORA.Lib;
 using WELRORA.UtilsManaged;
 using System.ComponentModel;

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using WELRORA.CondorCommunicationShared;
+using WELRORA.CondorCommunication;
 using WELRORA.Lib;
 using WELRORA.UtilsManaged;
 #pragma warning restore 1587

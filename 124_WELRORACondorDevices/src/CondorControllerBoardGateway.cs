@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 
 using WELRORA.CondorCommunicationShared;
+using WELRORA.CondorCommunication;
 using WELRORA.UtilsManaged;
 
 

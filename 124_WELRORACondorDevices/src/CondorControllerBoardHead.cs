@@ -16,6 +16,7 @@ namespace WELRORA.CondorDevices
     using WELRORA.Lib;
     using WELRORA.UtilsManaged;
     using WELRORA.CondorCommunicationShared;
+    using WELRORA.CondorCommunication;
     using WELRORA.CommunicationsManaged;
 
     #endregion 

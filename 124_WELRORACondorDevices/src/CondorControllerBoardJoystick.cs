@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using WELRORA.CondorCommunicationShared;
+using WELRORA.CondorCommunication;
 using WELRORA.Interfaces;
 using WELRORA.UtilsManaged;
 

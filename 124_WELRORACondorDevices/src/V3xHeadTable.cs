@@ -8,8 +8,8 @@ using System.Globalization;
 using WELRORA.Lib;
 using WELRORA.UtilsManaged;
 using WELRORA.CommunicationsManaged;
-using WELRORA.InterfacesAsm;
 using WELRORA.CondorCommunicationShared;
+using WELRORA.CondorCommunication;
 using System.IO;
 using System.Diagnostics;
 

@@ -17,7 +17,7 @@ namespace WELRORA.Halcon.VersionIndependent
 
     public enum ENListeningModes { Complete, Threshold1, Threshold2, Elips, Rectangle }
 
-    public enum ENShapeTypes { convex, ellipse, outer_circle, inner_circle, rectangle1, rectangle2, inner_rectangle1, inner_center }
+    public enum ENShapeTypes { convex, ellipse, outer_circle, inner_circle, rectangle1, rectangle2, inner_rectangle1, inner_center, inner_rectangle2 }
 
     /// <summary>
     /// What the view area shows. The editor modes come first; the display states of the Halcon

@@ -26,7 +26,7 @@ namespace WELRORA.Syvelia
             {
                 return new TemporarilyImageProcessingException(
                     "Possibly temporarily conversion problem",
-                    ImageProcessingErrors.UnhandledImageType,
+                    ImageProcessingErrors.OpenCvBgrToGrayConversionError,
                     ex);
             }
 
@@ -41,7 +41,7 @@ namespace WELRORA.Syvelia
 
             return new WELRORA.BridgeInterfaces.ImageProcessingException(
                 ex.Message,
-                ImageProcessingErrors.FiducialRecognitionFailed,
+                ImageProcessingErrors.ErrorInFiducialRecognitionLibrary,
                 ex);
         }
     }

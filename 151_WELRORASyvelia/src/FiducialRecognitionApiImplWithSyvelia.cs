@@ -354,7 +354,7 @@ namespace WELRORA.Syvelia
             FiducialByteArray = fiducialImage;
             // The preview is built through QueueInvoke rather than inline, and a failure there is
             // only logged, so a bad preview never undoes the mark that was set.
-            new Action(() =>
+            WpfControlExtensions.QueueInvoke(new Action(() =>
             {
                 try
                 {
@@ -364,8 +364,7 @@ namespace WELRORA.Syvelia
                 {
                     Utils.HandleException(ex, false);
                 }
-            })
-                .QueueInvoke();
+            }));
         }
 
         /// <summary>
@@ -377,7 +376,7 @@ namespace WELRORA.Syvelia
             SetFiducial(bitmap, FiducialRotDomainMin, FiducialRotDomainMax, FiducialRotDomainStep,
                         FiducialNumLevels);
             FiducialByteArray = Utils.ImageToByteArray(bitmap);
-            new Action(() =>
+            WpfControlExtensions.QueueInvoke(new Action(() =>
             {
                 try
                 {
@@ -387,8 +386,7 @@ namespace WELRORA.Syvelia
                 {
                     Utils.HandleException(ex, false);
                 }
-            })
-                .QueueInvoke();
+            }));
         }
 
         /// <summary>
@@ -546,7 +544,7 @@ namespace WELRORA.Syvelia
                 {
                     throw new BridgeInterfaces.ImageProcessingException(
                         string.Format("Fiducial is too large for the input bitmap (w={0}, h={1})", bitmap.Width, bitmap.Height),
-                        ImageProcessingErrors.FiducialIsTooLargeForInputBitmap,
+                        ImageProcessingErrors.ErrorInFiducialRecognitionLibrary,
                         ex);
                 }
 

@@ -82,13 +82,13 @@ namespace WELRORA.Syvelia
                                         loc,
                                         expectedLocation
                                         ),
-                                    ImageProcessingErrors.LocationIsNotWithinToleratedRange);
+                                    ImageProcessingErrors.AccuracyError);
                             }
                         }
                         else
                         {
                             throw new ImageProcessingException("GetFiducial returned false",
-                                ImageProcessingErrors.GetFiducialReturnedFalse);
+                                ImageProcessingErrors.OtherError);
                         }
                     }
                     // Working set and managed memory are traced on each step so growth across many

@@ -9,7 +9,7 @@ namespace WELRORA.Tweezer
     /// attached tweezer; MEF also makes one through <see cref="IPeripheral"/>, which the main window takes
     /// out again, as it takes the tweezers from the container.
     /// </summary>
-    public sealed class Tweezer : TweezerInADCounts, ITweezer, IPeripheral, ILightController, ISelfStorable
+    public sealed partial class Tweezer : TweezerInADCounts, ITweezer, IPeripheral, ILightController, ISelfStorable
     {
         public Tweezer() : this(TweezerServiceLevel.Operator)
         {

@@ -41,7 +41,58 @@ namespace WELRORA.Tweezer
         /// <summary>
         /// Answer: 3 characters revision identifier ("TW2"), then the version (big-endian 16 bits).
         /// </summary>
+        /// <summary>
+        /// Answer: position [counts], force, supply voltage, motor current [AD counts], velocity and
+        /// encoder (six big-endian 16-bit values, signed).
+        /// </summary>
+        ReadCurrent = 0x13,
+        /// <summary>
+        /// Answer: the target of <see cref="SetTarget"/> (three big-endian 16-bit values).
+        /// </summary>
+        ReadTarget = 0x14,
+        /// <summary>
+        /// [cmd][state] (WELRORA.SigmaInterfaces.front_end.TypeDeviceState); <see cref="ReadStatus"/>
+        /// answers the state in one byte.
+        /// </summary>
+        SetStatus = 0x15,
         ReadVersion = 0x16,
+        /// <summary>
+        /// Answer: [channel][velocity (signed)][encoder][time hi][lo][idle minutes hi][lo], then the
+        /// times of the four encoder states (big-endian 16 bits each).
+        /// </summary>
+        ReadCache = 0x17,
+        /// <summary>
+        /// Answer: ports A to E, one byte each; <see cref="SetPortIO"/> sends them in that order.
+        /// </summary>
+        ReadPortIO = 0x18,
+        SetPortIO = 0x19,
+        /// <summary>
+        /// Answer: [kP hi][lo][window]: kP in 1/256, the window in AD counts; the Set commands send
+        /// the same three bytes.
+        /// </summary>
+        ReadPidPos = 0x1A,
+        SetPidPos = 0x1B,
+        ReadPidFrc = 0x1C,
+        SetPidFrc = 0x1D,
+        /// <summary>
+        /// [cmd][value]: raw output of the motor voltage, velocity (signed) and position encoder.
+        /// </summary>
+        SetVoltage = 0x1E,
+        SetVelocity = 0x1F,
+        SetEncoder = 0x20,
+        /// <summary>
+        /// [cmd][register]; answer: the 16-bit register of the force front end (big-endian).
+        /// </summary>
+        ReadFrontEndRegister = 0x21,
+        /// <summary>
+        /// [cmd][register][value hi][lo].
+        /// </summary>
+        WriteFrontEndRegister = 0x22,
+        /// <summary>
+        /// Answer: one byte, 1 when the front end's test pin is high; SetTestPin sends [cmd][0|1].
+        /// </summary>
+        ReadTestPin = 0x23,
+        SetTestPin = 0x24,
         Reset = 0xC9,
         /// <summary>
         /// [cmd][device][address hi][lo][length hi][lo]; answer: length bytes.

@@ -55,7 +55,7 @@ namespace WELRORA.Tweezer
     /// channel (the pipe of the simulator). It holds no views, so it loads where WPF does not;
     /// <see cref="Tweezer"/> adds them.
     /// </summary>
-    public class TweezerInADCounts : SimpleINotifyPropertyChangedImplementation, IXmlSerializableConfiguration, INameProvider, IDisposable
+    public partial class TweezerInADCounts : SimpleINotifyPropertyChangedImplementation, IXmlSerializableConfiguration, INameProvider, IDisposable
     {
         public const string RevisionIdentifier = "TW2";
         public const int EepromSize = 1024;

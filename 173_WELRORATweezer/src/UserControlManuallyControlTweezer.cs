@@ -294,7 +294,7 @@ namespace WELRORA.Tweezer
             // The tips group and the manual buttons keep the tweezer as their explicit
             // DataContext. Every other binding in the control resolves against this control.
             this.DataContext = this;
-            this.placeHolderLight.Content = tweezer.GetUIElementLight();
+            this.placeHolderLight.Content = tweezer.GetUIElementLight(null);
             // These presets only fill the three target text boxes through
             // cmbSampleTargets_SelectionChanged. Nothing is sent until Set target is pressed.
             cmbSampleTargets.ItemsSource = new SampleTargetHelper[]

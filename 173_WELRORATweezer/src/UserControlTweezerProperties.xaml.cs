@@ -14,7 +14,7 @@ namespace WELRORA.Tweezer
     /// <summary>
     /// Interaction logic for UserControlTweezerProperties.xaml
     /// </summary>
-    internal partial class UserControlTweezerProperties : UserControlNotifyPropertyChanged
+    public partial class UserControlTweezerProperties : UserControlNotifyPropertyChanged
     {
         private readonly Tweezer tweezer;
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace WELRORA.UtilsManaged
@@ -79,6 +81,23 @@ namespace WELRORA.UtilsManaged
                 return exception.Message;
             }
             return exception.Message + Environment.NewLine + exception.InnerException.Message;
+        }
+
+        /// <summary>
+        /// Sends the trace from now on to logFile (as <see cref="SetupLogging"/> does to a file of its
+        /// own choosing), in place of the file used so far; append keeps what logFile already holds.
+        /// </summary>
+        public static void InitLoggingSwitchLogfile(string logFile, bool append)
+        {
+            var previous = Trace.Listeners["WELRORA"];
+            if (previous != null)
+            {
+                Trace.Listeners.Remove(previous);
+                previous.Dispose();
+            }
+            Trace.Listeners.Add(new TextWriterTraceListener(new StreamWriter(logFile, append), "WELRORA"));
+            Trace.AutoFlush = true;
+            Trace.WriteLine(Timestamp + " Logging to '" + logFile + "'");
         }
     }
 }

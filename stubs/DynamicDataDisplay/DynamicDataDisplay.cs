@@ -22,7 +22,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         public Collection<object> Children { get; } = new Collection<object>();
     }
 
-    public class ChartPlotter : Plotter
+    public partial class ChartPlotter : Plotter
     {
     }
 
@@ -89,7 +89,7 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
     }
 
     /// <summary>Points from a sequence of items, through an x and a y mapping; further mappings set marker properties.</summary>
-    public class EnumerableDataSource<T> : IPointDataSource
+    public partial class EnumerableDataSource<T> : IPointDataSource
     {
         private readonly IEnumerable<T> data;
         private Func<T, double> xMapping;

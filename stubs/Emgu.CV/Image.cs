@@ -11,7 +11,7 @@ namespace Emgu.CV
     /// An image of TColor pixels whose channel values have the type TDepth (byte or float).
     /// The pixels are copied in planes of doubles, one per channel, row by row.
     /// </summary>
-    public class Image<TColor, TDepth> : IDisposable
+    public partial class Image<TColor, TDepth> : IDisposable
         where TColor : struct, IColor
         where TDepth : new()
     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using WELRORA.CommunicationsManaged;
@@ -86,6 +87,65 @@ namespace WELRORA.Tweezer.Tests
             Assert.Throws<EepromVerificationException>(() => again.StoreConfiguration(again.GetConfigAsBytes()));
         }
 
+        // Job (solbenix's File menu, the machine's backup): every EEPROM bank and the configuration go
+        // into files named after the tweezer; a bank's .bin file or the .tw2 file brings it back.
+        [Fact]
+        public void BackedUpBanksAndConfigurationAreRestored()
+        {
+            var channel = new Eeprom();
+            var tweezer = new TweezerInADCounts(channel) { SerialNumber = "A17", OpeningDistance = 0.002 };
+            tweezer.StoreConfiguration(tweezer.GetConfigAsBytes());
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            try
+            {
+                tweezer.BackupConfigToDirectory(dir);
+                Assert.Equal(new[] { "TW2_A17.tw2", "TW2_A17_Bank0.bin", "TW2_A17_Bank1.bin", "TW2_A17_Bank2.bin" },
+                    Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+
+                tweezer.OpeningDistance = 0.004;
+                tweezer.StoreConfiguration(tweezer.GetConfigAsBytes());
+                tweezer.RestoreMemoryBank(Path.Combine(dir, "TW2_A17_Bank1.bin"));
+                Assert.Equal(0.002, tweezer.OpeningDistance);
+
+                tweezer.OpeningDistance = 0.004;
+                tweezer.RestoreMemoryBank(Path.Combine(dir, "TW2_A17.tw2"));
+                var again = new TweezerInADCounts(channel);
+                again.Initialize(CancellationToken.None);
+                Assert.Equal(0.002, again.OpeningDistance);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // solbenix connects to the tweezer it selects and learns whether its EEPROM held a configuration;
+        // a bank that does not keep what is written fails its test.
+        [Fact]
+        public void ConnectTellsWhetherTheEepromHeldAConfigurationAndABadBankFailsItsTest()
+        {
+            var channel = new Eeprom();
+            var tweezer = new TweezerInADCounts(channel);
+            tweezer.Connect("A17", out bool loadXML);
+            Assert.False(loadXML);
+            tweezer.StoreConfiguration(tweezer.GetConfigAsBytes());
+            tweezer.Connect("A17", out loadXML);
+            Assert.True(loadXML);
+
+            tweezer.TestMemoryBank(2);
+            channel.ReadOnly = true;
+            Assert.Throws<EepromVerificationException>(() => tweezer.TestMemoryBank(0));
+        }
+
+        // The manual control shows the times of the four encoder states in percent, in binary order
+        // (the encoder counts in 2-bit Gray code: 00, 01, 11, 10).
+        [Fact]
+        public void EncoderTimesArePercentagesInBinaryOrder()
+        {
+            Assert.Equal(new[] { 10.0, 20.0, 40.0, 30.0 }, TweezerInADCounts.Swap2BitGray(TweezerInADCounts.array2percentages(new ushort[] { 10, 20, 30, 40 })));
+            Assert.Equal(new[] { 0.0, 0.0, 0.0, 0.0 }, TweezerInADCounts.array2percentages(new ushort[4]));
+        }
+
         private class ReceivedCommands : TraceListener
         {
             public readonly List<string> Lines = new List<string>();
@@ -98,7 +158,7 @@ namespace WELRORA.Tweezer.Tests
         /// </summary>
         private class Eeprom : ICommunicator
         {
-            private readonly byte[][] banks = { new byte[1024], new byte[1024] };
+            private readonly byte[][] banks = { new byte[1024], new byte[1024], new byte[1024] };
             public readonly List<string> Targets = new List<string>();
             public bool ReadOnly;
 

@@ -270,11 +270,11 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                         // With a single match, or with Best, every remaining match
                                         // is stored rather than one being picked. All the other
                                         // rules below store exactly one match.
-                                        if (nr == 1 || shapemodel.FindResult == ENFindResult.Best)
+                                        if (nr == 1 || shapemodel.FindResult == ENFindResult.All)
                                         {
                                             processdata.SetShapeModelResults(row, column, angle, score, scale);
                                         } // filters
-                                        else if (shapemodel.FindResult == ENFindResult.Optimal)
+                                        else if (shapemodel.FindResult == ENFindResult.Nearest)
                                         {
                                             // The comparison is strict, so on a tie the earliest
                                             // match in the list wins. The same holds for the
@@ -292,7 +292,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                             }
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.MaxScore)
+                                        else if (shapemodel.FindResult == ENFindResult.BestScore)
                                         {
                                             double temp = Double.MinValue;
                                             int index = 0;
@@ -307,7 +307,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                             }
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.MinScore)
+                                        else if (shapemodel.FindResult == ENFindResult.LowestScore)
                                         {
                                             double temp = Double.MaxValue;
                                             int index = 0;
@@ -322,7 +322,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                             }
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.MinScale)
+                                        else if (shapemodel.FindResult == ENFindResult.SmallestScale)
                                         {
                                             double temp = Double.MaxValue;
                                             int index = 0;
@@ -337,7 +337,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                             }
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.MaxSize)
+                                        else if (shapemodel.FindResult == ENFindResult.LargestScale)
                                         {
                                             double temp = Double.MinValue;
                                             int index = 0;
@@ -352,7 +352,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                             }
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.MinSize)
+                                        else if (shapemodel.FindResult == ENFindResult.OptimalScale)
                                         {
                                             // This picks the match whose scale is nearest to 1.
                                             // For example, with scales 0.9 and 1.2 the distances
@@ -364,22 +364,22 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                                             int index = result.FindIndex(p => Math.Abs((p.Scale - 1)) == optimal);
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.LeftMostinX)
+                                        else if (shapemodel.FindResult == ENFindResult.SmallestAngle)
                                         {
-                                            // This selects by the smallest angle, not by column.
+                                            // This selects by the smallest angle.
                                             // Ties go to the first match with that angle.
                                             double smallestangle = result.Min(o => o.Angle);
                                             int index = result.FindIndex(p => p.Angle == smallestangle);
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.RightMostinX)
+                                        else if (shapemodel.FindResult == ENFindResult.LargestAngle)
                                         {
-                                            // This selects by the largest angle, not by column.
+                                            // This selects by the largest angle.
                                             double maxangle = result.Max(o => o.Angle);
                                             int index = result.FindIndex(p => p.Angle == maxangle);
                                             processdata.SetShapeModelResults(row[index], column[index], angle[index], score[index], scale[index]);
                                         }
-                                        else if (shapemodel.FindResult == ENFindResult.TopMostinY)
+                                        else if (shapemodel.FindResult == ENFindResult.ClosestToZero)
                                         {
                                             // This selects the match whose angle is nearest to
                                             // zero, not the smallest row. For example, with angles
@@ -516,7 +516,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
             if (dataobject != null)
                 service.SetProcessingData(dataobject);
             if (redraw)
-                service.Redraw(ENShowStates.ImageView, null);
+                service.Redraw(ENShowStates.UnreducedProcessedImage, null);
             return dataobject;
         }
 

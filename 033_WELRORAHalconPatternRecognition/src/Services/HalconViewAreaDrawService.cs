@@ -218,9 +218,9 @@ namespace WELRORA.Halcon.PatternRecognition.Services
 
                 if (_viewModel != null)
                 {
-                    // KeepAsIs reuses the state stored in the view model; any other value
+                    // Off reuses the state stored in the view model; any other value
                     // overwrites that stored state.
-                    if (showState == ENShowStates.KeepAsIs)
+                    if (showState == ENShowStates.Off)
                     {
                         showState = _viewModel.ShowState;
                     }
@@ -255,7 +255,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                         HOperatorSet.DispObj(_processedImage, halconWindow);
                     }
                 }
-                if (_viewModel == null || (showState > ENShowStates.Nothing))
+                if (_viewModel == null || (showState > ENShowStates.Default))
                 {
                     if (_procData != null)
                     {
@@ -264,7 +264,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
 
                         // History mode draws the input region again, then the remembered regions
                         // newest first: the newest in the line color and the older ones in gray.
-                        if (showState == ENShowStates.WithHistory && _procData != null)
+                        if (showState == ENShowStates.History && _procData != null)
                         {
                             var regions = _procData.RememberedRegions;
                             if (regions?.Count > 0)

@@ -382,9 +382,9 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
                                             shapemodelfound = true;
 
                                             // In this case the whole tuples are stored, so with
-                                            // single_result every remaining match is kept and not
+                                            // All every remaining match is kept and not
                                             // just one.
-                                            if (resultcount == 1 || shapemodel.FindResult == ENFindResult.single_result)
+                                            if (resultcount == 1 || shapemodel.FindResult == ENFindResult.All)
                                             {
                                                 processdata.SetShapeModelResults(rows, cols, angles, scores, scales);
                                             }
@@ -394,7 +394,7 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
                                                 // On ties the first match wins, because the
                                                 // comparisons are strict and FindIndex returns the
                                                 // first hit.
-                                                if (shapemodel.FindResult == ENFindResult.closest_center)
+                                                if (shapemodel.FindResult == ENFindResult.Nearest)
                                                 {
                                                     double mindis = double.MaxValue;
                                                     int index = 0;
@@ -415,7 +415,7 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
 
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.large_score)
+                                                else if (shapemodel.FindResult == ENFindResult.BestScore)
                                                 {
                                                     double maxscore = double.MinValue;
                                                     int index = 0;
@@ -430,7 +430,7 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
 
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.small_score)
+                                                else if (shapemodel.FindResult == ENFindResult.LowestScore)
                                                 {
                                                     double minscore = double.MaxValue;
                                                     int index = 0;
@@ -445,7 +445,7 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
 
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.large)
+                                                else if (shapemodel.FindResult == ENFindResult.SmallestScale)
                                                 {
                                                     double maxscale = double.MaxValue;
                                                     int index = 0;
@@ -460,7 +460,7 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
 
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.small)
+                                                else if (shapemodel.FindResult == ENFindResult.LargestScale)
                                                 {
                                                     double maxscale = double.MinValue;
                                                     int index = 0;
@@ -475,7 +475,7 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
 
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.optimal_match)
+                                                else if (shapemodel.FindResult == ENFindResult.OptimalScale)
                                                 {
                                                     // Picks the match whose scale is closest to 1. For
                                                     // example, scales 0.9 and 1.05 give distances 0.1
@@ -485,19 +485,19 @@ namespace WELRORA.Halcon13.PatternRecognition.Services
 
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.smallest_angle)
+                                                else if (shapemodel.FindResult == ENFindResult.SmallestAngle)
                                                 {
                                                     double smallestangle = shapemodelresult.Min(o => o.Angle);
                                                     int index = shapemodelresult.FindIndex(p => p.Angle == smallestangle);
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.largest_angle)
+                                                else if (shapemodel.FindResult == ENFindResult.LargestAngle)
                                                 {
                                                     double maxangle = shapemodelresult.Max(o => o.Angle);
                                                     int index = shapemodelresult.FindIndex(p => p.Angle == maxangle);
                                                     processdata.SetShapeModelResults(rows[index], cols[index], angles[index], scores[index], scales[index]);
                                                 }
-                                                else if (shapemodel.FindResult == ENFindResult.smallest_abs_angle)
+                                                else if (shapemodel.FindResult == ENFindResult.ClosestToZero)
                                                 {
                                                     // Picks the match with the angle nearest 0 in either
                                                     // direction. For example, -0.1 is chosen over 0.2.

@@ -42,7 +42,7 @@ namespace WELRORA.Halcon13.PatternRecognition.ViewModel
         private WELRORA.Halcon.VersionIndependent.ShapeModel _shapemodel=null;
         #region other viewmodel properties
 
-        private ICanAnalyseImageProcessing _analysis = new WireDetectWithHalconProgram();
+        private ICanAnalyseImageProcessing _analysis = null; // the Halcon 13 wire detection (WireDetectWithHalconProgram) is not in the code base: set through SetAnalysis
         public ICanAnalyseImageProcessing Analysis
         {
             get
@@ -367,7 +367,7 @@ namespace WELRORA.Halcon13.PatternRecognition.ViewModel
                 // The drawing objects are removed only after their regions have been read out.
                 ClearDrawing();
 
-                _service.Redraw();
+                _service.Redraw(ENShowStates.Off);
 
                 var selection = Selection as HObject;
                 // When there is no selection yet, the result replaces it whatever AddMode is.

@@ -1,6 +1,5 @@
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
-using WELRORA.UtilsManaged45.Utils;
+using static WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
 using WELRORA.NuGet.MVVM.Commands;

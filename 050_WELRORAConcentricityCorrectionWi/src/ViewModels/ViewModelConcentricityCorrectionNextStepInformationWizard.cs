@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using WELRORA.NuGet.MVVM.Commands;
+using DelegateCommand = WELRORA.Wpf.MVVM.DelegateCommand;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
@@ -81,7 +82,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 			// Disables the screen while the step runs. Nothing here turns it back on.
 			this.IsScreenEnabled = false;
 
-			if (!_imprintWizard.IsMoveCameraPosition)
+			if (_imprintWizard.IsMoveCameraPosition != Visibility.Visible)
 			{
 				this._imprintWizard.MakeNewImprint();
 			}

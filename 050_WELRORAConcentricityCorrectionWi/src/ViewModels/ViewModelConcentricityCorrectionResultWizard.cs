@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using WELRORA.UtilsManaged.Utils;
+using static WELRORA.UtilsManaged.Utils;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.ConcentricityCorrectionWizard.ViewModels

@@ -19,10 +19,12 @@ using WELRORA.ConcentricityCorrectionWizard.Views;
 using WELRORA.CondorSigma;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.MVVM.Commands;
+using RelayCommand = WELRORA.Wpf.MVVM.RelayCommand;
+using DelegateCommand = WELRORA.Wpf.MVVM.DelegateCommand;
+using AsyncRelayCommand = WELRORA.Wpf.MVVM.AsyncRelayCommand;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Dialog;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
@@ -1225,7 +1227,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
             _cancellationTokenSource = new CancellationTokenSource();
             // A new token source replaces the previous one on each rotation, so an earlier
             // rotation can no longer be cancelled through it.
-            Tester.PerformAction(() =>
+            ((IPerformActionAroundJoystick)Tester).PerformAction(() =>
             {
                 var pos = Tester.GetPosition(false, false);
                 pos.p = Degree;

@@ -1,4 +1,3 @@
-using CondorSigmaApp.Models;
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -11,6 +10,8 @@ using System.Windows.Input;
 using System.Xml.Schema;
 using WELRORA.Wpf.MVVM;
 using WELRORA.NuGet.MVVM.Commands;
+using RelayCommand = WELRORA.Wpf.MVVM.RelayCommand;
+using AsyncRelayCommand = WELRORA.Wpf.MVVM.AsyncRelayCommand;
 using System.Diagnostics;
 using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
@@ -18,7 +19,6 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.MoveApi;
 using WELRORA.CondorSigma;
 using WELRORA.NuGet.GenICam;
-using WELRORA.NuGet.CameraService.Common.FocusService;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI.BackwardsCompatibility;
@@ -464,11 +464,11 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 					{
 						// The camera follows the stage position. If the lookup fails, the camera
 						// is cleared and the previews become null.
-						SelectedCamera = Tester.CameraFromStagePosition(_selectedStagePosition);
+						SelectedCamera = ((ICameraControl)Tester).CameraFromStagePosition(_selectedStagePosition);
 					}
 					catch (Exception ex)
 					{
-						Utils.HandleExpectedException(ex, restartapplication: false);
+						Utils.HandleExpectedException(ex);
 						SelectedCamera = null;
 					}
 				}
@@ -531,7 +531,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			get
 			{
-				return string.Format(Resources.Resources.ViewModelConcentricityCorretionWizard_FieldOfViewAndOffsetText, this.FormattedXOffsetString, this.UnitLength, this.FormattedYOffsetString);
+				return string.Format(Resources.ViewModelConcentricityCorretionWizard_FieldOfViewAndOffsetText, this.FormattedXOffsetString, this.UnitLength, this.FormattedYOffsetString);
 			}
 		}
 
@@ -666,7 +666,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			get
 			{
-				return Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements1;
+				return Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements1;
 			}
 		}
 
@@ -674,7 +674,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			get
 			{
-				return Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements2;
+				return Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements2;
 			}
 		}
 
@@ -682,7 +682,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			get
 			{
-				return Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements3;
+				return Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements3;
 			}
 		}
 
@@ -690,7 +690,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			get
 			{
-				return Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements4;
+				return Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements4;
 			}
 		}
 
@@ -698,7 +698,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			get
 			{
-				return Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements5;
+				return Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements5;
 			}
 		}
 		#endregion
@@ -876,7 +876,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 			// they run out of cells.
 			if ((NrXSteps * NrYSteps) < NrOfRotations)
 			{
-				VerifyOffsetWarning = string.Format(Resources.Resources.ViewModelConcentricityCorretionWizard_VerificationWarning, this.FormattedXOffsetString, this.UnitLength, this.FormattedYOffsetString, this.NrOfRotations);
+				VerifyOffsetWarning = string.Format(Resources.ViewModelConcentricityCorretionWizard_VerificationWarning, this.FormattedXOffsetString, this.UnitLength, this.FormattedYOffsetString, this.NrOfRotations);
 			}
 		}
 
@@ -940,14 +940,14 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 					File.Delete(file);
 				}
 			}
-			ProgressMessages = "Step 9: " + Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements1;
+			ProgressMessages = "Step 9: " + Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements1;
 			await MakeImagesAsync(true, picturedirectory).ConfigureAwait(false);
 			ProgressMessages = null;
 		}
 
 		private async Task MakeEndImagesAsync()
 		{
-			ProgressMessages = "Step 9: " + Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements5;
+			ProgressMessages = "Step 9: " + Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements5;
 			await MakeImagesAsync(false, ConcentricityCorrectionWizard.GetPictureDirectory()).ConfigureAwait(false);
 			ProgressMessages = null;
 		}
@@ -985,7 +985,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		private void MakeToolImprints()
 		{
 			VerifyOffset();
-			ProgressMessages = "Step 9: " + Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements2;
+			ProgressMessages = "Step 9: " + Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements2;
 			Position pos = Tester.GetPosition(true, true);
 			Velocity maxvel = TesterMaxSpeed;
 			Velocity lowvel = TesterSlowSpeed;
@@ -1020,8 +1020,8 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 							// found there is applied to every later imprint.
 							if (zdiff == null)
 							{
-								ProgressMessages = "Step 9: " + Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements3;
-								OperatorMessages = Resources.Resources.ViewModelConcentricityCorretionWizard_OperatorTextPressTestButton;
+								ProgressMessages = "Step 9: " + Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements3;
+								OperatorMessages = Resources.ViewModelConcentricityCorretionWizard_OperatorTextPressTestButton;
 								Tester.WrapAroundEnabledJoyStick(() =>
 								{
 									Tester.WaitJoystickButtonPressed(JoystickButtons.Button8, 2000000.0, GetCancelationToken());
@@ -1042,7 +1042,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 
 								ThrowIfCancelellationRequested();
 								OperatorMessages = null;
-								ProgressMessages = "Step 9: " + Resources.Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements4;
+								ProgressMessages = "Step 9: " + Resources.ViewModelConcentricityCorretionWizard_MakeMeasurements4;
 								Trace.WriteLine($"Concentricity correction=> Z-difference for tool impression: {this._formlength.Convert(zdiff, typeof(String), null, UnitLengthPreset.Culture)}");
 							}
 							else
@@ -1092,7 +1092,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 
 		private async Task MakeImageAsync(string picturefilename)
 		{
-			OperatorMessages = string.Format(Resources.Resources.ViewModelConcentricityCorretionWizard_OperatorPictureNrMade, picturefilename);
+			OperatorMessages = string.Format(Resources.ViewModelConcentricityCorretionWizard_OperatorPictureNrMade, picturefilename);
 			// wait 200 ms for the camera to stabilize
 			ThrowIfCancelellationRequested();
 			// A blocking wait on the calling thread, unlike the Task.Delay after the picture.
@@ -1163,15 +1163,15 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 
 							if (AutoFocus)
 							{
-								OperatorMessages = Resources.Resources.ViewModelConcentricityCorretionWizard_OperatorTextAutofocus;
-								await Tester.FindFocusUnconditionallyAsync(this.SelectedCamera, null).ConfigureAwait(false);
+								OperatorMessages = Resources.ViewModelConcentricityCorretionWizard_OperatorTextAutofocus;
+								await Tester.FindFocusUnconditionallyAsync(this.SelectedCamera, default).ConfigureAwait(false);
 								// Keeps the focused Z height so the later end image is taken at
 								// the same height.
 								cameratoolpos.z = Tester.GetPosition(true, true).z;
 							}
 							else if (ManualFocusEveryPosition)
 							{
-								OperatorMessages = Resources.Resources.ViewModelConcentricityCorretionWizard_ManualFocus;
+								OperatorMessages = Resources.ViewModelConcentricityCorretionWizard_ManualFocus;
 								Tester.WrapAroundEnabledJoyStick(() =>
 								{
 									Tester.WaitJoystickButtonPressed(JoystickButtons.Button8, 2000000.0, GetCancelationToken());

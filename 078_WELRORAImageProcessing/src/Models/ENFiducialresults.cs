@@ -1,18 +1,19 @@
 namespace WELRORA.ImageProcessing.Models
 {
     /// <summary>
-    /// Nine results named by column and row, each index running from 1 to 3.
+    /// The nine points the fiducial analysis computes around the found mark (its centre, the points
+    /// along X and Y, and the corner results); used as indexes 0 to 8.
     /// </summary>
     public enum ENFiducialresults
     {
+        Center,
+        X,
+        Y,
+        ResultX1,
+        ResultY1,
         ResultX1Y1,
-        ResultX1Y2,
-        ResultX1Y3,
-        ResultX2Y1,
+        ResultY1X1,
         ResultX2Y2,
-        ResultX2Y3,
-        ResultX3Y1,
-        ResultX3Y2,
-        ResultX3Y3
+        ResultY2X2
     }
 }

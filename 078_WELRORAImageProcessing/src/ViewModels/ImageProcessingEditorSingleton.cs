@@ -9,7 +9,6 @@ using System.Windows.Input;
 using WELRORA.BarCodeDataCodeService;
 using WELRORA.ImageProcessing.Helpers;
 using WELRORA.ImageProcessing.Models;
-using WELRORA.ImageProcessing.Properties;
 using WELRORA.ImageProcessing.Views;
 using WELRORA.OCR.ServiceUI;
 using WELRORA.ToolInspection.ServiceUI;

@@ -146,7 +146,7 @@ namespace WELRORA.ImageProcessing.ViewModels
 
         public ViewModelAngleWizard(ShapeModel shapeModel, bool limitAngles)
         {
-            Properties.Resources.Culture = UnitAnglePreset.Culture;
+            Resources.Culture = UnitAnglePreset.Culture;
             this.ShapeModel = shapeModel;
 
             if (limitAngles)

@@ -747,7 +747,7 @@ namespace WELRORA.ImageProcessing.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    Utils.HandleExpectedException(ex, false, rethrowException: false);
+                    Utils.HandleExpectedException(ex, false);
                 }
             }
         }
@@ -1670,7 +1670,7 @@ namespace WELRORA.ImageProcessing.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    Utils.HandleExpectedException(ex, false, rethrowException: false);
+                    Utils.HandleExpectedException(ex, false);
                 }
             }
         }

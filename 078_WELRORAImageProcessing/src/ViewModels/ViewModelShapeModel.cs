@@ -10,10 +10,8 @@ namespace WELRORA.ImageProcessing.ViewModels
   using System.Windows.Input;
   using System.Windows.Media;
   using HalconDotNet;
-  using WELRORA.GenericIocContainer.Contract.NuGet;
   using WELRORA.ImageProcessing.Helpers;
   using WELRORA.ImageProcessing.Models;
-  using WELRORA.Toolinspection.Contract;
   using WELRORA.UtilsManaged;
   using WELRORA.Wpf.MVVM;
 
@@ -270,13 +268,13 @@ namespace WELRORA.ImageProcessing.ViewModels
       get
       {
         if (this.ShapeModelCommand != null)
-          return FormattingConverterHelper.Convert(this.ShapeModelCommand.TeachMinScale, typeof(string), "{0:N3}", UnitAnglePreset.Culture);
+          return FormattingConverterHelper.Convert(this.ShapeModelCommand.TeachMinScale, typeof(string), "{0:N3}", UnitAnglePreset.Culture, 1.0);
         return null;
       }
       set
       {
         if (this.ShapeModelCommand != null)
-          this.ShapeModelCommand.TeachMinScale = (double)FormattingConverterHelper.ConvertBack(value, typeof(double), "{0:N3}", UnitAnglePreset.Culture);
+          this.ShapeModelCommand.TeachMinScale = (double)FormattingConverterHelper.ConvertBack(value, typeof(double), "{0:N3}", UnitAnglePreset.Culture, 1.0);
       }
     }
 
@@ -288,13 +286,13 @@ namespace WELRORA.ImageProcessing.ViewModels
       get
       {
         if (this.ShapeModelCommand != null)
-          return FormattingConverterHelper.Convert(this.ShapeModelCommand.TeachMaxScale, typeof(string), "{0:N3}", UnitAnglePreset.Culture);
+          return FormattingConverterHelper.Convert(this.ShapeModelCommand.TeachMaxScale, typeof(string), "{0:N3}", UnitAnglePreset.Culture, 1.0);
         return null;
       }
       set
       {
         if (this.ShapeModelCommand != null)
-          this.ShapeModelCommand.TeachMaxScale = (double)FormattingConverterHelper.ConvertBack(value, typeof(double), "{0:N3}", UnitAnglePreset.Culture);
+          this.ShapeModelCommand.TeachMaxScale = (double)FormattingConverterHelper.ConvertBack(value, typeof(double), "{0:N3}", UnitAnglePreset.Culture, 1.0);
       }
     }
 
@@ -701,8 +699,8 @@ namespace WELRORA.ImageProcessing.ViewModels
           {
             if (Utils.MessageBoxImpl.MessageBoxShow(
               this._owner,
-              string.Format(Properties.Resources.ShapeModel_FindLevelsWarning, 2),
-              Properties.Resources.Shapemodel_DangerousValueWarningTitle,
+              string.Format(Resources.ShapeModel_FindLevelsWarning, 2),
+              Resources.Shapemodel_DangerousValueWarningTitle,
               MessageBoxButton.OKCancel,
               MessageBoxImage.Warning,
               MessageBoxResult.Cancel) == MessageBoxResult.OK)
@@ -740,8 +738,8 @@ namespace WELRORA.ImageProcessing.ViewModels
           {
             if (Utils.MessageBoxImpl.MessageBoxShow(
               this._owner,
-              string.Format(Properties.Resources.Shapemodel_MinScoreWarning, 0.2),
-              Properties.Resources.Shapemodel_DangerousValueWarningTitle,
+              string.Format(Resources.Shapemodel_MinScoreWarning, 0.2),
+              Resources.Shapemodel_DangerousValueWarningTitle,
               MessageBoxButton.OKCancel,
               MessageBoxImage.Warning,
               MessageBoxResult.Cancel) == MessageBoxResult.OK)
@@ -1188,7 +1186,7 @@ namespace WELRORA.ImageProcessing.ViewModels
         {
           Utils.HandleExpectedException(value, false, false);
           this.MessageColor = Brushes.DarkRed;
-          this.Message = Properties.Resources.ShapeModel_TeachParametersNotCorrect;
+          this.Message = Resources.ShapeModel_TeachParametersNotCorrect;
           Mouse.OverrideCursor = null;
         }
         finally
@@ -1220,13 +1218,13 @@ namespace WELRORA.ImageProcessing.ViewModels
           if (this.ShapeModelCommand.TeachedShapeModel == null)
           {
             this.ShapeModelCommand.TeachedRegion = null;
-            this.Message = Properties.Resources.ShapeModel_TeachFromImageError;
+            this.Message = Resources.ShapeModel_TeachFromImageError;
             this.MessageColor = Brushes.Red;
           }
           else
           {
             this.ShapeModelCommand.TeachedRegion = HOperatorSetHelpers.HObjectToByteArray(this.DrawingItems.Selection);
-            this.Message = Properties.Resources.ShapeModel_TeachFromImageSuccess;
+            this.Message = Resources.ShapeModel_TeachFromImageSuccess;
             this.MessageColor = Brushes.Green;
           }
         }
@@ -1247,13 +1245,13 @@ namespace WELRORA.ImageProcessing.ViewModels
         if (this.ShapeModelCommand.TeachedShapeModel == null)
         {
           this.ShapeModelCommand.TeachedRegion = null;
-          this.Message = Properties.Resources.ShapeModel_TeachFromRegionError;
+          this.Message = Resources.ShapeModel_TeachFromRegionError;
           this.MessageColor = Brushes.Red;
         }
         else
         {
           this.ShapeModelCommand.TeachedRegion = HOperatorSetHelpers.HObjectToByteArray(this.DrawingItems.Selection);
-          this.Message = Properties.Resources.ShapeModel_TeachFromRegionSuccess;
+          this.Message = Resources.ShapeModel_TeachFromRegionSuccess;
           this.MessageColor = Brushes.Green;
         }
         this.OnPropertyChanged(nameof(this.VisibleIfShapeModelAvailable));

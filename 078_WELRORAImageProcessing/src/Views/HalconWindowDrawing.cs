@@ -19,7 +19,7 @@ using WELRORA.ImageProcessing.ViewModels;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
 
-namespace WELRORA.ImageProcessing.Views
+namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
 {
     public class HalconWindowDrawing : HSmartWindowControlWPF
     {
@@ -332,11 +332,11 @@ namespace WELRORA.ImageProcessing.Views
         public HalconWindowDrawing()
         {
             ClearDrawingCommand = new RelayCommand(
-              new Action(ClearDrawing), $"{nameof(HalconWindowDrawing)}.{nameof(ClearDrawing)}", canExecuteFunc: true);
+              new Action(ClearDrawing), $"{nameof(HalconWindowDrawing)}.{nameof(ClearDrawing)}");
             ClearSelectionAndRedrawCommand = new RelayCommand(
-              new Action(ClearSelectionAndRedraw), $"{nameof(HalconWindowDrawing)}.{nameof(ClearSelectionAndRedraw)}", canExecuteFunc: true);
+              new Action(ClearSelectionAndRedraw), $"{nameof(HalconWindowDrawing)}.{nameof(ClearSelectionAndRedraw)}");
             GenerateSelectionCommand = new RelayCommand(
-              new Action(GenerateSelection), $"{nameof(HalconWindowDrawing)}.{nameof(GenerateSelection)}", canExecuteFunc: true);
+              new Action(GenerateSelection), $"{nameof(HalconWindowDrawing)}.{nameof(GenerateSelection)}");
 
             LoadEventHandlers();
         }

@@ -3,29 +3,13 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using WELRORA.ImageProcessing.Models;
-using WELRORA.ImageProcessing.Models.IProcessActionHandlers;
 using WELRORA.ImageProcessing.Models.HalconDrawingWindow;
-using WELRORA.ImageProcessing.SharedClasses;
 using WELRORA.ImageProcessing.ViewModels;
-using WELRORA.ToolInspection.SharedClasses;
-using WELRORA.ToolInspection.ViewModels;
-using WELRORA.ToolInspection.Models.CameraSettings;
 using WELRORA.UtilsManaged;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SharedClasses;
 using System;
-using WELRORA.UtilsManaged.UserInteractConfirmation;
 using Microsoft.Win32;
-using WELRORA.ToolInspection.Models.Recipes;
-using WELRORA.CameraService.Core;
-using WELRORA.NuGet.CameraService.Common.HalconConversions;
-using WELRORA.UtilsManaged45.Logging;
-using WELRORA.ImageProcessing.Models.IProcessConveyorMethods;
-using WELRORA.SharedClasses.Models.Recipe;
-using WELRORA.CameraService.Core.Bitmap;
-using WELRORA.CameraService.Core.ImageProcessing;
-using WELRORA.ToolInspection.MachineBehaviour;
-using WELRORA.ImageProcessing.Models.Actions;
 
 namespace WELRORA.ImageProcessing.Views
 {

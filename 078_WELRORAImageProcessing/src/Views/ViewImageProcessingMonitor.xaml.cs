@@ -5,20 +5,13 @@ using System.Windows.Controls.Primitives;
 
 using WELRORA.ImageProcessing.Models;
 using WELRORA.ImageProcessing.Models.HalconDrawingWindow;
-using WELRORA.ImageProcessing.Models.IProcessActionHandlers;
-using WELRORA.ImageProcessing.SharedClasses;
 using WELRORA.ImageProcessing.ViewModels;
 
-using WELRORA.ToolInspection.Models.CameraSettings;
-using WELRORA.ToolInspection.SharedClasses;
-using WELRORA.ToolInspection.ViewModels;
-using WELRORA.ToolInspection.Models.Async;
 
 using WELRORA.SigmaInterfaces;
 
 using WELRORA.SharedClasses;
 
-using WELRORA.SharedClasses.Models.Recipe;
 
 
 using WELRORA.UtilsManaged;

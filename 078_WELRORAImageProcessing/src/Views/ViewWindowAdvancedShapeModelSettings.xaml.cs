@@ -1,12 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using WELRORA.CameraService.Core.Settings;
 using WELRORA.ImageProcessing.ViewModels;
-using WELRORA.ToolInspection.Models.CameraSettings;
-using WELRORA.ToolInspection.ViewModels;
-using WELRORA.ToolInspection.MachineBehaviour;
 using WELRORA.ImageProcessing.Models;
-using WELRORA.ImageProcessing.Models.Actions;
 
 namespace WELRORA.ImageProcessing.Views
 {

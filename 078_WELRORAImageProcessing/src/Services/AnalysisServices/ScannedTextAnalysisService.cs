@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using WELRORA.ImageProcessing.ViewModels;
-using WELRORA.ImageProcessing.Views.ScannedText;
 using WELRORA.ImageProcessing.Models;
 using HalconDotNet;
 

@@ -6,7 +6,6 @@ using WELRORA.ImageProcessing.Generics;
 using WELRORA.ImageProcessing.Helpers;
 using WELRORA.ImageProcessing.Models;
 using WELRORA.ImageProcessing.ViewModels;
-using WELRORA.ImageProcessing.Views.ToolInspection;
 
 namespace WELRORA.ImageProcessing.Services.AnalysisServices
 {

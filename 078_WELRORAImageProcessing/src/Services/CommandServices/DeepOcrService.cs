@@ -155,8 +155,8 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
                                                             // atan2(length2, length1) + phi. For example,
                                                             // length1 3, length2 4 and phi 0 give hypotenuse 5,
                                                             // so the point moves 4 rows down and 3 columns left.
-                                                            double displace_circlerowlength = System.Math.Sin(atan + phi[i]);
-                                                            double displace_circlecolumnlength = System.Math.Cos(atan + phi[i]);
+                                                            double displace_circlerowlength = System.Math.Sin(atan.D + phi[i].D);
+                                                            double displace_circlecolumnlength = System.Math.Cos(atan.D + phi[i].D);
                                                             var rowcenterpos = (double)row[i] + (displace_circlerowlength * hypotenuse);
                                                             var colcenterpos = (double)col[i] - (displace_circlecolumnlength * hypotenuse);
                                                             processData.OCRRegions.Add(new OCRRegion

@@ -10,9 +10,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 	using WELRORA.ImageProcessing.Generics;
 	using WELRORA.ImageProcessing.Helpers;
 	using WELRORA.ImageProcessing.Models;
-	using WELRORA.ImageProcessing.Properties;
 	using WELRORA.ImageProcessing.Services.ICommandServices;
-	using WELRORA.ImageProcessing.ViewModels.Interfaces;
 	using WELRORA.SharedClasses;
 	using WELRORA.UtilsManaged;
 

@@ -32,7 +32,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 
 			// Every value other than rectangle falls through to circular erosion, which uses
 			// Diameter and ignores Width and Height.
-			if (command.StructElement == ENStructuringElements.rectangle)
+			if (command.StructElement == ENStructuringElements.Rectangle)
 			{
 				using (var erosionWithRectangle = HOperatorSetHelpers.ErosionRectangle(processData.InputRegion, command.Width, command.Height))
 				{
