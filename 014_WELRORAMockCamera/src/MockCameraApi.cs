@@ -11,11 +11,11 @@ using WELRORA.CameraUtils;
 using WELRORA.Mock.Camera.Models;
 using WELRORA.Mock.Camera.Properties;
 using WELRORA.Mock.Camera.Views;
-using WELRORA.MVVM;
+using WELRORA.NuGet.MVVM.Commands;
 using WELRORA.NuGet.SerializationService.Helper;
 using WELRORA.NuGet.SerializationService.ServiceUI;
 using WELRORA.SigmaInterfaces;
-using WELRORA.Utilities;
+using WELRORA.NuGet.InfrastructureModels;
 using Image = System.Drawing.Image;
 using Point = System.Drawing.Point;
 
@@ -69,6 +69,8 @@ namespace WELRORA.Mock.Camera
     public System.Windows.Point FoV => new System.Windows.Point(MockCameraModel.FoVWidth, MockCameraModel.FoVHeight);
     public System.Windows.Point FoVFactor => new System.Windows.Point(1.0, 1.0);
     public double FrameRate => 20.0;
+    public double FocalDepth => 0.0;
+    public AutoResetEvent ExposureTimeSetFinished { get; } = new AutoResetEvent(false);
     public double TravelDistanceFindFocus { get; set; }
     public bool FindFocusBeforeTakePicture => false;
     public int NrOfPicturesPerTravelDistance { get; set; }
@@ -346,7 +348,7 @@ namespace WELRORA.Mock.Camera
 
     public UIElement GetUIElementCameraPreview(IFiducialRecognitionHostWindow fiducialRecognitionHostWindow = null, IAngleProvider angleProvider = null)
     {
-      UserControlCameraPreviewer cameraPreviewer = new UserControlCameraPreviewer(this, fiducialRecognitionHostWindow, angleProvider);
+      UserControlCameraPreviewer cameraPreviewer = new UserControlCameraPreviewer(this, fiducialRecognitionHostWindow, angleProvider, null);
       cameraPreviewer.Unloaded += Previewer_Unloaded;
       return cameraPreviewer;
     }

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows;
 using WELRORA.Mock.Camera.Properties;
 using WELRORA.SigmaInterfaces;
-using WELRORA.Utilities;
+using WELRORA.NuGet.InfrastructureModels;
 
 namespace WELRORA.Mock.Camera
 {

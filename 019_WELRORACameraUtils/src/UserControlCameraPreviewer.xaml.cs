@@ -561,7 +561,7 @@ namespace WELRORA.CameraUtils {
                     }
                     else {
                         camera.GetPixelSizes(out double pixelSizeX, out double pixelSizeY);
-                        this.FiducialRecognized = fiducialRecognitionHostWindow.AnalyzeBitmap(bitmap, camera, pixelSizeX, pixelSizeY, out double fiducialLocationXInMicrons, out double fiducialLocationYInmicrons, out fiducialAngle, out double recognitionCertainty, out fiducialWidth, out fiducialHeight);
+                        this.FiducialRecognized = fiducialRecognitionHostWindow.AnalyzeBitmap(bitmap, camera as WELRORA.NuGet.CameraService.Common.ServiceUI.ICameraServiceUi, pixelSizeX, pixelSizeY, out double fiducialLocationXInMicrons, out double fiducialLocationYInmicrons, out fiducialAngle, out double recognitionCertainty, out fiducialWidth, out fiducialHeight);
                         this.FiducialLocationXInPixels = fiducialLocationXInMicrons;
                         this.FiducialLocationYInPixels = fiducialLocationYInmicrons;
                         this.RecognitionCertainty = recognitionCertainty;

@@ -1,4 +1,4 @@
-using WELRORA.Utilities;
+using WELRORA.NuGet.InfrastructureModels;
 
 namespace WELRORA.Mock.Camera.Models
 {

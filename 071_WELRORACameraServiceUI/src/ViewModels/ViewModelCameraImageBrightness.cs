@@ -39,7 +39,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return false;
                 }
-                _camera.GetParameterValue(GenICamParameterId.GAIN_AUTO, out string gainStatus);
+                _camera.GetParameterValue(GenICamParameterId.GainAuto, out string gainStatus);
                 if (gainStatus == null)
                 {
                     return false;
@@ -49,7 +49,7 @@ namespace WELRORA.CameraService.UI.ViewModels
             }
             set
             {
-                _camera?.SetParameterValue(GenICamParameterId.GAIN_AUTO, value ? CameraAutoSetting.Continuous.ToString() : CameraAutoSetting.Off.ToString());
+                _camera?.SetParameterValue(GenICamParameterId.GainAuto, value ? CameraAutoSetting.Continuous.ToString() : CameraAutoSetting.Off.ToString());
                 // Turning auto on starts the refresh loop if none is running; the loop ends by
                 // itself once both auto modes are off.
                 if (value && !_updateTaskRunning)
@@ -68,7 +68,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                _camera.GetParameterValue(GenICamParameterId.GAIN, out double gain);
+                _camera.GetParameterValue(GenICamParameterId.Gain, out double gain);
                 return gain;
             }
             set
@@ -79,7 +79,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     // Clamped to the camera's reported range.
                     double newValue = Math.Max(MasterGainMinimum, Math.Min(value, MasterGainMaximum));
-                    _camera?.SetParameterValue(GenICamParameterId.GAIN, newValue);
+                    _camera?.SetParameterValue(GenICamParameterId.Gain, newValue);
                 }
                 RaisePropertyChanged();
             }
@@ -93,7 +93,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                GenICamParameter<double> gainParameter = _camera.GetParameter(GenICamParameterId.GAIN).GetSpecific<double>();
+                GenICamParameter<double> gainParameter = _camera.GetParameter(GenICamParameterId.Gain).GetSpecific<double>();
                 return gainParameter?.Range?.Minimum ?? 0;
             }
         }
@@ -106,7 +106,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                GenICamParameter<double> gainParameter = _camera.GetParameter(GenICamParameterId.GAIN).GetSpecific<double>();
+                GenICamParameter<double> gainParameter = _camera.GetParameter(GenICamParameterId.Gain).GetSpecific<double>();
                 return gainParameter?.Range?.Maximum ?? 0;
             }
         }
@@ -119,7 +119,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return false;
                 }
-                _camera.GetParameterValue(GenICamParameterId.EXPOSURE_AUTO, out string exposureStatus);
+                _camera.GetParameterValue(GenICamParameterId.ExposureAuto, out string exposureStatus);
                 if (exposureStatus == null)
                 {
                     return false;
@@ -128,7 +128,7 @@ namespace WELRORA.CameraService.UI.ViewModels
             }
             set
             {
-                _camera?.SetParameterValue(GenICamParameterId.EXPOSURE_AUTO, value ? CameraAutoSetting.Continuous.ToString() : CameraAutoSetting.Off.ToString());
+                _camera?.SetParameterValue(GenICamParameterId.ExposureAuto, value ? CameraAutoSetting.Continuous.ToString() : CameraAutoSetting.Off.ToString());
                 if (value && !_updateTaskRunning)
                 {
                     Task.Run(async () => await UpdateAutoFeaturesAsync(_cancellationTokenSource.Token).ConfigureAwait(false));
@@ -145,7 +145,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                _camera.GetParameterValue(GenICamParameterId.EXPOSURE , out double exposureTime);
+                _camera.GetParameterValue(GenICamParameterId.ExposureTime , out double exposureTime);
                 return exposureTime;
             }
             set
@@ -154,19 +154,19 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     // The previous value is kept so it can be restored if the new exposure pulls
                     // the frame rate below the allowed floor.
-                    _camera.GetParameterValue(GenICamParameterId.EXPOSURE , out double previousValue);
+                    _camera.GetParameterValue(GenICamParameterId.ExposureTime , out double previousValue);
                     double newValue = Math.Max(ExposureTimeMinimum, Math.Min(value, ExposureTimeMaximum));
-                    _camera?.SetParameterValue(GenICamParameterId.EXPOSURE, newValue);
+                    _camera?.SetParameterValue(GenICamParameterId.ExposureTime, newValue);
 
                     double frameRateValue = MinimumAllowedFrameRate;
                     // If reading the frame rate fails to assign a value, the out argument still
                     // overwrites the default.
-                    _camera?.GetParameterValue(GenICamParameterId.FRAME_RATE , out frameRateValue);
+                    _camera?.GetParameterValue(GenICamParameterId.AcquisitionFrameRate , out frameRateValue);
                     // A longer exposure can lower the achievable frame rate; below 2 fps the
                     // change is rolled back.
                     if (frameRateValue < MinimumAllowedFrameRate)
                     {
-                        _camera?.SetParameterValue(GenICamParameterId.EXPOSURE, previousValue);
+                        _camera?.SetParameterValue(GenICamParameterId.ExposureTime, previousValue);
                     }
                 }
                 RaisePropertyChanged();
@@ -181,7 +181,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                return _camera.GetParameter(GenICamParameterId.EXPOSURE).GetSpecific<double>().Range.Minimum;
+                return _camera.GetParameter(GenICamParameterId.ExposureTime).GetSpecific<double>().Range.Minimum;
             }
         }
 
@@ -193,8 +193,8 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                GenICamParameter<double> exposureParameter = _camera.GetParameter(GenICamParameterId.EXPOSURE).GetSpecific<double>();
-                GenICamParameter<double> frameRateParameter = _camera.GetParameter(GenICamParameterId.FRAME_RATE).GetSpecific<double>();
+                GenICamParameter<double> exposureParameter = _camera.GetParameter(GenICamParameterId.ExposureTime).GetSpecific<double>();
+                GenICamParameter<double> frameRateParameter = _camera.GetParameter(GenICamParameterId.AcquisitionFrameRate).GetSpecific<double>();
 
                 // Exposure cannot be longer than one frame period, given in µs: at 50 fps the
                 // limit is 1/50 × 1e6 = 20000 µs, capped by the camera maximum.
@@ -210,7 +210,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                _camera.GetParameterValue(GenICamParameterId.FRAME_RATE , out double frameRate);
+                _camera.GetParameterValue(GenICamParameterId.AcquisitionFrameRate , out double frameRate);
                 return frameRate;
             }
             set
@@ -232,7 +232,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                GenICamParameter<double> frameRateParameter = _camera.GetParameter(GenICamParameterId.FRAME_RATE).GetSpecific<double>();
+                GenICamParameter<double> frameRateParameter = _camera.GetParameter(GenICamParameterId.AcquisitionFrameRate).GetSpecific<double>();
 
                 // Enforces the 2 fps floor even when the camera allows lower rates.
                 return Math.Max(MinimumAllowedFrameRate, frameRateParameter.Range.Minimum);
@@ -247,7 +247,7 @@ namespace WELRORA.CameraService.UI.ViewModels
                 {
                     return 0;
                 }
-                return _camera.GetParameter(GenICamParameterId.FRAME_RATE).GetSpecific<double>().Range.Maximum;
+                return _camera.GetParameter(GenICamParameterId.AcquisitionFrameRate).GetSpecific<double>().Range.Maximum;
             }
         }
 
@@ -268,8 +268,8 @@ namespace WELRORA.CameraService.UI.ViewModels
         /// </summary>
         private void OnParameterChange(GenICamParameterId __, object _)
         {
-            CheckAutoUpdate(GenICamParameterId.GAIN_AUTO);
-            CheckAutoUpdate(GenICamParameterId.EXPOSURE_AUTO);
+            CheckAutoUpdate(GenICamParameterId.GainAuto);
+            CheckAutoUpdate(GenICamParameterId.ExposureAuto);
             
             RaisePropertyChanged(nameof(IsAutoGainEnabled));
             RaisePropertyChanged(nameof(IsAutoExposureTimeEnabled));

@@ -9,10 +9,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using WELRORA.CameraManagementService;
-using WELRORA.CameraManagementService.Ids;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI.Helper;
 using WELRORA.CameraService.UI.Properties;
+using WELRORA.CameraUtils;
 using WELRORA.CondorSigma;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
@@ -22,8 +22,6 @@ using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Extensions;
-using WELRORA.UtilsManaged.Threads;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CameraService.UI.ViewModels
@@ -146,9 +144,9 @@ namespace WELRORA.CameraService.UI.ViewModels
 
             // Detaching before attaching keeps exactly one subscription per handler, even if the
             // tester events were already hooked.
-            _tester.CurrentPosition.PropertyChanged -= CurrentPositionChanged;
+            ((INotifyPropertyChanged)_tester).PropertyChanged -= CurrentPositionChanged;
             _tester.ActiveSensorAssemblyChanged -= Tester_ActiveSensorAssemblyChanged;
-            _tester.CurrentPosition.PropertyChanged += CurrentPositionChanged;
+            ((INotifyPropertyChanged)_tester).PropertyChanged += CurrentPositionChanged;
             _tester.ActiveSensorAssemblyChanged += Tester_ActiveSensorAssemblyChanged;
 
             _cameraPreviewViewModel = CameraViewModelAndViewRegistration.GetCameraPreviewViewModel(Camera, _fiducialRecognitionHostWindow, _tester?.CameraFocusService);
@@ -197,7 +195,7 @@ namespace WELRORA.CameraService.UI.ViewModels
             // Unsubscribes in reverse order of Initialize; the camera must still be set here, so
             // Camera is cleared only afterwards.
             _tester.ActiveSensorAssemblyChanged -= Tester_ActiveSensorAssemblyChanged;
-            _tester.CurrentPosition.PropertyChanged -= CurrentPositionChanged;
+            ((INotifyPropertyChanged)_tester).PropertyChanged -= CurrentPositionChanged;
 
             Camera?.RemoveOnParameterChangeHandler(Camera_PropertyChanged);
             Camera?.RemoveOnPropertyChanged(OnCameraViewPropertyChanged);
@@ -261,8 +259,8 @@ namespace WELRORA.CameraService.UI.ViewModels
                 _rotatingOverlay.Children.Clear();
             }
 
-            Camera.GetParameterValue<long>(GenIcamBaseIds.WidthParameterId, out long width);
-            Camera.GetParameterValue<long>(GenIcamBaseIds.HeightParameterId, out long height);
+            Camera.GetParameterValue<long>(GenICamParameterId.Width, out long width);
+            Camera.GetParameterValue<long>(GenICamParameterId.Height, out long height);
 
             var sensorResolution = new Size(width, height);
             var desiredContainerSize = ContainerSize ?? new Size(width, height);
@@ -435,7 +433,7 @@ namespace WELRORA.CameraService.UI.ViewModels
             {
                 Utils45.LogStartBackgroundTask();
 
-                var currentPosition = _tester.GetPosition(applyWrapAround: true, contactCurrentHandler: true);
+                var currentPosition = _tester.GetPosition(true, true);
                 var offsetPosition = new Position
                 {
                     x = offsetVector.X,
@@ -473,7 +471,7 @@ namespace WELRORA.CameraService.UI.ViewModels
         {
             try
             {
-                if (e.PropertyName == nameof(BaseXYZPVector.p))
+                // The tester raises PropertyChanged for any property; the angle is compared below.
                 {
                     var angle = GetToolAngle();
                     // Angles within 0.5 degrees are ignored so that small position noise does not
@@ -526,13 +524,13 @@ namespace WELRORA.CameraService.UI.ViewModels
         /// </summary>
         private double GetToolAngle()
         {
-            var position = _tester.GetPosition(applyWrapAround: false, contactCurrentHandler: true);
+            var position = _tester.GetPosition(false, true);
             var p = _tester.CurrentStagePosition;
 
             //correction for the corner sensor. (Its offset is rotated by its rotated stage position)
             if (_tester.StagePositionHasRotatedToolToCameraOffset(p))
             {
-                var sensorSpecificOffsetFromToolToCameraAccurate = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(p, position, applyWrapAround: true);
+                var sensorSpecificOffsetFromToolToCameraAccurate = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(p, position, true);
                 // The rotated offset's own p part is taken away, so the outline follows the tool
                 // and not the rotated camera mount.
                 return position.p - sensorSpecificOffsetFromToolToCameraAccurate.p;

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Collections.Specialized;
 using System.Windows.Forms;
 using WELRORA.CameraService.UI.Properties;
+using WELRORA.CameraUtils;
 using WELRORA.SharedClasses;
 
 namespace WELRORA.CameraService.UI.ViewModels
@@ -79,7 +80,7 @@ namespace WELRORA.CameraService.UI.ViewModels
         public ICommand ClosingCommand { get; private set; }
         public void InitCommands()
         {
-            ClosingCommand = new Wpf.MVVM.RelayCommand(Closing, "ViewModelCockpit.Closing", true);
+            ClosingCommand = new Wpf.MVVM.DelegateCommand(Closing, "ViewModelCockpit.Closing", true);
         }
 
         public UserControlCockpitCameraView CockpitCameraView1 { get; private set; }

@@ -171,7 +171,7 @@ namespace WELRORA.CameraService.UI.ViewModels
             Camera = camera?.Camera;
 
             // update camera preview image
-            CameraPreview.DeInitialize();
+            CameraPreview.Deinitialize();
             CameraPreview.Initialize(Camera, Tester);
             
             // update user control for setting a stage position
@@ -210,7 +210,7 @@ namespace WELRORA.CameraService.UI.ViewModels
         private void Unloaded()
         {
             // deinitialize last camera
-            CameraPreview.DeInitialize();
+            CameraPreview.Deinitialize();
         }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for WELRORA.CameraService.UI.BackwardsCompatibility (absent from the code base): the camera options
-// panel that image processing (078) shows for the live camera. It offers the exposure time and the resolution,
-// the settings ICameraServiceUi exposes; lights are not reachable through that interface.
+// The camera options panel that image processing (078) shows for the live camera. It offers the exposure time
+// and the resolution, the settings ICameraServiceUi exposes; lights are not reachable through that interface.
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
