@@ -1338,7 +1338,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
                             {
                                 // Focus runs under joystick handling and the base class
                                 // cancellation wrapper, and only when a camera is selected.
-                                await Tester.FindFocusUnconditionallyAsync(SelectedCamera.Camera)
+                                await Tester.FindFocusUnconditionallyAsync(SelectedCamera.Camera, GetCancelationToken())
                                     .ConfigureAwait(false);
                             }, true, true, false)
                            .ConfigureAwait(false);

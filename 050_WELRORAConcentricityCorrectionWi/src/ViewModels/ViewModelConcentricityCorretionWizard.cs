@@ -768,7 +768,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 							// the testers rotate around the air cones. This might be in a different
 							// position than where we make the tool imprint. Correct the rotation
 							// velocity factor to make sure the rotation is around the tool
-							Tester.PerformAction(() =>
+							((IPerformActionAroundJoystick)Tester).PerformAction(() =>
 							{
 								// The relative move of -90 degrees with the new correction vector
 								// returns the velocity factor, which is then stored on the axis.
@@ -993,7 +993,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 			double? zdiff = null;
 
 			bool inbetweensensors = Tester.MeasurementUnit.InBetween2Sensors;
-			Tester.PerformAction(() =>
+			((IPerformActionAroundJoystick)Tester).PerformAction(() =>
 			{
 				if (inbetweensensors)
 				{
@@ -1024,7 +1024,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 								OperatorMessages = Resources.ViewModelConcentricityCorretionWizard_OperatorTextPressTestButton;
 								Tester.WrapAroundEnabledJoyStick(() =>
 								{
-									Tester.WaitJoystickButtonPressed(JoystickButtons.Button8, 2000000.0, GetCancelationToken());
+									Tester.WaitJoystickButtonPressed(WELRORA.TesterInterface.JoystickButtons.DoTest, 2000000.0, GetCancelationToken());
 								});
 								Position pos1 = Tester.GetPosition(true, true);
 								// The distance the operator lowered the tool below the calculated
@@ -1174,7 +1174,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 								OperatorMessages = Resources.ViewModelConcentricityCorretionWizard_ManualFocus;
 								Tester.WrapAroundEnabledJoyStick(() =>
 								{
-									Tester.WaitJoystickButtonPressed(JoystickButtons.Button8, 2000000.0, GetCancelationToken());
+									Tester.WaitJoystickButtonPressed(WELRORA.TesterInterface.JoystickButtons.DoTest, 2000000.0, GetCancelationToken());
 								});
 								OperatorMessages = null;
 								cameratoolpos.z = Tester.GetPosition(true, true).z;

@@ -26,9 +26,9 @@ namespace WELRORA.CameraService.UI.Views
             DataContext = _viewmodel;
         }
 
-        public void Initialize(ICameraServiceUi camera, ITester tester, bool moveTesterOnDoubleClick = true, List<UIElement> additionalOverlayUiElements = null, IFiducialRecognitionHostWindow fiducialRecognitionHostWindow = null, IAngleProvider angleProvider = null, Brush toolColor = null)
+        public void Initialize(ICameraServiceUi camera, ITester tester, bool moveTesterOnDoubleClick = true, List<UIElement> additionalOverlayUiElements = null, IFiducialRecognitionHostWindow fiducialRecognitionHostWindow = null, IAngleProvider angleProvider = null, Brush toolColor = null, ViewModelCameraPreview cameraPreview = null)
         {
-            _viewmodel.Initialize(camera, tester, moveTesterOnDoubleClick, additionalOverlayUiElements, fiducialRecognitionHostWindow, angleProvider, toolColor);
+            _viewmodel.Initialize(camera, tester, moveTesterOnDoubleClick, additionalOverlayUiElements, fiducialRecognitionHostWindow, angleProvider, toolColor, cameraPreview);
         }
 
         public void Deinitialize()
