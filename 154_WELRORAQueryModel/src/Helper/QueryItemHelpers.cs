@@ -19,7 +19,7 @@ namespace WELRORA.QueryModel.Helper
             return returnValue;
         }
 
-        public static UnitSettings GetUnitSettingsFromByteArray(byte[] unitsettingsbytearray)
+        public static UnitSettings GetUnitSettingsFromByteArray(this byte[] unitsettingsbytearray)
         {
             string us = Utils.ByteArrayToString(unitsettingsbytearray);
             if (us != null)
@@ -38,7 +38,7 @@ namespace WELRORA.QueryModel.Helper
             return null;
         }
 
-        public static byte[] SaveUnitSettingsToByteArray(UnitSettings unitsettings)
+        public static byte[] SaveUnitSettingsToByteArray(this UnitSettings unitsettings)
         {
             string xml = XmlUtils.XmlWriteWithTypeInfo("UnitSettings", unitsettings);
             return Utils.StringToByteArray(xml);

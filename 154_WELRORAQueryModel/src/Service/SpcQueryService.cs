@@ -1,7 +1,6 @@
 using WELRORA.QueryModel.Helper;
 using WELRORA.QueryModel.Models;
 using WELRORA.QueryModel.Repository;
-using WELRORA.UtilsManaged.Log;
 using System.Xml.Serialization;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using WELRORA.QueryModel.Context;
-using WELRORA.UtilsManaged.Security;
 
 namespace WELRORA.QueryModel.UnitOfWork
 {

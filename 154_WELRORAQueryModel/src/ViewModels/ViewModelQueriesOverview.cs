@@ -16,11 +16,9 @@ using WELRORA.QueryModel.Helper;
 using WELRORA.QueryModel.Models;
 using WELRORA.QueryModel.Service;
 using WELRORA.Wpf.MVVM;
-using WELRORA.UtilsManaged.Utils;
 using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.Users;
 using WELRORA.QueryModel.Views;
-using WELRORA.UtilsManaged.Trace;
 
 
 
@@ -175,7 +173,7 @@ namespace WELRORA.QueryModel.ViewModels
 
 					if (UtilsManaged.Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(userControl),
 						string.Format("The query with query nr '{0}' and name '{1}' will be deleted. Are you sure?", SelectedSPCQuery.QueryNr, SelectedSPCQuery.Name), MessageBoxButton.YesNo,
-						MessageBoxImage.Question) == MessageBoxResult.Yes)
+						MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
 					{
 						// The list is only changed when the database delete reports success, so a
 						// failed delete leaves the row visible.
