@@ -1247,6 +1247,29 @@ namespace WELRORA.CommonVisiosens
         ImageFormatNotSupported,
         ChecksumCalculatedBySimple32BitOnlyGetHashCode,
         CannotSaveBuild6011OrOlderWhenRunningIn32BitMode,
+        // Errors of the vEye driver plug-in (177).
+        CalledTooManyTimes,
+        CameraConfigSave64Bit,
+        CameraFlashReadUnreliable2,
+        CameraFlashReadUnreliable3,
+        CameraFlashWriteTooLong,
+        CameraGainInfoMismatch,
+        CameraNoSerialNumber,
+        CameraStreamingFailure,
+        CameraUnsupportedSkipFactor,
+        FindFocusParametersInvalid,
+        NotEnoughCameraParameters,
+        NotValidCameraParameters,
+        NothingFoundAtTargetLocation,
+        UnsupportedFormat,
+        UnsupportedFormatRecordingVideo,
+        UnsupportedVisiosensDriverVersion,
+        UnsupportedVisiosensDriverVersion2,
+        VisiosensDriversMismatch,
+        VisiosensDriversMissing,
+        VisiosensDriversUnsupportedVersion,
+        VisiosensDriversVersion2Required,
+        WhiteBalanceNotSet,
     };
 
     /// <summary>
@@ -1257,7 +1280,11 @@ namespace WELRORA.CommonVisiosens
     {
         X1 = 1,
         X2 = 2,
-        X4 = 4
+        X4 = 4,
+        // The names the vEye driver plug-in (177) uses for the same factors.
+        BinningFactor1 = X1,
+        BinningFactor2 = X2,
+        BinningFactor4 = X4
     }
 
     /// <summary>
@@ -1272,6 +1299,7 @@ namespace WELRORA.CommonVisiosens
         Housed,
         Standard,
         Board,
+        Simulated,
     };
     #endregion
 }

@@ -11,6 +11,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
 using WELRORA.SigmaInterfaces;
+using WELRORA.Calibration;
 
 namespace WELRORA.xuEye
 {

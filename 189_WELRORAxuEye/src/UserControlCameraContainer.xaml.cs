@@ -163,7 +163,7 @@ namespace WELRORA.xuEye
             try
             {
                 var camera = SelectedCamera;
-                coCameraPreviewInViewBox.Content = camera.GetUIElementCameraPreview();
+                coCameraPreviewInViewBox.Content = camera.GetUIElementCameraPreview(null, null);
             }
             catch (Exception ex)
             {

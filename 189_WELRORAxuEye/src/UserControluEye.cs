@@ -296,7 +296,7 @@ namespace WELRORA.xuEye
 			this.OperatorLogSend();
 			try
 			{
-				UserControlCameraParameters ucCameraParameters = new UserControlCameraParameters(uEyeCamera, true, null);
+				UserControlCameraParameters ucCameraParameters = new UserControlCameraParameters(uEyeCamera, null);
 
 				Window wnd = Utils.GetSimpleWindowClose("Camera parameters", ucCameraParameters, Window.GetWindow(this), true);
 				wnd.ShowDialog();

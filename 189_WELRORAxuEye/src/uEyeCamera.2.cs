@@ -11,15 +11,11 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using uEye;
 using uEye.Defines;
-using WELRORA.StatisticsManaged.MeasurementSeries;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.xuEye.DllExtensions;
-using WELRORA.xuEye.Model;
 using WELRORA.xuEye.Properties;
 using Point = System.Windows.Point;
 using Rectangle = System.Drawing.Rectangle;
-using Utils = WELRORA.xuEye.Model.Utils;
 
 namespace WELRORA.xuEye
 {
@@ -328,7 +324,7 @@ namespace WELRORA.xuEye
       if (bytes == null) return null;
 
       MultipleCameraPerUserStorage storages = new MultipleCameraPerUserStorage();
-      storages.FromByteArray(bytes);
+      UtilsXmlSerializer.FromByteArray(storages, bytes);
       return storages;
     }
 
@@ -710,7 +706,7 @@ namespace WELRORA.xuEye
         // The buffer is logged before the status is checked, so a failed read still appears in the
         // log.
         LogReceive($@"I2C.Read({s32DeviceAddr}, {s32RegisterAddr}, " +
-                   $@"out {buf.byteArray2a()})");
+                   $@"out {Utils.byteArray2a(buf)})");
         CheckStatus(stat);
         return buf;
       }
@@ -729,7 +725,7 @@ namespace WELRORA.xuEye
       lock (syncObjectI2C)
       {
         LogSend($@"I2C.Write({s32DeviceAddr}, {s32RegisterAddr}, " +
-                $@"{data.byteArray2a()})");
+                $@"{Utils.byteArray2a(data)})");
         uEye.Defines.Status stat = this.Camera.I2C.Write(s32DeviceAddr, s32RegisterAddr, data);
         CheckStatus(stat);
       }

@@ -17,9 +17,9 @@ using Microsoft.Win32;
 using WELRORA.Wpf.ControlLibrary;
 using WELRORA.UtilsManaged;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.UI.ViewModels;
-using WELRORA.SigmaInterfaces.UI.ViewModels.SubViewModels;
 using WELRORA.UtilsManaged45;
+using WELRORA.BaseClasses;
+using WELRORA.NuGet.BinaryUtilities;
 using Color = System.Drawing.Color;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
 using ColorConverter = System.Windows.Media.ColorConverter;
@@ -71,7 +71,7 @@ namespace WELRORA.xuEye
                     // outright.
                     if (strings.Length >= 10)
                     {
-                        Utils.ReportError(new ResolvableException(string.Format("Ids{0}: Checksum probably calculated with algorithm incompatible with 64-bit mode. Please save the camera configuration", DeviceId), ResolvableExceptionErrors.Checksum, parent =>
+                        Utils.ReportError(new ResolvableException(string.Format("Ids{0}: Checksum probably calculated with algorithm incompatible with 64-bit mode. Please save the camera configuration", DeviceId), ResolvableExceptionErrors.Unspecified, parent =>
                         {
                             // The action drops field 0, the old checksum.
                             // StoreDataInPersistentMemory(IList) then prepends a new checksum.
@@ -89,7 +89,7 @@ namespace WELRORA.xuEye
                 else
                 {
                     // Try to compensate for another bug
-                    checksum_calculated = UtilsChecksum.CalculateChecksumWithAlgorithmUsedBy32BitCodePriorTo20200311(strings, i);
+                    checksum_calculated = Utils.CalculateChecksumWithAlgorithmUsedBy32BitCodePriorTo20200311(strings, i);
                     if ((checksum_expected & checkSumMask) == checksum_expected)
                     {
                         checksum_calculated &= checkSumMask;
@@ -877,7 +877,7 @@ namespace WELRORA.xuEye
         /// </summary>
         private void StoreDataInPersistentMemory(IList<string> payload)
         {
-            int checksum = UtilsChecksum.CalculateChecksumPlatformIndependent(payload, 0);
+            int checksum = UtilsChecksum.CalculateChecksumPlatformIndependent(payload.ToArray(), 0);
             checksum &= checkSumMask;
             var subStrings = new List<string> { checksum.ToString("X04") };
             subStrings.AddRange(payload);
@@ -944,7 +944,7 @@ namespace WELRORA.xuEye
                 }
                 try
                 {
-                    LogSend(string.Format("PersistentMemory.Write({0})", Utils.byteArray2aWithAscii(bytes, bytes.Length, 16)));
+                    LogSend(string.Format("PersistentMemory.Write({0})", Utils.byteArray2aWithAscii(bytes, bytes.Length)));
                     camera.Write(bytes, 0);
                     byte[] buffer;
                     camera.Read(out buffer, 0);
@@ -952,7 +952,7 @@ namespace WELRORA.xuEye
                     // rest of the memory is ignored.
                     var memory = new byte[bytes.Length];
                     Array.Copy(buffer, memory, bytes.Length);
-                    LogReceive(string.Format("PersistentMemory.Read({0} [bytes])", memory.Length) + Environment.NewLine + Utils.byteArray2aWithAscii(memory, memory.Length, 16));
+                    LogReceive(string.Format("PersistentMemory.Read({0} [bytes])", memory.Length) + Environment.NewLine + Utils.byteArray2aWithAscii(memory, memory.Length));
                     if (Utils.Compare(bytes, memory))
                     {
                         return;

@@ -19,6 +19,7 @@ using uEye.Defines;
 
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.NuGet.BinaryUtilities;
 using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.xuEye

@@ -206,7 +206,7 @@ namespace WELRORA.xuEye
 
 		private void Camera_EventWhitebalanceFinished(object sender, EventArgs e)
 		{
-			LogStartBackgroundTask();
+			Utils45.LogStartBackgroundTask();
 
 			Camera idsCamera = sender as Camera;
 
@@ -222,7 +222,7 @@ namespace WELRORA.xuEye
 
 				Task.Run(() =>
 				{
-					LogStartBackgroundTask();
+					Utils45.LogStartBackgroundTask();
 
 					try
 					{
@@ -231,20 +231,20 @@ namespace WELRORA.xuEye
 					}
 					catch (Exception exception)
 					{
-						HandleException(exception);
+						Utils.HandleException(exception);
 					}
 				}
 				   );
 			}
 			catch (Exception exception)
 			{
-				HandleException(exception);
+				Utils.HandleException(exception);
 			}
 		}
 
 		private void Camera_EventAutoBrightnessFinished(object sender, EventArgs e)
 		{
-			LogStartBackgroundTask();
+			Utils45.LogStartBackgroundTask();
 
 			Camera idsCamera = sender as Camera;
 
@@ -258,7 +258,7 @@ namespace WELRORA.xuEye
 			}
 			catch (Exception exception)
 			{
-				HandleException(exception);
+				Utils.HandleException(exception);
 			}
 		}
 

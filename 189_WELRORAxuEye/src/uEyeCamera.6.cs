@@ -165,7 +165,7 @@ namespace WELRORA.xuEye
                 // halves are rounded away from zero.
                 int newWith = (int)Math.Round(scaleFactor * bitmap.Width, MidpointRounding.AwayFromZero);
                 int newHeight = (int)Math.Round(scaleFactor * bitmap.Height, MidpointRounding.AwayFromZero);
-                var newBitmap = UtilsBitmaps.ResizeImage(bitmap, newWith, newHeight);
+                var newBitmap = UtilsBitmaps.ResizeImage(bitmap, newWith, newHeight, false);
                 bitmap.Dispose();
                 return newBitmap;
             }
@@ -206,7 +206,7 @@ namespace WELRORA.xuEye
                                 {
                                     lock (syncObjectLastBitmap)
                                     {
-                                        lastBitmap = UtilsBitmaps.CloneBitmap(bitmap);
+                                        lastBitmap = bitmap.CloneBitmap();
                                     }
 
                                     // This Set happens only after lastBitmap is assigned under its
@@ -307,23 +307,23 @@ namespace WELRORA.xuEye
         public void LightsOn(bool on)
         {
             // Switching on restores the configured activation states. Neither direction saves
-            // them, unlike ToggleLight.
+            // them.
             if (on)
             {
-                SwitchDomeLightOn(this.DomeLightOnAtActivation, save: false);
-                SwitchCoaxialLightOn(this.CoaxialLightOnAtActivation, save: false);
+                SwitchDomeLightOn(this.DomeLightOnAtActivation);
+                SwitchCoaxialLightOn(this.CoaxialLightOnAtActivation);
             }
             else
             {
-                SwitchDomeLightOn(false, save: false);
-                SwitchCoaxialLightOn(false, save: false);
+                SwitchDomeLightOn(false);
+                SwitchCoaxialLightOn(false);
             }
         }
         public void ToggleLight()
         {
-            // Each light is inverted on its own, so mixed states stay mixed. The result is saved.
-            SwitchDomeLightOn(!DomeLightOn, save: true);
-            SwitchCoaxialLightOn(!CoaxialLightOn, save: true);
+            // Each light is inverted on its own, so mixed states stay mixed.
+            SwitchDomeLightOn(!DomeLightOn);
+            SwitchCoaxialLightOn(!CoaxialLightOn);
         }
 
         #region Implementation of IPeripheral
@@ -353,7 +353,7 @@ namespace WELRORA.xuEye
         public void StartRecordingVideo(string path)
         {
             if (!IsStreaming)
-                throw new uEyeCameraException($"Ids{DeviceId}: must be streaming before recording video", errorCode: ApplicationErrors.CaneraMustBeStreamingBeforeRecording);
+                throw new uEyeCameraException($"Ids{DeviceId}: must be streaming before recording video", ApplicationErrors.CaneraMustBeStreamingBeforeRecording);
             var videoMgr = this.Camera.Video;
             LogSend("Video.Start(" + path + ")");
             var status = videoMgr.Start(path);
@@ -421,7 +421,7 @@ namespace WELRORA.xuEye
         /// Streaming starts, and onFrameEvent is attached exactly once. CAPTURE_RUNNING returns
         /// early without touching IsStreaming or the handler.
         /// </summary>
-        void StartStreaming()
+        internal void StartStreaming()
         {
             LogSend("Acquisition.Capture()");
             var status = Camera.Acquisition.Capture();
@@ -457,7 +457,7 @@ namespace WELRORA.xuEye
             Camera.EventFrame -= this.onFrameEvent;
             Camera.EventFrame += this.onFrameEvent;
         }
-        void StopStreaming()
+        internal void StopStreaming()
         {
             // The handler is detached before the stop, so that no frame event races with the
             // disposal of lastBitmap below.
@@ -571,7 +571,7 @@ namespace WELRORA.xuEye
                         {
                             // The clone separates the result from the bitmap that the using block
                             // disposes. The caller owns and must dispose the returned image.
-                            return UtilsBitmaps.CloneBitmap(bitmap);
+                            return bitmap.CloneBitmap();
                         }
                     }
                 }
@@ -602,7 +602,7 @@ namespace WELRORA.xuEye
             using (var bitmap = TakePicture())
             {
                 var metadata = GetMetadata(bitmap);
-                bitmap.SaveBitmapWithMetadata(path, metadata);
+                UtilsBitmaps.SaveBitmapWithMetadata(bitmap, path, metadata);
             }
 
             Utils.ReportProgress("Saved '" + path + "'");
@@ -707,9 +707,9 @@ namespace WELRORA.xuEye
             // turn off the automatics
             var auto = new
             {
-                Gain = SetAutoGain(state: false),
-                Exposure = SetAutoExposure(state: false),
-                Framerate = SetAutoFramerate(state: false)
+                Gain = SetAutoGain(false),
+                Exposure = SetAutoExposure(false),
+                Framerate = SetAutoFramerate(false)
             };
 
             LogSend("Acquisition.Capture()");
@@ -748,9 +748,9 @@ namespace WELRORA.xuEye
             SetExposure(ExposureTimeInMs);
 
             // Turn back on the automatics
-            SetAutoGain(state: auto.Gain);
-            SetAutoExposure(state: auto.Exposure);
-            SetAutoFramerate(state: auto.Framerate);
+            SetAutoGain(auto.Gain);
+            SetAutoExposure(auto.Exposure);
+            SetAutoFramerate(auto.Framerate);
         }
 
 

@@ -9,7 +9,7 @@ namespace WELRORA.Calibration
     /// <summary>
     /// Repeatability run of object dimensions measured by a camera against a calibration sheet.
     /// </summary>
-    public class CalibrationDataDimensional : CalibrationDataBase, ICalibrationDataForDimensionalReports
+    public partial class CalibrationDataDimensional : CalibrationDataBase, ICalibrationDataForDimensionalReports
     {
         public CalibrationDataDimensional()
         {

@@ -85,7 +85,7 @@ namespace VFUWpfDemoApp
 
                 #region PixelClock
                 byte pixelClockValue = 0;
-                SelfDescribingInformation.PixelClockInfo pixelClockInfo;
+                VFU.SelfDescribingInformation.PixelClockInfo pixelClockInfo;
                 // This overload is used as a support query. The out flag decides whether the
                 // section is shown, and the info gives the slider range. The current value is read
                 // separately, with the overload below.
@@ -222,7 +222,7 @@ namespace VFUWpfDemoApp
 
 
                 bool TriggerDelayRegInfo;
-                SelfDescribingInformation.TriggerDelayRegInfo triggerDelayRegInfo;
+                VFU.SelfDescribingInformation.TriggerDelayRegInfo triggerDelayRegInfo;
                 // Called with 0 as a support and range query. Only the out flag and the info are
                 // used here; the current delay is read with TriggerDelayGet.
                 m_cameraWindow.m_vfuCameraObject.TriggerDelaySet(0, out TriggerDelayRegInfo, out triggerDelayRegInfo);
@@ -244,7 +244,7 @@ namespace VFUWpfDemoApp
 
 
                 bool StrobeDelayRegInfo;
-                SelfDescribingInformation.StrobeDelayRegInfo strobeDelayRegInfo;
+                VFU.SelfDescribingInformation.StrobeDelayRegInfo strobeDelayRegInfo;
                 m_cameraWindow.m_vfuCameraObject.StrobeDelaySet(0, out StrobeDelayRegInfo, out strobeDelayRegInfo);
                 if (StrobeDelayRegInfo)
                 {
@@ -264,7 +264,7 @@ namespace VFUWpfDemoApp
 
 
                 bool StrobeDurationRegInfo;
-                SelfDescribingInformation.StrobeDurationRegInfo strobeDurationRegInfo;
+                VFU.SelfDescribingInformation.StrobeDurationRegInfo strobeDurationRegInfo;
                 m_cameraWindow.m_vfuCameraObject.StrobeDurationSet(0, out StrobeDurationRegInfo, out strobeDurationRegInfo);
                 if (StrobeDurationRegInfo)
                 {
@@ -447,7 +447,7 @@ namespace VFUWpfDemoApp
 
                     byte prescalerValueCh0 = (byte)0;
                     bool prescalerInfoCh0;
-                    SelfDescribingInformation.LedPrescalerInfo prescalerInfo;
+                    VFU.SelfDescribingInformation.LedPrescalerInfo prescalerInfo;
                     // Called with 0 to ask whether blink channel 0 has a prescaler and what its
                     // range is. The current value is read with the overload without flags.
                     m_cameraWindow.m_vfuCameraObject.LedPrescalerGet(connector, LedMode.BLINK_CH0, prescalerValueCh0, out prescalerInfoCh0, out prescalerInfo);
@@ -484,7 +484,7 @@ namespace VFUWpfDemoApp
 
                     byte pwmValueCh0 = (byte)0;
                     bool pwmInfoCh0;
-                    SelfDescribingInformation.LedPWMInfo pwmInfo;
+                    VFU.SelfDescribingInformation.LedPWMInfo pwmInfo;
                     // Despite the Set name, only the out flag and the range are used here; the
                     // current PWM value is read with LedPwmGet.
                     m_cameraWindow.m_vfuCameraObject.LedPwmSet(connector, LedMode.BLINK_CH0, pwmValueCh0, out pwmInfoCh0, out pwmInfo);
@@ -565,7 +565,7 @@ namespace VFUWpfDemoApp
                     VFU.M033.M033Cam vfuCameraM033 = (m_cameraWindow.m_vfuCameraObject as VFU.M033.M033Cam);
 
                     bool verticalBlankingLinesByValueInfo;
-                    SelfDescribingInformation.VerticalBlankingLinesInfo verticalBlankingLinesInfo = new SelfDescribingInformation.VerticalBlankingLinesInfo();
+                    VFU.SelfDescribingInformation.VerticalBlankingLinesInfo verticalBlankingLinesInfo = new VFU.SelfDescribingInformation.VerticalBlankingLinesInfo();
                     // Called with 0 as a support and range query. The current value is read with
                     // VerticalBlankingLinesGet.
                     vfuCameraM033.VerticalBlankingLinesSet(0, out verticalBlankingLinesByValueInfo, out verticalBlankingLinesInfo);
@@ -941,7 +941,7 @@ namespace VFUWpfDemoApp
 
             byte prescalerValueCh0 = (byte)0;
             bool prescalerInfoCh0;
-            SelfDescribingInformation.LedPrescalerInfo prescalerInfo;
+            VFU.SelfDescribingInformation.LedPrescalerInfo prescalerInfo;
             m_cameraWindow.m_vfuCameraObject.LedPrescalerGet(connector, LedMode.BLINK_CH0, prescalerValueCh0, out prescalerInfoCh0, out prescalerInfo);
             if (prescalerInfoCh0)
             {
@@ -976,7 +976,7 @@ namespace VFUWpfDemoApp
 
             byte pwmValueCh0 = (byte)0;
             bool pwmInfoCh0;
-            SelfDescribingInformation.LedPWMInfo pwmInfo;
+            VFU.SelfDescribingInformation.LedPWMInfo pwmInfo;
             m_cameraWindow.m_vfuCameraObject.LedPwmSet(connector, LedMode.BLINK_CH0, pwmValueCh0, out pwmInfoCh0, out pwmInfo);
             if (pwmInfoCh0)
             {

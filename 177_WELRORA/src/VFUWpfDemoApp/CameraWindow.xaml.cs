@@ -11,12 +11,9 @@ using VFU;
 using VFU.Streaming;
 using VFU.M033;
 using VFU.V024;
-using VFU.DevelopementInterface;
 using WELRORA.UtilsManaged;
 using System.Management;
 using System.ComponentModel;
-using WELRORA.VideoRecording;
-using SigmaViSens;
 using System.Runtime.Remoting.Channels;
 using PixelFormat = System.Windows.Media.PixelFormat;
 

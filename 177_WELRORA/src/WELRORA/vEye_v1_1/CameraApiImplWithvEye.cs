@@ -498,7 +498,7 @@ namespace WELRORA.vEye_v1_1
 					}
 					else // 32 bit version: calculate the old checksum
 					{
-						var checksum2210 = UtilsChecksum.CalculateChecksumWithAlgorithmUsedBy32BitCodePriorTo20200311(strings.ToArray(), 0);
+						var checksum2210 = Utils.CalculateChecksumWithAlgorithmUsedBy32BitCodePriorTo20200311(strings.ToArray(), 0);
 						toSave.Add(checksum2210.ToString());
 					}
 				}
@@ -975,7 +975,7 @@ namespace WELRORA.vEye_v1_1
 			{
 				if (myGainInfo.Supported)
 				{
-					camera.GainGet(myGainInfo.Gain, out var gain);
+					camera.GainGet(myGainInfo.Gain, out double gain);
 					myGainInfo.Value = gain;
 				}
 			}
@@ -1070,14 +1070,14 @@ namespace WELRORA.vEye_v1_1
 
 		internal void ReadIntegrationTime()
 		{
-			camera.IntegrationTimeGet(out var integrationRegValue);
+			camera.IntegrationTimeGet(out int integrationRegValue);
 			IntegrationRegValue = integrationRegValue;
 			UpdateIntegrationTime();
 		}
 
 		private void UpdateIntegrationTime()
 		{
-			camera.IntegrationTimeGet(out var integrationTime_micro_secs);
+			camera.IntegrationTimeGet(out double integrationTime_micro_secs);
 			// The camera reports microseconds. Example: 22500 becomes 0.0225 s.
 			IntegrationTime = integrationTime_micro_secs / 1.0E6; // is in [s] in Sigma application.
 		}
@@ -2269,7 +2269,7 @@ namespace WELRORA.vEye_v1_1
 		{
 			Utils45.LogFunctionCall(this);
 
-			camera.IntegrationTimeGet(out var integrationTimeMicroSecs);
+			camera.IntegrationTimeGet(out double integrationTimeMicroSecs);
 
 			GetMinMaxIntegrationTimes(out var integrationTimeMin, out var integrationTimeMax);
 			IntegrationTimeMin = integrationTimeMin;
@@ -2288,7 +2288,7 @@ namespace WELRORA.vEye_v1_1
 			Utils45.LogFunctionCall(this);
 
 			camera.IntegrationTimeSet(IntegrationValueMin);
-			camera.IntegrationTimeGet(out var integrationTimeMicroSecs);
+			camera.IntegrationTimeGet(out double integrationTimeMicroSecs);
 			integrationTimeMin = integrationTimeMicroSecs / 1.0E6;
 
 			camera.IntegrationTimeSet(IntegrationValueMax);
@@ -2305,7 +2305,7 @@ namespace WELRORA.vEye_v1_1
 		{
 			Utils45.LogFunctionCall(this);
 
-			camera.IntegrationTimeGet(out var integrationTimeinMicroSecondsBefore);
+			camera.IntegrationTimeGet(out double integrationTimeinMicroSecondsBefore);
 			camera.PixelClockGet(out var defaultPixelClockInMhz);
 
 			min = new List<double>();

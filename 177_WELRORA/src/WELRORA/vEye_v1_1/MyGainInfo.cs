@@ -6,14 +6,11 @@ namespace WELRORA.vEye_v1_1
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
-    using CameraApi_v1_81;
     using CommonVisiosens;
 
 
     using UtilsManaged;
-    using static CommonVisiosens.Consts;
     using UtilsManaged45;
-    using static UtilsManaged45.Consts45;
     using VFU;
 
     // This class represents the format of the gain and the operations over the gain.
@@ -171,7 +168,7 @@ namespace WELRORA.vEye_v1_1
                                 this.Value = Double.Parse(reader.ReadString(), CultureInfo.InvariantCulture);
                                 break;
                             default:
-                                XmlUtils.HandleUnhandledElement(reader, reader.Name, this.GetType(), isEmpty: false);
+                                XmlUtils.HandleUnhandledElement(reader, reader.Name, this.GetType());
                                 break;
                         }
 

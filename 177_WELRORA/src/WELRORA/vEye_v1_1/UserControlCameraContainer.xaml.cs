@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 
 using System.Management;
-using CameraApi_v1_81;
 using VFU;
 using WELRORA.vEye_v1_1;
 
@@ -18,8 +17,6 @@ namespace WELRORA.vEye_v1_1
     using System.Runtime.CompilerServices;
     using WELRORA.UtilsManaged45;
     using WELRORA.Wpf.ControlLibrary;
-    using static UtilsManaged.Consts;
-    using static UtilsManaged45.Consts45;
     using UtilsManaged;
 
     /// <summary>
@@ -100,7 +97,7 @@ namespace WELRORA.vEye_v1_1
                             // stop the rest from being initialized.
                             try
                             {
-                                cam.Initialize();
+                                cam.Initialize(System.Threading.CancellationToken.None);
                             }
                             catch (System.Exception ex)
                             {
@@ -124,7 +121,7 @@ namespace WELRORA.vEye_v1_1
                 // With no camera selected, cam is null and the call below throws into the handler.
                 CameraApiImplWithvEye cam = this.SelectedCamera;
                 // See also http://stackoverflow.com/questions/1863647/dynamically-switching-usercontrols-with-collapsing-and-making-visible for different implementations of switching between controls
-                coCameraPreviewInViewBox.Content = cam.GetUIElementCameraPreview();
+                coCameraPreviewInViewBox.Content = cam.GetUIElementCameraPreview(null, null);
             }
             catch (Exception ex)
             {

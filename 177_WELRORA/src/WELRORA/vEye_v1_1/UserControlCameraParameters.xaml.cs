@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
-using CameraApi_v1_81;
 using System.ComponentModel;
 using WELRORA.CommonVisiosens;
 using System.Reflection;
@@ -14,12 +13,9 @@ using System.Runtime.CompilerServices;
 
 namespace WELRORA.vEye_v1_1
 {
-    using static WELRORA.UtilsManaged.Consts;
     using UtilsManaged;
     using UtilsManaged45;
     using Microsoft.Win32;
-    using static CameraApi_v1_81.Consts;
-    using static UtilsManaged45.Consts45;
     using CommonVisiosens;
     using WELRORA.CommonVisiosens;
     using WELRORA.UtilsManaged;

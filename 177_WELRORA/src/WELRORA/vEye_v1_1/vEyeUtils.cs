@@ -260,19 +260,19 @@ namespace WELRORA.vEye_v1_1
             return String.Format(System.Globalization.CultureInfo.InvariantCulture, "R={0}, G={1}, B={2}", whiteBalanceFactors.RedFactor, whiteBalanceFactors.GreenFactor, whiteBalanceFactors.BlueFactor);
         }
 
-        internal static string ExtendedToString(this SelfDescribingInformation.WhiteBalanceFactorsInfo whiteBalanceFactorsInfo)
+        internal static string ExtendedToString(this VFU.SelfDescribingInformation.WhiteBalanceFactorsInfo whiteBalanceFactorsInfo)
         {
             // Doubled braces print literal braces, giving e.g. "R={DefaultValue=1, MinValue=0,
             // Maxvalue=4}, G={...}, B={...}".
             return String.Format(System.Globalization.CultureInfo.InvariantCulture, "R={{{0}}}, G={{{1}}}, B={{{2}}}", whiteBalanceFactorsInfo.RedFactor.ExtendedToString(), whiteBalanceFactorsInfo.GreenFactor.ExtendedToString(), whiteBalanceFactorsInfo.BlueFactor.ExtendedToString());
         }
 
-        internal static string ExtendedToString(this SelfDescribingInformation.ParaInfoFloat paraInfoFloat)
+        internal static string ExtendedToString(this VFU.SelfDescribingInformation.ParaInfoFloat paraInfoFloat)
         {
             return String.Format(System.Globalization.CultureInfo.InvariantCulture, "DefaultValue={0}, MinValue={1}, Maxvalue={2}", paraInfoFloat.DefaultValue, paraInfoFloat.MinValue, paraInfoFloat.MaxValue);
         }
 
-        internal static string ExtendedToString(this SelfDescribingInformation.ParaInfoInteger paraInfoInteger)
+        internal static string ExtendedToString(this VFU.SelfDescribingInformation.ParaInfoInteger paraInfoInteger)
         {
             return String.Format(System.Globalization.CultureInfo.InvariantCulture, "DefaultValue={0}, MinValue={1}, Maxvalue={2}", paraInfoInteger.DefaultValue, paraInfoInteger.MinValue, paraInfoInteger.MaxValue);
         }
