@@ -4,14 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
 using WELRORA.BaseClasses;
-using WELRORA.Common.ImageStores;
-using WELRORA.SharedDataStructures;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
+using static WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
-using WELRORA.Wpf.ControlLibrary.MagnifierEditor;
-using WELRORA.Wpf.ControlLibrary.VideoEditor;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.CoreCondorSigma

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Windows;
 using WELRORA.CameraService.BackwardsCompatibility;
-using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.NuGet.CameraService.Common;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.SharedClasses;

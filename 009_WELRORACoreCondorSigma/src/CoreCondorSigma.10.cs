@@ -577,13 +577,13 @@ namespace WELRORA.CoreCondorSigma
             switch (motionAxis)
             {
                 case ExternalMotionPlatformMotionAxes.XAxis:
-                    return MotionAxes.xAxis;
+                    return MotionAxes.X;
                 case ExternalMotionPlatformMotionAxes.YAxis:
-                    return MotionAxes.yAxis;
+                    return MotionAxes.Y;
                 case ExternalMotionPlatformMotionAxes.ZAxis:
-                    return MotionAxes.zAxis;
+                    return MotionAxes.Z;
                 case ExternalMotionPlatformMotionAxes.PAxis:
-                    return MotionAxes.pAxis;
+                    return MotionAxes.P;
                 default:
                     throw new IndexOutOfRangeException(
                         $"{Utils45.GetNameOfCallingFunction()}: {motionAxis} cannot be mapped onto a tester-axis id.");

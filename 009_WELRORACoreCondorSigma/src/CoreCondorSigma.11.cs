@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Threading;
 using System.Windows.Controls;    // for UserControl	
 using WELRORA.BaseClasses;
-using WELRORA.BaseMeasurementUnit;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
@@ -16,7 +15,7 @@ using WELRORA.CondorSigma;
 
 namespace WELRORA.CoreCondorSigma
 {
-    public sealed partial class CoreCondorSigma : WELRORA.BaseClasses.Motherboard, ISensorController
+    public sealed partial class CoreCondorSigma : Motherboard, ISensorController
     {
         #region Methods to map data types between Tester and EMP
 

@@ -18,7 +18,6 @@ using System.Threading;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using WELRORA.EasyJoysticks;
-using JoyDevice = WELRORA.EasyJoysticks.JoyDevice;
 using System.Linq.Expressions;
 
 namespace WELRORA.CoreCondorSigma
@@ -72,12 +71,10 @@ namespace WELRORA.CoreCondorSigma
 
         private bool externalMotionPlatformInitializedAndQueueEmptied;
         private bool firstInitialiseCommandReceived;
-        private Queue<IExternalMotionPlatformCommand> queuedIExternalMotionPlatformCommands;
 
         private static readonly TraceSwitch tslogDspPlcCommunication = new TraceSwitch("tslogDspPlcCommunication",
                                                                                        "Trace communication with DSP of platform controller", "Off"); // Off Info Verbose
 
-        public double SafeZHeight { get; set; }
         public bool OptimizeMuWhenMovingToCameraPosition { get; set; }
 
         protected override int QueueOrPassExternalMotionPlatformCommand(byte minorCommand, byte[] data, int i)

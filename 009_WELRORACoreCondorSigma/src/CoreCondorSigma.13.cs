@@ -20,11 +20,8 @@ namespace WELRORA.CoreCondorSigma
     using WELRORA.Calibration;
     using WELRORA.CameraManagementService;
     using WELRORA.CameraService.UI;
-    using WELRORA.CameraService.VideoRecorder;
-    using WELRORA.CameraServices;
     using WELRORA.CondorSigma;
     using WELRORA.EasyJoysticks;
-    using WELRORA.HalconScriptRunner;
     using WELRORA.ImageStoreImpl;
     using WELRORA.LeadframeDatastructures;
     using WELRORA.LightCurtain;
@@ -32,8 +29,6 @@ namespace WELRORA.CoreCondorSigma
     using WELRORA.MoveApi;
     using WELRORA.SecsGemUsingFabLink;
     using WELRORA.SharedClasses;
-    using WELRORA.TesterInterface.ArrayScan.V2;
-    using WELRORA.TouchdownDetection;
     using WELRORA.UtilsManaged;
     using WELRORA.UtilsManaged45;
 
@@ -76,14 +71,14 @@ namespace WELRORA.CoreCondorSigma
 
             if (correctedTargetPosition.MoveX)
             {
-                LinearAxisMoveAbsolute(MotionAxes.XAxis, correctedTargetPosition.x, correctedCurrentPosition.x, velocity.x, true, false);
+                LinearAxisMoveAbsolute(MotionAxes.X, correctedTargetPosition.x, correctedCurrentPosition.x, velocity.x, true, false);
             }
 
             // This tests the uncorrected flag, unlike the X branch above; the corrected copy keeps
             // the same MoveY value, so the two agree.
             if (targetPosition.MoveY)
             {
-                LinearAxisMoveAbsolute(MotionAxes.YAxis, correctedTargetPosition.y, correctedCurrentPosition.y, velocity.y, true, false);
+                LinearAxisMoveAbsolute(MotionAxes.Y, correctedTargetPosition.y, correctedCurrentPosition.y, velocity.y, true, false);
             }
         }
 
@@ -715,7 +710,7 @@ namespace WELRORA.CoreCondorSigma
             }
         }
         
-		IEnumerable<IOConnectionRule> ITester.IOConnectionRules { get { return IOConnectionRules; } }
+		ObservableCollection<IOConnectionRule> ITester.IOConnectionRules { get { return IOConnectionRules; } }
         
         public ObservableCollection<IOConnectionRule> IOConnectionRules
         {

@@ -1,6 +1,5 @@
 namespace WELRORA.CoreCondorSigma
 {
-    using Common;
     using System;
     using System.ComponentModel.Composition;
     using System.ComponentModel;
@@ -15,7 +14,6 @@ namespace WELRORA.CoreCondorSigma
     using UtilsManaged45;
     using EasyJoysticks;
     using WELRORA.WorkholderForLeadframesAutoAdjustable.ServiceUI;
-    using WELRORA.WorkholderForLeadframes;
     using System.Diagnostics.CodeAnalysis;
 
     public sealed partial class CoreCondorSigma

@@ -4,24 +4,16 @@ using System.Linq;
 using System.Windows.Threading;
 using MvvmFoundation.Wpf;
 using WELRORA.BaseClasses;
-using WELRORA.BondtesterServiceSet;
 using WELRORA.Calibration;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI;
-using WELRORA.CameraService.UI.BackwardsCompatibility;
-using WELRORA.ForceGraphDataVisualizer;
-using WELRORA.HalconScriptRunner;
 using WELRORA.ImageStoreImpl;
-using WELRORA.LeadframeBarcodeHandling;
 using WELRORA.MeasurementUnitInterface;
 using WELRORA.MoveApi;
-using WELRORA.Mock.BarcodeScanner.UI.Win;
-using WELRORA.MUBootloader;
 using WELRORA.PluggableDeviceFactory;
 using WELRORA.SecsGemUsingFabLink;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.BaseClass.Data;
 using WELRORA.UtilsManaged;
 using WELRORA.WorkholderForLeadframesAutoAdjustable.ServiceUI;
 using WELRORA.Mock.LeadframeWorkholder.ServiceUI;
@@ -31,6 +23,15 @@ using System.Windows;
 using WELRORA.AutoFocus.Models;
 
 namespace WELRORA.CoreCondorSigma {
+    // The default IO connection rules name the peripherals' classes; these names would otherwise
+    // resolve to the namespaces of the same name.
+    using TriggerDigitalOutputImpl = WELRORA.TriggerDigitalOutput.TriggerDigitalOutputImpl;
+    using SmemaImpl = WELRORA.Smema.SmemaImpl;
+    using LeadframeHandlingModuleImpl = WELRORA.Indexer.LeadframeHandlingModuleImpl;
+    using WaferCleaner = WELRORA.WaferCleanerAndPusher.WaferCleaner;
+    using TriggerByDigitalInput = WELRORA.TriggerByDigitalInput.TriggerByDigitalInput;
+    using SimpleStacklight = WELRORA.SimpleStacklight.SimpleStacklight;
+    using ContactlessJawCleanerImpl = WELRORA.ContactlessCavityCleaner.ContactlessJawCleanerImpl;
     // ReSharper disable once CommentTypo
     /// <summary>
     /// CoreCondorSigma is the main class of CondorSigma. It houses in essence all functionality that the tester performs
@@ -172,12 +173,12 @@ namespace WELRORA.CoreCondorSigma {
             }
 
             if (SimpleInlineMachine != null) {
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(ISmema.PinDownlineMachineIsReady)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(ISmema.PinUplineMachineHasBoardAvailable)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(ISmema.PinLoaderHasFailedBoardAvailable)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaIsReady)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaHasBoardAvailable)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaHasFailedBoardAvailable)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinDownlineMachineIsReady)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinUplineMachineHasBoardAvailable)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinLoaderHasFailedBoardAvailable)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaIsReady)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasBoardAvailable)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasFailedBoardAvailable)}", string.Empty);
             }
 
 
@@ -304,20 +305,20 @@ namespace WELRORA.CoreCondorSigma {
                 // Set pins for inline mode for SMEMA
                 // Input digitalIOs
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinDownlineMachineIsReady)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinDownlineMachineIsReady)}"] =
                     "15.2";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinUplineMachineHasBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinUplineMachineHasBoardAvailable)}"] =
                     "15.4";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinLoaderHasFailedBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinLoaderHasFailedBoardAvailable)}"] =
                     "15.5";
                 // Output digitalIOs
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaIsReady)}"] = "16.1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaHasBoardAvailable)}"] =
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaIsReady)}"] = "16.1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasBoardAvailable)}"] =
                         "16.3";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaHasFailedBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasFailedBoardAvailable)}"] =
                     "16.5";
             }
 
@@ -405,23 +406,23 @@ namespace WELRORA.CoreCondorSigma {
                 // Set pins for inline mode for SMEMA
                 // Input digitalIOs
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinDownlineMachineIsReady)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinDownlineMachineIsReady)}"] =
                     "I1";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinUplineMachineHasBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinUplineMachineHasBoardAvailable)}"] =
                     "I2";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinLoaderHasFailedBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinLoaderHasFailedBoardAvailable)}"] =
                     "I3";
                 // Output digitalIOs
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaIsReady)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaIsReady)}"] =
                     "O1";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaHasBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasBoardAvailable)}"] =
                     "O2";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(ISmema.PinSigmaHasFailedBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasFailedBoardAvailable)}"] =
                     "O3";
             }
 

@@ -18,7 +18,6 @@ namespace WELRORA.CoreCondorSigma {
   /// (Excluding tooling implementations, excluding digitizing data provider and excluding vacuum providers.)
   /// </summary>
   public sealed partial class CoreCondorSigma : Motherboard,IFiducialSink {
-    private static readonly TraceSwitch tslogDspPlcCommunication = new TraceSwitch("logDspPlcCommunication", string.Empty);
 
     #region WaferLoading
 

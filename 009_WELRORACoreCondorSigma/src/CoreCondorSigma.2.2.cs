@@ -1,20 +1,15 @@
-using NuGet.Lights.Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Windows;
 using WELRORA.CondorSigma;
-using WELRORA.CoreCondorSigma.TowerLight;
-using WELRORA.CoreCondorSigma.WPF;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.Wpf.ControlLibrary.NumPad;
 
 using static WELRORA.SigmaInterfaces.SigmaInterfaceApplicationErrors;
 using WELRORA.SharedClasses;
-using WELRORA.IOModuleExtensionAddonsUsedbySigmaInformation.TowerLights;
 
 namespace WELRORA.CoreCondorSigma {
   public sealed partial class CoreCondorSigma {

@@ -6,14 +6,12 @@ namespace WELRORA.CoreCondorSigma
     using System.Windows.Controls;
     using System.Windows.Documents;
     using MT=WELRORA.CondorSigma;
-    using CALIB=WELRORA.CondorSigma.Calibration;
     using MV=WELRORA.MoveApi;
-	using IM=WELRORA.CondorSigma.Interfaces;
     using WELRORA.SharedClasses;
     using WELRORA.UtilsManaged;
     using STG=WELRORA.SigmaInterfaces;
     public sealed partial class CoreCondorSigma : Motherboard,
-        ITester, IServicesForAutomation, MV.IMoveApi, MV.ITesterSupportForFindingFiducial,
+        ITester, IServicesForAutomation, MV.IMoveApi, STG.ITesterSupportForFindingFiducial,
         STG.ICameraControl, STG.ICameraControlBasic, STG.IMoveXY, STG.IMove, STG.IPerformActionAroundJoystick,
         STG.IResetRelativePositions, STG.IAbortable, STG.IMoveZ, MV.ILinearMoveApi, MV.ISimpleMoveApi,
         MV.ISimplePositionApi, STG.IWrapAroundJoystick, MV.IRotationalMoveApi, STG.IMoveZWithTDDetection,
@@ -41,38 +39,6 @@ namespace WELRORA.CoreCondorSigma
 
         #endregion
         #region Properties
-        /// <summary>Memory usage of the process [((('m'), (ega)), (byte(s)))]</summary>
-        public double MemUsageInMByte { get; set; }
-
-        /// <summary>Private bytes of the process [((('m'), (ega)), (byte(s)))]</summary>
-        public double PrivateBytesInMByte { get; set; }
-
-        /// <summary>Private bytes peak of the process [((('m'), (ega)), (byte(s)))]</summary>
-        public double PrivateBytesPeakInMByte { get; set; }
-
-        /// <summary>Controls whether absolute positions must be turned into relative positions before every measurement (="[relative]", true) or not (="previous", false)</summary>
-        public bool ResetRelativePositionsBeforeEachTest { get; set; }
-
-        private string resourceDirectoryForInPackNotationEmbeddedPictures
-        {
-            get
-            {
-                return System.IO.Path.Combine(((STG.IMachineParametersResourceDir)MachineParameters).ResourceDir, @"InPackNotation");
-            }
-        }
-
-        public STG.ILockdown Lockdown
-        {
-            get {
-                return lockdownImpl;
-            }
-        }
-
-        /// <summary>if true, testing has been disabled because of an external signal</summary>
-        public bool DisableTesting { get; set; }
-
-        public STG.IAirValve AirValveImpl { get; set; }
-        public STG.ICleanDebris ToolCleaner { get; set; }
         #endregion
         #region Low-level functions
         // Caps each linear axis's machine and joystick speeds at the licensed speed for all axes.
@@ -404,11 +370,14 @@ namespace WELRORA.CoreCondorSigma
         /// <param name="forceGaugeCalibrationMode">true for force gauge calibration mode</param>
         /// <param name="recordFullGraph">true to record full graph</param>
         /// <returns>Measurement</returns>
-        public System.Threading.Tasks.Task<MT.IMeasurement> ExecMethodAsync(MT.IMethod method, bool prelift, bool forceGaugeCalibrationMode, bool recordFullGraph)
-        { return ExecMethodBaseAsync(method, null /* evaluator */, prelift, forceGaugeCalibrationMode, recordFullGraph); }
+        public async System.Threading.Tasks.Task<System.Tuple<bool, MT.IMeasurement>> ExecMethodAsync(MT.IMethod method, bool prelift, bool forceGaugeCalibrationMode, bool recordFullGraph)
+        { return ToResultAndMeasurement(await ExecMethodBaseAsync(method, null /* evaluator */, prelift, forceGaugeCalibrationMode, recordFullGraph).ConfigureAwait(false)); }
 
-        public System.Threading.Tasks.Task<MT.IMeasurement> ExecMethodAsync(MT.IMethod method, STG.IEvaluator evaluator, bool recordFullGraph)
-        { return ExecMethodBaseAsync(method, evaluator, false /* prelift */, false /*forceGaugeCalibrationMode*/, recordFullGraph); }
+        public async System.Threading.Tasks.Task<System.Tuple<bool, MT.IMeasurement>> ExecMethodAsync(MT.IMethod method, STG.IEvaluator evaluator, bool recordFullGraph)
+        { return ToResultAndMeasurement(await ExecMethodBaseAsync(method, evaluator, false /* prelift */, false /*forceGaugeCalibrationMode*/, recordFullGraph).ConfigureAwait(false)); }
+
+        // The callers get whether a measurement came back beside the measurement itself.
+        private static System.Tuple<bool, MT.IMeasurement> ToResultAndMeasurement(MT.IMeasurement measurement) => System.Tuple.Create(measurement != null, measurement);
 
         private void EvaluateNrOfTests(MT.ISensor sensor, ISensorSpecificInfo sensorSpecificInfo, System.Threading.CancellationToken cancellationToken)
         {

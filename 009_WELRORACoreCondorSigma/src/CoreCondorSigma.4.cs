@@ -2,8 +2,6 @@ using MvvmFoundation.Wpf;
 using WELRORA.BaseClasses;
 using WELRORA.CondorSigma;
 using WELRORA.EasyJoysticks;
-using WELRORA.GenICam;
-using WELRORA.LeadframeDataStructures;
 using WELRORA.MoveApi;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
@@ -33,7 +31,7 @@ namespace WELRORA.CoreCondorSigma
     /// Basic handling class for a Sigma machine. (SigmaCore)
     /// </summary>
     public sealed partial class CoreCondorSigma:
-        UtilsManaged.Motherboard,
+        Motherboard,
         ITester,
         IServicesForAutomation,
         ICameraControl,

@@ -1,4 +1,3 @@
-using NuGet.Lights.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -12,13 +11,9 @@ using MvvmFoundation.Wpf;
 using WELRORA.BaseClasses;
 using WELRORA.BridgeInterfaces;
 using WELRORA.Calibration;
-using WELRORA.CameraService.ServiceUI;
-using WELRORA.CameraService.UI.FocusGraphx;
 using WELRORA.CondorSigma;
 using WELRORA.CoreCondorSigma.FiducialRecognitionImpl;
 using WELRORA.EasyJoysticks;
-using WELRORA.IOModuleExtensionAddonsUsedbySigmaInformation;
-using WELRORA.IOModuleExtensionAddonsUsedbySigmaInformation.TowerLights;
 using WELRORA.LeadframeDatastructures;
 using WELRORA.LightCurtain.ServiceUI;
 using WELRORA.MoveApi;
@@ -28,23 +23,12 @@ using WELRORA.SharedClasses.Users;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.Wpf.ControlLibrary.NumPad;
 using WELRORA.Wpf.MVVM;
 
 using static WELRORA.SigmaInterfaces.SigmaInterfaceApplicationErrors;
-using WELRORA.MoveApi.Wafers;
 using System.Threading;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using WELRORA.CondorSigma.LeadframeHandling;
-using WELRORA.SigmaInterfaces.Wafers;
-using WELRORA.SigmaInterfaces.TemporalControlSpecification;
-using IBarcodeCapable = WELRORA.BaseClasses.IBarcodeCapable;
-using IApplyBond = WELRORA.SigmaInterfaces.ApplyBond.IApplyBond;
-using WELRORA.SigmaInterfaces.DoBondProcess;
-using WELRORA.SharedClasses.UserControlAccess;
-using WELRORA.UtilsManaged.Reporting;
-using WELRORA.BaseClasses.ConfigurationLogic;
 
 namespace WELRORA.CoreCondorSigma {
   public sealed partial class CoreCondorSigma : Motherboard, ITester, IServicesForAutomation, IMoveApi, ITesterSupportForFindingFiducial, ICameraControl, ICameraControlBasic, IMoveXY, IMove, IPerformActionAroundJoystick, IResetRelativePositions, IAbortable, IMoveZ, ILinearMoveApi, ISimpleMoveApi, ISimplePositionApi, IWrapAroundJoystick, IRotationalMoveApi, IMoveZWithTDDetection, IMoveApiWaferMap, ITesterSupportForEditingMethods, IFindFiducialApi, IForceMeasurements, IForceReaderExtended, IForceReader, IRawForceCountReader, IGeneralControlApi, IWrapAroundMachineBusy, IRemotelyControllableBondTester, ISensorController, INotifyPropertyChanged, IWaferTableHost, ITouchdownExecution, IAtomicStepsApi, ITesterSupportForWaferLoader, ITesterEvents, IAbortRequestProvider, ISupportsReportConfiguration, ISupportsSanityCheck, ISupportsGetOverView, ISystemStateManager, IAnalogOutputProvider, IProgressIndicator, ISafetyOverrideWithSlowSpeedMode, IStageMover, IHasRightEdgeLeadframePositions, IBarcodeHost, IHasMaintenanceTasks, IApplyLoadProvider, IJoystickPropertyProvider, ILightController, IMasterLightProvider, IFiducialSink, IEquatable<CoreCondorSigma>, IVirtualAxesProvider, IExternalMotionPlatformEventHandler, ITouchdownDetectedEventHandler, IJoystickEventHandler, IPositionEventHandler, IPositionEventHandler2, ISafetyIssuesEventHandler, IExceptionEventHandler, IGetStagePosition, IDigitalIOProvider, IIOProvider {
@@ -143,7 +127,7 @@ namespace WELRORA.CoreCondorSigma {
       LinearAxisMoveAbsolute(LinearAxis.Z, zPos, speed);
     }
 
-    double IMoveZ.GetZPosition() {
+    double IFocusControlProvider.GetZPosition() {
       return GetZPosition(updateNowAndWait: true);
     }
 
@@ -170,7 +154,7 @@ namespace WELRORA.CoreCondorSigma {
       }
     }
 
-    private double GetZPosition(bool updateNowAndWait) {
+    public double GetZPosition(bool updateNowAndWait) {
       MotionAxes axis = MotionAxes.Z;
       return LinearAxisGetPosition(axis, updateNowAndWait);
     }

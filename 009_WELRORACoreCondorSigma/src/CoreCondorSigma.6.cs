@@ -8,25 +8,17 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using WELRORA.AutoFocusApi;
-using WELRORA.BaseMeasurementUnitInterface;
-using WELRORA.CameraServiceApi;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigma.SensorAssemblies;
 using WELRORA.EasyJoysticks;
-using WELRORA.ImageDisplayService;
 using WELRORA.ImageStoreImpl;
-using WELRORA.ImageStoreImpl.LocalFileSystem;
 using WELRORA.Methods;
 using WELRORA.MoveApi;
 using WELRORA.PluggableDeviceFactory;
 using WELRORA.SharedClasses;
-using WELRORA.Sigma.BridgeFactory;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.VideoRecorder;
 using WELRORA.Wpf.MVVM;
 using Panel = System.Windows.Controls.Panel;
 using Path = System.IO.Path;
@@ -232,11 +224,11 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (axis)
             {
-                case LinearAxis.LINEAR_AXIS_X: return MotionAxes.X_Axis;
-                case LinearAxis.LINEAR_AXIS_Y: return MotionAxes.Y_Axis;
-                case LinearAxis.LINEAR_AXIS_Z: return MotionAxes.Z_Axis;
+                case LinearAxis.LINEAR_AXIS_X: return MotionAxes.X;
+                case LinearAxis.LINEAR_AXIS_Y: return MotionAxes.Y;
+                case LinearAxis.LINEAR_AXIS_Z: return MotionAxes.Z;
                 // Any axis other than X, Y or Z maps to X.
-                default: return MotionAxes.X_Axis;
+                default: return MotionAxes.X;
             }
         }
         #endregion
@@ -245,11 +237,11 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (axis)
             {
-                case MotionAxes.X_Axis: return LinearAxis.LINEAR_AXIS_X;
-                case MotionAxes.Y_Axis: return LinearAxis.LINEAR_AXIS_Y;
-                case MotionAxes.Z_Axis: return LinearAxis.LINEAR_AXIS_Z;
+                case MotionAxes.X: return LinearAxis.LINEAR_AXIS_X;
+                case MotionAxes.Y: return LinearAxis.LINEAR_AXIS_Y;
+                case MotionAxes.Z: return LinearAxis.LINEAR_AXIS_Z;
                 // The P axis has no linear counterpart; values outside the known axes map to X.
-                case MotionAxes.P_Axis: return LinearAxis.LINEAR_AXIS_NONE;
+                case MotionAxes.P: return LinearAxis.LINEAR_AXIS_NONE;
                 default:
                     return LinearAxis.LINEAR_AXIS_X;
             }
@@ -316,11 +308,11 @@ namespace WELRORA.CoreCondorSigma
             switch (index)
             {
                 case 0:
-                    return GPOUT_port.Port1;
+                    return GPOUT_port.port_1;
                 case 1:
-                    return GPOUT_port.Port2;
+                    return GPOUT_port.port_2;
                 case 2:
-                    return GPOUT_port.Port3;
+                    return GPOUT_port.port_3;
                 case 3:
                     return GPOUT_port.Port4;
                 default:
@@ -447,9 +439,9 @@ namespace WELRORA.CoreCondorSigma
                 }
 
 
-                var motionAxis = MotionAxes.Z_Axis;
+                var motionAxis = MotionAxes.Z;
                 //retrieve Zaxis
-                var axis = LinearAxes[(byte)(motionAxis - MotionAxes.X_Axis)];
+                var axis = LinearAxes[(byte)(motionAxis - MotionAxes.X)];
 
                 // Each cycle runs rotation and up/down motion side by side; NumberOfCycles of zero
                 // or less runs no cycle, but heater and air are still switched on and then off.

@@ -15,22 +15,13 @@ using WELRORA.BaseClasses;
 using WELRORA.BridgeInterfaces;
 using WELRORA.CondorSigma;
 using WELRORA.EasyJoysticks;
-using WELRORA.ImageStoreInterface;
 using WELRORA.MoveApi;
-using WELRORA.MUBootloader;
-using WELRORA.NuGet.AutoFocus.Models;
-using WELRORA.NuGet.CameraService.DeviceModels;
-using WELRORA.NuGet.CameraService.UI;
 using WELRORA.SecsGemUsingFabLink;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.ControlLibrary;
-using MoveApiPositionableAxis = WELRORA.MoveApi.PositionableAxis;
-using MoveApiPositionableAxesInfoLinear = WELRORA.MoveApi.PositionableAxesInfoLinear;
-using MoveApiPositionableAxisRotation = WELRORA.MoveApi.PositionableAxisRotation;
-using MoveApiPoint2D = WELRORA.MoveApi.Point2D;
 
 namespace WELRORA.CoreCondorSigma
 {

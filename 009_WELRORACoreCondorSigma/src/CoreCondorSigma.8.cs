@@ -4,7 +4,6 @@ namespace WELRORA.CoreCondorSigma
     using MoveApi;
     using NuGet.CameraService.Common;
     using NuGet.Lights.Common;
-    using NuGet.MVVM.Commands;
     using SharedClasses;
     using SigmaInterfaces;
     using System;
@@ -25,7 +24,6 @@ namespace WELRORA.CoreCondorSigma
     using UtilsManaged45;
     using WELRORA.CameraManagementService.ServiceUI;
     using WELRORA.CoreCondorSigma.Viewmodels;
-    using WELRORA.CoreCondorSigma.Views;
     using WELRORA.EasyJoysticks;
     using WELRORA.MeasurementUnitInterface;
 

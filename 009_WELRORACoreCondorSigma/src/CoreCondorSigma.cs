@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace WELRORA.CoreCondorSigma
 {
-    public sealed partial class CoreCondorSigma : Motherboard, WELRORA.SharedClasses.ITester, WELRORA.SharedClasses.IServicesForAutomation, WELRORA.MoveApi.IMoveApi, WELRORA.MoveApi.ITesterSupportForFindingFiducial, WELRORA.SigmaInterfaces.ICameraControl, WELRORA.SigmaInterfaces.ICameraControlBasic, WELRORA.SigmaInterfaces.IMoveXY, WELRORA.SigmaInterfaces.IMove, WELRORA.SigmaInterfaces.IPerformActionAroundJoystick, WELRORA.SigmaInterfaces.IResetRelativePositions, WELRORA.SigmaInterfaces.IAbortable, WELRORA.SigmaInterfaces.IMoveZ, WELRORA.MoveApi.ILinearMoveApi, WELRORA.MoveApi.ISimpleMoveApi, WELRORA.MoveApi.ISimplePositionApi, WELRORA.SigmaInterfaces.IWrapAroundJoystick, WELRORA.MoveApi.IRotationalMoveApi, WELRORA.SigmaInterfaces.IMoveZWithTDDetection, WELRORA.SigmaInterfaces.IMoveApiWaferMap, WELRORA.SharedClasses.ITesterSupportForEditingMethods, WELRORA.SharedClasses.IFindFiducialApi, WELRORA.SharedClasses.IForceMeasurements, WELRORA.SigmaInterfaces.IForceReaderExtended, WELRORA.SigmaInterfaces.IForceReader, WELRORA.SigmaInterfaces.IRawForceCountReader, WELRORA.SharedClasses.IGeneralControlApi, WELRORA.SigmaInterfaces.IWrapAroundMachineBusy, WELRORA.SigmaInterfaces.IRemotelyControllableBondTester, WELRORA.SigmaInterfaces.ISensorController, WELRORA.SigmaInterfaces.IWaferTableHost, WELRORA.SharedClasses.ITouchdownExecution, WELRORA.SharedClasses.IAtomicStepsApi, WELRORA.SharedClasses.ITesterSupportForWaferLoader, WELRORA.SharedClasses.ITesterEvents, WELRORA.UtilsManaged.IAbortRequestProvider, WELRORA.SigmaInterfaces.ISupportsReportConfiguration, WELRORA.SigmaInterfaces.ISupportsSanityCheck, WELRORA.SigmaInterfaces.ISupportsGetOverView, System.ComponentModel.INotifyPropertyChanged, WELRORA.SigmaInterfaces.ISystemStateManager, WELRORA.SharedClasses.IAnalogOutputProvider, WELRORA.SigmaInterfaces.IProgressIndicator, WELRORA.SharedClasses.ISafetyOverrideWithSlowSpeedMode, WELRORA.SigmaInterfaces.IStageMover, WELRORA.SigmaInterfaces.IHasRightEdgeLeadframePositions, WELRORA.SigmaInterfaces.IBarcodeHost, WELRORA.BaseClasses.IHasMaintenanceTasks, WELRORA.SigmaInterfaces.IApplyLoadProvider, WELRORA.EasyJoysticks.IJoystickPropertyProvider, WELRORA.SigmaInterfaces.ILightController, WELRORA.SigmaInterfaces.IMasterLightProvider, IFiducialSink, System.IEquatable<CoreCondorSigma>, WELRORA.SigmaInterfaces.IVirtualAxesProvider, WELRORA.SigmaInterfaces.IExternalMotionPlatformEventHandler, WELRORA.SigmaInterfaces.ITouchdownDetectedEventHandler, WELRORA.SigmaInterfaces.IJoystickEventHandler, WELRORA.SigmaInterfaces.IPositionEventHandler, WELRORA.SigmaInterfaces.IPositionEventHandler2, WELRORA.SigmaInterfaces.ISafetyIssuesEventHandler, WELRORA.SigmaInterfaces.IExceptionEventHandler, WELRORA.SigmaInterfaces.IGetStagePosition, WELRORA.SigmaInterfaces.IDigitalIOProvider, WELRORA.SigmaInterfaces.IIOProvider
+    public sealed partial class CoreCondorSigma : Motherboard, WELRORA.SharedClasses.ITester, WELRORA.SharedClasses.IServicesForAutomation, WELRORA.MoveApi.IMoveApi, WELRORA.SigmaInterfaces.ITesterSupportForFindingFiducial, WELRORA.SigmaInterfaces.ICameraControl, WELRORA.SigmaInterfaces.ICameraControlBasic, WELRORA.SigmaInterfaces.IMoveXY, WELRORA.SigmaInterfaces.IMove, WELRORA.SigmaInterfaces.IPerformActionAroundJoystick, WELRORA.SigmaInterfaces.IResetRelativePositions, WELRORA.SigmaInterfaces.IAbortable, WELRORA.SigmaInterfaces.IMoveZ, WELRORA.MoveApi.ILinearMoveApi, WELRORA.MoveApi.ISimpleMoveApi, WELRORA.MoveApi.ISimplePositionApi, WELRORA.SigmaInterfaces.IWrapAroundJoystick, WELRORA.MoveApi.IRotationalMoveApi, WELRORA.SigmaInterfaces.IMoveZWithTDDetection, WELRORA.SigmaInterfaces.IMoveApiWaferMap, WELRORA.SharedClasses.ITesterSupportForEditingMethods, WELRORA.SharedClasses.IFindFiducialApi, WELRORA.SharedClasses.IForceMeasurements, WELRORA.SigmaInterfaces.IForceReaderExtended, WELRORA.SigmaInterfaces.IForceReader, WELRORA.SigmaInterfaces.IRawForceCountReader, WELRORA.SharedClasses.IGeneralControlApi, WELRORA.SigmaInterfaces.IWrapAroundMachineBusy, WELRORA.SigmaInterfaces.IRemotelyControllableBondTester, WELRORA.SigmaInterfaces.ISensorController, WELRORA.SigmaInterfaces.IWaferTableHost, WELRORA.SharedClasses.ITouchdownExecution, WELRORA.SharedClasses.IAtomicStepsApi, WELRORA.SharedClasses.ITesterSupportForWaferLoader, WELRORA.SharedClasses.ITesterEvents, WELRORA.UtilsManaged.IAbortRequestProvider, WELRORA.SigmaInterfaces.ISupportsReportConfiguration, WELRORA.SigmaInterfaces.ISupportsSanityCheck, WELRORA.SigmaInterfaces.ISupportsGetOverView, System.ComponentModel.INotifyPropertyChanged, WELRORA.SigmaInterfaces.ISystemStateManager, WELRORA.SharedClasses.IAnalogOutputProvider, WELRORA.SigmaInterfaces.IProgressIndicator, WELRORA.CondorSigma.ISafetyOverrideWithSlowSpeedMode, WELRORA.SigmaInterfaces.IStageMover, WELRORA.SigmaInterfaces.IHasRightEdgeLeadframePositions, WELRORA.SigmaInterfaces.IBarcodeHost, WELRORA.BaseClasses.IHasMaintenanceTasks, WELRORA.SigmaInterfaces.IApplyLoadProvider, WELRORA.EasyJoysticks.IJoystickPropertyProvider, WELRORA.SigmaInterfaces.ILightController, WELRORA.SigmaInterfaces.IMasterLightProvider, IFiducialSink, System.IEquatable<CoreCondorSigma>, WELRORA.SigmaInterfaces.IVirtualAxesProvider, WELRORA.SigmaInterfaces.IExternalMotionPlatformEventHandler, WELRORA.SigmaInterfaces.ITouchdownDetectedEventHandler, WELRORA.SigmaInterfaces.IJoystickEventHandler, WELRORA.SigmaInterfaces.IPositionEventHandler, WELRORA.SigmaInterfaces.IPositionEventHandler2, WELRORA.SigmaInterfaces.ISafetyIssuesEventHandler, WELRORA.SigmaInterfaces.IExceptionEventHandler, WELRORA.SigmaInterfaces.IGetStagePosition, WELRORA.SigmaInterfaces.IDigitalIOProvider, WELRORA.SigmaInterfaces.IIOProvider
     {
         // The timer is kept in a field because a System.Threading.Timer with no remaining
         // reference can be garbage-collected and stop firing.
@@ -40,7 +40,6 @@ namespace WELRORA.CoreCondorSigma
         // This is a plain field with no property, so changes to it are not announced to the
         // screens.
         private bool _pausePending;
-        private const double ForceMarginFraction = 1.2244897959183672;
         public WELRORA.SigmaInterfaces.IKnownModuleEPTStatus KnowModuleEptStatus;
         private double _positionRightEdgeLeadframeAfterLoading;
         private double _lastPositionRightEdgeLeadframe;
@@ -74,9 +73,6 @@ namespace WELRORA.CoreCondorSigma
         private WELRORA.SigmaInterfaces.StagePosition _stagePositionForPicturesAfterMeasurement;
         private WELRORA.SigmaInterfaces.StagePosition _stagePositionForPicturesOfDie;
         private string _resourceDirectoryForInPackNotationEmbeddedPictures;
-        private WELRORA.SigmaOptions.LockdownImpl lockdownImpl;
-        private WELRORA.SigmaOptions.FunctionalitySwImpl functionalitySwImpl;
-        private WELRORA.SigmaOptions.FunctionalityHwImpl functionalityHwImpl;
         private bool _disableTesting;
         private System.Windows.UIElement _temperatureCorrectionContentControl;
         private bool _isLoadportUsed;
@@ -94,14 +90,11 @@ namespace WELRORA.CoreCondorSigma
         private bool busyParking;
         // Together with the limit below, a wait would take at most 5000 / 10 = 500 polls, provided
         // both values are in milliseconds.
-        private const int FrameRatePollTime = 10;
         private const int MaxWaitTimeFrameRateCalculationMilliseconds = 5000;
         private Dictionary<string, List<WELRORA.SigmaInterfaces.IDigitalOutput>> digitalOutputDictionary;
         private Dictionary<string, List<WELRORA.SigmaInterfaces.IDigitalInput>> digitalInputDictionary;
         private bool reEnableJoysticksAfterDoorClosed;
         private bool sendResumeRequestAFterAxesPowered;
-        private bool externalMotionPlatformInitializedAndQueueEmptied;
-        private bool firstInitialiseCommandReceived;
         internal List<WELRORA.SigmaInterfaces.IDigitalIOProvider> digitalIOProviders;
         internal IEnumerable<WELRORA.SigmaInterfaces.IAnalogOutputConsumer> analogOutputConsumers;
         private WELRORA.SigmaInterfaces.IAirValve _airValveImpl;
@@ -760,7 +753,6 @@ namespace WELRORA.CoreCondorSigma
 
         public List<MachineSpecificStagePositionWithCamera> MachineSpecificStagePositionsWithCamera { get; private set; }
 
-        public bool OptimizeMuWhenMovingToCameraPosition { get; set; }
 
         public WELRORA.SigmaInterfaces.StagePosition StagePositionForPicturesAfterMeasurement
         {

@@ -10,10 +10,8 @@ using System.Windows.Controls;
 using WELRORA.AutoFocus.Models;
 using WELRORA.AutoFocusService.ServiceUI;
 using WELRORA.CameraManagementService;
-using WELRORA.CameraService.UI.Runner.Serializable;
 using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.CondorSigma;
-using WELRORA.LeadframeWorkholder.Machine;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.SharedClasses;
@@ -21,7 +19,6 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.SigmaOptions;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.WorkholderForLeadframesAutoAdjustable.Contracts;
 
 namespace WELRORA.CoreCondorSigma
 {
@@ -473,7 +470,7 @@ namespace WELRORA.CoreCondorSigma
                     }
                     catch (Exception exception)
                     {
-                        Utils.HandleException(exception, showErrorMessage: false);
+                        Utils.HandleException(exception, showMessage: false);
                     }
                 }, CancellationToken.None, TaskCreationOptions.DenyChildAttach | TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
@@ -654,7 +651,7 @@ namespace WELRORA.CoreCondorSigma
                     }
                     catch (NoCameraAssignedException exception)
                     {
-                        Utils.HandleException(exception, showErrorMessage: false);
+                        Utils.HandleException(exception, showMessage: false);
                     }
                 }
             }

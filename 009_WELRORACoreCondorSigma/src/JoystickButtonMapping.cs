@@ -17,7 +17,7 @@ namespace WELRORA.CoreCondorSigma
     public class JoystickButtonMapping : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<JoystickButtonMapping>
     {
         private TesterInterface.JoystickButtons _physicalButton;
-        private SharedClasses.JoystickButtons _virtualButton;
+        private VirtualJoystickButtons _virtualButton;
 
         public TesterInterface.JoystickButtons PhysicalButton
         {
@@ -32,7 +32,7 @@ namespace WELRORA.CoreCondorSigma
             }
         }
 
-        public SharedClasses.JoystickButtons VirtualButton
+        public VirtualJoystickButtons VirtualButton
         {
             get => _virtualButton;
             set
@@ -159,7 +159,7 @@ namespace WELRORA.CoreCondorSigma
                                 case nameof(VirtualButton):
                                     try
                                     {
-                                        VirtualButton = (SharedClasses.JoystickButtons)Enum.Parse(typeof(SharedClasses.JoystickButtons), reader.ReadString());
+                                        VirtualButton = (VirtualJoystickButtons)Enum.Parse(typeof(VirtualJoystickButtons), reader.ReadString());
                                     }
                                     catch(ArgumentException ex)
                                     {

@@ -14,9 +14,9 @@ namespace WELRORA.CoreCondorSigma
     /// </summary>
     public class JoystickButtonMappingToFunction : SimpleINotifyPropertyChangedImplementation, IXmlSerializable, IEquatable<JoystickButtonMappingToFunction>
     {
-        private SharedClasses.JoystickButtons _button;
+        private VirtualJoystickButtons _button;
 
-        public SharedClasses.JoystickButtons Button
+        public VirtualJoystickButtons Button
         {
             get => _button;
             set
@@ -124,7 +124,7 @@ namespace WELRORA.CoreCondorSigma
                                     break;
 
                                 case nameof(Button):
-                                    Button = (SharedClasses.JoystickButtons)Enum.Parse(typeof(SharedClasses.JoystickButtons), reader.ReadString());
+                                    Button = (VirtualJoystickButtons)Enum.Parse(typeof(VirtualJoystickButtons), reader.ReadString());
                                     break;
 
                                 default:

@@ -10,25 +10,18 @@ using WELRORA.Wpf.ControlLibrary;
 using System.Globalization;
 using System.Diagnostics;
 using WELRORA.BaseClasses;
-using WELRORA.Sigma.Properties;
 using System.Collections;
 using System.ComponentModel;
 using WELRORA.SecsGemUsingFabLink;
 using System.Xml.Serialization;
-using WELRORA.WpfConverters;
-using WELRORA.LogManager;
 using System.Globalization;
 using WELRORA.SigmaInterfaces;
 using WELRORA.BridgeInterfaces;
-using WELRORA.BaseMeasurementUnit;
 using WELRORA.UtilsManaged45;
 using WELRORA.ImageStoreImpl;
 using System.Linq;
-using WELRORA.Bitmapkonverz;
-using WELRORA.DataCollector;
 using WELRORA.Calibration;
 using WELRORA.Wpf.MVVM;
-using WELRORA.Wpf.Converters;
 using WELRORA.PluggableDeviceFactory;
 
 namespace WELRORA.CoreCondorSigma

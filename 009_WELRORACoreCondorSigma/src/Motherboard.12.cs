@@ -13,7 +13,6 @@ using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.ImageStoreImpl;
 using WELRORA.MeasurementUnitInterface;
-using WELRORA.BaseMeasurementUnit;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Linq;
@@ -23,7 +22,7 @@ namespace WELRORA.CoreCondorSigma
     /// <summary>
     /// Class for communication with motherboard for testerl.
     /// </summary>
-    public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, WELRORA.UtilsManaged.IDataSender, WELRORA.PluggableDeviceFactory.IPluggableDevice, WELRORA.SigmaInterfaces.IBasicPluggableDeviceClass, WELRORA.SigmaInterfaces.IDeviceWithCommandsForFlashingEeprom, WELRORA.SigmaInterfaces.IXmlSerializableConfiguration, WELRORA.SigmaInterfaces.INameProvider, System.Xml.Serialization.IXmlSerializable, IEquatable<Motherboard>, WELRORA.SigmaInterfaces.ISensorController, System.ComponentModel.INotifyPropertyChanged, WELRORA.SigmaInterfaces.IClampingProvider, IDisposable
+    public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, WELRORA.UtilsManaged.IDataSender, WELRORA.PluggableDeviceFactory.IPluggableDevice, WELRORA.SigmaInterfaces.IBasicPluggableDeviceClass, WELRORA.SigmaInterfaces.IDeviceWithCommandsForFlashingEeprom, WELRORA.UtilsManaged.IXmlSerializableConfiguration, WELRORA.SigmaInterfaces.INameProvider, System.Xml.Serialization.IXmlSerializable, IEquatable<Motherboard>, WELRORA.SigmaInterfaces.ISensorController, System.ComponentModel.INotifyPropertyChanged, WELRORA.SigmaInterfaces.IClampingProvider, IDisposable
     {
         #region public constructors
 

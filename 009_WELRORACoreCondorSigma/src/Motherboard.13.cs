@@ -7,23 +7,14 @@ using System.Threading;
 using System.Windows;
 using System.Xml.Serialization;
 using WELRORA.CondorSigma;
-using WELRORA.LampMore;
-using WELRORA.MeasurementArea;
 using WELRORA.MoveApi;
 using WELRORA.PluggableDeviceFactory;
 using WELRORA.SecsGemUsingFabLink;
 using WELRORA.SharedClasses;
-using WELRORA.SigmaApplication;
 using WELRORA.SigmaInterfaces;
-using WELRORA.TesterErrors;
 using WELRORA.TesterInterface;
-using WELRORA.TestPieceStockLoader;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Conversion;
-using WELRORA.UtilsManaged.Debugging;
-using WELRORA.UtilsManaged.EasyPost;
 using WELRORA.UtilsManaged45;
-using WELRORA.Workholder;
 
 namespace WELRORA.CoreCondorSigma {
 	/// <summary>
@@ -185,7 +176,7 @@ namespace WELRORA.CoreCondorSigma {
 
 				if (JoysticksConnected) {
 					Utils.ReportProgress("Tester: Sensor changed " + string.Format("step {0}, (un)mapping joystick to p-axis", ++step));
-					MapJoyStickAxis(JoystickMapping.PAxis, isForceSensor);
+					MapJoyStickAxis(JoystickMapping.MotionAxis_P, isForceSensor);
 				}
 
 				OnActiveSensorAssemblyChanged(e);
@@ -567,12 +558,12 @@ namespace WELRORA.CoreCondorSigma {
 		/// </summary>
 		public void UpdateInputs() {
 			Utils45.LogFunctionCall(this, "UpdateInputs");
-			for (GPIN_port port = GPIN_port.Port0; port <= GPIN_port.Port3; port++)
+			for (GPIN_port port = GPIN_port.port_0; port <= GPIN_port.port_3; port++)
 				SendCommandGenericGetExternalInputSync(port);
 		}
 
 		internal void SubscribeToGenericInputEvents() {
-			for (GPIN_port port = GPIN_port.Port0; port <= GPIN_port.Port3; port++) {
+			for (GPIN_port port = GPIN_port.port_0; port <= GPIN_port.port_3; port++) {
 				SendCommandGenericGetExternalInput(port);
 				SendCommandGenericEnableEventOnInputChange(port, true);
 			}

@@ -228,8 +228,8 @@ namespace WELRORA.CoreCondorSigma
 
         public Tuple<BaseXYVector, BaseXYVector> GetWorkAreaForVisualization()
         {
-            var xAxis = LinearAxes.Find(a => a.AxisId == MotionAxes.LinearX);
-            var yAxis = LinearAxes.Find(a => a.AxisId == MotionAxes.LinearY);
+            var xAxis = LinearAxes.Find(a => a.AxisId == MotionAxes.X);
+            var yAxis = LinearAxes.Find(a => a.AxisId == MotionAxes.Y);
             if (xAxis != null && yAxis != null)
                 return new Tuple<BaseXYVector, BaseXYVector>(
                     new BaseXYVector {x = xAxis.WorkAreaSetMin, y = yAxis.WorkAreaSetMin},
@@ -251,7 +251,7 @@ namespace WELRORA.CoreCondorSigma
                 // while the range sent to the board is the configured full range.
                 axis.SetCurrentlyActiveWorkAreaMax(axis.WorkAreaMaxCalibrated);
 
-                if (axis.AxisId == MotionAxes.LinearZ)
+                if (axis.AxisId == MotionAxes.Z)
                     try
                     {
                         var serialNumber = CurrentlyActiveSensor?.SerialNumber;
@@ -296,7 +296,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 // For Z with an active lower limit, the joystick range ends at that limit instead
                 // of the work area maximum.
-                if (axis.AxisId == MotionAxes.LinearZ &&
+                if (axis.AxisId == MotionAxes.Z &&
                     axis.LowerLimitActive)
                     SendCommandConfigurationSetJoystickWorkAreaLimits(axis.AxisId, workAreaMin, axis.LowerLimit);
                 else
@@ -306,7 +306,7 @@ namespace WELRORA.CoreCondorSigma
 
         public void SetLowerlimit()
         {
-            var axisId = MotionAxes.LinearZ;
+            var axisId = MotionAxes.Z;
             var position = LinearAxisGetPosition(axisId, true);
             SetLowerlimit(position);
         }
@@ -317,7 +317,7 @@ namespace WELRORA.CoreCondorSigma
                 Utils45.GetNameOfCallingFunction(), 1e6 * position));
             // The Z index comes from the enum offset from LinearX, which assumes LinearAxes holds
             // X, Y, Z in enum order.
-            var axisNumber = MotionAxes.LinearZ - MotionAxes.LinearX;
+            var axisNumber = MotionAxes.Z - MotionAxes.X;
             if (!LinearAxes.HasMinimalElements(1 + axisNumber))
                 return;
 
@@ -341,12 +341,12 @@ namespace WELRORA.CoreCondorSigma
 
         public double? GetLowerLimit()
         {
-            var axisId = MotionAxes.LinearZ;
+            var axisId = MotionAxes.Z;
             if (LinearAxes != null)
             {
                 // This indexes without a length check, unlike SetLowerlimit, so a list shorter
                 // than three entries throws here.
-                var linearZ = LinearAxes[axisId - MotionAxes.LinearX];
+                var linearZ = LinearAxes[axisId - MotionAxes.X];
                 if (linearZ is {LowerLimitActive: true}) return linearZ.LowerLimit;
             }
 
@@ -357,7 +357,7 @@ namespace WELRORA.CoreCondorSigma
         {
             Utils45.LogFunctionCall(this);
 
-            var axisNumber = MotionAxes.LinearZ - MotionAxes.LinearX;
+            var axisNumber = MotionAxes.Z - MotionAxes.X;
             if (!LinearAxes.HasMinimalElements(1 + axisNumber))
                 return;
 
@@ -847,9 +847,9 @@ namespace WELRORA.CoreCondorSigma
 
             var pos = new Position
             {
-                x = LinearAxisGetPosition(MotionAxes.LinearX, updateNowAndWait),
-                y = LinearAxisGetPosition(MotionAxes.LinearY, updateNowAndWait),
-                z = LinearAxisGetPosition(MotionAxes.LinearZ, updateNowAndWait),
+                x = LinearAxisGetPosition(MotionAxes.X, updateNowAndWait),
+                y = LinearAxisGetPosition(MotionAxes.Y, updateNowAndWait),
+                z = LinearAxisGetPosition(MotionAxes.Z, updateNowAndWait),
                 p = rotatorPosition
             };
             if (updateNowAndWait) Trace.WriteLine(string.Format("Position = {0}", pos));

@@ -18,19 +18,15 @@ using WELRORA.UtilsManaged;
 using WELRORA.MoveApi;
 using WELRORA.TesterInterface;
 using System.Threading.Tasks;
-using WELRORA.ForceMeasurementInterface;
 using System.Diagnostics.Contracts;
 using WELRORA.BridgeInterfaces;
 using System.Collections.Concurrent;
-using WELRORA.Calibration.Forces;
 using WELRORA.PluggableDeviceFactory;
 
 namespace WELRORA.CoreCondorSigma {
 	using static WELRORA.UtilsManaged45.Utils45;
 	using static WELRORA.UtilsManaged.SiUnitsBase;
 	using SigmaInterfaces;
-	using AutofocusBase.Common;
-	using BridgeInterfaces.GemBase;
 	using System.Diagnostics.Contracts;
 	using WELRORA.Wpf.ControlLibrary;
 
@@ -162,21 +158,21 @@ namespace WELRORA.CoreCondorSigma {
 					speed = SkipVelocityImpl.FilterVelocity(targetPosition, LinearAxes, speed);
 
 					if( xMove ) {
-						var motionAxis = TesterInterface.MotionAxes.axis1;
+						var motionAxis = TesterInterface.MotionAxes.X;
 
-						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1];
+						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 						waitHandlesComposed.Add(axis.WaitReadyPositioning);
 					}
 					if( yMove ) {
-						var motionAxis = TesterInterface.MotionAxes.axis2;
+						var motionAxis = TesterInterface.MotionAxes.Y;
 
-						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1];
+						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 						waitHandlesComposed.Add(axis.WaitReadyPositioning);
 					}
 					if( zMove ) {
-						var motionAxis = TesterInterface.MotionAxes.axis3;
+						var motionAxis = TesterInterface.MotionAxes.Z;
 
-						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1];
+						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 						waitHandlesComposed.Add(axis.WaitReadyPositioning);
 					}
 
@@ -200,8 +196,8 @@ namespace WELRORA.CoreCondorSigma {
 							// Lower Max acceleration and deceleration if we are not moving exactly along x-direction.
 							// Only works for HG because partly makes use of GemLinearAxis / GemLinearAxisTi
 
-							TesterInterface.MotionAxes motionAxis = MotionAxes.axis1;
-							var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1] as IHasTechnosoftMotorDriver;
+							TesterInterface.MotionAxes motionAxis = MotionAxes.X;
+							var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X] as IHasTechnosoftMotorDriver;
 							if( !(axis is null) ) {
 								// The ratio is this axis's share of the full velocity vector, so
 								// an axis that carries only part of a diagonal move also
@@ -214,7 +210,7 @@ namespace WELRORA.CoreCondorSigma {
 						}
 
 
-						TesterInterface.MotionAxes motionAxis1 = TesterInterface.MotionAxes.axis1;
+						TesterInterface.MotionAxes motionAxis1 = TesterInterface.MotionAxes.X;
 						SendCommandMotionMoveAbsPositionLinear(in motionAxis1, targetPosition.x, speed.x);
 					}
 
@@ -225,8 +221,8 @@ namespace WELRORA.CoreCondorSigma {
 							// Lower Max acceleration and deceleration if we are not moving exactly along y-direction.
 							// Only works for HG because partly makes use of GemLinearAxis / GemLinearAxisTi
 
-							TesterInterface.MotionAxes motionAxis = MotionAxes.axis2;
-							var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1] as IHasTechnosoftMotorDriver;
+							TesterInterface.MotionAxes motionAxis = MotionAxes.Y;
+							var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X] as IHasTechnosoftMotorDriver;
 							if( !(axis is null) ) {
 								double yratio = speed.y / clippedVelocity.Length;
 								double adjustedMaxAcceleration = axis.MaxAcceleration * yratio;
@@ -235,12 +231,12 @@ namespace WELRORA.CoreCondorSigma {
 							}
 						}
 						
-						TesterInterface.MotionAxes motionAxis2 = TesterInterface.MotionAxes.axis2;
+						TesterInterface.MotionAxes motionAxis2 = TesterInterface.MotionAxes.Y;
 						SendCommandMotionMoveAbsPositionLinear(in motionAxis2, targetPosition.y, speed.y);
 					}
 
 					if( zMove ) {
-						TesterInterface.MotionAxes motionAxis = TesterInterface.MotionAxes.axis3;
+						TesterInterface.MotionAxes motionAxis = TesterInterface.MotionAxes.Z;
 						SendCommandMotionMoveAbsPositionLinear(in motionAxis, targetPosition.z, speed.z);
 					}
 
@@ -376,10 +372,10 @@ namespace WELRORA.CoreCondorSigma {
 						Trace.WriteLine("ClosedLoopFeedForwardAndPID, Resetting MaxAccelerationMaxDeceleration Y");
 						var axis1 = LinearAxes[0] as IHasTechnosoftMotorDriver;
 						if( !(axis1 is null) ) {
-							SendCommandMotionMaxAccelerationMaxDeceleration(MotionAxes.axis1, axis1.MaxAcceleration, axis1.MaxDeceleration);
+							SendCommandMotionMaxAccelerationMaxDeceleration(MotionAxes.X, axis1.MaxAcceleration, axis1.MaxDeceleration);
 						}
-						TesterInterface.MotionAxes motionAxis = MotionAxes.axis2;
-						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1] as IHasTechnosoftMotorDriver;
+						TesterInterface.MotionAxes motionAxis = MotionAxes.Y;
+						var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X] as IHasTechnosoftMotorDriver;
 						if( !(axis is null) ) {
 							SendCommandMotionMaxAccelerationMaxDeceleration(motionAxis, axis.MaxAcceleration, axis.MaxDeceleration);
 						}
@@ -527,7 +523,7 @@ namespace WELRORA.CoreCondorSigma {
 			// The work area is therefore checked against the unclipped target.
 			LinearAxisMoveAbsolute(motionAxis, targetPosition, currentPosition, speed, () => {
 				if( clip ) {
-					var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1];
+					var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 					targetPosition = axis.ClipPosition(targetPosition);
 				}
 				SendCommandMotionMoveAbsPositionLinear(in motionAxis, targetPosition, speed);
@@ -549,7 +545,7 @@ namespace WELRORA.CoreCondorSigma {
 
 		private void LinearAxisMoveAbsolute(TesterInterface.MotionAxes motionAxis, double targetPosition, double currentPosition, double speed, Action action, bool assertWorkArea) {
 			$"{Utils45.GetNameOfCallingFunction()}(motionAxis = {motionAxis}, targetPosition = {1e6 * targetPosition:F2} [µm], speed = {1e3 * speed} [mm/s], assertWorkArea = {assertWorkArea}".WriteLine(tsTesterPositioningCommands);
-			BaseAxisLinear axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.axis1];
+			BaseAxisLinear axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 			
 
 			if( assertWorkArea ) {
@@ -714,7 +710,7 @@ namespace WELRORA.CoreCondorSigma {
 		}
 
 		protected internal double LinearAxisGetPosition(TesterInterface.MotionAxes axis, bool updateNowAndWait) {
-			BaseAxisLinear virtualAxis = LinearAxes[axis - TesterInterface.MotionAxes.axis1];
+			BaseAxisLinear virtualAxis = LinearAxes[axis - TesterInterface.MotionAxes.X];
 			LinearAxisGetPosition(virtualAxis, updateNowAndWait);
 			// The returned position is clipped to the axis range, so it can differ from the raw
 			// absolute position.

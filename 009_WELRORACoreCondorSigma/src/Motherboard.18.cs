@@ -18,16 +18,12 @@ using WELRORA.Mock.LeadframeLoader.UI;
 using WELRORA.PluggableDeviceFactory;
 using WELRORA.SecsGemUsingFabLink;
 using WELRORA.SharedClasses;
-using WELRORA.Sigma;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SigmaOptions;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.WorkholderForLeadframesAutoAdjustable;
-using WELRORA.BaseMeasurementUnit;
-using MachineData = WELRORA.Mock.LeadframeWorkholder.MachineData;
-using MockLLWorkholder = WELRORA.Mock.LeadframeWorkholder;
 
 namespace WELRORA.CoreCondorSigma
 {
@@ -829,7 +825,7 @@ namespace WELRORA.CoreCondorSigma
         {
             Utils45.LogFunctionCall(clampOn.ToString());
             //send output 1
-            SendCommandGenericSetExternalOutput(GPOUT_port.Port1, clampOn ? 0 : 1);
+            SendCommandGenericSetExternalOutput(GPOUT_port.port_1, clampOn ? 0 : 1);
         }
 
         private void OnNullingOrCalibrationChanged()

@@ -4,7 +4,6 @@ using System.Linq;
 
 using WELRORA.UtilsManaged;
 using WELRORA.SigmaInterfaces;
-using WELRORA.UtilsManaged.XlsTables;
 using System.Xml.Serialization;
 using System.Xml;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ namespace WELRORA.CoreCondorSigma
     using System.Xml.Serialization;
     using WELRORA.PluggableDeviceFactory;
     using WELRORA.CondorSigma;
-    using WELRORA.CoreCondorSigma.Messages;
     using WELRORA.MoveApi;
     using WELRORA.TesterInterface;
     using WELRORA.UtilsManaged;
@@ -14,11 +13,7 @@ namespace WELRORA.CoreCondorSigma
     using WELRORA.SigmaInterfaces;
     using WELRORA.SigmaOptions;
     using WELRORA.UtilsManaged45;
-    using FabLinkMessages;
     using WELRORA.MeasurementUnitInterface;
-    using WELRORA.CameraService.Common;
-    using WELRORA.CameraService.VideoRecorder;
-    using WELRORA.MUBootloader;
     public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, IDataSender, IBasicPluggableDeviceClass, IDeviceWithCommandsForFlashingEeprom, IXmlSerializableConfiguration, INameProvider, IXmlSerializable, IEquatable<Motherboard>, ISensorController, IClampingProvider, IDisposable
     {
         void HandleMotionEventVelocityLinear(MotionAxes motionAxis, double speed)
@@ -475,19 +470,19 @@ namespace WELRORA.CoreCondorSigma
         public bool GetJoyStickProperty(TesterInterface.JoystickButtons btns)
         {
             TesterInterface.JoystickButtons btns2 = btns;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton1) == TesterInterface.JoystickButtons.LeftButton1) return LeftButton1Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton2) == TesterInterface.JoystickButtons.LeftButton2) return LeftButton2Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton3) == TesterInterface.JoystickButtons.LeftButton3) return LeftButton3Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton4) == TesterInterface.JoystickButtons.LeftButton4) return LeftButton4Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton5) == TesterInterface.JoystickButtons.LeftButton5) return LeftButton5Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton6) == TesterInterface.JoystickButtons.LeftButton6) return LeftButton6Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_1)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_1)) return LeftButton1Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_2)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_2)) return LeftButton2Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_3)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_3)) return LeftButton3Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_4)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_4)) return LeftButton4Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_5)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_5)) return LeftButton5Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_6)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_6)) return LeftButton6Pressed;
 
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton1) == TesterInterface.JoystickButtons.RightButton1) return RightButton1Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton2) == TesterInterface.JoystickButtons.RightButton2) return RightButton2Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton3) == TesterInterface.JoystickButtons.RightButton3) return RightButton3Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton4) == TesterInterface.JoystickButtons.RightButton4) return RightButton4Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton5) == TesterInterface.JoystickButtons.RightButton5) return RightButton5Pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton6) == TesterInterface.JoystickButtons.RightButton6) return RightButton6Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_1)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_1)) return RightButton1Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_2)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_2)) return RightButton2Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_3)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_3)) return RightButton3Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_4)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_4)) return RightButton4Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_5)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_5)) return RightButton5Pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_6)) == ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_6)) return RightButton6Pressed;
 
             return false;
         }
@@ -499,19 +494,19 @@ namespace WELRORA.CoreCondorSigma
         private void SetJoyStickProperty(TesterInterface.JoystickButtons btns, bool pressed)
         {
             TesterInterface.JoystickButtons btns2 = btns;
-            if ((btns & TesterInterface.JoystickButtons.LeftButton1) != 0) LeftButton1Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton2) != 0) LeftButton2Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton3) != 0) LeftButton3Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton4) != 0) LeftButton4Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton5) != 0) LeftButton5Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.LeftButton6) != 0) LeftButton6Pressed = pressed;
+            if ((btns & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_1)) != 0) LeftButton1Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_2)) != 0) LeftButton2Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_3)) != 0) LeftButton3Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_4)) != 0) LeftButton4Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_5)) != 0) LeftButton5Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.LeftButton_6)) != 0) LeftButton6Pressed = pressed;
 
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton1) != 0) RightButton1Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton2) != 0) RightButton2Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton3) != 0) RightButton3Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton4) != 0) RightButton4Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton5) != 0) RightButton5Pressed = pressed;
-            if ((btns2 & TesterInterface.JoystickButtons.RightButton6) != 0) RightButton6Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_1)) != 0) RightButton1Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_2)) != 0) RightButton2Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_3)) != 0) RightButton3Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_4)) != 0) RightButton4Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_5)) != 0) RightButton5Pressed = pressed;
+            if ((btns2 & ((TesterInterface.JoystickButtons)TesterInterface.JoystickButtonsNumerical.RightButton_6)) != 0) RightButton6Pressed = pressed;
         }
 
 
@@ -532,6 +527,7 @@ namespace WELRORA.CoreCondorSigma
                 lastVirtualJoystickBtnsPressed = PhysicalJoystickButtons2VirtualJoystickButtons(btn);
                 joystickButtonPressedEvent?.Set();
                 JoystickButtonFunctionalityHandlerSingleton.Instance.HandleJoystickButtonPressedCommand(lastVirtualJoystickBtnsPressed);
+                BtnPressed?.Invoke(this, new WELRORA.CondorSigma.BtnPressedEventArgs(btn));
             }
 
             // Update the GUI even if ignoring the events.

@@ -34,7 +34,7 @@ namespace WELRORA.CoreCondorSigma
 		{
 	#region Tester configuration/properties
 	#region Unmanaged
-		private void   FlashFirmwareImage(ImageStoreImpl      imageStore,
+		private void   FlashFirmwareImage(WELRORA.ImageStoreImpl.ImageStoreImpl      imageStore,
 		                                  TesterInterface.FlashImageLocation flashImageLocation,
 		                                  string              location)
 			{
@@ -50,7 +50,7 @@ namespace WELRORA.CoreCondorSigma
 
 				// Firmware older than 5.1 can only be flashed to the bootloader location, so any
 				// other target is refused before any data is transmitted.
-				if (!CheckSoftwareVersion(5, 1) && flashImageLocation != TesterInterface.FlashImageLocation.Bootloader)
+				if (!CheckSoftwareVersion(5, 1) && flashImageLocation != TesterInterface.FlashImageLocation.BootLoader)
 					{
 					throw new CoreCondorSigmaException(string.Format("Attempt to transmit '{0}' to '{1}'. This firmware version only support flashing to the bootloader location", Path.GetFileName(location), flashImageLocation), ApplicationErrors.OnlyUpdateOfBootLoaderAllowed);
 					}
@@ -573,9 +573,9 @@ namespace WELRORA.CoreCondorSigma
 
 		internal void UpdateValidityProperties()
 			{
-			BootloaderAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.Bootloader);
-			ServiceAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.Service);
-			DspAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.Application);
+			BootloaderAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.BootLoader);
+			ServiceAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.ServiceApp);
+			DspAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.DspApp);
 			}
 
 		internal void InitiallyProgramFirmware()
@@ -591,9 +591,9 @@ namespace WELRORA.CoreCondorSigma
 
 			// The images are flashed in the order service, bootloader, application, and validity
 			// is checked only after all three are done.
-			FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Service, pathServiceApp);
-			FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Bootloader, pathBootloaderApp);
-			FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Application, pathNewestDspApp);
+			FlashDspFirmwareImage(TesterInterface.FlashImageLocation.ServiceApp, pathServiceApp);
+			FlashDspFirmwareImage(TesterInterface.FlashImageLocation.BootLoader, pathBootloaderApp);
+			FlashDspFirmwareImage(TesterInterface.FlashImageLocation.DspApp, pathNewestDspApp);
 
 			Utils.ReportProgress("Checking validity");
 			UpdateValidityProperties();
@@ -618,7 +618,7 @@ namespace WELRORA.CoreCondorSigma
 				{
 				// Only this call combines the path with the firmware directory; the other calls
 				// pass the path fields unchanged.
-				FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Bootloader, Path.Combine(firmwareDirectory, pathServiceApp));
+				FlashDspFirmwareImage(TesterInterface.FlashImageLocation.BootLoader, Path.Combine(firmwareDirectory, pathServiceApp));
 				StringBuilder sb = new StringBuilder();
 				sb.AppendLine("The first step in the Sigma firmware update process has been completed.");
 				sb.AppendLine("Please power cycle the Sigma. ");
@@ -643,18 +643,18 @@ namespace WELRORA.CoreCondorSigma
 					Utils.ReportProgress("Checking validity ServiceApp at its ultimate location");
 					// The service app is reflashed only when the tester reports its service
 					// location as invalid.
-					ServiceAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.Service);
+					ServiceAppValid = SendCommandConfigurationCheckFlashImageProgramLocationSync(TesterInterface.FlashImageLocation.ServiceApp);
 					if (!ServiceAppValid)
 						{
-						FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Service, pathServiceApp);
+						FlashDspFirmwareImage(TesterInterface.FlashImageLocation.ServiceApp, pathServiceApp);
 						}
 
-					FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Bootloader, pathBootloaderApp);
+					FlashDspFirmwareImage(TesterInterface.FlashImageLocation.BootLoader, pathBootloaderApp);
 					}
 
 				// The application image is flashed in both cases, and the application shuts down
 				// afterwards.
-				FlashDspFirmwareImage(TesterInterface.FlashImageLocation.Application, pathNewestDspApp);
+				FlashDspFirmwareImage(TesterInterface.FlashImageLocation.DspApp, pathNewestDspApp);
 
 				StringBuilder sb = new StringBuilder();
 				sb.AppendLine("The Sigma firmware update has been completed");

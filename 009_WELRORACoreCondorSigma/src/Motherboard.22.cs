@@ -24,7 +24,6 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.WpfConverters;
 
 namespace WELRORA.CoreCondorSigma {
 	public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, IDataSender, IPluggableDevice, IBasicPluggableDeviceClass, IDeviceWithCommandsForFlashingEeprom, IXmlSerializableConfiguration, INameProvider, IXmlSerializable, IEquatable<Motherboard>, ISensorController, INotifyPropertyChanged, IClampingProvider, IDisposable {
@@ -737,9 +736,9 @@ namespace WELRORA.CoreCondorSigma {
 
 		private static JoystickMapping LinearAxisToJoystickMapping(LinearAxis linearAxis) {
 			switch (linearAxis) {
-				case LinearAxis.X: return JoystickMapping.X;
-				case LinearAxis.Y: return JoystickMapping.Y;
-				case LinearAxis.Z: return JoystickMapping.Z;
+				case LinearAxis.X: return JoystickMapping.MotionAxis_X;
+				case LinearAxis.Y: return JoystickMapping.MotionAxis_Y;
+				case LinearAxis.Z: return JoystickMapping.MotionAxis_Z;
 				case LinearAxis.A: return JoystickMapping.A;
 				default: throw new ArgumentException("linearAxis");
 			}

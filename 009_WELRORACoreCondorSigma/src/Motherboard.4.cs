@@ -17,7 +17,6 @@ using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 
-using PackagedEvent = WELRORA.TesterInterface.PackagedEvent;
 #endregion
 
 namespace WELRORA.CoreCondorSigma
@@ -275,7 +274,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
             return;
         }
 
-        if (error == errorEnums.ERR_MOTION_SIZE_OF_SEGMENT_ARRAY_EXCEEDED)
+        if (error == errorEnums.MotionSizeOfSegmentArrayExceeded)
         {
             Trace.WriteLine(string.Format("Sigma reports '{0}': '{1}'", error, ImproveErrorMessageMotionSizeOfSegmentArrayExceeded(msg)));
             return;
@@ -355,7 +354,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         {
             switch (error)
             {
-                case errorEnums.ERR_EMERGENCY_SWITCH_APPLIED:
+                case errorEnums.EmergencySwitchApplied:
                     // The applied state is taken from the message text: it is true only when the
                     // text contains "pressed".
                     EmergencySwitchApplied = msg.Contains("pressed");
@@ -477,27 +476,27 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
 
         switch (mayorCommand)
         {
-            case commandGroups.eventGroupTest:
+            case commandGroups.Test:
                 return ParseTestEvent(minorCommand, data, i);
-            case commandGroups.eventGroupGeneric:
+            case commandGroups.Generic:
                 return ParseGenericEvent(minorCommand, data, i);
-            case commandGroups.eventGroupMotionControl:
+            case commandGroups.Motion:
                 return ParseMotionEvent(minorCommand, data, i);
-            case commandGroups.eventGroupJoystickApi:
+            case commandGroups.Joysticks:
                 return ParseJoysticksEvent(minorCommand, data, i);
-            case commandGroups.eventGroupForceMeasurements:
+            case commandGroups.ForceMeasurements:
                 return ParseForceMeasurementsEvent(minorCommand, data, i);
-            case commandGroups.eventGroupConfigurationApi:
+            case commandGroups.Configuration:
                 return ParseConfigurationEvent(minorCommand, data, i);
-            case commandGroups.eventGroupMeasurementUnitControl:
+            case commandGroups.MeasurementUnitControl:
                 return ParseMeasurementUnitControlEvent(minorCommand, data, i);
-            case commandGroups.eventGroupADC:
+            case commandGroups.ADC:
                 return ParseADCEvent(minorCommand, data, i);
-            case commandGroups.eventGroupMechanicalUnitSCCNetMechVision:
+            case commandGroups.MU:
                 // With no MU parser, FakeMuParser still steps over axis-position events so the
                 // rest of the stream stays aligned. Any other MU event discards the buffer.
                 return muCommandParser != null ? muCommandParser.ParseMUEvent(minorCommand, data, i) : FakeMuParser(minorCommand, data, i);
-            case commandGroups.eventGroupMechanicalUnitBootloader:
+            case commandGroups.BootLoader:
                 if (muCommandParser != null)
                 {
                     return muCommandParser.ParseMUEvent(minorCommand, data, i);
@@ -508,7 +507,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     Trace.WriteLine(Utils.byteArray2a(data));
                     return data.Length;
                 }
-            case commandGroups.eventGroupMechanicalUnitAndMotion:
+            case commandGroups.MUAndMotion:
                 try
                 {
                     return ParseMUAndMotionEvent(minorCommand, data, i);
@@ -519,7 +518,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     SetHomingStateP(false);
                     throw;
                 }
-            case commandGroups.eventGroupPlatformControl:
+            case commandGroups.ExternalMotionPlatformGen2:
                 return QueueOrPassExternalMotionPlatformCommand(minorCommand, data, i);
             default:
                 Trace.WriteLine(string.Format("{0}.{1}(data[{2}] - {3}, 0x{3:X2} is not a recognized commandGroup): N.Y.I.",
@@ -560,7 +559,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     HandleGenericEventErrorOccurred(error, message);
                     return i;
                 }
-            case eventGroupGeneric.EvGeMessage:
+            case eventGroupGeneric.Message:
                 {
                     MessageTypes mtype = (MessageTypes)data[i++];
                     errorEnums error = (errorEnums)TesterBitConverter.ToInt32(data, i);
@@ -585,7 +584,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     HandleGenericEventMessage(mtype, error, ptr, message);
                     return i;
                 }
-            case eventGroupGeneric.EvGeCommandNotImplemented:
+            case eventGroupGeneric.CommandNotImplemented:
                 {
                     // The bytes name the command the board did not implement, not the command of
                     // this event.
@@ -594,7 +593,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     HandleGenericEventCommandNotImplemented(mayorCommand, minorCommand2);
                     return i;
                 }
-            case eventGroupGeneric.EvGeExternalTrigger:
+            case eventGroupGeneric.ExternalTrigger:
                 {
                     uint index = TesterBitConverter.ToUInt32(data, i);
                     i += 4;
@@ -603,21 +602,21 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     HandleGenericEventExternalTrigger(index, parameter);
                     return i;
                 }
-            case eventGroupGeneric.EvGeUserData:
+            case eventGroupGeneric.UserData:
                 {
                     uint userData = TesterBitConverter.ToUInt32(data, i);
                     i += 4;
                     HandleGenericEventUserData(userData);
                     return i;
                 }
-            case eventGroupGeneric.EvGeLight:
+            case eventGroupGeneric.Light:
                 {
                     double lightIntensity = TesterBitConverter.ToDouble(data, i);
                     i += 8;
                     HandleGenericEventLight(lightIntensity);
                     return i;
                 }
-            case eventGroupGeneric.EvGeLed:
+            case eventGroupGeneric.Led:
                 {
                     byte led = data[i++];
                     bool ledState = TesterBitConverter.ToBoolean(data, i);
@@ -625,7 +624,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     HandleGenericEventSetLed(led, ledState);
                     return i;
                 }
-            case eventGroupGeneric.EvGeTemperature:
+            case eventGroupGeneric.Temperature:
                 {
                     TemperatureSensorId id = (TemperatureSensorId)data[i++];
                     double temperature = TesterBitConverter.ToDouble(data, i);
@@ -661,7 +660,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     GenericEventExternalOutput(gpoutPort, volts);
                     return i;
                 }
-            case eventGroupGeneric.EvGeTimeSinceStart:
+            case eventGroupGeneric.TimeSinceStart:
                 {
                     double timestampIn_s = TesterBitConverter.ToDouble(data, i);
                     i += 8;

@@ -24,13 +24,13 @@ namespace WELRORA.CoreCondorSigma
             eventGroupMotion eventGroup = (eventGroupMotion)minorCommand;
             switch (eventGroup)
             {
-                case eventGroupMotion.Motion_PositionLinear:
+                case eventGroupMotion.PositionLinear:
                 MotionAxes axis = (MotionAxes)data[i++];
                 double position = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleMotionEventPositionLinear(axis, position);
                 return i;
 
-                case eventGroupMotion.Motion_VelocityLinear:
+                case eventGroupMotion.VelocityLinear:
                 axis = (MotionAxes)data[i++];
                 double velocity = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleMotionEventVelocityLinear(axis, velocity);
@@ -42,7 +42,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventState(axis, state);
                 return i;
 
-                case eventGroupMotion.Motion_AxisEnabled:
+                case eventGroupMotion.MotionAxisEnabled:
                 axis = (MotionAxes)data[i++];
                 MotionDirection direction = (MotionDirection)data[i++];
                 bool axisEnabled = data[i++] != 0;
@@ -55,7 +55,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventHomingResult(axis, result);
                 return i;
 
-                case eventGroupMotion.Motion_PropertiesLinearWorkArea:
+                case eventGroupMotion.PropertiesLinearWorkArea:
                 axis = (MotionAxes)data[i++];
                 double motionAreaMin = TesterBitConverter.ToDouble(data, i); i += 8;
                 double motionAreaMax = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -65,7 +65,7 @@ namespace WELRORA.CoreCondorSigma
                 // The handler gets the buffer and the offset after the three 16-bit fields, but i
                 // is not advanced past anything it reads there. The returned offset therefore
                 // points at whatever follows the fixed 7-byte header.
-                case eventGroupMotion.Motion_BlockWithDetailedPositionInformation:
+                case eventGroupMotion.BlockWithDetailedPositionInformation:
                 axis = (MotionAxes)data[i++];
                 ushort affectedBlockIndex = TesterBitConverter.ToUInt16(data, i); i += 2;
                 ushort plannedMotionLength = TesterBitConverter.ToUInt16(data, i); i += 2;
@@ -73,37 +73,37 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventBlockWithDetailedPositionInformation(axis, affectedBlockIndex, plannedMotionLength, theoreticalWeightedMaximumForce, data, i);
                 return i;
 
-                case eventGroupMotion.Motion_ReadyPositioning:
+                case eventGroupMotion.ReadyPositioning:
                 axis = (MotionAxes)data[i++];
                 HandleMotionEventReadyPositioning(axis);
                 return i;
 
-                case eventGroupMotion.Motion_ReadyPositioning2:
+                case eventGroupMotion.ReadyPositioning2:
                 axis = (MotionAxes)data[i++];
                 double readyPositionRelevant4Reaching = TesterBitConverter.ToDouble(data, i); i += 8;
                 uint readyPositionLastBlockIndex = TesterBitConverter.ToUInt32(data, i); i += 4;
                 HandleMotionEventReadyPositioning2(axis, readyPositionRelevant4Reaching, readyPositionLastBlockIndex);
                 return i;
 
-                case eventGroupMotion.Motion_Temperature:
+                case eventGroupMotion.Temperature:
                 axis = (MotionAxes)data[i++];
                 uint sensorId = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double temperatureC = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleMotionEventTemperature(axis, sensorId, temperatureC);
                 return i;
 
-                case eventGroupMotion.Motion_LocationFromReference:
+                case eventGroupMotion.LocationFromReference:
                 axis = (MotionAxes)data[i++];
                 LocationFromReference locationFromReference = (LocationFromReference)data[i++];
                 HandleMotionEventLocationFromReference(axis, locationFromReference);
                 return i;
 
-                case eventGroupMotion.Motion_CalibrationRunCompleted:
+                case eventGroupMotion.CalibrationRunCompleted:
                 axis = (MotionAxes)data[i++];
                 HandleMotionEventCalibrationRunCompleted(axis);
                 return i;
 
-                case eventGroupMotion.Motion_SegmentPosition:
+                case eventGroupMotion.SegmentPosition:
                 axis = (MotionAxes)data[i++];
                 uint blockIndex = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double positionNull = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -113,7 +113,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventSegmentPosition(axis, blockIndex, positionNull, positionStop, wasNullSuccessfullyDetected, wasStopSuccessfullyDetected);
                 return i;
 
-                case eventGroupMotion.Motion_DriverFirmwareVersion:
+                case eventGroupMotion.DriverFirmwareVersion:
                 axis = (MotionAxes)data[i++];
                 // Always exactly 4 bytes are decoded. ASCII.GetChars yields one char per byte, so
                 // chars.Length equals the 4 bytes consumed.
@@ -133,13 +133,13 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventDriverConfigurationVersion(axis, new string(chars));
                 return i;
 
-                case eventGroupMotion.Motion_JoystickMotionStateChanged:
+                case eventGroupMotion.JoystickMotionStateChanged:
                 axis = (MotionAxes)data[i++];
                 MotionDirection joystickMotionDirection = (MotionDirection)data[i++];
                 HandleMotionEventJoystickMotionStateChanged(axis, joystickMotionDirection);
                 return i;
 
-                case eventGroupMotion.Motion_HomingOpto:
+                case eventGroupMotion.HomingOpto:
                 axis = (MotionAxes)data[i++];
                 bool centerFound = TesterBitConverter.ToBoolean(data, i++);
                 HandleMotionEventHomingOpto(axis, centerFound);
@@ -147,7 +147,7 @@ namespace WELRORA.CoreCondorSigma
 
                 // Unlike the other motion events, this one carries a map number instead of an axis
                 // byte.
-                case eventGroupMotion.Motion_StageCalibrationMapEnabled:
+                case eventGroupMotion.StageCalibrationMapEnabled:
                 byte stageCalibrationMapNumber = data[i++];
                 bool stageCalibrationMapEnabled = TesterBitConverter.ToBoolean(data, i++);
                 HandleMotionEventStageCalibrationMapEnabled(stageCalibrationMapNumber, stageCalibrationMapEnabled);
@@ -170,23 +170,23 @@ namespace WELRORA.CoreCondorSigma
             eventGroupJoysticks eventGroup = (eventGroupJoysticks)minorCommand;
             switch (eventGroup)
             {
-                case eventGroupJoysticks.Joysticks_ButtonPressed:
+                case eventGroupJoysticks.ButtonPressed:
                 JoystickButtons buttonVal = (JoystickButtons)TesterBitConverter.ToUInt16(data, i); i += 2;
                 HandleJoysticksEventButtonPressed(buttonVal);
                 return i;
 
-                case eventGroupJoysticks.Joysticks_JoystickValue:
+                case eventGroupJoysticks.JoystickValue:
                 JoystickAxes axisVal = (JoystickAxes)data[i++];
                 double val = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleJoysticksEventJoystickValue(axisVal, val);
                 return i;
 
-                case eventGroupJoysticks.Joysticks_ButtonReleased:
+                case eventGroupJoysticks.ButtonReleased:
                 buttonVal = (JoystickButtons)TesterBitConverter.ToUInt16(data, i); i += 2;
                 HandleJoysticksEventButtonReleased(buttonVal);
                 return i;
 
-                case eventGroupJoysticks.Joysticks_ZeroPoint:
+                case eventGroupJoysticks.ZeroPoint:
                 axisVal = (JoystickAxes)data[i++];
                 ushort zeroPoint = TesterBitConverter.ToUInt16(data, i); i += 2;
                 HandleJoysticksEventZeroPoint(axisVal, zeroPoint);
@@ -210,7 +210,7 @@ namespace WELRORA.CoreCondorSigma
             eventGroupForceMeasurements eventGroup = (eventGroupForceMeasurements)minorCommand;
             switch (eventGroup)
             {
-                case eventGroupForceMeasurements.ForceMeasurements_SampleCalibrated:
+                case eventGroupForceMeasurements.SampleCalibrated:
                 uint index = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double force = TesterBitConverter.ToDouble(data, i); i += 8;
                 double forceThresholdReached = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -244,7 +244,7 @@ namespace WELRORA.CoreCondorSigma
                 // The raw sample is 4 + 8 + 4 + 2 + 2 + 4 + 2 + 2 + 4 + 2 + 2 + 8 + 4 = 48 bytes
                 // after the minor command. The fields must be read in exactly this order because
                 // each offset depends on the widths before it.
-                case eventGroupForceMeasurements.ForceMeasurements_SampleRawPositionRaw:
+                case eventGroupForceMeasurements.SampleRawPositionRaw:
                 index = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double forceRaw = TesterBitConverter.ToDouble(data, i); i += 8;
                 int secCounter = TesterBitConverter.ToInt32(data, i); i += 4;
@@ -285,7 +285,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleForceMeasurementsEventForceLimitSetADCCounts(forceLimitInAdcCounts2, forceCounts);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_LiftDetected:
+                case eventGroupForceMeasurements.LiftDetected:
                 uint indexOfLift = TesterBitConverter.ToUInt32(data, i); i += 4;
                 // The boolean is read at i and the offset is advanced separately, which consumes
                 // one byte as in the i++ form used elsewhere.
@@ -298,54 +298,54 @@ namespace WELRORA.CoreCondorSigma
                 HandleForceMeasurementsEventLiftDetected(indexOfLift, deviceIsAttached, forceLiftedInAdcCounts, forceLiftedCalibratedInGrams, positionLinearBeforeLifting, positionSecondLinearBeforeLifting, linearTimeFromLiftDetection);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_NonDestructivePidEnabled:
+                case eventGroupForceMeasurements.NonDestructivePidEnabled:
                 uint indexOfFirstSample = TesterBitConverter.ToUInt32(data, i); i += 4;
                 bool nonDestructivePidEnabled = TesterBitConverter.ToBoolean(data, i); i++;
                 HandleForceMeasurementsEventNonDestructivePidEnabled(indexOfFirstSample, nonDestructivePidEnabled);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_NullTrackingOutOfMargin:
+                case eventGroupForceMeasurements.NullTrackingOutOfMargin:
                 bool isUp = TesterBitConverter.ToBoolean(data, i); i++;
                 double offsetInAdcCounts = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventNullTrackingOutOfMargin(isUp, offsetInAdcCounts);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_HoldForceReachedInAdcCounts:
+                case eventGroupForceMeasurements.HoldForceReachedInADCCounts:
                 uint firstSamplewithIndicationAfterReachingHoldForce = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double holdForceInAdcCounts = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventHoldForceReachedInAdcCounts(firstSamplewithIndicationAfterReachingHoldForce, holdForceInAdcCounts);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_HoldForceDroppedInADCCounts:
+                case eventGroupForceMeasurements.HoldForceDroppedInADCCounts:
                 uint indexFl = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double holdForceInAdcCounts2 = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventHoldForceDroppedInADCCounts(indexFl, holdForceInAdcCounts2);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_EndOfTest:
+                case eventGroupForceMeasurements.EndOfTest:
                 uint lastSampleBeforeStop = TesterBitConverter.ToUInt32(data, i); i += 4;
                 HandleForceMeasurementsEventEndOfTest(lastSampleBeforeStop);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_FallbackDetectedInAdcCounts:
+                case eventGroupForceMeasurements.FallbackDetectedInADCCounts:
                 uint firstSampleWithIndicationOfFallback = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double thresholdForForceLimitInAdcCounts = TesterBitConverter.ToDouble(data, i); i += 8;
                 double forceCountsAtFallbackDetection = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventFallbackDetectedInAdcCounts(firstSampleWithIndicationOfFallback, thresholdForForceLimitInAdcCounts, forceCountsAtFallbackDetection);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_CurrentIndex:
+                case eventGroupForceMeasurements.CurrentIndex:
                 uint currentIndex = TesterBitConverter.ToUInt32(data, i); i += 4;
                 HandleForceMeasurementsEventCurrentIndex(currentIndex);
                 return i;
 
                 // This event has no payload, so the offset is returned unchanged.
-                case eventGroupForceMeasurements.ForceMeasurements_NothingToFlush:
+                case eventGroupForceMeasurements.NothingToFlush:
                 HandleForceMeasurementsEventNothingToFlush();
                 return i;
 
                 // The PID progress event consists of five 4-byte floats, 20 bytes in all.
-                case eventGroupForceMeasurements.ForceMeasurements_ForceControlledSpeedPidControlProgressInAdcCounts:
+                case eventGroupForceMeasurements.ForceControlledSpeedPidControlProgressInADCCounts:
                 float forceSetPoint = TesterBitConverter.ToSingle(data, i); i += 4;
                 float forceFedback = TesterBitConverter.ToSingle(data, i); i += 4;
                 float indexControlOutput = TesterBitConverter.ToSingle(data, i); i += 4;
@@ -371,29 +371,29 @@ namespace WELRORA.CoreCondorSigma
             eventGroupConfiguration eventGroup = (eventGroupConfiguration)minorCommand;
             switch (eventGroup)
             {
-                case eventGroupConfiguration.Configuration_EepromCleared:
+                case eventGroupConfiguration.EepromCleared:
                 DspChip dspChip = (DspChip)data[i++];
                 HandleConfigurationEventEepromCleared(dspChip);
                 return i;
 
-                case eventGroupConfiguration.Configuration_ProtocolVersionInfo:
+                case eventGroupConfiguration.ProtocolVersionInfo:
                 ushort versionMajor = TesterBitConverter.ToUInt16(data, i); i += 2;
                 ushort versionMinor = TesterBitConverter.ToUInt16(data, i); i += 2;
                 HandleConfigurationEventProtocolVersionInfo(versionMajor, versionMinor);
                 return i;
 
-                case eventGroupConfiguration.Configuration_SoftwareVersionInfo:
+                case eventGroupConfiguration.SoftwareVersionInfo:
                 ushort softwareVersionMajor = TesterBitConverter.ToUInt16(data, i); i += 2;
                 ushort softwareVersionMinor = TesterBitConverter.ToUInt16(data, i); i += 2;
                 HandleConfigurationEventSoftwareVersionInfo(softwareVersionMajor, softwareVersionMinor);
                 return i;
 
-                case eventGroupConfiguration.Configuration_SampleFrequency:
+                case eventGroupConfiguration.SampleFrequency:
                 double frequency = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleConfigurationEventSampleFrequency(frequency);
                 return i;
 
-                case eventGroupConfiguration.Configuration_EepromConfig:
+                case eventGroupConfiguration.EepromConfig:
                 dspChip = (DspChip)data[i++];
                 uint offset = TesterBitConverter.ToUInt32(data, i); i += 4;
                 uint size = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -402,7 +402,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleConfigurationEventEepromConfig(dspChip, offset, size, dataCrc, dataVersion);
                 return i;
 
-                case eventGroupConfiguration.Configuration_EepromStored:
+                case eventGroupConfiguration.EepromStored:
                 dspChip = (DspChip)data[i++];
                 offset = TesterBitConverter.ToUInt32(data, i); i += 4;
                 size = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -410,7 +410,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleConfigurationEventEepromStored(dspChip, offset, size, eepromSize);
                 return i;
 
-                case eventGroupConfiguration.Configuration_EepromData:
+                case eventGroupConfiguration.EepromData:
                 dspChip = (DspChip)data[i++];
                 offset = TesterBitConverter.ToUInt32(data, i); i += 4;
                 size = TesterBitConverter.ToUInt32(data, i); i += 4;
@@ -423,41 +423,41 @@ namespace WELRORA.CoreCondorSigma
                 i += (int)size;
                 return i;
 
-                case eventGroupConfiguration.Configuration_JoystickMappingEnabled:
+                case eventGroupConfiguration.JoystickMappingEnabled:
                 bool mapDriveXToJoystick1 = TesterBitConverter.ToBoolean(data, i); i++;
                 HandleConfigurationEventJoystickMappingEnabled(mapDriveXToJoystick1);
                 return i;
 
-                case eventGroupConfiguration.Configuration_Flashed:
+                case eventGroupConfiguration.Flashed:
                 dspChip = (DspChip)data[i++];
                 HandleConfigurationEventFlashed(dspChip);
                 return i;
 
-                case eventGroupConfiguration.Configuration_BuildTime:
+                case eventGroupConfiguration.BuildTime:
                 // This overload reads a variable-length string and advances i itself through the
                 // ref parameter, so there is no explicit i increment here.
                 string buildTime = TesterBitConverter.ToString(data, ref i);
                 HandleConfigurationEventBuildTime(buildTime);
                 return i;
 
-                case eventGroupConfiguration.Configuration_ValidityFlashImageLocation:
+                case eventGroupConfiguration.ValidityFlashImageLocation:
                 FlashImageLocation flashImageLocation = (FlashImageLocation)data[i++];
                 bool flashImageIsValid = TesterBitConverter.ToBoolean(data, i); i++;
                 HandleConfigurationEventValidityFlashImageLocation(flashImageLocation, flashImageIsValid);
                 return i;
 
-                case eventGroupConfiguration.Configuration_CurrentlyRunningApplication:
+                case eventGroupConfiguration.CurrentlyRunningApplication:
                 FlashImageLocation currentlyActiveFlashImageLocation = (FlashImageLocation)data[i++];
                 ApplicationId currentlyRunningApplicationId = (ApplicationId)data[i++];
                 HandleConfigurationEventCurrentlyRunningApplication(currentlyActiveFlashImageLocation, currentlyRunningApplicationId);
                 return i;
 
-                case eventGroupConfiguration.Configuration_CurrentlyRunningMotionControl:
+                case eventGroupConfiguration.CurrentlyRunningMotionControl:
                 MotionControl currentMotionControl = (MotionControl)data[i++];
                 HandleConfigurationEventCurrentlyRunningMotionControl(currentMotionControl);
                 return i;
 
-                case eventGroupConfiguration.Configuration_UsbDriverVersion:
+                case eventGroupConfiguration.UsbDriverVersion:
                 ushort usbDriverVersion = TesterBitConverter.ToUInt16(data, i); i += 2;
                 // The 16-bit value is cast to the enum without a range check, so unlisted values
                 // pass through unchanged.
@@ -480,20 +480,20 @@ namespace WELRORA.CoreCondorSigma
             eventGroupMeasurementUnitControl eventGroup = (eventGroupMeasurementUnitControl)minorCommand;
             switch (eventGroup)
             {
-                case eventGroupMeasurementUnitControl.MeasurementUnitControl_HeadAttached:
+                case eventGroupMeasurementUnitControl.HeadAttached:
                 bool headIsAttached = TesterBitConverter.ToBoolean(data, i); i++;
                 HandleMeasurementUnitControlEventHeadAttached(headIsAttached);
                 return i;
 
-                case eventGroupMeasurementUnitControl.MeasurementUnitControl_RecoveringFromCommError:
+                case eventGroupMeasurementUnitControl.RecoveringFromCommError:
                 HandleMeasurementUnitControlEventRecoveringFromCommError();
                 return i;
 
-                case eventGroupMeasurementUnitControl.MeasurementUnitControl_ChecksumCommError:
+                case eventGroupMeasurementUnitControl.ChecksumCommError:
                 HandleMeasurementUnitControlEventChecksumCommError();
                 return i;
 
-                case eventGroupMeasurementUnitControl.MeasurementUnitControl_RecoveringFromErrorAborted:
+                case eventGroupMeasurementUnitControl.RecoveringFromErrorAborted:
                 HandleMeasurementUnitControlEventRecoveringFromErrorAborted();
                 return i;
 

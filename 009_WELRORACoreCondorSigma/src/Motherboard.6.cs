@@ -7,27 +7,16 @@ using System.Text;
 using System.Windows;
 using System.Xml.Serialization;
 using WELRORA.BridgeInterfaces;
-using WELRORA.ByteDataStoreInterfaces;
-using WELRORA.ConfigurationHelper;
 using WELRORA.EasyJoysticks;
-using WELRORA.FamilyComponentsInterfaces;
-using WELRORA.ImageStoreManagement;
-using WELRORA.InkScannerInterface;
-using WELRORA.InkScannerInterfaces;
 using WELRORA.LightCurtain;
 using WELRORA.MoveApi;
-using WELRORA.MoveApiInternal;
 using WELRORA.PluggableDeviceFactory;
 using WELRORA.SharedClasses;
-using WELRORA.Sigma.Instrumentation;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.Views;
 using static WELRORA.CoreCondorSigma.Motherboard;
-using Calibration = WELRORA.TesterInterface.Calibration;
-using FullCalibration = WELRORA.TesterInterface.FullCalibration;
 
 namespace WELRORA.CoreCondorSigma
 {
@@ -55,7 +44,7 @@ namespace WELRORA.CoreCondorSigma
             if (!CheckSoftwareVersion(version_5_3, "SendCommandGenericGetExternalInput")) return;
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_get_external_input,
+                1, (byte)commandGroupGeneric.GetExternalInput,
                 (byte)gpIn_port
             };
             SendData(list);
@@ -80,7 +69,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_set_external_output,
+                1, (byte)commandGroupGeneric.SetExternalOutput,
                 (byte)gpOut_port
             };
             
@@ -100,7 +89,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_enable_usb, dontCare ? (byte)1 : (byte)0
+                1, (byte)commandGroupGeneric.EnableUsb, dontCare ? (byte)1 : (byte)0
             };
             SendData(list);
         }
@@ -112,7 +101,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_enable_external_input_change_signal,
+                1, (byte)commandGroupGeneric.EnableEventOnInputChange,
                 (byte)gpIn_port, enable ? (byte)1 : (byte)0
             };
             SendData(list);
@@ -126,7 +115,7 @@ namespace WELRORA.CoreCondorSigma
             if (!CheckSoftwareVersion(5, 1)) return;
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_get_temperature, (byte)temperatureSensorId
+                1, (byte)commandGroupGeneric.GetTemperature, (byte)temperatureSensorId
             };
             SendData(list);
         }
@@ -148,7 +137,7 @@ namespace WELRORA.CoreCondorSigma
             }
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_set_light_channel, (byte)lightChannel
+                1, (byte)commandGroupGeneric.SetLightChannel, (byte)lightChannel
             };
             list.AddRange(TesterBitConverter.GetBytes(brightness));
             SendData(list);
@@ -160,7 +149,7 @@ namespace WELRORA.CoreCondorSigma
             LogSend(string.Format("{0}({1:X4})", Utils45.GetNameOfCallingFunction(), userdata));
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_set_userdata
+                1, (byte)commandGroupGeneric.SetUserData
             };
             list.AddRange(TesterBitConverter.GetBytes(userdata));
             SendData(list);
@@ -175,7 +164,7 @@ namespace WELRORA.CoreCondorSigma
             LogSend(string.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), evnt, enabled));
             byte[] buffer = new byte[]
             {
-                1, (byte)Monomyth.generic_subscribe_to_event, (byte)evnt, enabled ? (byte)1 : (byte)0
+                1, (byte)commandGroupGeneric.SubscribeToEvent, (byte)evnt, enabled ? (byte)1 : (byte)0
             };
             // This writes the buffer directly, with no software version check, unlike the
             // SendData-based commands above.
@@ -187,7 +176,7 @@ namespace WELRORA.CoreCondorSigma
             LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), evnt));
             byte[] buffer = new byte[]
             {
-                1, (byte)Monomyth.generic_send_event_once, (byte)evnt
+                1, (byte)commandGroupGeneric.SendEventOnce, (byte)evnt
             };
             WriteFile(buffer);
         }
@@ -199,7 +188,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_get_timesincestart
+                1, (byte)commandGroupGeneric.GetTimeSinceStart
             };
             SendData(list);
         }
@@ -218,7 +207,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_insert_into_log
+                1, (byte)commandGroupGeneric.InsertIntoLog
             };
             list.AddRange(TesterBitConverter.GetBytes(text));
             SendData(list);
@@ -231,7 +220,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_get_sigma_configuration_flags
+                1, (byte)commandGroupGeneric.GetSigmaConfigurationFlags
             };
             SendData(list);
         }
@@ -247,7 +236,7 @@ namespace WELRORA.CoreCondorSigma
             }
             byte[] buffer = new byte[]
             {
-                2, (byte)Monomyth.motion_subscribe_to_event, (byte)motionAxis,
+                2, (byte)commandGroupMotion.SubscribeToEvent, (byte)motionAxis,
                 (byte)evnt, enabled ? (byte)1 : (byte)0
             };
             WriteFile(buffer);
@@ -263,7 +252,7 @@ namespace WELRORA.CoreCondorSigma
             }
             byte[] buffer = new byte[]
             {
-                2, (byte)Monomyth.motion_send_event_once, (byte)motionAxis, (byte)evnt
+                2, (byte)commandGroupMotion.SendEventOnce, (byte)motionAxis, (byte)evnt
             };
             WriteFile(buffer);
         }
@@ -281,7 +270,7 @@ namespace WELRORA.CoreCondorSigma
             byte[] buffer = new byte[]
             {
                 2,
-                (byte)Monomyth.motion_abort
+                (byte)commandGroupMotion.Abort
             };
             WriteFile(buffer);
         }
@@ -291,7 +280,7 @@ namespace WELRORA.CoreCondorSigma
             LogSend(Utils45.GetNameOfCallingFunction());
             byte[] buffer = new byte[]
             {
-                2, (byte)Monomyth.motion_stop, (byte)motionAxis
+                2, (byte)commandGroupMotion.Stop, (byte)motionAxis
             };
             WriteFile(buffer);
         }
@@ -301,7 +290,7 @@ namespace WELRORA.CoreCondorSigma
             LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), motionAxis));
             byte[] buffer = new byte[]
             {
-                2, (byte)Monomyth.motion_clear_position, (byte)motionAxis
+                2, (byte)commandGroupMotion.ClearPosition, (byte)motionAxis
             };
             WriteFile(buffer);
             // Clearing the lower Z axis position also clears the stored lower limit, because that
@@ -316,7 +305,7 @@ namespace WELRORA.CoreCondorSigma
         {
             // LinearAxes is indexed from Xaxis, so Xaxis maps to element 0. The axis enum values
             // must stay contiguous from Xaxis.
-            BaseAxisLinear m = LinearAxes[motionAxis - MotionAxes.Xaxis];
+            BaseAxisLinear m = LinearAxes[motionAxis - MotionAxes.X];
             m.CheckMustbeHomed();
         }
 
@@ -333,7 +322,7 @@ namespace WELRORA.CoreCondorSigma
             LogSend(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2,9:F2} [µm], {3,9:F4} [mm/s])",
                 Utils45.GetNameOfCallingFunction(), motionAxis, position * 1e6, speed * 1000));
 
-            BaseAxisLinear m = LinearAxes[motionAxis - MotionAxes.Xaxis];
+            BaseAxisLinear m = LinearAxes[motionAxis - MotionAxes.X];
             // An absolute target is meaningless on an axis that is not homed, so this check runs
             // before anything is sent.
             m.CheckMustbeHomed();
@@ -351,7 +340,7 @@ namespace WELRORA.CoreCondorSigma
             }
             List<byte> list = new List<byte>
             {
-                2, (byte)Monomyth.motion_move_absposition_linear,
+                2, (byte)commandGroupMotion.MoveAbsPositionLinear,
                 (byte)motionAxis
             };
             list.AddRange(TesterBitConverter.GetBytes(position));
@@ -383,7 +372,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                2, (byte)Monomyth.motion_move_relposition_linear,
+                2, (byte)commandGroupMotion.MoveRelPositionLinear,
                 (byte)motionAxis
             };
             list.AddRange(TesterBitConverter.GetBytes(distance));
@@ -403,7 +392,7 @@ namespace WELRORA.CoreCondorSigma
 
             byte[] buffer = new byte[]
             {
-                2, (byte)Monomyth.motion_start_homing, (byte)motionAxis
+                2, (byte)commandGroupMotion.StartHoming, (byte)motionAxis
             };
             WriteFile(buffer);
         }
@@ -418,7 +407,7 @@ namespace WELRORA.CoreCondorSigma
             if (!CheckBuildTime(new DateTime(2012, 7, 9))) return;
             List<byte> list = new List<byte>
             {
-                2, (byte)Monomyth.motion_set_motorcurrents_stages
+                2, (byte)commandGroupMotion.SetMotorCurrentStages
             };
             list.AddRange(TesterBitConverter.GetBytes(currentXaxis));
             list.AddRange(TesterBitConverter.GetBytes(currentYaxis));
@@ -434,7 +423,7 @@ namespace WELRORA.CoreCondorSigma
             if (!CheckBuildTime(new DateTime(2012, 7, 9))) return;
             List<byte> list = new List<byte>
             {
-                2, (byte)Monomyth.motion_set_standby_motorcurrents_stages
+                2, (byte)commandGroupMotion.SetStandbyMotorCurrentStages
             };
             list.AddRange(TesterBitConverter.GetBytes(currentXaxis));
             list.AddRange(TesterBitConverter.GetBytes(currentYaxis));
@@ -461,7 +450,7 @@ namespace WELRORA.CoreCondorSigma
 
             // prepare true sets up a multi-axis move, and false resets the move data to the
             // current positions of all axes.
-            WriteFile(new byte[] { 2, (byte)Monomyth.motion_prepare_moves, (byte)(prepare ? 1 : 0) });
+            WriteFile(new byte[] { 2, (byte)commandGroupMotion.PrepareMoves, (byte)(prepare ? 1 : 0) });
         }
 
         private void SendCommandMotionExecuteMoves()
@@ -469,7 +458,7 @@ namespace WELRORA.CoreCondorSigma
             if (tsLogTesterCommandsAndEvents.TraceVerbose || tsTesterPositioningCommands.TraceVerbose)
                 LogSend(Utils45.GetNameOfCallingFunction());
 
-            WriteFile(new byte[] { 2, (byte)Monomyth.motion_execute_moves });
+            WriteFile(new byte[] { 2, (byte)commandGroupMotion.ExecuteMoves });
         }
 
         internal void SendCommandGenericEnableSafetySwitch(byte switchnr, bool enable)
@@ -478,7 +467,7 @@ namespace WELRORA.CoreCondorSigma
             if (!CheckSoftwareVersion(minimumVersionEnableSafetySwitches, "SendCommandGenericEnableSafetySwitch")) return;
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_enable_safety_switch, switchnr,
+                1, (byte)commandGroupGeneric.EnableSafetySwitch, switchnr,
                 enable ? (byte)1 : (byte)0
             };
             // The abort flags are updated after sending, so they reflect what was requested.
@@ -511,7 +500,7 @@ namespace WELRORA.CoreCondorSigma
 
             List<byte> list = new List<byte>
             {
-                1, (byte)Monomyth.generic_enable_sensor_overheated_protection, enable ? (byte)1 : (byte)0
+                1, (byte)commandGroupGeneric.EnableSensorOverHeatedProtection, enable ? (byte)1 : (byte)0
             };
             SendData(list);
         }
@@ -534,7 +523,7 @@ namespace WELRORA.CoreCondorSigma
             eventGroupADC eventGroupADC = (eventGroupADC)minorCommand;
             switch (eventGroupADC)
             {
-                case eventGroupADC.adc_sample_calibrated:
+                case eventGroupADC.SampleCalibrated:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         uint num = TesterBitConverter.ToUInt32(data, i);
@@ -544,7 +533,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSampleCalibrated(channel, num, num2);
                         break;
                     }
-                case eventGroupADC.adc_sensor_overload_detected:
+                case eventGroupADC.SensorOverloadDetected:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         uint num6 = TesterBitConverter.ToUInt32(data, i);
@@ -558,7 +547,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSensorOverloadDetected(channel, num6, lower_digital_limit, upper_digital_limit, overload_value);
                         break;
                     }
-                case eventGroupADC.adc_sensor_overload_revoked:
+                case eventGroupADC.SensorOverloadRevoked:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         uint num7 = TesterBitConverter.ToUInt32(data, i);
@@ -572,7 +561,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSensorOverloadRevoked(channel, num7, lower_digital_limit, upper_digital_limit, overload_value);
                         break;
                     }
-                case eventGroupADC.adc_sensor_overload_limits_set:
+                case eventGroupADC.SensorOverloadLimitsSet:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         int lower_digital_limit = TesterBitConverter.ToInt32(data, i);
@@ -592,7 +581,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSensorNulled(channel, nulled_value);
                     }
                     break;
-                case eventGroupADC.adc_sensor_nulled_timed_start:
+                case eventGroupADC.SensorNulledTimedStart:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         bool finish_within_range_required = TesterBitConverter.ToBoolean(data, i);
@@ -650,7 +639,7 @@ namespace WELRORA.CoreCondorSigma
                 case eventGroupTest.test_debugvals:
                     HandleTestEventDebugValues(data, i);
                     break;
-                case eventGroupTest.test_bulk_data_to_dsp:
+                case eventGroupTest.BulkDataToDsp:
                     {
                         uint replyWithIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
@@ -659,7 +648,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleTestEventBulkDataToDsp(replyWithIndex, mode);
                         break;
                     }
-                case eventGroupTest.test_bulk_echo_data:
+                case eventGroupTest.BulkEchoData:
                     {
                         uint echoIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
@@ -671,7 +660,7 @@ namespace WELRORA.CoreCondorSigma
                         i += (int)num;
                         break;
                     }
-                case eventGroupTest.test_bulk_data_from_dsp:
+                case eventGroupTest.BulkDataFromDsp:
                     {
                         uint index = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
@@ -681,7 +670,7 @@ namespace WELRORA.CoreCondorSigma
                         i += (int)num2;
                         break;
                     }
-                case eventGroupTest.test_control_echo_data:
+                case eventGroupTest.ControlEchoData:
                     {
                         uint replyWithIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
@@ -702,38 +691,6 @@ namespace WELRORA.CoreCondorSigma
             return i;
         }
 
-        //
-        // ------------------------------ Motion Events --------------------------
-        //
-        private int ParseMotionEvent(byte minorCommand, byte[] data, int i)
-        {
-            eventGroupMotion eventGroupMotion = (eventGroupMotion)minorCommand;
-            switch (eventGroupMotion)
-            {
-                case eventGroupMotion.at_endpoint:
-                    {
-                        MotionAxes anyAxis = (MotionAxes)data[i++];
-                        double num = TesterBitConverter.ToDouble(data, i);
-                        i += 8;
-                        uint userdata = TesterBitConverter.ToUInt32(data, i);
-                        i += 4;
-                        // Endpoint events can arrive often, so the position is traced only at
-                        // verbose level.
-                        if (tsLogTesterCommandsAndEvents.TraceVerbose)
-                        {
-                            Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: Position: {1,20}", anyAxis, num));
-                        }
-                        HandleMotionEventAtEndpoint(anyAxis, num, userdata);
-                        break;
-                    }
-                default:
-                    {
-                        Trace.WriteLine(string.Format("{0}({1}): N.Y.I.", Utils45.GetNameOfCallingFunction(), eventGroupMotion));
-                        return data.Length;
-                    }
-            }
-            return i;
-        }
 
         //
         // ------------------------------ MuAndMotion Events --------------------------

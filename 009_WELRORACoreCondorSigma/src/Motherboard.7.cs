@@ -6,18 +6,12 @@ using System.Globalization;
 using System.IO.Packaging;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Welrora.DataManagement;
-using WELRORA.MeasurementUtilities;
 using WELRORA.MoveApi;
 using WELRORA.PluggableDeviceFactory;
-using WELRORA.SecsGem;
 using WELRORA.SigmaInterfaces;
 using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.VersionChecking;
-using WELRORA.VisualModel;
-using WELRORA.PelviliaDataItems;
 using static System.FormattableString;
 
 namespace WELRORA.CoreCondorSigma
@@ -43,8 +37,8 @@ namespace WELRORA.CoreCondorSigma
       // present, the axis byte. The fields appended after that must keep this exact order.
       List<byte> lby = new List<byte>
       {
-        (byte)PacketPrefix.MotionCommandBytePrefix,
-        (byte)MotionCommand.MotionSetPropertiesLinear,
+        (byte)commandGroups.Motion,
+        (byte)commandGroupMotion.SetPropertiesLinear,
         (byte)motionAxis
       };
       lby.AddRange(TesterBitConverter.GetBytes(maxSpeed));
@@ -70,8 +64,8 @@ namespace WELRORA.CoreCondorSigma
 
       List<byte> lby = new List<byte>
       {
-        (byte)PacketPrefix.MotionCommandBytePrefix,
-        (byte)MotionCommand.MotionSetAcceleration,
+        (byte)commandGroups.Motion,
+        (byte)commandGroupMotion.SetMaxAccelMaxDecel,
         (byte)motionAxis
       };
       lby.AddRange(TesterBitConverter.GetBytes(maxAcceleration));
@@ -85,8 +79,8 @@ namespace WELRORA.CoreCondorSigma
       LogSend(Invariant($"{Utils45.GetNameOfCallingFunction()}({motionAxis}, {calibrationFactor})"));
       List<byte> lby = new List<byte>
       {
-        (byte)PacketPrefix.MotionCommandBytePrefix,
-        (byte)MotionCommand.MotionSetEncoderCalibrationFactor,
+        (byte)commandGroups.Motion,
+        (byte)commandGroupMotion.ApplyEncoderCalibrationFactor,
         (byte)motionAxis
       };
       lby.AddRange(TesterBitConverter.GetBytes(calibrationFactor));
@@ -104,8 +98,8 @@ namespace WELRORA.CoreCondorSigma
 
       List<byte> lby = new List<byte>
       {
-        (byte)PacketPrefix.MotionCommandBytePrefix,
-        (byte)MotionCommand.MotionSetFeedForwardParams,
+        (byte)commandGroups.Motion,
+        (byte)commandGroupMotion.SetFeedForwardParamsPerAxis,
         (byte)motionAxis
       };
       lby.AddRange(TesterBitConverter.GetBytes(accelerationGain));
@@ -131,8 +125,8 @@ namespace WELRORA.CoreCondorSigma
 
       List<byte> lby = new List<byte>
       {
-        (byte)PacketPrefix.MotionCommandBytePrefix,
-        (byte)MotionCommand.MotionDirectPidParam,
+        (byte)commandGroups.Motion,
+        (byte)commandGroupMotion.SetPidParamsPerAxis,
         (byte)motionAxis
       };
       lby.AddRange(TesterBitConverter.GetBytes(pidParams.pGain));
@@ -153,8 +147,8 @@ namespace WELRORA.CoreCondorSigma
 
       List<byte> lby = new List<byte>
       {
-        (byte)PacketPrefix.MotionCommandBytePrefix,
-        (byte)MotionCommand.MotionSetSettlingParams,
+        (byte)commandGroups.Motion,
+        (byte)commandGroupMotion.SetSettlingParamsPerAxis,
         (byte)motionAxis
       };
       lby.AddRange(TesterBitConverter.GetBytes(settlingMargin));
@@ -169,7 +163,7 @@ namespace WELRORA.CoreCondorSigma
     public void SendCommandMotionStartTransmissionOfXYTableMapValues(int columns, int rows)
     {
       LogSend(Utils45.GetNameOfCallingFunction() + "(columns: " + columns + ", rows: " + rows + ")");
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionMapCalibrationStart };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.StartTransmissionOfXYTableMapValues };
       lby.AddRange(TesterBitConverter.GetBytes(columns));
       lby.AddRange(TesterBitConverter.GetBytes(rows));
       SendData(lby);
@@ -187,7 +181,7 @@ namespace WELRORA.CoreCondorSigma
       if (!CheckSoftwareVersion(minimumVersionMultipleAxisXYTableMapEx, false, Utils45.GetNameOfCallingFunction()))
         return;
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionMapCalibrationStart2 };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.StartTransmissionOfXYTableMapValuesEx };
       lby.AddRange(TesterBitConverter.GetBytes(columns));
       lby.AddRange(TesterBitConverter.GetBytes(rows));
       lby.AddRange(TesterBitConverter.GetBytes(index));
@@ -212,7 +206,7 @@ namespace WELRORA.CoreCondorSigma
       }
       // Field order column, row, xPos, yPos, xOffset, yOffset is the wire layout. Positions and
       // offsets are in meters, e.g. 0.0000125 m is logged as 12.5 µm.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionMapCalibrationSetValue };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.SetXYTableMapValue };
       lby.AddRange(TesterBitConverter.GetBytes(column));
       lby.AddRange(TesterBitConverter.GetBytes(row));
       lby.AddRange(TesterBitConverter.GetBytes(xPos));
@@ -225,7 +219,7 @@ namespace WELRORA.CoreCondorSigma
     public void SendCommandMotionStopTransmissionOfXYTableMapValues()
     {
       LogSend(Utils45.GetNameOfCallingFunction());
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionMapCalibrationFinish };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.StopTransmissionOfXYTableMapValues };
       SendData(lby);
     }
 
@@ -236,7 +230,7 @@ namespace WELRORA.CoreCondorSigma
       if (!CheckSoftwareVersion(minimumVersionMultipleAxisXYTableMap, false, Utils45.GetNameOfCallingFunction()))
         return;
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionMapCalibrationEnable, (byte)(enable ? 1 : 0) };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.EnableXYTableMap, (byte)(enable ? 1 : 0) };
       SendData(lby);
       // The cached flag changes only after the packet is handed to SendData. If the version check
       // above returns early, the flag keeps its old value.
@@ -272,7 +266,7 @@ namespace WELRORA.CoreCondorSigma
       if (!CheckSoftwareVersion(minimumVersionMultipleAxisXYTableMapEx, false, Utils45.GetNameOfCallingFunction()))
         return;
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionMapCalibrationEnableEx, (byte)(enable ? 1 : 0) };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.EnableStageCalibrationMapEx, (byte)(enable ? 1 : 0) };
       lby.AddRange(TesterBitConverter.GetBytes(index));
       SendData(lby);
       // Same rule as the non-Ex variant: the cached state is updated only when the command was
@@ -284,7 +278,7 @@ namespace WELRORA.CoreCondorSigma
     {
       LogSend(Invariant($"{Utils45.GetNameOfCallingFunction()}({motionAxis}, {scalingFactor})"));
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionSetLinearStageScalingFactor, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.ApplyLinearStageScalingFactor, (byte)motionAxis };
       lby.AddRange(TesterBitConverter.GetBytes(scalingFactor));
       SendData(lby);
     }
@@ -299,7 +293,7 @@ namespace WELRORA.CoreCondorSigma
         return;
       }
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)DebugCommand.DebugDataEnable, (byte)(enable ? 1 : 0) };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)DebugCommand.DebugDataEnable, (byte)(enable ? 1 : 0) };
       SendData(lby);
     }
 
@@ -313,7 +307,7 @@ namespace WELRORA.CoreCondorSigma
 
       // Only the work-area limits are sent here; speed, motor type and spindle ratio are left out
       // of this packet.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionSetPropertiesLinearWorkArea, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.SetPropertiesLinearWorkArea, (byte)motionAxis };
       lby.AddRange(TesterBitConverter.GetBytes(workAreaMin));
       lby.AddRange(TesterBitConverter.GetBytes(workAreaMax));
       SendData(lby);
@@ -333,7 +327,7 @@ namespace WELRORA.CoreCondorSigma
       }
 
       UtilsManaged.Utils.ReportProgress($"Calibration run of the {motionAxis}-axis started");
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionStartCalibrationRun, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.StartCalibrationRun, (byte)motionAxis };
       SendData(lby);
     }
 
@@ -353,7 +347,7 @@ namespace WELRORA.CoreCondorSigma
                               angleFlag
                              ));
       }
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionSetPositionAndWidthForSegment, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.SetSegmentPosition, (byte)motionAxis };
       // The segment index is a uint, so it goes out as four bytes ahead of the two doubles.
       lby.AddRange(TesterBitConverter.GetBytes(index));
       lby.AddRange(TesterBitConverter.GetBytes(width));
@@ -373,7 +367,7 @@ namespace WELRORA.CoreCondorSigma
                             1000000.0 * position
                            ));
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionSetMachineReferencePosition, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.SetMachineReferencePosition, (byte)motionAxis };
       lby.AddRange(TesterBitConverter.GetBytes(position));
       SendData(lby);
     }
@@ -386,7 +380,7 @@ namespace WELRORA.CoreCondorSigma
                            ));
 
       // The reply to this request is not handled in this method.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionGetApplicationVersion, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.GetDriverFirmwareVersion, (byte)motionAxis };
       SendData(lby);
     }
 
@@ -401,19 +395,19 @@ namespace WELRORA.CoreCondorSigma
       // Axis byte minus X_Axis gives a zero-based slot, e.g. X_Axis maps to 0 and the next enum
       // value to 1. CheckIndex runs first, so an axis outside the array is rejected before the
       // write below.
-      var position0or1 = (byte)motionAxis - (byte)MotionAxes.X_Axis;
+      var position0or1 = (byte)motionAxis - (byte)MotionAxes.X;
       CheckIndex(position0or1, motionAxis);
       // Clearing the flag before the request goes out makes the version configuration get checked
       // again for this axis.
       versionConfigurationHasBeenChecked[position0or1] = false; //Invalidate versionConfigurationHasBeenChecked so the version configuration will be rechecked
-      lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionGetApplicationID, (byte)motionAxis };
+      lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.GetDriverApplicationID, (byte)motionAxis };
       SendData(lby);
     }
 
     internal void SendCommandMotionSetPositionDataType(PositionDataType positionDataType)
     {
       LogSend(Utils45.GetNameOfCallingFunction() + "(" + positionDataType + ")");
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionSetPositionDataType, (byte)positionDataType };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.SetPositionDataType, (byte)positionDataType };
       SendData(lby);
     }
 
@@ -425,7 +419,7 @@ namespace WELRORA.CoreCondorSigma
       if (!CheckSoftwareVersion(minimumVersionGetTimeSinceStartEtc, Utils45.GetNameOfCallingFunction()))
         return;
 
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionDirectSetPidParams };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.SetPidParams };
       lby.AddRange(TesterBitConverter.GetBytes(kp));
       lby.AddRange(TesterBitConverter.GetBytes(ki));
       lby.AddRange(TesterBitConverter.GetBytes(kd));
@@ -443,7 +437,7 @@ namespace WELRORA.CoreCondorSigma
         return;
 
       // The enable flag byte comes before the margin double, and there is no axis byte.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionPositionBoundErrorEnable };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.EnablePositionMonitoring };
       lby.Add((byte)(enable ? 1 : 0));
       lby.AddRange(TesterBitConverter.GetBytes(errorMargin));
       SendData(lby);
@@ -458,7 +452,7 @@ namespace WELRORA.CoreCondorSigma
 
       // Global climate reference values carry no axis byte. The per-axis coefficients go in a
       // separate command.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionClimateCorrectionConfigGlobal };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.ClimateCorrectionSetGlobalParameters };
       lby.AddRange(TesterBitConverter.GetBytes(temperature0));
       lby.AddRange(TesterBitConverter.GetBytes(humidity0));
       SendData(lby);
@@ -472,7 +466,7 @@ namespace WELRORA.CoreCondorSigma
         return;
 
       // Five doubles follow the axis byte in this fixed order, ending with l0.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionClimateCorrectionConfigAxis, (byte)motionAxis };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.ClimateCorrectionSetParametersPerAxis, (byte)motionAxis };
       lby.AddRange(TesterBitConverter.GetBytes(alphaScalibilityTemperature));
       lby.AddRange(TesterBitConverter.GetBytes(alphaScalibilityHumidity));
       lby.AddRange(TesterBitConverter.GetBytes(alphaOffsetTemperature));
@@ -490,7 +484,7 @@ namespace WELRORA.CoreCondorSigma
 
       // All three climate commands share the same minimum version, so on older firmware none of
       // them are sent.
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.MotionCommandBytePrefix, (byte)MotionCommand.MotionClimateCorrectionSwitchOnOrOff, (byte)(isTemperatureCorrectionEnabled ? 1 : 0) };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.ClimateCorrectionEnable, (byte)(isTemperatureCorrectionEnabled ? 1 : 0) };
       SendData(lby);
     }
 
@@ -499,14 +493,14 @@ namespace WELRORA.CoreCondorSigma
       LogSend(Utils45.GetNameOfCallingFunction() + "(" + on + ")");
       // This joystick command is written as a fixed three-byte array through WriteFile instead of
       // SendData.
-      var buff = new byte[] { (byte)PacketPrefix.PacketPrefixJoystick, (byte)JoystickCommand.CommandCalibrate, on ? (byte)1 : (byte)0 };
+      var buff = new byte[] { (byte)commandGroups.Joysticks, (byte)JoystickCommand.CommandCalibrate, on ? (byte)1 : (byte)0 };
       WriteFile(buff);
     }
 
     void SendCommandJoysticksSimulateButtonPress(JoystickButtons btns)
     {
       LogSend(Utils45.GetNameOfCallingFunction() + "(" + btns + ")");
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.PacketPrefixJoystick, (byte)JoystickCommand.AddEmulatedMotherBoardControlButton };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Joysticks, (byte)JoystickCommand.AddEmulatedMotherBoardControlButton };
       // The button set is cast to UInt16, so only the low 16 bits of the enum value reach the
       // board.
       lby.AddRange(TesterBitConverter.GetBytes((UInt16)btns));
@@ -515,7 +509,7 @@ namespace WELRORA.CoreCondorSigma
 
     void SendCommandJoysticksSimulateButtonPressOrRelease(JoystickButtons btns, bool press)
     {
-      List<byte> lby = new List<byte> { (byte)PacketPrefix.PacketPrefixJoystick, (byte)JoystickCommand.EmulateMotherBoardControlPress };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Joysticks, (byte)JoystickCommand.EmulateMotherBoardControlPress };
       lby.AddRange(TesterBitConverter.GetBytes((UInt16)btns));
       // A trailing byte selects press (1) or release (0) for the given buttons.
       lby.Add(press ? (byte)1 : (byte)0);

@@ -79,7 +79,7 @@ namespace WELRORA.CoreCondorSigma
             #region function logging
             // The P-axis is rotational and its speed is logged in °/s; linear axes are stored in
             // m/s and logged in mm/s (for example, 0.005 is logged as 5).
-            if (motionAxis == MotionAxes.MotAxisP)
+            if (motionAxis == MotionAxes.P)
             {
                 LogSendSmartWithParams(string.Format(CultureInfo.InvariantCulture, "{0}, {1} [°/s]", motionAxis, maxVelocity));
             }
@@ -156,7 +156,7 @@ namespace WELRORA.CoreCondorSigma
         {
             // Only the P-axis can be handed to external control; any other axis is a configuration
             // error and throws before anything is logged.
-            if (motionAxis != MotionAxes.MotAxisP)
+            if (motionAxis != MotionAxes.P)
             {
                 throw new CoreCondorSigmaException("Only the P-axis can be switched to/from external axis control.",
                     ApplicationErrors.ConfigurationNotRight);

@@ -25,7 +25,7 @@ namespace WELRORA.CoreCondorSigma {
         /// Test analog inputs on the measurement board
         /// </summary>
         /// <returns></returns>
-        [TestOkCallableFunction]
+        [TestOkCallableFunction(TestOkGroups.General)]
         public string TestGpInput(string indexString) {
             var index = int.Parse(indexString);
             // The double cast means only the low byte of the parsed index reaches the port, so 256
@@ -38,7 +38,7 @@ namespace WELRORA.CoreCondorSigma {
         /// Test inputs on the mainboard
         /// </summary>
         /// <returns></returns>
-        [TestOkCallableFunction]
+        [TestOkCallableFunction(TestOkGroups.General)]
         public string TestInput(string connector) {
             if (connector == "CN13") {
                 return string.Format("{0} = {1}", connector, EmergencySwitchApplied);
@@ -56,7 +56,7 @@ namespace WELRORA.CoreCondorSigma {
         /// <param name="indexString"></param>
         /// <param name="valueString"></param>
         /// <returns></returns>
-        [TestOkCallableFunction]
+        [TestOkCallableFunction(TestOkGroups.General)]
         public string TestGpOutput(string indexString, string valueString) {
             var index = int.Parse(indexString);
             // The value is parsed with the current culture but echoed back in invariant culture,
@@ -70,7 +70,7 @@ namespace WELRORA.CoreCondorSigma {
         /// Test outputs on the mainboard
         /// </summary>
         /// <returns></returns>
-        [TestOkCallableFunction]
+        [TestOkCallableFunction(TestOkGroups.General)]
         public string TestOutput(string connector, string valueString) {
             var value = double.Parse(valueString);
             switch (connector) {
@@ -104,7 +104,7 @@ namespace WELRORA.CoreCondorSigma {
         /// Read all currently active temperature sensors
         /// </summary>
         /// <returns></returns>
-        [TestOkCallableFunction]
+        [TestOkCallableFunction(TestOkGroups.General)]
         public string GetTemperatures() {
             var returnValue = new StringBuilder();
             double result;
@@ -162,11 +162,11 @@ namespace WELRORA.CoreCondorSigma {
             // here.
             switch (versionConfiguration.Substring(0, 1).ToLower()) {
                 case "x":
-                    return MotionAxes.XAxis;
+                    return MotionAxes.X;
                 case "y":
-                    return MotionAxes.YAxis;
+                    return MotionAxes.Y;
                 case "z":
-                    return MotionAxes.ZAxis;
+                    return MotionAxes.Z;
                 default:
                     return MotionAxes.Null;
             }
@@ -182,11 +182,11 @@ namespace WELRORA.CoreCondorSigma {
 
         private static double GetStandardAxisLength(MotionAxes motionAxis) {
             switch (motionAxis) {
-                case MotionAxes.XAxis:
+                case MotionAxes.X:
                     return 372 * 1e-3;
-                case MotionAxes.YAxis:
+                case MotionAxes.Y:
                     return 176 * 1e-3;
-                case MotionAxes.ZAxis:
+                case MotionAxes.Z:
                     return 176 * 1e-3;
                 default:
                     throw new CoreCondorSigmaException(string.Format("Standard axis length not defined for {0}-axis", motionAxis), ApplicationErrors.MotorDriverStandardAxisLengthNotDefined);
@@ -262,7 +262,7 @@ namespace WELRORA.CoreCondorSigma {
                 // flash them, but no message is raised for them.
                 if (motorDriverConfigurationFile.Version >= 103) {
                     var message = string.Format("Motor driver configuration for {0}-axis should be updated to version {1} (use '{2}')", motionAxis, motorDriverConfigurationFile.Version, Path.GetFileName(motorDriverConfigurationFile.Filename));
-                    if (motionAxis == MotionAxes.ZAxis) {
+                    if (motionAxis == MotionAxes.Z) {
                         message += $".{Environment.NewLine}Powerdown and remove RMU first!, it will come down as drive loses power wile being reconfigured!";
                     }
                     // Only axes within 120% of the standard length get the resolvable prompt.
@@ -330,11 +330,11 @@ namespace WELRORA.CoreCondorSigma {
 
         internal static FlashImageLocation Axis2FlashImageLocation(MotionAxes motionAxis) {
             switch (motionAxis) {
-                case MotionAxes.XAxis:
+                case MotionAxes.X:
                     return FlashImageLocation.FlashConfigX;
-                case MotionAxes.YAxis:
+                case MotionAxes.Y:
                     return FlashImageLocation.FlashConfigY;
-                case MotionAxes.ZAxis:
+                case MotionAxes.Z:
                     return FlashImageLocation.FlashConfigZ;
                 default:
                     throw new CoreCondorSigmaException(string.Format("Updating firmware for motor driver of {0} is not supported", motionAxis), ApplicationErrors.MotorDriverAxisDoesNotSupportUpdateFirmware);

@@ -9,10 +9,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Serialization;
-using WELRORA.CondorSigma.FlashingEeprom;
 using WELRORA.ImageStoreImpl;
 using WELRORA.Mock.LeadframeLoader.Interfaces;
-using WELRORA.Mock.LeadframeWorkholder;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.Lights.Common;
 using WELRORA.PluggableDeviceFactory;
@@ -21,7 +19,6 @@ using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
-using WELRORA.WpfConverters;
 using static System.Enum;
 using Timer = System.Threading.Timer;
 
@@ -106,7 +103,7 @@ namespace WELRORA.CoreCondorSigma
         private bool writeConfigForStorageInMachineInProgress;
         protected bool writeAllConfigurationData;
         private bool configurationInvalid;
-        private SharedClasses.JoystickButtons lastVirtualJoystickBtnsPressed;
+        private VirtualJoystickButtons lastVirtualJoystickBtnsPressed;
         protected ITweezerContainer tweezerContainer;
         protected Velocity maxVelocityWhileTesting;
         protected Velocity maxVelocityUser;

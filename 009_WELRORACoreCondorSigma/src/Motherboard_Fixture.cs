@@ -22,7 +22,6 @@ using WELRORA.PluggableDeviceFactory;
 using WELRORA.ImageStoreImpl;
 
 using PhysicalJoystickButtons = WELRORA.TesterInterface.JoystickButtons;
-using VirtualJoystickButtons = WELRORA.SharedClasses.JoystickButtons;
 
 namespace WELRORA.CoreCondorSigma
 {
@@ -44,9 +43,9 @@ namespace WELRORA.CoreCondorSigma
                 Utils.ReportProgress("Map joysticks axes");
                 // The X, Y and Z axes are mapped here, while the P axis is not mapped in this
                 // step.
-                this.MapJoyStickAxis(JoystickMapping.AxisSigmaX, true);
-                this.MapJoyStickAxis(JoystickMapping.AxisSigmaY, true);
-                this.MapJoyStickAxis(JoystickMapping.AxisSigmaZ, true);
+                this.MapJoyStickAxis(JoystickMapping.MotionAxis_X, true);
+                this.MapJoyStickAxis(JoystickMapping.MotionAxis_Y, true);
+                this.MapJoyStickAxis(JoystickMapping.MotionAxis_Z, true);
 
                 Utils.ReportProgress("Sending profile parameters to joysticks");
                 // With a null parameter list the joysticks get no profile parameters, and
@@ -81,7 +80,7 @@ namespace WELRORA.CoreCondorSigma
                 {
                     this.SendCommandConfigurationMapJoystick(
                         item.JoystickAxis,
-                        map ? item.JoystickMapping : JoystickMapping.None,
+                        map ? item.JoystickMapping : JoystickMapping.MotionAxis_None,
                         item.UpAndRightIncrements);
                 }
             }
@@ -99,7 +98,7 @@ namespace WELRORA.CoreCondorSigma
                     {
                         this.SendCommandConfigurationMapJoystick(
                             item.JoystickAxis,
-                            map ? item.JoystickMapping : JoystickMapping.None,
+                            map ? item.JoystickMapping : JoystickMapping.MotionAxis_None,
                             item.UpAndRightIncrements);
                         // Only the first parameter entry that maps to the requested axis is sent.
                         // Any further entries for the same axis are left unchanged.
@@ -119,7 +118,7 @@ namespace WELRORA.CoreCondorSigma
                         // These defaults have no dead zone. The vertical and horizontal axes count
                         // up for up and right, while the mid-handle and the thumb wheel do not.
                         JoystickAxis = JoystickAxes.v,
-                        JoystickMapping = JoystickMapping.AxisSigmaY,
+                        JoystickMapping = JoystickMapping.MotionAxis_Y,
                         UpAndRightIncrements = true,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
                         f3 = 1.0d,
@@ -130,7 +129,7 @@ namespace WELRORA.CoreCondorSigma
                     new JoystickParameters
                     {
                         JoystickAxis = JoystickAxes.h,
-                        JoystickMapping = JoystickMapping.AxisSigmaX,
+                        JoystickMapping = JoystickMapping.MotionAxis_X,
                         UpAndRightIncrements = true,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
                         f3 = 1.0d,
@@ -142,7 +141,7 @@ namespace WELRORA.CoreCondorSigma
                     new JoystickParameters
                     {
                         JoystickAxis = JoystickAxes.midHandleV,
-                        JoystickMapping = JoystickMapping.AxisSigmaZ,
+                        JoystickMapping = JoystickMapping.MotionAxis_Z,
                         UpAndRightIncrements = false,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
                         f3 = 1.0d,
@@ -154,7 +153,7 @@ namespace WELRORA.CoreCondorSigma
                     new JoystickParameters
                     {
                         JoystickAxis = JoystickAxes.thumbWheel,
-                        JoystickMapping = JoystickMapping.AxisSigmaP,
+                        JoystickMapping = JoystickMapping.MotionAxis_P,
                         UpAndRightIncrements = false,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
                         f3 = 1.0d,
@@ -507,7 +506,7 @@ namespace WELRORA.CoreCondorSigma
 
             // MotionControl is set even when no axis needed conversion, so it always follows the
             // platform state.
-            this.MotionControl = highForceMode ? MotionControl.Externalmotionplatform : MotionControl.Default;
+            this.MotionControl = highForceMode ? MotionControl.ExternalMotionPlatform : MotionControl.Default;
         }
 
         /// <summary>
@@ -598,9 +597,9 @@ namespace WELRORA.CoreCondorSigma
             if (this.LinearAxes == null)
             {
                 this.LinearAxes = new List<BaseAxisLinear>() {
-                        new AxisLinear() { AxisId = MotionAxes.x},
-                        new AxisLinear() { AxisId = MotionAxes.y},
-                        new AxisLinear() { AxisId = MotionAxes.z},
+                        new AxisLinear() { AxisId = MotionAxes.X},
+                        new AxisLinear() { AxisId = MotionAxes.Y},
+                        new AxisLinear() { AxisId = MotionAxes.Z},
                 };
                 this.Axes = new List<IAxis>();
                 this.Axes.AddRange(LinearAxes);
@@ -968,9 +967,9 @@ namespace WELRORA.CoreCondorSigma
             // The axis letter is matched case-insensitively. Anything other than x, y or z throws.
             switch (axis.ToLower())
             {
-                case "x": axisId = MotionAxes.x; break;
-                case "y": axisId = MotionAxes.y; break;
-                case "z": axisId = MotionAxes.z; break;
+                case "x": axisId = MotionAxes.X; break;
+                case "y": axisId = MotionAxes.Y; break;
+                case "z": axisId = MotionAxes.Z; break;
                 default:
                     throw new ApplicationNotImplementedException(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(), axis));
             }

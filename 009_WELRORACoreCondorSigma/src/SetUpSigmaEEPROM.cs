@@ -7,11 +7,9 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using WELRORA.CameraService;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
+using static WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
-using WELRORA.Wpf.ControlLibrary.MagnifierEditor;
-using WELRORA.Wpf.ControlLibrary.VideoEditor;
 using WELRORA.Wpf.MVVM;
 using WELRORA.BaseClasses;
 

@@ -5,7 +5,7 @@ namespace WELRORA.CoreCondorSigma
 {
     using System.Windows;
     using WELRORA.UtilsManaged;
-    using WELRORA.UtilsManaged.Utils;
+    using static WELRORA.UtilsManaged.Utils;
     using WELRORA.UtilsManaged45;
 
     /// <summary>

@@ -6,7 +6,7 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using WELRORA.BaseClasses;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
+using static WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CoreCondorSigma

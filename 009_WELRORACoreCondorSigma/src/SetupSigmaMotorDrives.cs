@@ -3,7 +3,7 @@ using System;
 namespace WELRORA.CoreCondorSigma
 {
     using System.Windows;
-    using WELRORA.UtilsManaged.Utils;
+    using static WELRORA.UtilsManaged.Utils;
     using WELRORA.UtilsManaged45;
 
     /// <summary>

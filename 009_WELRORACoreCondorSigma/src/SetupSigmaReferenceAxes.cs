@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using WELRORA.BaseClasses;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Utils;
+using static WELRORA.UtilsManaged.Utils;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CoreCondorSigma
@@ -22,8 +22,13 @@ namespace WELRORA.CoreCondorSigma
 
         #region IProductionTask
         /// <summary>
-        /// IsDone comes from the base Initialize, because this class does not override it.
+        /// Done when every axis has been referenced.
         /// </summary>
+        public override void Initialize()
+        {
+            IsDone = !coreCondorSigma.OneOrMoreAxesNotReferenced;
+        }
+
         public override void Execute(Window parentWindow)
         {
             Utils45.LogFunctionCall(this, "Execute");

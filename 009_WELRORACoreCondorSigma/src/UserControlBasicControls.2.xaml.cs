@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.WpfConverters;
 
 
 namespace WELRORA.CoreCondorSigma

@@ -13,7 +13,6 @@ using WELRORA.AutoFocus.Models;
 using WELRORA.BridgeInterfaces;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI;
-using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.CameraService.UI.Views;
 using WELRORA.MoveApi;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.UtilsManaged;
 

@@ -1616,8 +1616,8 @@ namespace WELRORA.CoreCondorSigma
                             Utils45.LogStartBackgroundTask(this, "GetPosition");
                             // Sends X, Y and Z from Location1 as currently entered, not a fresh
                             // reading. The p value is not sent.
-                            CoreCondorSigma.SendCommandMotionSetMachineReferencePosition(MotionAxes.XAxis, Location1.x);
-                            CoreCondorSigma.SendCommandMotionSetMachineReferencePosition(MotionAxes.YAxis, Location1.y);
+                            CoreCondorSigma.SendCommandMotionSetMachineReferencePosition(MotionAxes.X, Location1.x);
+                            CoreCondorSigma.SendCommandMotionSetMachineReferencePosition(MotionAxes.Y, Location1.y);
                             CoreCondorSigma.SendCommandMotionSetMachineReferencePosition(MotionAxes.Z, Location1.z);
                         }))
                     .ConfigureAwait(false);

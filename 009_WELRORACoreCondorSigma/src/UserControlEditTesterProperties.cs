@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using WELRORA.BridgeInterfaces;
 using WELRORA.CoreCondorSigma.Viewmodels;
-using WELRORA.CoreCondorSigma.Views;
 using WELRORA.ImageStoreImpl;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
@@ -18,9 +17,6 @@ using WELRORA.TesterInterface;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
-using WELRORA.Wpf.MVVM.Utils;
-using WELRORA.Wpf.MVVM.Windows;
-using WELRORA.WpfConverters;
 
 namespace WELRORA.CoreCondorSigma
 {

@@ -484,7 +484,7 @@ namespace WELRORA.CoreCondorSigma
         /// </summary>
         private void SelectedLeadframe_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            Utils45.LogStartBackgroundTask(producer: "SelectedLeadframe_PropertyChanged");
+            Utils45.LogStartBackgroundTask(functionBackgroundTask: "SelectedLeadframe_PropertyChanged");
             try
             {
                 ILeadframeLoader leadframeLoader = CoreCondorSigma.LeadframeLoader;
@@ -833,7 +833,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(producer: nameof(btnSaveTesterParameters_Click));
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: nameof(btnSaveTesterParameters_Click));
 
                     // Stores the whole configuration, including the load/unload position updated
                     // above.
@@ -956,7 +956,7 @@ namespace WELRORA.CoreCondorSigma
                 CancellationTokenSourceAnyAction = new CancellationTokenSource();
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(producer: nameof(btnMoveMaskOverIndex_Click));
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: nameof(btnMoveMaskOverIndex_Click));
 
                     CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.MoveMaskOverElementWithIndex(SelectedIndex, CancellationTokenSourceAnyAction.Token), changeJoystickSpeedToRunSpeed: true);
                 }).ConfigureAwait(continueOnCapturedContext: false);
@@ -1288,7 +1288,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(this, producer: nameof(btnClampGrippers_Click));
+                    Utils45.LogStartBackgroundTask(this, functionBackgroundTask: nameof(btnClampGrippers_Click));
                     // Clamp and vacuum calls run on a pool thread so the UI stays responsive while
                     // the workholder switches.
                     CoreCondorSigma.WorkholderForLeadframes.ClampGrippers(clamp: true);
@@ -1307,7 +1307,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(this, producer: nameof(btnUnclampGrippers_Click));
+                    Utils45.LogStartBackgroundTask(this, functionBackgroundTask: nameof(btnUnclampGrippers_Click));
                     CoreCondorSigma.WorkholderForLeadframes.ClampGrippers(clamp: false);
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
@@ -1324,7 +1324,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(this, producer: nameof(btnClampMask_Click));
+                    Utils45.LogStartBackgroundTask(this, functionBackgroundTask: nameof(btnClampMask_Click));
                     CoreCondorSigma.WorkholderForLeadframes.ClampMask(clamp: true);
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
@@ -1340,7 +1340,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(this, producer: nameof(btnUnclampMask_Click));
+                    Utils45.LogStartBackgroundTask(this, functionBackgroundTask: nameof(btnUnclampMask_Click));
                     IWorkholderForLeadframes workholderForLeadframes = CoreCondorSigma.WorkholderForLeadframes;
                     // The mask is never unclamped while vacuum is on: the handler returns without
                     // a message or exception, so the button just does nothing. Switch vacuum off
@@ -1362,7 +1362,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(this, producer: nameof(btnClampLeadframeWithVacuum_Click));
+                    Utils45.LogStartBackgroundTask(this, functionBackgroundTask: nameof(btnClampLeadframeWithVacuum_Click));
                     CoreCondorSigma.WorkholderForLeadframes.ClampLeadframeWithVacuum(clamp: true);
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
@@ -1378,7 +1378,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 await Task.Run(() =>
                 {
-                    Utils45.LogStartBackgroundTask(this, producer: nameof(btnUnclampLeadframeWithVacuum_Click));
+                    Utils45.LogStartBackgroundTask(this, functionBackgroundTask: nameof(btnUnclampLeadframeWithVacuum_Click));
                     // Vacuum is switched off without any check, unlike unclamping the mask.
                     CoreCondorSigma.WorkholderForLeadframes.ClampLeadframeWithVacuum(clamp: false);
                 }).ConfigureAwait(continueOnCapturedContext: false);
@@ -1399,7 +1399,7 @@ namespace WELRORA.CoreCondorSigma
                 var ct = CancellationToken.None;
                 await Task.Factory.StartNew(() =>
                 {
-                    Utils45.LogStartBackgroundTask(producer: "btnUnloadMagazine_Click");
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: "btnUnloadMagazine_Click");
                     CoreCondorSigma.PerformAction(() => CoreCondorSigma.LeadframeLoader.UnloadCarrier(ct), ct);
                 }, ct, TaskCreationOptions.LongRunning, TaskScheduler.Default).ConfigureAwait(continueOnCapturedContext: false);
             }
@@ -1418,7 +1418,7 @@ namespace WELRORA.CoreCondorSigma
                 var ct = CancellationToken.None;
                 await Task.Factory.StartNew(() =>
                 {
-                    Utils45.LogStartBackgroundTask(producer: "btnLoadMagazine_Click");
+                    Utils45.LogStartBackgroundTask(functionBackgroundTask: "btnLoadMagazine_Click");
                     CoreCondorSigma.PerformAction(() => CoreCondorSigma.LeadframeLoader.LoadCarrier(ct), ct);
                 }, ct, TaskCreationOptions.LongRunning, TaskScheduler.Default).ConfigureAwait(continueOnCapturedContext: false);
             }

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using MvvmFoundation.Wpf;
 using WELRORA.AutoFocus.Models;
 using WELRORA.CameraService.BackwardsCompatibility;
-using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.CameraService.UI.Helper;
 using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;

@@ -11,6 +11,7 @@ using WELRORA.UtilsManaged45;
 using WELRORA.LeadframeDatastructures;
 using WELRORA.Wpf.ControlLibrary;
 using WELRORA.EasyJoysticks;
+using BtnPressedEventArgs = WELRORA.EasyJoysticks.BtnPressedEventArgs;
 
 namespace WELRORA.CoreCondorSigma {
   /// <summary>

@@ -18,7 +18,6 @@ using System.Windows.Threading;
 using WELRORA.AutoFocus.Models;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI;
-using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.CameraService.UI.Helper;
 using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
