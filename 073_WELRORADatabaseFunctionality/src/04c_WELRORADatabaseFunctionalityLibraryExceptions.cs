@@ -7,6 +7,8 @@ namespace WELRORA.DatabaseFunctionality
     using System.Runtime.Serialization;
 
     using System.Windows;
+    using WELRORA.BaseClasses;
+    using WELRORA.SharedClasses;
 
     using WELRORA.UtilsManaged;
 
@@ -66,7 +68,7 @@ namespace WELRORA.DatabaseFunctionality
         /// <summary>
         /// The action receives a window and returns a bool.
         /// </summary>
-        public DatabaseShouldBeUpgradedException(string msg, Func<Window, bool> action) : base(msg, ResolvableExceptionErrors.DatabaseShouldBeUpgradedException, action)
+        public DatabaseShouldBeUpgradedException(string msg, Func<Window, bool> action) : base(msg, ResolvableExceptionErrors.UpdateDatabaseVersion, action)
         {
         }
     }

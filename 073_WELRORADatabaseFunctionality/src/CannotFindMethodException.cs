@@ -1,4 +1,5 @@
 using System;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.DatabaseFunctionality
 {

@@ -459,7 +459,7 @@ namespace WELRORA.DatabaseFunctionality
 
             if (method != null && method.METH_MethodObject != null)
             {
-                using (StringReader stringReader = new StringReader(method.METH_MethodObject.ByteArrayToString()))
+                using (StringReader stringReader = new StringReader(Utils.ByteArrayToString(method.METH_MethodObject)))
                 {
                     using (var xmlReader = XmlReader.Create(stringReader))
                     {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using WELRORA.Autograding.Contracts;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
@@ -13,8 +12,6 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.CondorSigma;
 using WELRORA.Statistics;
-using WELRORA.Statistics.Contracts;
-using WELRORA.SharedClasses.Utils;
 
 
 namespace WELRORA.DatabaseFunctionality
@@ -591,7 +588,7 @@ namespace WELRORA.DatabaseFunctionality
             // Only the integer date is used in the query below, so the time of day is ignored:
             // measurements that ended on the limit day itself are kept, and the trace shows that
             // day at midnight.
-            UtilsSQLServer.DateTimeConversions.DateTimeOffsettoIntDateIntTime(date, ref intdate, ref inttime);
+            UtilsSQLServer.DateTimeConversions.DateTimeOffsettoIntDateIntTime(date, out intdate, out inttime);
             Trace.WriteLine(String.Format("Maintenance delete for samples with measurements older than: {0}", date.Date.ToString("yyyy-MM-dd HH:mm:ss")));
 
             lock (syncObject)

@@ -15,7 +15,6 @@ using WELRORA.Autograding;
 using WELRORA.CondorSigma;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.MoveApi;
-using WELRORA.MoveApi.Calibration;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;

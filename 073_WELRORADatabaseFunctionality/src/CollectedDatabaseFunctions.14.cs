@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using AutomationConverter;
 using UtilsSQLServer;
 using UtilsSQLServer.ColumnDependentRawExecution;
 using WELRORA.Autograding;
@@ -306,7 +305,7 @@ namespace WELRORA.DatabaseFunctionality
                                         }
                                         ENResultCodeActions resultcodeactions = (ENResultCodeActions)rcod.RCOD_ResultcodeAction;
                                         datastructure["Meas_ResultcodeAction"] = resultcodeactions;
-                                        if (resultcodeactions == ENResultCodeActions.Stop)
+                                        if (resultcodeactions == ENResultCodeActions.Failed)
                                         {
                                             globalfail = true;
                                         }
@@ -394,7 +393,7 @@ namespace WELRORA.DatabaseFunctionality
                                             SPCWarnings warnings = ((IBasicMethod)latestMethod).SPCWarnings;
                                             if (warnings != null)
                                             {
-                                                bool failresult = warnings.CheckIfValueIsFail(findtypeparam.Result, findtypeparam.Correlation, ttypval, StatisticsType.None);
+                                                bool failresult = warnings.CheckIfValueIsFail(findtypeparam.Result, findtypeparam.Correlation, ttypval, StatisticsType.Value);
                                                 datastructure[passfailkey] = !failresult;
                                                 if (failresult)
                                                 {
@@ -434,13 +433,13 @@ namespace WELRORA.DatabaseFunctionality
                                     {
                                         foreach (SPCWarning warning in warnings2)
                                         {
-                                            if (warning.StatisticsType == StatisticsType.StopCounterFail || warning.StatisticsType == StatisticsType.StopCounterPass)
+                                            if (warning.StatisticsType == StatisticsType.Fails || warning.StatisticsType == StatisticsType.Pass)
                                             {
-                                                bool isfailcounter = warning.StatisticsType == StatisticsType.StopCounterFail;
+                                                bool isfailcounter = warning.StatisticsType == StatisticsType.Fails;
                                                 double counterval = (isfailcounter ? ((double)failcounter) : ((double)passcounter));
                                                 if (SpcAwareStatistics.CompareByUsingENComparer(counterval, warning.Value, warning.ValueComparer))
                                                 {
-                                                    datastructure["Sample_Status"] = ((warning.Action == ENActions.ShowWarning) ? MeasurementResultsStatus.Warning : MeasurementResultsStatus.Fail);
+                                                    datastructure["Sample_Status"] = ((warning.Action == ENActions.ConsiderWarning) ? MeasurementResultsStatus.Warning : MeasurementResultsStatus.Fail);
                                                 }
                                             }
                                         }
@@ -590,7 +589,7 @@ namespace WELRORA.DatabaseFunctionality
                 SHIS_SensorSettingHistory sensorsettinghistory = _dataContext.SHIS_SensorSettingHistory.Where((SHIS_SensorSettingHistory shis) => shis.SHIS_SensorSerialNr == serialnumber).OrderByDescending((SHIS_SensorSettingHistory shis) => shis.SHIS_SensorHistoryNr).FirstOrDefault();
                 if (sensorsettinghistory != null)
                 {
-                    SensorCalibrationMeasurementData calibrationdata = GetCalibrationMeasurementsFromSensorHistory(sensorsettinghistory);
+                    CalibrationMeasurements calibrationdata = GetCalibrationMeasurementsFromSensorHistory(sensorsettinghistory);
                     return calibrationdata?.calibrationmethod;
                 }
                 return null;

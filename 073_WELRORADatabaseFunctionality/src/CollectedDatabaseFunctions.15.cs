@@ -10,18 +10,13 @@ using System.Xml;
 using System.Xml.Serialization;
 using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.Calibration;
-using WELRORA.SharedClasses.Parts;
-using WELRORA.SharedClasses.Feeders;
 using WELRORA.CondorSigma;
-using WELRORA.DatabaseFunctionality.Properties;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Statistics;
 using WELRORA.StatisticsSpcAware;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using SPCModelUsersListSection = WELRORA.SPCModel.UsersListSection;
-using UtilsManaged45;
 using WELRORA.SPCDatabase;
 
 namespace WELRORA.DatabaseFunctionality
@@ -320,7 +315,7 @@ namespace WELRORA.DatabaseFunctionality
                     var user_setting = new WELRORA.CondorSigma.User { Name = user.USER_UserName };
 
                     // find a user group to attach...
-                    USER_UserGroups ugrp = GetFirstUserGroup();
+                    UGRP_UserGroups ugrp = GetFirstUserGroup();
                     // When no group exists, the user is stored with a null group number rather
                     // than failing.
                     user.USER_UserGroupNr = ugrp == null ? default(Nullable<byte>) : Convert.ToByte(ugrp.UGRP_UserGroupNr);

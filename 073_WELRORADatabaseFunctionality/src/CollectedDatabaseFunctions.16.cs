@@ -11,28 +11,18 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigma.ExceptionHandling;
 using WELRORA.DatabaseFunctionality.TesterRepository;
-using WELRORA.DatabaseFunctionality.TesterRepository.CONFIGConverters;
-using WELRORA.SigmaInterfaces.Results;
 using WELRORA.SPCDatabase;
 using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.Users;
-using WELRORA.UtilsManaged.CmdLine;
-using WELRORA.UtilsManaged.Hashes;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Logging;
 using WELRORA.UtilsManaged45;
 using WELRORA.Statistics;
 
 using dboo = WELRORA.SPCDatabase;
 using WELRORA.Autograding;
-using WELRORA.SharedClasses.HousingConstructions;
-using WELRORA.SharedModel.Cpk;
 
-using SampleCpkStrategy = WELRORA.Statistics.Cpk.SampleCpkStrategy;
-using WELRORA.SigmaInterfaces.Dragable;
 
 namespace WELRORA.DatabaseFunctionality
 {
@@ -596,7 +586,7 @@ namespace WELRORA.DatabaseFunctionality
                 List<User> engineers = ExampleData.GetSampleEngineers();
                 List<User> supervisors = ExampleData.GetSampleSupervisors();
 
-                UGRP_UserGroups operators_grp = new UGRP_UserGroups() { UGRP_UserGroupName = EnOperatorLevel.OperatorLevel.ToString() };
+                UGRP_UserGroups operators_grp = new UGRP_UserGroups() { UGRP_UserGroupName = EnOperatorLevel.Operator.ToString() };
 
                 // THREAD SAFE
                 lock (syncObject)
@@ -608,7 +598,7 @@ namespace WELRORA.DatabaseFunctionality
                     // The same authorisation object is reused for all three groups. Only Level
                     // changes between calls, and it is serialized at once, so each group keeps its
                     // own level.
-                    ia.Level = EnOperatorLevel.OperatorLevel;
+                    ia.Level = EnOperatorLevel.Operator;
                     // This call takes syncObject again; that works because C# lock is reentrant on
                     // the same thread. It also saves pending changes, so the group is stored
                     // before its users are added.
@@ -619,18 +609,18 @@ namespace WELRORA.DatabaseFunctionality
                     SaveUsers(operators, operators_grp.UGRP_UserGroupNr);
 
                     //engineer usergroup and samples
-                    UGRP_UserGroups engineers_grp = new UGRP_UserGroups() { UGRP_UserGroupName = EnOperatorLevel.EngineerSupervisorLevel.ToString() };
+                    UGRP_UserGroups engineers_grp = new UGRP_UserGroups() { UGRP_UserGroupName = EnOperatorLevel.Engineer.ToString() };
                     _dataContext.AddObject("UGRP_UserGroups", engineers_grp);
 
-                    ia.Level = EnOperatorLevel.EngineerSupervisorLevel;
+                    ia.Level = EnOperatorLevel.Engineer;
                     SetUserGroupAuthorisations(engineers_grp, ia);
                     SaveUsers(engineers, engineers_grp.UGRP_UserGroupNr);
 
                     //supervisor usergroup and samples
-                    UGRP_UserGroups supervisors_grp = new UGRP_UserGroups() { UGRP_UserGroupName = EnOperatorLevel.SupervisorTechnicalLevel.ToString() };
+                    UGRP_UserGroups supervisors_grp = new UGRP_UserGroups() { UGRP_UserGroupName = EnOperatorLevel.Supervisor.ToString() };
                     _dataContext.AddObject("UGRP_UserGroups", supervisors_grp);
 
-                    ia.Level = EnOperatorLevel.SupervisorTechnicalLevel;
+                    ia.Level = EnOperatorLevel.Supervisor;
                     SetUserGroupAuthorisations(supervisors_grp, ia);
                     SaveUsers(supervisors, supervisors_grp.UGRP_UserGroupNr);
                 }

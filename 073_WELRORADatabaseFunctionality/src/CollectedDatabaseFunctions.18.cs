@@ -16,7 +16,6 @@ namespace WELRORA.DatabaseFunctionality
     using SPCDatabase.Extensions;
     using WELRORA.Autograding.ServiceUI;
     using WELRORA.CondorSigma;
-    using WELRORA.SPCDatabase.Tracing;
     using WELRORA.UtilsManaged;
     using WELRORA.UtilsManaged45;
     using DatabaseFunctionality.TesterRepository;
@@ -29,21 +28,6 @@ namespace WELRORA.DatabaseFunctionality
     /// </summary>
     public partial class CollectedDatabaseFunctions : ITesterRepository, ISPCDataProviderInterface, ISupportsGetOverView, ILookupResultCodesService, IDisposable, System.ComponentModel.INotifyPropertyChanged
     {
-        public bool IsLocalDb { get; set; }
-
-        private IAutogradingServiceUI _autogradingServiceUi;
-        private IDatabaseFunctionalityParameters _databaseFunctionalityParameters;
-        private IMachineParameters _machineParameters;
-        private ISPCDataProviderSettings _spcDataProviderSettings;
-        private bool backupPriorToRestore;
-        private SPCDatabaseEntities _dataContext;
-        private readonly object syncObject;
-        private static readonly TraceSwitch tsDatabaseActivity = SPCDatabaseActivitySwitches.TsDatabaseActivity; 
-        /// <summary>
-        /// LocalDb and server installations read their update scripts from different directories.
-        /// </summary>
-        private string directoryWithDatabaseScripts { get { return this.IsLocalDb ? this._databaseFunctionalityParameters.HostingMachineLocalDbCreationScriptsDir : this._databaseFunctionalityParameters.DbServerDatabaseCreationScriptsDir; } }
-
         private void UpdateVersions(bool backupPriorToUpdate, string databaseName)
         {
             if (tsDatabaseActivity?.TraceVerbose ?? false)

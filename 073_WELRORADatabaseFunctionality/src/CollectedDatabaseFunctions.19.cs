@@ -58,7 +58,7 @@ namespace WELRORA.DatabaseFunctionality
 				{
 					Name = "SuperVisor1, imported",
 					Password = Utils.StringToByteArray("flip"),
-					OperatorLevel = EnOperatorLevel.SuperVisor,
+					OperatorLevel = EnOperatorLevel.Supervisor,
 					Culture = System.Globalization.CultureInfo.InvariantCulture,
 					UICulture = System.Globalization.CultureInfo.InvariantCulture,
 					UserUnitSettings = standardunitsettings,

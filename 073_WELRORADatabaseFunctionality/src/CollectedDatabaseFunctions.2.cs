@@ -13,14 +13,11 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigma.CondorSigmaCore;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using TmcRepository = WELRORA.SPCDatabase.TmcRepository;
-using TMID_MeasurementID = WELRORA.SPCDatabase.TMID_MeasurementID;
 
 namespace WELRORA.DatabaseFunctionality
 {

@@ -46,7 +46,7 @@ namespace WELRORA.DatabaseFunctionality
             {
                 var form = item;
 
-                var exportedFieldItem = GetSPCFieldItemsForSPCField(form.FieldNr);
+                var exportedFieldItem = GetSPCFieldItemsForSPCField(form.FieldNr, null, false);
                 if (exportedFieldItem != null)
                     exportedFieldItems.AddRange(exportedFieldItem);
 
@@ -268,7 +268,7 @@ namespace WELRORA.DatabaseFunctionality
                         // below look it up.
                         SavePendingChanges();
 
-                        var itemsForImportedFields = GetAllFieldItems().Where(itm => itm.FITM_FieldNr == importedField.FIELD_FieldNr);
+                        var itemsForImportedFields = GetAllFieldItems(null).Where(itm => itm.FITM_FieldNr == importedField.FIELD_FieldNr);
 
                         // Items in the file are tied to the exported field number, not to the
                         // database one.

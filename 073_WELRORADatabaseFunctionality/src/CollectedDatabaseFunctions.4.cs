@@ -18,9 +18,6 @@ using WELRORA.SharedClasses;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SigmaInterfaces;
 using WELRORA.CondorSigma;
-using WELRORA.SPCModel.CCTechniques;
-using WELRORA.SPCModel.CCTechniques.Splitting;
-using WELRORA.SPCModel.CCTechniques.Transformation;
 using WELRORA.Statistics;
 using WELRORA.StatisticsSpcAware;
 using WELRORA.UtilsManaged;
@@ -436,7 +433,7 @@ namespace WELRORA.DatabaseFunctionality
                     // Other entity types are never checked.
                     if (_databaseFunctionalityParameters.CurrentUser != null)
                     {
-                        if (_databaseFunctionalityParameters.CurrentUser.OperatorLevel < OperatorLevel.ProductionEngineer)
+                        if (_databaseFunctionalityParameters.CurrentUser.OperatorLevel < EnOperatorLevel.Engineer)
                         {
                             // This is thrown before DeleteObject, so nothing is marked for
                             // deletion.

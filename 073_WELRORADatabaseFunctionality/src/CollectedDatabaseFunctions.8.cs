@@ -13,7 +13,6 @@ using WELRORA.Autograding;
 using WELRORA.CondorSigma;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SharedClasses;
-using WELRORA.SharedClasses.BinarySerialization;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
@@ -256,7 +255,7 @@ namespace WELRORA.DatabaseFunctionality
             return MeasurementReadDetailsFromFilePath(filename);
         }
 
-        public (string designation, string module) GetModuleAndDesignation(string designationInDatabase)
+        public (string module, string designation) GetModuleAndDesignation(string designationInDatabase)
         {
             return ModuleAndDesignationParser.GetModuleAndDesignationFromStoredDesignation(designationInDatabase);
         }

@@ -546,7 +546,7 @@ namespace WELRORA.DatabaseFunctionality
             {
                 RCOD_ResultcodeGroupNr = groupnr,
                 RCOD_ResultcodeNr = 0,
-                RCOD_ResultcodeAction = (int)SPCResultcodeAction.ScrapSample,
+                RCOD_ResultcodeAction = (int)WELRORA.ResultCodesCore.ENResultCodeActions.None,
                 RCOD_ResultcodePercentage = false,
             };
 

@@ -15,30 +15,19 @@ using System.Runtime.CompilerServices;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using System.Data.Entity.Core.Objects;
 using WELRORA.SPCDatabase.Extensions;
-using WELRORA.DatabaseFiles;
 using WELRORA.CondorSigma;
 using WELRORA.MoveApi;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Shapes;
-using WELRORA.DatabaseErrors;
 using WELRORA.SPCDatabase;
 using WELRORA.Autograding.ServiceUI;
 using WELRORA.Statistics;
-using WELRORA.Statistics.Calculations;
-using WELRORA.Statistics.Measurements;
 using WELRORA.StatisticsSpcAware;
-using WELRORA.Statistics.MeasurementSetup;
 using WELRORA.SPCModel;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.SettingsFiles;
 using WELRORA.UtilsManaged45;
-using WELRORA.WelroraLanguage;
-using TSPCMETH_ToolProducerRule = WELRORA.SPCDatabase.TSPCMETH_ToolProducerRule;
-using OperationalModeChangeEntry = WELRORA.Autograding.IOperationalModeChangeEntry;
-using WELRORA.SharedClasses.Methods;
 using ApplicationErrorsDb = WELRORA.SharedClasses.ApplicationErrorsDb;
-using IPresentationTypes = WELRORA.MoveApi.Interfaces.IPresentationTypes;
 
 namespace WELRORA.DatabaseFunctionality
 {

@@ -12,6 +12,8 @@ namespace WELRORA.DatabaseFunctionality
     using WELRORA.SigmaInterfaces;
     using WELRORA.UtilsManaged;
     using WELRORA.UtilsManaged45;
+    using WELRORA.CondorSigma;
+    using WELRORA.CondorSigma.Database;
 
     public partial class CollectedDatabaseFunctions
     {
@@ -72,7 +74,7 @@ namespace WELRORA.DatabaseFunctionality
 
             AutomationHelper automationHelper = AutomationHelper.Import(pathName);
             this.ImportAutomation(automationHelper, importExportPreparer, convertLeadframeLoadEntryToSetUseLeadframeEntries, newAutomationName, checkIfNameExists,
-                new AutomationModelServicesForDatabase(this._machineParameters, this, this._autogradingServiceUi));
+                new AutomationModelServicesForDatabase(this._machineParameters, this, this._autogradingServiceUi, null, null));
 
             // Saves after the import so that the returned automation carries its database-assigned
             // number.
@@ -119,7 +121,7 @@ namespace WELRORA.DatabaseFunctionality
                                 associatedMethods.Add(method);
                             }
                         }
-                        catch (CollectedDatabaseFunctionsException ex) when (ex.ErrorNumber == (int) DatabaseErrors.MethodNumberNotExistant)
+                        catch (CollectedDatabaseFunctionsException ex) when (ex.ErrorNumber == (int) ApplicationErrorsDb.CannotFindMethodByNumber)
                         {
                             Utils.ReportError(new ExportAutomationException("Error while exporting '" + automationScript.MACR_AutomationName + "'", ex)
                             {
@@ -304,7 +306,7 @@ namespace WELRORA.DatabaseFunctionality
                     if (associatedMethod != null)
                     {
                         IMethod method = GetMethodSetting(associatedMethod);
-                        METH_Methods methodCopy = this.CopyMethod(associatedMethod, method);
+                        METH_Methods methodCopy = this.CopyMethod(associatedMethod, method, string.Empty);
                         methodCopy.METH_AutomationMethods = true;
                         this.SavePendingChanges();
                         newSampleDefinition.MACR_MethodNr = methodCopy.METH_MethodNr;
@@ -339,7 +341,7 @@ namespace WELRORA.DatabaseFunctionality
             {
                 foreach (METH_Methods associatedMethod in associatedMethods)
                 {
-                    METH_Methods methodRecent = this.TryGetMethodByNumber(associatedMethod.METH_MethodNr, filter: true);
+                    METH_Methods methodRecent = this.TryGetMethodByNumber(associatedMethod.METH_MethodNr, detach: true);
 
                     // A new copy is made when the method is missing, is not an automation method,
                     // or has a different name. Otherwise the existing row is updated field by
@@ -348,7 +350,7 @@ namespace WELRORA.DatabaseFunctionality
                     if (shouldUpdateDatabase)
                     {
                         IMethod method = GetMethodSetting(associatedMethod);
-                        METH_Methods methodCopy = this.CopyMethod(associatedMethod, method);
+                        METH_Methods methodCopy = this.CopyMethod(associatedMethod, method, string.Empty);
                         methodCopy.METH_AutomationMethods = true;
                         this.SavePendingChanges();
                     }

@@ -6,7 +6,6 @@ namespace WELRORA.DatabaseFunctionality
     using WELRORA.CondorSigma;
     using WELRORA.SPCDatabase;
     using WELRORA.UtilsManaged;
-    using WELRORA.UtilsManaged.Extensions;
     using WELRORA.UtilsManaged45;
 
     public partial class CollectedDatabaseFunctions

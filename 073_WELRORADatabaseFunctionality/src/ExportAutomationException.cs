@@ -6,6 +6,7 @@ namespace WELRORA.DatabaseFunctionality
     using System.Runtime.Serialization;
 
     using WELRORA.UtilsManaged;
+    using WELRORA.SharedClasses;
 
     #endregion
 

@@ -5,7 +5,6 @@ using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.SharedClasses.Abstractions;
 
 namespace WELRORA.CondorSigma
 {

@@ -16,16 +16,14 @@ using Xceed.Wpf.DataGrid;
 using Xceed.Wpf.DataGrid.Views;
 using System.Windows.Controls.Primitives;
 using WELRORA.SPCDatabase;
-using WELRORA.Control;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Statistics;
 using System.Xml;
 using System.Xml.Serialization;
-using WELRORA.Sigma;
-using WELRORA.CondorSigma.Graph;
 using System.Threading.Tasks;
-using WELRORA.Graph;
 using WELRORA.ResultCodesCore;
+using WELRORA.SharedClasses;
+using WELRORA.MoveApi;
 
 namespace WELRORA.CondorSigma
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Interop;
-using WELRORA.CoreCondorSigma.Execution;
 
 namespace WELRORA.CondorSigma
 {

@@ -23,16 +23,11 @@ using WELRORA.CameraService.uEyeIds.Models;
 using WELRORA.CameraService.uEyeIds.ServiceUI;
 using WELRORA.CondorSigma.Helper;
 using WELRORA.CondorSigma.Bootstrapper;
-using WELRORA.CondorSigma.Security;
 using WELRORA.CondorSigma.Services;
-using WELRORA.CondorSigma.Windows;
 using WELRORA.DatabaseFunctionality;
-using WELRORA.DatabaseFunctionality.SubstrateMap;
-using WELRORA.DatabaseFunctionality.SubstrateMap.Interfaces;
 using WELRORA.Mock.CameraService.ServiceUI;
 using WELRORA.NuGet.CameraService.Common.Models;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
-using WELRORA.NuGet.CameraService.VideoRecorder.ServiceUi;
 using WELRORA.NuGet.GenericIocContainer;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.Lights.Common;
@@ -44,16 +39,11 @@ using WELRORA.NuGet.SerializationService.ServiceUI;
 using WELRORA.QueryModel.Models;
 using WELRORA.QueryModel.ServiceUI;
 using WELRORA.SecsGemUsingFabLink.ServiceUI;
-using WELRORA.SecsGemUsingFabLink.ViewModel;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCModel;
-using WELRORA.XboxController.ServiceUI;
 using WELRORA.SharedClasses;
-using WELRORA.SharedClasses.UiExport;
 using WELRORA.UtilsManaged;
 using WELRORA.AuthorizationService.ServiceUI;
-using WELRORA.NetworkStatusService.Common.ServiceUI;
-using WELRORA.SigmaInterfaces.IoService.Models;
 using TraceLevel = System.Diagnostics.TraceLevel;
 
 namespace WELRORA.CondorSigma
@@ -102,7 +92,7 @@ namespace WELRORA.CondorSigma
                 ApplicationConfigModel = new ApplicationServiceConfigurationModel();
                 // Defaults hold one entry for every ServiceIds value, each looked up in
                 // ServiceConfigurations, so that table needs an entry for every value.
-                foreach (var serviceId in Enum.GetValues(typeof(ServiceIds)).Cast<ServiceIds>())
+                foreach (var serviceId in Enum.GetValues(typeof(ServiceIds)).Cast<ServiceIds>().Distinct())
                 {
                     ApplicationConfigModel.ApplicationServices.Add(serviceId.ToString(), ServiceConfigurations[serviceId]);
                 }
@@ -115,7 +105,7 @@ namespace WELRORA.CondorSigma
                 if (ApplicationConfigModel == null)
                 {
                     ApplicationConfigModel = new ApplicationServiceConfigurationModel();
-                    foreach (var serviceId in Enum.GetValues(typeof(ServiceIds)).Cast<ServiceIds>())
+                    foreach (var serviceId in Enum.GetValues(typeof(ServiceIds)).Cast<ServiceIds>().Distinct())
                     {
                         ApplicationConfigModel.ApplicationServices.Add(serviceId.ToString(), ServiceConfigurations[serviceId]);
                     }

@@ -21,59 +21,41 @@ using System.Windows.Threading;
 using DialogServiceProvider;
 using WELRORA.ApplicationService.Models;
 using WELRORA.AutomationDataService;
-using WELRORA.AutomationRunOrEditService;
 using WELRORA.AutoFocusService;
 using WELRORA.Autograding;
 using WELRORA.BarCodeDataCodeService;
 using WELRORA.BaseClasses;
 using WELRORA.CameraManagementService;
-using WELRORA.ComponentModel;
 using WELRORA.CondorSigma.Properties;
 using WELRORA.CondorSigma.Services;
 using WELRORA.CondorSigma.Views;
-using WELRORA.CondorSigma.Views.PlaceHolderUserSetups;
 using WELRORA.CoreCondorSigma;
 using WELRORA.Keyence.TouchdownPositionSensor;
-using WELRORA.DatabaseConnectionStringConfigurator.ViewModels;
-using WELRORA.DatabaseConnectionStringConfigurator.Views;
-using WELRORA.ImageProcessing.FiducialDetection;
 using WELRORA.LeadframeLoadingAlgorithmService;
 using WELRORA.MapToFieldNamesService;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.GenericIocContainer;
 using WELRORA.NuGet.InfrastructureModels;
-using WELRORA.NuGet.LightControllerAbstractions;
 using WELRORA.NuGet.MainExceptionHandler;
 using WELRORA.NuGet.MainLogger;
 using WELRORA.NuGet.SerializationService;
 using WELRORA.QueryModel;
-using WELRORA.QueryModel.Queries;
 using WELRORA.RecipeExecutionEngine;
 using WELRORA.SecsGemUsingFabLink;
 using WELRORA.SharedClasses;
-using WELRORA.SharedClasses.Models;
 using WELRORA.SharedClasses.Users;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SLSettings;
-using WELRORA.SailLight;
-using WELRORA.StacklightState.Common;
 using WELRORA.SubstrateMapService;
 using WELRORA.ToolInspection;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.ResourceLocaleService.Services;
-using WELRORA.UtilsManaged.Utilities;
 using WELRORA.UtilsManaged45;
-using WELRORA.WelroraUserToLocalUserMapService;
 using Timer = System.Threading.Timer;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 using MessageBoxResult = System.Windows.MessageBoxResult;
-using WELRORA.SQLNotificationService.Models;
-using WELRORA.Mock.Wlds;
 using WELRORA.Mock.DigitalIo;
 using WELRORA.Mock.BarcodeScanner;
 using WELRORA.Mock.Stacklight;
-using WELRORA.Mock.Wafer;
 using WELRORA.Mock.Camera;
 
 #pragma warning disable CS1572 // XML comment has a param tag, but there is no parameter by that name
@@ -269,7 +251,7 @@ namespace WELRORA.CondorSigma
                 // Only the already-running case is caught here, and it is shown to the user; any
                 // other exception propagates to the caller.
                 Utils.HandleExpectedException(e, true, false);
-                Utils.MessageBoxImpl.MessageBoxShow(null, Resources.The_application_is_already_running, 
+                Utils.MessageBoxImpl.MessageBoxShow(null, WELRORA.CondorSigma.Resources.The_application_is_already_running, 
                     MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK, false);
             }
         }
@@ -604,36 +586,36 @@ namespace WELRORA.CondorSigma
             // all uiauthorisations that CondorSigma exposes
             var ui = new List<UIAuthorisation>
             {
-                new UIAuthorisation(ControlName, mainmenuSettings.Name, Resources.MainMenuControlName, mainmenuSettings.GetType().Name, Resources.Software_and_User_settings, MainTabitemSoftware),
-                new UIAuthorisation(ControlName, mainmenuTestSettings.Name, Resources.MainMenuControlName, mainmenuTestSettings.GetType().Name, Resources.Tester_and_measurement_unit_settings, MainTabitemTester),
-                new UIAuthorisation(ControlName, mainmenuSPCSettings.Name, Resources.MainMenuControlName, mainmenuSPCSettings.GetType().Name, Resources.SPC_settings, MainTabitemPreparetest),
-                new UIAuthorisation(ControlName, mainMenuAutomation.Name, Resources.MainMenuControlName, mainMenuAutomation.GetType().Name, Resources.Automation, MainTabitemAutomation),
+                new UIAuthorisation(ControlName, mainmenuSettings.Name, WELRORA.CondorSigma.Resources.MainMenuControlName, mainmenuSettings.GetType().Name, WELRORA.CondorSigma.Resources.Software_and_User_settings, MainTabitemSoftware),
+                new UIAuthorisation(ControlName, mainmenuTestSettings.Name, WELRORA.CondorSigma.Resources.MainMenuControlName, mainmenuTestSettings.GetType().Name, WELRORA.CondorSigma.Resources.Tester_and_measurement_unit_settings, MainTabitemTester),
+                new UIAuthorisation(ControlName, mainmenuSPCSettings.Name, WELRORA.CondorSigma.Resources.MainMenuControlName, mainmenuSPCSettings.GetType().Name, WELRORA.CondorSigma.Resources.SPC_settings, MainTabitemPreparetest),
+                new UIAuthorisation(ControlName, mainMenuAutomation.Name, WELRORA.CondorSigma.Resources.MainMenuControlName, mainMenuAutomation.GetType().Name, WELRORA.CondorSigma.Resources.Automation, MainTabitemAutomation),
                 
-                new UIAuthorisation(ControlName, placeHolderSoftwareSettings.Name,Resources.SubMenuSettingsControlName, placeHolderSoftwareSettings.GetType().Name, Resources.Software_settings, SubTabitemSoftware),
-                new UIAuthorisation(ControlName, placeHolderUsersScreen.Name,Resources.SubMenuSettingsControlName, placeHolderUsersScreen.GetType().Name, Resources.User_settings, SubTabitemUsers),
-                new UIAuthorisation(ControlName, placeHolderUserGroupsScreen.Name,Resources.SubMenuSettingsControlName, placeHolderUserGroupsScreen.GetType().Name, Resources.User_group_settings, SubTabitemUserGroups),
+                new UIAuthorisation(ControlName, placeHolderSoftwareSettings.Name,WELRORA.CondorSigma.Resources.SubMenuSettingsControlName, placeHolderSoftwareSettings.GetType().Name, WELRORA.CondorSigma.Resources.Software_settings, SubTabitemSoftware),
+                new UIAuthorisation(ControlName, placeHolderUsersScreen.Name,WELRORA.CondorSigma.Resources.SubMenuSettingsControlName, placeHolderUsersScreen.GetType().Name, WELRORA.CondorSigma.Resources.User_settings, SubTabitemUsers),
+                new UIAuthorisation(ControlName, placeHolderUserGroupsScreen.Name,WELRORA.CondorSigma.Resources.SubMenuSettingsControlName, placeHolderUserGroupsScreen.GetType().Name, WELRORA.CondorSigma.Resources.User_group_settings, SubTabitemUserGroups),
 
-                new UIAuthorisation(ControlName, placeHolderTesterSetup.Name,Resources.SubMenuMachineControlName, placeHolderTesterSetup.GetType().Name, Resources.Tester_settings, SubTabitemTesters),
-                new UIAuthorisation(ControlName, placeHolderMUSetup.Name,Resources.SubMenuMachineControlName, placeHolderMUSetup.GetType().Name, Resources.Measurement_unit_settings, SubTabitemMU),
-                new UIAuthorisation(ControlName, placeHolderCalibration.Name,Resources.SubMenuMachineControlName, placeHolderCalibration.GetType().Name, Resources.Sensor_calibration, SubTabitemCalibration),
+                new UIAuthorisation(ControlName, placeHolderTesterSetup.Name,WELRORA.CondorSigma.Resources.SubMenuMachineControlName, placeHolderTesterSetup.GetType().Name, WELRORA.CondorSigma.Resources.Tester_settings, SubTabitemTesters),
+                new UIAuthorisation(ControlName, placeHolderMUSetup.Name,WELRORA.CondorSigma.Resources.SubMenuMachineControlName, placeHolderMUSetup.GetType().Name, WELRORA.CondorSigma.Resources.Measurement_unit_settings, SubTabitemMU),
+                new UIAuthorisation(ControlName, placeHolderCalibration.Name,WELRORA.CondorSigma.Resources.SubMenuMachineControlName, placeHolderCalibration.GetType().Name, WELRORA.CondorSigma.Resources.Sensor_calibration, SubTabitemCalibration),
 
-                new UIAuthorisation(ControlName, placeHolderGRRscreen.Name,Resources.SubMenuMachineControlName, placeHolderGRRscreen.GetType().Name, Resources.Test_GRR_and_query_screen_with_SPC, SubTabitemGRR),
+                new UIAuthorisation(ControlName, placeHolderGRRscreen.Name,WELRORA.CondorSigma.Resources.SubMenuMachineControlName, placeHolderGRRscreen.GetType().Name, WELRORA.CondorSigma.Resources.Test_GRR_and_query_screen_with_SPC, SubTabitemGRR),
 
-                new UIAuthorisation(ControlName, placeHolderResultcodeGroup.Name,Resources.SubMenuSPCSettingsControlName, placeHolderResultcodeGroup.GetType().Name, Resources.Resultcode_groups_and_resultcodes, SubTabitemResultcodes),
-                new UIAuthorisation(ControlName, placeHolderMethodGroups.Name,Resources.SubMenuSPCSettingsControlName, placeHolderMethodGroups.GetType().Name, Resources.Method_groups, SubTabMethodGroups),
-                new UIAuthorisation(ControlName, placeholderMethods.Name,Resources.SubMenuSPCSettingsControlName, placeholderMethods.GetType().Name, Resources.Methods_and_method_settings, SubTabitemMethods),
-                new UIAuthorisation(ControlName, placeholderForms.Name,Resources.SubMenuSPCSettingsControlName, placeholderForms.GetType().Name, Resources.Forms_and_fields, SubTabitemForms),
+                new UIAuthorisation(ControlName, placeHolderResultcodeGroup.Name,WELRORA.CondorSigma.Resources.SubMenuSPCSettingsControlName, placeHolderResultcodeGroup.GetType().Name, WELRORA.CondorSigma.Resources.Resultcode_groups_and_resultcodes, SubTabitemResultcodes),
+                new UIAuthorisation(ControlName, placeHolderMethodGroups.Name,WELRORA.CondorSigma.Resources.SubMenuSPCSettingsControlName, placeHolderMethodGroups.GetType().Name, WELRORA.CondorSigma.Resources.Method_groups, SubTabMethodGroups),
+                new UIAuthorisation(ControlName, placeholderMethods.Name,WELRORA.CondorSigma.Resources.SubMenuSPCSettingsControlName, placeholderMethods.GetType().Name, WELRORA.CondorSigma.Resources.Methods_and_method_settings, SubTabitemMethods),
+                new UIAuthorisation(ControlName, placeholderForms.Name,WELRORA.CondorSigma.Resources.SubMenuSPCSettingsControlName, placeholderForms.GetType().Name, WELRORA.CondorSigma.Resources.Forms_and_fields, SubTabitemForms),
 
-                new UIAuthorisation(ControlName, placeholderSPCDataExport.Name,Resources.SubMenuSPCSettingsControlName, placeholderSPCDataExport.GetType().Name, Resources.Automatic_SPC_export_settings, SubTabitemsSPCExport),
+                new UIAuthorisation(ControlName, placeholderSPCDataExport.Name,WELRORA.CondorSigma.Resources.SubMenuSPCSettingsControlName, placeholderSPCDataExport.GetType().Name, WELRORA.CondorSigma.Resources.Automatic_SPC_export_settings, SubTabitemsSPCExport),
 
-                new UIAuthorisation("UserControlTesterStatus","toolCleaner",Resources.TesterIO, typeof(Button).Name,Resources.ToolClean),
-                new UIAuthorisation("UserControlTesterStatus","vacuumWaferTable",Resources.TesterIO, typeof(Button).Name, Resources.VacuumWaferTable),
-                new UIAuthorisation("UserControlTesterStatus","valve1",Resources.TesterIO, typeof(Button).Name,Resources.Vacuum1),
-                new UIAuthorisation("UserControlTesterStatus","valve2",Resources.TesterIO, typeof(Button).Name,Resources.Vacuum2),
-                new UIAuthorisation(nameof(UserControlStagePositionStatusbarCamera),"rbSetDefaultCameraForTakingPictures",Resources.Camera_Selection, typeof(RadioButton).Name,Resources.Camera_Authorisation),
+                new UIAuthorisation("UserControlTesterStatus","toolCleaner",WELRORA.CondorSigma.Resources.TesterIO, typeof(Button).Name,WELRORA.CondorSigma.Resources.ToolClean),
+                new UIAuthorisation("UserControlTesterStatus","vacuumWaferTable",WELRORA.CondorSigma.Resources.TesterIO, typeof(Button).Name, WELRORA.CondorSigma.Resources.VacuumWaferTable),
+                new UIAuthorisation("UserControlTesterStatus","valve1",WELRORA.CondorSigma.Resources.TesterIO, typeof(Button).Name,WELRORA.CondorSigma.Resources.Vacuum1),
+                new UIAuthorisation("UserControlTesterStatus","valve2",WELRORA.CondorSigma.Resources.TesterIO, typeof(Button).Name,WELRORA.CondorSigma.Resources.Vacuum2),
+                new UIAuthorisation(nameof(UserControlStagePositionStatusbarCamera),"rbSetDefaultCameraForTakingPictures",WELRORA.CondorSigma.Resources.Camera_Selection, typeof(RadioButton).Name,WELRORA.CondorSigma.Resources.Camera_Authorisation),
                 
-                new UIAuthorisation(ControlName, placeHolderTestScreen.Name,Resources.SubmenuSPCControlName, placeHolderTestScreen.GetType().Name, Resources.Test_and_SPC, SubTabitemSPCTest),
-                new UIAuthorisation(ControlName, placeholderQueryScreen.Name,Resources.SubmenuSPCControlName, placeholderQueryScreen.GetType().Name, Resources.Queries, SubTabitemQuery)
+                new UIAuthorisation(ControlName, placeHolderTestScreen.Name,WELRORA.CondorSigma.Resources.SubmenuSPCControlName, placeHolderTestScreen.GetType().Name, WELRORA.CondorSigma.Resources.Test_and_SPC, SubTabitemSPCTest),
+                new UIAuthorisation(ControlName, placeholderQueryScreen.Name,WELRORA.CondorSigma.Resources.SubmenuSPCControlName, placeholderQueryScreen.GetType().Name, WELRORA.CondorSigma.Resources.Queries, SubTabitemQuery)
             };
 
             // Query screen authorisations are added only when the query model service is

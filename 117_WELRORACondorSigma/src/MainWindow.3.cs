@@ -16,6 +16,7 @@ using WELRORA.ImageProcessing.ServiceUI;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

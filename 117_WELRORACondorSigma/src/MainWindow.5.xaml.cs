@@ -18,13 +18,9 @@ using System.Xml.Serialization;
 using WELRORA.BaseClasses;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.VideoRecorder;
-using WELRORA.CondorSigma.HtmlConfigurationDump;
 using WELRORA.CoreCondorSigma;
-using WELRORA.DatabaseConnectionStringConfigurator.ViewModels;
-using WELRORA.DatabaseConnectionStringConfigurator.Views;
 using WELRORA.DatabaseFunctionality;
 using WELRORA.DatabaseFunctionality.TesterRepository;
-using WELRORA.LeadframeLoadingAlgorithmService.AlgorithmTypeServices;
 using WELRORA.Mock.Stacklight;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.NuGet.MainExceptionHandler;
@@ -32,18 +28,14 @@ using WELRORA.NuGet.MainLogger;
 using WELRORA.NuGet.SerializationService;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.SecsGem;
 using WELRORA.SPCDatabase;
 using WELRORA.SPCDatabase.Extensions;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.CameraManagementService.ServiceUI;
 using WELRORA.NuGet.CameraService.Common;
-using WELRORA.QueryModel.EntityTypes;
 using WELRORA.AutoFocus.Models;
 using WELRORA.CondorSigma.Properties;
-using WELRORA.CondorSigma.MapModelSupport;
-using Constants = WELRORA.SigmaInterfaces.Constants;
 using MenuItem = System.Windows.Controls.MenuItem;
 using MessageBox = System.Windows.MessageBox;
 using Utils = WELRORA.UtilsManaged.Utils;
@@ -347,7 +339,7 @@ namespace WELRORA.CondorSigma
 			Utils45.LogFunctionCall(this);
 			// The directory must exist and must not be a drive root; each failure throws before
 			// any wait window opens.
-			var databaseDirectory = Utils.FolderBrowserDialog(this, Resources.Select_a_directory_path_for_the_database_files);
+			var databaseDirectory = Utils.FolderBrowserDialog(this, WELRORA.CondorSigma.Resources.Select_a_directory_path_for_the_database_files);
 			if (string.IsNullOrEmpty(databaseDirectory))
 				throw new DatabaseCreationException("The database path is not selected. The database can not be created");
 			if (!Directory.Exists(databaseDirectory))
@@ -482,7 +474,7 @@ namespace WELRORA.CondorSigma
 				{
 					// A WELRORA user is asked whether to keep the start-as-WELRORA option; any
 					// other user always has it cleared on shutdown.
-					if (MachineParameters.StartupAsWelroraUser && MessageBoxResult.No == Utils.MessageBoxImpl.MessageBoxShow(this, Resources.Start_as_WELRORA_user_option_is_enabled_Do_you_want_to_keep_this_setting, Resources.Warning, MessageBoxButton.YesNo, MessageBoxImage.Question))
+					if (MachineParameters.StartupAsWelroraUser && MessageBoxResult.No == Utils.MessageBoxImpl.MessageBoxShow(this, WELRORA.CondorSigma.Resources.Start_as_WELRORA_user_option_is_enabled_Do_you_want_to_keep_this_setting, WELRORA.CondorSigma.Resources.Warning, MessageBoxButton.YesNo, MessageBoxImage.Question))
 						MachineParameters.StartupAsWelroraUser = false;
 				}
 				else
@@ -573,7 +565,7 @@ namespace WELRORA.CondorSigma
 				if (user == null || user.OperatorLevel < OperatorLevels.Supervisor)
 				{
 					Utils.MessageBoxImpl.MessageBoxFail(this,
-						Resources.Resolving_errors_requires_a_user_with_supervisor_privileges);
+						WELRORA.CondorSigma.Resources.Resolving_errors_requires_a_user_with_supervisor_privileges);
 					return;
 				}
 

@@ -6,6 +6,7 @@ using WELRORA.SharedClasses.Users;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses;
 
 
 namespace WELRORA.CondorSigma
@@ -24,6 +25,7 @@ namespace WELRORA.CondorSigma
         public static readonly SoftwareUserInterfaceAuthorisations SoftwareAuthorisations = new SoftwareUserInterfaceAuthorisations();
 
                 
+#if false // Repeat of ReconnectDatabaseAndResetApplication in MainWindow.2.xaml.cs, which is the one built.
         void  ReconnectDatabaseAndResetApplication()
         {
             Utils45.LogStartBackgroundTask(this);
@@ -43,6 +45,7 @@ namespace WELRORA.CondorSigma
                 Utils.HandleException(ex);
             }
         }
+#endif
 
         void InitializeAuthorizationForTester()
         {

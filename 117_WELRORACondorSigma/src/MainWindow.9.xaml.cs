@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using WELRORA.SigmaInterfaces;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

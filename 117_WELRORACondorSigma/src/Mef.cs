@@ -15,10 +15,8 @@ using WELRORA.UtilsManaged45;
 using WELRORA.CoreCondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.Extensions;
-using WELRORA.CondorSigma.PresentationModels;
 using System.ComponentModel.Composition.Primitives;
 
-using StacklightState.SingleLEDModel;
 using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.CondorSigma

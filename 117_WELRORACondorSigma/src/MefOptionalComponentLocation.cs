@@ -7,19 +7,15 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-using WELRORA.CondorSigma.MvvmSupport.Views;
 
 using WELRORA.SharedClasses;
 
-using WELRORA.UtilsManaged.ScanCodeSettings;
 using WELRORA.SharedClasses.Extensions;
-using WELRORA.CoreCondorSigma.SigmaFoundation;
 using WELRORA.CoreCondorSigma;
 using System.Xml.Schema;
 using WELRORA.UtilsManaged;
 using System.Xml.Serialization;
 using System.ComponentModel.Composition.Primitives;
-using WELRORA.CondorSigma.WpfControls;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CondorSigma

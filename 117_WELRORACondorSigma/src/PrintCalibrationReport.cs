@@ -17,7 +17,6 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Statistics;
 using WELRORA.Wpf.ControlLibrary;
-using Stimulsoft.Base;
 using Stimulsoft.Report.Components;
 
 using System.Security.Permissions;

@@ -9,11 +9,12 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Data;
 using WELRORA.CondorSigma.Converters;
-using WELRORA.Resources;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
 using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
+using WELRORA.MeasurementResultStats;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

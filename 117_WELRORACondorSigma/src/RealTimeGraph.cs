@@ -3,15 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using WELRORA.CondorSigma.ViewModels;
-using WELRORA.Physics.Physics.Forces;
-using WELRORA.Physics.Physics.Forces.ForceReaders;
-using WELRORA.Physics.Physics.Forces.Units;
-using WELRORA.Physics.Physics.Speeds.Units;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfacesCore.Models;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.WpfControls.MultiGraph;
-using WELRORA.UtilsManaged.WpfControls.RealTimeGraph;
 
 
 namespace WELRORA.CondorSigma;

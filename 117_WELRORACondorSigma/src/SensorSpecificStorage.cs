@@ -5,8 +5,6 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using WELRORA.MoveApi;
-using WELRORA.MoveApi.InfrastructureModels;
-using WELRORA.MoveApi.InfrastructureModels.ApplicationProtocol;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;

@@ -7,8 +7,8 @@ using System.Xml.Serialization;
 using System.Windows;
 using System.Windows.Threading;
 using WELRORA.SharedClasses;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SPCDatabase;
-using WELRORA.MeasurementResultStatistics;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
 using AutomationModel;
@@ -58,7 +58,7 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    WELRORA.CondorSigma.Database.ConvertAutomationFromDatabase.ConvertAutomation(automation, DataRepository.GetInstance(), _automationModelServices);
+                    WELRORA.CondorSigma.Database.ConvertAutomationFromDatabase.ConvertAutomation(automation, Context.GetInstance().TesterRepository, _automationModelServices);
                 }
                 catch (Exception ex)
                 {
@@ -279,7 +279,7 @@ namespace WELRORA.CondorSigma
         /// Export current running automation
         /// </summary>
         /// <returns>A string with the Saved Automation entry name and the name of the file path the data saved.</returns>
-        public static string ExportCurrentAutomation(IDataRepository repository)
+        public static string ExportCurrentAutomation(ITesterRepository repository)
         {
             var automation = _model.GetCurrentAutomation();
             // Throws when no automation is current, because automation is used without a null

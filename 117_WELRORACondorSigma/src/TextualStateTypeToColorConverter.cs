@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Controls;
 using System.Windows.Media;
-using WELRORA.CondorSigma.Models;
 using WELRORA.CondorSigma.ViewModels;
 
 namespace WELRORA.CondorSigma

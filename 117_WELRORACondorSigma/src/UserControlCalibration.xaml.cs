@@ -1,4 +1,3 @@
-using MachineParameterServices.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -16,7 +15,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using WELRORA.DatabaseFunctionality.TesterRepository;
-using WELRORA.DatabaseFunctionality.TesterRepository.Implementation.EntityFramework;
 using WELRORA.MoveApi;
 using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.SharedClasses;

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

@@ -6,9 +6,11 @@ using System.Windows;
 using System.Windows.Media;
 using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.SharedClasses;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.MoveApi;
 
 
 namespace WELRORA.CondorSigma
@@ -19,7 +21,7 @@ namespace WELRORA.CondorSigma
     public partial class UserControlHysteresisGraph : System.ComponentModel.INotifyPropertyChanged
     {
         private readonly MachineParameters machineParameters;
-        private readonly IDataRepository repository;
+        private readonly ITesterRepository repository;
         private readonly MEAS_Measurements _meas;
         private readonly List<MEAS_Measurements> _measurements;
         private readonly IMeasurement _imeas;
@@ -92,7 +94,7 @@ namespace WELRORA.CondorSigma
             YSeries.Header += " " + UnitForcePreset.UnitInBrackets;
 
             machineParameters = (MachineParameters)Context.GetInstance().MachineParameters;
-            repository = DataRepository.GetInstance();
+            repository = Context.GetInstance().TesterRepository;
             textTimeUnit.Text = UnitTimePreset.UnitInBrackets;
             textDistanceUnit.Text = UnitLengthPreset.UnitInBrackets;
             // The permission is read again on every load. A failure is reported without being

@@ -12,6 +12,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.BaseClasses;
 using WELRORA.UtilsManaged45;
 using System.Linq;
+using WELRORA.MeasurementResultStats;
 
 namespace WELRORA.CondorSigma
 {

@@ -15,7 +15,6 @@ using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.SharedClasses;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.IDriverControlMain;
 using WELRORA.UtilsManaged45;
 
 namespace WELRORA.CondorSigma

@@ -8,6 +8,7 @@ using Syncfusion.Windows.Chart;
 using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.MeasurementResultStats;
 
 namespace WELRORA.CondorSigma
 {

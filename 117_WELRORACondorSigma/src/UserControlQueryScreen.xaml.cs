@@ -13,7 +13,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using WELRORA.CondorSigma.ViewModels;
 using WELRORA.CondorSigma.Views;
-using WELRORA.Enumerations;    
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
@@ -23,6 +22,10 @@ using Xceed.Wpf.DataGrid;
 using Xceed.Wpf.DataGrid.Settings;
 using Xceed.Utils.Collections;
 using WELRORA.Wpf.ControlLibrary;
+using WELRORA.MeasurementResultStats;
+using WELRORA.SharedClasses;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
+using WELRORA.XceedDatagridExtensions;
 
 namespace WELRORA.CondorSigma
 {
@@ -94,7 +97,7 @@ namespace WELRORA.CondorSigma
                         reportname = machineParameters.MeasurementsReportName;
                         machineParameters.UserChanged += new EventHandler<UserChangedEventArgs>(MachineParameters_UserChanged);
                         ButtonQueryEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
-                        softwareAuthorisations = MainWindow.softwareAuthorisations;
+                        softwareAuthorisations = MainWindow.SoftwareAuthorisations;
                         if (softwareAuthorisations != null)
                         {
                             softwareAuthorisations.GetUserControlAuthorisations(this.Name);

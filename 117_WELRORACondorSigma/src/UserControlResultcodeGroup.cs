@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.ResultCodesCore;
-using WELRORA.ResultCodesUi.DataWindowResultcodes;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;

@@ -5,14 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Condor.RepositoryImpl;
 using WELRORA.AutomationDataService.ServiceUI;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SPCDatabase;
 using WELRORA.SharedClasses;
 using WELRORA.SPCModel;
-using Sigma.Core.MVVM.Context;
 
 
 namespace WELRORA.CondorSigma

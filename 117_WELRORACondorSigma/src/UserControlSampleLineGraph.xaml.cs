@@ -9,6 +9,8 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using Syncfusion.Windows.Chart;
 using WELRORA.SPCDatabase;
+using WELRORA.MeasurementResultStats;
+using WELRORA.Statistics;
 namespace WELRORA.CondorSigma
 {
     public partial class UserControlSampleLineGraph : UserControl

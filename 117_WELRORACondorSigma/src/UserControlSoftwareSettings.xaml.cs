@@ -19,7 +19,6 @@ using WELRORA.MainContainer.Resolver;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
-using WELRORA.CondorSigma.Test;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;

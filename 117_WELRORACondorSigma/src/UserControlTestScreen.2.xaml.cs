@@ -473,7 +473,7 @@ namespace WELRORA.CondorSigma
                   {
                       try
                       {
-                          SoftwareUserInterfaceAuthorisations authorisations = MainWindow.softwareAuthorisations;
+                          SoftwareUserInterfaceAuthorisations authorisations = MainWindow.SoftwareAuthorisations;
                           if (authorisations != null)
                           {
                               SetUIElementsWithAuthorisations(authorisations.GetUserControlAuthorisations(this.Name));

@@ -13,20 +13,16 @@ using System.Xml.Serialization;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Threading;
 
-using Syncfusion.UI.Xaml.Charts;
 
 using Xceed.Wpf.DataGrid;
 using Xceed.Wpf.DataGrid.Settings;
 
 using WELRORA.BaseClasses;
-using WELRORA.CondorSigma2.Tweezer;
-using WELRORA.FlexChart;
 using WELRORA.PluggableDeviceFactory;
 using WELRORA.SharedClasses;
 using WELRORA.SPCDatabase;
 using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
-using BackupActiveMethod = WELRORA.SPCDatabase.BackupActiveMethod;
 
 using MessageBoxResult=System.Windows.MessageBoxResult;
 using WELRORA.UtilsManaged45;

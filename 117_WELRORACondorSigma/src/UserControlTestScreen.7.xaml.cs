@@ -14,27 +14,20 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using WELRORA.CondorStatistics;
-using WELRORA.CondorTweezer;
-using WELRORA.CondorTweezer.Methods;
-using WELRORA.CondorTweezer.Methods.AtomicSteps;
-using WELRORA.CondorTweezer.WestCoast;
 using WELRORA.Measurements;
 using WELRORA.ResultCodesCore;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
 using WELRORA.SPCExport;
 using WELRORA.Statistics;
-using WELRORA.Statistics.ControlCharts;
 using WELRORA.UtilsManaged;
-using WELRORA.UtilsManaged.Exceptions;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
 using Xceed.Wpf.DataGrid;
 using Path = System.IO.Path;
 using Xceed.Wpf.DataGrid.Views;
-using WELRORA.SPCDatabase.Migrations;
 using Syncfusion.Windows.Chart;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

@@ -13,18 +13,15 @@ using Xceed.Wpf.DataGrid;
 using WELRORA.SharedClasses;
 using WELRORA.SPCDatabase;
 using WELRORA.SPCExportFormatter;
-using WELRORA.Tweezer.Windows;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
-using WELRORA.Communications;
-using IMeasurement = WELRORA.SharedClasses.IMeasurement;
+using IMeasurement = WELRORA.CondorSigma.IMeasurement;
 using WELRORA.Statistics;
 using System.Management;
-using WELRORA.UtilsManaged.Wpfers;
 using System.Windows.Threading;
 using WELRORA.CondorSigma.Services;
-using CANCapWrapper = WELRORA.Tweezer.Windows.CANCapWrapper;
+using WELRORA.MoveApi;
 
 namespace WELRORA.CondorSigma
 {
@@ -125,7 +122,7 @@ namespace WELRORA.CondorSigma
 
         private void menuitemMeasRemarkShowHide_Click(object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend(sender: this);
+            Utils45.OperatorLogSend(classType: this);
 
             try
             {
@@ -378,7 +375,7 @@ namespace WELRORA.CondorSigma
 
         private void radioButtonSampView_Checked(object sender, RoutedEventArgs e)
         {
-            Utils45.OperatorLogSend(sender: this);
+            Utils45.OperatorLogSend(classType: this);
 
             try
             {

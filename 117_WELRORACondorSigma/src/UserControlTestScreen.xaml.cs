@@ -30,20 +30,16 @@ using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.Users;
 using WELRORA.SPCDatabase;
 using WELRORA.SigmaInterfaces;
-using WELRORA.CondorSigma.SDKtwo;
 using WELRORA.ResultCodesCore;
 using WELRORA.UtilsManaged;
 using System.Diagnostics.CodeAnalysis;
 using WELRORA.Statistics;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigma.Core;
 using System.Windows.Forms.Integration;
-using WELRORA.PluginModules.RSCFau;
-using WELRORA.PluginModules.ProfileSensor;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using System.Data.Entity.ModelConfiguration.Conventions;
-using WELRORA.CondorSigma.Controls;
 using WELRORA.PluginModules;
+using WELRORA.MeasurementResultStats;
 using ImageInfo = System.Collections.Generic.KeyValuePair<string, System.Windows.Media.Imaging.BitmapSource>;
 
 
@@ -462,7 +458,7 @@ namespace WELRORA.CondorSigma
 					Utils.HandleException(ex);
 				}
 
-				var authorisation = MainWindow.softwareAuthorisations as UserInterfaceAuthorisations;
+				var authorisation = MainWindow.SoftwareAuthorisations as UserInterfaceAuthorisations;
 				if (authorisation != null)
 				{
 					SetUIElementsWithAuthorisations(authorisation.GetUserControlAuthorisations(this.Name));

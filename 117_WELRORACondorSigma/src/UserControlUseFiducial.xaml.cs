@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using WELRORA.AutomationModel.Entries;
 
 namespace WELRORA.CondorSigma
 {

@@ -55,7 +55,7 @@ namespace WELRORA.CondorSigma
                 }
                 catch (Exception ex)
                 {
-                    Utils.HandleException(ex, showUser: false);
+                    Utils.HandleException(ex, showMessage: false);
                 }
             });
 
@@ -92,7 +92,7 @@ namespace WELRORA.CondorSigma
                 }
                 catch (Exception ex)
                 {
-                    Utils.HandleException(ex, showUser: false);
+                    Utils.HandleException(ex, showMessage: false);
                 }
             });
 #pragma warning restore 4014
@@ -117,7 +117,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
         }
 
@@ -130,7 +130,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
         }
 
@@ -145,7 +145,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
         }
     }

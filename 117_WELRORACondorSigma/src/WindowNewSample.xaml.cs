@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

@@ -104,7 +104,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
         }
 
@@ -129,7 +129,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
         }
     }

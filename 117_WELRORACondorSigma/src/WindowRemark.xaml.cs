@@ -8,6 +8,7 @@ using System.Windows.Interop;
 using System.IO.Ports;
 using System.Reflection;
 using System.Windows.Controls;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

@@ -63,7 +63,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
 
             // Set outside the try, so the dialog closes with true even when reading the selection

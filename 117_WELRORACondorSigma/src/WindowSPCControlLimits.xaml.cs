@@ -5,6 +5,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using System.Reflection;
 using WELRORA.SharedClasses;
+using WELRORA.MeasurementResultStats;
 
 namespace WELRORA.CondorSigma
 {

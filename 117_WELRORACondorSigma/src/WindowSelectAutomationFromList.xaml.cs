@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using WELRORA.RecipeExecutionEngine.Recipe;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
@@ -59,7 +58,7 @@ namespace WELRORA.CondorSigma
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, showUser: false);
+                Utils.HandleException(exc, showMessage: false);
             }
         }
     }

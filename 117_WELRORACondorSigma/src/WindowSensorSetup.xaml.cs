@@ -7,6 +7,7 @@ using System;
 using WELRORA.UtilsManaged45;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

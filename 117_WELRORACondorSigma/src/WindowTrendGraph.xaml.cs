@@ -10,6 +10,7 @@ using WELRORA.Statistics;
 using WELRORA.UtilsManaged45;
 using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
+using WELRORA.MeasurementResultStats;
 
 namespace WELRORA.CondorSigma
 {

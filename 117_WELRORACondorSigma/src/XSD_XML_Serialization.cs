@@ -12,6 +12,7 @@ using WELRORA.CommunicationsManaged;
 using WELRORA.SensorAssemblies;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses.Calibration;
 
 namespace WELRORA.CondorSigma
 {

@@ -12,20 +12,14 @@ using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using System.Windows.Threading;
 using WELRORA.CondorSigma.Properties;
-using WELRORA.CondorSigma.Reporting;
-using WELRORA.CondorSigma.SPCAutomation;
-using WELRORA.CondorSigma.Utils;
 using WELRORA.CondorSigma.ViewModels;
 using WELRORA.CondorSigma.Views;
-using WELRORA.CondorSigma.Wpf.Interfaces;
-using WELRORA.Communications.LowLevelConnections;
-using WELRORA.Exceptions.Hardware;
 using WELRORA.Methods;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
-using WELRORA.Tweezer.ThreadCommunication;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma
 {

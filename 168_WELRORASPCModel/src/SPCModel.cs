@@ -269,8 +269,8 @@ namespace WELRORA.SPCModel
       }
       // A null resultcodes argument stays null here. Otherwise ToList passes a new list.
       GradingServices.ShowGradingOverviewWindow(measurements, resultcodes?.ToList(), method, user, gradingAllowed);
-      ViewModelGradingOverview viewModel = new ViewModelGradingOverview(measurements, resultcodes, user);
-      ViewWindowGradingOverview gradingOverviewWindow = new ViewWindowGradingOverview();
+      var viewModel = new GradingOverview.ViewModels.ViewModelGradingOverview(measurements.ToList<ISPCMeasurementData>(), resultcodes?.ToList(), _spcDataProviderInterface?.GetAllSPCResultcodeGroupsWithNone(), method, user, _applicationDirectories, gradingAllowed);
+      var gradingOverviewWindow = new GradingOverview.View.ViewWindowGradingOverview();
       gradingOverviewWindow.DataContext = viewModel;
       Mouse.OverrideCursor = null;
       return gradingOverviewWindow;

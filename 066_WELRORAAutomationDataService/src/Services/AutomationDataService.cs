@@ -122,7 +122,7 @@ namespace WELRORA.AutomationDataService.Services
             {
                 // Below Engineer level, or with no user, the list may be narrowed to this tester;
                 // engineers always see every automation.
-                if ( _dataProviderSettings.CurrentUser == null || _dataProviderSettings.CurrentUser.OperatorLevel < OperatorLevel.Engineer )
+                if ( _dataProviderSettings.CurrentUser == null || _dataProviderSettings.CurrentUser.OperatorLevel < EnOperatorLevel.Engineer )
                 {
                     if ( _dataProviderSettings.FilterOnTester )
                         loadedAutomations = _repository.GetAllAutomations(_tester?.SerialNumber);
@@ -444,7 +444,7 @@ namespace WELRORA.AutomationDataService.Services
         {
             // Template is the first method whose lowercase name starts with "default pull" or
             // "default shear"; ToLower throws if any earlier name is null.
-            METH_Methods templateSettings = _repository.GetAllMethods (false).FirstOrDefault(m => m.METH_MethodName.ToLower().StartsWith("default " + (pullMethod ? "pull" : "shear")));
+            METH_Methods templateSettings = _repository.GetAllMethods (false, null).FirstOrDefault(m => m.METH_MethodName.ToLower().StartsWith("default " + (pullMethod ? "pull" : "shear")));
             if (templateSettings?.METH_MethodNr == null)
                 return;
 

@@ -1,8 +1,5 @@
 using WELRORA.CondorSigma.ViewModels;
 using WELRORA.CondorSigma.ViewModels.Maintenance;
-using WELRORA.CoreCondorSigma.Models.CheckInlineMachine;
-using WELRORA.CoreCondorSigma.Models.MachineParameters;
-using WELRORA.LeadframeLoadingAlgorithmService.ModelLayer;
 
 namespace WELRORA.CondorSigma.Bootstrapper
 {

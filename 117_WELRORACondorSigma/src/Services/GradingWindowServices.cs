@@ -4,7 +4,6 @@ using System.Windows;
 using WELRORA.ApplicationService.Models;
 using WELRORA.CondorSigma.ViewModels;
 using WELRORA.SharedClasses;
-using WELRORA.Wafermap.Addin.ViewModel.Services;
 using WELRORA.SPCDatabase;
 
 namespace WELRORA.CondorSigma.Services

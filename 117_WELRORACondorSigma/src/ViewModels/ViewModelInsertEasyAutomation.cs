@@ -11,7 +11,6 @@ using WELRORA.NuGet.CameraService.Common;
 using WELRORA.BaseClasses;
 using Tester = WELRORA.CoreCondorSigma.Tester;
 using WELRORA.SigmaInterfaces;
-using Enums = WELRORA.SharedClasses.Enums;
 
 namespace WELRORA.CondorSigma.ViewModels
 {

@@ -1,14 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using WELRORA.CondorSigma.Utils;
 using WELRORA.CondorSigma.Views;
-using WELRORA.DatabaseFunctionality.TesterRepository.Constants;
-using WELRORA.DatabaseFunctionality.TesterRepository.Entities;
-using WELRORA.DatabaseFunctionality.TesterRepository.Services;
 using Tester = WELRORA.CoreCondorSigma.Tester;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using Utils = WELRORA.CondorSigma.Utils.Utils;
 
 namespace WELRORA.CondorSigma.ViewModels
 {

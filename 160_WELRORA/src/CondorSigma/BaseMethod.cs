@@ -267,11 +267,13 @@ namespace WELRORA.CondorSigma
         }
 
         /// <summary>
-        /// Default: an OCAP (out of control action plan) never blocks a method.
+        /// True once the method's OCAP (out of control action plan) has been carried out: the
+        /// callers then close the work sample and test no more for it. A method without an OCAP
+        /// has none to finish.
         /// </summary>
         public virtual bool OCAPConditionOkay()
         {
-            return true;
+            return false;
         }
 
         public virtual void ResetParameters()

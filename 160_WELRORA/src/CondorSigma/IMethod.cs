@@ -11,7 +11,7 @@ namespace WELRORA.CondorSigma
     /// SPC limits, the sample and result-code settings and what kind of sensor it needs. Forces
     /// are in newton.
     /// </summary>
-    public interface IMethod : IBasicMethod
+    public partial interface IMethod : IBasicMethod
     {
         /// <summary>
         /// The method interface type (for example IMethodPull), used to group methods.

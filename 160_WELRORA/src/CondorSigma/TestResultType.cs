@@ -80,6 +80,11 @@ namespace WELRORA.CondorSigma
         /// From here on (peaks and troughs) the results follow the peak finder settings instead of
         /// being defined by the user.
         /// </summary>
-        ValueTestResult = MaxPeak01
+        ValueTestResult = MaxPeak01,
+        [Description("Offline FMM")] OfflineFMM = 27, [Description("Offline G-code")] OfflineGCode = 28, [Description("Profile depth")] ProfDepth = 29, [Description("Energy")] Energy = 30, [Description("Energy heel calibration")] EnergyHeelCal = 31, // results the 073 repository keeps units for (CollectedDatabaseFunctions.SyncUserUnits)
+        // Results that the test screen (168) names.
+        [Description("Time")] Time = 32,
+        [Description("Deformation")] Deformation = 33,
+        [Description("GR&R")] GRR = 34,
     }
 }

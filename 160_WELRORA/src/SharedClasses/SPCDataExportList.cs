@@ -91,7 +91,7 @@ namespace WELRORA.CondorSigma
                                 var newexport = export.GetSampleExport(datadictionary) as ISPCDataExport;
                                 // Reads before the null check, so a prototype that returns
                                 // something that is not an ISPCDataExport throws here.
-                                newexport.ReadXml(reader);
+                                ((IXmlSerializable)newexport).ReadXml(reader);
                                 if (newexport != null)
                                 {
                                     retVal.Add(newexport);
@@ -125,7 +125,7 @@ namespace WELRORA.CondorSigma
             }
             foreach(ISPCDataExport ISPCDataExportObject in exportdefitionslist) 
             {
-                ISPCDataExportObject.WriteXml(writer);
+                ((IXmlSerializable)ISPCDataExportObject).WriteXml(writer);
             }
         }
     }    

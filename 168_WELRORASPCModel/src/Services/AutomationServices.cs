@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using WELRORA.SharedClasses;
 
 namespace WELRORA.SPCModel.Services
@@ -21,19 +22,28 @@ namespace WELRORA.SPCModel.Services
             if(!string.IsNullOrEmpty(formName))
             {
                 //Insert or get form
-                var spcForm = _spcDataProviderInterface.GetOrInsertSPCForm(formName);
+                var spcForm = _spcDataProviderInterface.GetAllSPCForms(null, false).FirstOrDefault(form => form.Name == formName);
+                if (spcForm == null)
+                {
+                    spcForm = _spcDataProviderInterface.InsertSPCForm();
+                    spcForm.Name = formName;
+                    _spcDataProviderInterface.Save();
+                }
                 // A null dictionary still returns the form, created if absent, just without
                 // fields.
                 if (formItems != null)
                 {
-                    foreach (var formItem in formItems)
+                    //Insert or get fields and fielditems (field number => item number)
+                    var formValues = _spcDataProviderInterface.StoreMetadataToFormValues(formItems);
+                    var formFields = _spcDataProviderInterface.GetFormFieldsForForm(spcForm.FormNr);
+                    foreach (int fieldNr in formValues.Keys)
                     {
-                        //Insert or get fields and fielditems
-                        var spcField = _spcDataProviderInterface.GetOrInsertSPCField(formItem.Key);
                         // The form must exist before this step because the link needs its FormNr,
                         // and the field needs its FieldNr.
-                        _spcDataProviderInterface.GetOrInsertSPCFormField(spcForm.FormNr, spcField.FieldNr);
-                        _spcDataProviderInterface.GetOrInsertSPCFieldItem(spcField.FieldNr, formItem.Value);
+                        if (formFields?.Any(formField => formField.FieldNr == fieldNr) != true)
+                        {
+                            _spcDataProviderInterface.InsertSPCFormField(spcForm.FormNr, fieldNr, false);
+                        }
                     }
                 }
                 return spcForm;

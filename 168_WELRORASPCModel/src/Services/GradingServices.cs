@@ -106,7 +106,7 @@ namespace WELRORA.SPCModel.Services
 				{
 					return true;
 				}
-				Utils.ReportProgress("Grading measurement", new object[0]);
+				Utils.ReportProgress("Grading measurement");
 				methodSetting = measresult.Method;
 				if (methodSetting == null)
 				{

@@ -139,7 +139,7 @@ namespace WELRORA.SPCModel.Services
             IMethod method,
             SS.StagePosition stagePosition,
             FocusFindingModel focusFindingModel,
-            double? safezheight
+            double? safezheight = null
         )
         {
             // An empty dictionary returns a completed task at once, without touching the tester or

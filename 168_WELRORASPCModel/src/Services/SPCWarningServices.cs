@@ -1,6 +1,7 @@
 using WELRORA.MeasurementResultStats;
 using WELRORA.NuGet.MVVM.Commands;
 using WELRORA.SharedClasses;
+using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.SPCModel.Services

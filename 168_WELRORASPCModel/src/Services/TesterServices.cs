@@ -151,7 +151,7 @@ namespace WELRORA.SPCModel.Services
 		{
 			if (!_tester.VerifySafeToStartTest(out var reason))
 			{
-				Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(), reason, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				Utils.MessageBoxImpl.MessageBoxShow(UtilsParentWindowTracking.GetCurrentParent(), reason, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
 				return false;
 			}
 			return true;
@@ -182,7 +182,7 @@ namespace WELRORA.SPCModel.Services
 							}
 							catch (NoCameraAssignedException reason)
 							{
-								Utils.HandleExpectedException(reason, logToHistory: false);
+								Utils.HandleExpectedException(reason, false);
 							}
 						}
 
@@ -234,7 +234,7 @@ namespace WELRORA.SPCModel.Services
 						if (_tester.CurrentStagePosition != StagePosition.Lift &&
 							tester.EnableDeepAccessTest && method.MovesDuringExecution)
 						{
-							tester.MoveFromCameraToRelativeToolPosition();
+							tester.MoveFromCameraToRelativeToolPosition(true);
 						}
 
 						// Calibration methods are initialised before the first run and again after
@@ -307,7 +307,7 @@ namespace WELRORA.SPCModel.Services
 							}
 
 							// Move to correct starting pos (happens in executemethod) and ensure position setting are right if motion is interrupted by an exception
-							tester.GetPositionRaw(updateX: true, updateVideo: true);
+							tester.GetPositionRaw(updateNowAndWait: true);
 
 							// Start recording video
 							if (cameraServiceUi != null)
@@ -468,7 +468,7 @@ namespace WELRORA.SPCModel.Services
 					}
 					catch (Exception e)
 					{
-						Utils.HandleException(e, logToHistory: false);
+						Utils.HandleException(e, false);
 					}
 				}
 			}
@@ -489,7 +489,7 @@ namespace WELRORA.SPCModel.Services
 		{
 			if (sample.EndDateTime == null)
 			{
-				List<ISPCMeasurement> measurements = DataProviderInterface.GetSPCMeasurementsForSampleNr(sample.SampleNr)?.ToList();
+				List<ISPCMeasurement> measurements = DataProviderInterface.GetSPCMeasurementsForSampleNr(sample.SampleNr, null)?.ToList();
 				ExportServices.PerformSampleExport(sample, measurements);
 			}
 			if (sample.EndDateTime == null)
@@ -790,7 +790,7 @@ namespace WELRORA.SPCModel.Services
 			}
 			catch (Exception e)
 			{
-				Utils.HandleException(e, logToHistory: false);
+				Utils.HandleException(e, false);
 			}
 		}
 
@@ -838,7 +838,8 @@ namespace WELRORA.SPCModel.Services
 			{
 				// Save measuremens in database
 				double correlationFactor = corrFactor ?? (measMethod as IMethodRequiringBondTester).ForceCorrelation;
-				spcMeasurements = DataProviderInterface.SPCMeasurementsSave(iMeasurements, export: export, corrFactor: correlationFactor, automationNr: automationNr, runNr: runNr, matrixLocationsIdentifier: matrixLocationsIdentifier);
+				spcMeasurements = DataProviderInterface.SPCMeasurementsSave(iMeasurements, null, iviewmodeltestscreen.GrrMode,
+					correlationFactor, export, automationNr, runNr, matrixLocationsIdentifier);
 			}, nameof(SaveMeasurements));
 
 			// Store picture
@@ -1068,7 +1069,7 @@ namespace WELRORA.SPCModel.Services
 							}
 							catch (Exception e)
 							{
-								Utils.HandleException(e, logToHistory: false);
+								Utils.HandleException(e, false);
 							}
 						}
 
@@ -1141,7 +1142,7 @@ namespace WELRORA.SPCModel.Services
 								}
 								else
 								{
-									DataProviderInterface.DeleteSPCMeasurement(meas);
+									DataProviderInterface.DeleteSPCMeasurement(meas, false);
 								}
 							}, callingfunction + ", measurement not accepted, delete from database");
 
@@ -1150,7 +1151,7 @@ namespace WELRORA.SPCModel.Services
 					}
 					catch (Exception e)
 					{
-						Utils.HandleException(e, logToHistory: false);
+						Utils.HandleException(e, false);
 					}
 
 					Utils.ReportProgress(progressinfo);
@@ -1162,7 +1163,7 @@ namespace WELRORA.SPCModel.Services
 			}
 			catch (Exception e)
 			{
-				Utils.HandleException(e, logToHistory: false);
+				Utils.HandleException(e, false);
 				return null;
 			}
 		}
@@ -1230,12 +1231,12 @@ namespace WELRORA.SPCModel.Services
 				// ones are ignored.
 				if (++_nrOfNoCameraAssignedExceptions <= 1)
 				{
-					Utils.HandleException(e, logToHistory: false);
+					Utils.HandleException(e, false);
 				}
 			}
 			catch (Exception e)
 			{
-				Utils.HandleException(e, logToHistory: false);
+				Utils.HandleException(e, false);
 			}
 		}
 
@@ -1309,8 +1310,8 @@ namespace WELRORA.SPCModel.Services
 					{
 						result = GradingServices.PerformGrading(null,
 							meas, measresult, iviewmodeltestscreen,
-							showMessageIfRuleFired: true,
-							selectedTestResultType: iviewmodeltestscreen.SelectedTestResultType);
+							true,
+							iviewmodeltestscreen.SelectedTestResultType);
 					});
 			}, $"{nameof(TesterServices)}.{nameof(PerformGrading)}");
 			return result;

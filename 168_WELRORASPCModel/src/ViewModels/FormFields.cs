@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using WELRORA.SharedClasses;
+using BarcodeStringParser = WELRORA.CondorSigma.BarcodeStringParser;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 

@@ -6,6 +6,11 @@ namespace WELRORA.SPCModel.ViewModels
     {
         public byte ActionNr { get; set; }
         public string ActionName { get; set; }
+
+        /// <summary>
+        /// The action number of a result code that fails the measurement (2, ENResultCodeActions.Failed).
+        /// </summary>
+        public const byte Stop = 2;
     }
 
     public static class ResultcodeActions

@@ -109,11 +109,11 @@ public sealed class ViewModelFieldItems : ViewModelBase
     public string WindowTitle => $"{Resources.ViewWindowFieldItems_Title} '{SelectedSPCField?.Name}'";
     /// <summary>
     /// Tester selection is offered only when filtering by tester is on and the user ranks above
-    /// LEVEL1.
+    /// Operator.
     /// </summary>
     public Visibility ShowTesterSelectionButton =>
         SPCModel.GetSPCDataProviderSettings() is { FilterOnTester: true } spcDataProviderSettings
-        && (spcDataProviderSettings.CurrentUser?.OperatorLevel > EnOperatorLevel.LEVEL1)
+        && (spcDataProviderSettings.CurrentUser?.OperatorLevel > EnOperatorLevel.Operator)
             ? Visibility.Visible
             : Visibility.Collapsed;
 
@@ -151,7 +151,7 @@ public sealed class ViewModelFieldItems : ViewModelBase
     }
     /// <summary>
     /// Does nothing when the data provider or its settings are missing. With tester filtering,
-    /// LEVEL1 users and below use the two-argument query, while higher users pass false as a third
+    /// Operators and below use the two-argument query, while higher users pass false as a third
     /// argument.
     /// </summary>
     private void PrepareSPCFieldItems()
@@ -166,9 +166,9 @@ public sealed class ViewModelFieldItems : ViewModelBase
             IList<ISPCFieldItems> spcfielditems = null;
             if (spcDataProviderSettings.FilterOnTester && user != null)
             {
-                if (user.OperatorLevel <= EnOperatorLevel.LEVEL1) spcfielditems = spcDataProviderInterface.GetSPCFieldItemsForSPCField(SelectedSPCField.FieldNr, SPCModel.GetTester()?.SerialNumber);
+                if (user.OperatorLevel <= EnOperatorLevel.Operator) spcfielditems = spcDataProviderInterface.GetSPCFieldItemsForSPCField(SelectedSPCField.FieldNr, SPCModel.GetTester()?.SerialNumber, true);
                 else  spcfielditems = spcDataProviderInterface.GetSPCFieldItemsForSPCField(SelectedSPCField.FieldNr, SPCModel.GetTester()?.SerialNumber, false);
-            } else spcfielditems = spcDataProviderInterface.GetSPCFieldItemsForSPCField(SelectedSPCField.FieldNr);
+            } else spcfielditems = spcDataProviderInterface.GetSPCFieldItemsForSPCField(SelectedSPCField.FieldNr, null, false);
             // The list is replaced before the null check, so a field without items shows an empty
             // list with no selection.
             SPCFieldItems = new ObservableCollection<FieldItemWithPicture>();
@@ -246,14 +246,14 @@ public sealed class ViewModelFieldItems : ViewModelBase
                     if (image.Width >= image.Height)
                     {
                         int scale = Math.Max(1, image.Width / 150);
-                        Bitmap bmp = image.ResizeImage(150, image.Height / scale);
+                        Bitmap bmp = UtilsBitmaps.ResizeImage(image, 150, image.Height / scale, false);
                         bmp.Save(saveFile);
                         bmp.Dispose();
                     }
                     else
                     {
                         int scale = Math.Max(1, image.Height / 100);
-                        Bitmap bmp = image.ResizeImage(image.Width / scale, 100);
+                        Bitmap bmp = UtilsBitmaps.ResizeImage(image, image.Width / scale, 100, false);
                         bmp.Save(saveFile);
                         bmp.Dispose();
                     }

@@ -135,7 +135,7 @@ namespace WELRORA.SPCModel.ViewModels
                     // The collection is replaced with the whole list after every sample, so the
                     // chart grows while the loop runs.
                     GraphData.Clear();
-                    GraphData.AddRange(lGraphData);
+                    foreach (IMeasurementGraphData graphData in lGraphData) GraphData.Add(graphData);
                 }
             }
         }

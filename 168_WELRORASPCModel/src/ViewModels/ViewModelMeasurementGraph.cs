@@ -417,7 +417,7 @@ namespace WELRORA.SPCModel.ViewModels
                     // dispatcher thread; editedsettings is only set once the dialog has returned.
                     TaskServices.PerformInvokeDispatcherAction(() =>
                         {
-                            UIElement uiElement = method.MeasurementGraphSettings?.GetUIElement();
+                            UIElement uiElement = method.MeasurementGraphSettings?.GetUIElementMeasurementGraphSettings();
                             if (uiElement != null)
                             {
                                 UtilsParentWindowTracking.WrapWindowShowDialogAroundUIElement(Resources.ViewModelMeasurementGraph_GraphSettings, uiElement);

@@ -104,7 +104,7 @@ namespace WELRORA.SPCModel.ViewModels
                         continue;
                     }
 
-                    IList<ISPCMeasurement> measurements = _spcDataProviderInterface.GetSPCMeasurementsForSampleNr(latestSPCSample.SampleNr);
+                    IList<ISPCMeasurement> measurements = _spcDataProviderInterface.GetSPCMeasurementsForSampleNr(latestSPCSample.SampleNr, null);
 
                     if (measurements == null)
                     {
@@ -147,7 +147,7 @@ namespace WELRORA.SPCModel.ViewModels
             catch (Exception except)
             {
                 // Counts gathered before the exception are kept and still shown.
-                Utils.HandleException(except, logAsError:false);
+                Utils.HandleException(except, false);
             }
             UpdateViewModels();
         }
@@ -275,8 +275,8 @@ namespace WELRORA.SPCModel.ViewModels
                         {
                             // The call's result is true for a failing value, which is why it is
                             // negated to give pass.
-                            bool valueIsPass = spcWarnings.CheckIfValueIsFail(spcMeasurementResult.Result, correlationFactor, testResultType);
-                            AddToDictionary(testResultType.stringValueOf(), pass:!valueIsPass);
+                            bool valueIsPass = spcWarnings.CheckIfValueIsFail(spcMeasurementResult.Result, correlationFactor, testResultType, StatisticsType.Value);
+                            AddToDictionary(EnumUtils.stringValueOf(testResultType), pass:!valueIsPass);
                         }
                     }
                 }

@@ -24,6 +24,7 @@ using WELRORA.SharedClasses;
 using WELRORA.SharedClasses.AOIOverView;
 using WELRORA.SharedClasses.AutogradingSettings;
 using WELRORA.SigmaInterfaces;
+using WELRORA.TesterInterface;
 using WELRORA.SPCModel.Properties;
 using WELRORA.SPCModel.Services;
 using WELRORA.SPCModel.ViewModels.Converters;
@@ -115,7 +116,7 @@ namespace WELRORA.SPCModel.ViewModels
             }
             catch (Exception e)
             {
-                Utils.HandleException(e, log: false);
+                Utils.HandleException(e, false);
             }
 
             // handler for property changed
@@ -173,7 +174,7 @@ namespace WELRORA.SPCModel.ViewModels
             this.PrintCommand = new RelayCommand(this.Print, $"{classAndVoidName}.{nameof(this.Print)}", isBusyCheckCommand: true);
             this.EditCommand = new RelayCommand(this.Edit, $"{classAndVoidName}.{nameof(this.Edit)}", isBusyCheckCommand: true);
 
-            this.SaveFormsLayoutCommand = new RelayCommand(this.SaveFormsLayout, $"{classAndVoidName}.{nameof(this.SaveFormsLayout)}", isBusyCheckCommand: true);
+            this.SaveFormsLayoutCommand = new DelegateCommand(this.SaveFormsLayout, $"{classAndVoidName}.{nameof(this.SaveFormsLayout)}", isBusyCheckCommand: true);
 
             this.OpenSampleCommand = new RelayCommand(this.OpenSample, $"{classAndVoidName}.{nameof(this.OpenSample)}", isBusyCheckCommand: true);
             this.OpenSelectedSampleCommand = new RelayCommand(this.OpenSelectedSample, $"{classAndVoidName}.{nameof(this.OpenSelectedSample)}", isBusyCheckCommand: true);
@@ -228,18 +229,21 @@ namespace WELRORA.SPCModel.ViewModels
                 joystickButtonFunctionalityHandler.ClearProgrammableCommands();
 
                 //Add/adjust the actions to the buttons
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.ESC, new RelayCommandBusyCheck(this.PerformDeleteMeasurement, $"{nameof(ViewModelTestScreen)}.{nameof(PerformDeleteMeasurement)}"));
-                // ENTER starts a test without a busy check. PerformTest handles a busy machine
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Delete, new RelayCommandBusyCheck(this.PerformDeleteMeasurement, $"{nameof(ViewModelTestScreen)}.{nameof(PerformDeleteMeasurement)}"));
+                // DoTest (ENTER) starts a test without a busy check. PerformTest handles a busy machine
                 // itself.
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.ENTER, new RelayCommand(this.PerformTest, $"{nameof(ViewModelTestScreen)}.{nameof(PerformTest)}"));
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.SPACE, new RelayCommandBusyCheck(this.PerformSpecialFunction, $"{nameof(ViewModelTestScreen)}.{nameof(PerformSpecialFunction)}"));
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.SAMPLE, new RelayCommandBusyCheck(this.PerformNewSample, $"{nameof(ViewModelTestScreen)}.{nameof(PerformNewSample)}"));
-                // The EVENT, letter and arrow buttons all share PerformGrading, which receives the
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.DoTest, new RelayCommand(this.PerformTest, $"{nameof(ViewModelTestScreen)}.{nameof(PerformTest)}"));
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.SpecialFunction, new RelayCommandBusyCheck(this.PerformSpecialFunction, $"{nameof(ViewModelTestScreen)}.{nameof(PerformSpecialFunction)}"));
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.NewSample, new RelayCommandBusyCheck(this.PerformNewSample, $"{nameof(ViewModelTestScreen)}.{nameof(PerformNewSample)}"));
+                // The Grading (EVENT), letter and arrow buttons all share PerformGrading, which receives the
                 // pressed button as its parameter. DoGrading maps that button to a grade.
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.EVENT, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.A, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.B, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
-                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.C, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Grading, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Grade_1, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Grade_2, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
+                joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Grade_3, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
+                // The joystick of WELRORA.TesterInterface.JoystickButtons has no D, E, arrow and
+                // reset buttons; these stay out until a joystick that has them is known.
+#if JOYSTICK_WITH_LETTER_AND_ARROW_BUTTONS
                 joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.D, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
                 joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.E, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
                 joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.LeftArrow, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
@@ -247,6 +251,7 @@ namespace WELRORA.SPCModel.ViewModels
                 joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.RightArrow, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
                 joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.DownArrow, new DelegateCommandBusyCheck(this.PerformGrading(), $"{nameof(ViewModelTestScreen)}.{nameof(PerformGrading)}"));
                 joystickButtonFunctionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Arrow, new RelayCommandBusyCheck(this.PerformResetMethod, $"{nameof(ViewModelTestScreen)}.{nameof(PerformResetMethod)}"));
+#endif
 
                 //Enable joystick buttons
                 joystickButtonFunctionalityHandler.EnableJoystickButtons(false);
@@ -1061,7 +1066,7 @@ namespace WELRORA.SPCModel.ViewModels
                 if (measurement != null)
                 {
                     //First update the ISPCMeasurement
-                    measurement.SPCMeasurementResults.FirstOrDefault(r => r.ResultNr == (int)TestResultType.Grading).Result = changedaoimeas.TestResults.FirstOrDefault(t => t.TestResultType == TestResultType.Grading).Value;
+                    measurement.SPCMeasurementResults.FirstOrDefault(r => r.ResultNr == (int)TestResultType.Percentage).Result = changedaoimeas.TestResults.FirstOrDefault(t => t.TestResultType == TestResultType.Percentage).Value;
 
                     //Save
                     this._spcdataproviderinterface.MeasurementSaveDetails(changedaoimeas as IMeasurement, appdirs.ResultsDir, measurement.SampleNr, measurement.MeasurementNr);
@@ -1155,7 +1160,7 @@ namespace WELRORA.SPCModel.ViewModels
             }
             catch (Exception e)
             {
-                Utils.HandleException(e, log: false);
+                Utils.HandleException(e, false);
             }
         }
 
@@ -1175,23 +1180,24 @@ namespace WELRORA.SPCModel.ViewModels
             long? oldGrading = 0;
             try
             {
-                // Buttons A to E map to gradings 1 to 5, and the four arrows to 6 to 9. EVENT and
-                // any other button give null, which PerformGrading receives as "no fixed grade";
+                // Buttons Grade_1 to Grade_3 (A to C) map to gradings 1 to 3 (D, E and the four
+                // arrows to 4 to 9). Grading (EVENT) and any other button give null, which PerformGrading receives as "no fixed grade";
                 // RegradeMeasurements relies on this.
                 switch (button)
                 {
-                    case JoystickButtons.A:
+                    case JoystickButtons.Grade_1:
                         selectedGrading = 1;
                         break;
 
-                    case JoystickButtons.B:
+                    case JoystickButtons.Grade_2:
                         selectedGrading = 2;
                         break;
 
-                    case JoystickButtons.C:
+                    case JoystickButtons.Grade_3:
                         selectedGrading = 3;
                         break;
 
+#if JOYSTICK_WITH_LETTER_AND_ARROW_BUTTONS
                     case JoystickButtons.D:
                         selectedGrading = 4;
                         break;
@@ -1216,7 +1222,8 @@ namespace WELRORA.SPCModel.ViewModels
                         selectedGrading = 9;
                         break;
 
-                    case JoystickButtons.EVENT:
+#endif
+                    case JoystickButtons.Grading:
                     default:
                         selectedGrading = null;
                         break;
@@ -1299,7 +1306,7 @@ namespace WELRORA.SPCModel.ViewModels
             {
                 foreach (ISPCMeasurement item in this.SelectedSPCMeasurements)
                 {
-                    double correlation = item.SPCMeasurementResults.FirstOrDefault(m => m.ResultNr == (int)TestResultType.Force)?.Correlation ?? 0.0;
+                    double correlation = item.SPCMeasurementResults.FirstOrDefault(m => m.ResultNr == (int)TestResultType.ForcePeakValue)?.Correlation ?? 0.0;
                     this.VMMeasurementGraph.AddMeasurement(BaseMeasurement.SuggestFileNameMeasurement(item.SampleNr, item.MeasurementNr), item, System.Threading.CancellationToken.None, correlation);
                 }
             }
@@ -1420,7 +1427,7 @@ namespace WELRORA.SPCModel.ViewModels
             }
             catch (Exception e)
             {
-                Utils.HandleException(e, log: false);
+                Utils.HandleException(e, false);
             }
         }
 
@@ -1977,7 +1984,7 @@ namespace WELRORA.SPCModel.ViewModels
                 } //Best effort, otherwise the UI might get blocked
                 catch (Exception exc)
                 {
-                    Utils.HandleException(exc, log: false);
+                    Utils.HandleException(exc, false);
                 }
             }).ConfigureAwait(continueOnCapturedContext: false);
         }
@@ -2083,7 +2090,7 @@ namespace WELRORA.SPCModel.ViewModels
                 ENMeasurementSavedStates state = measurementwithsavestate.Item2;
                 // Only a save that continues the workflow disables the measurement. Skipped or
                 // undefined saves are left as they are.
-                if (measurement != null && state == ENMeasurementSavedStates.ContinueWorkflow)
+                if (measurement != null && state == ENMeasurementSavedStates.Saved)
                 {
                     measurement.Disabled = true;
                     this.MeasurementResultStatistics.DisableMeasurement(measurement);
@@ -2134,7 +2141,7 @@ namespace WELRORA.SPCModel.ViewModels
             (Tester as ITesterSupportForEditingMethods).GetJoystickButtonFuctionalityHandler()
                 .WrapAroundRememberingProgrammableJoystickCommands(() =>
                 {
-                    this.DoGrading(JoystickButtons.EVENT);
+                    this.DoGrading(JoystickButtons.Grading);
                 }
             );
         }
@@ -2327,7 +2334,7 @@ namespace WELRORA.SPCModel.ViewModels
             }
             catch (Exception exc)
             {
-                Utils.HandleException(exc, log: false);
+                Utils.HandleException(exc, false);
                 return false;
             }
             return true;
@@ -2661,7 +2668,7 @@ namespace WELRORA.SPCModel.ViewModels
                     foreach (TestResultDefinition definition in resultDefinitions)
                     {
                         //Show correlation factor if a force unit is being gathered
-                        if((byte)definition.TestResultType == (byte)TestResultType.Force)
+                        if((byte)definition.TestResultType == (byte)TestResultType.ForcePeakValue)
                         {
                             currentXceedMeasurementColumnsData.Add(TestScreenMeasurementsColumnDataFlyWeights.MeasurementCorrelationFactor);
                         }
@@ -2818,7 +2825,7 @@ namespace WELRORA.SPCModel.ViewModels
                             this.AvailableSamples.Clear(); //Must happen on dispactcher otherwise corruption
                             this.AvailableSamples.AddRange(samples);
 
-                            if (this.ViewAvailableSamples.SelectFirst() is ISPCSample selectFirst)
+                            if (Utils45.SelectFirst(this.ViewAvailableSamples) is ISPCSample selectFirst)
                             {
                                 this.SelectedSPCSamples.Add(selectFirst);
                             }
@@ -2852,7 +2859,7 @@ namespace WELRORA.SPCModel.ViewModels
                         if (this._firstload && this.SelectedSPCSample != null)
                         {
                             //See ST-2185
-                            if ((this.ViewAvailableMeasurements.SelectFirst() is ISPCMeasurement selectFirst) && (selectFirst.SampleNr == this.SelectedSPCSample.SampleNr)) //always select the first available measurement from the first sample
+                            if ((Utils45.SelectFirst(this.ViewAvailableMeasurements) is ISPCMeasurement selectFirst) && (selectFirst.SampleNr == this.SelectedSPCSample.SampleNr)) //always select the first available measurement from the first sample
                             {
                                 try
                                 {
@@ -2873,7 +2880,7 @@ namespace WELRORA.SPCModel.ViewModels
             }
             catch (Exception e)
             {
-                Utils.HandleException(e, log: false);
+                Utils.HandleException(e, false);
             }
 
             // With both views visible, the selected view is applied so only one stays visible.
@@ -3130,13 +3137,13 @@ namespace WELRORA.SPCModel.ViewModels
                                                         {
                                                             ISensorAssembly sensor = this.VMSensorMethodForm?.SelectedSensor?.GetSensorAssembly();
                                                             bool measurementsityped = this.ViewAvailableMeasurements != null && this.ViewAvailableMeasurements.GroupDescriptions != null && this.ViewAvailableMeasurements.GroupDescriptions.Count > 0;
-                                                            ISPCWarnings warnings = method.SPCWarnings;
+                                                            SPCWarnings warnings = method.SPCWarnings;
 
                                                             mrs.InitResultStatistics(this.ResultCodes, resultsofsample, this._groupdataprovider, method, sensor, measurementsityped, GrrMode);
                                                         }
                                                         else
                                                         {
-                                                            ISPCWarnings warnings = method.SPCWarnings;
+                                                            SPCWarnings warnings = method.SPCWarnings;
 
                                                             mrs.AddSampleMeasurements(method, resultsofsample);
                                                         }
@@ -3190,7 +3197,7 @@ namespace WELRORA.SPCModel.ViewModels
                     }
                     catch (Exception e)
                     {
-                        Utils.HandleException(e, log: false);
+                        Utils.HandleException(e, false);
                     }
                     finally
                     {
@@ -3255,7 +3262,7 @@ namespace WELRORA.SPCModel.ViewModels
                 //Skipped?
                 if (TesterServices.Instance.MeasurementSkipped == true)
                 {
-                    return new Tuple<ISPCMeasurement, ENMeasurementSavedStates>(null, ENMeasurementSavedStates.SkipMeasurement);
+                    return new Tuple<ISPCMeasurement, ENMeasurementSavedStates>(null, ENMeasurementSavedStates.Skipped);
                 }
 
                 //Did  things ok
@@ -3270,13 +3277,13 @@ namespace WELRORA.SPCModel.ViewModels
                     ExportServices.PerformMeasurementExport(spcMeasurements);
 
                     //Return to work
-                    return new Tuple<ISPCMeasurement, ENMeasurementSavedStates>(spcMeasurement, ENMeasurementSavedStates.ContinueWorkflow);
+                    return new Tuple<ISPCMeasurement, ENMeasurementSavedStates>(spcMeasurement, ENMeasurementSavedStates.Saved);
                 }
             }
 
             // This is returned when not in automation mode or when the measurement was neither
-            // skipped nor accepted. Callers can tell this apart from ContinueWorkflow.
-            return new Tuple<ISPCMeasurement, ENMeasurementSavedStates>(null, ENMeasurementSavedStates.Undefined);
+            // skipped nor accepted. Callers can tell this apart from Saved.
+            return new Tuple<ISPCMeasurement, ENMeasurementSavedStates>(null, ENMeasurementSavedStates.NotSaved);
         }
 
         /// <summary>
@@ -3543,7 +3550,7 @@ namespace WELRORA.SPCModel.ViewModels
             }
             catch (Exception e)
             {
-                Utils.HandleException(e, log: false);
+                Utils.HandleException(e, false);
             }
         }
 

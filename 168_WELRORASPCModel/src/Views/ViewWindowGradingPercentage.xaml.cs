@@ -135,6 +135,10 @@ namespace WELRORA.SPCModel.Views
                 functionalityHandler.RememberCurrentProgrammableJoystickFunctionality();
                 functionalityHandler.ClearProgrammableCommands();
 
+                // The joystick of WELRORA.TesterInterface.JoystickButtons has no Left, Right, Top,
+                // XLeft, XRight and YRight buttons (T-series); these stay out until that joystick
+                // is known.
+#if JOYSTICK_WITH_LETTER_AND_ARROW_BUTTONS
                 //left button OK, right button OK
                 functionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Left, new RelayCommandBusyCheck(() => PerformConfirmPercentage(), "ViewWindowGradingPercentage.PerformConfirmPercentage"));
                 functionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.Right, new RelayCommandBusyCheck(() => PerformConfirmPercentage(), "ViewWindowGradingPercentage.PerformConfirmPercentage"));
@@ -148,6 +152,7 @@ namespace WELRORA.SPCModel.Views
                 // 10.
                 functionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.XLeft, new RelayCommandBusyCheck(() => PerformGrade2(), "ViewWindowGradingPercentage.PerformGrade2")); ;
                 functionalityHandler.AddOrAdjustProgrammableCommand(JoystickButtons.YRight, new RelayCommandBusyCheck(() => PerformGrade3(), "ViewWindowGradingPercentage.PerformGrade3")); ;
+#endif
 
                 // The false argument is passed after all commands are registered.
                 functionalityHandler.EnableJoystickButtons(false);

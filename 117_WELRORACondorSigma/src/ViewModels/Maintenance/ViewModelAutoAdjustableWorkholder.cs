@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using WELRORA.ApplicationService.Models;
 using WELRORA.CondorSigma.Helper;
-using WELRORA.CondorSigma.Localizations;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.MVVM.Commands;
 using WELRORA.SharedClasses;

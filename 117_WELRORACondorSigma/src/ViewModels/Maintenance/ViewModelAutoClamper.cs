@@ -12,8 +12,6 @@ using WELRORA.NuGet.Communication.Models;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.MainLogger.Services;
 using WELRORA.NuGet.MVVM.Commands;
-using WELRORA.PLC.ErrorHandling.Models;
-using WELRORA.PLC.ErrorHandling.ViewModels;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Wpf.MVVM;
 using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;

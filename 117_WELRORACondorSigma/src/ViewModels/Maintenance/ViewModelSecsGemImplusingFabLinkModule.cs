@@ -7,7 +7,6 @@ using WELRORA.SecsGemUsingFabLink.ServiceUI;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SharedClasses;
 using WELRORA.SubstrateMapService.ServiceUI;
-using WELRORA.WafermapEditor.ServiceUI;
 using WELRORA.Wpf.MVVM;
 using WELRORA.Keyence.Barcode.Scanner.ServiceUI;
 using System;

@@ -6,7 +6,6 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.Wpf.MVVM;
 using WELRORA.NuGet.GenericIocContainer;
 using System.Threading;
-using WELRORA.Commerzielle_Software.ApplicationServices.Services.ApplicationService;
 using WELRORA.ApplicationService.Models;
 
 namespace WELRORA.CondorSigma.ViewModels.Maintenance

@@ -42,11 +42,11 @@ namespace WELRORA.SPCModel.ViewModels.Converters
                 // ResultNr is taken to be a TestResultType value, and the limits are checked
                 // against that type.
                 TestResultType measurementResultType = (TestResultType) result.ResultNr;
-                if (_warnings.CheckIfValueIsFail(result.Result, result.Correlation, measurementResultType))
+                if (_warnings.CheckIfValueIsFail(result.Result, result.Correlation, measurementResultType, StatisticsType.Value))
                 {
                     return new BrushConverter().ConvertFrom("#FFBD2A33") as SolidColorBrush;
                 }
-                else if (_warnings.CheckIfValueIsWarning(result.Result, result.Correlation, measurementResultType))
+                else if (_warnings.CheckIfValueIsWarning(result.Result, result.Correlation, measurementResultType, StatisticsType.Value))
                 {
                     return System.Windows.Media.Brushes.Orange;
                 }

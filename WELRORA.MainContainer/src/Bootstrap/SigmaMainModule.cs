@@ -1,0 +1,81 @@
+using WELRORA.AuthorizationService.ServiceUI;
+using WELRORA.AutoClamperProtocol.ServiceUI;
+using WELRORA.Autograding.ServiceUI;
+using WELRORA.ImageProcessing.ServiceUI;
+using WELRORA.Keyence.Barcode.Scanner.ServiceUI;
+using WELRORA.Keyence.TouchdownPositionSensor.ServiceUI;
+using WELRORA.LightCurtain.ServiceUI;
+using WELRORA.Loadport_OHT_AGV.ServiceUI;
+using WELRORA.MainContainer.Resolver;
+using WELRORA.MapToFieldNamesService.ServiceUI;
+using WELRORA.Mock.DigitalIo.ServiceUI;
+using WELRORA.NuGet.Communication;
+using WELRORA.NuGet.Communicators;
+using WELRORA.NuGet.Communicators.Models;
+using WELRORA.NuGet.Communicators.TCP;
+using WELRORA.NuGet.GenericIocContainer;
+using WELRORA.NuGet.InfrastructureModels;
+using WELRORA.QueryModel.ServiceUI;
+using WELRORA.SecsGemUsingFabLink.ServiceUI;
+using WELRORA.TableMapSetupWizard.ServiceUI;
+using WELRORA.WorkholderForLeadframesAutoAdjustable.ServiceUI;
+
+namespace WELRORA.MainContainer.Bootstrap
+{
+    /// <summary>
+    /// Registers the services of the application. The main logger and the main exception handler
+    /// interceptors are in every <see cref="GenericContainerBuilder"/> already. A service that runs
+    /// one device is one instance per container; the barcode scanners (one at the load port, one at
+    /// the leadframe loader) and the communicators (one link per resolve, made from the resolve's
+    /// parameters) are new on every resolve. Every software module also gets an entry keyed by its
+    /// <see cref="ServiceIds"/> value, so the main window can start the modules of the
+    /// configuration by id.
+    /// </summary>
+    public class SigmaMainModule : ISigmaMainModule
+    {
+        public virtual GenericContainerBuilder Bootstrap()
+        {
+            var container = new GenericContainerBuilder();
+
+            container.RegisterSingleInstanceService<SigmaMainResolver, ISigmaMainResolver>();
+            container.RegisterSingleInstanceService<ApplicationConfigurationServiceUI, IApplicationConfigurationServiceUI>();
+
+            // Communicators, resolved by type with the link's settings as parameters.
+            container.RegisterKeyedService<SocketClientCommunicationServiceAsync, ICommunicationServiceAsync>(CommunicationType.Socket_Client);
+            container.RegisterKeyedService<TcpClientCommunicatorService, ICommunicatorServiceBase>(CommunicatorTypes.TcpClientCommunicator);
+
+            // Service UIs.
+            container.RegisterService<BarcodeScannerServiceUI, IBarcodeScannerServiceUI>();
+            container.RegisterSingleInstanceService<LoadportOHTAGVServiceUI, ILoadportOHTAGVServiceUI>();
+            container.RegisterSingleInstanceService<SecsGemUsingFablinkServiceUI, ISecsGemUsingFablinkServiceUI>();
+            container.RegisterSingleInstanceService<TableMapSetupServiceUI, ITableMapSetupServiceUI>();
+            container.RegisterSingleInstanceService<TouchdownPositionSensorServiceUI, ITouchdownPositionSensorServiceUI>();
+            container.RegisterSingleInstanceService<MapVariableNameToFieldNameServiceUI, IMapVariableNameToFieldNameServiceUI>();
+            container.RegisterSingleInstanceService<MockDigitalIoServiceUi, IMockDigitalIoServiceUi>();
+            container.RegisterSingleInstanceService<WorkholderForLeadframesAutoAdjustableServiceUi, IWorkholderForLeadframesAutoAdjustableServiceUi>();
+            container.RegisterSingleInstanceService<AuthorizationServiceUi, IAuthorizationServiceUi>();
+            container.RegisterSingleInstanceService<AutoClamperProtocolServiceUi, IAutoClamperProtocolServiceUi>();
+            container.RegisterSingleInstanceService<AutogradingServiceUI, IAutogradingServiceUI>();
+            container.RegisterSingleInstanceService<ImageProcessingServiceUI, IImageProcessingServiceUI>();
+            container.RegisterSingleInstanceService<LightCurtainServiceUi, ILightCurtainServiceUi>();
+            container.RegisterSingleInstanceService<SpcQueryModelServiceUI, ISpcQueryModelServiceUI>();
+
+            // The software modules by id.
+            container.RegisterKeyedService<ApplicationServiceUi<IBarcodeScannerServiceUI>, IApplicationServiceUi>(ServiceIds.BarcodeScannerLoadport);
+            container.RegisterKeyedService<ApplicationServiceUi<IBarcodeScannerServiceUI>, IApplicationServiceUi>(ServiceIds.BarcodeScannerLeadframeLoader);
+            container.RegisterKeyedService<ApplicationServiceUi<ILoadportOHTAGVServiceUI>, IApplicationServiceUi>(ServiceIds.Loadport);
+            container.RegisterKeyedService<ApplicationServiceUi<ISecsGemUsingFablinkServiceUI>, IApplicationServiceUi>(ServiceIds.SecsGem);
+            container.RegisterKeyedService<ApplicationServiceUi<ITableMapSetupServiceUI>, IApplicationServiceUi>(ServiceIds.TableMap);
+            container.RegisterKeyedService<ApplicationServiceUi<ITouchdownPositionSensorServiceUI>, IApplicationServiceUi>(ServiceIds.TouchdownPositionSensor);
+            container.RegisterKeyedService<ApplicationServiceUi<IMapVariableNameToFieldNameServiceUI>, IApplicationServiceUi>(ServiceIds.MapVariablesToFieldNames);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockDigitalIoServiceUi>, IApplicationServiceUi>(ServiceIds.MockDigitalIo);
+            container.RegisterKeyedService<ApplicationServiceUi<IWorkholderForLeadframesAutoAdjustableServiceUi>, IApplicationServiceUi>(ServiceIds.AutoAdjustableWorkholder);
+            container.RegisterKeyedService<ApplicationServiceUi<IAutoClamperProtocolServiceUi>, IApplicationServiceUi>(ServiceIds.AutoClamper);
+            container.RegisterKeyedService<ApplicationServiceUi<IAutogradingServiceUI>, IApplicationServiceUi>(ServiceIds.AutoGrader);
+            container.RegisterKeyedService<ApplicationServiceUi<IImageProcessingServiceUI>, IApplicationServiceUi>(ServiceIds.ImageProcessor);
+            container.RegisterKeyedService<ApplicationServiceUi<ILightCurtainServiceUi>, IApplicationServiceUi>(ServiceIds.LightCurtain);
+
+            return container;
+        }
+    }
+}
