@@ -65,6 +65,12 @@ namespace WELRORA.TesterInterface
     public static class TesterBitConverter {
         public static Byte[] GetBytes(bool value)         { return BitConverter.GetBytes(value); }
         public static bool ToBoolean(Byte[] data, int i)  { return BitConverter.ToBoolean(data, i);  }
+
+        /// <summary>
+        /// Single bytes need no byte order; a char is one byte (an ASCII character) on the wire.
+        /// </summary>
+        public static Byte   ToByte(Byte[] data, int i)   { return data[i]; }
+        public static char   ToChar(Byte[] data, int i)   { return (char)data[i]; }
          
         public static Byte[] GetBytes(int value)          { return BitConverterBigEndian.GetBytes(value); }
         public static int    ToInt32(Byte[] data, int i)  { return BitConverterBigEndian.ToInt32(data, i);  }
@@ -259,6 +265,12 @@ namespace WELRORA.TesterInterface
         /// Implicitly 9, one past DefaultBeingSentByEarlierSoftwareVersionsWhenUnsure.
         /// </summary>
         Emulator,
+        Hal9048                                      = 10,
+        HalLice                                      = 11,
+        HalSigma                                     = 12,
+        PegaECommand                                 = 13,
+        PegaCCommand                                 = 14,
+        PegaRCommand                                 = 15,
     }
 
     /// <summary>
@@ -337,6 +349,9 @@ namespace WELRORA.TesterInterface
         ApplyVacuum   = (1 << 10),
         Null      = (1 << 12),
         NewSample     = (1 << 13),
+        BlueSharp2    = (1 <<  6),
+        BlueDot       = (1 <<  7),
+        YellowDot     = (1 << 14),
     }
 
     /// <summary>
@@ -430,6 +445,7 @@ namespace WELRORA.TesterInterface
         ForceLimit,
         SigProcCombined,
         Joysticks,
+        StateMachine = 14,
     }
 
     [FirmwareInterfacePassThrough(PrefixEachValue = true, EnumValueDisplayMode = EnumValueDisplayMode.IndexAndNameWithDescription)]
@@ -441,7 +457,10 @@ namespace WELRORA.TesterInterface
         Z = (Byte)'z',
         P = (Byte)'p',
         T = (Byte)'t',
-        Unknown = 255
+        Unknown = 255,
+        Adc = (Byte)'a',
+        Crimp = (Byte)'c',
+        CrimpBis = (Byte)'d',
     }
 
     [FirmwareInterfacePassThrough(PrefixEachValue = true)]
@@ -450,7 +469,12 @@ namespace WELRORA.TesterInterface
     {
         [Description("Closed loop - speed control")]            ClosedLoopSpeedControl = 0,
         [Description("Closed loop - FeedForward and PID")]      ClosedLoopFeedForwardAndPID = 3,
-        [Description("External motion platform")]               ExternalMotionPlatform = 4
+        [Description("External motion platform")]               ExternalMotionPlatform = 4,
+        [Description("Closed loop - advanced")]                 OpenAdvanced = 5,
+        [Description("Absolute positioning")]                   Abs = 6,
+        [Description("Absolute positioning (position monitoring request ignored)")] AbsBecausePosMonRequestIgnoredR = 7,
+        [Description("XAY angular simulation")]                 motiontype_xay_angularSimulation = 8,
+        [Description("XAY concentricity corrected Z")]          motiontype_xay_concentricityCorrectedZ = 9,
     }
 
     [FirmwareInterfacePassThrough(PrefixEachValue = true)]
@@ -458,6 +482,7 @@ namespace WELRORA.TesterInterface
          Neg = 0,
          Pos = 1,
          None = 2,
+         CurrentMotion = 3,
     }
 
     [FirmwareInterfacePassThrough(PrefixEachValue = true)]
@@ -524,6 +549,7 @@ namespace WELRORA.TesterInterface
         LedsGreenBarHorizontal                     = (1 << 7),
         LedFocusRedOn                              = (1 << 8),
         AutolightingOn                             = (1 << 9),
+        VirtualSigma                               = (1 << 10),
     }
 
     [FirmwareInterfacePassThrough(PrefixEachValue = true)]
@@ -569,6 +595,8 @@ namespace WELRORA.TesterInterface
         VT_UI2 = 18,
         VT_UI4 = 19,
         VT_LPSTR = 30,
+        VT_EMPTY = 0,
+        VT_UI8 = 21,
     }
 
     /// <summary>
@@ -795,7 +823,8 @@ namespace WELRORA.TesterInterface
 
     /// <summary>
     /// Codes are grouped by the upper bits. 0x0xxxx values are general, 0x1xxxx motion, 0x2xxxx
-    /// host communication, 0x3xxxx storage, 0x4xxxx DSP/MU communication and 0x5xxxx force ADC.
+    /// host communication, 0x3xxxx storage, 0x4xxxx DSP/MU communication, 0x5xxxx force ADC and
+    /// 0x6xxxx errors the external motion platform reports to the tester.
     /// MotionTimeout is implicitly 0x10004.
     /// </summary>
     [FirmwareInterfacePassThrough(EnumValueDisplayMode = EnumValueDisplayMode.NameAndHex, PrefixEachValue = true)]
@@ -848,6 +877,17 @@ namespace WELRORA.TesterInterface
         RecoverableDspMuCommunicationError          = 0x40001,
         ChecksumCommError                           = 0x40002,
         ForceAdcTaskStoppedWorking                  = 0x50001, 
+        errorResetted                                    = 0x0D,
+        errorInternalAcceptCommandFailedAppNotConfigured = 0x0E,
+        errorInvalidlyHandledInputParametersErrorTable   = 0x0F,
+        errorTooHighTemperature                          = 0x10,
+        ERR_SYSTEM_POWER_GLITCH_DETECTED_DURING_MOTION   = 0x1000E,
+        errorIposHardwareFault                           = 0x1000F,
+        errorIposFault                                   = 0x10010,
+        errorMotionIposFactor                            = 0x10011,
+        InterferometerCriticalAlarmHit                   = 0x60001,
+        ForceInitializationMustBeRedone                  = 0x60002,
+        ForceInitializationMustBeRedoneFromCoreCondorSigmalayer = 0x60003,
    };
 
     public enum eventGroupADC : byte {

@@ -22,6 +22,10 @@ namespace WELRORA.TesterInterface
         SigmaConfigurationFlags = 0x17,
         EmergencySwitchApplied = 0x19,
         DoorSwitchStatus,
+        /// <summary>
+        /// Climate values: sensor id, temperature and humidity, each with its has-sensor flag.
+        /// </summary>
+        Environment = 0x1B,
    };
 
     /// <summary>
@@ -52,6 +56,9 @@ namespace WELRORA.TesterInterface
         HoldForceDropped,
         EndOfTest,
         FallbackDetected,
+        MotionError,
+        FollowingError,
+        TrajectorySample,
    };
 
     /// <summary>
@@ -63,6 +70,15 @@ namespace WELRORA.TesterInterface
         JoystickValue,
         ButtonReleased,
         ZeroPoint,
+   };
+
+    /// <summary>
+    /// Events of the MUAndMotion group (group byte 9). The rotational velocity factor answers
+    /// commandGroupMUAndMotion.GetRotationalVelocityCorrectionFactor and shares its code.
+    /// </summary>
+    public enum eventGroupMUAndMotion : byte {
+        concentricity_correction_rot_vel_factor = 0x03,
+        homing_finished = 0x05,
    };
 
     /// <summary>

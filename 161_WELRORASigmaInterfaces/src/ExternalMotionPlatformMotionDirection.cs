@@ -6,10 +6,12 @@ namespace WELRORA.SigmaInterfaces
     public enum ExternalMotionPlatformMotionDirection : byte
     {
         /// <summary>
-        /// Stored as a byte. None is 0, Neg is 1 and Pos is 2.
+        /// Stored as a byte. None is 0, Neg is 1, Pos is 2 and CurrentMotion (the direction the axis
+        /// is moving in now, as 016's MotionDirection) is 3.
         /// </summary>
         None = 0,
         Neg,
         Pos,
+        CurrentMotion,
     }
 }
