@@ -17,7 +17,7 @@ namespace AutomationModel
     [Serializable]
     public class Fiducial : BaseFiducial, IEquatable<Fiducial>
     {
-        ENFiducialresults _fiducialresult = ENFiducialresults.NONE;
+        ENFiducialresults _fiducialresult = ENFiducialresults.ResultX1Y1;
         private double? _offsetX;
         private double? _offsetY;
         private bool _extendFieldOfView;

@@ -1,4 +1,5 @@
 using System;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

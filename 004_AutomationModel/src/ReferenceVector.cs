@@ -70,7 +70,7 @@ namespace AutomationModel
         /// <summary>
         /// x and y are rotated by the correction angle; the p axis is changed only when asked.
         /// </summary>
-        public Position CalculateOriginalToFiducialPosition(Position pos, bool correctpAxis)
+        public Position CalculateOriginalToFiducialPosition(Position pos, bool correctpAxis = true)
         {
             Position originalPositionConv = new Position(pos)
             {
@@ -94,7 +94,7 @@ namespace AutomationModel
         /// Negating the sine terms gives the inverse rotation, which undoes
         /// CalculateOriginalToFiducialPosition.
         /// </summary>
-        public Position CalculateFiducialToOriginalPosition(Position pos, bool correctpAxis)
+        public Position CalculateFiducialToOriginalPosition(Position pos, bool correctpAxis = true)
         {
             Position originalPositionConv = new Position(pos)
             {

@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using AutomationModel.Entries;
+using AutomationModel.Views;
 
 namespace AutomationModel
 {

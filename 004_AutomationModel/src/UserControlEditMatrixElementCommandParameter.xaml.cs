@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using WELRORA.UtilsManaged;
 using System;
 using WELRORA.UtilsManaged45;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

@@ -2,6 +2,7 @@ using System.Windows.Controls;
 using System.Windows;
 using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using WELRORA.SharedClasses;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using WELRORA.UtilsManaged;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

@@ -1,7 +1,7 @@
 using System.Windows.Controls;
-using WELRORA.BridgeInterfaces.BridgeParameters;
 using WELRORA.UtilsManaged;
 using System.Windows;
+using AutomationModel.Entries;
 
 namespace AutomationModel
 {

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Collections.Generic;
-using Switch.Automation.Modules.Ui;
 
 namespace AutomationModel
 {

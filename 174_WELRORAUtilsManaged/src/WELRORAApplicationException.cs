@@ -9,7 +9,7 @@ namespace WELRORA.UtilsManaged
     /// part's error number, the severity and whether the error accumulates with others.
     /// </summary>
     [Serializable]
-    public class WELRORAApplicationException : ApplicationException
+    public partial class WELRORAApplicationException : ApplicationException
     {
         public ErrorCategory ErrorCategory { get; set; }
         public int ErrorNumber { get; set; }

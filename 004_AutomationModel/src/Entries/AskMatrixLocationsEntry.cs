@@ -25,7 +25,7 @@ namespace AutomationModel.Entries
 
         public AskMatrixLocationsEntry()
         {
-            CommandType = (int)RunSettingCommandType.AskMatrixLocations;
+            CommandType = (byte)ENAutomationCommandTypes.AskMatrixLocations;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace AutomationModel.Entries
             {
                 if(matrixelement.SelectDuringRun)
                 {
-                    matrixelement.PrepareLocations(preparingforfirststep: true);
+                    matrixelement.PrepareLocations(onlyMatrices: true);
                 }
             }
 
@@ -52,7 +52,7 @@ namespace AutomationModel.Entries
             foreach (var automationreference in automationreferences)
             {
                 // References are prepared whether or not they are selected during the run.
-                automationreference.PrepareLocations(preparingforfirststep: true);
+                automationreference.PrepareLocations(onlyMatrices: true);
             }
 
             return Task.CompletedTask;

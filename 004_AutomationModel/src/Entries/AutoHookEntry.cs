@@ -57,7 +57,7 @@ namespace AutomationModel.Entries
 
         public AutoHookEntry()
         {
-            CommandType = (int)RunSettingCommandType.Autohook;
+            CommandType = (byte)ENAutomationCommandTypes.AutoHook;
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 
 using WELRORA.CondorSigma;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
-using WELRORA.NuGet.InfrastructureModels.Images;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.ImageProcessing.ServiceUI;
 using WELRORA.SharedClasses;
@@ -20,7 +19,6 @@ using WELRORA.AutomationDataService.ServiceUI;
 
 using AutomationModel.Helpers;
 using AutomationModel.Services;
-using AutomationModel.Services.Interfaces;
 using AutomationModel.ViewModels;
 
 namespace AutomationModel.Entries

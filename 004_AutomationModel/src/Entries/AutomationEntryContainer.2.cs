@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using WELRORA.BackwardsCompatibility;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CondorSigma;
 using WELRORA.MoveApi;
@@ -689,7 +688,7 @@ namespace AutomationModel.Entries
 			// show status
 			container.SetRunAutomationMessage($"Executing test image processing at start of container [{container}].");
 
-			rs.ShowImageProcessingMonitor();
+			rs.ShowImageProcessingMonitor(null);
 
 			// Get postfix based on current cell
 			string postfix = container.GetCurrentCellPostfix();
@@ -865,7 +864,7 @@ namespace AutomationModel.Entries
 			// Exposure is applied only when set. The focus area is set before the picture run
 			// starts.
 			if (rs.CameraExposure != null)
-				camera.ApplyCameraExposure(rs.CameraExposure);
+				camera.ApplyCameraExposure(rs.CameraExposure, "");
 			tester.CameraFocusService.SetFocusArea(camera.GetSerialNumber(), rs.CameraFocusFindingModel.FocusArea);
 
 			// Run the picture run

@@ -80,7 +80,7 @@ namespace AutomationModel.Entries
 
         public AutomationReferenceEntry()
         {
-            CommandType = AutomationEntryType.Automation;
+            CommandType = (byte)ENAutomationCommandTypes.Automation;
         }
 
         public async override Task ExecuteAsync(IndexedAutomationEntry indexedentry, bool useSafeZHeight = true, bool error = false)

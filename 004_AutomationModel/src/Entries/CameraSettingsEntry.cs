@@ -106,7 +106,7 @@ namespace AutomationModel.Entries
 
         public CameraSettingsEntry()
         {
-            CommandType = AutomationEntryType.CameraSettings;
+            CommandType = (byte)ENAutomationCommandTypes.CameraSettings;
         }
 
         public async override Task ExecuteAsync(IndexedAutomationEntry indexedEntry, bool useSafeZHeight = true, bool error = false)

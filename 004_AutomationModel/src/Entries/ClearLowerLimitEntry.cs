@@ -26,7 +26,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public ClearLowerLimitEntry()
         {
-            CommandType = AutomationEntryType.ClearLowerLimit;
+            CommandType = (byte)ENAutomationCommandTypes.ClearLowerLimit;
         }
 
         /// <summary>

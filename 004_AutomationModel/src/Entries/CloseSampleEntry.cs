@@ -21,7 +21,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public CloseSampleEntry()
         {
-            CommandType = AutomationEntryType.CloseSample;
+            CommandType = (byte)ENAutomationCommandTypes.CloseSample;
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public CloseTweezerEntry()
         {
-            CommandType = AutomationEntryType.CloseTweezer;
+            CommandType = (byte)ENAutomationCommandTypes.CloseTweezer;
         }
 
         /// <summary>

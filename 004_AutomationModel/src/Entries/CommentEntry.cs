@@ -41,7 +41,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public CommentEntry()
         {
-            CommandType = AutomationEntryType.Comment;
+            CommandType = (byte)ENAutomationCommandTypes.Comment;
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public ControlLightSourcesEntry()
         {
-            CommandType = AutomationEntryType.ControlLightSource;
+            CommandType = (byte)ENAutomationCommandTypes.ControlLightSources;
         }
 
         /// <summary>

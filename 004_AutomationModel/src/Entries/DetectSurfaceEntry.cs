@@ -98,7 +98,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public DetectSurfaceEntry()
         {
-            CommandType = AutomationEntryType.DetectMaterial;
+            CommandType = (byte)ENAutomationCommandTypes.DetectSurface;
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public ExportEntry()
         {
-            CommandType = AutomationEntryType.Export;
+            CommandType = (byte)ENAutomationCommandTypes.Export;
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace AutomationModel.Entries
 
         public HeatedCleanerEntry()
         {
-            CommandType = AutomationEntryType.HeatedCleaner;
+            CommandType = (byte)ENAutomationCommandTypes.HeatedCleaner;
         }
 
         /// <summary>

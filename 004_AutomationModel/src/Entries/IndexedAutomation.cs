@@ -9,7 +9,6 @@ namespace AutomationModel.Entries
     using System.Windows;
     using AutomationModel.Helpers;
     using AutomationModel.Services;
-    using global::Services.Substrate;
     using WELRORA.CameraManagementService.Models;
     using WELRORA.CondorSigma;
     using WELRORA.MapToFieldNamesService;
@@ -187,15 +186,15 @@ namespace AutomationModel.Entries
                         if (!string.IsNullOrEmpty(toolCounterResult.Item1))
                         {
                             var activeUser = runsettings.CurrentUser;
-                            if (activeUser == null || activeUser.OperatorLevel < OperatorLevels.Engineer)
+                            if (activeUser == null || activeUser.OperatorLevel < EnOperatorLevel.Engineer)
                             {
-                                Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item1 + Environment.NewLine + Environment.NewLine + Entries.Resources.ToolCounterError_AutomationCanceled, Entries.Resources.ToolCounterError_Title, MessageBoxButton.OK);
+                                Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item1 + Environment.NewLine + Environment.NewLine + Resources.ToolCounterError_AutomationCanceled, Resources.ToolCounterError_Title, MessageBoxButton.OK);
                                 // These early returns happen before the try block, so the finally
                                 // cleanup does not run: cameras stay open, the pause handlers stay
                                 // attached, and the edit mode stays Unlimited.
                                 return;
                             }
-                            var answer = Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item1 + Environment.NewLine + Environment.NewLine + Entries.Resources.ToolCounterError_YesToContinueNoToCancel, Entries.Resources.ToolCounterError_Title, MessageBoxButton.YesNo);
+                            var answer = Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item1 + Environment.NewLine + Environment.NewLine + Resources.ToolCounterError_YesToContinueNoToCancel, Resources.ToolCounterError_Title, MessageBoxButton.YesNo);
                             if (answer == MessageBoxResult.No)
                             {
                                 return;
@@ -203,7 +202,7 @@ namespace AutomationModel.Entries
                         }
                         else if (!string.IsNullOrEmpty(toolCounterResult.Item2))
                         {
-                            Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item2 + Environment.NewLine + Environment.NewLine + Entries.Resources.ToolCounterError_WarningText, Entries.Resources.ToolCounterError_WarningTitle, MessageBoxButton.OK);
+                            Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item2 + Environment.NewLine + Environment.NewLine + Resources.ToolCounterError_WarningText, Resources.ToolCounterError_WarningTitle, MessageBoxButton.OK);
                         }
                     }
                 }

@@ -104,7 +104,7 @@ namespace AutomationModel.Entries
 
         public LeadframeLoadEntry() // Parameterless constructor needed, so the class can be serialized to (and deserialized from) xml
         {
-            CommandType = (int)LogAutomationCommands.LoadLeadframe;
+            CommandType = (byte)ENAutomationCommandTypes.LoadLeadframe;
         }
         public override Task ExecuteAsync(IndexedAutomationEntry indexedentry, bool useSafeZHeight = true, bool error = false)
         {
@@ -139,7 +139,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public override void Refresh(IndexedAutomationEntry indexedEntry)
         {
-            Position position = GetTester().GetPosition(useAbsolutePosition: true, doRecalculateFiducialEntryPositions: true);
+            Position position = GetTester().GetPosition(true, true);
             if (Parent.EasyAutomation.IsEnabled)
             {
                 position.z = Parent.EasyAutomation.AlignmentHeight;

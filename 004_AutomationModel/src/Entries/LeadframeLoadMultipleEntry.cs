@@ -104,7 +104,7 @@ namespace AutomationModel.Entries
 
         public LeadframeLoadMultipleEntry() : base() // Parameterless constructor needed, so the class can be serialized to (and deserialized from) xml
         {
-            CommandType = (int)LogAutomationCommands.LoadLeadframeMultipleTimes;
+            CommandType = (byte)ENAutomationCommandTypes.LoadMultipleLeadframe;
         }
 
 		public override async Task ActionAsync(IndexedAutomationEntry indexedentry)
@@ -128,7 +128,7 @@ namespace AutomationModel.Entries
 				tester.Loader.LoadSubstrate(_slotNr, false, runSettings.CancellationToken);
 				// The stage position right after loading becomes the start position for the
 				// children.
-				LeadframeStartPosition = tester.GetPosition(useAbsolutePosition: true, doRecalculateFiducialEntryPositions: true);
+				LeadframeStartPosition = tester.GetPosition(true, true);
 			}
             return Task.CompletedTask;
 		}

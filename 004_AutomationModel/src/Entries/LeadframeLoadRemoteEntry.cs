@@ -97,7 +97,7 @@ namespace AutomationModel.Entries
 
 		public LeadframeLoadRemoteEntry() : base() // Parameterless constructor needed, so the class can be serialized to (and deserialized from) xml
 		{
-			CommandType = (int)LogAutomationCommands.LoadLeadframeRemote;
+			CommandType = (byte)ENAutomationCommandTypes.LoadLeadframeRemote;
 		}
 		#region AutomationContainer
 

@@ -5,9 +5,9 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SubstrateMapService.ServiceUI;
-using WELRORA.SubstrateMapService.BackwardsCompatibility;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.SharedClasses;
 
 namespace AutomationModel.Entries
 {
@@ -32,7 +32,7 @@ namespace AutomationModel.Entries
 
         public LeadframeUnloadEntry() // Parameterless constructor needed, so the class can be serialized to (and deserialized from) xml
         {
-            CommandType = (int)LogAutomationCommands.UnloadLeadframe;
+            CommandType = (byte)ENAutomationCommandTypes.UnloadLeadframe;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedentry, bool useSafeZHeight, bool error)

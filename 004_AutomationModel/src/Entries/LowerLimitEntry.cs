@@ -51,7 +51,7 @@ namespace AutomationModel.Entries
             }
         }
 
-        public LowerLimitEntry() { this.CommandType = EndPointCommandTypes.SetLowerLimit; }
+        public LowerLimitEntry() { this.CommandType = (byte)ENAutomationCommandTypes.LowerLimit; }
         public override Task ExecuteAsync(IndexedAutomationEntry indexedentry, bool useSafeZHeight = true, bool error = false)
         {
             ITester tester = GetTester();

@@ -228,7 +228,7 @@ namespace AutomationModel.Entries
         #region Constructor
         public MatrixElementEntry()
         {
-            CommandType = CommandTypes.MatrixElement;
+            CommandType = (byte)ENAutomationCommandTypes.MatrixElement;
         }
         #endregion
 

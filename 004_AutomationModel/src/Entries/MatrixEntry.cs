@@ -323,7 +323,7 @@ namespace AutomationModel.Entries
         /// </summary>
         private Position _rememberedoffsetpos = new Position();
 
-        public MatrixEntry() { CommandType = (int)GaldevoCommand.Matrix; }
+        public MatrixEntry() { CommandType = (byte)ENAutomationCommandTypes.DefineMatrix; }
 
         #region AutomationEntry functions
 

@@ -98,7 +98,7 @@ namespace AutomationModel.Entries
             }
         }
 
-        public MoveEntry() { CommandType = (int)GaldevoCommand.Move; }
+        public MoveEntry() { CommandType = (byte)ENAutomationCommandTypes.Move; }
 
         /// <summary>
         /// A relative move adds the refreshed displacement to MovePosition; an absolute move takes

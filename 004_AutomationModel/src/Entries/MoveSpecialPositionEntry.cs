@@ -45,7 +45,7 @@ namespace AutomationModel.Entries
         }
         private bool _homeP;
 
-        public MoveSpecialPositionEntry() { CommandType = (int)GaldevoCommand.MoveSpecialPosition; }
+        public MoveSpecialPositionEntry() { CommandType = (byte)ENAutomationCommandTypes.MoveSpecialPosition; }
 
         [XmlIgnore]
         public override string TypeName { get { return Resources.Move_to_special_position_quoted; } }

@@ -14,7 +14,7 @@ namespace AutomationModel.Entries
         [XmlIgnore]
         public override string TypeName { get { return Resources.Move_with_offset; } }
 
-        public MoveWithOffsetEntry() { CommandType = (int)GaldevoCommand.MoveWithOffset; }
+        public MoveWithOffsetEntry() { CommandType = (byte)ENAutomationCommandTypes.MoveWithOffset; }
 
         /// <summary>
         /// Unlike the base move, the safe Z height is off by default and no alignment-height

@@ -13,7 +13,7 @@ namespace AutomationModel.Entries
         [XmlIgnore]
         public override string TypeName { get { return Resources.New_sample; } }
         
-        public NewSampleEntry() { CommandType = (int)GaldevoCommand.NewSample; }
+        public NewSampleEntry() { CommandType = (byte)ENAutomationCommandTypes.NewSample; }
 
         /// <summary>
         /// Does nothing when there is no automation. Otherwise the new sample starts inside the

@@ -14,7 +14,7 @@ namespace AutomationModel.Entries
         [XmlIgnore]
         public override bool SupportEditAction => true;
 
-        public NullEntry() { CommandType = (int)GaldevoCommand.NullSensor; }
+        public NullEntry() { CommandType = (byte)ENAutomationCommandTypes.Null; }
 
         /// <summary>
         /// Zeroes the sensor at the current position; it does not move.

@@ -30,7 +30,7 @@ namespace AutomationModel.Entries
 
         public OffsetEntry()
         {
-            CommandType =  Command.SetOffset;
+            CommandType =  (byte)ENAutomationCommandTypes.Offset;
         }
 
         public override void SetParent(AutomationEntryContainer parent)

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using System.Threading.Tasks;
 using WELRORA.MoveApi;
 using WELRORA.UtilsManaged;
-using WELRORA.AutomationDataService.UI.Interfaces;
 using WELRORA.SharedClasses;
 using AutomationModel.Services;
 
@@ -20,7 +19,7 @@ namespace AutomationModel.Entries
 
 		public OpenTweezerEntry()
 		{
-			CommandType = Command.OpenTweezer;
+			CommandType = (byte)ENAutomationCommandTypes.OpenTweezer;
 		}
 
 		/// <summary>

@@ -57,7 +57,7 @@ namespace AutomationModel.Entries
 
         public OutputEntry()
         {
-            CommandType = Command.Output;
+            CommandType = (byte)ENAutomationCommandTypes.Output;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedentry, bool useSafeZHeight = true, bool error = false)

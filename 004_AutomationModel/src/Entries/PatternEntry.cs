@@ -12,7 +12,7 @@ namespace AutomationModel.Entries
         
         public PatternEntry()
         {
-            CommandType = Command.Pattern;
+            CommandType = (byte)ENAutomationCommandTypes.Pattern;
         }
 
         /// <summary>

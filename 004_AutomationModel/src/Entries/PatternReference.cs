@@ -120,7 +120,7 @@ namespace AutomationModel.Entries
 
 		public PatternReference()
         {
-            CommandType = Command.Pattern;
+            CommandType = (byte)ENAutomationCommandTypes.Pattern;
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace AutomationModel.Entries
 
 		public RepeatPatternEntry()
         {
-            CommandType = Command.RepeatPattern;
+            CommandType = (byte)ENAutomationCommandTypes.RepeatPattern;
         }
 
         /// <summary>

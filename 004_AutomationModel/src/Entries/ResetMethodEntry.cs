@@ -15,7 +15,7 @@ namespace AutomationModel.Entries
 
         public ResetMethodEntry()
         {
-            CommandType = Command.ResetMethod;
+            CommandType = (byte)ENAutomationCommandTypes.ResetMethod;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedEntry, bool useSafeZHeight = true, bool error = false)

@@ -33,7 +33,7 @@ namespace AutomationModel.Entries
 
 		public RotationTableEntry()
         {
-            CommandType = Command.RotationTable;
+            CommandType = (byte)ENAutomationCommandTypes.RotationTable;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedEntry, bool useSafeZHeight = true, bool error = false)

@@ -64,7 +64,7 @@ namespace AutomationModel.Entries
             _dialogService = new DialogServiceUi();
             _dialogService.Initialize("", "WELRORA");
 
-            CommandType = Command.RunHalconScript;
+            CommandType = (byte)ENAutomationCommandTypes.RunHalconScript;
             ScriptSettings = new HalconScriptSettings();
 
             #region UICommands

@@ -4,8 +4,7 @@ using System.Threading.Tasks;
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
-using WELRORA.Enums;
-using Resources = WELRORA.Condor.Host.ApplicationConsole.Properties.Resources;
+using AutomationModel.Services;
 
 namespace AutomationModel.Entries
 {
@@ -105,7 +104,7 @@ namespace AutomationModel.Entries
 
         public SensorEntry()
         {
-            CommandType = AutomationCommands.Sensor;
+            CommandType = (byte)ENAutomationCommandTypes.Sensor;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedEntry, bool useSafeZHeight = true, bool error = false)

@@ -135,7 +135,7 @@ namespace AutomationModel.Entries
 
         public SetDigitalIOEntry()
         {
-            CommandType = AutomationCommands.SetDigitalIO;
+            CommandType = (byte)ENAutomationCommandTypes.SetDigitalOutput;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedEntry, bool useSafeZHeight = true, bool error = false)

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using AutomationModel.ExtensionMethods;
 using AutomationModel.Helpers;
 using AutomationModel.Properties;
 using AutomationModel.Services;
@@ -1370,7 +1369,7 @@ namespace AutomationModel.Entries
                     }
                     else
                     {
-                        runSettings.ShowFiducialMonitor(tester, (string.IsNullOrEmpty(cellPostfix) ? "" : cellPostfix + "-") + "'" + Name + "'");
+                        runSettings.ShowFiducialMonitor(tester, (string.IsNullOrEmpty(cellPostfix) ? "" : cellPostfix + "-") + "'" + Name + "'", null, null);
                     }
                 }
             }
@@ -1729,7 +1728,7 @@ namespace AutomationModel.Entries
                     //Calculate the offsets relative to the first position of the entry
                     var savestartpoint = CalculateMoveHelpersForIndexedItems.CalculateMove(indexedentry);
                     tester.ToStagePosition(savestartpoint, stagePos, runsettings.SafeZHeight, ProgrammedToolToCameraOffset,
-                        optimizeMu: tester.OptimizeMuWhenMovingToCameraPosition);
+                        optimizeMuWhenMovingToCameraPosition: tester.OptimizeMuWhenMovingToCameraPosition);
                 }
             }
         }
@@ -1806,7 +1805,7 @@ namespace AutomationModel.Entries
                         return null;
                     }
                     tester.ToStagePosition(st, FiducialCameraPosition, runsettings.SafeZHeight,
-                        ProgrammedToolToCameraOffset, optimizeMu: tester.OptimizeMuWhenMovingToCameraPosition);
+                        ProgrammedToolToCameraOffset, optimizeMuWhenMovingToCameraPosition: tester.OptimizeMuWhenMovingToCameraPosition);
                 }
 
                 if (runsettings.CancelAutomation())
@@ -2251,7 +2250,7 @@ namespace AutomationModel.Entries
                     return null;
                 }
                 Position pos1 = CalculateRotationalPosition(posToFind, relativePositionOffset);
-                tester.GotoPositionWithFlyHeight(pos1, safeZHeight);
+                tester.GotoPositionWithFlyHeight(pos1, safeZHeight, null);
 
                 if (runsettings.CancelAutomation())
                 {
@@ -2293,7 +2292,7 @@ namespace AutomationModel.Entries
                 }
                 // The tool goes back to the base position so the next step starts from the
                 // corrected spot.
-                tester.GotoPositionWithFlyHeight(foundToolPos, safeZHeight);
+                tester.GotoPositionWithFlyHeight(foundToolPos, safeZHeight, null);
             }
 
             return returnRefVector;
@@ -2454,7 +2453,7 @@ namespace AutomationModel.Entries
                                         }
                                         //Go to the position starting from the programmed dosem position
                                         tester.ToStagePosition(foundToolPosZCorrected, FiducialCameraPosition, runsettings.SafeZHeight,
-                                            ProgrammedToolToCameraOffset, optimizeMu: tester.OptimizeMuWhenMovingToCameraPosition);
+                                            ProgrammedToolToCameraOffset, optimizeMuWhenMovingToCameraPosition: tester.OptimizeMuWhenMovingToCameraPosition);
                                         MoveToOperatorFiducial(runsettings, tester, movSpeed,
                                             currentFiducial, foundToolPosZCorrected);
                                         if (runsettings.CancelAutomation())
@@ -2930,7 +2929,7 @@ namespace AutomationModel.Entries
                     return (new FindFiducialResult() { IsFiducialFound = false }, null);
                 if (vector.Distance() != 0.0)
                 {
-                    tester.MoveXY(vector.x, vector.y);
+                    ((IMoveXY)tester).MoveXY(vector.x, vector.y);
                 }
                 // Autofocus runs on every field of view only when AutoFocusAllExtendedFieldOfViews
                 // is set; otherwise only on the first (counter 0), and only if autofocus was
@@ -2947,7 +2946,7 @@ namespace AutomationModel.Entries
                     //Go back only in case of failure. In case of success the next command will also move the system.
                     if (vector.Distance() != 0.0)
                     {
-                        tester.MoveXY(-vector.x, -vector.y);
+                        ((IMoveXY)tester).MoveXY(-vector.x, -vector.y);
                     }
                 }
                 counter++;

@@ -1,41 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WELRORA.BridgeInterfaces.CameraService;
-using WELRORA.BridgeInterfaces.HalconScripting;
-using WELRORA.BridgeInterfaces.IndexedPosition;
 using WELRORA.CameraManagementService;
 using WELRORA.CameraService;
 using WELRORA.CondorSigma;
-using WELRORA.HalconScriptRunner.CalledFromAutomationModel;
-using WELRORA.HalconScriptRunner.CalledFromGenericUI;
-using WELRORA.HalconScriptRunner.Model;
 using WELRORA.MoveApi;
-using WELRORA.MoveApi.JsonRpc;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.Communication;
-using WELRORA.SigmaInterfaces.Events;
-using WELRORA.SigmaInterfaces.HardwareConfiguration;
-using WELRORA.SigmaInterfaces.IndexedPosition;
-using WELRORA.SigmaInterfaces.PictureRun;
-using WELRORA.SigmaInterfaces.RunTime;
-using WELRORA.SigmaInterfaces.Shoe.Ultrasonic;
-using WELRORA.SigmaInterfaces.Timing;
-using WELRORA.Sigma.Services.DataAccess;
-using WELRORA.SigmaInterfaces.BondMonitoring;
 using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.HalconScriptRunner.UI;
 using WELRORA.NuGet.DialogService;
-using WELRORA.Models;
-using Devices = WELRORA.BridgeInterfaces.Devices;
-using WELRORA.SharedClasses.ServiceInterfaces;
-using WELRORA.AutomationDataService.ServiceInterfaces;
-using WELRORA.NuGet.CameraService.Common.ServiceInterfaces;
-using WELRORA.NuGet.Lights.Common.ServiceInterfaces;
-using WELRORA.CameraService.StandAlone.ServiceInterfaces;
-using WELRORA.SigmaInterfaces.Test;
 
 using WELRORA.SubstrateMapService.ServiceUI;
 using WELRORA.UtilsManaged;
@@ -43,21 +18,13 @@ using WELRORA.UtilsManaged45;
 using AutomationModel.Matrices;
 using AutomationModel.Helpers;
 using AutomationModel.Services;
-using AutomationModel.Common;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using AutomationModel.Common.ServiceInterfaces;
-using AutomationModel.Common._Globalization;
 using WELRORA.Wpf.MVVM;
 using AutomationModel.ViewModels;
-using WELRORA.SigmaInterfaces.Loader;
-using AutomationModel.Sequences;
 using AutomationModel.Views;
 using System.Windows;
-using AutomationModel.Helpers.Migration;
 using System.Security.Cryptography;
-using AutomationModel.Common.SyncBondTester;
-using AutomationModel.Common.PerformanceAnalytics;
 using System.Xml.Schema;
 
 namespace AutomationModel.Entries
@@ -140,7 +107,7 @@ namespace AutomationModel.Entries
 		/// </summary>
 		public SetLeadframeEntry()
 		{
-			CommandType = AutomationCommands.SetLeadframeContainer;
+			CommandType = (byte)ENAutomationCommandTypes.SetLeadframe;
 		}
 
 		/// <summary>
@@ -160,7 +127,7 @@ namespace AutomationModel.Entries
 				return AutomationModel.Helpers.CalculateMoveHelpersForAutomationEntries.ReturnSamePositionForCalculation(poswithisrelative);
 			}
 
-			return AutomationModel.Helpers.CalculateMoveHelpersForAutomationEntries.CalculateMovementPosition(poswithisrelative, new PositionWithIsRelative(LeadframeStartPosition), null);
+			return AutomationModel.Helpers.CalculateMoveHelpersForAutomationEntries.CalculateMovementPosition(poswithisrelative, new PositionWithIsRelative(LeadframeStartPosition, false), null, null);
 		}
 
 		/// <inheritdoc/>

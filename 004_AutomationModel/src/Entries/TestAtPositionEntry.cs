@@ -393,7 +393,7 @@ namespace AutomationModel.Entries
 
         public TestAtPositionEntry()
         {
-            this.CommandType = (int)WELRORA.CondorSigma.EntryType.TestEntry;
+            this.CommandType = (byte)ENAutomationCommandTypes.TestAtPosition;
         }
 
         public TestAtPositionEntry(bool useLatestSettings) : this()
@@ -772,7 +772,7 @@ namespace AutomationModel.Entries
         /// <summary>
         /// Calculates the position of the microscope when this entry was called.
         /// </summary>
-        public Position CalculateStartPosition(IndexedAutomationEntry indexedentry, bool ignorefiducials)
+        public Position CalculateStartPosition(IndexedAutomationEntry indexedentry, bool ignorefiducials = false)
         {
             Position curpos = null;
             bool saveendpoint = SetEndPoint;

@@ -37,7 +37,7 @@ namespace AutomationModel.Entries
 
         public TestEntry()
         {
-            CommandType = AutomationCommands.Test;
+            CommandType = (byte)ENAutomationCommandTypes.Test;
         }
 
         #endregion
@@ -437,7 +437,7 @@ namespace AutomationModel.Entries
                             {
                                 if(null != multiMeasurMethod)
                                 {
-                                    results = await multiMeasurMethod.ExecAsync(tester: tester, measUnit: tester.MeasurementUnit).ConfigureAwait(false);
+                                    results = await multiMeasurMethod.ExecAsync(tester: tester, measurementUnit: tester.MeasurementUnit).ConfigureAwait(false);
 
                                     // For methods with custom measurement parameters, each AOI
                                     // measurement is evaluated here, before its result files are
@@ -754,7 +754,7 @@ namespace AutomationModel.Entries
                                                                                                     MatrixEntry.CreateFilterPostFix(Parent.GetCurrentCellAndMatrixPostfix()));
                                     // Pictures, counting and OCAP sample closing happen only when
                                     // the measurement was actually saved.
-                                    if(savedMeasurementState.Item2 == ENMeasurementSavedStates.SAVED)
+                                    if(savedMeasurementState.Item2 == ENMeasurementSavedStates.Saved)
                                     {
                                         if((PictureMode == ENPictureModes.BeforeTest || PictureMode == ENPictureModes.BeforeAndAfter) && !String.IsNullOrEmpty(pictureFileName)) //beforeTest picture is saved - find object and rename it
                                         {
@@ -815,7 +815,7 @@ namespace AutomationModel.Entries
                                             }
                                         }
                                     }
-                                    else if(savedMeasurementState.Item2 == ENMeasurementSavedStates.NOMEASUREMENTINDEXFORSORTING && currentSampleDefinition.CountSampleNumbers() > 0)
+                                    else if(savedMeasurementState.Item2 == ENMeasurementSavedStates.NotSaved && currentSampleDefinition.CountSampleNumbers() > 0)
                                     {
                                         // No index for sorting means the measurement was not
                                         // stored. The sequence increment made for it is undone, so

@@ -1161,7 +1161,7 @@ namespace AutomationModel.Entries
             return this.SigmaAngleToHalconAngle(angle, this.WireDetectMode, this.TestQuadrant, this.ClockWise);
         }
 
-        public Position CalculateStartPositionUnderCamera(IndexedAutomationEntry indexedentry, bool ignorefiducials)
+        public Position CalculateStartPositionUnderCamera(IndexedAutomationEntry indexedentry, bool ignorefiducials = false)
         {
             Position startpos = this.CalculateStartPosition(indexedentry, ignorefiducials);
             return Position.AddOffset(startpos, this.GetToolToCameraOffset(startpos));
@@ -1577,7 +1577,7 @@ namespace AutomationModel.Entries
                     var pos = this.rememberToolPosition ?? new Position(movpos) { z = runSettings.SafeZHeight };
                     tester.SetStagePositionRestoreOnError(stagePos, () =>
                     {
-                        tester.GotoPositionWithFlyHeight(new PositionWithEnabledAxes(pos) { ApplyConcentricityCorrection = true }, runSettings.MaxSpeed, runSettings.SafeZHeight, false);
+                        tester.GotoPositionWithFlyHeight(new PositionWithEnabledAxes(pos) { ApplyConcentricityCorrection = true }, runSettings.MaxSpeed, runSettings.SafeZHeight, false, null);
                     });
                 }
                 else
@@ -1595,7 +1595,7 @@ namespace AutomationModel.Entries
                     Position mov = Position.AddOffset(movpos, this.ProgrammedToolToCameraOffset);
                     tester.SetStagePositionRestoreOnError(stagePos, () =>
                     {
-                        tester.GotoPositionWithFlyHeight(new PositionWithEnabledAxes(mov) { ApplyConcentricityCorrection = false, MoveP = false }, movpos, runSettings.MaxSpeed, runSettings.SafeZHeight, true);
+                        tester.GotoPositionWithFlyHeight(new PositionWithEnabledAxes(mov) { ApplyConcentricityCorrection = false, MoveP = false }, movpos, runSettings.MaxSpeed, runSettings.SafeZHeight, true, null);
                     });
                 }
             }

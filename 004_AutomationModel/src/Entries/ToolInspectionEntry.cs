@@ -70,7 +70,7 @@ namespace AutomationModel.Entries
 
         public ToolInspectionEntry()
         {
-            CommandType = AutomationCommands.ToolInspection;
+            CommandType = (byte)ENAutomationCommandTypes.ToolInspection;
             EditToolInspectionScriptCommand = new DelegateCommand(
                 EditImageProcessingToolInspection(),
                 nameof(ToolInspectionEntry) + "." + nameof(EditImageProcessingToolInspection)

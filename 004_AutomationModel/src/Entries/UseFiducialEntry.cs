@@ -45,7 +45,7 @@ namespace AutomationModel.Entries
 
         public UseFiducialEntry()
         {
-            this.CommandType = AutomationCommands.UseFiducial;
+            this.CommandType = (byte)ENAutomationCommandTypes.UseFiducialReference;
         }
 
         public override int GetNrOfRepeats()

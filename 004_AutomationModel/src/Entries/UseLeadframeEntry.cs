@@ -110,7 +110,7 @@ namespace AutomationModel.Entries
 
         public UseLeadframeEntry()
         {
-            base.CommandType = AutomationCommands.UseLeadframe;
+            base.CommandType = (byte)ENAutomationCommandTypes.UseLeadframe;
         }
 
         /// <summary>

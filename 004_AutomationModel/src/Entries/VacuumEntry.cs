@@ -55,7 +55,7 @@ namespace AutomationModel.Entries
 
         public VacuumEntry()
         {
-            base.CommandType = AutomationCommands.Vacuum;
+            base.CommandType = (byte)ENAutomationCommandTypes.Vacuum;
         }
 
         public override Task ExecuteAsync(IndexedAutomationEntry indexedEntry, bool useSafeZHeight = true, bool error = false)

@@ -252,7 +252,7 @@ namespace AutomationModel.Entries
         /// </summary>
         public WaitEntry()
         {
-            this.CommandType = AutomationCommands.Wait;
+            this.CommandType = (byte)ENAutomationCommandTypes.Wait;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ public static class CalculateMoveHelpersForIndexedItems
     /// Returns null when the entry has no indexed automation parent. The calculation starts from a
     /// default relative position.
     /// </summary>
-    public static Position CalculateMove(IndexedAutomationEntry indexedentry, bool ignorefiducials)
+    public static Position CalculateMove(IndexedAutomationEntry indexedentry, bool ignorefiducials = false)
     {
         if (indexedentry != null)
         {

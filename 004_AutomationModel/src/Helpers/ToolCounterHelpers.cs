@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using WELRORA.CondorSigma;
-using WELRORA.CondorSigma.Measurement;
 using WELRORA.SharedClasses;
 
 namespace AutomationModel.Helpers

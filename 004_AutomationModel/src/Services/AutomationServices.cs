@@ -14,7 +14,6 @@ using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.CameraService.UI.Helper;
 using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.CameraService.UI.Views;
-using WELRORA.CameraService.UI.Windows;
 using WELRORA.CondorSigma;
 using WELRORA.MapToFieldNamesService.ServiceUI;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
@@ -169,7 +168,7 @@ namespace AutomationModel.Services
                         panel.Children.Add(uiElementImageSettings);
                         panel.Children.Add(uiElementDrawingTools);
                         grid.Children.Add(panel);
-                        var window = Utils.GetSimpleWindowClose("Camera parameters for camera entry", grid);
+                        var window = Utils.GetSimpleWindowClose("Camera parameters for camera entry", grid, UtilsParentWindowTracking.GetCurrentParent());
                         CancelEventHandler actionOnClosing = delegate (object o, CancelEventArgs args)
                         {
                             viewModelDrawingTools.RemoveOnFocusAreaChangedHandler(actionOnFocusAreaChanged);
@@ -372,7 +371,7 @@ namespace AutomationModel.Services
                 // where it is.
                 if (!skipTestMode && !tester.IsAtToolPosition)
                 {
-                    tester.ToStagePosition(StagePosition.Tool, runsettings.SafeZHeight);
+                    tester.ToStagePosition(tester.GetPosition(), StagePosition.Tool, runsettings.SafeZHeight);
                 }
 
                 runsettings.SkipTestMode = skipTestMode;
@@ -573,7 +572,7 @@ namespace AutomationModel.Services
                         {
                             if (runSettings.CameraExposure != null)
                             {
-                                runSettings.Tester.ApplyCameraParameters(cameraApi, runSettings.CameraExposure);
+                                runSettings.Tester.ApplyCameraParameters(cameraApi, runSettings.CameraExposure, null, null);
                             }
                             // Pictures are taken for every sample of the definition, even when
                             // only the current sample is being closed.

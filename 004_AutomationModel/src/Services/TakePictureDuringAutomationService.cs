@@ -104,7 +104,7 @@ namespace AutomationModel.Services
                 // The stage always returns to Unload1, after success, cancellation or failure.
                 if (tester.CurrentStagePosition != StagePosition.Unload1)
                 {
-                    tester.ToStagePosition(StagePosition.Unload1, runSettings.SafeZHeight);
+                    tester.ToStagePosition(tester.GetPosition(), StagePosition.Unload1, runSettings.SafeZHeight);
                 }
             }
         }

@@ -20,6 +20,7 @@ using AutomationModel.Entries;
 using System.Linq;
 using AutomationModel.Helpers;
 using System.Threading.Tasks;
+using WELRORA.TesterInterface;
 
 namespace AutomationModel.Services
 {
@@ -266,7 +267,7 @@ namespace AutomationModel.Services
           }
         }, nameof(WaitOnJoystickTestButton), true);
         // Blocks until the Test button is pressed, the timeout passes, or the token is cancelled.
-        tester.WaitJoystickButtonPressed(JoystickButtons.Test, 2000000, cancellationToken);
+        tester.WaitJoystickButtonPressed(JoystickButtons.DoTest, 2000000, cancellationToken);
       }
       catch (Exception ex)
       {
@@ -382,7 +383,7 @@ namespace AutomationModel.Services
       if (automation == null)
         return;
 
-      var em = method.GetEmptyMethodMeasurement(tester, method, null, DateTimeOffset.Now);
+      var em = (method as IMethodRequiringBondTester)?.GetEmptyMethodMeasurement(tester, method, null, DateTimeOffset.Now);
       if (em == null)
         return;
 
@@ -434,7 +435,7 @@ namespace AutomationModel.Services
 
       if (tuple.Item2 == ENMeasurementSavedStates.Saved)
         runStorage.TotalNrMeasurements++;
-      else if (tuple.Item2 == ENMeasurementSavedStates.IgnoredByOperator) //seqnr must be correct and hence decrement
+      else if (tuple.Item2 == ENMeasurementSavedStates.Skipped) //seqnr must be correct and hence decrement
         sampleDefinition.DecrementLastSequenceNumberForSampleNr(sampleDefinition.GetCurrentSampleNr());
     }
     #endregion

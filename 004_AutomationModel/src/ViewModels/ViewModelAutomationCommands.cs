@@ -1,6 +1,5 @@
 using AutomationModel.Entries;
 using AutomationModel.Helpers;
-using AutomationModel.ViewModels.CommandHelpers;
 using AutomationModel.Views;
 
 using System;
@@ -10,10 +9,10 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using WELRORA.NuGet.MVVM.Commands;
+using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
 
-using UtilsMessageBox = WELRORA.UtilsManaged.Utils.MessageBoxImpl;
 using Utils = WELRORA.UtilsManaged.Utils;
 using CalculationHelpers = AutomationModel.Helpers.CalculationHelpersForIndexedAutomation;
 using System.Threading;
@@ -118,7 +117,7 @@ namespace AutomationModel.ViewModels
         {
             TaskServices.PerformInvokeDispatcherAction(() =>
 			{
-				UtilsMessageBox.MessageBoxShow(GetEditorWindow(), message, title, MessageBoxButton.OK);
+				Utils.MessageBoxImpl.MessageBoxShow(GetEditorWindow(), message, title, MessageBoxButton.OK);
 				Trace.WriteLine($"{Utils.Timestamp}  {Thread.CurrentThread.Name} {title}, {message}");
 			});
 		}
@@ -131,7 +130,7 @@ namespace AutomationModel.ViewModels
                 // list is only changed from the UI thread.
                 TaskServices.PerformInvokeDispatcherAction(() => 
 				{
-					MessageBoxResult userresult = UtilsMessageBox.MessageBoxShow(_parent,
+					MessageBoxResult userresult = Utils.MessageBoxImpl.MessageBoxShow(_parent,
 						string.Format(Resources.Delete_Unused_Pattern_Dialog, entry.Name),
 						string.Format(Resources.Delete_Unused_Pattern_Dialog_Title, entry.Name),
 						MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
@@ -234,7 +233,7 @@ namespace AutomationModel.ViewModels
                                     // The entry's own start and end positions are recalculated
                                     // before its parent container's, because the container values
                                     // are derived from its children.
-                                    testAtPositionEntry.RefreshEndPosition(parent: null, selectedTestAtPositionEntryItem);
+                                    testAtPositionEntry.RefreshEndPosition(curpos: null, selectedTestAtPositionEntryItem);
                                     CalculationHelpers.CalculateStartAndEndPositionForContainerItem(selectedTestAtPositionEntryItem);
                                     CalculationHelpers.CalculateStartAndEndPositionForContainerItem(selectedTestAtPositionEntryItem.Parent);
                                 }
@@ -244,7 +243,7 @@ namespace AutomationModel.ViewModels
                 }
                 else
                 {
-                    UtilsMessageBox.MessageBoxFail(UtilsParentWindowTracking.GetCurrentParent(), Resources.Error_No_Test_At_Position_Commands_Selected);
+                    Utils.MessageBoxImpl.MessageBoxFail(UtilsParentWindowTracking.GetCurrentParent(), Resources.Error_No_Test_At_Position_Commands_Selected);
                 }
             }
         }

@@ -25,11 +25,11 @@ using WELRORA.MoveApi;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
-using WELRORA.SigmaInterfaces.Services;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
 using WELRORA.LightCurtain;
+using WELRORA.TesterInterface;
 
 namespace AutomationModel.ViewModels
 {
@@ -591,7 +591,7 @@ namespace AutomationModel.ViewModels
 
             Tester = automation.GetTester();
 
-            GraphicalOverlay = new ViewModelGraphicalOverlay(Tester, _currentCameraApi, indexedAutomation);
+            GraphicalOverlay = new ViewModelGraphicalOverlay(Tester, _currentCameraApi, indexedAutomation, null);
 
             LoadAutomation(automation, indexedAutomation);
 
@@ -985,11 +985,11 @@ namespace AutomationModel.ViewModels
             {
                 jbfh.ClearProgrammableCommands();
 
-                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Button2048, new RelayCommandBusyCheck(Delete, $"{nameof(ViewModelAutomationEditor)}.{nameof(Delete)}"));
-                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Button256, new AsyncRelayCommandBusyCheck(PerformAddTestEntryAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(PerformAddTestEntryAsync)}"));
-                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Button512, new AsyncRelayCommandBusyCheck(PerformAddMoveEntryAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(PerformAddMoveEntryAsync)}"));
-                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Button1, new AsyncRelayCommandBusyCheck(AddFiducialAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(AddFiducialAsync)}"));
-                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Button2, new AsyncRelayCommandBusyCheck(PerformRefreshAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(PerformRefreshAsync)}"));
+                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Delete, new RelayCommandBusyCheck(Delete, $"{nameof(ViewModelAutomationEditor)}.{nameof(Delete)}"));
+                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.DoTest, new AsyncRelayCommandBusyCheck(PerformAddTestEntryAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(PerformAddTestEntryAsync)}"));
+                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.SpecialFunction, new AsyncRelayCommandBusyCheck(PerformAddMoveEntryAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(PerformAddMoveEntryAsync)}"));
+                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Grade_1, new AsyncRelayCommandBusyCheck(AddFiducialAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(AddFiducialAsync)}"));
+                jbfh.AddOrAdjustProgrammableCommand(JoystickButtons.Grade_2, new AsyncRelayCommandBusyCheck(PerformRefreshAsync, $"{nameof(ViewModelAutomationEditor)}.{nameof(PerformRefreshAsync)}"));
 
                 // The mappings are registered with the buttons turned off. They are turned on
                 // elsewhere.
@@ -1326,7 +1326,7 @@ namespace AutomationModel.ViewModels
             {
                 if (GraphicalOverlay.CameraPreview is UserControlCameraWithOverlay userControl)
                 {
-                    userControl.DeInitialize();
+                    userControl.Deinitialize();
                     GraphicalOverlay.CameraPreview = null;
                 }
 
@@ -2019,7 +2019,7 @@ namespace AutomationModel.ViewModels
             {
                 if (CurrentCameraApi != null)
                 {
-                    UIElement cameraSettingsUserControl = Tester.GetUserControlCombinedCameraTesterTools(CurrentCameraApi, GetViewModelCameraPreview());
+                    UIElement cameraSettingsUserControl = Tester.GetUserControlCombinedCameraTesterTools(CurrentCameraApi, GetViewModelCameraPreview(), null);
 
                     Window w = Utils.GetSimpleWindowClose("Camera parameters", cameraSettingsUserControl, parentWindow);
 
@@ -2090,7 +2090,7 @@ namespace AutomationModel.ViewModels
             catch (Exception e)
             {
                 Utils.HandleException(e);
-                Utils.MessageBoxImpl.MessageBoxShow(e.Message, "Automation refresh error");
+                Utils.MessageBoxImpl.MessageBoxShow(e.Message, "Automation refresh error", MessageBoxButton.OK);
             }
         }
 

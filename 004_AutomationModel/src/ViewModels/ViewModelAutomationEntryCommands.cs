@@ -456,7 +456,7 @@ namespace AutomationModel.ViewModels
                     GradingRunSettings tempGradingRunSettings = setSampleDefinitionEntry.GradingRunForAutomation;
                     if (tempGradingRunSettings == null)
                     {
-                        tempGradingRunSettings = new GradingRunSettings(forAutomationSettings: true);
+                        tempGradingRunSettings = new GradingRunSettings(automationMode: true);
                     }
                     
                     // The dialog is only shown when the settings yield a control. With a null
@@ -467,7 +467,7 @@ namespace AutomationModel.ViewModels
                         UtilsParentWindowTracking.WrapWindowShowDialogAroundUIElement("Grading run setttings", gradingRunControl);
                         if(setSampleDefinitionEntry.GradingRunForAutomation == null)
                         {
-                            setSampleDefinitionEntry.GradingRunForAutomation = new GradingRunSettings(forAutomationSettings: true);
+                            setSampleDefinitionEntry.GradingRunForAutomation = new GradingRunSettings(automationMode: true);
                         }
                         setSampleDefinitionEntry.GradingRunForAutomation = tempGradingRunSettings;
                     }

@@ -105,7 +105,7 @@ namespace AutomationModel.ViewModels
         {
             await TaskServices.RunTask($"{nameof(ViewModelConfigureEasyAutomation)}.{nameof(GoToHeight)}", new Action(() =>
             {
-                var pos = _tester.GetPosition(absolute: false, touchSensor: true);
+                var pos = _tester.GetPosition(false, true);
 
                 var offset = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(_tester.CurrentStagePosition, pos, true);
 
@@ -135,7 +135,7 @@ namespace AutomationModel.ViewModels
                 {
                     Utils45.LogStartBackgroundTask((string)null, nameof(GetHeight));
 
-                    var pos = _tester.GetPosition(absolute: false, touchSensor: true);
+                    var pos = _tester.GetPosition(false, true);
 
                     var offset = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(_tester.CurrentStagePosition, pos, true);
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using WELRORA.MoveApi;
-using WELRORA.Sigma.Core.Utils;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SharedClasses;
 using AutomationModel.Services;
@@ -15,7 +14,6 @@ using WELRORA.ImageProcessing.Models;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
-using WELRORA.Wpf.MVVM.Commands;
 using WELRORA.CameraService;
 using WELRORA.CameraManagementService;
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using WELRORA.MoveApi;
 using WELRORA.SharedClasses;
 using WELRORA.Wpf.MVVM;
-using WELRORA.Wpf.MVVM.Commands;
 
 namespace AutomationModel.ViewModels
 {

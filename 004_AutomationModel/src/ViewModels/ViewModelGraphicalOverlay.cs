@@ -7,23 +7,18 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using AutomationModel.Entries;
 using AutomationModel.Services;
-using WELRORA.Core.UIElements.Lib.UserControls;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.CameraService;
-using WELRORA.NuGet.CameraService.Common.ImageSource;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.NuGet.GenICam;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
-using WELRORA.Wpf.MVVM.Commands;
-using WELRORA.NuGet.Lights.ViewModels;
 using WELRORA.SigmaInterfaces;
 using System.Windows.Threading;
-using WELRORA.NuGet.Lights.Models.Common.Fluo;
 using WELRORA.NuGet.CameraService.Common.Models;
-using WELRORA.NuGet.CameraService.Common.ImageProcessingAlgorithms.MatrixPositions;
 using Point = System.Windows.Point;
+using WELRORA.Wpf.MVVM;
 
 namespace AutomationModel.ViewModels
 {
@@ -359,8 +354,8 @@ namespace AutomationModel.ViewModels
                     SetTesterPositionForVisualization();
                 }
                 // Removing the handler before adding it means it is never registered twice.
-                Tester.CurrentPosition.PropertyChanged -= CurrentPosition_PropertyChanged;
-                Tester.CurrentPosition.PropertyChanged += CurrentPosition_PropertyChanged;
+                ((INotifyPropertyChanged)Tester).PropertyChanged -= CurrentPosition_PropertyChanged;
+                ((INotifyPropertyChanged)Tester).PropertyChanged += CurrentPosition_PropertyChanged;
             }
 
             InitCommands();
@@ -487,7 +482,7 @@ namespace AutomationModel.ViewModels
                     // stop listening to position changes
                     if (Tester != null)
                     {
-                       Tester.CurrentPosition.PropertyChanged -= CurrentPosition_PropertyChanged;
+                       ((INotifyPropertyChanged)Tester).PropertyChanged -= CurrentPosition_PropertyChanged;
                     }
                 }
                 this._disposed = true;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using AutomationModel.Entries;
 using WELRORA.MoveApi;
-using WELRORA.Sigma.Core.Utils;
 using WELRORA.SigmaInterfaces;
 using System.Windows.Media;
 using WELRORA.SharedClasses;
@@ -12,8 +11,6 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
 using System.Windows;
-using WELRORA.Wpf.MVVM.Commands;
-using WELRORA.Wpf.MVVM.Command;
 
 
 namespace AutomationModel.ViewModels

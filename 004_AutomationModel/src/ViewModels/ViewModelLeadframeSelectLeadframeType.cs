@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using WELRORA.MoveApi;
 using WELRORA.SharedClasses;
-using WELRORA.Sigma.Core.Utils;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;

@@ -21,18 +21,18 @@ using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.CameraService.UI.Views;
 using WELRORA.CondorSigma;
 using WELRORA.ImageProcessing.ServiceUI;
-using WELRORA.Lights.UI.ViewModels;
-using WELRORA.Lights.UI.Views;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.CameraService.Common.Models;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
-using WELRORA.NuGet.InfrastructureModels.Models;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.Lights.UI.Views;
+using WELRORA.Lights.UI.ViewModels;
 using WELRORA.Wpf.MVVM;
 using Trace = System.Diagnostics.Trace;
+using WELRORA.BridgeInterfaces;
 
 namespace AutomationModel.ViewModels
 {
@@ -502,7 +502,7 @@ namespace AutomationModel.ViewModels
       _testImageProcessingEntry = entry;
       _indexedAutomationEntry = indexedentry;
 
-      ViewModelDrawingTools = new ViewModelDrawingTools(DrawingTool.Focus, false, true);
+      ViewModelDrawingTools = new ViewModelDrawingTools(DrawingTool.FocusArea, false, true);
       ViewModelDrawingTools.AddOnFocusAreaChangedHandler(OnFocusAreaChanged);
 
       // Loading the entry values goes through the property setters, so change notifications and
@@ -619,7 +619,7 @@ namespace AutomationModel.ViewModels
 
       if (ExposureParameters != null)
       {
-        Tester.ApplyCameraParameters(camera, ExposureParameters);
+        Tester.ApplyCameraParameters(camera, ExposureParameters, null, null);
       }
 
       _viewModelCameraPreview = CameraViewModelAndViewRegistration.GetCameraPreviewViewModel(camera,

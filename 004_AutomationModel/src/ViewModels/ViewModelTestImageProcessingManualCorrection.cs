@@ -1,9 +1,4 @@
-using AutomationModel.BackwardsCompatibilityLayer.WaferMapping;
 using AutomationModel.Entries;
-using AutomationModel.EventHandling;
-using AutomationModel.Helper;
-using AutomationModel.OommfLogistics;
-using AutomationModel.Teaching;
 using WELRORA.CondorSigma;
 using System;
 using System.Collections.Generic;
@@ -20,17 +15,16 @@ using System.Windows.Media.Imaging;
 using WELRORA.BridgeInterfaces;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI.BackwardsCompatibility;
-using WELRORA.CameraService.UI.DataModels;
 using WELRORA.CameraService.UI.Helper;
 using WELRORA.CameraService.UI.ViewModels;
 using WELRORA.CameraService.UI.Views;
-using WELRORA.InfrastructureModels;
 using WELRORA.MoveApi;
-using WELRORA.MoveApi.Behavior;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using WELRORA.NuGet.GenICam;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.MVVM.Commands;
+using RelayCommand = WELRORA.NuGet.MVVM.Commands.RelayCommand;
+using DelegateCommand = WELRORA.NuGet.MVVM.Commands.DelegateCommand;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
@@ -39,6 +33,7 @@ using WELRORA.Wpf.MVVM;
 using Brushes = System.Windows.Media.Brushes;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
+using WELRORA.CameraUtils;
 
 namespace AutomationModel.ViewModels
 {
@@ -67,11 +62,11 @@ namespace AutomationModel.ViewModels
             GraphicalOverlay = new ViewModelGraphicalOverlay(_tester, Camera, indexedAutomation, CameraPreview);
             GraphicalOverlay.LiveImage = true;
             ViewModelCameraImageBrightness = new ViewModelCameraImageBrightness(_cameraAPI);
-            ViewModelDrawingTools = new ViewModelDrawingTools(DrawingTool.Select, false, true);
+            ViewModelDrawingTools = new ViewModelDrawingTools(DrawingTool.None, false, true);
             // The camera preview view model is usually not reachable yet because no preview
             // control exists; OnCameraPreviewChanged hands it over once it appears.
             ViewModelCameraImageFormat = new ViewModelCameraImageFormat(GetViewModelCameraPreview(), ViewModelDrawingTools);
-            _machineParameters = indexedAutomation.Item.AutomationModelServices.GetMachineParameters();
+            _machineParameters = indexedAutomation.Item.GetAutomation().AutomationModelServices.GetMachineParameters();
 
         }
 
@@ -407,9 +402,8 @@ namespace AutomationModel.ViewModels
                 try
                 {
                     CameraPreview.Initialize(
-                        cameraService: _cameraAPI,
-                        backgroundImageProvider: _tester,
-                        splitScreen: true
+                        camera: _cameraAPI,
+                        tester: _tester
                     );
                 }
                 catch (Exception ex)
@@ -441,15 +435,15 @@ namespace AutomationModel.ViewModels
 
                 List<UIElement> elements = ToolVisualisation.GetTestDirectionArrow(
                     tool: tool,
-                    cameraViewSize: GetCameraSize(),
-                    cameraFieldOfView: new Point
+                    cameraSize: GetCameraSize(),
+                    fov: new Point
                     {
                         X = _cameraAPI.GetCurrentFieldOfViewWidth(),
                         Y = _cameraAPI.GetCurrentFieldOfViewHeight()
                     },
-                    distanceFrom: TIP.TestWithImageProcessing.DistanceFrom,
-                    clockwise: TIP.TestWithImageProcessing.ClockWise,
-                    brush: color,
+                    testDistance: TIP.TestWithImageProcessing.DistanceFrom,
+                    clockWiseHookRotation: TIP.TestWithImageProcessing.ClockWise,
+                    color: color,
                     thickness);
 
                 CameraPreview.SetOverlayElements(elements, color);
@@ -463,9 +457,9 @@ namespace AutomationModel.ViewModels
         private Size GetCameraSize()
         {
             long width;
-            _cameraAPI.GetParameterValue(GenICamParameterId.WID, out width);
+            _cameraAPI.GetParameterValue(GenICamParameterId.Width, out width);
             long height;
-            _cameraAPI.GetParameterValue(GenICamParameterId.HEI, out height);
+            _cameraAPI.GetParameterValue(GenICamParameterId.Height, out height);
             return new Size(width, height);
         }
 
@@ -475,7 +469,7 @@ namespace AutomationModel.ViewModels
             {
                 ViewModelCameraImageFormat.PropertyChanged -= ViewModelCameraImageFormat_PropertyChanged;
                 GetViewModelCameraWithOverlay()?.RemoveCameraPreviewChangedHandler(OnCameraPreviewChanged);
-                CameraPreview?.DeInitialize();
+                CameraPreview?.Deinitialize();
 
                 // Undoes the standby state set in Loaded. It also makes the focus area visible
                 // again, since Loaded hid it.
@@ -630,9 +624,9 @@ namespace AutomationModel.ViewModels
 
             double rotationAnglePosition = ToolVisualisation.ConvertHalconAngleToCanvasAngle(
                 tool: tool,
-                teachImageRotation: TIP.TestWithImageProcessing.RotationTeachImage,
-                distanceFrom: TIP.TestWithImageProcessing.DistanceFrom,
-                testQuadrant: TIP.TestWithImageProcessing.TestQuadrant == ENTestQuadrant.B,
+                halconAngle: TIP.TestWithImageProcessing.RotationTeachImage,
+                testDistance: TIP.TestWithImageProcessing.DistanceFrom,
+                testDirectionBlue: TIP.TestWithImageProcessing.TestQuadrant == ENTestQuadrant.B,
                 clockwise: TIP.TestWithImageProcessing.ClockWise);
 
             // Rotation is about the centre of the outer canvas, not the shifted inner origin.
@@ -655,18 +649,17 @@ namespace AutomationModel.ViewModels
 
             List<UIElement> toolDrawing = ToolVisualisation.GetTool(
                 tool: tool,
-                cameraViewSize: cameraScreenResolution,
-                cameraFieldOfView: cameraFoVTeachImage,
-                brush: color,
-                thickness: 1);
+                overlaySize: cameraScreenResolution,
+                fov: cameraFoVTeachImage,
+                color: color);
 
             List<UIElement> testArrowDrawing = ToolVisualisation.GetTestDirectionArrow(
                 tool: tool,
-                cameraViewSize: cameraScreenResolution,
-                cameraFieldOfView: cameraFoVTeachImage,
-                distanceFrom: TIP.TestWithImageProcessing.DistanceFrom,
-                clockwise: TIP.TestWithImageProcessing.ClockWise,
-                brush: color,
+                cameraSize: cameraScreenResolution,
+                fov: cameraFoVTeachImage,
+                testDistance: TIP.TestWithImageProcessing.DistanceFrom,
+                clockWiseHookRotation: TIP.TestWithImageProcessing.ClockWise,
+                color: color,
                 thickness);
 
             toolDrawing?.ForEach(element => rotationOverlay.Children.Add(element));

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using WELRORA.MoveApi;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
+using WELRORA.CameraService.UI.Helper;
 
 namespace AutomationModel.ViewModels
 {

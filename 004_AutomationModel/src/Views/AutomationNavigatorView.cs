@@ -4,6 +4,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using WELRORA.CondorSigma;
 using WELRORA.UtilsManaged;
+using WELRORA.MoveApi;
 
 namespace AutomationModel.Views
 {

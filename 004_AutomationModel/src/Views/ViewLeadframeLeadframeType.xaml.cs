@@ -13,7 +13,6 @@ using Brushes = System.Windows.Media.Brushes;
 using Matrix = System.Windows.Media.Matrix;
 using Color = System.Windows.Media.Color;
 using WELRORA.UtilsManaged45;
-using Point4F = WELRORA.CondorSigma.Point4F;
 using Pen = System.Windows.Media.Pen;
 using Rectangle = System.Drawing.Rectangle;
 

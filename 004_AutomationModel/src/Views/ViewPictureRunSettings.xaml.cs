@@ -1,6 +1,7 @@
 using System.Windows;
 using WELRORA.MoveApi;
 using AutomationModel.Entries;
+using WELRORA.SharedClasses;
 
 namespace AutomationModel.Views
 {

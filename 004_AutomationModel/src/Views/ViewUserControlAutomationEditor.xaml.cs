@@ -65,7 +65,7 @@ namespace AutomationModel.Views
                 // view model is not left holding a released preview.
                 if (_viewmodel.GraphicalOverlay?.CameraPreview is WELRORA.CameraService.UI.Views.UserControlCameraWithOverlay preview)
                 {
-                    preview.DeInitialize();
+                    preview.Deinitialize();
                     _viewmodel.GraphicalOverlay.CameraPreview = null;
                 }
                 _viewmodel.Dispose();

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using WELRORA.Wpf.MVVM.Commands;
 using AutomationModel.ViewModels;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;

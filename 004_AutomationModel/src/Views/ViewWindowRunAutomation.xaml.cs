@@ -56,7 +56,7 @@ namespace AutomationModel.Views
                                            // Placement is saved before the awaited Stop, so it is
                                            // written while the window still exists, even if Stop
                                            // later throws.
-                                           Settings.Default.PlacementViewWindowRunAutomation = this.SerializeWindowPlacement();
+                                           Settings.Default.PlacementViewWindowRunAutomation = Utils.SerializeWindowPlacement(this);
                                            Trace.WriteLine($"Saving window placement of {nameof(ViewWindowRunAutomation)}, length: {((Byte[])Settings.Default.PlacementViewWindowRunAutomation)?.Length}");
                                            Settings.Default.Save();
                                            await _viewmodel.Stop("Leaving run automation screen.").ConfigureAwait(false);

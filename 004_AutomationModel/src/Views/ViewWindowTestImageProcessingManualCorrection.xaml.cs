@@ -1,7 +1,6 @@
 using System.Windows;
 using AutomationModel.Entries;
 using AutomationModel.Models;
-using WELRORA.AutoFocus.Interfaces;
 using WELRORA.AutoFocus.Models;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged45;

@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using AutomationModel.Helpers;
-using WELRORA.AutoFocus.Interfaces;
 using WELRORA.SharedClasses;
+using WELRORA.CameraService.UI.Helper;
 
 namespace AutomationModel.Views
 {

@@ -53,7 +53,7 @@ namespace AutomationModel.Views
         /// Starts at the automation-operator level; the full constructor replaces it with the level
         /// the exception demands.
         /// </summary>
-        private readonly EnOperatorLevel _minimumOperatorLevelToClear = EnOperatorLevel.AutomationOperator;
+        private readonly EnOperatorLevel _minimumOperatorLevelToClear = EnOperatorLevel.Operator;
 
         #endregion
 
@@ -103,7 +103,7 @@ namespace AutomationModel.Views
             }
 
             Utils.OperatorLogReceive($"{textErrorMessage.Text}");
-            textAuthenticationRequirement.Text = _minimumOperatorLevelToClear.stringValueOf();
+            textAuthenticationRequirement.Text = EnumUtils.stringValueOf(_minimumOperatorLevelToClear);
             // Retry, Skip and Stop stay disabled until an operator with at least the required
             // level authenticates.
             if (_minimumOperatorLevelToClear > user.OperatorLevel)

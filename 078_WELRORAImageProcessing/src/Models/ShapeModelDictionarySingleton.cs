@@ -8,7 +8,7 @@ namespace WELRORA.ImageProcessing.Models
     /// teached under its Name. The shape model service is injected by the image processing
     /// service before any program is loaded.
     /// </summary>
-    public sealed class ShapeModelDictionarySingleton
+    public sealed partial class ShapeModelDictionarySingleton
     {
         private static readonly ShapeModelDictionarySingleton _instance = new ShapeModelDictionarySingleton();
         private readonly Dictionary<string, ShapeModel> _shapeModels = new Dictionary<string, ShapeModel>();

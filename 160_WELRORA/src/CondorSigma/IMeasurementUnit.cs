@@ -9,7 +9,7 @@ namespace WELRORA.CondorSigma
     /// The measurement unit (sensor head) on the Z axis: its sensor assembly slots, the active one
     /// and the rotational P axis.
     /// </summary>
-    public interface IMeasurementUnit
+    public partial interface IMeasurementUnit
     {
         string SerialNumber { get; }
         bool ConfigIsDirty { get; }

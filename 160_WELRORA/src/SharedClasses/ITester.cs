@@ -46,7 +46,7 @@ namespace WELRORA.SharedClasses
         bool IsConnected { get; }
         bool HeadMounted { get; }
         bool HeadMovesWithXAxis { get; }
-        bool RunningAutomation { get; }
+        bool RunningAutomation { get; set; }
         bool AbortInProgress { get; set; }
         bool FallbackDetected { get; set; }
         uint SampleIndexFallback { get; }

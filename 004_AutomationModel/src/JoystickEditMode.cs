@@ -1,0 +1,14 @@
+namespace AutomationModel
+{
+    /// <summary>
+    /// Which editor the joysticks currently serve (<see cref="RunSettings.EditMode"/>).
+    /// </summary>
+    public enum JoystickEditMode
+    {
+        None,
+        AutomationEditor,
+        FiducialEditor,
+        WireRecognition,
+        Unlimited
+    }
+}
