@@ -5,7 +5,7 @@ namespace WELRORA.LightCurtain.ServiceUI
     /// turns it on and off (ILightCurtain). Implemented by LightCurtainServiceUi in
     /// WELRORA.LightCurtain.
     /// </summary>
-    public interface ILightCurtainServiceUi : WELRORA.SigmaInterfaces.ILightCurtain
+    public partial interface ILightCurtainServiceUi : WELRORA.SigmaInterfaces.ILightCurtain
     {
     }
 }

@@ -164,10 +164,10 @@ namespace WELRORA.RecipeExecutionEngine.Services
                 await TaskServices.RunTask(nameof(UploadRecipeToImport), () =>
                 {
                     File.WriteAllBytes(filePath, recipe);
-                    // overwrite is false, so an existing recipe is not replaced; the requested
-                    // name is passed on for the case where the name already exists.
+                    // The import is stored as a new automation named recipeName, without
+                    // converting leadframe load entries.
                     MACR_Automations automations = _automationDataService.ImportAutomation(filePath,
-                        AM.ImportExportPreparer, overwrite: false, requestedAutomationNameWhenAlreadyExists: recipeName);
+                        AM.ImportExportPreparer, false, recipeName);
                     // Not in a finally: if the import throws, the temp file stays on disk.
                     File.Delete(filePath);
                     if (automations != null)

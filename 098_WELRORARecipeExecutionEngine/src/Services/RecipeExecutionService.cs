@@ -16,6 +16,7 @@ using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
 using System.IO;
 using WELRORA.RecipeExecutionEngine.ViewModels;
+using ApplicationErrors = WELRORA.CondorSigma.ApplicationErrors;
 
 namespace WELRORA.RecipeExecutionEngine.Services
 {
@@ -105,14 +106,14 @@ public class RecipeExecutionService : IRecipeExecutionService
                     MACR_Automations automation = RecipeServiceSingleton.Instance.AutomationRecipeToBeStartedByRemoteHost;
                     if (automation == null)
                     {
-                        throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.RecipeNotLoaded);
+                        throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.NoRecipeSelected);
                     }
 
 					// A null remoteOnline skips the OnlineRemote check; this applies to pause,
 					// resume and stop too.
 					if (remoteOnline != null && !TesterOnLineRemoteHelper.IsTesterOnlineRemote(_automationModelServices))
                     {
-                        throw new RemotelyExecutableRecipeException("Cannot start execution of recipe, tester is not OnlineRemote", ApplicationErrors.CommunicationError);
+                        throw new RemotelyExecutableRecipeException("Cannot start execution of recipe, tester is not OnlineRemote", ApplicationErrors.TesterNotOnlineRemote);
                     }
 
                     // Dispatcher actions run on the UI thread; the current automation is saved
@@ -177,7 +178,7 @@ public class RecipeExecutionService : IRecipeExecutionService
 				{
                     if (RecipeServiceSingleton.Instance.AutomationRecipeToBeStartedByRemoteHost == null)
                     {
-                        throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.RecipeNotLoaded);
+                        throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.NoRecipeSelected);
                     }
 
                     // Looks up the name loaded in the model, not the stored selection, so the two
@@ -186,7 +187,7 @@ public class RecipeExecutionService : IRecipeExecutionService
 
                     if (automations == null)
                     {
-                        throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.RecipeNotLoaded);
+                        throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.NoRecipeSelected);
                     }
 
                     MACR_Automations selectedAutomation = automations.FirstOrDefault();
@@ -225,12 +226,12 @@ public class RecipeExecutionService : IRecipeExecutionService
 		{
 			if (_automationModelServices.GetAutomationName() == null)
 			{
-				throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.RecipeNotLoaded);
+				throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.NoRecipeSelected);
 			}
 
 			if (remoteOnline != null && !TesterOnLineRemoteHelper.IsTesterOnlineRemote(_automationModelServices))
 			{
-				throw new RemotelyExecutableRecipeException("Cannot pause selected recipe, tester is not OnlineRemote", ApplicationErrors.CommunicationError);
+				throw new RemotelyExecutableRecipeException("Cannot pause selected recipe, tester is not OnlineRemote", ApplicationErrors.TesterNotOnlineRemote);
 			}
 
 			_automationRunOrEditService.PauseCurrentAutomation();
@@ -240,12 +241,12 @@ public class RecipeExecutionService : IRecipeExecutionService
 		{
 			if (_automationModelServices.GetAutomationName() == null)
 			{
-				throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.RecipeNotLoaded);
+				throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.NoRecipeSelected);
 			}
 
 			if (remoteOnline != null && !TesterOnLineRemoteHelper.IsTesterOnlineRemote(_automationModelServices))
 			{
-				throw new RemotelyExecutableRecipeException("Cannot resume selected recipe, tester is not OnlineRemote", ApplicationErrors.CommunicationError);
+				throw new RemotelyExecutableRecipeException("Cannot resume selected recipe, tester is not OnlineRemote", ApplicationErrors.TesterNotOnlineRemote);
 			}
 
             ITester tester = _automationModelServices.GetTester();
@@ -258,8 +259,8 @@ public class RecipeExecutionService : IRecipeExecutionService
                 }
 				else
 				{
-					// Reported with ApplicationErrors.NoError, not a failure code.
-					throw new RemotelyExecutableRecipeException("Cannot resume selected recipe, light curtain is not safe", ApplicationErrors.NoError);
+					// Reported with ApplicationErrors.Unknown (0), not a failure code.
+					throw new RemotelyExecutableRecipeException("Cannot resume selected recipe, light curtain is not safe", ApplicationErrors.Unknown);
 				}
 			}
 			else
@@ -274,12 +275,12 @@ public class RecipeExecutionService : IRecipeExecutionService
 			bool result = false;
 			if (_automationModelServices.GetAutomationName() == null)
 			{
-				throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.RecipeNotLoaded);
+				throw new RemotelyExecutableRecipeException("No valid recipe has been selected", ApplicationErrors.NoRecipeSelected);
 			}
 
 			if (remoteOnline != null && !TesterOnLineRemoteHelper.IsTesterOnlineRemote(_automationModelServices))
 			{
-				throw new RemotelyExecutableRecipeException("Cannot stop selected recipe, tester is not OnlineRemote", ApplicationErrors.CommunicationError);
+				throw new RemotelyExecutableRecipeException("Cannot stop selected recipe, tester is not OnlineRemote", ApplicationErrors.TesterNotOnlineRemote);
 			}
 
 			try
