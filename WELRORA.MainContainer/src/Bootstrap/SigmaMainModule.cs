@@ -1,6 +1,10 @@
 using WELRORA.AuthorizationService.ServiceUI;
+using WELRORA.AutoClamper.ServiceUI;
+using WELRORA.AutomationDataService.ServiceUI;
+using WELRORA.AutomationRunOrEditService.ServiceUI;
 using WELRORA.AutoClamperProtocol.ServiceUI;
 using WELRORA.Autograding.ServiceUI;
+using WELRORA.HalconScriptRunner.ServiceUI;
 using WELRORA.ImageProcessing.ServiceUI;
 using WELRORA.Keyence.Barcode.Scanner.ServiceUI;
 using WELRORA.Keyence.TouchdownPositionSensor.ServiceUI;
@@ -8,7 +12,12 @@ using WELRORA.LightCurtain.ServiceUI;
 using WELRORA.Loadport_OHT_AGV.ServiceUI;
 using WELRORA.MainContainer.Resolver;
 using WELRORA.MapToFieldNamesService.ServiceUI;
+using WELRORA.Mock.BarcodeScanner.ServiceUI;
 using WELRORA.Mock.DigitalIo.ServiceUI;
+using WELRORA.Mock.LeadframeWorkholder.ServiceUI;
+using WELRORA.Mock.LightCurtain.ServiceUI;
+using WELRORA.Mock.SmemaSimpleInlineMachine.ServiceUI;
+using WELRORA.MockPtiRequestRecipeName.ServiceUI;
 using WELRORA.NuGet.Communication;
 using WELRORA.NuGet.Communicators;
 using WELRORA.NuGet.Communicators.Models;
@@ -16,6 +25,8 @@ using WELRORA.NuGet.Communicators.TCP;
 using WELRORA.NuGet.GenericIocContainer;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.QueryModel.ServiceUI;
+using WELRORA.RecipeExecutionEngine.ServiceUI;
+using WELRORA.RemoteService.ServiceUI;
 using WELRORA.SecsGemUsingFabLink.ServiceUI;
 using WELRORA.TableMapSetupWizard.ServiceUI;
 using WELRORA.WorkholderForLeadframesAutoAdjustable.ServiceUI;
@@ -59,6 +70,17 @@ namespace WELRORA.MainContainer.Bootstrap
             container.RegisterSingleInstanceService<ImageProcessingServiceUI, IImageProcessingServiceUI>();
             container.RegisterSingleInstanceService<LightCurtainServiceUi, ILightCurtainServiceUi>();
             container.RegisterSingleInstanceService<SpcQueryModelServiceUI, ISpcQueryModelServiceUI>();
+            container.RegisterSingleInstanceService<AutoClamperServiceUi, IAutoClamperServiceUi>();
+            container.RegisterSingleInstanceService<AutomationDataServiceUI, IAutomationDataServiceUI>();
+            container.RegisterSingleInstanceService<RemoteServiceUI, IRemoteServiceUI>();
+            container.RegisterService<MockBarcodeScannerServiceUi, IMockBarcodeScannerServiceUi>();
+            container.RegisterSingleInstanceService<MockLeadframeWorkholderServiceUi, IMockLeadframeWorkholderServiceUi>();
+            container.RegisterSingleInstanceService<MockLightCurtainServiceUi, IMockLightCurtainServiceUi>();
+            container.RegisterSingleInstanceService<MockSmemaSimpleInlineMachineServiceUi, IMockSmemaSimpleInlineMachineServiceUi>();
+            container.RegisterSingleInstanceService<MockPtiRequestRecipeNameServiceUi, IMockPtiRequestRecipeNameServiceUi>();
+            container.RegisterSingleInstanceService<RecipeExecutionServiceUI, IRecipeExecutionServiceUI>();
+            container.RegisterSingleInstanceService<AutomationRunOrEditServiceUI, IAutomationRunOrEditServiceUI>();
+            container.RegisterSingleInstanceService<HalconScriptRunnerServiceUi, IHalconScriptRunnerServiceUi>();
 
             // The software modules by id.
             container.RegisterKeyedService<ApplicationServiceUi<IBarcodeScannerServiceUI>, IApplicationServiceUi>(ServiceIds.BarcodeScannerLoadport);
@@ -70,10 +92,15 @@ namespace WELRORA.MainContainer.Bootstrap
             container.RegisterKeyedService<ApplicationServiceUi<IMapVariableNameToFieldNameServiceUI>, IApplicationServiceUi>(ServiceIds.MapVariablesToFieldNames);
             container.RegisterKeyedService<ApplicationServiceUi<IMockDigitalIoServiceUi>, IApplicationServiceUi>(ServiceIds.MockDigitalIo);
             container.RegisterKeyedService<ApplicationServiceUi<IWorkholderForLeadframesAutoAdjustableServiceUi>, IApplicationServiceUi>(ServiceIds.AutoAdjustableWorkholder);
-            container.RegisterKeyedService<ApplicationServiceUi<IAutoClamperProtocolServiceUi>, IApplicationServiceUi>(ServiceIds.AutoClamper);
+            container.RegisterKeyedService<ApplicationServiceUi<IAutoClamperServiceUi>, IApplicationServiceUi>(ServiceIds.AutoClamper);
             container.RegisterKeyedService<ApplicationServiceUi<IAutogradingServiceUI>, IApplicationServiceUi>(ServiceIds.AutoGrader);
             container.RegisterKeyedService<ApplicationServiceUi<IImageProcessingServiceUI>, IApplicationServiceUi>(ServiceIds.ImageProcessor);
             container.RegisterKeyedService<ApplicationServiceUi<ILightCurtainServiceUi>, IApplicationServiceUi>(ServiceIds.LightCurtain);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockBarcodeScannerServiceUi>, IApplicationServiceUi>(ServiceIds.MockBarcodeScanner);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockLeadframeWorkholderServiceUi>, IApplicationServiceUi>(ServiceIds.MockLeadframeWorkholder);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockLightCurtainServiceUi>, IApplicationServiceUi>(ServiceIds.MockLightCurtain);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockSmemaSimpleInlineMachineServiceUi>, IApplicationServiceUi>(ServiceIds.MockSmemaInlineMachine);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockPtiRequestRecipeNameServiceUi>, IApplicationServiceUi>(ServiceIds.MockPtiRequestRecipeName);
 
             return container;
         }
