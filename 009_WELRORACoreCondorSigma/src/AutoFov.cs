@@ -52,7 +52,7 @@ namespace WELRORA.CoreCondorSigma
             
             // EstimateFov and the Travel methods divide by width and height, so these must be read
             // before the first of them runs.
-            camera.GetResolution(ref width, ref height);
+            camera.GetResolution(out width, out height);
             log(string.Format("cameraWidth = {0} height = {1}", width, height));
 
             Utils.ReportProgress("Moving just a little to get an approximate of the pixel size");
@@ -155,8 +155,8 @@ namespace WELRORA.CoreCondorSigma
         {
             // The start position must be read before the move, because EstimateFov subtracts it
             // from the position after the move.
-            previousXPos = tester.LinearAxisGetPosition(LinearAxis.X);
-            previousYPos = tester.LinearAxisGetPosition(LinearAxis.Y);
+            previousXPos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.X);
+            previousYPos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.Y);
             log(string.Format("{0} = {1:F7}, {2} = {3:F7}", "previousXPos", previousXPos, "previousYPos", previousYPos));
 
             previousFiducialXInPixels = fiducialLocationXInPixels;
@@ -185,8 +185,8 @@ namespace WELRORA.CoreCondorSigma
             previousFiducialYInPixels = fiducialLocationYInPixels;
             log(string.Format("{0} = {1:F1}, {2} = {3:F1}", "previousFiducialXInPixels", previousFiducialXInPixels, "previousFiducialYInPixels", previousFiducialYInPixels));
 
-            previousXPos = tester.LinearAxisGetPosition(LinearAxis.X);
-            previousYPos = tester.LinearAxisGetPosition(LinearAxis.Y);
+            previousXPos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.X);
+            previousYPos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.Y);
             log(string.Format("{0} = {1:F7}, {2} = {3:F7}", "previousXPos", previousXPos, "previousYPos", previousYPos));
 
             // The target keeps the whole fiducial in the image: its centre sits half a fiducial
@@ -224,8 +224,8 @@ namespace WELRORA.CoreCondorSigma
             previousFiducialYInPixels = fiducialLocationYInPixels;
             log(string.Format("{0} = {1:F1}, {2} = {3:F1}", "previousFiducialXInPixels", previousFiducialXInPixels, "previousFiducialYInPixels", previousFiducialYInPixels));
 
-            previousXPos = tester.LinearAxisGetPosition(LinearAxis.X);
-            previousYPos = tester.LinearAxisGetPosition(LinearAxis.Y);
+            previousXPos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.X);
+            previousYPos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.Y);
             log(string.Format("{0} = {1:F7}, {2} = {3:F7}", "previousXPos", previousXPos, "previousYPos", previousYPos));
 
             // The top-right target is half a fiducial from the right and top edges. The full pixel
@@ -251,8 +251,8 @@ namespace WELRORA.CoreCondorSigma
                             "fiducialLocationXInPixels", fiducialLocationXInPixels, "fiducialLocationYInPixels", fiducialLocationYInPixels
                             ));
 
-            var xpos = tester.LinearAxisGetPosition(LinearAxis.X);
-            var ypos = tester.LinearAxisGetPosition(LinearAxis.Y);
+            var xpos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.X);
+            var ypos = ((ILinearMoveApi)tester).LinearAxisGetPosition(LinearAxis.Y);
             log(string.Format("{0} = {1:F7}, {2} = {3:F7}", "xpos", xpos, "ypos", ypos));
 
             // Absolute values make the estimate independent of the direction of travel.

@@ -19,7 +19,7 @@ namespace WELRORA.CoreCondorSigma
         /// <param name="unreferencedAxes"></param>
         /// <param name="action"></param>
         public AxesNotReferencedException(List<MotionAxes> unreferencedAxes, Func<Window, bool> action)
-            : base(StringErrorMessage(unreferencedAxes), ResolvableExceptionErrors.ErrorCriticalAutomaticResolution, action)
+            : base(StringErrorMessage(unreferencedAxes), ResolvableExceptionErrors.AxesNotReferenced, action)
         {
             // Accumulated, so that repeated reports of unreferenced axes are gathered together.
             Accumulate = true;

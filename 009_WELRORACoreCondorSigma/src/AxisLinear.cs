@@ -529,7 +529,7 @@ namespace WELRORA.CoreCondorSigma {
             base.SanityCheck();
             // The generic head axis is always forced to move the head, whatever the configuration
             // says.
-            if (AxisId == MotionAxes.LinearAxisGenericForHead) {
+            if (AxisId == MotionAxes.Z) {
                 MovesHead = true;
             }
         }

@@ -59,10 +59,10 @@ namespace WELRORA.CoreCondorSigma
         public override void SanityCheck() {
             base.SanityCheck();
             // On a high-force machine, a generic workholder axis is expected to move the head.
-            if( AxisId == MotionAxes.LinearAxisGenericForWorkholder && !MovesHead ) {
+            if( AxisId == MotionAxes.X && !MovesHead ) {
                 Utils.ReportError( new CoreCondorSigmaException( "On a high force machine the measurement unit usually moves with x", ApplicationErrors.ConfigurationErrorExternalMotionPlatformHeadShouldBeConfiguredToMoveWithX ) { Accumulate = true } );
             }
-            if( AxisId == MotionAxes.LinearAxisGenericForHead && !MovesHead ) {
+            if( AxisId == MotionAxes.Z && !MovesHead ) {
                 Utils.ReportError( new CoreCondorSigmaException( "On a Sigma the measurement unit usually moves with z", ApplicationErrors.ConfigurationErrorHeadShouldBeConfiguredToMoveWithZ ) { Accumulate = true } );
             }
         }

@@ -677,7 +677,7 @@ namespace WELRORA.CoreCondorSigma
         }
       }
     }
-    public bool ShowPIDParametersPerAxis { get { return MotionControlMode == MotionControl.Tracking; } }
+    public bool ShowPIDParametersPerAxis { get { return MotionControlMode == MotionControl.ClosedLoopFeedForwardAndPID; } }
 
     #endregion
 

@@ -265,7 +265,7 @@ namespace WELRORA.CoreCondorSigma
 				return;
 
 			// Keyed by serial number; the position goes over as its integer enum value.
-			UiCameraExtensions.CameraManagementService.SetCameraPosition(CameraSerialNumber, (int)StagePosition);
+			WELRORA.CameraService.BackwardsCompatibility.CameraExtensions.CameraManager.SetCameraPosition(CameraSerialNumber, (int)StagePosition);
 		}
 		/// <summary>
 		/// True only for the two rotated tool-to-camera offset positions.

@@ -210,7 +210,7 @@ namespace WELRORA.CoreCondorSigma
                 // success is a bad name because of compatibility: it actually indicates that a fiducial has been found
                 if (success)
                 {
-                    FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
+                    FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
                         bitmap.Width, bitmap.Height, out xOffset, out yOffset);
                     OnFiducialRecognitionProgress(bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle,
                         PreferredFiducialRecognitionApi.WidthActiveFiducial, PreferredFiducialRecognitionApi.HeightActiveFiducial, recognitionCertainty);
@@ -237,7 +237,7 @@ namespace WELRORA.CoreCondorSigma
             // picture is taken here. The offset uses the location the API recognized last.
             cameraService.GetParameterValue(GenICamParameterId.Width, out long imageWidth);
             cameraService.GetParameterValue(GenICamParameterId.Height, out long imageHeight);
-            FindFiducialHelper.CalculateOffsetInMeters(cameraService, fiducialApi.FiducialLocationXInPixels, fiducialApi.FiducialLocationYInPixels, (int)imageWidth, (int)imageHeight, out offsetX, out offsetY);
+            FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(cameraService, fiducialApi.FiducialLocationXInPixels, fiducialApi.FiducialLocationYInPixels, (int)imageWidth, (int)imageHeight, out offsetX, out offsetY);
             Utils.ReportProgress($"Finding fiducial: finished, x Offset {1e6 * offsetX}. y Offset {1e6 * offsetY}, z Position {1e6 * GetPosition(false).z} [µm]");
         }
 
@@ -259,7 +259,7 @@ namespace WELRORA.CoreCondorSigma
             var serialNumber = cameraService.GetSerialNumber();
 
             // start position: optimal focus
-            var zStart = GetPosition(waitForMotionComplete:true).z;
+            var zStart = GetPosition(updateNowAndWait: true).z;
 
             // exit: fiducial has now been found at the optimal focus
             if (fiducialRecognitionApi.FiducialRecognized)
@@ -396,7 +396,7 @@ namespace WELRORA.CoreCondorSigma
                 if (PreferredFiducialRecognitionApi.GetFiducial(bitmap, out double fiducialLocationXInPixels,
                     out double fiducialLocationYInPixels, out double fiducialAngle, out double recognitionCertainty, out string reasonOfFailure))
                 {
-                    FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
+                    FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
                         bitmap.Width, bitmap.Height, out var xOffset, out var yOffset);
                     xyOffsets = new Tuple<double, double>(xOffset, yOffset);
                     OnFiducialRecognitionProgress(bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle,
@@ -576,13 +576,13 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (motionAxis)
             {
-                case ExternalMotionPlatformMotionAxes.XAxis:
+                case ExternalMotionPlatformMotionAxes.X:
                     return MotionAxes.X;
-                case ExternalMotionPlatformMotionAxes.YAxis:
+                case ExternalMotionPlatformMotionAxes.Y:
                     return MotionAxes.Y;
-                case ExternalMotionPlatformMotionAxes.ZAxis:
+                case ExternalMotionPlatformMotionAxes.Z:
                     return MotionAxes.Z;
-                case ExternalMotionPlatformMotionAxes.PAxis:
+                case ExternalMotionPlatformMotionAxes.P:
                     return MotionAxes.P;
                 default:
                     throw new IndexOutOfRangeException(

@@ -33,8 +33,8 @@ namespace WELRORA.CoreCondorSigma
                     return ExternalMotionPlatformMotionAxes.Y;
                 case TesterInterface.MotionAxes.Z:
                     return ExternalMotionPlatformMotionAxes.Z;
-                case TesterInterface.MotionAxes.A:
-                    return ExternalMotionPlatformMotionAxes.A;
+                case TesterInterface.MotionAxes.P:
+                    return ExternalMotionPlatformMotionAxes.P;
                 default:
                     throw new IndexOutOfRangeException(string.Format("{0}: {1} cannot be mapped onto a HFMotion-axis id.", Utils45.GetNameOfCallingFunction(), motionAxis));
             }
@@ -48,10 +48,10 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (motionDirection)
             {
-                case TesterInterface.MotionDirection.Decreasing:
-                    return ExternalMotionPlatformMotionDirection.Decreasing;
-                case TesterInterface.MotionDirection.Increasing:
-                    return ExternalMotionPlatformMotionDirection.Increasing;
+                case TesterInterface.MotionDirection.Neg:
+                    return ExternalMotionPlatformMotionDirection.Neg;
+                case TesterInterface.MotionDirection.Pos:
+                    return ExternalMotionPlatformMotionDirection.Pos;
                 case TesterInterface.MotionDirection.CurrentMotion:
                     return ExternalMotionPlatformMotionDirection.CurrentMotion;
                 default:
@@ -63,10 +63,10 @@ namespace WELRORA.CoreCondorSigma
                                                                 {
             switch (hfMotionDirection)
             {
-                case ExternalMotionPlatformMotionDirection.Decreasing:
-                    return TesterInterface.MotionDirection.Decreasing;
-                case ExternalMotionPlatformMotionDirection.Increasing:
-                    return TesterInterface.MotionDirection.Increasing;
+                case ExternalMotionPlatformMotionDirection.Neg:
+                    return TesterInterface.MotionDirection.Neg;
+                case ExternalMotionPlatformMotionDirection.Pos:
+                    return TesterInterface.MotionDirection.Pos;
                 case ExternalMotionPlatformMotionDirection.CurrentMotion:
                     return TesterInterface.MotionDirection.CurrentMotion;
                 default:
@@ -89,7 +89,7 @@ namespace WELRORA.CoreCondorSigma
         {
             LogReceiveSmartFromEMP2NoParams();
             if (LinearAxes != null)
-                foreach (WELRORA.BaseClasses.BaseAxisLinear linearAxis in LinearAxes)
+                foreach (BaseAxisLinear linearAxis in LinearAxes)
                     SendCommandConfigurationSetMaxVelocityJoystick(linearAxis, MachineParameters.OperatorJoystickSpeedLevel, OperatorJoystickSpeedRequestLevel.VeryFast);
         }
 
@@ -356,7 +356,7 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (commandFromDspToPLC)
             {
-                case eventGroupExternalMotionPlatform.RequestJoystickPosition:
+                case eventGroupExternalMotionPlatform.RequestPosition:
                     
                     LogReceiveMessageFromSigmaForHfPlc(string.Format("{0}()", commandFromDspToPLC));
                     
@@ -370,7 +370,7 @@ namespace WELRORA.CoreCondorSigma
                     // Values arrive in metres and metres per second. For the log they are scaled
                     // to µm and mm/s, e.g. 0.0000125 m becomes 12.5 µm and 0.002 m/s becomes
                     // 2.0000 mm/s. The command itself gets the unscaled values.
-                    LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2:F1} [µm], {3:F4} [mm/s])", commandFromDspToPLC, motionAxis, Convert.ToDouble(distanceToTravel) * 1000000, Convert.ToDouble(maxMoveSpeed) * 1000));
+                    LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2:F1} [µm], {3:F4} [mm/s])", commandFromDspToPLC, motionAxis, System.Convert.ToDouble(distanceToTravel) * 1000000, System.Convert.ToDouble(maxMoveSpeed) * 1000));
                     return new PrepareMoveRelativeCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(motionAxis), distanceToTravel, maxMoveSpeed);
                 }
                 case eventGroupExternalMotionPlatform.ExecuteMoveRelative:
@@ -379,7 +379,7 @@ namespace WELRORA.CoreCondorSigma
                     LogReceiveMessageFromSigmaForHfPlc(string.Format("{0}({1})", commandFromDspToPLC, motionAxis));
                     return new ExecuteMoveRelativeCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(motionAxis));
                 }
-                case eventGroupExternalMotionPlatform.PrepareMoveAbsolutePosition:
+                case eventGroupExternalMotionPlatform.PrepareMoveAbsolute:
                 {
                     TesterInterface.MotionAxes motionAxis = (TesterInterface.MotionAxes)data[i++];
                     double position = TesterBitConverter.ToDouble(data, i); i += 8;
@@ -389,9 +389,9 @@ namespace WELRORA.CoreCondorSigma
                         case TesterInterface.MotionAxes.X:
                         case TesterInterface.MotionAxes.Y:
                         case TesterInterface.MotionAxes.Z:
-                            LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2:F1} [µm], {3:F4} [mm/s])", commandFromDspToPLC, motionAxis, Convert.ToDouble(position) * 1000000, Convert.ToDouble(maxMoveSpeed) * 1000));
+                            LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2:F1} [µm], {3:F4} [mm/s])", commandFromDspToPLC, motionAxis, System.Convert.ToDouble(position) * 1000000, System.Convert.ToDouble(maxMoveSpeed) * 1000));
                             return new PrepareMoveAbsolutePositionLinearCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(motionAxis), position, maxMoveSpeed);
-                        case TesterInterface.MotionAxes.A:
+                        case TesterInterface.MotionAxes.P:
                             // The rotational axis is logged without scaling, in degrees and
                             // degrees per second.
                             LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2:F1} [degree], {3:F1} [degree/s])", commandFromDspToPLC, motionAxis, position, maxMoveSpeed));
@@ -400,7 +400,7 @@ namespace WELRORA.CoreCondorSigma
                             throw new IndexOutOfRangeException(string.Format("{0}: {1} unexpected axis ID.", Utils45.GetNameOfCallingFunction(), motionAxis));
                     }
                 }
-                case eventGroupExternalMotionPlatform.ExecuteMoveAbsolutePosition:
+                case eventGroupExternalMotionPlatform.ExecuteMoveAbsolute:
                 {
                     TesterInterface.MotionAxes motionAxis = (TesterInterface.MotionAxes)data[i++];
                     LogReceiveMessageFromSigmaForHfPlc(string.Format("{0}({1})", commandFromDspToPLC, motionAxis));
@@ -408,7 +408,7 @@ namespace WELRORA.CoreCondorSigma
                     // linear execute command.
                     return new ExecuteMoveAbsolutePositionLinearCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(motionAxis));
                 }
-                case eventGroupExternalMotionPlatform.StopMove:
+                case eventGroupExternalMotionPlatform.Stop:
                 {
                     TesterInterface.MotionAxes motionAxis = (TesterInterface.MotionAxes)data[i++];
                     LogReceiveMessageFromSigmaForHfPlc(string.Format("{0}({1})", commandFromDspToPLC, motionAxis));
@@ -416,7 +416,7 @@ namespace WELRORA.CoreCondorSigma
                 }
                 // The payload is still consumed (axis, direction, bool = 3 bytes) so that i stays
                 // aligned for any request that follows, even though no command is produced.
-                case eventGroupExternalMotionPlatform.BlockAxisInDirection_Deprecated:
+                case eventGroupExternalMotionPlatform.EnableAxisInDirection:
                 {
                     TesterInterface.MotionAxes ma = (TesterInterface.MotionAxes)data[i++];
                     TesterInterface.MotionDirection dir = (TesterInterface.MotionDirection)data[i++];
@@ -440,14 +440,14 @@ namespace WELRORA.CoreCondorSigma
                     return new ExecuteEnableJoysticksCommand(enable);
                     }
 
-                case eventGroupExternalMotionPlatform.EnableJoysticksAxis:
+                case eventGroupExternalMotionPlatform.EnableJoystickAxis:
                     {
                     var motionAxis = (TesterInterface.MotionAxes)data[i++];
                     bool enable  = TesterBitConverter.ToBoolean(data, i); i += 1;
                     LogReceiveMessageFromSigmaForHfPlc(string.Format("{0}({1}, {2})", commandFromDspToPLC, motionAxis, enable));
                     return new ExecuteEnableJoysticksAxisCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(motionAxis), enable);
                     }
-                case eventGroupExternalMotionPlatform.EnableJoysticksMoveModeAxis:
+                case eventGroupExternalMotionPlatform.SubscribeJoystickInput:
                 {
                     TesterInterface.MotionAxes motionAxis = (TesterInterface.MotionAxes)data[i++];
                     bool subscribe = TesterBitConverter.ToBoolean(data, i); i += 1;
@@ -458,14 +458,14 @@ namespace WELRORA.CoreCondorSigma
                     {
                         TesterInterface.MotionAxes ma = (TesterInterface.MotionAxes)data[i++];
                     double maxSpeed  = TesterBitConverter.ToDouble(data, i); i += 8 ;
-                    LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2} [mm/s])", commandFromDspToPLC, ma, Convert.ToDouble(maxSpeed) * 1000));
+                    LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2} [mm/s])", commandFromDspToPLC, ma, System.Convert.ToDouble(maxSpeed) * 1000));
                         return new SetMaxVelocityJoystickCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(ma), maxSpeed);
                     }
                 case eventGroupExternalMotionPlatform.SetHomePositionOffset:
                     {
                         TesterInterface.MotionAxes ma = (TesterInterface.MotionAxes)data[i++];
                         double offset = TesterBitConverter.ToDouble(data, i); i += 8;
-                        LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2} [µm])", commandFromDspToPLC, ma, Convert.ToDouble(offset) * 1000000));
+                        LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2} [µm])", commandFromDspToPLC, ma, System.Convert.ToDouble(offset) * 1000000));
                         return new SetHomePositionOffsetCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(ma), offset);
                     }
                 case eventGroupExternalMotionPlatform.EnableServoController:
@@ -475,12 +475,12 @@ namespace WELRORA.CoreCondorSigma
                         LogReceiveMessageFromSigmaForHfPlc(string.Format("{0}({1}, {2})", commandFromDspToPLC, ma, enable));
                         return new EnableServoControllerCommand(CoreCondorSigma.MotionAxisToHFMotionAxis(ma), enable);
                     }
-                case eventGroupExternalMotionPlatform.SetWorkAreaLimitsInPosition:
+                case eventGroupExternalMotionPlatform.SetAxisWorkAreaLimits:
                 {
                     TesterInterface.MotionAxes motionAxis = (TesterInterface.MotionAxes)data[i++];
                     double negLimit = TesterBitConverter.ToDouble(data, i); i += 8;
                     double posLimit = TesterBitConverter.ToDouble(data, i); i += 8;
-                    LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2} [µm], {3} [µm])", commandFromDspToPLC, motionAxis, Convert.ToDouble(negLimit) * 1000000, Convert.ToDouble(posLimit) * 1000000));
+                    LogReceiveMessageFromSigmaForHfPlc(string.Format(CultureInfo.InvariantCulture, "{0}({1}, {2} [µm], {3} [µm])", commandFromDspToPLC, motionAxis, System.Convert.ToDouble(negLimit) * 1000000, System.Convert.ToDouble(posLimit) * 1000000));
                     return new SetWorkAreaLimitsInPosition(CoreCondorSigma.MotionAxisToHFMotionAxis(motionAxis), negLimit, posLimit);
                 }
                 case eventGroupExternalMotionPlatform.Exit:
@@ -495,7 +495,7 @@ namespace WELRORA.CoreCondorSigma
                 }
                 // Unlike the deprecated request above, this one still blocks the axis. The error
                 // is only reported, and a block command is returned.
-                case eventGroupExternalMotionPlatform.BlockAxisInLastDirection_DoNotUseConfirmFirst:
+                case eventGroupExternalMotionPlatform.BlockAxisInLastDirEnblOppst:
 
                     {
                         TesterInterface.MotionAxes motionAxis = (TesterInterface.MotionAxes)data[i++];

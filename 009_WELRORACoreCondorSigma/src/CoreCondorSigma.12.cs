@@ -185,19 +185,19 @@ namespace WELRORA.CoreCondorSigma
             // Frame layout: group byte, sub-command byte, axis byte, then the position in
             // TesterBitConverter encoding. The same group and sub-command prefix is used by all
             // the senders below.
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.SetCurrentPositionForPlatformProtection, (byte)motionAxis };
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.PositionUpdate, (byte)motionAxis };
             data.AddRange(TesterBitConverter.GetBytes(position));
             this.SendFromExternalMotionPlatformDataToDsp(data);
         }
         internal void SendCommandExternalMotionPlatformInPosition(MotionAxes motionAxis)
         {
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.SetInPosition, (byte)motionAxis }; // NEW CONDOR2
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.InPosition, (byte)motionAxis }; // NEW CONDOR2
             SendFromExternalMotionPlatformDataToDsp(data);
         }
 
         internal void SendCommandExternalMotionPlatformHomingReady(MotionAxes motionAxis)
         {
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.SetHoming, (byte)motionAxis }; // NEW CONDOR2
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.HomingReady, (byte)motionAxis }; // NEW CONDOR2
             SendFromExternalMotionPlatformDataToDsp(data);
         }
 
@@ -208,23 +208,23 @@ namespace WELRORA.CoreCondorSigma
             if (!this.CheckSoftwareVersion(this.minimumVersionEMPv2AxisBlockedEvent, nameof(SendCommandExternalMotionPlatformAxisBlockedInDirection)))
                 return;
 
-            var data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.AxisBlockedInDirection, (byte)motionAxis, (byte)blockedDirection };
+            var data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.AxisBlockedInDirection, (byte)motionAxis, (byte)blockedDirection };
             SendFromExternalMotionPlatformDataToDsp(data);
         }
 
         internal void SendCommandExternalMotionPlatformJoystickMappingEnabled(bool enabled)
         {
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.SetJoystickMapping, enabled ? (byte)1 : (byte)0 };
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.JoystickMappingEnabled, enabled ? (byte)1 : (byte)0 };
             SendFromExternalMotionPlatformDataToDsp(data);
         }
         internal void SendCommandExternalMotionPlatformTouchdown(MotionAxes motionAxis, bool tdIsActive)
         {
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.SetTouchDown, (byte)motionAxis, tdIsActive ? (byte)1 : (byte)0 }; // NEW CONDOR2
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.Touchdown, (byte)motionAxis, tdIsActive ? (byte)1 : (byte)0 }; // NEW CONDOR2
             SendFromExternalMotionPlatformDataToDsp(data);
         }
         internal void SendCommandExternalMotionPlatformExeption(errorEnums errorcode)
         {
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.Exception };
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.Exception };
             // The error code is sent as an int in TesterBitConverter encoding, not as a single
             // byte, so codes above 255 survive.
             data.AddRange(TesterBitConverter.GetBytes((int)errorcode));
@@ -232,7 +232,7 @@ namespace WELRORA.CoreCondorSigma
         }
         internal void SendCommandExternalMotionPlatformSetJoystickValue(MotionAxes motionAxis, double position)
         {
-            List<byte> data = new List<byte> { (byte)eventGroupExternalMotionPlatform.EMPControlCommands, (byte)eventUpdateEMPControlCommand.SetJoystickValue, (byte)motionAxis };
+            List<byte> data = new List<byte> { (byte)commandGroups.ExternalMotionPlatformGen2, (byte)commandGroupExternalMotionPlatform.SetJoystickValue, (byte)motionAxis };
             data.AddRange(TesterBitConverter.GetBytes(position));
             SendFromExternalMotionPlatformDataToDsp(data);
         }
@@ -500,13 +500,13 @@ namespace WELRORA.CoreCondorSigma
                 {
                     LinearAxisMoveAbsolute(MotionAxes.Z, targetPosition.z, currentPosition.z, velocity.z, false);
                     if (targetPosition.MoveP)
-                        ((IRotatingAxisControl) this.MeasurementUnit).GotoAbsPositionRotational(RotationalAxis.MeasurementUnitRotation, targetPosition.p, velocity.p);
+                        ((IRotatingAxisControl) this.MeasurementUnit).GotoAbsPositionRotational(RotationalAxis.Phi, targetPosition.p, velocity.p);
                 }
                 else
                 {
                     // Move P first because Z-up might be constrained by joystick guard rings
                     if (targetPosition.MoveP)
-                        ((IRotatingAxisControl) this.MeasurementUnit).GotoAbsPositionRotational(RotationalAxis.MeasurementUnitRotation, targetPosition.p, velocity.p);
+                        ((IRotatingAxisControl) this.MeasurementUnit).GotoAbsPositionRotational(RotationalAxis.Phi, targetPosition.p, velocity.p);
 
                     // Move Z upwards
                     if (!targetPosition.MoveZOnlyIfLower)
@@ -535,7 +535,7 @@ namespace WELRORA.CoreCondorSigma
 
             // Checked after logging so that an aborted request still shows up in the trace.
             if (this.AbortInProgress)
-                throw new AbortedException("Aborted while positioning", SharedClassesApplicationErrors.DetectorAbortWhenMoveToCameraPosition);
+                throw new AbortedException("Aborted while positioning", SharedClassesApplicationErrors.AbortedWhilePositioning);
 
             this.AssertWorkArea(targetPosition);
 
@@ -659,7 +659,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 this.SwitchToVirtualPAxis(false);
             }
-            ((IRotatingAxisControl) this.MeasurementUnit)?.GotoAbsPositionRotational(RotationalAxis.MeasurementUnitRotation, targetPosition.p, velocity.p);
+            ((IRotatingAxisControl) this.MeasurementUnit)?.GotoAbsPositionRotational(RotationalAxis.Phi, targetPosition.p, velocity.p);
         }
     }
 }

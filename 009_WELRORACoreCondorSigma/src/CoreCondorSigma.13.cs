@@ -86,7 +86,7 @@ namespace WELRORA.CoreCondorSigma
         {
             // The current position is read before the move because SpeedToVelocityXY needs the
             // start point to split speed between X and Y.
-            Position currentPosition = GetPositionRaw(absTeachPosRequired: true, verifyOnboardPosition: true);
+            Position currentPosition = GetPositionRaw(updateNowAndWait: true);
 
             PositionWithEnabledAxes positionOnlyXY = new PositionWithEnabledAxes()
             {
@@ -125,7 +125,7 @@ namespace WELRORA.CoreCondorSigma
         {
             // The onboard position is verified only when concentricity correction is requested for
             // this target.
-            var position = GetPositionRaw(absTeachPosRequired: true, verifyOnboardPosition: targetPosition.ApplyConcentricityCorrection);
+            var position = GetPositionRaw(updateNowAndWait: targetPosition.ApplyConcentricityCorrection);
             GotoPosition(targetPosition, position, velocity, false);
         }
 
@@ -157,18 +157,18 @@ namespace WELRORA.CoreCondorSigma
                     // the Z axis is checked.
                     if (!targetPosition.MoveZOnlyIfLower)
                     {
-                        LinearAxisMoveAbsolute(MotionAxes.ZAxisHeadMovement, targetPosition.z, currentPosition.z, velocity.z, true, false);
+                        LinearAxisMoveAbsolute(MotionAxes.Z, targetPosition.z, currentPosition.z, velocity.z, true, false);
                     }
                     else
                     {
-                        CheckMustbeHomed(MotionAxes.ZAxisHeadMovement);
+                        CheckMustbeHomed(MotionAxes.Z);
                     }
                 }
                 else
                 {
                     // Lowering Z or keeping it level: the head goes down first, before P and XY
                     // move, so the lateral travel happens at the final, lower height.
-                    LinearAxisMoveAbsolute(MotionAxes.ZAxisHeadMovement, targetPosition.z, currentPosition.z, velocity.z, true, false);
+                    LinearAxisMoveAbsolute(MotionAxes.Z, targetPosition.z, currentPosition.z, velocity.z, true, false);
                     if (targetPosition.MoveP)
                     {
                         GotoPositionP(targetPosition, velocity);
@@ -202,7 +202,7 @@ namespace WELRORA.CoreCondorSigma
         {
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}(distance = {1:F1} [µm], speed = {2:F3} [mm/s], angle = {3:F1} [°])", Utils45.GetNameOfCallingFunction(), 1E6 * distance, 1000 * speed, angle));
 
-            var currentPosition = GetPositionRaw(absTeachPosRequired: true, verifyOnboardPosition: false);
+            var currentPosition = GetPositionRaw(updateNowAndWait: false);
 
             var targetPositionWithEnabledAxes = DistanceAngleToPositionWithEnabledAxesXY(distance, angle, currentPosition);
 
@@ -213,7 +213,7 @@ namespace WELRORA.CoreCondorSigma
 
         public void MoveRelativePELVILIA(double distance, double speedXY, double speedZ, double angle)
         {
-            var currentPosition = GetPositionRaw(absTeachPosRequired: true, verifyOnboardPosition: false);
+            var currentPosition = GetPositionRaw(updateNowAndWait: false);
 
             // Z travel is scaled to the speed ratio so Z takes the same time as XY. Example:
             // distance 100 µm, speedXY 2 mm/s, speedZ 1 mm/s gives 50 µm in Z. If speedXY is 0,
@@ -245,7 +245,7 @@ namespace WELRORA.CoreCondorSigma
                 // shear height, so the test is aborted instead.
                 if (clampDistanceCorrection < 0.0)
                 {
-                    throw new AbortedException(String.Format("Aborted because of ClampDistanceCorrection < 0 ({0})", clampDistanceCorrection), SharedClassesApplicationErrors.AbortedBecauseClampCorrectionDistanceOutOfRange);
+                    throw new AbortedException(String.Format("Aborted because of ClampDistanceCorrection < 0 ({0})", clampDistanceCorrection), SharedClassesApplicationErrors.AbortedWhilePositioning);
                 }
             }
 
@@ -353,7 +353,7 @@ namespace WELRORA.CoreCondorSigma
         // used to update the tooltips in the context menu of the camera viewer...
         public void EvaluateSpecialPositions()
         {
-            Position currentPosition = GetPositionRaw(absTeachPosRequired: false);
+            Position currentPosition = GetPositionRaw();
             // Without a position reading nothing is evaluated and the previous match states stay
             // as they were.
             if (currentPosition != null)
@@ -489,7 +489,7 @@ namespace WELRORA.CoreCondorSigma
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}({1:F1}, {2:F1}, SafeZHeight = {3:F1} [µm])", Utils45.GetNameOfCallingFunction(), 
                 1E6 * point.X, 1E6 * point.Y, 1E6 * SafeZHeight));
 
-            var currentPosition = GetPositionRaw(absTeachPosRequired: false, verifyOnboardPosition: true);
+            var currentPosition = GetPositionRaw(updateNowAndWait: true);
             // Z is enabled only when the head is above SafeZHeight. GotoPosition then lowers it to
             // SafeZHeight before XY; a head already at or below that height stays where it is.
             bool moveZ = currentPosition.z > SafeZHeight;

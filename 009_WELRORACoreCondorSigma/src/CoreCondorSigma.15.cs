@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Threading;
 using MvvmFoundation.Wpf;
 using WELRORA.BaseClasses;
+using WELRORA.Buzzer;
 using WELRORA.Calibration;
 using WELRORA.CameraService.BackwardsCompatibility;
 using WELRORA.CameraService.UI;
@@ -145,7 +146,7 @@ namespace WELRORA.CoreCondorSigma {
 
             // The air-cleaner, jaw-cleaner and air-valve keys are added whatever hardware is
             // attached, unlike the keys that sit under a null check.
-            AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(CleanToolWithAirImpl)}.Blow", string.Empty);
+            AssociatedFunctionsWithDefaultPinWithoutCN.Add("CleanToolWithAirImpl.Blow", string.Empty);
 
             AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(ContactlessJawCleanerImpl)}.Air", string.Empty);
             AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(ContactlessJawCleanerImpl)}.Heat", string.Empty);
@@ -175,7 +176,7 @@ namespace WELRORA.CoreCondorSigma {
             if (SimpleInlineMachine != null) {
                 AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinDownlineMachineIsReady)}", string.Empty);
                 AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinUplineMachineHasBoardAvailable)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinLoaderHasFailedBoardAvailable)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.PinLoaderHasFailedBoardAvailable", string.Empty);
                 AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaIsReady)}", string.Empty);
                 AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasBoardAvailable)}", string.Empty);
                 AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaHasFailedBoardAvailable)}", string.Empty);
@@ -190,12 +191,12 @@ namespace WELRORA.CoreCondorSigma {
             // An empty DoTriggers collection counts as having no trigger outputs, the same as
             // null.
             if (DoTriggers != null && DoTriggers.Any()) {
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerToStartTesting)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerToStopTesting)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerIndicatingForceExceeded)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerIndicatingStopSignalReceived)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerSensorTemperatureTooHigh)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerSensorTemperatureOk)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.TriggerToStartTesting", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.TriggerToStopTesting", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.TriggerIndicatingForceExceeded", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.TriggerIndicatingStopSignalReceived", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.TriggerSensorTemperatureTooHigh", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(TriggerDigitalOutputImpl)}.TriggerSensorTemperatureOk", string.Empty);
             }
 
             if (WaferTableCleaner != null) {
@@ -213,14 +214,14 @@ namespace WELRORA.CoreCondorSigma {
                 AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(WaferPusher)}.{nameof(WaferPusher.MoveWaferPusher08InchDown)}", string.Empty);
             }
 
-            AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(AirValveImpl)}.{nameof(AirValveImpl.ApplyValve1)}", string.Empty);
-            AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(AirValveImpl)}.{nameof(AirValveImpl.ApplyValve2)}", string.Empty);
+            AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(AirValveImpl)}.ApplyValve1", string.Empty);
+            AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(AirValveImpl)}.ApplyValve2", string.Empty);
 
             if (Stacklight != null) {
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(IStacklight.RedLight)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(IStacklight.OrangeLight)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(IStacklight.GreenLight)}", string.Empty);
-                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(IStacklight.Buzzer)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.RedLight)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.OrangeLight)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.GreenLight)}", string.Empty);
+                AssociatedFunctionsWithDefaultPinWithoutCN.Add($"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.Buzzer)}", string.Empty);
             }
 
             // These helpers add further keys. If any of them adds a key already added above, Add
@@ -271,7 +272,7 @@ namespace WELRORA.CoreCondorSigma {
 
             //Output digitalIO pin of the Pneumatic modules for blowing air
 
-            AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(CleanToolWithAirImpl)}.Blow"] = "16.1";
+            AssociatedFunctionsWithDefaultPinWithoutCN["CleanToolWithAirImpl.Blow"] = "16.1";
 
             // Several modules share the same default pins, such as 16.1, 16.3, 16.5 and 16.7 for
             // outputs and 15.2 for inputs. Each value is only a per-function default, so these
@@ -311,7 +312,7 @@ namespace WELRORA.CoreCondorSigma {
                         $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinUplineMachineHasBoardAvailable)}"] =
                     "15.4";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinLoaderHasFailedBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.PinLoaderHasFailedBoardAvailable"] =
                     "15.5";
                 // Output digitalIOs
                 AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinSigmaIsReady)}"] = "16.1";
@@ -338,23 +339,23 @@ namespace WELRORA.CoreCondorSigma {
             // too-high/ok sit on separate pins.
             if (DoTriggers != null && DoTriggers.Any()) {
                 // Output digitalIO pin
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerToStartTesting)}"] = "16.5";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerToStopTesting)}"] = "16.7";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerIndicatingForceExceeded)}"] = "16.5";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerIndicatingStopSignalReceived)}"] = "16.7";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerSensorTemperatureTooHigh)}"] = "16.5";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerSensorTemperatureOk)}"] = "16.7";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerToStartTesting"] = "16.5";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerToStopTesting"] = "16.7";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerIndicatingForceExceeded"] = "16.5";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerIndicatingStopSignalReceived"] = "16.7";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerSensorTemperatureTooHigh"] = "16.5";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerSensorTemperatureOk"] = "16.7";
             }
 
 
-            AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(AirValveImpl)}.{nameof(AirValveImpl.ApplyValve1)}"] = "16.1";
-            AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(AirValveImpl)}.{nameof(AirValveImpl.ApplyValve2)}"] = "16.3";
+            AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(AirValveImpl)}.ApplyValve1"] = "16.1";
+            AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(AirValveImpl)}.ApplyValve2"] = "16.3";
 
             if (Stacklight != null) {
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.RedLight)}"] = "16.1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.OrangeLight)}"] = "16.3";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.GreenLight)}"] = "16.5";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.Buzzer)}"] = "16.7";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.RedLight)}"] = "16.1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.OrangeLight)}"] = "16.3";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.GreenLight)}"] = "16.5";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.Buzzer)}"] = "16.7";
             }
 
             // These helpers run after the values above, so any key they share with them ends up
@@ -383,7 +384,7 @@ namespace WELRORA.CoreCondorSigma {
         private void FillAssociatedFunctionsDictionaryDefaultPinValuesSigmaTek() {
             // Unlike the CoreCondorSigma version, there is no Buzzer branch here, so the
             // ControlBuzzer key keeps an empty pin when Buzzer is set.
-            AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(CleanToolWithAirImpl)}.Blow"] = "O1";
+            AssociatedFunctionsWithDefaultPinWithoutCN["CleanToolWithAirImpl.Blow"] = "O1";
 
             AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(ContactlessJawCleanerImpl)}.Air"] = "O2";
             AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(ContactlessJawCleanerImpl)}.Heat"] = "O3";
@@ -412,7 +413,7 @@ namespace WELRORA.CoreCondorSigma {
                         $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinUplineMachineHasBoardAvailable)}"] =
                     "I2";
                 AssociatedFunctionsWithDefaultPinWithoutCN[
-                        $"{nameof(SmemaImpl)}.{nameof(SmemaImpl.PinLoaderHasFailedBoardAvailable)}"] =
+                        $"{nameof(SmemaImpl)}.PinLoaderHasFailedBoardAvailable"] =
                     "I3";
                 // Output digitalIOs
                 AssociatedFunctionsWithDefaultPinWithoutCN[
@@ -439,12 +440,12 @@ namespace WELRORA.CoreCondorSigma {
             // Every trigger output defaults to O1, so all trigger signals drive the same pin.
             if (DoTriggers != null && DoTriggers.Any()) {
                 // Output digitalIO pin
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerToStartTesting)}"] = "O1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerToStopTesting)}"] = "O1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerIndicatingForceExceeded)}"] = "O1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerIndicatingStopSignalReceived)}"] = "O1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerSensorTemperatureTooHigh)}"] = "O1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.{nameof(TriggerDigitalOutputImpl.TriggerSensorTemperatureOk)}"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerToStartTesting"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerToStopTesting"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerIndicatingForceExceeded"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerIndicatingStopSignalReceived"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerSensorTemperatureTooHigh"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(TriggerDigitalOutputImpl)}.TriggerSensorTemperatureOk"] = "O1";
             }
 
             // WaferTableCleaner and WaferPusher get values only for SigmaTek. Under
@@ -465,10 +466,10 @@ namespace WELRORA.CoreCondorSigma {
             }
             
             if (Stacklight != null) {
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.RedLight)}"] = "O1";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.OrangeLight)}"] = "O2";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.GreenLight)}"] = "O3";
-                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(IStacklight.Buzzer)}"] = "O4";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.RedLight)}"] = "O1";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.OrangeLight)}"] = "O2";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.GreenLight)}"] = "O3";
+                AssociatedFunctionsWithDefaultPinWithoutCN[$"{nameof(SimpleStacklight)}.{nameof(SimpleStacklight.Buzzer)}"] = "O4";
             }
 
             SetWaferTableMark1AssociatedFunctionsDictionaryValuesForSigmaTek();

@@ -70,14 +70,14 @@ namespace WELRORA.CoreCondorSigma {
         }
         // The chuck is unclamped only after the remote or online step, and before the loader is
         // told to get ready, so the loader never picks up a clamped substrate.
-        _ = ClampableChuck?.Clamp(false, cancellationToken);
+        ClampableChuck?.Clamp(false, cancellationToken);
         WaferLoader?.GetReadyToUnload(recovery, explicitCommandToRecoverFromWaferLoader);
       } else if (SimpleInlineMachine != null) {
         MachineBusy = false;
         GotoRobotUnloadPosition();
         // In the inline branch the machine is moved to the unload position before unclamping, and
         // the board is only announced as available after unclamping.
-        _ = ClampableChuck?.Clamp(false, cancellationToken);
+        ClampableChuck?.Clamp(false, cancellationToken);
         SimpleInlineMachine.SetSigmaHasBoardAvailable(true);
       }
       // Cleared on every path, including when neither a wafer loader nor an inline machine is
@@ -215,14 +215,14 @@ namespace WELRORA.CoreCondorSigma {
 
     public void ExchangeMetaData(IRemoteOnline remoteOnline, string formName, IDictionary<string, string>? metadata) {
       Utils45.LogFunctionCall(this);
-      AutomationExecutionEngine!.ExchangeMetaData(remoteOnline, formName, metadata);
+      AutomationExecutionEngine!.ExchangeRemoteOnline(remoteOnline).GetAwaiter().GetResult();
     }
 
     public void ExecuteSelectedRecipe(IRemoteOnline remoteOnline, IDictionary<string, string>? optionalStartParameters) {
       Utils45.LogFunctionCall(this);
       // Clamping comes before the precondition checks, so the wafer is held even when a check then
       // throws and the recipe never starts.
-      _ = ClampableChuck?.Clamp(true, default);
+      ClampableChuck?.Clamp(true, default);
       // The pusher and cleaner checks below run even without a wafer table.
       WaferTable?.CheckConditionsForExecuteRecipe(); // Checks nothing when wafertable is null: mock wafer table.
       AssertWaferPusherUp();

@@ -38,7 +38,7 @@ namespace WELRORA.CoreCondorSigma {
           try {
             lightController.ApplyMasterLight(lightIntensity);
           } catch (Exception exception) {
-            Utils.HandleException(exception, logHandleException: false);
+            Utils.HandleException(exception);
           }
         }
       }

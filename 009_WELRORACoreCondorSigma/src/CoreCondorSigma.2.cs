@@ -186,7 +186,7 @@ namespace WELRORA.CoreCondorSigma
             try
             {
                 // when the mu is disconnected, change to WorkAreaMode Virtual 
-                SwitchToVirtualAxis(MotionAxes.RmuRotation, false, true);
+                SwitchToVirtualAxis(MotionAxes.P, false, true);
 
 
                 //update mu tweezer assignment
@@ -231,7 +231,7 @@ namespace WELRORA.CoreCondorSigma
 
         protected override void ConfigurePeripherals()
         {
-            IBackupHelper.ConfigurePeripherals(_peripherals, ConfigurationPeripherals);
+            IBackupHelper.ConfigurePeripherals(_peripherals, ConfigurationPeripherals, CancellationToken.None);
         }
 
         #region Joysticks
@@ -246,22 +246,22 @@ namespace WELRORA.CoreCondorSigma
 
             b.SetButtonsHandledAlways(GetButtonsHandledAlways());
 
-            b.AddOrAdjustButtonPressedCommand(JoystickButtons.BlueSharp,
+            b.AddOrAdjustButtonPressedCommand(JoystickButtons.ApplyVacuum,
                 new RelayCommandBusyCheck(PerformToggleAirValve, $"{nameof(CoreCondorSigma)}.{nameof(PerformToggleAirValve)}"));
             
             b.AddOrAdjustButtonPressedCommand(JoystickButtons.BlueSharp2,
                 new RelayCommandBusyCheck(PerformToggleSecondAirValve, $"{nameof(CoreCondorSigma)}.{nameof(PerformToggleSecondAirValve)}"));
 
-            b.AddOrAdjustButtonPressedCommand(JoystickButtons.ShiftLock,
+            b.AddOrAdjustButtonPressedCommand(JoystickButtons.Park,
                 new RelayCommandBusyCheck(PerformJoystickWrappedPark, $"{nameof(CoreCondorSigma)}.{nameof(PerformJoystickWrappedPark)}"));
 
-            b.AddOrAdjustButtonPressedCommand(JoystickButtons.OrangeDot,
+            b.AddOrAdjustButtonPressedCommand(JoystickButtons.Null,
                 new RelayCommand(PerformNullSensor, $"{nameof(CoreCondorSigma)}.{nameof(PerformNullSensor)}"));
 
-            b.AddOrAdjustButtonPressedCommand(JoystickButtons.TriggerPressedFirstLevel,
+            b.AddOrAdjustButtonPressedCommand(JoystickButtons.LowerLimit,
                 new RelayCommand(PerformLowerLimitPressed, $"{nameof(CoreCondorSigma)}.{nameof(PerformLowerLimitPressed)}"));
 
-            b.AddOrAdjustButtonPressedCommand(JoystickButtons.ClearLowerLimit,
+            b.AddOrAdjustButtonPressedCommand(JoystickButtons.Delete,
                 new RelayCommand(PerformClearLowerLimitPressed, $"{nameof(CoreCondorSigma)}.{nameof(PerformClearLowerLimitPressed)}"));
 
             b.AddOrAdjustButtonPressedCommand(JoystickButtons.BlueDot,
@@ -272,7 +272,7 @@ namespace WELRORA.CoreCondorSigma
 
             // Released handlers pair with the pressed handlers above. Lower limit and the cavity
             // cleaner act only while the button is held down.
-            b.AddOrAdjustButtonReleasedCommand(JoystickButtons.TriggerPressedFirstLevel,
+            b.AddOrAdjustButtonReleasedCommand(JoystickButtons.LowerLimit,
                 new RelayCommand(PerformLowerLimitReleased, $"{nameof(CoreCondorSigma)}.{nameof(PerformLowerLimitReleased)}"));
             
             b.AddOrAdjustButtonReleasedCommand(JoystickButtons.YellowDot,
@@ -338,7 +338,7 @@ namespace WELRORA.CoreCondorSigma
         // sensor index different from the active one, that sensor is selected without a Z move.
         public void PerformPark()
         {
-            LogFunctionCall(this, nameof(PerformPark));
+            Utils45.LogFunctionCall(this, nameof(PerformPark));
 
             if (RunningAutomation) return;
 
@@ -419,7 +419,7 @@ namespace WELRORA.CoreCondorSigma
                 return;
             }
 
-            ToolCleaner.BlowDebrisFromSurface(DurationAirValveAfterEachMeasurement);
+            ToolCleaner.BlowDebrisFromSurface(DurationAirValveAfterEachMeasurement, CancellationToken.None);
         }
 
         private void PerformTweezertipCavityCleanPressed()
@@ -461,7 +461,7 @@ namespace WELRORA.CoreCondorSigma
             // saves.
             if (AbsPositionRmuRotation != null)
             {
-                AbsPositionRmuRotation.z = GetZPosition();
+                AbsPositionRmuRotation.z = GetZPosition(false);
                 Utils.ReportProgress("RMU rotation z-height is set. Click Save button to store in the tester");
             }
         }
@@ -652,7 +652,7 @@ namespace WELRORA.CoreCondorSigma
 
         public UIElement GetUIElementForControllingLights()
         {
-            LogFunctionCall(this, nameof(GetUIElementForControllingLights));
+            Utils45.LogFunctionCall(this, nameof(GetUIElementForControllingLights));
 
             var allLightControllers = GetAllLightControllers();
             // Only null is rejected. An empty set of controllers returns an empty panel.
@@ -736,7 +736,7 @@ namespace WELRORA.CoreCondorSigma
                                     {
                                         if (moveToChangePosition)
                                         {
-                                            double zPos = GetZPosition();
+                                            double zPos = GetZPosition(false);
                                             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "Current z-position = {0:F0}", 1e6 * zPos));
 
                                             // Rotation is skipped into a Z move only when the

@@ -407,7 +407,7 @@ namespace WELRORA.CoreCondorSigma
                     };
                 }
                 else
-                    Utils.ReportError(new BaseClasses.SanityException(txt, BaseClasses.SanityExceptionErrors.ToolChangeNotification) { ShowInMessageBox = true });
+                    Utils.ReportError(new WELRORA.UtilsManaged.SanityException(txt, WELRORA.UtilsManaged.SanityExceptionErrors.ToolChangeNotification) { ShowInMessageBox = true });
             }
 
             var maintenanceTasks = GetMaintenanceTasks();
@@ -532,7 +532,7 @@ namespace WELRORA.CoreCondorSigma
                                 // A ToolProtectionLimitExceededException is rewrapped as a
                                 // preservable abort with no unfinished measurement. The catch
                                 // below then has nothing to complete and rethrows it.
-                                measurement = await ((MT.IMethodRequiringBondTester)method).ExecAsync(this, this.MeasurementUnit, recordFullGraph).ConfigureAwait(false);
+                                measurement = (await ((MT.IMethodRequiringBondTester)method).ExecAsync(this, this.MeasurementUnit, recordFullGraph).ConfigureAwait(false)).Item2;
                             }
                             catch (ToolProtectionLimitExceededException ex)
                             {
@@ -593,7 +593,7 @@ namespace WELRORA.CoreCondorSigma
                 if (!forceGaugeCalibrationMode)
                 {
                     System.Diagnostics.Trace.WriteLine("Method execution " + string.Format("step {0}, reducing power to the stages", ++step));
-                    this.PrepareStages(0.0);
+                    this.PrepareStages(0.0, null);
                 }
 
                 if (this.ApplyAirValveAfterEachMeasurement)

@@ -113,7 +113,7 @@ namespace WELRORA.CoreCondorSigma
 
             if (MeasurementUnit != null)
             {
-                maxVelocityValue.p = MeasurementUnit.GetMaxRotationalAxisSpeed(SigmaInterfaces.RotationalAxis.P);
+                maxVelocityValue.p = MeasurementUnit.GetMaxRotationalAxisSpeed(SigmaInterfaces.RotationalAxis.Phi);
             }
 
             // A null request returns the maxima themselves, so the caller always gets a usable
@@ -341,7 +341,7 @@ namespace WELRORA.CoreCondorSigma
         #region AutoHook
         public void TestZToAutoHookHeightPreConditions()
         {
-            MotionAxes ax = MotionAxes.ZHook;
+            MotionAxes ax = MotionAxes.Z;
             // The hook axis index is derived from the enum value minus 120. This assumes the
             // linear axes are indexed the same way as in LinearAxisMoveAbsolute.
             BaseAxisLinear linearAxis = LinearAxes[(int)ax - 120];
@@ -358,7 +358,7 @@ namespace WELRORA.CoreCondorSigma
         {
             TestZToAutoHookHeightPreConditions();
 
-            MotionAxes ax = MotionAxes.ZHook;
+            MotionAxes ax = MotionAxes.Z;
             BaseAxisLinear linearAxis = LinearAxes[(int)ax - 120];
             if (linearAxis != null)
             {
@@ -372,7 +372,7 @@ namespace WELRORA.CoreCondorSigma
         #region Rotational
         public void RotationalAxisMoveAbsolute(double position)
         {
-            MeasurementUnit?.GotoAbsPositionRotational(SigmaInterfaces.RotationalAxis.P, position, maxVelocityWhileTesting.p);
+            MeasurementUnit?.GotoAbsPositionRotational(SigmaInterfaces.RotationalAxis.Phi, position, maxVelocityWhileTesting.p);
         }
 
         public void RotationalAxisMoveRelative(double distanceInDegrees)
@@ -382,7 +382,7 @@ namespace WELRORA.CoreCondorSigma
 
         public void RotationalAxisMoveRelative(double distanceInDegrees, double rotSpeed) // see AtomicStepsApi.RotationalAxisMoveRelativeWithConcentricityCorrection
         {
-            _ = (MeasurementUnit?.GotoRelPosition(distanceInDegrees, rotSpeed));
+            MeasurementUnit?.GotoRelPosition(distanceInDegrees, rotSpeed, false);
         }
 
         public double RotationalAxisMoveRelative(double distanceInDegrees, BaseXYVector ccParams, double rotSpdCorrFactor, bool doCalibration)
@@ -481,7 +481,7 @@ namespace WELRORA.CoreCondorSigma
         #region LinearAxisGetPosition
         public double LinearAxisGetPosition(LinearAxis axis)
         {
-            return LinearAxisGetPosition(LinearAxis2MotionAxes(axis));
+            return LinearAxisGetPosition(LinearAxis2MotionAxes(axis), false);
         }
         #endregion
 
@@ -493,7 +493,7 @@ namespace WELRORA.CoreCondorSigma
             if (SingleStepMethod)
             {
                 Utils.ReportProgress("Press <vacuum>; " + msg);
-                _ = WaitJoystickButtonPressed(JoystickButtons.Vacuum1, 60000.0);
+                WaitJoystickButtonPressed(JoystickButtons.ApplyVacuum, 60000.0, CancellationToken.None);
             }
             else
             {
@@ -764,7 +764,7 @@ namespace WELRORA.CoreCondorSigma
             if (MeasurementUnit != null)
             {
                 // A rotational jog is a fixed step of one unit at speed 1.0, in either direction.
-                _ = MeasurementUnit.GotoRelPosition(positiveDirection ? 1 : -1, 1.0, false);
+                MeasurementUnit.GotoRelPosition(positiveDirection ? 1 : -1, 1.0, false);
             }
         }
 

@@ -43,44 +43,44 @@ namespace WELRORA.CoreCondorSigma {
 
       // A joystick speed level below 1 means the current user may not jog at all; this check runs
       // before the jog direction is examined.
-      if (MachineParameters.OperatorJoystickSpeedLevel < 1) {
+      if (MachineParameters.OperatorJoystickSpeedLevel < OperatorJoystickSpeedLevel.One) {
         // The user name uses null-conditional access so that a missing current user still produces
         // the message instead of a null reference exception.
         throw new JoystickControlException(string.Format("User '{0}' ({1}) does not have sufficient joystick rights", MachineParameters?.CurrentUser?.Name,
-                                                                                                                          MachineParameters.OperatorJoystickSpeedLevel), INSUFFICIENT_JOYSTICK_RIGHTS);
+                                                                                                                          MachineParameters.OperatorJoystickSpeedLevel), SigmaInterfaceApplicationErrors.JoystickControlException);
       }
 
       switch (jogMoves) {
       case JogMoves.XPlus:
-        LinearAxisJog(LinearAxis.X, jogForward: true);
+        LinearAxisJog(LinearAxis.X, positiveDirection: true);
         break;
 
       case JogMoves.XMinus:
-        LinearAxisJog(LinearAxis.X, jogForward: false);
+        LinearAxisJog(LinearAxis.X, positiveDirection: false);
         break;
 
       case JogMoves.YPlus:
-        LinearAxisJog(LinearAxis.Y, jogForward: true);
+        LinearAxisJog(LinearAxis.Y, positiveDirection: true);
         break;
 
       case JogMoves.YMinus:
-        LinearAxisJog(LinearAxis.Y, jogForward: false);
+        LinearAxisJog(LinearAxis.Y, positiveDirection: false);
         break;
 
       case JogMoves.ZPlus:
-        LinearAxisJog(LinearAxis.Z, jogForward: true);
+        LinearAxisJog(LinearAxis.Z, positiveDirection: true);
         break;
 
       case JogMoves.ZMinus:
-        LinearAxisJog(LinearAxis.Z, jogForward: false);
+        LinearAxisJog(LinearAxis.Z, positiveDirection: false);
         break;
 
       case JogMoves.AlphaPlus:
-        RotationalAxisJog(jogForward: true);
+        RotationalAxisJog(positiveDirection: true);
         break;
 
       case JogMoves.AlphaMinus:
-        RotationalAxisJog(jogForward: false);
+        RotationalAxisJog(positiveDirection: false);
         break;
 
       // None is grouped with default, so asking to jog with no direction is reported as an
@@ -103,7 +103,7 @@ namespace WELRORA.CoreCondorSigma {
 
       // The X position is not refreshed here; the given offsets are added to the last raw
       // position, so the move is relative to the current stage position.
-      Position position3D = GetPositionRaw(getXPosition: false);
+      Position position3D = GetPositionRaw();
       // Example: a current X of 0.010 m and xPos of 0.0005 m give a target X of 0.0105 m. Both
       // axes are always enabled, even when an offset is zero.
       PositionWithEnabledAxes positionWithEnabledAxes = new PositionWithEnabledAxes {
@@ -228,7 +228,7 @@ namespace WELRORA.CoreCondorSigma {
       if (leadframeLoader != null) {
 
         if (leadframeLoader is ILeadframeLoaderMef leadframeLoaderMef) {
-          leadframeLoaderMef.InitializeLeadframeLoader(bondtester: this, LeadframeLoadingAlgorithm);
+          leadframeLoaderMef.InitializeLeadframeLoader(bondTester: this, LeadframeLoadingAlgorithm);
 
           // This hands over whatever Fablink service UI was injected before, so
           // InjectSecsGemUsingFablinkServiceUi must run first or null is passed on.
@@ -413,7 +413,7 @@ namespace WELRORA.CoreCondorSigma {
         // the preferred API lookup below may get a null or empty list.
         AttributedModelServices.SatisfyImportsOnce(compositionContainer, this);
       } catch (CompositionException exception) {
-        Utils.HandleException(exception, logHandleException: false);
+        Utils.HandleException(exception);
       }
 
       Trace.WriteLine(string.Format("MEF results ({0})", GetType().Name));
@@ -448,7 +448,7 @@ namespace WELRORA.CoreCondorSigma {
         // workholder and in the workholderclamp before the test has
         // really completed and turned SigmaBusy false.
         if (WaferTable == null || !WaferTable.AnyWaferOnWorkholder) {
-          SimpleInlineMachine?.SetSigmaIsReady(isReady: true);
+          SimpleInlineMachine?.SetSigmaIsReady(ready: true);
         }
         else {
           Trace.WriteLine($"  {nameof(WaferTable.AnyWaferOnWorkholder)} = {WaferTable.AnyWaferOnWorkholder}");
@@ -465,7 +465,7 @@ namespace WELRORA.CoreCondorSigma {
     private void StartProcessingWaferAsSimpleInlineMachine() {
       // Ready is cleared before the background work starts, so a second falling edge cannot start
       // processing the same wafer twice.
-      SimpleInlineMachine.SetSigmaIsReady(isReady: false);
+      SimpleInlineMachine.SetSigmaIsReady(ready: false);
       Task.Factory
         .StartNew(() => {
                     Utils45.LogStartBackgroundTask("Clamp wafer and start processing", nameof(StartProcessingWaferAsSimpleInlineMachine));
@@ -473,10 +473,10 @@ namespace WELRORA.CoreCondorSigma {
 
                       // Order matters: clamp the chuck, then raise the pins, hold the wafer to the
                       // pins, and finally to the workholder.
-                      ClampableChuck?.Clamp(true);
+                      ClampableChuck?.Clamp(true, CancellationToken.None);
                       if (WaferTable != null) {
-                        WaferTable.EjectWaferPins(isAsync: false);
-                        WaferTable.HoldWaferToPins(also_vacuum: false, isAsync: false);
+                        WaferTable.EjectWaferPins();
+                        WaferTable.HoldWaferToPins();
                         WaferTable.HoldWaferToWorkholder();
                       }
 
@@ -490,7 +490,7 @@ namespace WELRORA.CoreCondorSigma {
                     } catch (Exception exception) {
                       // Exceptions are handled inside the task, because an exception left in this
                       // unobserved long-running task would be lost.
-                      Utils.HandleException(exception, logHandleException: false);
+                      Utils.HandleException(exception);
                     }
                   },
                   CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
@@ -501,7 +501,7 @@ namespace WELRORA.CoreCondorSigma {
     #region Also these ones
 
     private void ExternalInputTriggerWithINotifyPropertyChanged_PropertyChanged(object sender, PropertyChangedEventArgs e) {
-      Utils45.LogStartBackgroundTask(methodName: nameof(ExternalInputTriggerWithINotifyPropertyChanged_PropertyChanged));
+      Utils45.LogStartBackgroundTask(functionName: nameof(ExternalInputTriggerWithINotifyPropertyChanged_PropertyChanged));
       try {
         if (e.PropertyName == nameof(ExternalInputTrigger.EndTestGracefully)) {
           // A graceful stop is sent only when stopping on an external trigger is enabled, but
@@ -514,7 +514,7 @@ namespace WELRORA.CoreCondorSigma {
           DisableTesting = ExternalInputTrigger.EndTestGracefully;
         }
       } catch (Exception exception) {
-        Utils.HandleException(exception, logHandleException: false);
+        Utils.HandleException(exception);
       }
     }
 

@@ -292,7 +292,7 @@ namespace WELRORA.CoreCondorSigma
 
         internal void InitializeSigmaWithDefaultsForSimulation()
         {
-            SerialNumber = GetRandowSerialNumber();
+            SerialNumber = BaseTester.GetRandowSerialNumber();
             StoreConfiguration();
             if (MeasurementUnit == null)
             {
@@ -308,13 +308,13 @@ namespace WELRORA.CoreCondorSigma
             switch (index)
             {
                 case 0:
-                    return GPOUT_port.port_1;
+                    return GPOUT_port.port_0;
                 case 1:
-                    return GPOUT_port.port_2;
+                    return GPOUT_port.port_1;
                 case 2:
-                    return GPOUT_port.port_3;
+                    return GPOUT_port.port_2;
                 case 3:
-                    return GPOUT_port.Port4;
+                    return GPOUT_port.port_3;
                 default:
                     // Only indices 0 to 3 exist, mapping to Port1 to Port4.
                     throw new ArgumentException($@"General purpose output {index} does not exist on this machine");
@@ -338,7 +338,7 @@ namespace WELRORA.CoreCondorSigma
             try
             {
                 SwitchToVirtualPAxis(false);
-                GotoPositionWithFlyHeight(new Position(vector), AbsPositionPark.z);
+                GotoPositionWithFlyHeight(new Position(vector), AbsPositionPark.z, null);
                 Utils.ReportProgress("At " + positionName);
             }
             finally
@@ -385,7 +385,7 @@ namespace WELRORA.CoreCondorSigma
                 {
                     HeatedCleaner.ApplyHeater(true);
                 }
-                GotoPositionWithFlyHeight(targetPosition, AbsPositionPark.z);
+                GotoPositionWithFlyHeight(targetPosition, AbsPositionPark.z, null);
                 Utils.ReportProgress("At " + whereAreWe);
                 SelectedTweezer?.OpenTweezer();
 
@@ -429,7 +429,7 @@ namespace WELRORA.CoreCondorSigma
                     updownSpeed = 2 * cleanToolProcedureParameters.MovingDistance / timeOneCycle;
                 }
                 // The measurement unit is homed before the cleaning cycles start.
-                MeasurementUnit?.Home();
+                MeasurementUnit?.Home(false);
 
                 //clean
                 //enable airvalve
@@ -581,7 +581,7 @@ namespace WELRORA.CoreCondorSigma
             Utils.ReportProgress(
                 $@"Restoring position of p-axis to {positionBeforeCleaning.p.ToString("F0", CultureInfo.InvariantCulture)}°");
             RotationalAxisMoveAbsolute(positionBeforeCleaning.p);
-            GotoPositionWithFlyHeight(positionBeforeCleaning, AbsPositionPark.z);
+            GotoPositionWithFlyHeight(positionBeforeCleaning, AbsPositionPark.z, null);
             // The tweezer is toggled twice: the first call closes it and the second opens it again
             // with the method's pinch parameters.
             if (pinchParameters != null)

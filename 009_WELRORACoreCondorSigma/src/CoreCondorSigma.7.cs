@@ -131,7 +131,7 @@ namespace WELRORA.CoreCondorSigma
 						if (MustBeHomed || MeasurementUnitMustbeHomed())
 						{
 							string message = Resources.TheSigmaShouldBeHomedProceed;
-							if (Utils.MessageBoxImpl.MessageBoxShow(message, MessageBoxButton.YesNo, MessageBoxImage.Question)
+							if (Utils.MessageBoxImpl.MessageBoxShow(message, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes)
 								== MessageBoxResult.Yes)
 							{
 								PerformHomingAction(cancellationToken, false, false);

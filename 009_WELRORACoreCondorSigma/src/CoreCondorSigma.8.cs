@@ -24,6 +24,7 @@ namespace WELRORA.CoreCondorSigma
     using UtilsManaged45;
     using WELRORA.CameraManagementService.ServiceUI;
     using WELRORA.CoreCondorSigma.Viewmodels;
+    using WELRORA.CoreCondorSigma.Views;
     using WELRORA.EasyJoysticks;
     using WELRORA.MeasurementUnitInterface;
 
@@ -127,7 +128,7 @@ namespace WELRORA.CoreCondorSigma
         /// </summary>
         public override IRotatingAxisControl GetRotationalAxisControl(RotationalAxis rotationalAxis)
         {
-            if (rotationalAxis == RotationalAxis.P)
+            if (rotationalAxis == RotationalAxis.Phi)
             {
                 return this.MeasurementUnit;
             }
@@ -168,7 +169,7 @@ namespace WELRORA.CoreCondorSigma
             }
             else
             {
-                if (SigmaBusy(returnFalseWhenBusyWithDoorControl: true))
+                if (SigmaBusy())
                 {
                     Trace.WriteLine("  Doors may not be opened (SigmaBusy)");
                     return false;
@@ -417,7 +418,7 @@ namespace WELRORA.CoreCondorSigma
 
         public IEnumerable<ILight> GetLightsOfStagePosition(StagePosition stagePosition)
         {
-            return CameraManagementService.GetLightsAt((int)stagePosition);
+            return CameraManagementService.GetLightsForCamera(CameraManagementService.GetCameraAt((int)stagePosition)?.GetSerialNumber());
         }
         #endregion
 
@@ -507,7 +508,7 @@ namespace WELRORA.CoreCondorSigma
         /// </summary>
         private void FinetuneOffset(Window parent, double xToolPosition, double yToolPosition, double zToolPosition, bool imageMovesWithPAxis)
         {
-            var currentOffset = this.GetKeyToFindThisSensorInDictionary(this.CurrentlyActiveSensorAssembly);
+            var currentOffset = GetKeyToFindThisSensorInDictionary(this.CurrentlyActiveSensorAssembly);
             var offsetToolCamera = GetSensorSpecificOffsetFromToolToCamera(currentOffset, this.CurrentStagePosition);
 
             var newOffsetPoint = this.CalculateOffsetFromToolToCamera(xToolPosition, yToolPosition, zToolPosition, imageMovesWithPAxis, offsetToolCamera.p);
@@ -515,7 +516,7 @@ namespace WELRORA.CoreCondorSigma
                 Utils.MessageBoxImpl.MessageBoxShow(
                     parent,
                     Resources.Save_the_current_offset_to_the_tool_position_as_the_new_offset_from_tool_to_camera,
-                    MessageBoxButton.YesNo, MessageBoxImage.Question)
+                    MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)
                 )
             {
                 if (this.cameraOnMuPositionAssumed)
@@ -663,7 +664,7 @@ namespace WELRORA.CoreCondorSigma
         [SuppressMessage("Microsoft.Design", "CA1031: Do not catch general exception types", Justification = "")]
         private void ActualMoveToStagePosition(Position startPosition, PositionWithEnabledAxes newPosition, StagePosition stagePosition, double flyHeight, bool optimizeForCameraPosition, bool optimizeMuWhenMovingToCameraPosition)
         {
-            this.ClearCurrentCameraPosition(this.MachineSpecificStagePositionsWithCamera);
+            ClearCurrentCameraPosition(this.MachineSpecificStagePositionsWithCamera);
             Position currentPosition;
             try
             {

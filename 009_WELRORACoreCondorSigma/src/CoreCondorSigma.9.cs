@@ -128,7 +128,7 @@ namespace WELRORA.CoreCondorSigma
                     // cleanup
 
                     LinearAxisMoveAbsolute(
-                        LinearAxis.Fz,
+                        LinearAxis.Z,
                         safeZHeightDuringTakePicture,
                         maxVelocityUser.z);
 

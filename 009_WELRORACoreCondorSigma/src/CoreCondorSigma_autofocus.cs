@@ -93,7 +93,7 @@ namespace WELRORA.CoreCondorSigma
 
             Stopwatch stopWatch = Stopwatch.StartNew();
 
-            var success = await this.CameraFocusService.FindFocusAsync(camera, this, focusFindingModel).ConfigureAwait(false);
+            var success = await this.CameraFocusService.FindFocusAsync(camera, this, focusFindingModel, CancellationToken.None).ConfigureAwait(false);
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "Time to focus: {0:F1} [s]", stopWatch.Elapsed.TotalSeconds));
 
             return success;
@@ -128,7 +128,7 @@ namespace WELRORA.CoreCondorSigma
             var relPosition = SensorSpecificOffsetFromToolToCameraCache.Instance.GetSensorSpecificOffsetFromToolToCamera(
                 serialNumber,
                 stagePosition,
-                coreCondorSigma: this);
+                tester: this);
 
             // With multiple XY table map values, the cached offset is returned without the
             // position-dependent correction.
@@ -234,7 +234,7 @@ namespace WELRORA.CoreCondorSigma
                 if (offset.IsDefault())
                 {
                     var noAccurateOffsetException = new NoAccurateOffsetException(
-                        $"Please finetune the offset between stage position '{stagePosition.GetDescription()}' "
+                        $"Please finetune the offset between stage position '{EnumUtils.stringValueOf(stagePosition)}' "
                         + $"and sensor with serial number '{serialNumber}'");
                     // Marked to accumulate, so this notice can be collected with others rather
                     // than shown on its own.
@@ -249,7 +249,7 @@ namespace WELRORA.CoreCondorSigma
             }
             catch (NoAccurateOffsetException ex)
             {
-                Utils.HandleExpectedException(ex, showAsInformation: true);
+                Utils.HandleExpectedException(ex, displayMessageToUser: true);
                 Trace.WriteLine($"{Utils45.GetNameOfCallingFunction()}({stagePosition}), falling back to default offset");
 
                 // With an external motion platform, only LeftStage has a fixed fallback. Any other
@@ -317,7 +317,7 @@ namespace WELRORA.CoreCondorSigma
             string key = GetKeyToFindThisSensorInDictionary(CurrentlyActiveSensorAssembly);
 
             MachineParameters.SetSensorSpecificOffsetFromToolToCamera(stagePosition, key, offset);
-            Utils.ReportProgress($"Sensor '{CurrentlyActiveSensorAssembly.Name}''s offset from tool position to '{stagePosition.GetDescription()}' has been stored");
+            Utils.ReportProgress($"Sensor '{CurrentlyActiveSensorAssembly.Name}''s offset from tool position to '{EnumUtils.stringValueOf(stagePosition)}' has been stored");
         }
 
         public UIElement GetUserControlCombinedCameraTesterTools(ICameraServiceUi camera, object previewViewModel, IUserRightsEvaluator userRightsEvaluator = null)
@@ -485,7 +485,7 @@ namespace WELRORA.CoreCondorSigma
             string title = "Please resolve how cameras are mapped to positions (" + errorMsg + ")";
             return new ResolvableException(
                 title,
-                ResolvableExceptionErrors.MachineCameraPositionNotSpecified,
+                ResolvableExceptionErrors.CameraMappingError,
                 (window) => AskUserToAddCameraToConfiguration(window, title));
         }
 

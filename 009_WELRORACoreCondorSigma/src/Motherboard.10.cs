@@ -185,7 +185,7 @@ namespace WELRORA.CoreCondorSigma
 				SendCommandConfigurationSendEventOnce(evnt);
 			},
 			function: function, evt: this.genericWaitHandle, evtName: nameof(this.genericWaitHandle), errorEvt: null, errorEvtName: null,
-			timeoutTime: timeoutTime, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: nMaxTries);
+			timeoutTime: timeoutTime, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: nMaxTries);
 		}
 
 		private void SendCommandConfigurationEnableJoystickMappingSync(bool enabled)
@@ -226,10 +226,10 @@ namespace WELRORA.CoreCondorSigma
 			// Inside the version window strictly between the two limits, a non-Sigma motion
 			// control request is replaced by Sigma, and the device is never asked for a mode it
 			// cannot run. Outside that window the request is sent unchanged.
-			if ((motionControl != MotionControl.Sigma) && (Motherboard.lastVersionSupportingMultipleMotionControlAlgorithms < this.VersionFirmware && this.VersionFirmware < minimumVersionMotionControlExternalMotionPlatform))
+			if ((motionControl != MotionControl.ClosedLoopSpeedControl) && (this.lastVersionSupportingMultipleMotionControlAlgorithms < this.VersionFirmware && this.VersionFirmware < minimumVersionMotionControlExternalMotionPlatform))
 			{
-				Trace.WriteLine($@"Software version '{this.VersionFirmware}' does not support {motionControl}. Forced to '{MotionControl.Sigma}'");
-				motionControl = MotionControl.Sigma;
+				Trace.WriteLine($@"Software version '{this.VersionFirmware}' does not support {motionControl}. Forced to '{MotionControl.ClosedLoopSpeedControl}'");
+				motionControl = MotionControl.ClosedLoopSpeedControl;
 			}
 
 			this.SendCommandSync(action: () =>
@@ -264,7 +264,7 @@ namespace WELRORA.CoreCondorSigma
 				var axis = LinearAxes[axisIndex];
 				// The result is reset first, so an old NoError from a previous homing cannot pass
 				// the check after the wait.
-				axis.HomingResult = HomingResult.DefaultValue; // undefined
+				axis.HomingResult = HomingResult.Unknown; // undefined
 				// Homing time is estimated as 50 divided by the user speed. At a MaxSpeedUser of 5
 				// that gives 10 s, so the timeout is 40 s; at 0.5 it is 100 s plus 30, or 130 s.
 				var timeHomingInSeconds = 50 / axis.MaxSpeedUser;
@@ -281,7 +281,7 @@ namespace WELRORA.CoreCondorSigma
 
 				// An acknowledged homing still fails unless the axis reports NoError, so a
 				// completed but unsuccessful homing raises an exception as well.
-				if (axis.HomingResult != HomingResult.NoError)
+				if (axis.HomingResult != HomingResult.Ready)
 				{
 					throw new HomingException($@"Homing result for {motionAxis}-axis = {axis.HomingResult} ({HomingPossibleReasons})");
 				}
@@ -322,7 +322,7 @@ namespace WELRORA.CoreCondorSigma
 				this.SendCommandConfigurationRetrieveEepromData(chip, n, destAddress);
 			},
 			function: function, evt: this.waitReadyEeprom, evtName: nameof(this.waitReadyEeprom), errorEvt: this.genericErrorHandle, errorEvtName: nameof(this.genericErrorHandle),
-			timeoutTime: this.timeOutForSimpleCommands, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: this.timeOutForSimpleCommands, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 		}
 
 		private void SendCommandConfigurationStoreEepromDataSync(DspChip chip, uint sourceAddress, uint destAddress, uint n, byte[] data)
@@ -334,7 +334,7 @@ namespace WELRORA.CoreCondorSigma
 				this.SendCommandConfigurationStoreEepromData(chip, sourceAddress, destAddress, n, data);
 			},
 			function: function, evt: this.waitReadyEeprom, evtName: nameof(this.waitReadyEeprom), errorEvt: null, errorEvtName: null,
-			timeoutTime: this.timeOutForSimpleCommands, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: this.timeOutForSimpleCommands, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 		}
 
 		private void SendCommandConfigurationFlashSync(DspChip chip, double timeoutTime)
@@ -371,7 +371,7 @@ namespace WELRORA.CoreCondorSigma
 				this.SendCommandGenericSendEventOnce(evnt);
 			},
 			function: function, evt: evt, evtName: evtName, errorEvt: null, errorEvtName: null,
-			timeoutTime: timeoutTime, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: timeoutTime, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 		}
 		#endregion
 
@@ -383,9 +383,9 @@ namespace WELRORA.CoreCondorSigma
 
 			// With this setting on, the head-attached signal is simulated locally and nothing is
 			// sent to the device.
-			if (Settings.Default.TestHexagonWithoutHeadAttachedSignal && evnt == eventGroupMeasurementUnitControl.MarconiHeadAttachedSignal)
+			if (Settings.Default.TestHexagonWithoutHeadAttachedSignal && evnt == eventGroupMeasurementUnitControl.HeadAttached)
 			{
-				this.HandleMeasurementUnitControlEventHeadAttached(simulateHeadAttachedSignal: true);
+				this.HandleMeasurementUnitControlEventHeadAttached(attached: true);
 				return;
 			}
 
@@ -394,7 +394,7 @@ namespace WELRORA.CoreCondorSigma
 				this.SendCommandMeasurementUnitControlSendEventOnce(evnt);
 			},
 			function: function, evt: evt, evtName: evtName, errorEvt: null, errorEvtName: null,
-			timeoutTime: 5, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: 5, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 		}
 		#endregion
 
@@ -411,7 +411,7 @@ namespace WELRORA.CoreCondorSigma
 				this.SendCommandMotionSendEventOnce(axis, evnt);
 			},
 			function: function, evt: eventWaitHandle, evtName: evtName, errorEvt: null, errorEvtName: null,
-			timeoutTime: timeoutTime, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: timeoutTime, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 		}
 
 		#endregion
@@ -510,7 +510,7 @@ namespace WELRORA.CoreCondorSigma
 		/// </summary>
 		private void SendCommandForceMeasurementsFlushSync()
 		{
-			if (this.tsLogTesterCommandsAndEvents.TraceInfo) { this.LogSendSmartNoParams(nameof(this.SendCommandForceMeasurementsFlushSync)); }
+			if (tsLogTesterCommandsAndEvents.TraceInfo) { LogSendSmartNoParams(nameof(this.SendCommandForceMeasurementsFlushSync)); }
 
 			// Older firmware does not get the flush command at all, and in that case the method
 			// returns without waiting.
@@ -538,7 +538,7 @@ namespace WELRORA.CoreCondorSigma
 				SendCommandForceMeasurementsSendEventOnce(evnt);
 			},
 			function: function, evt: evt, evtName: evtName, errorEvt: null, errorEvtName: null,
-			timeoutTime: timeoutTime, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: timeoutTime, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 		}
 
 		protected bool SendCommandConfigurationCheckFlashImageProgramLocationSync(FlashImageLocation flashImageLocation)
@@ -556,7 +556,7 @@ namespace WELRORA.CoreCondorSigma
 				this.SendCommandConfigurationCheckFlashImageProgramLocation(flashImageLocation);
 			},
 			function: function, evt: this.waitValidityFlashImageLocation, evtName: nameof(this.waitValidityFlashImageLocation), errorEvt: null, errorEvtName: null,
-			timeoutTime: 30, log: this.tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
+			timeoutTime: 30, log: tsLogTesterCommandsAndEvents.TraceVerbose, maxTries: 1);
 
 			// The result is read from the field set when the validity event arrives, and it is
 			// only meaningful after a successful wait.

@@ -1157,7 +1157,7 @@ namespace WELRORA.CoreCondorSigma
 
 		public bool ShowClosedLoopControlParameters
 		{
-			get => this.MotionControl == MotionControl.Open;
+			get => this.MotionControl == MotionControl.ClosedLoopFeedForwardAndPID;
 		}
 
 		public MotionControl MotionControl

@@ -696,7 +696,7 @@ namespace WELRORA.CoreCondorSigma
         private void InitDataStructs()
         {
 
-            MotionControl = MotionControl.CorrectionBasedOnRamps;
+            MotionControl = MotionControl.ClosedLoopSpeedControl;
 
             LightChannels = GetDefaultLightChannels();
 
@@ -718,15 +718,15 @@ namespace WELRORA.CoreCondorSigma
 
             // The configuration stores are sized from the memory areas: 12288 bytes for the EEPROM
             // image and 32768 for the flash image.
-            imageStoreConfigImageEeprom = new ImageStoreForConfigurationDataLimitedCapacity(deviceName: "TesterEeprom",
-                idInDevice: 0,
-                device: this,
-                memoryArea: memoryAreaConfigEeprom.size);
+            imageStoreConfigImageEeprom = new ImageStoreForConfigurationDataLimitedCapacity("TesterEeprom",
+                0,
+                this,
+                memoryAreaConfigEeprom.size);
 
-            imageStoreConfigImageFlash = new ImageStoreForConfigurationDataLimitedCapacity(deviceName: "TesterFlash",
-                idInDevice: 4,
-                device: this,
-                memoryArea: memoryAreaConfigFlash.size);
+            imageStoreConfigImageFlash = new ImageStoreForConfigurationDataLimitedCapacity("TesterFlash",
+                4,
+                this,
+                memoryAreaConfigFlash.size);
 
             imageStoreDspFirmwareImage = new ImageStoreForRawData(deviceName: "DspFirmwareImage",
                 idInDevice: 2,

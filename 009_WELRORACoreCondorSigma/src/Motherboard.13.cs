@@ -248,7 +248,7 @@ namespace WELRORA.CoreCondorSigma {
 		/// </summary>
 		/// <param name="maxForceValue"></param>
 		private void SetCurrentForceStringPropertiesInGf(double maxForceValue) {
-			if (maxForceValue < 13.0.FromGramForce()) {
+			if (maxForceValue < 13.0.gf()) {
 				forceFormat = "{0:F1}"; // can show [0.1 gf]
 				// gf bands go up in steps of ten (13, 130, 1300 and 13000 gf), and each step drops
 				// one decimal or switches to kgf so that the number of digits shown stays about
@@ -256,22 +256,22 @@ namespace WELRORA.CoreCondorSigma {
 				forceStringFactor = 1/SiUnitsBase.NewtonPerGramForce;
 				divideRoundMultiplyFactor = 1;
 				CurrentForceStringUnit = "[gf]";
-			} else if (maxForceValue < 130.0.FromGramForce()) {
+			} else if (maxForceValue < 130.0.gf()) {
 				forceFormat = "{0:F0}"; // can show [1 gf]
 				forceStringFactor = 1/SiUnitsBase.NewtonPerGramForce;
 				divideRoundMultiplyFactor = 1;
 				CurrentForceStringUnit = "[gf]";
-			} else if (maxForceValue < 1300.0.FromGramForce()) {
+			} else if (maxForceValue < 1300.0.gf()) {
 				forceFormat = "{0:F2}"; // can show [0.01 kgf]
 				forceStringFactor = 1/SiUnitsBase.NewtonPerKilogramForce;
 				divideRoundMultiplyFactor = 1;
 				CurrentForceStringUnit = "[kgf]";
-			} else if (maxForceValue < 13000.0.FromGramForce()) {
+			} else if (maxForceValue < 13000.0.gf()) {
 				forceFormat = "{0:F1}"; // can show [0.1 kgf]
 				forceStringFactor = 1/SiUnitsBase.NewtonPerKilogramForce;
 				divideRoundMultiplyFactor = 1;
 				CurrentForceStringUnit = "[kgf]";
-			} else if (maxForceValue < 260000.0.FromGramForce()) {
+			} else if (maxForceValue < 260000.0.gf()) {
 				forceFormat = "{0:F0}"; // can show [1 kgf]
 				forceStringFactor = 1/SiUnitsBase.NewtonPerKilogramForce;
 				divideRoundMultiplyFactor = 1;
@@ -296,19 +296,19 @@ namespace WELRORA.CoreCondorSigma {
 			// decimals and in the rounding step used for the largest ranges.
 			forceStringFactor = 1;
 			CurrentForceStringUnit = "[N]";
-			if (maxForceValue < 13.0.FromGramForce()) {
+			if (maxForceValue < 13.0.gf()) {
 				forceFormat = "{0:F3}"; // can show [0.001 N]
 				divideRoundMultiplyFactor = 1;
-			} else if (maxForceValue < 130.0.FromGramForce()) {
+			} else if (maxForceValue < 130.0.gf()) {
 				forceFormat = "{0:F2}"; // can show [0.01 N]
 				divideRoundMultiplyFactor = 1;
-			} else if (maxForceValue < 1300.0.FromGramForce()) {
+			} else if (maxForceValue < 1300.0.gf()) {
 				forceFormat = "{0:F1}"; // can show [0.1 N]
 				divideRoundMultiplyFactor = 1;
-			} else if (maxForceValue < 13000.0.FromGramForce()) {
+			} else if (maxForceValue < 13000.0.gf()) {
 				forceFormat = "{0:F0}"; // can show [1 N]
 				divideRoundMultiplyFactor = 1;
-			} else if (maxForceValue < 260000.0.FromGramForce()) {
+			} else if (maxForceValue < 260000.0.gf()) {
 				// "{0:F0}" alone would show whole newtons; the factor of 10 set on the next line
 				// rounds the value to tens in FormatCurrentForceString.
 				forceFormat = "{0:F0}"; // can show [10 N]
@@ -457,7 +457,8 @@ namespace WELRORA.CoreCondorSigma {
 			// channel null so that the serial port below can take over.
 			if (!deviceDetected && settings.useSimulator) {
 				try {
-					communicationprotocolIsMessageBased = true;
+					// Only a Windows pipe keeps messages apart (PipeWrapper reads bytes elsewhere): parse as a stream there.
+					communicationprotocolIsMessageBased = Environment.OSVersion.Platform == PlatformID.Win32NT;
 					communicationprotocolSeparateChannelForBulk = false;
 					communicationprotocolUseWriteDelay = false;
 					communicationprotocolReceivedMessagesComeInMultipleThreads = false;
@@ -520,7 +521,7 @@ namespace WELRORA.CoreCondorSigma {
 			SendCommandTestControlEchoDataSync(0u, controlData);
 			// A bad control echo throws. The bulk checks further down only report an error, so the
 			// check still carries on after them.
-			if (!Utils.CompareLists<byte[]>(controlData, testDataReceived))
+			if (!Utils.CompareLists(controlData, testDataReceived))
 				throw new SerialPortsConfigurationException("Control port does not echo data well");
 			testDataReceived = null;
 			// After the control echo, bulkPortVerified should still be false; if it is true, data
@@ -574,7 +575,7 @@ namespace WELRORA.CoreCondorSigma {
 		}
 
 		internal void SubscribeToEmergencySwitchEvents() {
-			foreach (eventGroupGeneric eventId in new[] { eventGroupGeneric.EmergencySwitch1, eventGroupGeneric.EmergencySwitch2 })
+			foreach (eventGroupGeneric eventId in new[] { eventGroupGeneric.EmergencySwitchApplied, eventGroupGeneric.DoorSwitchStatus })
 				SendCommandGenericSendEventOnce(eventId);
 		}
 
@@ -583,8 +584,8 @@ namespace WELRORA.CoreCondorSigma {
 				return;
 			foreach (BaseAxisLinear axis in LinearAxes) {
 				MotionAxes axisId = axis.AxisId;
-				SendCommandMotionSubscribeToEvent(axisId, eventGroupMotion.ActualPosition, true);
-				SendCommandMotionSubscribeToEvent(axisId, eventGroupMotion.ActualVelocity, true);
+				SendCommandMotionSubscribeToEvent(axisId, eventGroupMotion.PositionLinear, true);
+				SendCommandMotionSubscribeToEvent(axisId, eventGroupMotion.VelocityLinear, true);
 				SendCommandMotionSubscribeToEvent(axisId, eventGroupMotion.MotionStatus, true);
 				SendCommandMotionSubscribeToEvent(axisId, eventGroupMotion.MotionError, true);
 				// Following error events are only subscribed to for firmware at or above
@@ -646,8 +647,8 @@ namespace WELRORA.CoreCondorSigma {
 					return eventId != 11;
 				case commandGroups.Motion:
 					switch ((eventGroupMotion) eventId) {
-						case eventGroupMotion.ActualPosition:
-						case eventGroupMotion.ActualVelocity:
+						case eventGroupMotion.PositionLinear:
+						case eventGroupMotion.VelocityLinear:
 						case eventGroupMotion.MotionStatus:
 						case eventGroupMotion.TrajectorySample:
 							return false;
@@ -655,9 +656,9 @@ namespace WELRORA.CoreCondorSigma {
 					break;
 				case commandGroups.Configuration:
 					switch ((eventGroupConfiguration) eventId) {
-						case eventGroupConfiguration.EepromRead:
-						case eventGroupConfiguration.EepromWritten:
-						case eventGroupConfiguration.FlashProgress:
+						case eventGroupConfiguration.EepromData:
+						case eventGroupConfiguration.EepromStored:
+						case eventGroupConfiguration.Flashed:
 							return false;
 					}
 					break;

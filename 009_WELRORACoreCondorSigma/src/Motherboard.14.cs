@@ -390,11 +390,11 @@ namespace WELRORA.CoreCondorSigma
             if (enable)
             {
                 if (CurrentSensorHasNulltrackingAssociatedAndEnabled())
-                    SendCommandForceMeasurementsEnableFilter(FilteredSignal.FilteredSignalFmForceChannelX, enable);
+                    SendCommandForceMeasurementsEnableFilter(FilteredSignal.ForceSensor_NullTracking, enable);
             }
             else
             {
-                SendCommandForceMeasurementsEnableFilter(FilteredSignal.FilteredSignalFmForceChannelX, enable);
+                SendCommandForceMeasurementsEnableFilter(FilteredSignal.ForceSensor_NullTracking, enable);
             }
         }
 
@@ -475,7 +475,7 @@ namespace WELRORA.CoreCondorSigma
                     // index means which cause, so reordering that list changes which exception is
                     // thrown.
                     case 0:
-                        if (lastVirtualJoystickBtnsPressed == theJoystickButtonWeAreWaitingFor)
+                        if (lastVirtualJoystickBtnsPressed == PhysicalJoystickButtons2VirtualJoystickButtons(theJoystickButtonWeAreWaitingFor))
                         {
                             Trace.WriteLine(string.Format("Correct joystick button {0} pressed, ending wait for button",
                                 theJoystickButtonWeAreWaitingFor));
@@ -500,13 +500,13 @@ namespace WELRORA.CoreCondorSigma
                         break;
                     case 1:
                         throw new AbortedException("Motion aborted while executing " + functionCallDescription,
-                            SharedClassesApplicationErrors.ApplicationError_AbortedException);
+                            SharedClassesApplicationErrors.AbortedException);
                     case 2:
                         throw new AbortedException("Aborted while executing " + functionCallDescription,
-                            SharedClassesApplicationErrors.ApplicationError_AbortedException);
+                            SharedClassesApplicationErrors.AbortedException);
                     case 3:
                         throw new AbortedException(functionCallDescription + ": abortWaitJoystickEvent received",
-                            SharedClassesApplicationErrors.ApplicationError_AbortedException);
+                            SharedClassesApplicationErrors.AbortedException);
                     case 4:
                         throw new DisposingException("Disposed while executing " + functionCallDescription);
                     // Index 5 is the cancellation token's handle, appended after the five events.
@@ -530,7 +530,7 @@ namespace WELRORA.CoreCondorSigma
             // Newer firmware has a stop command; older firmware falls back to a full abort.
             if (VersionFirmware > version_5_3_stopMotion)
             {
-                SendCommandMotionStop();
+                SendCommandMotionStop(MotionAxes.All);
                 SetMotionAbortedEvent("Stop of all motion requested");
             }
             else
@@ -663,7 +663,7 @@ namespace WELRORA.CoreCondorSigma
 
         private bool MayEnableJoystickEvenIfNotHomed()
         {
-            if (MachineParameters.OperatorLevel >= OperatorLevel.Maintenance)
+            if (MachineParameters.OperatorLevel >= EnOperatorLevel.Engineer)
                 return true;
             return false;
         }
@@ -842,8 +842,8 @@ namespace WELRORA.CoreCondorSigma
                 throw new CoreCondorSigmaException("No LinearAxes defined. Please initialize the Sigma's configuration correctly",
                     ApplicationErrors.ConfigurationError);
             double rotatorPosition = 0;
-            var rotatingAxisControl = GetRotationalAxisControl(RotationalAxis.RotatorP);
-            if (rotatingAxisControl != null) rotatorPosition = rotatingAxisControl.GetPositionRotational(RotationalAxis.RotatorP, updateNowAndWait);
+            var rotatingAxisControl = GetRotationalAxisControl(RotationalAxis.Phi);
+            if (rotatingAxisControl != null) rotatorPosition = rotatingAxisControl.GetPositionRotational(RotationalAxis.Phi, updateNowAndWait);
 
             var pos = new Position
             {

@@ -188,7 +188,7 @@ namespace WELRORA.CoreCondorSigma {
 						waitHandle.Reset();
 					}
 
-					SendCommandMotionPrepareMoves(syncFlag: true);
+					SendCommandMotionPrepareMoves(prepare: true);
 					if( xMove ) {
 
 						if( MotionControl == TesterInterface.MotionControl.ClosedLoopFeedForwardAndPID ) {
@@ -287,7 +287,7 @@ namespace WELRORA.CoreCondorSigma {
 
 								// We will result in the same state as when a touchdown/surface detection causes us to
 								// abort the move.
-								Abort(sync: false);
+								Abort();
 								throw new ApplicationTimeoutException(timeoutMessage);
 							}
 
@@ -306,7 +306,7 @@ namespace WELRORA.CoreCondorSigma {
 							}
 							else {
 								Trace.WriteLine("motionAbortEvent");
-								throw new CondorSigma.AbortedException("Aborted while moving. " + reasonMotionAborted, CondorSigma.SharedClassesApplicationErrors.AbortedError);
+								throw new CondorSigma.AbortedException("Aborted while moving. " + reasonMotionAborted, CondorSigma.SharedClassesApplicationErrors.AbortedWhileMoving);
 							}
 
 							break;
@@ -452,7 +452,7 @@ namespace WELRORA.CoreCondorSigma {
 				SendForceMeasurementsNonDestructivePidSetParams(pid.pGain, pid.iGain, pid.dGain, nondestructParameters.ErrorThreshold);
 
 				if( LogPidEvents ) {
-					SendCommandForceMeasurementsSubscribeToEvent(eventGroupForceMeasurements.NonDestructivePID, LogPidEvents);
+					SendCommandForceMeasurementsSubscribeToEvent(eventGroupForceMeasurements.NonDestructivePidEnabled, LogPidEvents);
 					StartNewFilePidEvents(holdForce, nondestructParameters, holdTime, oneShot);
 				}
 
@@ -544,7 +544,7 @@ namespace WELRORA.CoreCondorSigma {
 		}
 
 		private void LinearAxisMoveAbsolute(TesterInterface.MotionAxes motionAxis, double targetPosition, double currentPosition, double speed, Action action, bool assertWorkArea) {
-			$"{Utils45.GetNameOfCallingFunction()}(motionAxis = {motionAxis}, targetPosition = {1e6 * targetPosition:F2} [µm], speed = {1e3 * speed} [mm/s], assertWorkArea = {assertWorkArea}".WriteLine(tsTesterPositioningCommands);
+			System.Diagnostics.Trace.WriteLineIf(tsTesterPositioningCommands.TraceVerbose, $"{Utils45.GetNameOfCallingFunction()}(motionAxis = {motionAxis}, targetPosition = {1e6 * targetPosition:F2} [µm], speed = {1e3 * speed} [mm/s], assertWorkArea = {assertWorkArea}");
 			BaseAxisLinear axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 			
 
@@ -567,7 +567,7 @@ namespace WELRORA.CoreCondorSigma {
 			}
 
 			if( AbortInProgress ) {
-				throw new CondorSigma.AbortedException("Aborted while moving. " + reasonMotionAborted, CondorSigma.SharedClassesApplicationErrors.AbortedError);
+				throw new CondorSigma.AbortedException("Aborted while moving. " + reasonMotionAborted, CondorSigma.SharedClassesApplicationErrors.AbortedWhileMoving);
 			}
 
 			double adjustedSpeed;
@@ -637,7 +637,7 @@ namespace WELRORA.CoreCondorSigma {
 
 								// We will result in the same state as when a touchdown/surface detection causes us to
 								// abort the move.
-								Abort(sync: false);
+								Abort();
 								throw new ApplicationTimeoutException(timeoutMessage);
 							}
 
@@ -653,7 +653,7 @@ namespace WELRORA.CoreCondorSigma {
 							}
 							else {
 								Trace.WriteLine("motionAbortEvent");
-								throw new AbortedException("Aborted while moving. " + reasonMotionAborted, SharedClassesApplicationErrors.AbortedError);
+								throw new AbortedException("Aborted while moving. " + reasonMotionAborted, SharedClassesApplicationErrors.AbortedWhileMoving);
 							}
 
 							break;

@@ -51,7 +51,7 @@ namespace WELRORA.CoreCondorSigma
                     }
                     // The caller blocks until the axis answers with its position event or the 1.5
                     // timeout runs out. Only then is AbsPosition up to date.
-                    SendCommandMotionSendEventOnceSync(axisLinear.AxisId, eventGroupMotion.waitReadyGetPosition, axisLinear.WaitReadyGetPosition, "WaitReadyGetPosition", 1.5);
+                    SendCommandMotionSendEventOnceSync(axisLinear.AxisId, eventGroupMotion.PositionLinear, axisLinear.WaitReadyGetPosition, "WaitReadyGetPosition", 1.5);
                     return axisLinear.ClipPosition(axisLinear.AbsPosition);
                 }
                 catch (ApplicationTimeoutException ex)
@@ -79,7 +79,7 @@ namespace WELRORA.CoreCondorSigma
         /// </summary>
         public uint GetCurrentIndex()
         {
-            SendCommandForceMeasurementSendEventOnceSync(eventGroupForceMeasurements.waitCurrentSampleIndex, waitCurrentSampleIndex, "waitCurrentSampleIndex");
+            SendCommandForceMeasurementSendEventOnceSync(eventGroupForceMeasurements.CurrentIndex, waitCurrentSampleIndex, "waitCurrentSampleIndex");
             return _currentSampleIndex;
         }
 
@@ -241,13 +241,13 @@ namespace WELRORA.CoreCondorSigma
                     }
 
                     // default is USB_DRIVER_ST (actually this field was never initialized by legacy code)
-                    usbDriverVersion = UsbDriverVersion.USB_DRIVER_ST;
+                    usbDriverVersion = UsbDriverVersion.Unknown;
                     if (VersionFirmware >= minimumVersionReportUsbDriver)
                     {
                         try
                         {
                             // update int to usbDriverVersion
-                            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.waitReadyUsbDriverVersion, 1, 1);
+                            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.UsbDriverVersion, 1, 1);
                         }
                         catch (ApplicationTimeoutException ex)
                         {
@@ -265,7 +265,7 @@ namespace WELRORA.CoreCondorSigma
                     SetSampleFrequency(0);
 
                     Utils.ReportProgress(prefix + "step " + (++progress).ToString() + ", Reduce data traffic by unsubscribing to certain events");
-                    SendCommandGenericSubscribeToEvent(eventGroupGeneric.heartbeat, false);
+                    SendCommandGenericSubscribeToEvent(eventGroupGeneric.Led, false);
 
                     if (InitializeOutputsAtStartupOrExit)
                     {
@@ -330,11 +330,11 @@ namespace WELRORA.CoreCondorSigma
                     if (VersionFirmware >= version_5_1)
                     {
                         // The running image is queried only if it is not known yet.
-                        if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.None ||
-                            KindOfCurrentlyRunningDspFirmware == ApplicationId.ApplicationIdNone)
+                        if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.Unknown ||
+                            KindOfCurrentlyRunningDspFirmware == ApplicationId.Unknown)
                         {
                             // retrieve firmware information string
-                            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.waitKindOfCurrentlyRunningDspApplication, 2, 1);
+                            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.CurrentlyRunningApplication, 2, 1);
                         }
                     }
 
@@ -353,7 +353,7 @@ namespace WELRORA.CoreCondorSigma
                     if (MotionControl == MotionControl.ClosedLoopFeedForwardAndPID && VersionFirmware < minimumVersionMotionControlExternalMotionPlatform)
                     {
                         Utils.ReportError(new CoreCondorSigmaException(String.Format("Cannot use '{0}' because DSP s.w. version '{1}' does not support it", nameof(MotionControl.ClosedLoopFeedForwardAndPID), VersionFirmware), ApplicationErrors.VersionException));
-                        MotionControl = MotionControl.FeedForwardProfiling;
+                        MotionControl = MotionControl.ClosedLoopSpeedControl;
                     }
 
                     // display summary of settings
@@ -421,7 +421,7 @@ namespace WELRORA.CoreCondorSigma
 
                     // User data is read synchronously here, before the configuration parameters
                     // that may depend on it are applied.
-                    SendCommandGenericSendEventOnceSync(eventGroupGeneric.waitReadyUserData, waitReadyUserData, nameof(waitReadyUserData));
+                    SendCommandGenericSendEventOnceSync(eventGroupGeneric.UserData, waitReadyUserData, nameof(waitReadyUserData));
 
                     // Which setting specific DSP commands in the sense that they actually send something
                     // Use all MachineParameters as much possible
@@ -441,13 +441,13 @@ namespace WELRORA.CoreCondorSigma
                     SubscribeToMotionEvents();
 
                     Utils.ReportProgress(prefix + "step " + (++progress).ToString() + ", Retrieving current state");
-                    SendCommandConfigurationSendEventOnce(eventGroupConfiguration.waitReadyMotionParameters);
+                    SendCommandConfigurationSendEventOnce(eventGroupConfiguration.CurrentlyRunningMotionControl);
 
                     if (LinearAxes != null)
                     {
                         foreach (var axis in LinearAxes)
                         {
-                            SendCommandMotionSendEventOnce(axis.AxisId, eventGroupMotion.waitReadyGlobalPosition);
+                            SendCommandMotionSendEventOnce(axis.AxisId, eventGroupMotion.PositionLinear);
                             // The handler is attached on every Setup that goes past the
                             // deviceAttached check. TearDown does not remove it.
                             axis.HomingStateChanged += Axis_HomingStateChanged;
@@ -456,7 +456,7 @@ namespace WELRORA.CoreCondorSigma
 
                     cancellationToken.ThrowIfCancellationRequested(); ;
 
-                    SendCommandMotionSendEventOnce(MotionAxes.microScope, eventGroupMotion.waitReadyGetPosition);
+                    SendCommandMotionSendEventOnce(MotionAxes.Z, eventGroupMotion.PositionLinear);
                     // The map stays disabled until the axes are homed and the map has been sent.
                     SendCommandMotionEnableXYTableMap(false); // do not initially enable the XY Table Map
                     SendCommandMotionEnableDebugLoggingToPc(EnableDebugLoggingToPc);
@@ -465,7 +465,7 @@ namespace WELRORA.CoreCondorSigma
                     Utils.ReportProgress(prefix + "step " + (++progress).ToString() + ", See if a measurement unit is attached, get its configuration");
                     // The head is asked for directly because no attach event arrives for a head
                     // that was already connected.
-                    SendCommandMeasurementUnitControlSendEventOnceSync(eventGroupMeasurementUnitControl.waitForMeasurementUnitAttached, waitReadyHeadAttached, "waitReadyHeadAttached");
+                    SendCommandMeasurementUnitControlSendEventOnceSync(eventGroupMeasurementUnitControl.HeadAttached, waitReadyHeadAttached, "waitReadyHeadAttached");
 
                     if (HeadMounted)
                     {
@@ -473,7 +473,7 @@ namespace WELRORA.CoreCondorSigma
                     }
 
                     SafeRetrieveMuType(cancellationToken, HeadMounted);
-                    SendCommandGenericSendEventOnce(eventGroupGeneric.waitReadyUserData);
+                    SendCommandGenericSendEventOnce(eventGroupGeneric.UserData);
                     Utils.ReportProgress(prefix + "step " + (++progress).ToString() + ", Increase sample frequency (for screen update)");
                     // The sample frequency is raised only once the subscriptions and state queries
                     // are done, matching the reduction at the start.
@@ -481,7 +481,7 @@ namespace WELRORA.CoreCondorSigma
 
                     if (Settings.Default.ActivateLEDS)
                     {
-                        SendCommandGenericSubscribeToEvent(eventGroupGeneric.heartbeat, true);
+                        SendCommandGenericSubscribeToEvent(eventGroupGeneric.Led, true);
                     }
                     Utils.ReportProgress("Sigma setup finished");
                 }
@@ -517,11 +517,11 @@ namespace WELRORA.CoreCondorSigma
                 // applies to homed positions.
                 if (MustBeHomed || MeasurementUnitMustbeHomed())
                 {
-                    Utils.ReportError(new ResolvableException("The Sigma should be homed", ResolvableExceptionErrors.LinearMovementsNotPossibleBeforeHoming, parent =>
+                    Utils.ReportError(new ResolvableException("The Sigma should be homed", ResolvableExceptionErrors.MustBeHomed, parent =>
                     {
                         // The handler starts homing asynchronously and reports success right away,
                         // without waiting for homing to finish.
-                        PerformHomingActionAsync(cancellationToken);
+                        PerformHomingActionAsync(cancellationToken, false, false);
                         return true;
                     }));
                 }
@@ -537,7 +537,7 @@ namespace WELRORA.CoreCondorSigma
                         MessageBoxResult result = Utils.MessageBoxImpl.MessageBoxShow(msg, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
                         if (result == MessageBoxResult.Yes)
                         {
-                            PerformHomingAction(cancellationToken);
+                            PerformHomingAction(cancellationToken, false, false);
                         }
                     }
                     else
@@ -687,8 +687,8 @@ namespace WELRORA.CoreCondorSigma
         {
             // This command may trigger more events than it receives as a response
             // These events may trigger other commands which may lead to even more event.
-            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.waitReadySoftwareVersion, 3, 2);
-            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.waitBuildTimeSet, 1.5, 1);
+            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.SoftwareVersionInfo, 3, 2);
+            SendCommandConfigurationSendEventOnceSync(eventGroupConfiguration.BuildTime, 1.5, 1);
 
             return GetVersionFirmwareFromSoftwareVersionAndBuildTime();
         }
@@ -724,7 +724,7 @@ namespace WELRORA.CoreCondorSigma
                     Utils.ReportError(new ResolvableException(
                         $"The current firmware version of the Sigma is '{VersionFirmware}'. The software was originally shipped with version " +
                         $"'{VersionShipped}'. Consider " + ((VersionShipped > VersionFirmware) ? "upgrading" : "downgrading"),
-                        ResolvableExceptionErrors.ShippedFirmwareVersionDifferentFromCurrentlyRunningFirmware,
+                        ResolvableExceptionErrors.UpdateSigmaFirmware,
                         (parent) =>
                         {
                             UpdateFirmware(parent, pathNewestDspApp);
@@ -769,7 +769,7 @@ namespace WELRORA.CoreCondorSigma
                     // safe. A failed check and an unsafe result are treated the same way.
                     if (IsUpdateFirmwareSafe(out safe) && safe)
                     {
-                        FlashDspFirmwareImage(FlashImageLocation.BootLoaderApp, path);
+                        FlashDspFirmwareImage(FlashImageLocation.BootLoader, path);
 
                         System.Text.StringBuilder sb = new System.Text.StringBuilder();
                         sb.AppendLine(Resources.The_Sigma_firmware_update_has_been_completed);

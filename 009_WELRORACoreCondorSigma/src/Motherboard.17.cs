@@ -115,7 +115,7 @@ namespace WELRORA.CoreCondorSigma
                             // Driver checks are tracked per axis by the offset of the axis id from
                             // B1, so B1 maps to slot 0, B2 to slot 1 and B3 to slot 2; CheckIndex
                             // runs before the flag array is read.
-                            var index = axisId - MotionAxes.B1;
+                            var index = axisId - MotionAxes.X;
                             CheckIndex(index, axisId);
                             // With checkAlways false, an axis whose configuration has already been
                             // checked is skipped, so repeated calls at startup do not query the
@@ -160,12 +160,12 @@ namespace WELRORA.CoreCondorSigma
 
             // PID parameters are sent only in open motion control on firmware that supports
             // configuration flags; the fourth argument is a fixed 1e12.
-            if (MotionControl == MotionControl.Open && VersionFirmware >= minimumVersionGetSigmaConfigurationFlags)
+            if (MotionControl == MotionControl.ClosedLoopFeedForwardAndPID && VersionFirmware >= minimumVersionGetSigmaConfigurationFlags)
             {
                 SendCommandMotionSetPidParams(MotionPidParameters.pGain, MotionPidParameters.iGain, MotionPidParameters.dGain, 1e12);
             }
 
-            if (MotionControl == MotionControl.Open || MotionControl == MotionControl.OpenAdvanced)
+            if (MotionControl == MotionControl.ClosedLoopFeedForwardAndPID || MotionControl == MotionControl.OpenAdvanced)
             {
                 if (VersionFirmware >= minimumVersionPositionMonitoring)
                 {
@@ -256,11 +256,11 @@ namespace WELRORA.CoreCondorSigma
                     // applies.
                     if (!baseAxisLinear.Homed)
                     {
-                        SendCommandMotionSetPropertiesLinear(axisId, baseAxisLinear.MaxSpeedUser, baseAxisLinear.WorkAreaMinUnhomed, baseAxisLinear.WorkAreaMaxUnhomed, MotorType.Step, meterPerSpindleRevolution);
+                        SendCommandMotionSetPropertiesLinear(axisId, baseAxisLinear.MaxSpeedUser, baseAxisLinear.WorkAreaMinUnhomed, baseAxisLinear.WorkAreaMaxUnhomed, MotorType.Stepper2Phase, meterPerSpindleRevolution);
                     }
                     else
                     {
-                        SendCommandMotionSetPropertiesLinear(axisId, baseAxisLinear.MaxSpeedUser, baseAxisLinear.WorkAreaSetMin, baseAxisLinear.WorkAreaSetMax, MotorType.Step,
+                        SendCommandMotionSetPropertiesLinear(axisId, baseAxisLinear.MaxSpeedUser, baseAxisLinear.WorkAreaSetMin, baseAxisLinear.WorkAreaSetMax, MotorType.Stepper2Phase,
                             meterPerSpindleRevolution);
                     }
 
@@ -393,7 +393,7 @@ namespace WELRORA.CoreCondorSigma
                          {
                              new AxisLinear
                              {
-                                 AxisId = MotionAxes.B1,
+                                 AxisId = MotionAxes.X,
                                  WorkAreaMin = 0.0,
                                  WorkAreaMax = 0.370,
                                  MaxSpeedMachine = maxSpeed,
@@ -407,7 +407,7 @@ namespace WELRORA.CoreCondorSigma
                              },
                              new AxisLinear
                              {
-                                 AxisId = MotionAxes.B2,
+                                 AxisId = MotionAxes.Y,
                                  WorkAreaMin = 0.0,
                                  WorkAreaMax = 0.168,
                                  MaxSpeedMachine = maxSpeed,
@@ -421,7 +421,7 @@ namespace WELRORA.CoreCondorSigma
                              },
                              new AxisLinear
                              {
-                                 AxisId = MotionAxes.B3,
+                                 AxisId = MotionAxes.Z,
                                  WorkAreaMin = 0.0,
                                  WorkAreaMax = 0.168,
                                  MaxSpeedMachine = maxSpeed,
@@ -610,9 +610,9 @@ namespace WELRORA.CoreCondorSigma
             Trace.WriteLine(ImageInfoInfo2String());
 
             // True only for the service application running from the bootloader location.
-            if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.BootloaderLocation)
+            if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.BootLoader)
             {
-                if (KindOfCurrentlyRunningDspFirmware == ApplicationId.ApplicationIdServices)
+                if (KindOfCurrentlyRunningDspFirmware == ApplicationId.ServiceApp)
                 {
                     return true;
                 }
@@ -628,9 +628,9 @@ namespace WELRORA.CoreCondorSigma
             Trace.WriteLine(ImageInfoInfo2String());
             // The tester application counts as emulated when it runs from the bootloader location
             // or from the emulator.
-            if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.BootloaderLocation || ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.RunningFromEmulator)
+            if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.BootLoader || ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.Emulator)
             {
-                if (KindOfCurrentlyRunningDspFirmware == ApplicationId.ApplicationIdSigmaTester)
+                if (KindOfCurrentlyRunningDspFirmware == ApplicationId.Application)
                 {
                     return true;
                 }
@@ -646,9 +646,9 @@ namespace WELRORA.CoreCondorSigma
             Trace.WriteLine(ImageInfoInfo2String());
             // Correct means the tester application running from the application location or from
             // the emulator.
-            if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.ApplicationLocation || ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.RunningFromEmulator)
+            if (ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.DspApp || ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.Emulator)
             {
-                if (KindOfCurrentlyRunningDspFirmware == ApplicationId.ApplicationIdSigmaTester)
+                if (KindOfCurrentlyRunningDspFirmware == ApplicationId.Application)
                 {
                     return true;
                 }

@@ -62,7 +62,7 @@ namespace WELRORA.CoreCondorSigma
 					cancellationToken.ThrowIfCancellationRequested();
 					if (AbortInProgress)
 					{
-						throw new AbortedException("Aborted while homing", SharedClassesApplicationErrors.HomingProblem);
+						throw new AbortedException("Aborted while homing", SharedClassesApplicationErrors.AbortedWhileHoming);
 					}
 					// LinearAxes is indexed from the X axis, so X maps to 0, Y to 1 and Z to 2
 					// (line 88 relies on the same layout). The assert below checks that the slot
@@ -477,9 +477,8 @@ namespace WELRORA.CoreCondorSigma
 							StoreConfiguration();
 
 							Utils.MessageBoxImpl.MessageBoxShow(owner,
-								@"Make sure to close the software and powercycle the Sigma tester after a calibration run.",
-								MessageBoxButton.OK);
-						}, waitForMinimumDuration: true, doAction:true, allowZMovementOnReferencingCompletion: false);
+								@"Make sure to close the software and powercycle the Sigma tester after a calibration run.");
+						});
 					}
 					catch (System.Exception ex)
 					{
@@ -776,7 +775,7 @@ namespace WELRORA.CoreCondorSigma
                     }
                     catch (TimeoutException tex)
                     {
-                        ApplicationError.Report(new ApplicationTimeoutException("Timeout while initializing Measurement Unit", tex));
+                        Utils.ReportError(new ApplicationTimeoutException("Timeout while initializing Measurement Unit", tex));
                     }
                     catch (Exception exception)
                     {
@@ -825,7 +824,7 @@ namespace WELRORA.CoreCondorSigma
         {
             Utils45.LogFunctionCall(clampOn.ToString());
             //send output 1
-            SendCommandGenericSetExternalOutput(GPOUT_port.port_1, clampOn ? 0 : 1);
+            SendCommandGenericSetExternalOutput(GPOUT_port.port_0, clampOn ? 0 : 1);
         }
 
         private void OnNullingOrCalibrationChanged()

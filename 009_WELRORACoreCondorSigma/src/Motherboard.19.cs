@@ -242,7 +242,7 @@ namespace WELRORA.CoreCondorSigma
             // is dropped.
             SetSampleFrequency(0);
             // the stop command shall always arrive
-            SendCommandGenericSubscribeToEvent(WELRORA.TesterInterface.eventGroupGeneric.Event, false);
+            SendCommandGenericSubscribeToEvent(WELRORA.TesterInterface.eventGroupGeneric.Led, false);
 
             // The measurement unit is told to exit only when one is present.
             if (MeasurementUnit != null) MeasurementUnit.Exit();
@@ -258,12 +258,12 @@ namespace WELRORA.CoreCondorSigma
         /// <summary>
         /// Determines whether [has external motion platform].
         /// </summary>
-        public virtual bool HasExternalMotionPlatform() => sigmaConfigurationFlags.HasFlag(SigmaConfigurationFlags.HasExternalMotionPlatform);
+        public virtual bool HasExternalMotionPlatform() => sigmaConfigurationFlags.HasFlag(SigmaConfigurationFlags.HighForce);
         /// <summary>
         /// This test uses the same flag as HasExternalMotionPlatform, but reads it directly; an
         /// override of that method does not change it.
         /// </summary>
-        protected bool HardwareSuitableForHighForce() => sigmaConfigurationFlags.HasFlag(SigmaConfigurationFlags.HasExternalMotionPlatform);
+        protected bool HardwareSuitableForHighForce() => sigmaConfigurationFlags.HasFlag(SigmaConfigurationFlags.HighForce);
         /// <summary>
         /// This goes through the virtual method, so a derived class can change the result.
         /// </summary>

@@ -34,9 +34,9 @@ namespace WELRORA.CoreCondorSigma
             {
                 LogReceive(string.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), motionAxis, motionState));
             }
-            else if ((motionState == MotionState.StoppedThroughSoftware) ||
-                     (motionState == MotionState.StoppedForceLimitExceeded) ||
-                     (motionState == MotionState.StoppedTouchdown) )
+            else if ((motionState == MotionState.Aborted) ||
+                     (motionState == MotionState.AbortedBecauseForceLimitExceeded) ||
+                     (motionState == MotionState.AbortedBecauseOfTouchdown) )
             {
                 LogReceive(string.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), motionAxis, motionState));
             }
@@ -60,14 +60,14 @@ namespace WELRORA.CoreCondorSigma
                     break;
                 // A software stop aborts the motion with no message. Touchdown skips
                 // SetMotionAbortedEvent and uses its own handler.
-                case MotionState.StoppedThroughSoftware:
+                case MotionState.Aborted:
                     SetMotionAbortedEvent(null);
                     break;
-                case MotionState.StoppedForceLimitExceeded:
+                case MotionState.AbortedBecauseForceLimitExceeded:
                     SetMotionAbortedEvent("Motion aborted because force has exceeded the force limit");
                     HandleStatusAbortedBecauseOfForceLimitExceeded();
                     break;
-                case MotionState.StoppedTouchdown:
+                case MotionState.AbortedBecauseOfTouchdown:
                     HandleStatusAbortedBecauseOfTouchdown();
                     break;
             }
@@ -88,7 +88,7 @@ namespace WELRORA.CoreCondorSigma
             // Homed is only ever set here, never cleared, so a later failed homing leaves an
             // earlier Homed state standing. The waiter is released whatever the result and even
             // for an unknown axis.
-            if (axis != null) { axis.HomingResult = homingResult; if (homingResult == HomingResult.Completed) { axis.Homed = true; } }
+            if (axis != null) { axis.HomingResult = homingResult; if (homingResult == HomingResult.Ready) { axis.Homed = true; } }
             waitReadyHoming?.Set();
         }
 
@@ -243,7 +243,7 @@ namespace WELRORA.CoreCondorSigma
             // changes nothing, including the pending flag.
             if (!zAxis.Homed)
             {
-                Utils.ReportError(new MustBeHomedException("Ignoring attempt to set lower limit (because z-axis has not yet been homed)"));
+                Utils.ReportError(new WELRORA.CondorSigma.MustBeHomedException("Ignoring attempt to set lower limit (because z-axis has not yet been homed)"));
                 return;
             }
 
@@ -526,7 +526,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 lastVirtualJoystickBtnsPressed = PhysicalJoystickButtons2VirtualJoystickButtons(btn);
                 joystickButtonPressedEvent?.Set();
-                JoystickButtonFunctionalityHandlerSingleton.Instance.HandleJoystickButtonPressedCommand(lastVirtualJoystickBtnsPressed);
+                JoystickButtonFunctionalityHandlerSingleton.Instance.HandleJoystickButtonPressedCommand(btn);
                 BtnPressed?.Invoke(this, new WELRORA.CondorSigma.BtnPressedEventArgs(btn));
             }
 
@@ -545,7 +545,7 @@ namespace WELRORA.CoreCondorSigma
             // The release is passed on only when buttons are not ignored, after the GUI state is
             // already updated.
             if (IgnoreJoystickButtons) return;
-            JoystickButtonFunctionalityHandlerSingleton.Instance.HandleButtonReleasedCommand(PhysicalJoystickButtons2VirtualJoystickButtons(btn));
+            JoystickButtonFunctionalityHandlerSingleton.Instance.HandleButtonReleasedCommand(btn);
         }
 
         void HandleJoysticksEventZeroPoint(JoystickAxes joystickAxis, ushort zeroPointInADCounts)

@@ -815,7 +815,7 @@ namespace WELRORA.CoreCondorSigma
 
         private void SetCalibrationParameters(SensorCalibrationDataWithMultipleSegments calibrationData)
         {
-            this.LogFunctionCall();
+            Utils45.LogFunctionCall(this);
             // Builds up to and including this build time cannot take segmented curves and receive
             // the first segment as a single polynomial.
             if (this.BuildTime <= minimumBuildTimeMultiSegmentedCalibration)
@@ -848,7 +848,7 @@ namespace WELRORA.CoreCondorSigma
         /// </summary>
         public void DisableToolProtection()
         {
-            this.LogFunctionCallWithoutTimeStamp();
+            Utils45.LogFunctionCallWithoutTimeStamp(this);
             // A force limit of 0.0 is sent together with switching off the measurement unit's tool
             // protection.
             this.SetForceLimit(0.0);
@@ -857,7 +857,7 @@ namespace WELRORA.CoreCondorSigma
 
         public Window GetResolveSensorOverloadWindow(Window parent)
         {
-            this.LogFunctionCall();
+            Utils45.LogFunctionCall(this);
             return new WindowResolveSensorOverload(parent, this);
         }
 
@@ -895,11 +895,11 @@ namespace WELRORA.CoreCondorSigma
                 // apply the homed limits before homing.
                 if (!axisLinear.Homed)
                 {
-                    this.SendCommandMotionSetPropertiesLinear(motionAxis, maxSpeed, axisLinear.WorkAreaMinUnhomed, axisLinear.WorkAreaMaxUnhomed, MotorType.Mdrive1, meterPerSpindleRevolution);
+                    this.SendCommandMotionSetPropertiesLinear(motionAxis, maxSpeed, axisLinear.WorkAreaMinUnhomed, axisLinear.WorkAreaMaxUnhomed, MotorType.Stepper2Phase, meterPerSpindleRevolution);
                 }
                 else
                 {
-                    this.SendCommandMotionSetPropertiesLinear(motionAxis, maxSpeed, axisLinear.WorkAreaSetMin, axisLinear.WorkAreaSetMax, MotorType.Mdrive1, meterPerSpindleRevolution);
+                    this.SendCommandMotionSetPropertiesLinear(motionAxis, maxSpeed, axisLinear.WorkAreaSetMin, axisLinear.WorkAreaSetMax, MotorType.Stepper2Phase, meterPerSpindleRevolution);
                 }
             }
         }
@@ -987,7 +987,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 // The power-down warning is shown only for the Sigma application image when the
                 // check for software version 5.1 fails. The exception is rethrown in every case.
-                if (chip == DspChip.ApplicationSigma && !this.CheckSoftwareVersion(5, 1))
+                if (chip == DspChip.DspFirmwareImage && !this.CheckSoftwareVersion(5, 1))
                 {
                     Utils.MessageBoxImpl.MessageBoxShow("There is a problem flashing the firmware" + Environment.NewLine + "Please do NOT power down the Sigma: this will leave the machine unusable.", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                 }

@@ -122,7 +122,7 @@ namespace WELRORA.CoreCondorSigma
 
 			// NOTE: With the original code Eeprom data was never flushed in the case of a store to the DSP-ROM (bug #5864)
 			// With revision 1936 a new command has been implemented to achieve this and this command is used here
-			if ((byte) chip == (int) DspChip.Flash)
+			if ((byte) chip == (int) DspChip.FlashAssignedToTesterConfiguration)
 				{
 				SendCommandConfigurationFlash((DspChip)(byte) chip);
 				}
@@ -164,15 +164,15 @@ namespace WELRORA.CoreCondorSigma
 
 			// Both configuration stores are rebuilt on every call, with capacities taken from
 			// their memory areas; this must happen before SetConfiguration, which reads from them.
-			imageStoreConfigImageEeprom = new ImageStoreForConfigurationDataLimitedCapacity("TesterEeprom", (int)DspChip.Rom, this, memoryAreaConfigEeprom.size);
-			imageStoreConfigImageFlash  = new ImageStoreForConfigurationDataLimitedCapacity("TesterFlash",  (int)DspChip.Flash, this,  memoryAreaConfigFlash.size);
-			imageStores  = new ImageStoreImpl[]
+			imageStoreConfigImageEeprom = new ImageStoreForConfigurationDataLimitedCapacity("TesterEeprom", (int)DspChip.EepromAssignedToTesterConfiguration, this, memoryAreaConfigEeprom.size);
+			imageStoreConfigImageFlash  = new ImageStoreForConfigurationDataLimitedCapacity("TesterFlash",  (int)DspChip.FlashAssignedToTesterConfiguration, this,  memoryAreaConfigFlash.size);
+			imageStores  = new WELRORA.ImageStoreImpl.ImageStoreImpl[]
 				{
 				imageStoreConfigImageEeprom,
 				imageStoreConfigImageFlash,
 				imageStoreDspFirmwareImage,
 				imageStoreMotorDriverConfiguration,
-				new ImageStoreForRawData("TesterConfigInFlash", (int) DspChip.Flash, this)
+				new ImageStoreForRawData("TesterConfigInFlash", (int) DspChip.FlashAssignedToTesterConfiguration, this)
 				};
 			// This must come after the image stores are created and VersionFirmware is set,
 			// because GetConfigurationBytes uses both.
@@ -519,12 +519,12 @@ namespace WELRORA.CoreCondorSigma
 			{
 			switch (motionAxis)
 				{
-				case MotionAxes.TelezentricZ:
-					return TemperatureSensorId.TelezentricZ;
-				case MotionAxes.TelezentricX:
-					return TemperatureSensorId.TelezentricX;
-				case MotionAxes.TelezentricY:
-					return TemperatureSensorId.TelezentricY;
+				case MotionAxes.Z:
+					return TemperatureSensorId.Z_Axis;
+				case MotionAxes.X:
+					return TemperatureSensorId.X_Axis;
+				case MotionAxes.Y:
+					return TemperatureSensorId.Y_Axis;
 				default:
 					throw new CoreCondorSigmaException(string.Format("No temperature associated with {0}-axis", motionAxis), ApplicationErrors.NoTemperatureConfiguredForThisAxis);
 				}
@@ -730,7 +730,7 @@ namespace WELRORA.CoreCondorSigma
 			// The subtraction is done on bytes, so an axis below WorkholderLike wraps to a large
 			// index, which CheckAxis then rejects. For example, WorkholderLike itself maps to
 			// index 0, and the next axis maps to index 1.
-			byte index = (byte) ((byte) motionAxis - (byte) MotionAxes.WorkholderLike);
+			byte index = (byte) ((byte) motionAxis - (byte) MotionAxes.X);
 			return AxisIndexToAxis(index);
 			}
 		#endregion
@@ -767,7 +767,7 @@ namespace WELRORA.CoreCondorSigma
 		#region Serial port
 		private bool IsBulkportRequired()
 			{
-			if (usbDriverVersion == UsbDriverVersion.FTDI_2232H_Fast_Serial_Converter)
+			if (usbDriverVersion == UsbDriverVersion.CompositeDriver_2_ComPorts)
 				{
 				return true;
 				}
@@ -779,7 +779,7 @@ namespace WELRORA.CoreCondorSigma
 		/// Description of the event being reported to the user helping in
 		/// debugging / diagnosing problems.
 		/// 
-		/// Trace.WriteLine(WELRORA.Calibration.Utils.byteArray2aWithAscii(data, data.Length, 16) is just an extending an abbreviation: yes, it does
+		/// Trace.WriteLine(WELRORA.Calibration.Utils.byteArray2aWithAscii(data, data.Length) is just an extending an abbreviation: yes, it does
 		/// provide a more visually representation of the data sent; which is only accessible when building a special debug version of the software
 		/// 
 		/// Trace.WriteLine(string.Format("'{0}'", WELRORA.UtilsManaged.Utils.ByteArrayToString(data)));
@@ -791,11 +791,11 @@ namespace WELRORA.CoreCondorSigma
 			// Dumps longer than one 16-byte row start on a new line, so that the rows line up.
 			if (data.Length > 16)
 				{
-				Trace.WriteLine("< " + Environment.NewLine + Utils.byteArray2aWithAscii(data, data.Length, 16));
+				Trace.WriteLine("< " + Environment.NewLine + Utils.byteArray2aWithAscii(data, data.Length));
 				}
 			else
 				{
-				Trace.WriteLine("< " + Utils.byteArray2aWithAscii(data, data.Length, 16));
+				Trace.WriteLine("< " + Utils.byteArray2aWithAscii(data, data.Length));
 				}
 			}
 

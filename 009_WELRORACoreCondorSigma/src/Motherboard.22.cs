@@ -72,10 +72,10 @@ namespace WELRORA.CoreCondorSigma {
 					// so a disabled sensor can never show a force. c is kept nonzero rather than
 					// 0.
 					SendCommandADCSetCalibrationParameters(
-						a: 0d,
-						b: 0d,
-						c: 0.000001,
-						d: 0d
+						f3: 0d,
+						f2: 0d,
+						f1: 0.000001,
+						f0: 0d
 					); // calibration that has value=0 for any force
 
 					if (MeasurementUnit != null) {
@@ -165,14 +165,14 @@ namespace WELRORA.CoreCondorSigma {
 					);
 					if (!string.IsNullOrEmpty(sensor.NameFilterMeasurement)) {
 						SendFilterParametersForceMeasurement(
-							FilteredSignal.Measurement, sensor.EnableFilterMeasurement,
+							FilteredSignal.ForceSensor_Measurement, sensor.EnableFilterMeasurement,
 							sensor.NameFilterMeasurement
 						);
 					} else {
 						// Without a named filter, the sensor's own built-in filter settings are
 						// sent under the fixed name "<built-in>".
 						SendFilterParametersForceMeasurement(
-							FilteredSignal.Measurement, sensor.EnableFilterMeasurement,
+							FilteredSignal.ForceSensor_Measurement, sensor.EnableFilterMeasurement,
 							/*the name of the filter*/"<built-in>", sensor.FilterMeasurement
 						);
 					}
@@ -180,7 +180,7 @@ namespace WELRORA.CoreCondorSigma {
 					// the processor keeps its current setting.
 					if (!string.IsNullOrEmpty(sensor.NameFilterToolProtectAndTouchdownDetection)) {
 						SendFilterParametersForceMeasurement(
-							FilteredSignal.ProtectionAndTouchdownDetection, sensor.EnableFilterToolProtectAndTouchdownDetection,
+							FilteredSignal.ForceSensor_ToolProtectionAndTouchdownDetection, sensor.EnableFilterToolProtectAndTouchdownDetection,
 							sensor.NameFilterToolProtectAndTouchdownDetection
 						);
 					}
@@ -326,7 +326,7 @@ namespace WELRORA.CoreCondorSigma {
 
 		private bool AtLeastOneAxisUsesTechnosoftMotorDriver() {
 			if (LinearAxes == null) {
-				throw new CondorSigmaException("The system has not be configured yet. Restore a backup or generate a default configuration and restart", WELRORA.CondorSigma.ApplicationErrors.SystemNotConfigured);
+				throw new CondorSigmaException("The system has not be configured yet. Restore a backup or generate a default configuration and restart", WELRORA.CondorSigma.ApplicationErrors.ConfigurationError);
 			}
 
 			foreach (BaseAxisLinear linearAxis in LinearAxes) {
@@ -372,7 +372,7 @@ namespace WELRORA.CoreCondorSigma {
 				// sent when no sensor is active.
 				string filterName = calibrationFilter ? sensor.NameFilterCalibration : sensor.NameFilterMeasurement;
 				SendFilterParametersForceMeasurement(
-					FilteredSignal.Measurement,
+					FilteredSignal.ForceSensor_Measurement,
 					sensor.EnableFilterMeasurement,
 					filterName
 				);
@@ -504,9 +504,9 @@ namespace WELRORA.CoreCondorSigma {
 		/// </summary>
 		public void ApplyMasterLight(double masterLightIntensity) {
 			Settings settings = Settings.Default;
-			SendCommandGenericSetLightChannel(LightChannel.CH0, masterLightIntensity * settings.LightIntensityChannel0);
-			SendCommandGenericSetLightChannel(LightChannel.CH1, masterLightIntensity * settings.LightIntensityChannel1);
-			SendCommandGenericSetLightChannel(LightChannel.CH2, masterLightIntensity * settings.LightIntensityChannel2);
+			SendCommandGenericSetLightChannel(LightChannel.LightChannel_0, masterLightIntensity * settings.LightIntensityChannel0);
+			SendCommandGenericSetLightChannel(LightChannel.LightChannel_1, masterLightIntensity * settings.LightIntensityChannel1);
+			SendCommandGenericSetLightChannel(LightChannel.LightChannel_2, masterLightIntensity * settings.LightIntensityChannel2);
 		}
 
 		public virtual void ApplyMasterLight() {
@@ -517,13 +517,13 @@ namespace WELRORA.CoreCondorSigma {
 			Settings settings = Settings.Default;
 
 			switch (lightChannel) {
-				case LightChannel.CH0:
+				case LightChannel.LightChannel_0:
 					SendCommandGenericSetLightChannel(lightChannel, masterLightIntensity * settings.LightIntensityChannel0);
 					break;
-				case LightChannel.CH1:
+				case LightChannel.LightChannel_1:
 					SendCommandGenericSetLightChannel(lightChannel, masterLightIntensity * settings.LightIntensityChannel1);
 					break;
-				case LightChannel.CH2:
+				case LightChannel.LightChannel_2:
 					SendCommandGenericSetLightChannel(lightChannel, masterLightIntensity * settings.LightIntensityChannel2);
 					break;
 				default:
@@ -544,7 +544,7 @@ namespace WELRORA.CoreCondorSigma {
 		}
 
 		internal void StoreMemoryArea(MemoryArea memoryArea, byte[] data) {
-			const DspChip dspChip = DspChip.DSP0;
+			const DspChip dspChip = DspChip.EepromAssignedToTesterConfiguration;
 			Utils.ReportProgress(string.Format("storing '{0}' in '{1}'", memoryArea.description, ParameterNameToHumanReadableConverter.Convert(dspChip.ToString(), false)));
 			// Data is compressed before writing, so memoryArea.size has to hold the compressed
 			// length, not the raw one. ReadMemoryArea undoes this step.
@@ -554,7 +554,7 @@ namespace WELRORA.CoreCondorSigma {
 		}
 
 		internal byte[] ReadMemoryArea(MemoryArea memoryArea) {
-			const DspChip dspChip = DspChip.DSP0
+			const DspChip dspChip = DspChip.EepromAssignedToTesterConfiguration
 				;
 			return BaseStore.DecompressByteArrayFromEeprom(ReadMemoryArea(dspChip, memoryArea));
 		}
@@ -739,7 +739,7 @@ namespace WELRORA.CoreCondorSigma {
 				case LinearAxis.X: return JoystickMapping.MotionAxis_X;
 				case LinearAxis.Y: return JoystickMapping.MotionAxis_Y;
 				case LinearAxis.Z: return JoystickMapping.MotionAxis_Z;
-				case LinearAxis.A: return JoystickMapping.A;
+				case LinearAxis.WAxis: return JoystickMapping.MotionAxis_P;
 				default: throw new ArgumentException("linearAxis");
 			}
 		}

@@ -349,7 +349,7 @@ void HandleConfigurationEventValidityFlashImageLocation(FlashImageLocation flash
 		sb.AppendFormat("Image at '{0}' not valid", flashImageLocation);
 
 		// An invalid image is still reported in the emulator case. The message only gains a note.
-		if (flashImageLocation == FlashImageLocation.AppInEmulator)
+		if (flashImageLocation == FlashImageLocation.Emulator)
 		{
 			sb.Append(" (This is OK when running from emulator)");
 		}

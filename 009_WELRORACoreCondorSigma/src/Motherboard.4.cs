@@ -116,55 +116,55 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
             // The first byte is a string index and the second a number type; both are skipped or
             // read before the value list starts.
             i++; // throw away index of string
-            VARTYPE numType = (VARTYPE)bytes[i++];
+            VARENUM numType = (VARENUM)bytes[i++];
             // Reading stops at the end of the buffer, at the end-of-list marker, or when all slots
             // are full. A type byte not listed below is consumed without advancing over any
             // payload.
-            while ((i < bytes.Length) && (bytes[i] != (byte)VARENUM.VE_endList) && (j < debugValues.Length))
+            while ((i < bytes.Length) && (bytes[i] != (byte)VARENUM.VT_EMPTY) && (j < debugValues.Length))
             {
                 switch ((VARENUM)bytes[i++])
                 {
-                    case VARENUM.VE_as_bool:
+                    case VARENUM.VT_BOOL:
                         debugValues[j++] = TesterBitConverter.ToBoolean(bytes, i).ToString();
                         i++;
                         break;
-                    case VARENUM.VE_as_uchar:
+                    case VARENUM.VT_UI1:
                         debugValues[j++] = "" + TesterBitConverter.ToByte(bytes, i);
                         i++;
                         break;
-                    case VARENUM.VE_as_short:
+                    case VARENUM.VT_I2:
                         debugValues[j++] = TesterBitConverter.ToInt16(bytes, i).ToString();
                         i += 2;
                         break;
-                    case VARENUM.VE_as_long:
+                    case VARENUM.VT_I4:
                         debugValues[j++] = TesterBitConverter.ToInt32(bytes, i).ToString();
                         i += 4;
                         break;
-                    case VARENUM.VE_as_float:
+                    case VARENUM.VT_R4:
                         debugValues[j++] = TesterBitConverter.ToSingle(bytes, i).ToString();
                         i += 4;
                         break;
-                    case VARENUM.VE_as_double:
+                    case VARENUM.VT_R8:
                         debugValues[j++] = TesterBitConverter.ToDouble(bytes, i).ToString();
                         i += 8;
                         break;
-                    case VARENUM.VE_as_char:
+                    case VARENUM.VT_I1:
                         debugValues[j++] = "" + TesterBitConverter.ToChar(bytes, i);
                         i++;
                         break;
-                    case VARENUM.VE_as_ulong:
+                    case VARENUM.VT_UI4:
                         debugValues[j++] = TesterBitConverter.ToUInt32(bytes, i).ToString();
                         i += 4;
                         break;
-                    case VARENUM.VE_as_ushort:
+                    case VARENUM.VT_UI2:
                         debugValues[j++] = TesterBitConverter.ToUInt16(bytes, i).ToString();
                         i += 2;
                         break;
-                    case VARENUM.VE_as_ulong_long:
+                    case VARENUM.VT_UI8:
                         debugValues[j++] = TesterBitConverter.ToUInt32(bytes, i).ToString();
                         i += 4;
                         break;
-                    case VARENUM.VE_as_CString:
+                    case VARENUM.VT_LPSTR:
                         // The string reader advances i itself by reference.
                         debugValues[j++] = TesterBitConverter.ToString(bytes, ref i);
                         break;
@@ -173,7 +173,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         }
         catch (IndexOutOfRangeException e)
         {
-            Utils.HandleException(e, causingStop: false);
+            Utils.HandleException(e);
         }
     }
 
@@ -269,7 +269,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         // built.
         int mapErrorToSculptureCode = 0x40000000 + (int)error;
         // ERR_NONE is not an error; nothing is reported.
-        if (error == errorEnums.ERR_NONE)
+        if (error == errorEnums.NoError)
         {
             return;
         }
@@ -282,7 +282,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
 
         // The motion-aborted event is raised before the exception is reported, so waiters are
         // released even if reporting blocks. The measurement unit is aborted last.
-        if (error == errorEnums.ERR_MOTION_DSP_ALL_MOTION_ABORTED)
+        if (error == errorEnums.MotionAborted)
         {
             SetMotionAbortedEvent(GetMachineStalledCause());
             var exception = new MotherboardException(string.Format("The Sigma aborted all motion (state: {0}). Additional error information: '{1}'", reasonMotionAborted, msg))
@@ -296,13 +296,13 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         }
 
         // Only the overload wait handle is signalled here; no error is reported from this path.
-        if (error == errorEnums.ERR_FORCE_MEASUREMENTS_SENSOR_OVERLOAD)
+        if (error == errorEnums.SensorOverload)
         {
             forceSensorOverloadEvent?.Set();
             return;
         }
 
-        if (error == errorEnums.ERR_ENCODERSTRIP_DIRTY_DAMAGED_DURING_MOTION)
+        if (error == errorEnums.MotionPositionCheckFailed)
         {
             Utils.ReportError(new MotherboardException("The encoder strips are possibly dirty or damaged. A workaround is to use the joysticks to move the stage to another position before homing." + Environment.NewLine +
                                                     string.Format("(error '{0}': '{1}')", error, msg))
@@ -315,7 +315,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
 
         // A failed flash releases the flashing waiter and is still reported below. Joystick-range
         // warnings are only traced.
-        if (error == errorEnums.ERR_GENERIC_WARNING)
+        if (error == errorEnums.ErrorNotYetCategorized)
         {
             if (msg == "Flash programming failed")
             {
@@ -360,7 +360,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     EmergencySwitchApplied = msg.Contains("pressed");
                     SetMotionAbortedEvent(GetMachineStalledCause());
                     break;
-                case errorEnums.ERR_MOTION_ENDSTOP_HOMING_FATAL_ERROR:
+                case errorEnums.HomingFatalError:
                     homingFatalError = true;
                     SetMotionAbortedEvent("homing fatal error");
                     break;
@@ -375,7 +375,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         if (SystemShouldBePowerCycled(error))
         {
             string warning = string.Format("Please powercycle the Sigma (error '{0}': '{1}')", error, msg);
-            if (error == errorEnums.ERR_MOTION_ENDSTOP_HOMING_FATAL_ERROR)
+            if (error == errorEnums.HomingFatalError)
             {
                 warning += ". If the problem persists, have encoder strips or lens checked.";
             }
@@ -533,7 +533,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
 
     private static int FakeMuParser(byte minorCommand, byte[] data, int i)
     {
-        if (minorCommand == (byte)eventGroupMechanicalUnit.EvMeAxisPosition)
+        if (minorCommand == (byte)WELRORA.MeasurementUnitInterface.eventGroupMU.PositionRotational)
         {
             // Skips two 4-byte values and one byte: i + 9.
             return i + 2 * 4 + 1;
@@ -541,7 +541,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         else
         {
             Trace.WriteLine("ParseEventsFromSigma: No MU");
-            Trace.WriteLine(Utils.byteArray2aWithAscii(data, data.Length, 16));
+            Trace.WriteLine(Utils.byteArray2aWithAscii(data, data.Length));
             return data.Length;
         }
     }
@@ -551,7 +551,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
         eventGroupGeneric command = (eventGroupGeneric)minorCommand;
         switch (command)
         {
-            case eventGroupGeneric.EvGeError:
+            case eventGroupGeneric.ErrorOccurred:
                 {
                     errorEnums error = (errorEnums)TesterBitConverter.ToInt32(data, i);
                     i += 4;
@@ -632,7 +632,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     HandleGenericEventTemperature(id, temperature);
                     return i;
                 }
-            case eventGroupGeneric.EvGeExtInput:
+            case eventGroupGeneric.ExternalInput:
                 {
                     GPIN_port gpinPort = (GPIN_port)data[i++];
                     bool inState = TesterBitConverter.ToBoolean(data, i);
@@ -642,7 +642,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                 }
             // Field order is a 4-byte port word, a 1-byte bit index and a 1-byte state, 6 bytes in
             // total.
-            case eventGroupGeneric.EvGeExternalInputOut_of_Range_DC_BIAS_CORRECTION_Otherwise:
+            case eventGroupGeneric.GPInChanged:
                 {
                     uint portBits = TesterBitConverter.ToUInt32(data, i);
                     i += 4;
@@ -652,7 +652,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     GenericEventExternalInputChanged(portBits, gpinBitIndex, inState);
                     return i;
                 }
-            case eventGroupGeneric.EvGeExtOutput:
+            case eventGroupGeneric.GPOutValue:
                 {
                     GPOUT_port gpoutPort = (GPOUT_port)data[i++];
                     double volts = TesterBitConverter.ToDouble(data, i);
@@ -667,21 +667,21 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
                     GenericEventTimeSinceStart(timestampIn_s);
                     return i;
                 }
-            case eventGroupGeneric.EvGeConfigurationFlags:
+            case eventGroupGeneric.SigmaConfigurationFlags:
                 {
                     SigmaConfigurationFlags configurationFlags = (SigmaConfigurationFlags)TesterBitConverter.ToInt32(data, i);
                     i += 4;
                     GenericEventSigmaConfigurationFlags(configurationFlags);
                     return i;
                 }
-            case eventGroupGeneric.EvGeSystemMonitoring:
+            case eventGroupGeneric.EmergencySwitchApplied:
                 {
                     bool anyEmergencySwitchApplied = TesterBitConverter.ToBoolean(data, i);
                     i++;
                     GenericEventEmergencySwitchApplied(anyEmergencySwitchApplied);
                     return i;
                 }
-            case eventGroupGeneric.EvGeDoorSwitches:
+            case eventGroupGeneric.DoorSwitchStatus:
                 {
                     bool inDoor = TesterBitConverter.ToBoolean(data, i);
                     i++;
@@ -695,7 +695,7 @@ public partial class Motherboard : SimpleINotifyPropertyChangedImplementation, I
 
             // Field order is id, external-sensor flag, temperature, humidity-sensor flag and
             // humidity: 1 + 1 + 8 + 1 + 8 = 19 bytes.
-            case eventGroupGeneric.EvGeEnvironment:
+            case eventGroupGeneric.Environment:
                 {
                     TemperatureSensorId id = (TemperatureSensorId)data[i++];
                     bool hasExternalTemperatureSensor = TesterBitConverter.ToBoolean(data, i);

@@ -36,7 +36,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventVelocityLinear(axis, velocity);
                 return i;
 
-                case eventGroupMotion.Motion_State:
+                case eventGroupMotion.MotionStatus:
                 axis = (MotionAxes)data[i++];
                 MotionState state = (MotionState)data[i++];
                 HandleMotionEventState(axis, state);
@@ -49,7 +49,7 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventAxisEnabled(axis, direction, axisEnabled);
                 return i;
 
-                case eventGroupMotion.Motion_HomingResult:
+                case eventGroupMotion.HomingDone:
                 axis = (MotionAxes)data[i++];
                 HomingResult result = (HomingResult)data[i++];
                 HandleMotionEventHomingResult(axis, result);
@@ -121,13 +121,13 @@ namespace WELRORA.CoreCondorSigma
                 HandleMotionEventDriverFirmwareVersion(axis, new string(chars));
                 return i;
 
-                case eventGroupMotion.Motion_DriverConfigurationVersion:
+                case eventGroupMotion.DriverApplicationID:
                 axis = (MotionAxes)data[i++];
                 // A first byte outside ASCII means the 4 bytes are not a printable version string,
                 // so they are also traced in hexadecimal before being decoded as ASCII below.
                 if (!Utils.IsAscii(data[i]))
                 {
-                    Trace.WriteLine(string.Format("Version number of axis-'{0}' ('DriverApplicationID') = '{1}'", axis, Utils.byteArray2a(data, i, i + 4, 16)));
+                    Trace.WriteLine(string.Format("Version number of axis-'{0}' ('DriverApplicationID') = '{1}'", axis, Utils.byteArray2a(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(System.Linq.Enumerable.Skip(data, i), 4)))));
                 }
                 chars = System.Text.Encoding.ASCII.GetChars(data, i, 4); i += chars.Length;
                 HandleMotionEventDriverConfigurationVersion(axis, new string(chars));
@@ -265,21 +265,21 @@ namespace WELRORA.CoreCondorSigma
                 HandleForceMeasurementsEventSampleRawPositionRaw(index, forceRaw, secCounter, subSecCounter, posWtPg, posLiRaw, posLiShutterSyncRaw, posLiRawPlannedWithoutJitter, posLiRawShutterSyncMeanDelta, posWtPgLimit, posLiShutterSyncRawPlannedWithoutJitter, linearTimeRaw, forceRaw32, lastSampleOfMessage2);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_ForceLimitExceededADCCounts:
+                case eventGroupForceMeasurements.ForceLimitExceededInADCCounts:
                 uint indexX = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double forceLimitInAdcCounts = TesterBitConverter.ToDouble(data, i); i += 8;
                 double overload = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventForceLimitExceededADCCounts(indexX, forceLimitInAdcCounts, overload);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_ForceLimitExceededRevokedADCCounts:
+                case eventGroupForceMeasurements.ForceLimitExceededRevokedInADCCounts:
                 uint indexY = TesterBitConverter.ToUInt32(data, i); i += 4;
                 double forceLimitInAdcCountsRevoked = TesterBitConverter.ToDouble(data, i); i += 8;
                 double overloadRevoked = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventForceLimitExceededRevokedADCCounts(indexY, forceLimitInAdcCountsRevoked, overloadRevoked);
                 return i;
 
-                case eventGroupForceMeasurements.ForceMeasurements_ForceLimitSetADCCounts:
+                case eventGroupForceMeasurements.ForceLimitSetInADCCounts:
                 double forceLimitInAdcCounts2 = TesterBitConverter.ToDouble(data, i); i += 8;
                 double forceCounts = TesterBitConverter.ToDouble(data, i); i += 8;
                 HandleForceMeasurementsEventForceLimitSetADCCounts(forceLimitInAdcCounts2, forceCounts);

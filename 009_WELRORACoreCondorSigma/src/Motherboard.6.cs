@@ -33,7 +33,7 @@ namespace WELRORA.CoreCondorSigma
             
             // The wait handle name is passed as text so that a timeout can be reported with it.
             SendCommandSync(
-                () => SendCommandGenericGetExternalInput(gpIn_port), message, waitReadyGetExternalInput, "waitReadyGetExternalInput", timeOutForSimpleCommands);
+                () => SendCommandGenericGetExternalInput(gpIn_port), message, waitReadyGetExternalInput, "waitReadyGetExternalInput", timeOutForSimpleCommands, tsLogTesterCommandsAndEvents.TraceVerbose);
 
             return lastInputReceived;
         }
@@ -246,7 +246,7 @@ namespace WELRORA.CoreCondorSigma
         {
             // at_endpoint is queried repeatedly, so it is logged only when info tracing is on. All
             // other events are always logged.
-            if (evnt != eventGroupMotion.at_endpoint || tsLogTesterCommandsAndEvents.TraceInfo)
+            if (evnt != eventGroupMotion.ReadyPositioning || tsLogTesterCommandsAndEvents.TraceInfo)
             {
                 LogSend(string.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), motionAxis, evnt));
             }
@@ -295,7 +295,7 @@ namespace WELRORA.CoreCondorSigma
             WriteFile(buffer);
             // Clearing the lower Z axis position also clears the stored lower limit, because that
             // limit is relative to the old zero.
-            if (motionAxis == MotionAxes.ZaxisDown)
+            if (motionAxis == MotionAxes.Z)
             {
                 ClearLowerLimit();
             }
@@ -573,7 +573,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSensorOverloadLimitsSet(channel, lower_digital_limit, upper_digital_limit, adc_all);
                         break;
                     }
-                case eventGroupADC.adc_sensor_nulled_calibrated:
+                case eventGroupADC.SensorNulled:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         double nulled_value = TesterBitConverter.ToDouble(data, i);
@@ -593,7 +593,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSensorNulledTimed(channel, finish_within_range_required, nulling_range_in_gram, duration_in_seconds);
                     }
                     break;
-                case eventGroupADC.adc_sensor_nulled_timed_start_ex:
+                case eventGroupADC.SensorNulledTimedEx:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         uint measurement_start_index = TesterBitConverter.ToUInt32(data, i);
@@ -607,7 +607,7 @@ namespace WELRORA.CoreCondorSigma
                         HandleADCEventSensorNulledTimedEx(channel, measurement_start_index, finish_within_range_required, nulling_range_in_gram, duration_in_seconds);
                     }
                     break;
-                case eventGroupADC.adc_sensor_nulled_timed_finished:
+                case eventGroupADC.SensorNulledTimed:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
                         uint measurement_start_index = TesterBitConverter.ToUInt32(data, i);
@@ -636,7 +636,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 // The position is not advanced here, so the returned index is the start of the
                 // debug values.
-                case eventGroupTest.test_debugvals:
+                case eventGroupTest.DebugValues:
                     HandleTestEventDebugValues(data, i);
                     break;
                 case eventGroupTest.BulkDataToDsp:

@@ -242,7 +242,7 @@ namespace WELRORA.CoreCondorSigma
       SendCommandMotionEnableXYTableMapEx(enable, stagePositionTo);
       // The position is read after the enable command, so the returned coordinates reflect the
       // newly selected map state.
-      return GetPosition(getFromPositionSupervisor: true, getXandYAxes: true);
+      return GetPosition(updateNowAndWait: true);
     }
 
     public void SendCommandMotionEnableXYTableMapEx(bool enable, StagePosition stagePositionTo)
@@ -287,13 +287,13 @@ namespace WELRORA.CoreCondorSigma
     {
       LogSendSmartWithParams($"{nameof(enable)}: {enable}", Utils45.GetNameOfCallingFunction());
 
-      // Debug logging uses a DebugCommand byte but still goes out under the motion prefix.
+      // Debug logging is a command of the motion group.
       if (!CheckSoftwareVersion(minimumVersionEnableDebugLoggingToPc, false, Utils45.GetNameOfCallingFunction()))
       {
         return;
       }
 
-      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)DebugCommand.DebugDataEnable, (byte)(enable ? 1 : 0) };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Motion, (byte)commandGroupMotion.EnableDebugLoggingToPc, (byte)(enable ? 1 : 0) };
       SendData(lby);
     }
 
@@ -493,14 +493,14 @@ namespace WELRORA.CoreCondorSigma
       LogSend(Utils45.GetNameOfCallingFunction() + "(" + on + ")");
       // This joystick command is written as a fixed three-byte array through WriteFile instead of
       // SendData.
-      var buff = new byte[] { (byte)commandGroups.Joysticks, (byte)JoystickCommand.CommandCalibrate, on ? (byte)1 : (byte)0 };
+      var buff = new byte[] { (byte)commandGroups.Joysticks, (byte)commandGroupJoysticks.CalibrateAll, on ? (byte)1 : (byte)0 };
       WriteFile(buff);
     }
 
     void SendCommandJoysticksSimulateButtonPress(JoystickButtons btns)
     {
       LogSend(Utils45.GetNameOfCallingFunction() + "(" + btns + ")");
-      List<byte> lby = new List<byte> { (byte)commandGroups.Joysticks, (byte)JoystickCommand.AddEmulatedMotherBoardControlButton };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Joysticks, (byte)commandGroupJoysticks.SimulateButtonPress };
       // The button set is cast to UInt16, so only the low 16 bits of the enum value reach the
       // board.
       lby.AddRange(TesterBitConverter.GetBytes((UInt16)btns));
@@ -509,7 +509,7 @@ namespace WELRORA.CoreCondorSigma
 
     void SendCommandJoysticksSimulateButtonPressOrRelease(JoystickButtons btns, bool press)
     {
-      List<byte> lby = new List<byte> { (byte)commandGroups.Joysticks, (byte)JoystickCommand.EmulateMotherBoardControlPress };
+      List<byte> lby = new List<byte> { (byte)commandGroups.Joysticks, (byte)commandGroupJoysticks.SimulateButtonPressOrRelease };
       lby.AddRange(TesterBitConverter.GetBytes((UInt16)btns));
       // A trailing byte selects press (1) or release (0) for the given buttons.
       lby.Add(press ? (byte)1 : (byte)0);

@@ -94,7 +94,7 @@ namespace WELRORA.CoreCondorSigma
             // ForceFilterEnabled mirrors only the force signal, and only after the command was
             // actually sent. If the build-time check returns early, the property keeps its
             // previous value.
-            if (filteredSignal == FilteredSignal.Force)
+            if (filteredSignal == FilteredSignal.ForceSensor_Measurement)
             {
                 // This is set after SendData, so a failing send leaves the cached state unchanged.
                 ForceFilterEnabled = enable;

@@ -467,7 +467,7 @@ namespace WELRORA.CoreCondorSigma
             // The version check passes false, which appears to turn off its usual handling of an
             // unsupported version. Even on supported firmware nothing is sent; an error is
             // reported instead.
-            if (!CheckSoftwareVersion(minimumVersionPidFeedForwardParameters, false))
+            if (!CheckSoftwareVersion(minimumVersionPidFeedForwardParameters, throwExceptionOnFailure: false))
             {
                 return;
             }

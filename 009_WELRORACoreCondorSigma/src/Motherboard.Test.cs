@@ -82,13 +82,13 @@ namespace WELRORA.CoreCondorSigma {
                     // TestGpOutput.
                     throw new ProductionTestException(string.Format("Use TestGpOutput instead of '{0}'", connector), ApplicationErrors.ProductionTestException);
                 case "CN27.01":
-                    SendCommandGenericSetLightChannel(LightChannel.Light1Ctrl, value);
+                    SendCommandGenericSetLightChannel(LightChannel.LightChannel_0, value);
                     break;
                 case "CN28.03":
-                    SendCommandGenericSetLightChannel(LightChannel.Light2Ctrl, value);
+                    SendCommandGenericSetLightChannel(LightChannel.LightChannel_1, value);
                     break;
                 case "CN29.05":
-                    SendCommandGenericSetLightChannel(LightChannel.Light3Ctrl, value);
+                    SendCommandGenericSetLightChannel(LightChannel.LightChannel_2, value);
                     break;
                 default:
                     throw new ProductionTestException(string.Format("{0}('{1}')", Utils45.GetNameOfCallingFunction("TestOutput"), connector), ApplicationErrors.ProductionTestException);
@@ -108,15 +108,15 @@ namespace WELRORA.CoreCondorSigma {
         public string GetTemperatures() {
             var returnValue = new StringBuilder();
             double result;
-            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.DSP);
+            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.DSP_Board);
             // The sensors are read one after another, and any failure aborts the whole reading
             // with no partial result.
             returnValue.Append(string.Format(CultureInfo.InvariantCulture, "DSP, {0:F1}", result));
-            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.X);
+            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.X_Axis);
             returnValue.Append(string.Format(CultureInfo.InvariantCulture, ", X, {0:F1}", result));
-            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.Y);
+            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.Y_Axis);
             returnValue.Append(string.Format(CultureInfo.InvariantCulture, ", Y, {0:F1}", result));
-            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.Z);
+            result = SendCommandGenericGetTemperatureSync(TemperatureSensorId.Z_Axis);
             returnValue.Append(string.Format(CultureInfo.InvariantCulture, ", Z, {0:F1}", result));
             return returnValue.ToString();
         }
@@ -145,12 +145,12 @@ namespace WELRORA.CoreCondorSigma {
                         SendCommandMotionAbort();
                     }
                     catch (Exception exception) {
-                        Utils.HandleException(exception, backgroundThread: false);
+                        Utils.HandleException(exception);
                     }
                 }, CancellationToken.None, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
             }
             catch (Exception exception) {
-                Utils.HandleException(exception, backgroundThread: false);
+                Utils.HandleException(exception);
             }
         }
         #endregion BootLoader
@@ -168,7 +168,7 @@ namespace WELRORA.CoreCondorSigma {
                 case "z":
                     return MotionAxes.Z;
                 default:
-                    return MotionAxes.Null;
+                    return MotionAxes.Unknown;
             }
         }
 
@@ -286,7 +286,7 @@ namespace WELRORA.CoreCondorSigma {
         private void InsertAutoResolveException(string msg, MotionAxes motionAxis, string locationMotorDriverConfiguration) {
             // Closure
             var imageLocationToFlash = Axis2FlashImageLocation(motionAxis);
-            var exception = new ResolvableException(msg, ResolvableExceptionErrors.MotorDriverWarningMotorConfigurationShouldBeUpdated, parent => {
+            var exception = new ResolvableException(msg, ResolvableExceptionErrors.UpdateMotorDriverConfiguration, parent => {
                 var pleaseWaitWindow = new WindowModalPleaseWait(parent, string.Format("Please wait while the configuration of the '{0}'-axis' motor driver is being updated", motionAxis));
                 pleaseWaitWindow.UpdateSubTitle("Do not switch the Sigma off while still updating");
                 pleaseWaitWindow.doAction(() => {
@@ -296,7 +296,7 @@ namespace WELRORA.CoreCondorSigma {
                         FlashMotorDriverConfiguration(imageLocationToFlash, locationMotorDriverConfiguration, motionAxis);
                     }
                     catch (Exception flashException) {
-                        Utils.HandleException(flashException, backgroundThread: false);
+                        Utils.HandleException(flashException);
                     }
                 });
                 // Done doing the work and the pleaseWaitWindow will close
@@ -331,11 +331,11 @@ namespace WELRORA.CoreCondorSigma {
         internal static FlashImageLocation Axis2FlashImageLocation(MotionAxes motionAxis) {
             switch (motionAxis) {
                 case MotionAxes.X:
-                    return FlashImageLocation.FlashConfigX;
+                    return FlashImageLocation.IPos_X_Axis;
                 case MotionAxes.Y:
-                    return FlashImageLocation.FlashConfigY;
+                    return FlashImageLocation.IPos_Y_Axis;
                 case MotionAxes.Z:
-                    return FlashImageLocation.FlashConfigZ;
+                    return FlashImageLocation.IPos_Z_Axis;
                 default:
                     throw new CoreCondorSigmaException(string.Format("Updating firmware for motor driver of {0} is not supported", motionAxis), ApplicationErrors.MotorDriverAxisDoesNotSupportUpdateFirmware);
             }
@@ -364,7 +364,7 @@ namespace WELRORA.CoreCondorSigma {
                     }
                 }
                 catch (Exception exception) {
-                    Utils.HandleException(exception, backgroundThread: false);
+                    Utils.HandleException(exception);
                 }
             }
             return list;
@@ -388,7 +388,7 @@ namespace WELRORA.CoreCondorSigma {
                     }
                 }
                 catch (Exception exception) {
-                    Utils.HandleException(exception, backgroundThread: false);
+                    Utils.HandleException(exception);
                 }
             }
             return list;

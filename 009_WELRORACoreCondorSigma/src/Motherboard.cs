@@ -310,7 +310,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 case errorEnums.errorResetted:
                 case errorEnums.errorInternalAcceptCommandFailedAppNotConfigured:
-                case errorEnums.errorIposError:
+                case errorEnums.MotionErrorDriver:
                     return true;
                 default:
                     return false;
@@ -335,7 +335,7 @@ namespace WELRORA.CoreCondorSigma
                     return true;
                 case errorEnums.errorInvalidlyHandledInputParametersErrorTable:
                     return true;
-                case errorEnums.errorIposError:
+                case errorEnums.MotionErrorDriver:
                     if (!Flashing)
                         return true;
                     else
@@ -355,7 +355,7 @@ namespace WELRORA.CoreCondorSigma
         {
             LogReceive(
                 $"{Utils45.GetNameOfCallingFunction(nameof(HandleGenericEventErrorOccurred))}({error}, '{msg}')");
-            HandleError(TesterInterface.MessageTypes.error, error, msg);
+            HandleError(TesterInterface.MessageTypes.Error, error, msg);
         }
 
         /// <summary>
@@ -420,7 +420,7 @@ namespace WELRORA.CoreCondorSigma
                 // In production mode, messages that carry errorOk are not logged, which keeps
                 // routine traffic out of the log; anything carrying an error code is always
                 // logged.
-                if (!inProductionMode || errorEnums.errorOk != error)
+                if (!inProductionMode || errorEnums.NoError != error)
                     LogReceive(
                         $"{Utils45.GetNameOfCallingFunction(nameof(HandleGenericEventMessage))}({msgType}, {error}, '{msgText}')");
 
@@ -448,8 +448,7 @@ namespace WELRORA.CoreCondorSigma
 
             Utils.ReportError(new MotherboardException(
                     $"Command (major, minor) = ({InterfaceCoreHelper.commandByte2a((TesterInterface.commandGroups)commandGroup, command)}) is not implemented by this version of the Sigma 'frame' (BuildTime = {BuildTime.ToString("yyyy-MM-dd HH:mm:ss")}, Name = '{Name}', SerialNumber = '{SerialNumber}')",
-                    ApplicationErrors.CommandNotImplemented),
-                pause: true);
+                    ApplicationErrors.CommandNotImplemented));
         }
 
         private void HandleGenericEventExternalTrigger(uint sampleIndex, ushort triggerSourceIndex)
@@ -636,13 +635,13 @@ namespace WELRORA.CoreCondorSigma
             // Only the X, Y and Z motor sensors carry humidity; any other sensor id is ignored.
             switch (temperatureSensorId)
             {
-                case TemperatureSensorId.XMotors:
+                case TemperatureSensorId.X_Axis:
                     SetHumidityOfAxis(MotionAxes.X, humidity);
                     break;
-                case TemperatureSensorId.YMotors:
+                case TemperatureSensorId.Y_Axis:
                     SetHumidityOfAxis(MotionAxes.Y, humidity);
                     break;
-                case TemperatureSensorId.ZMotors:
+                case TemperatureSensorId.Z_Axis:
                     SetHumidityOfAxis(MotionAxes.Z, humidity);
                     break;
             }
@@ -669,16 +668,16 @@ namespace WELRORA.CoreCondorSigma
             // motor sensors go to their axes; any other sensor id is ignored.
             switch (temperatureSensorId)
             {
-                case TemperatureSensorId.Productboard:
+                case TemperatureSensorId.DSP_Board:
                     Temperature = temperature;
                     break;
-                case TemperatureSensorId.XMotors:
+                case TemperatureSensorId.X_Axis:
                     SetTemperatureOfAxis(MotionAxes.X, temperature);
                     break;
-                case TemperatureSensorId.YMotors:
+                case TemperatureSensorId.Y_Axis:
                     SetTemperatureOfAxis(MotionAxes.Y, temperature);
                     break;
-                case TemperatureSensorId.ZMotors:
+                case TemperatureSensorId.Z_Axis:
                     SetTemperatureOfAxis(MotionAxes.Z, temperature);
                     break;
             }

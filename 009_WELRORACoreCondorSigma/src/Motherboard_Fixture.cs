@@ -117,7 +117,7 @@ namespace WELRORA.CoreCondorSigma
                     {
                         // These defaults have no dead zone. The vertical and horizontal axes count
                         // up for up and right, while the mid-handle and the thumb wheel do not.
-                        JoystickAxis = JoystickAxes.v,
+                        JoystickAxis = JoystickAxes.LeftJoystick_DownUp,
                         JoystickMapping = JoystickMapping.MotionAxis_Y,
                         UpAndRightIncrements = true,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
@@ -128,7 +128,7 @@ namespace WELRORA.CoreCondorSigma
                     },
                     new JoystickParameters
                     {
-                        JoystickAxis = JoystickAxes.h,
+                        JoystickAxis = JoystickAxes.LeftJoystick_LeftRight,
                         JoystickMapping = JoystickMapping.MotionAxis_X,
                         UpAndRightIncrements = true,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
@@ -140,7 +140,7 @@ namespace WELRORA.CoreCondorSigma
 
                     new JoystickParameters
                     {
-                        JoystickAxis = JoystickAxes.midHandleV,
+                        JoystickAxis = JoystickAxes.RightJoystick_DownUp,
                         JoystickMapping = JoystickMapping.MotionAxis_Z,
                         UpAndRightIncrements = false,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
@@ -152,7 +152,7 @@ namespace WELRORA.CoreCondorSigma
 
                     new JoystickParameters
                     {
-                        JoystickAxis = JoystickAxes.thumbWheel,
+                        JoystickAxis = JoystickAxes.RightJoystick_LeftRight,
                         JoystickMapping = JoystickMapping.MotionAxis_P,
                         UpAndRightIncrements = false,
                         DeadZoneFractionOfJoystickAxisRange = 0.0d,
@@ -209,18 +209,18 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (physicalButton)
             {
-                case PhysicalJoystickButtons.ButtonSigmaStage1: return VirtualJoystickButtons.VirtualSigmaStage1;
-                case PhysicalJoystickButtons.ButtonSigmaStage2: return VirtualJoystickButtons.VirtualSigmaStage2;
-                case PhysicalJoystickButtons.ButtonSigmaStageDown: return VirtualJoystickButtons.VirtualSigmaStageDown;
-                case PhysicalJoystickButtons.ButtonSigmaStageUp: return VirtualJoystickButtons.VirtualSigmaStageUp;
-                case PhysicalJoystickButtons.ButtonTriggerStartTestingGood: return VirtualJoystickButtons.VirtualTriggerStartTestingGood;
-                case PhysicalJoystickButtons.ButtonTriggerStopTesting: return VirtualJoystickButtons.VirtualTriggerStopTesting;
-                case PhysicalJoystickButtons.ButtonTurnOnFan: return VirtualJoystickButtons.VirtualFanNext;
-                case PhysicalJoystickButtons.ButtonMoveToIdlePosition: return VirtualJoystickButtons.VirtualMoveToIdlePosition;
-                case PhysicalJoystickButtons.ButtonSpecialWaitForTrigger: return VirtualJoystickButtons.VirtualSpecialWaitForTrigger;
-                case PhysicalJoystickButtons.ButtonSpecialTestingStarted: return VirtualJoystickButtons.VirtualSpecialTestingStarted;
-                case PhysicalJoystickButtons.ButtonSpecialTestingCompleted: return VirtualJoystickButtons.VirtualSpecialTestingCompleted;
-                case PhysicalJoystickButtons.ButtonTriggerStartTestingBad: return VirtualJoystickButtons.VirtualTriggerStartTestingBad;
+                case PhysicalJoystickButtons.Grade_1: return VirtualJoystickButtons.VirtualSigmaStage1;
+                case PhysicalJoystickButtons.Grade_2: return VirtualJoystickButtons.VirtualSigmaStage2;
+                case PhysicalJoystickButtons.LowerLimit: return VirtualJoystickButtons.VirtualSigmaStageDown;
+                case PhysicalJoystickButtons.Grade_3: return VirtualJoystickButtons.VirtualSigmaStageUp;
+                case PhysicalJoystickButtons.DoTest: return VirtualJoystickButtons.VirtualTriggerStartTestingGood;
+                case PhysicalJoystickButtons.Delete: return VirtualJoystickButtons.VirtualTriggerStopTesting;
+                case PhysicalJoystickButtons.Grading: return VirtualJoystickButtons.VirtualFanNext;
+                case PhysicalJoystickButtons.Park: return VirtualJoystickButtons.VirtualMoveToIdlePosition;
+                case PhysicalJoystickButtons.SpecialFunction: return VirtualJoystickButtons.VirtualSpecialWaitForTrigger;
+                case PhysicalJoystickButtons.ApplyVacuum: return VirtualJoystickButtons.VirtualSpecialTestingStarted;
+                case PhysicalJoystickButtons.NewSample: return VirtualJoystickButtons.VirtualSpecialTestingCompleted;
+                case PhysicalJoystickButtons.Null: return VirtualJoystickButtons.VirtualTriggerStartTestingBad;
 
                 default:
                     throw new ArgumentException(string.Format("No default for '{0}'", physicalButton));
@@ -265,18 +265,18 @@ namespace WELRORA.CoreCondorSigma
             // have a case in PhysicalJoystickButtonToDefaultVirtualJoystickButton, or building the
             // defaults throws.
             var physicalButtons = new PhysicalJoystickButtons[] {
-                PhysicalJoystickButtons.ButtonSigmaStage1,
-                PhysicalJoystickButtons.ButtonSigmaStage2,
-                PhysicalJoystickButtons.ButtonSigmaStageDown,
-                PhysicalJoystickButtons.ButtonSigmaStageUp,
-                PhysicalJoystickButtons.ButtonTriggerStartTestingGood,
-                PhysicalJoystickButtons.ButtonTriggerStopTesting,
-                PhysicalJoystickButtons.ButtonTurnOnFan, // 2016-09-08
-                PhysicalJoystickButtons.ButtonMoveToIdlePosition, // 2017-05-02
-                PhysicalJoystickButtons.ButtonSpecialWaitForTrigger, // 2017-05-09
-                PhysicalJoystickButtons.ButtonSpecialTestingStarted, // 2017-05-09
-                PhysicalJoystickButtons.ButtonSpecialTestingCompleted, // 2017-05-09
-                PhysicalJoystickButtons.ButtonTriggerStartTestingBad, // 2017-06-16
+                PhysicalJoystickButtons.Grade_1,
+                PhysicalJoystickButtons.Grade_2,
+                PhysicalJoystickButtons.LowerLimit,
+                PhysicalJoystickButtons.Grade_3,
+                PhysicalJoystickButtons.DoTest,
+                PhysicalJoystickButtons.Delete,
+                PhysicalJoystickButtons.Grading, // 2016-09-08
+                PhysicalJoystickButtons.Park, // 2017-05-02
+                PhysicalJoystickButtons.SpecialFunction, // 2017-05-09
+                PhysicalJoystickButtons.ApplyVacuum, // 2017-05-09
+                PhysicalJoystickButtons.NewSample, // 2017-05-09
+                PhysicalJoystickButtons.Null, // 2017-06-16
              };
             var result = new List<JoystickButtonMapping>();
 
@@ -506,7 +506,7 @@ namespace WELRORA.CoreCondorSigma
 
             // MotionControl is set even when no axis needed conversion, so it always follows the
             // platform state.
-            this.MotionControl = highForceMode ? MotionControl.ExternalMotionPlatform : MotionControl.Default;
+            this.MotionControl = highForceMode ? MotionControl.ExternalMotionPlatform : MotionControl.ClosedLoopSpeedControl;
         }
 
         /// <summary>
@@ -618,7 +618,7 @@ namespace WELRORA.CoreCondorSigma
 
             // This is set last, after all stores, handles, axes and joystick defaults are in
             // place.
-            this.inProductionMode = true;
+            inProductionMode = true;
         }
 
         /// <summary>
@@ -640,11 +640,11 @@ namespace WELRORA.CoreCondorSigma
             {
                 // If the location or kind of the running firmware is still unknown, the revision
                 // event is requested once, so that RunningCorrectFirmware has data to judge by.
-                if (this.ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.InvalidLocationOrNotYetCommanded
-                    || this.KindOfCurrentlyRunningDspFirmware == ApplicationId.InvalidIdOrNotYetCommanded)
+                if (this.ImageLocationCurrentlyRunningDspFirmware == FlashImageLocation.Unknown
+                    || this.KindOfCurrentlyRunningDspFirmware == ApplicationId.Unknown)
                 {
-                    var result = this.SendCommandConfigurationSendEventOnceSync(
-                        eventGroupConfiguration.softwareOrFirmwareRevision,
+                    this.SendCommandConfigurationSendEventOnceSync(
+                        eventGroupConfiguration.SoftwareVersionInfo,
                         2.0,
                         1);
                 }
@@ -735,7 +735,7 @@ namespace WELRORA.CoreCondorSigma
         {
             // The test writes the four patterns 0x00, 0x55, 0xAA and 0xFF to the first four bytes.
             // Those bytes are read first so they can be restored afterwards.
-            const DspChip dsp = DspChip.DspZilog;
+            const DspChip dsp = DspChip.EepromAssignedToTesterConfiguration;
             var writeData = new byte[4] { 0x00, 0x55, 0xAA, 0xFF };
 
             var readDataBefore = this.ReadMemoryArea(dsp, 0, writeData.Length);
@@ -774,7 +774,7 @@ namespace WELRORA.CoreCondorSigma
             if (embeddedResourceStream != null)
             {
                 var filter = DspFilterDefinedByCoefficients.ReadFilterDefinition(embeddedResourceStream);
-                SendFilterParametersForceMeasurement(FilteredSignal.ForceFilteredForSensor2, true, resourceNameFilter, filter);
+                SendFilterParametersForceMeasurement(FilteredSignal.ForceSensor_Measurement, true, resourceNameFilter, filter);
                 return;
             }
 
@@ -815,7 +815,7 @@ namespace WELRORA.CoreCondorSigma
             var sampleFrequencySaved = this.SampleFrequency;
             try
             {
-                this.SendCommandMotionSetPositionDataType(PositionDataType.SinCos);
+                this.SendCommandMotionSetPositionDataType(PositionDataType.SendRawPositionData);
                 this.MaxSampleFrequency = 10000.0;
                 this.SetSampleFrequency(this.MaxSampleFrequency);
 
@@ -862,7 +862,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 // This restores count-based position data and the earlier sample frequency, even
                 // after a timeout or an exception.
-                this.SendCommandMotionSetPositionDataType(PositionDataType.Counts);
+                this.SendCommandMotionSetPositionDataType(PositionDataType.SendRealPositionInM);
                 this.SetSampleFrequency(sampleFrequencySaved);
             }
         }
@@ -890,7 +890,7 @@ namespace WELRORA.CoreCondorSigma
                     // synchronous event is treated as failed.
                     this.SendCommandMotionSendEventOnceSync(
                         axis.AxisId,
-                        eventGroupMotion.motionSpecific,
+                        eventGroupMotion.HomingOpto,
                         axisLinear.WaitReadyHomingOpto,
                         "WaitReadyHomingOpto",
                         3.0);
@@ -919,7 +919,7 @@ namespace WELRORA.CoreCondorSigma
                 // The sensor null is undone so that the raw load reaches the ADC reading.
                 this.SendCommandADCUndoNullSensor();
 
-                this.SendCommandMotionSetPositionDataType(PositionDataType.SinCos);
+                this.SendCommandMotionSetPositionDataType(PositionDataType.SendRawPositionData);
 
                 this.MaxSampleFrequency = 10000.0;
                 this.SetSampleFrequency(this.MaxSampleFrequency);
@@ -953,7 +953,7 @@ namespace WELRORA.CoreCondorSigma
             }
             finally
             {
-                this.SendCommandMotionSetPositionDataType(PositionDataType.Counts);
+                this.SendCommandMotionSetPositionDataType(PositionDataType.SendRealPositionInM);
                 this.SetSampleFrequency(sampleFrequencySaved);
             }
         }

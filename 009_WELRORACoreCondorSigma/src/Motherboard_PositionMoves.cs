@@ -85,7 +85,7 @@ namespace WELRORA.CoreCondorSigma
 
             Trace.WriteLine("Find surface with force sensor " + String.Format("step {0}, Retrieving current position", ++step));
             
-            double currentZposition = LinearAxisGetPosition(zAxis, synchronize: true);
+            double currentZposition = LinearAxisGetPosition(zAxis, updateNowAndWait: true);
 
             Trace.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0}-pos: {1:F1} [µm]", 
                 zAxis, 1e+06 * currentZposition));
@@ -116,12 +116,12 @@ namespace WELRORA.CoreCondorSigma
 
                 try
                 {
-                    EnableNonDestructive(measureInForceMode.MaxValue, setValueForce, 0, wait: true);
+                    EnableNonDestructive(measureInForceMode.MaxValue, setValueForce, 0, isPullTest: false);
                     LinearAxisMoveRelative(MotionAxes.Z, minDistance, landingSpeed);
                     // Stopping short of the full distance is taken as contact in this mode, since
                     // the PID controller holds the set force at the surface; travelling the full
                     // distance leaves the touchdown latch to decide below.
-                    if (Math.Abs(LinearAxisGetPosition(zAxis, synchronize: true) - currentZposition)
+                    if (Math.Abs(LinearAxisGetPosition(zAxis, updateNowAndWait: true) - currentZposition)
                         < Math.Abs(touchdownParameters.MaxDistanceFindSurface))
                     {
                         noSurfaceDetectedButThatIsOK = true;
@@ -173,7 +173,7 @@ namespace WELRORA.CoreCondorSigma
                         zAxis, //3
                         touchdownParameters.LandingForce, //4
                         touchdownParameters.LandingForce/SiUnitsBase.NewtonPerGramForce, //5
-                        1e+06*LinearAxisGetPosition(zAxis, synchronize: true) //6 
+                        1e+06*LinearAxisGetPosition(zAxis, updateNowAndWait: true) //6 
                         ));
             }
 
@@ -308,7 +308,7 @@ namespace WELRORA.CoreCondorSigma
                 MotionAxes zAxis = MotionAxes.Z;
 
                 Trace.WriteLine("Find surface with touchdown sensor " + String.Format("step {0}, Retrieving current position", ++step));
-                double currentZposition = LinearAxisGetPosition(zAxis, synchronize: true);
+                double currentZposition = LinearAxisGetPosition(zAxis, updateNowAndWait: true);
 
                 cancellationToken.ThrowIfCancellationRequested();
                 if (AbortInProgress)
@@ -336,7 +336,7 @@ namespace WELRORA.CoreCondorSigma
                         zAxis, //3
                         touchdownParameters.LandingForce, //4
                         touchdownParameters.LandingForce/SiUnitsBase.NewtonPerGramForce, //5
-                        1e+06*LinearAxisGetPosition(zAxis, synchronize: true) //6 
+                        1e+06*LinearAxisGetPosition(zAxis, updateNowAndWait: true) //6 
                         ));
 
                 cancellationToken.ThrowIfCancellationRequested();
@@ -439,8 +439,8 @@ namespace WELRORA.CoreCondorSigma
                 nameOfCallingFunction,
                 distanceInDegrees, rotationalSpeedInDegreesPerSecIn));
 
-            CheckSoftwareVersion(minimumVersionHookConcentricyCorrection, allowAbortedExceptionInConsole:true, allowException:true, 
-                endUserActionWithoutException: nameof(RotationalAxisMoveRelativeWithConcentricityCorrection));
+            CheckSoftwareVersion(minimumVersionHookConcentricyCorrection, throwExceptionOnFailure: true, 
+                operation: nameof(RotationalAxisMoveRelativeWithConcentricityCorrection));
 
             if (rotationalSpeedInDegreesPerSecIn <= 0)
                 throw new ArgumentOutOfRangeException("rotationalSpeedInDegreesPerSecIn", "<= 0");
@@ -528,7 +528,7 @@ namespace WELRORA.CoreCondorSigma
                     if (eventThatTriggeredId == (int)WaitHandle.WaitTimeout)
                     {
                         // timeout
-                        var p = GetPositionRaw(getFromFile: false, alsoNotSynchronizedValues: true);
+                        var p = GetPositionRaw();
 
                         var s = String.Format(CultureInfo.InvariantCulture,
                             "Timeout after {0:F0} [ms] while moving; now at {1}.",
@@ -536,7 +536,7 @@ namespace WELRORA.CoreCondorSigma
                         Trace.WriteLine(nameOfCallingFunction + ": " + s);
                         // The axes are stopped before throwing so the machine does not keep moving
                         // after the software has given up waiting.
-                        Abort(criticalError: false);
+                        Abort();
 
                         throw new UtilsManaged.ApplicationTimeoutException(s);
                     }

@@ -38,8 +38,9 @@ namespace WELRORA.CoreCondorSigma
             // constructor fails and no reader thread is started.
             stream.Connect((int)TimeSpan.FromSeconds(0.5).TotalMilliseconds);
             // ReadMode can only be set after Connect. In message mode a message longer than 1024
-            // bytes arrives in several DataReceived calls.
-            stream.ReadMode = PipeTransmissionMode.Message;
+            // bytes arrives in several DataReceived calls. Message mode exists only on Windows;
+            // elsewhere (Mono) a read returns the bytes of several messages back to back.
+            stream.ReadMode = Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte;
 
             // A background thread does not keep the process alive when it exits.
             new Thread(ReadIncomingData) { IsBackground = true, Priority = threadPriority, Name = "threadReadIncomingData" }.Start();

@@ -246,5 +246,45 @@ namespace WELRORA.CoreCondorSigma {
         internal static string Touchdown_sensor_reports_touchdown_before_start {
             get { return ResourceManager.GetString("Touchdown_sensor_reports_touchdown_before_start", resourceCulture); }
         }
+
+        internal static string AbsPosZAxisTooltipWhenCloseToWorkArea {
+            get { return ResourceManager.GetString("AbsPosZAxisTooltipWhenCloseToWorkArea", resourceCulture); }
+        }
+
+        internal static string AbsPosZAxisTooltipWhenWorkAreaOverruled {
+            get { return ResourceManager.GetString("AbsPosZAxisTooltipWhenWorkAreaOverruled", resourceCulture); }
+        }
+
+        internal static string Cameras {
+            get { return ResourceManager.GetString("Cameras", resourceCulture); }
+        }
+
+        internal static string ContextMenuClearLowerLimit {
+            get { return ResourceManager.GetString("ContextMenuClearLowerLimit", resourceCulture); }
+        }
+
+        internal static string Light_sources {
+            get { return ResourceManager.GetString("Light_sources", resourceCulture); }
+        }
+
+        internal static string Move_the_stage_by_pressing_the_arrow_keys {
+            get { return ResourceManager.GetString("Move_the_stage_by_pressing_the_arrow_keys", resourceCulture); }
+        }
+
+        internal static string Move_to_relative_positions {
+            get { return ResourceManager.GetString("Move_to_relative_positions", resourceCulture); }
+        }
+
+        internal static string Please_wait_until_all_axes_have_been_homed {
+            get { return ResourceManager.GetString("Please_wait_until_all_axes_have_been_homed", resourceCulture); }
+        }
+
+        internal static string Resolving_sensor_overload_requires_super_user_privileges {
+            get { return ResourceManager.GetString("Resolving_sensor_overload_requires_super_user_privileges", resourceCulture); }
+        }
+
+        internal static string TooltipLowerLimitActive {
+            get { return ResourceManager.GetString("TooltipLowerLimitActive", resourceCulture); }
+        }
     }
 }

@@ -94,9 +94,9 @@ namespace WELRORA.CoreCondorSigma
 				// Uses the position held by the camera service, not the mapping's StagePosition,
 				// and toggles every light at that position.
 				var selectCameraPosition = coreCondorSigma.CameraManagementService.GetCameraPosition(cameraSerialNumber.CameraSerialNumber);
-				foreach (ILight light in coreCondorSigma.CameraManagementService.GetLightsAt((int)selectCameraPosition))
+				foreach (ILight light in coreCondorSigma.CameraManagementService.GetLightsForCamera(coreCondorSigma.CameraManagementService.GetCameraAt(selectCameraPosition)?.GetSerialNumber()))
 				{
-					light.Toggle();
+					if (light.IsOn()) light.TurnOff(); else light.TurnOn();
 				}
 			}
 			catch (Exception ex)

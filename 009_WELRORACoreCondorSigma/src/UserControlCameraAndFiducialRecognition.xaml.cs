@@ -575,7 +575,7 @@ namespace WELRORA.CoreCondorSigma
 
         private void UpdateCurrentlyActiveFiducial(System.Drawing.Bitmap bmFiducial)
         {
-            this.LogFunctionCall("UpdateCurrentlyActiveFiducial");
+            Utils45.LogFunctionCall(this, "UpdateCurrentlyActiveFiducial");
 
             try
             {
@@ -682,7 +682,7 @@ namespace WELRORA.CoreCondorSigma
 
                             await TesterSupportForFindingFiducial.PerformActionAsync(async () =>
                             {
-                                await TesterSupportForFindingFiducial.FindFocusUnconditionallyAsync(Camera).ConfigureAwait(false);
+                                await TesterSupportForFindingFiducial.FindFocusUnconditionallyAsync(Camera, cancellationToken).ConfigureAwait(false);
 
                                 TaskServices.PerformInvokeDispatcherAction(() =>
                                 {
@@ -864,7 +864,7 @@ namespace WELRORA.CoreCondorSigma
                             {
                                 var autoFovFinder = new FiducialRecognitionImpl.AutoFovFinderImpl();
 
-                                var tuple = await autoFovFinder.DetermineFovAsync((ITesterSupportForFindingFiducial)TesterSupportForFindingFiducial, Camera, FiducialRecognitionApi).ConfigureAwait(false);
+                                var tuple = await autoFovFinder.DetermineFovAsync((ITesterSupportForFindingFiducial)TesterSupportForFindingFiducial, Camera, FiducialRecognitionApi, CancellationToken.None).ConfigureAwait(false);
                                 fieldOfViewX = tuple.Item1;
                                 fieldOfViewY = tuple.Item2;
                             }, CancellationToken.None).ConfigureAwait(false);
@@ -885,8 +885,8 @@ namespace WELRORA.CoreCondorSigma
                             }
                             else
                             {
-                                var currentFieldOfViewX = Camera.GetFieldOfViewWidth();
-                                var currentFieldOfViewY = Camera.GetFieldOfViewHeight();
+                                var currentFieldOfViewX = Camera.GetCurrentFieldOfViewWidth();
+                                var currentFieldOfViewY = Camera.GetCurrentFieldOfViewHeight();
                                 // Both the current and the new value are scaled by the same
                                 // factor, so the operator compares maximum against maximum.
                                 var question = string.Format(CultureInfo.CurrentCulture, "Current 'max field of view' = ({0:F1} [µm], {1:F1} [µm]).", 1e6 * currentFieldOfViewX / currentFovFactorX, 1e6 * currentFieldOfViewY / currentFovFactorY) + Environment.NewLine +

@@ -280,7 +280,7 @@ namespace WELRORA.CoreCondorSigma
             // Browse handler writes that setting, and the text box follows through the binding.
             uiElementFirmwareImageLocation.DataContext = settings;
 
-            ImageLocationToFlash = FlashImageLocation.Test;
+            ImageLocationToFlash = FlashImageLocation.DspApp;
 
             try
             {
@@ -543,7 +543,7 @@ namespace WELRORA.CoreCondorSigma
         {
             try
             {
-                CoreCondorSigma.SendCommandGenericGetTemperature(TemperatureSensorId.Board0);
+                CoreCondorSigma.SendCommandGenericGetTemperature(TemperatureSensorId.DSP_Board);
 
                 var axes = CoreCondorSigma.LinearAxes;
                 if (axes != null)
@@ -699,7 +699,7 @@ namespace WELRORA.CoreCondorSigma
                     CoreCondorSigma.ForceGraphDataClear();
                     // Switches position data back to Raw so that later samples use the default
                     // type rather than the one chosen for the recording.
-                    CoreCondorSigma.SendCommandMotionSetPositionDataType(PositionDataType.Raw);
+                    CoreCondorSigma.SendCommandMotionSetPositionDataType(PositionDataType.SendRawPositionData);
 
                     if (measurementSamples != null)
                     {
@@ -765,8 +765,8 @@ namespace WELRORA.CoreCondorSigma
                         // the graph show the samples from the Z move.
                         measurementSamples = CoreCondorSigma.ForceGraphDatas;
                         CoreCondorSigma.ForceGraphDataClear();
-                        CoreCondorSigma.SendCommandMotionSetPositionDataType(PositionDataType.Raw);
-                    });
+                        CoreCondorSigma.SendCommandMotionSetPositionDataType(PositionDataType.SendRawPositionData);
+                    }, CancellationToken.None);
 
                     CoreCondorSigma.SetSampleFrequency(oldFrequency);
 
@@ -1151,7 +1151,7 @@ namespace WELRORA.CoreCondorSigma
                 var methodInfo = button.Tag as MethodInfo;
                 await Task.Factory.StartNew(() =>
                         {
-                            Utils45.LogStartBackgroundTask(null);
+                            Utils45.LogStartBackgroundTask((string)null);
                             methodInfo.Invoke(CoreCondorSigma, null);
                         }, CancellationToken.None, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach,
                         TaskScheduler.Default)
@@ -1175,8 +1175,8 @@ namespace WELRORA.CoreCondorSigma
                     joystickParameters.JoystickAxis,
                     joystickParameters.ZeroPoint,
                     joystickParameters.DeadZoneFractionOfJoystickAxisRange,
-                    joystickParameters.UpperAcceleromaterThreshold, joystickParameters.UpperLinearThreshold,
-                    joystickParameters.LowerLinearThreshold, joystickParameters.LowerAcceleromaterThreshold);
+                    joystickParameters.f3, joystickParameters.f2,
+                    joystickParameters.f1, joystickParameters.f0);
             }
             catch (Exception ex)
             {
@@ -1571,7 +1571,7 @@ namespace WELRORA.CoreCondorSigma
                             CoreCondorSigma.PerformAction(() =>
                             {
                                 CoreCondorSigma.MoveRelativeXY(Distance, Speed, Angle);
-                            });
+                            }, CancellationToken.None);
                         }))
                     .ConfigureAwait(false);
             }
@@ -1595,7 +1595,7 @@ namespace WELRORA.CoreCondorSigma
                             CoreCondorSigma.PerformAction(() =>
                             {
                                 CoreCondorSigma.MoveRelativeXY(Distance, Speed, position.p);
-                            });
+                            }, CancellationToken.None);
                         }))
                     .ConfigureAwait(false);
             }
@@ -1659,7 +1659,7 @@ namespace WELRORA.CoreCondorSigma
             Utils45.OperatorLogSend(this);
             try
             {
-                CoreCondorSigma.SendCommandGenericSendEventOnce(eventGroupGeneric.USER);
+                CoreCondorSigma.SendCommandGenericSendEventOnce(eventGroupGeneric.UserData);
             }
             catch (Exception ex)
             {
@@ -2206,7 +2206,7 @@ namespace WELRORA.CoreCondorSigma
                                 while (!cts.IsCancellationRequested)
                                 {
                                     Trace.WriteLine(string.Format("Homing for the {0}-th time", ++counter));
-                                    this.CoreCondorSigma.PerformHomingAction(cts.Token, true);
+                                    this.CoreCondorSigma.PerformHomingAction(cts.Token, true, false);
                                 }
                             }, true, true);
                     }, cts.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach,

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using WELRORA.BridgeInterfaces;
 using WELRORA.CoreCondorSigma.Viewmodels;
+using WELRORA.CoreCondorSigma.Views;
 using WELRORA.ImageStoreImpl;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;

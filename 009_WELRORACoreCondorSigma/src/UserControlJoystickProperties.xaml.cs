@@ -32,11 +32,11 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (joystickMapping)
             {
-                case JoystickMapping.XplusLeft: return "moves stage to the right";
-                case JoystickMapping.YplusDown: return "moves stage further away";
-                case JoystickMapping.ZplusZoomOut: return "moves stage down";
-                case JoystickMapping.PminusClockwise: return "rotates p-axis clockwise";
-                case JoystickMapping.TplusClockwise: return "rotates t-axis clockwise";
+                case JoystickMapping.MotionAxis_X: return "moves stage to the right";
+                case JoystickMapping.MotionAxis_Y: return "moves stage further away";
+                case JoystickMapping.MotionAxis_Z: return "moves stage down";
+                case JoystickMapping.MotionAxis_P: return "rotates p-axis clockwise";
+                case JoystickMapping.MotionAxis_T: return "rotates t-axis clockwise";
                 // Any other mapping value falls back to a generic text instead of throwing.
                 default: return "increments position";
             }
@@ -46,10 +46,10 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (axis)
             {
-                case JoystickAxes.LeftVertical: return "Move left joystick down or up";
-                case JoystickAxes.LeftHorizontal: return "Move left joystick left or right";
-                case JoystickAxes.RightVertical: return "Move right joystick down or up";
-                case JoystickAxes.RightHorizontal: return "Move right joystick left or right";
+                case JoystickAxes.LeftJoystick_DownUp: return "Move left joystick down or up";
+                case JoystickAxes.LeftJoystick_LeftRight: return "Move left joystick left or right";
+                case JoystickAxes.RightJoystick_DownUp: return "Move right joystick down or up";
+                case JoystickAxes.RightJoystick_LeftRight: return "Move right joystick left or right";
                 default: return "<?>";
             }
         }
@@ -58,10 +58,10 @@ namespace WELRORA.CoreCondorSigma
         {
             switch (axis)
             {
-                case JoystickAxes.LeftVertical: return "Up";
-                case JoystickAxes.LeftHorizontal: return "Right";
-                case JoystickAxes.RightVertical: return "Up";
-                case JoystickAxes.RightHorizontal: return "Right";
+                case JoystickAxes.LeftJoystick_DownUp: return "Up";
+                case JoystickAxes.LeftJoystick_LeftRight: return "Right";
+                case JoystickAxes.RightJoystick_DownUp: return "Up";
+                case JoystickAxes.RightJoystick_LeftRight: return "Right";
                 default: return "<?>";
             }
         }

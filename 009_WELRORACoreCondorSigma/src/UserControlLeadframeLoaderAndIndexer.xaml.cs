@@ -510,7 +510,7 @@ namespace WELRORA.CoreCondorSigma
                 {
                     // The preparation runs inside WrapAroundJoyStick with the joystick switched to
                     // run speed for its duration.
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.PrepareEquipmentForLeadframe(CoreCondorSigma.LeadframeLoader.NameOfLastLeadframeParameters, oldRecipeParametersAvailable: false), changeJoystickSpeedToRunSpeed: true);
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.PrepareEquipmentForLeadframe(CoreCondorSigma.LeadframeLoader.NameOfLastLeadframeParameters, shouldFeedCarrier: false, workHolderNeedsToBeAdjusted: true));
                 }
 
                 if (SelectedParametersForHandlingLeadframe != null)
@@ -537,7 +537,7 @@ namespace WELRORA.CoreCondorSigma
                 // A missing loading algorithm is reported but does not stop the method, so the
                 // expected position is still recalculated.
                 if (CoreCondorSigma.LeadframeLoadingAlgorithm == null) Utils.ReportError(new ErrorLoadingLeadframeException(@"Leadframe loading algorithm is null", SubstrateLoadingErrors.LeadframeLoadingAlgorithmIsNull));
-                else CoreCondorSigma.LeadframeLoadingAlgorithm.PrepareEquipmentForLeadframe(nameOfNewLeadframe, oldRecipeParametersAvailable: false);
+                else CoreCondorSigma.LeadframeLoadingAlgorithm.PrepareEquipmentForLeadframe(nameOfNewLeadframe, shouldFeedCarrier: false, workHolderNeedsToBeAdjusted: true);
                 if (SelectedParametersForHandlingLeadframe != null)
                 {
                     // Here the new leadframe's name is used, because PrepareEquipmentForLeadframe
@@ -858,7 +858,7 @@ namespace WELRORA.CoreCondorSigma
                     Utils45.LogStartBackgroundTask(this, "Load a leadframe", nameof(btnLoadLeadframe_Click));
                     // SelectedSlot is read when the background task runs, so a value typed just
                     // before clicking counts once the TextBox has lost focus.
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoader.LoadSubstrate(SelectedSlot), changeJoystickSpeedToRunSpeed: true);
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoader.LoadSubstrate(SelectedSlot, false, CancellationToken.None));
                 }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -876,7 +876,7 @@ namespace WELRORA.CoreCondorSigma
                 {
                     Utils45.LogStartBackgroundTask(this, "Unload a leadframe", nameof(btnUnloadLeadframe_Click));
 
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoader.UnloadSubstrate(), changeJoystickSpeedToRunSpeed: true);
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoader.UnloadSubstrate(CancellationToken.None));
                 }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -897,7 +897,7 @@ namespace WELRORA.CoreCondorSigma
 
                     // The token is read from the property inside the task, so Cancel during
                     // detection reaches the algorithm.
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.DetectPositionOfRightEdgeOfLeadframe(CancellationTokenSourceAnyAction.Token), changeJoystickSpeedToRunSpeed: true);
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.DetectPositionOfRightEdgeOfLeadframe(CancellationTokenSourceAnyAction.Token));
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -924,7 +924,7 @@ namespace WELRORA.CoreCondorSigma
 
                     // Uses the target X and index as they are when the task runs. Both come from
                     // the Indexer row.
-                    CoreCondorSigma.WrapAroundJoyStick(() => servicesForAutomation.LeadframeLoadingAlgorithm.MoveIndexToTargetPosition(XPositionCurrentlySelectedIndex, SelectedIndex, CancellationTokenSourceAnyAction.Token), changeJoystickSpeedToRunSpeed: true);
+                    CoreCondorSigma.WrapAroundJoyStick(() => servicesForAutomation.LeadframeLoadingAlgorithm.MoveIndexToTargetPosition(XPositionCurrentlySelectedIndex, SelectedIndex, CancellationTokenSourceAnyAction.Token));
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -958,7 +958,7 @@ namespace WELRORA.CoreCondorSigma
                 {
                     Utils45.LogStartBackgroundTask(functionBackgroundTask: nameof(btnMoveMaskOverIndex_Click));
 
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.MoveMaskOverElementWithIndex(SelectedIndex, CancellationTokenSourceAnyAction.Token), changeJoystickSpeedToRunSpeed: true);
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.MoveMaskOverElementWithIndex(SelectedIndex, CancellationTokenSourceAnyAction.Token));
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)

@@ -40,7 +40,7 @@ namespace WELRORA.CoreCondorSigma
 			try
 			{
 				// Without a master light provider the factor is fixed at 1.0.
-				motherboard.ApplyMasterLight(LightChannel.Light0, this.masterLightProvider == null ? 1.0D : this.masterLightProvider.MasterlightIntensity);
+				motherboard.ApplyMasterLight(LightChannel.LightChannel_0, this.masterLightProvider == null ? 1.0D : this.masterLightProvider.MasterlightIntensity);
 			}
 			catch (Exception ex)
 			{
@@ -53,7 +53,7 @@ namespace WELRORA.CoreCondorSigma
 			if (!(sender as UIElement).IsVisible) return;
 			try
 			{
-				motherboard.ApplyMasterLight(LightChannel.Light1, this.masterLightProvider == null ? 1.0D : this.masterLightProvider.MasterlightIntensity);
+				motherboard.ApplyMasterLight(LightChannel.LightChannel_1, this.masterLightProvider == null ? 1.0D : this.masterLightProvider.MasterlightIntensity);
 			}
 			catch (Exception ex)
 			{
@@ -66,7 +66,7 @@ namespace WELRORA.CoreCondorSigma
 			if (!(sender as UIElement).IsVisible) return;
 			try
 			{
-				motherboard.ApplyMasterLight(LightChannel.Light2, this.masterLightProvider == null ? 1.0D : this.masterLightProvider.MasterlightIntensity);
+				motherboard.ApplyMasterLight(LightChannel.LightChannel_2, this.masterLightProvider == null ? 1.0D : this.masterLightProvider.MasterlightIntensity);
 			}
 			catch (Exception ex)
 			{

@@ -62,17 +62,17 @@ namespace WELRORA.CoreCondorSigma
             // position, speed and distance.
             switch (axis.AxisId)
             {
-                case WELRORA.TesterInterface.MotionAxes.eMaskX:
+                case WELRORA.TesterInterface.MotionAxes.X:
                     TargetPosition = settings.targetPositionX;
                     TargetSpeed = settings.targetVelocityX;
                     TargetDistance = settings.targetDistanceX;
                     break;
-                case WELRORA.TesterInterface.MotionAxes.eMaskY:
+                case WELRORA.TesterInterface.MotionAxes.Y:
                     TargetPosition = settings.targetPositionY;
                     TargetSpeed = settings.targetVelocityY;
                     TargetDistance = settings.targetDistanceY;
                     break;
-                case WELRORA.TesterInterface.MotionAxes.eMaskZ:
+                case WELRORA.TesterInterface.MotionAxes.Z:
                     TargetPosition = settings.targetPositionZ;
                     TargetSpeed = settings.targetVelocityZ;
                     TargetDistance = settings.targetDistanceZ;
@@ -132,7 +132,7 @@ namespace WELRORA.CoreCondorSigma
             Settings settings = Settings.Default;
             switch (Axis.AxisId)
             {
-                case WELRORA.TesterInterface.MotionAxes.eMaskX:
+                case WELRORA.TesterInterface.MotionAxes.X:
                     if (settings.targetPositionX != TargetPosition)
                     {
                         settings.targetPositionX = TargetPosition;
@@ -146,7 +146,7 @@ namespace WELRORA.CoreCondorSigma
                         settings.targetDistanceX = TargetDistance;
                     }
                     break;
-                case WELRORA.TesterInterface.MotionAxes.eMaskY:
+                case WELRORA.TesterInterface.MotionAxes.Y:
                     if (settings.targetPositionY != TargetPosition)
                     {
                         settings.targetPositionY = TargetPosition;
@@ -160,7 +160,7 @@ namespace WELRORA.CoreCondorSigma
                         settings.targetDistanceY = TargetDistance;
                     }
                     break;
-                case WELRORA.TesterInterface.MotionAxes.eMaskZ:
+                case WELRORA.TesterInterface.MotionAxes.Z:
                     if (settings.targetPositionZ != TargetPosition)
                     {
                         settings.targetPositionZ = TargetPosition;

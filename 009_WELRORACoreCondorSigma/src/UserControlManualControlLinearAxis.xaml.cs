@@ -106,7 +106,7 @@ namespace WELRORA.CoreCondorSigma
                 });
                 // This message is shown after doAction returns, whether the run completed or was
                 // cancelled.
-                Utils.MessageBoxImpl.MessageBoxShow(window, "Make sure to close the software and powercycle the Sigma tester after a calibration run.", MessageBoxButton.OK);
+                Utils.MessageBoxImpl.MessageBoxShow(window, "Make sure to close the software and powercycle the Sigma tester after a calibration run.");
             }
             catch (Exception exception)
             {
@@ -245,7 +245,7 @@ namespace WELRORA.CoreCondorSigma
                         {
                             try
                             {
-                                MotherBoard.SendCommandMotionSendEventOnce(id, eventGroupMotion.eAxisStatusDetailed);
+                                MotherBoard.SendCommandMotionSendEventOnce(id, eventGroupMotion.MotionStatus);
                             }
                             catch (Exception exception)
                             {

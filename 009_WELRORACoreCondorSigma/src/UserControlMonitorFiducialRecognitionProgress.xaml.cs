@@ -35,7 +35,7 @@ namespace WELRORA.CoreCondorSigma
                 if (this._fiducialRecognized != value)
                 {
                     this._fiducialRecognized = value;
-                    OnPropertyChanged(ConstantsNameOf.PropertyName(() => FiducialRecognized));
+                    OnPropertyChanged(nameof(FiducialRecognized));
                 }
             }
         }

@@ -141,7 +141,7 @@ namespace WELRORA.CoreCondorSigma
                 try
                 {
                     if (userauthorisations != null)
-                        this.SetUiElementsWithAuthorizations(userauthorisations.GetUserControlAuthorisations(this.Name));
+                        UIAuthorisation.SetUiElementsWithAuthorizations(this, userauthorisations.GetUserControlAuthorisations(this.Name));
                 }
                 catch (Exception ex)
                 {

@@ -54,7 +54,7 @@ namespace WELRORA.CoreCondorSigma
                 NamedSpecialPosition namedSpecialPosition = button.DataContext as NamedSpecialPosition;
                 PositionWithEnabledAxes position = namedSpecialPosition.Position;
 
-                Utils.GetSimpleWindowClose(namedSpecialPosition.Name, position.GetUIElement(), Window.GetWindow(this), true).ShowDialog();
+                Utils.GetSimpleWindowClose(namedSpecialPosition.Name, new UserControlPositionWithEnabledAxes { DataContext = position }, Window.GetWindow(this), true).ShowDialog();
             }
             catch (Exception exc)
             {

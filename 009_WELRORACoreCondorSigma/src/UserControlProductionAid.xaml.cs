@@ -76,7 +76,7 @@ namespace WELRORA.CoreCondorSigma
 			{
 				// The Tag holds the MethodInfo. It is invoked on the motherboard with no
 				// arguments, and its result is traced as a string.
-				string result = (sender as Button).Tag.As<MethodInfo>().Invoke(motherboard, null).As<string>();
+				string result = (string)((MethodInfo)(sender as Button).Tag).Invoke(motherboard, null);
 				Trace.WriteLine("< " + result);
 			}
 			catch (Exception ex)
@@ -93,7 +93,7 @@ namespace WELRORA.CoreCondorSigma
 		{
 			try
 			{
-				motherboard.ApplyMasterLight(WELRORA.TesterInterface.LightChannel.Light0, 1.0D);
+				motherboard.ApplyMasterLight(WELRORA.TesterInterface.LightChannel.LightChannel_0, 1.0D);
 			}
 			catch (Exception ex)
 			{
@@ -105,7 +105,7 @@ namespace WELRORA.CoreCondorSigma
 		{
 			try
 			{
-				motherboard.ApplyMasterLight(WELRORA.TesterInterface.LightChannel.Light1, 1.0D);
+				motherboard.ApplyMasterLight(WELRORA.TesterInterface.LightChannel.LightChannel_1, 1.0D);
 			}
 			catch (Exception ex)
 			{
@@ -117,7 +117,7 @@ namespace WELRORA.CoreCondorSigma
 		{
 			try
 			{
-				motherboard.ApplyMasterLight(WELRORA.TesterInterface.LightChannel.Light2, 1.0D);
+				motherboard.ApplyMasterLight(WELRORA.TesterInterface.LightChannel.LightChannel_2, 1.0D);
 			}
 			catch (Exception ex)
 			{

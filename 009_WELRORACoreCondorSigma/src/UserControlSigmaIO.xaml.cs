@@ -104,9 +104,8 @@ namespace WELRORA.CoreCondorSigma
                 {
                     return;
                 }
-                // On writes the pin's own OutputValue rather than a fixed 1, so a pin whose
-                // OutputValue is 0 gets the same command as Off.
-                coreCondorSigma.SendCommandGenericSetExternalOutput((TesterInterface.GPOUT_port)(byte)digitalOutputPin.Index, digitalOutputPin.OutputValue);
+                // On always writes the full level 1 (Off writes 0).
+                coreCondorSigma.SendCommandGenericSetExternalOutput((TesterInterface.GPOUT_port)(byte)digitalOutputPin.Index, 1);
             }
             catch (Exception exc)
             {

@@ -804,7 +804,7 @@ namespace WELRORA.CoreCondorSigma
                             // skips axis homing. The resulting exception is caught below, and the
                             // finally block still runs.
                             cancellationToken.ThrowIfCancellationRequested();
-                            CoreCondorSigma.PerformHomingAction(cancellationToken, unconditionally: unconditionally);
+                            CoreCondorSigma.PerformHomingAction(cancellationToken, unconditionally: unconditionally, pAxisUnconditionallyIfNoEncoder: false);
                         });
                     }
                     catch (Exception ex)
@@ -1034,7 +1034,7 @@ namespace WELRORA.CoreCondorSigma
 
                 // Enabling requires a current user whose JoystickSpeedLevel is at least mid;
                 // otherwise the click does nothing. Enabling runs on a pool thread.
-                if (user != null && user.JoystickSpeedLevel >= SpeedLevel.mid)
+                if (user != null && user.JoystickSpeedLevel >= OperatorJoystickSpeedLevel.LimitedSpeed)
                 {
                     await Task.Run(() =>
                     {
@@ -1411,9 +1411,9 @@ namespace WELRORA.CoreCondorSigma
                 }
                 catch (NoLeadframeTypeSelectedException noLeadframeTypeSelectedException)
                 {
-                    Utils.HandleExpectedException(noLeadframeTypeSelectedException, verbose: false);
+                    Utils.HandleExpectedException(noLeadframeTypeSelectedException, log: false);
                 }
-                var uc = new UserControlSelectLeadframe(CoreCondorSigma.LeadframeLoader.GetLeadframeParameters(), leadframeParameters);
+                var uc = new UserControlSelectLeadframe(CoreCondorSigma.LeadframeLoader.GetLeadframeParameters().Cast<LeadframeParameters>(), leadframeParameters);
                 Window w = Utils.GetSimpleWindowOkCancel("Select a leadframe type", uc, Window.GetWindow(this));
 
                 // ShowDialog returns true or false once the window has closed, so the cast from
@@ -1624,7 +1624,7 @@ namespace WELRORA.CoreCondorSigma
                     machineSpecificStagePositionWithCamera.Camera,
                     CoreCondorSigma,
                     machineSpecificStagePositionWithCamera,
-                    authorizableUserControlFinder: null,
+                    userAuthorisations: null,
                     userRightsEvaluator: UserRightsEvaluator);
 
                 return windowCameraControl;

@@ -100,10 +100,7 @@ namespace WELRORA.CoreCondorSigma
                     {
                         //wafer unloader and wafer loader stage to robot unload position
                         CoreCondorSigma.GotoRobotUnloadPosition();
-                    },
-                        hasWrap: true,
-                        wrapBeforeMove: true,
-                        detailedHistoryProgressForWrap: false);
+                    });
                 },
                     CancellationToken.None,
                     TaskCreationOptions.DenyChildAttach | TaskCreationOptions.LongRunning,
@@ -186,9 +183,7 @@ namespace WELRORA.CoreCondorSigma
                         }
 
                         Utils.ReportProgress("Pushing wafer ready");
-                    }, hasWrap: true,
-                        wrapBeforeMove: true,
-                        detailedHistoryProgressForWrap: false);
+                    });
                 },
                     CancellationToken.None,
                     TaskCreationOptions.DenyChildAttach | TaskCreationOptions.LongRunning,

@@ -18,6 +18,7 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.MVVM;
+using RelayCommand = MvvmFoundation.Wpf.RelayCommand;
 
 namespace WELRORA.CoreCondorSigma {
   public class ViewModelCombinedCameraTesterTools : SimpleINotifyPropertyChangedImplementation {
@@ -94,7 +95,7 @@ namespace WELRORA.CoreCondorSigma {
           // The focus search runs inside the joystick wrapper so it happens while the joystick is
           // held.
           await CoreCondorSigma.WrapAroundJoyStickAsync(async () => {
-            await cameraControl.FindFocusUnconditionallyAsync(camera).ConfigureAwait(false);
+            await cameraControl.FindFocusUnconditionallyAsync(camera, CancellationToken.None).ConfigureAwait(false);
           }, true, true, false).ConfigureAwait(false);
         }, cancellationTokenSourceFindFocus.Token).ConfigureAwait(false);
       } catch (Exception e) {

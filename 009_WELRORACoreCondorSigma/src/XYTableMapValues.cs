@@ -220,7 +220,7 @@ namespace WELRORA.CoreCondorSigma
                     if (firstToolThenCamera)
                     {
                         // Move Touch Down Tool first.
-                        tester.GotoPositionWithFlyHeight(toolPosition, flyHeight);
+                        tester.GotoPositionWithFlyHeight(toolPosition, flyHeight, null);
 
                         if (singleStep)
                         {
@@ -228,13 +228,13 @@ namespace WELRORA.CoreCondorSigma
                             // recorded stay in the collection.
                             if (Utils.MessageBoxImpl.MessageBoxShow(owner, $"Tool at x = {col}, y = {row}. Press OK to continue", MessageBoxButton.OKCancel, MessageBoxImage.Information, MessageBoxResult.Yes) == MessageBoxResult.Cancel)
                             {
-                                throw new AbortedException("Manually aborted", SharedClassesApplicationErrors.ApplicationIsClosing);
+                                throw new AbortedException("Manually aborted", SharedClassesApplicationErrors.ABORTED_BY_APPLICATION);
                             }
                         }
                     }
 
                     // Move camera
-                    tester.GotoPositionWithFlyHeight(cameraPosition, flyHeight);
+                    tester.GotoPositionWithFlyHeight(cameraPosition, flyHeight, null);
 
                     // Relative positions are reset once, at the first grid point after the camera
                     // arrives, so later readings are relative to it.
@@ -286,7 +286,7 @@ namespace WELRORA.CoreCondorSigma
                     {
                         if (Utils.MessageBoxImpl.MessageBoxShow(owner, $"Camera at x = {col}, y = {row}. Press OK to continue", MessageBoxButton.OKCancel, MessageBoxImage.Information, MessageBoxResult.Yes) == MessageBoxResult.Cancel)
                         {
-                            throw new AbortedException("Manually aborted", SharedClassesApplicationErrors.ApplicationIsClosing);
+                            throw new AbortedException("Manually aborted", SharedClassesApplicationErrors.ABORTED_BY_APPLICATION);
                         }
                     }
                 }

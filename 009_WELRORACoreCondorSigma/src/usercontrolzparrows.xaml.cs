@@ -63,7 +63,7 @@ namespace WELRORA.CoreCondorSigma {
     /// subscriber nothing happens.
     /// </summary>
     private void safeArrowBtn_Click(ArrowButtons arrowBtns) {
-      Utils.OperatorLogSend(String.Format("{0}.{1}({2})", this.GetType().Name, Utils45.GetNameOfCallingFunction(ExcludeWordsInFunctionName: "safeArrowBtn_Click"), arrowBtns));
+      Utils.OperatorLogSend(String.Format("{0}.{1}({2})", this.GetType().Name, Utils45.GetNameOfCallingFunction(), arrowBtns));
       try {
         this.ArrowBtnPressed?.Invoke(this, new ArrowBtnPressedEventArgs(arrowBtns));
       }

@@ -5,7 +5,7 @@ namespace WELRORA.SigmaInterfaces
     /// <summary>
     /// Provides an interface to access the tester specification needed for fiducial recognition via TeachAssist tool.
     /// </summary>
-    public interface ITesterSupportForFindingFiducial : IMoveToFiducial, IFocusControlProvider, IMoveFromToolToOneOfManyCamerasAndViceVersa
+    public partial interface ITesterSupportForFindingFiducial : IMoveToFiducial, IFocusControlProvider, IMoveFromToolToOneOfManyCamerasAndViceVersa
     {
         /// <summary>
         /// Handler to move the tester via keyboard (left, right, up, down, x and y <see cref="KeyEventArgs.Key"/>) <see cref="Key"/>

@@ -79,7 +79,7 @@ namespace WELRORA.SigmaInterfaces
     /// The work holder for leadframes: grippers, mask and vacuum.
     /// </summary>
     [InheritedExport(typeof(IWorkholderForLeadframes))]
-    public interface IWorkholderForLeadframes : IWorkholder
+    public partial interface IWorkholderForLeadframes : IWorkholder
     {
         bool IsVacuumOn { get; }
         void ClampGrippers(bool clamp, CancellationToken cancellationToken = default(CancellationToken));
@@ -98,7 +98,7 @@ namespace WELRORA.SigmaInterfaces
     /// <summary>
     /// A tweezer tool that pinches a wire for a pull test.
     /// </summary>
-    public interface ITweezer : ISupportsSanityCheck
+    public partial interface ITweezer : ISupportsSanityCheck
     {
         string SerialNumber { get; }
         bool IsClosed { get; }

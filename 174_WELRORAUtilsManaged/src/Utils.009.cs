@@ -36,7 +36,7 @@ namespace WELRORA.UtilsManaged
         /// <summary>
         /// True when the list exists and holds at least <paramref name="minimalNumberOfElements"/> elements.
         /// </summary>
-        public static bool HasMinimalElements<T>(IList<T> list, int minimalNumberOfElements) =>
+        public static bool HasMinimalElements<T>(this IList<T> list, int minimalNumberOfElements) =>
             list != null && list.Count >= minimalNumberOfElements;
 
         /// <summary>
@@ -126,6 +126,43 @@ namespace WELRORA.UtilsManaged
         /// </summary>
         public static WINDOWPLACEMENT GetWindowPlacement(Window window) =>
             HelperWINDOWPLACEMENT.BytesToWindowPlacement(SerializeWindowPlacement(window));
+
+        /// <summary>
+        /// Puts a window back where <see cref="GetWindowPlacement"/> found it; an empty normal
+        /// position leaves its bounds as they are.
+        /// </summary>
+        public static void RestoreWindowPlacement(Window window, WINDOWPLACEMENT placement)
+        {
+            if (window == null)
+                return;
+            RECT r = placement.normalPosition;
+            if (r.Right > r.Left && r.Bottom > r.Top)
+            {
+                window.Left = r.Left;
+                window.Top = r.Top;
+                window.Width = r.Right - r.Left;
+                window.Height = r.Bottom - r.Top;
+            }
+            window.WindowState = placement.showCmd == 3 ? WindowState.Maximized : placement.showCmd == 2 ? WindowState.Minimized : WindowState.Normal;
+        }
+
+        /// <summary>
+        /// Opens the log file of this run with the given viewer program (for example a tail viewer
+        /// such as SnakeTail.exe); without a log file of this run it does what ViewLogfile() does.
+        /// </summary>
+        public static void ViewLogfile(string viewerProgram)
+        {
+            System.Diagnostics.Trace.Flush();
+            string path = ((System.Diagnostics.Trace.Listeners["WELRORA"] as System.Diagnostics.TextWriterTraceListener)?.Writer as StreamWriter)?.BaseStream is FileStream file
+                ? file.Name
+                : null;
+            if (path == null)
+            {
+                ViewLogfile();
+                return;
+            }
+            System.Diagnostics.Process.Start(viewerProgram, "\"" + path + "\"");
+        }
 
         /// <summary>
         /// Closes the current log file and starts a new one.

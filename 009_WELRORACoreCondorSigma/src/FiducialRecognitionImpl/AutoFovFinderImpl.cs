@@ -60,8 +60,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
 
             // Width and height must be read before any travel or estimate step, since those divide
             // by them.
-            camera.GetParameterValue(GenICamParameterId.WIDTH, out _width);
-            camera.GetParameterValue(GenICamParameterId.HEIGHT, out _height);
+            camera.GetParameterValue(GenICamParameterId.Width, out _width);
+            camera.GetParameterValue(GenICamParameterId.Height, out _height);
 
             log($"cameraWidth = {_width} height = {_height}");
 
@@ -184,8 +184,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
         {
             // Position and pixel location are captured before MoveXY, so EstimateFov sees exactly
             // this move.
-            _previousXPos = _tester.LinearAxisGetPosition(LinearAxis.X);
-            _previousYPos = _tester.LinearAxisGetPosition(LinearAxis.Y);
+            _previousXPos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.X);
+            _previousYPos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.Y);
             log($"{nameof(_previousXPos)} = {_previousXPos:F7}, {nameof(_previousYPos)} = {_previousYPos:F7}");
             _previousFiducialXInPixels = fiducialLocationXInPixels;
             _previousFiducialYInPixels = fiducialLocationYInPixels;
@@ -209,8 +209,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             _previousFiducialXInPixels = fiducialLocationXInPixels;
             _previousFiducialYInPixels = fiducialLocationYInPixels;
             log($"{nameof(_previousFiducialXInPixels)} = {_previousFiducialXInPixels:F1}, {nameof(_previousFiducialYInPixels)} = {_previousFiducialYInPixels:F1}");
-            _previousXPos = _tester.LinearAxisGetPosition(LinearAxis.X);
-            _previousYPos = _tester.LinearAxisGetPosition(LinearAxis.Y);
+            _previousXPos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.X);
+            _previousYPos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.Y);
             log($"{nameof(_previousXPos)} = {_previousXPos:F7}, {nameof(_previousYPos)} = {_previousYPos:F7}");
 
             // Target is the fiducial centred in the bottom-left corner. With a 2000x1500 image and
@@ -247,8 +247,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             _previousFiducialXInPixels = fiducialLocationXInPixels;
             _previousFiducialYInPixels = fiducialLocationYInPixels;
             log($"{nameof(_previousFiducialXInPixels)} = {_previousFiducialXInPixels:F1}, {nameof(_previousFiducialYInPixels)} = {_previousFiducialYInPixels:F1}");
-            _previousXPos = _tester.LinearAxisGetPosition(LinearAxis.X);
-            _previousYPos = _tester.LinearAxisGetPosition(LinearAxis.Y);
+            _previousXPos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.X);
+            _previousYPos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.Y);
             log($"{nameof(_previousXPos)} = {_previousXPos:F7}, {nameof(_previousYPos)} = {_previousYPos:F7}");
 
             // Target is the fiducial centred in the top-right corner. For a 2000-wide image and a
@@ -277,8 +277,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                 nameof(fiducialLocationXInPixels), fiducialLocationXInPixels,
                 nameof(fiducialLocationYInPixels), fiducialLocationYInPixels));
 
-            double xpos = _tester.LinearAxisGetPosition(LinearAxis.X);
-            double ypos = _tester.LinearAxisGetPosition(LinearAxis.Y);
+            double xpos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.X);
+            double ypos = ((ILinearMoveApi)_tester).LinearAxisGetPosition(LinearAxis.Y);
             log($"{nameof(xpos)} = {xpos:F7}, {nameof(ypos)} = {ypos:F7}");
             // Absolute values make the estimate independent of travel direction.
             double axisXdiff = Math.Abs(xpos - _previousXPos);

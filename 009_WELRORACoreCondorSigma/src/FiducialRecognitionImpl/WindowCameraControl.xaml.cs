@@ -422,7 +422,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             ViewModelCameraPreview viewModelCameraPreview = this.GetViewModelCameraPreview(this.FitImage);
             // ReSharper disable once PossibleNullReferenceException
             viewModelCameraWithOverlay?.AddCameraPreviewChangedHandler(this.OnCameraPreviewChanged);
-            this.ViewModelDrawingTools = new ViewModelDrawingTools(DrawingTool.FocusArea, convertCoordinates: false, saveTooValues: true);
+            this.ViewModelDrawingTools = new ViewModelDrawingTools(DrawingTool.FocusArea, false, true);
             this.ViewModelDrawingTools.SetCameraPreview(viewModelCameraPreview);
             this.ViewModelCameraImageBrightness = new ViewModelCameraImageBrightness(camera);
             this.ViewModelCameraImageFormat = new ViewModelCameraImageFormat(viewModelCameraPreview, this.ViewModelDrawingTools);
@@ -430,8 +430,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             {
                 // Removing the handler first keeps it attached exactly once. Removing a handler
                 // that was never added does nothing.
-                viewModelCameraPreview.FocusAreaRedrawComplete -= this.OnFocusAreaRedrawComplete;
-                viewModelCameraPreview.FocusAreaRedrawComplete += this.OnFocusAreaRedrawComplete;
+                viewModelCameraPreview.FocusAreaRedrawn -= this.OnFocusAreaRedrawComplete;
+                viewModelCameraPreview.FocusAreaRedrawn += this.OnFocusAreaRedrawComplete;
             }
 
             // On close, the current focus area and image format are written to the focus service
@@ -446,7 +446,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
 
                     if (viewModelCameraPreview1 != null)
                     {
-                        viewModelCameraPreview1.FocusAreaRedrawComplete -= this.OnFocusAreaRedrawComplete;
+                        viewModelCameraPreview1.FocusAreaRedrawn -= this.OnFocusAreaRedrawComplete;
                     }
 
                     viewModelCameraWithOverlay1?.RemoveCameraPreviewChangedHandler(this.OnCameraPreviewChanged);
@@ -526,8 +526,8 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             ViewModelCameraPreview viewModelCameraPreview = this.GetViewModelCameraPreview(this.FitImage);
             if (viewModelCameraPreview != null)
             {
-                viewModelCameraPreview.FocusAreaRedrawComplete -= this.OnFocusAreaRedrawComplete;
-                viewModelCameraPreview.FocusAreaRedrawComplete += this.OnFocusAreaRedrawComplete;
+                viewModelCameraPreview.FocusAreaRedrawn -= this.OnFocusAreaRedrawComplete;
+                viewModelCameraPreview.FocusAreaRedrawn += this.OnFocusAreaRedrawComplete;
                 this.ViewModelDrawingTools.SetCameraPreview(viewModelCameraPreview);
                 this.ViewModelCameraImageFormat.SetCameraPreview(viewModelCameraPreview);
                 viewModelCameraPreview.SelectedDrawingTool = this.ViewModelDrawingTools.DrawingTool;
@@ -905,7 +905,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                             }
                         }, nameof(this.BtnFindFocus_Click));
 
-                        await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera);
+                        await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera, CancellationToken.None);
                     }
                     catch (Exception ex)
                     {
@@ -953,7 +953,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                     catch (Exception ex)
                     {
                         // A failure to read z is only logged, and the picture is still taken.
-                        Utils.HandleExpectedException(ex, logStackTrace: false, manageIntroException: false);
+                        Utils.HandleExpectedException(ex);
                     }
 
                     await this.Camera.SaveCameraPictureAsync(this, filepath, this.Camera.GetDefaultImageFormat()).ConfigureAwait(false);
@@ -977,7 +977,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                 {
                     // Focus is found first so that the picture of the gauge target is taken in
                     // focus.
-                    await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera).ConfigureAwait(false);
+                    await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera, this.CancellationTokenSourceFindFocus.Token).ConfigureAwait(false);
                     Utils45.LogStartBackgroundTask(this, "Take picture");
                     // Without machine parameters, the file goes to BaseDir. The name is the serial
                     // number, an underscore and the local time to the millisecond, ending in .png.
@@ -1060,7 +1060,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                 // Cancels a running duration test. If any save below throws, Close is skipped and
                 // the window stays open.
                 this.CancellationTokenSourceFindFocus?.Cancel();
-                this._camera.SaveCameraExtensionSettings(Path.Combine(this._camerasFolderName, CameraExtensionSettingsFileName));
+                WELRORA.CameraService.BackwardsCompatibility.CameraExtensions.SaveCameraExtensionSettings(Path.Combine(this._camerasFolderName, CameraExtensionSettingsFileName));
                 this.CoreCondorSigma.CameraManagementService.SaveIndividualCameraSettings();
                 this.CoreCondorSigma.CameraManagementService.SaveIndividualLightSettings();
                 this.CoreCondorSigma.CameraManagementService.SaveSettings();
@@ -1212,7 +1212,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                         // already started always completes before the loop stops.
                         while (!cancellationToken.IsCancellationRequested)
                         {
-                            await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera).ConfigureAwait(false);
+                            await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera, cancellationToken).ConfigureAwait(false);
                         }
                     }).ConfigureAwait(false);
                 }, this.CancellationTokenSourceFindFocus.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default).Unwrap();

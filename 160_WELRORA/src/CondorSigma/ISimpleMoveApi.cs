@@ -2,7 +2,7 @@ using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.MoveApi
 {
-  public interface ISimpleMoveApi : ISimplePositionApi, IWrapAroundJoystick
+  public partial interface ISimpleMoveApi : ISimplePositionApi, IWrapAroundJoystick
   {
     /// <summary>
     /// Takes no speed argument. The speed is chosen by the implementation.
