@@ -672,9 +672,9 @@ namespace WELRORA.CoreCondorSigma
 
         public void TestAlreadyRunning()
         {
-            // testerClaimed ends up with the result of the claim attempt, true or false. It does
-            // not keep an earlier value.
-            bool condorClaimed = WELRORA.UtilsManaged.Utils.TestAndSetControlToCondor("CondorSigma");
+            // testerClaimed ends up with the claim on the tester; a claim held elsewhere throws
+            // ApplicationAlreadyRunningException. It does not keep an earlier value.
+            Mutex condorClaimed = WELRORA.UtilsManaged.Utils.TestAndSetControlToCondor("CondorSigma");
             testerClaimed = condorClaimed;
         }
 

@@ -215,7 +215,7 @@ namespace WELRORA.CoreCondorSigma
                                 coCameraPreviewInScrollViewer.Content = userControlCameraWithOverlay;
                             }
 
-                            ViewModelDrawingTools = new ViewModelDrawingTools(WELRORA.CameraService.UI.Helper.DrawingTool.FocusArea, canDrawFocusArea: true, OverruleFocusSettings);
+                            ViewModelDrawingTools = new ViewModelDrawingTools(WELRORA.CameraService.UI.Helper.DrawingTool.FocusArea, canDrawFocusArea: true, canSelectFiducial: OverruleFocusSettings);
                             ViewModelDrawingTools.SetCameraPreview(GetViewModelCameraPreview(FitImage));
                             ViewModelDrawingTools.FocusArea = _focusFindingModel.FocusArea;
                             // Every edit of the drawn focus area is written back to the focus

@@ -168,7 +168,7 @@ namespace WELRORA.CoreCondorSigma
                 // First() throws when no fiducial recognition API is registered; the catch below
                 // reports it.
                 UIElement ui = CoreCondorSigma.GetUserControlCameraAndFiducialRecognitionParameters(UserRightsEvaluator, frapis.First(), camera,
-                    showStagePosition: false, closeParent: true);
+                    null, true, true, false, true);
                 // A null control means nothing is available to show, so no window opens.
                 if (ui == null)
                 {

@@ -26,6 +26,9 @@ namespace WELRORA.CondorSigma
 
 		public static bool JustBeenUpdated = false;
 
+		/// <summary>The machine parameters of the process context.</summary>
+		public static MachineParameters MachineParameters => (MachineParameters)Context.GetInstance().MachineParameters;
+
 		#endregion
 		#region Constructors
 

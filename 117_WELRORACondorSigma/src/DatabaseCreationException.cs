@@ -7,7 +7,7 @@ namespace WELRORA.CondorSigma
     public class DatabaseCreationException : CondorSigmaException
     {
         private const ErrorSeverity defaultErrorSeverity = ErrorSeverity.Deferred;
-        private const ApplicationErrors defaultError = ApplicationErrors.DatabaseCreation;
+        private const ApplicationErrors defaultError = ApplicationErrors.DataBaseCreationException;
 
         public DatabaseCreationException(string message) 
             : base(message, defaultError)

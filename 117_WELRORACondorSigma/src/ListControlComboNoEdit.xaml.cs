@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {
@@ -171,7 +172,7 @@ namespace WELRORA.CondorSigma
                     }
                     else
                     {
-                        Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), Properties.Resources.The_added_value_already_exists_Please_change_the_text_to_a_new_value_that_is_not_available, Properties.Resources.Title_input_error, MessageBoxButton.OK);
+                        Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), CondorSigma.Resources.The_added_value_already_exists_Please_change_the_text_to_a_new_value_that_is_not_available, CondorSigma.Resources.Title_input_error, MessageBoxButton.OK);
                     }
                 }
             }

@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

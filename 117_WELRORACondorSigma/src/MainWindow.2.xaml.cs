@@ -27,6 +27,7 @@ using WELRORA.BarCodeDataCodeService;
 using WELRORA.BaseClasses;
 using WELRORA.CameraManagementService;
 using WELRORA.CondorSigma.Properties;
+using Settings = WELRORA.CondorSigma.Properties.Settings;
 using WELRORA.CondorSigma.Services;
 using WELRORA.CondorSigma.Views;
 using WELRORA.CoreCondorSigma;

@@ -17,6 +17,7 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SharedClasses;
+using WELRORA.NuGet.InfrastructureModels;
 
 namespace WELRORA.CondorSigma
 {
@@ -279,6 +280,7 @@ namespace WELRORA.CondorSigma
                 // also includes that composition.
                 sw.Start();
                 compositionContainer.SatisfyImportsOnce(this);
+                compositionContainer.SatisfyImportsOnce(MachineParameters);
                 sw.Stop();
                 System.Diagnostics.Trace.WriteLine($"Duration SatisfyImportsOnce : {sw.ElapsedMilliseconds} [ms]");
             }

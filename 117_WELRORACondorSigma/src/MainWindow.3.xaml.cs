@@ -22,6 +22,7 @@ using WELRORA.HalconScriptRunner.ServiceUI;
 using WELRORA.QueryModel.Service;
 using WELRORA.CondorSigma.Bootstrapper;
 using WELRORA.CondorSigma.Properties;
+using Settings = WELRORA.CondorSigma.Properties.Settings;
 using WELRORA.MoveApi;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.Lights.Common;
@@ -677,7 +678,7 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
         // doAction.
         using (CancellationTokenSource cts = new())
         {
-            windowModalPleaseWait = new WindowModalPleaseWait(this, Properties.Resources.Please_wait_while_setting_up_the_Sigma, cts);
+            windowModalPleaseWait = new WindowModalPleaseWait(this, CondorSigma.Resources.Please_wait_while_setting_up_the_Sigma, cts);
             windowModalPleaseWait.doAction(() =>
             {
                 Utils45.LogStartBackgroundTask(this, "Setting up tester");
@@ -725,7 +726,7 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
                     }
                     catch (SerialPortException serialPortException)
                     {
-                        Utils.MessageBoxImpl.MessageBoxShow(owner, Properties.Resources.Please_power_up_the_sigma_retry, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
+                        Utils.MessageBoxImpl.MessageBoxShow(owner, CondorSigma.Resources.Please_power_up_the_sigma_retry, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK);
                         Utils.HandleExpectedException(new NoTesterConnectedException("Please power-up the WELRORA Condor Sigma Bond Tester", serialPortException), true);
                     }
                     catch (System.IO.IOException ex)

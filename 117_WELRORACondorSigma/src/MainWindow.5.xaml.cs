@@ -36,6 +36,7 @@ using WELRORA.CameraManagementService.ServiceUI;
 using WELRORA.NuGet.CameraService.Common;
 using WELRORA.AutoFocus.Models;
 using WELRORA.CondorSigma.Properties;
+using Settings = WELRORA.CondorSigma.Properties.Settings;
 using MenuItem = System.Windows.Controls.MenuItem;
 using MessageBox = System.Windows.MessageBox;
 using Utils = WELRORA.UtilsManaged.Utils;

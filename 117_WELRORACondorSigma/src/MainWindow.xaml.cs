@@ -22,6 +22,7 @@ using WELRORA.BarCodeDataCodeService;
 using WELRORA.CameraManagementService.ServiceUI;
 using WELRORA.CondorSigma.Helper;
 using WELRORA.CondorSigma.Properties;
+using Settings = WELRORA.CondorSigma.Properties.Settings;
 using WELRORA.DatabaseFunctionality;
 using WELRORA.DatabaseFunctionality.TesterRepository;
 using WELRORA.ImageProcessing.ServiceUI;

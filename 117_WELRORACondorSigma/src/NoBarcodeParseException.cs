@@ -7,7 +7,7 @@ namespace WELRORA.CondorSigma
     public class NoBarcodeParseException : CondorSigmaException
     {
         private const ErrorSeverity defaultErrorSeverity = ErrorSeverity.Deferred;
-        private const ApplicationErrors defaultError = ApplicationErrors.NoBarcodeParse;
+        private const ApplicationErrors defaultError = ApplicationErrors.NoBarcodeParseException;
 
         public NoBarcodeParseException(string message)
             : base(message, defaultError)

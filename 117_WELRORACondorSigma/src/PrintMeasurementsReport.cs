@@ -15,6 +15,7 @@ using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
 using WELRORA.MeasurementResultStats;
 using WELRORA.SharedClasses;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

@@ -288,7 +288,7 @@ namespace WELRORA.CondorSigma
             // GetTempFileName creates an empty file to reserve a unique name; the export writes to
             // that path, and the file is removed after the export.
             string fileName = Path.GetTempFileName();
-            string savedAutomationName = repository.ExportAutomation(fileName, currentAutomationObject, "", true);
+            string savedAutomationName = repository.ExportAutomation(fileName, currentAutomationObject, AutomationModel.Entries.Automation.ImportExportPreparer, "", true);
             File.Delete(fileName); //create temp file, to make sure a file-name is allocated. Then delete the file, just to be sure.
             return savedAutomationName;
         }

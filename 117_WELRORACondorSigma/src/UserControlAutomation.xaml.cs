@@ -383,7 +383,7 @@ namespace WELRORA.CondorSigma
             }
 
             throw new CannotFindAutomationRecipeException(
-                string.Format(Properties.Resources.Automation_F2_BarcodeEmpty, barcode, relevantPieceOfBarcode),
+                string.Format(CondorSigma.Resources.Automation_F2_BarcodeEmpty, barcode, relevantPieceOfBarcode),
                 SigmaInterfaceApplicationErrors.CannotFindAutomationRecipe);
         }
 
@@ -407,7 +407,7 @@ namespace WELRORA.CondorSigma
             }
 
             throw new CannotFindAutomationRecipeException(
-                string.Format(Properties.Resources.Automation_F2_BarcodeEmpty, barcode, relevantPieceOfBarcode),
+                string.Format(CondorSigma.Resources.Automation_F2_BarcodeEmpty, barcode, relevantPieceOfBarcode),
                 SigmaInterfaceApplicationErrors.CannotFindAutomationRecipe);
 
         }
@@ -529,16 +529,16 @@ namespace WELRORA.CondorSigma
                 // rows.
                 if (automationCounts == 1)
                 {
-                    message = Properties.Resources.Currently_selected_automation_will_be_deleted_Are_you_sure;
+                    message = CondorSigma.Resources.Currently_selected_automation_will_be_deleted_Are_you_sure;
                 }
                 else if (automationCounts > 1)
                 {
-                    message = string.Format(Properties.Resources.F1_All_selected_automations_will_be_deleted_Are_you_sure, automationCounts);
+                    message = string.Format(CondorSigma.Resources.F1_All_selected_automations_will_be_deleted_Are_you_sure, automationCounts);
                 }
 
                 // No is the default result, so pressing Enter does not delete.
                 if (Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), 
-                    message, Properties.Resources.Title_delete_automation, 
+                    message, CondorSigma.Resources.Title_delete_automation, 
                     MessageBoxButton.YesNo, MessageBoxImage.Question, 
                     MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
@@ -671,7 +671,7 @@ namespace WELRORA.CondorSigma
                         ButtonExportAutomation,
                         ButtonImportAutomation },
                     this.Name,
-                    Properties.Resources.Automation);
+                    CondorSigma.Resources.Automation);
             return uiAuthorisations;
         }
         internal void SetUIElementsWithAuthorisations(List<UIAuthorisation> uiAuthorisations)
@@ -1058,8 +1058,8 @@ namespace WELRORA.CondorSigma
                 if (this._automationRunOrEditService.EditMode())
                 {
                     Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this),
-                        Properties.Resources.AutomationScreen_RunAutomationAlreadyActiveMessage,
-                        Properties.Resources.AutomationScreen_RunAutomationAlreadyActiveMessageTitle, MessageBoxButton.OK);
+                        CondorSigma.Resources.AutomationScreen_RunAutomationAlreadyActiveMessage,
+                        CondorSigma.Resources.AutomationScreen_RunAutomationAlreadyActiveMessageTitle, MessageBoxButton.OK);
                 }
                 else
                 {

@@ -1348,7 +1348,7 @@ namespace WELRORA.CondorSigma
 						{
 							foreach (var testresult in testlist)
 							{
-								if (testresult is TestResultSingleDouble doubleresult && (doubleresult.TestResultType == TestResultType.Force))
+								if (testresult is TestResultSingleDouble doubleresult && (doubleresult.TestResultType == TestResultType.ForcePeakValue))
 								{
 									string setSerialNr = string.Empty, fileName = string.Empty;
 									int nroflifts = 0;

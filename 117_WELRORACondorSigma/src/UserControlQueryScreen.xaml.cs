@@ -26,6 +26,7 @@ using WELRORA.MeasurementResultStats;
 using WELRORA.SharedClasses;
 using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.XceedDatagridExtensions;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {
@@ -186,7 +187,7 @@ namespace WELRORA.CondorSigma
             }
         }
         
-        public List<UIAuthorisation> GetUIElementsWithAuthorisations()
+        public List<UIAuthorisation> GetUIElementsWithAuthorizations()
         {
             List<UIAuthorisation> ret = UIAuthorisation.AddFrameworkElements(new List<FrameworkElement>() { ButtonChangeName, ButtonInsertQuery, ButtonCopyQuery, ButtonDeleteQuery, ButtonQuerySaveSettings }, this.Name, controldescription);
             ret.Add(new UIAuthorisation(this.Name, menuitemDelete.Name, controldescription, menuitemDelete.GetType().Name, CondorSigma.Resources.Delete_measurement_result));
@@ -1216,7 +1217,7 @@ namespace WELRORA.CondorSigma
 
                     // The two booleans after the output mode distinguish the force graph (true,
                     // true) from the hysteresis graph (true, false).
-                    UserControlHysteresisGraph uc = new UserControlHysteresisGraph(extrameaslist, curmeas, curmethod, curresultval, MeasurementGraphOutput.UFS, true, true, null);
+                    UserControlHysteresisGraph uc = new UserControlHysteresisGraph(extrameaslist, curmeas, curmethod, curresultval, MeasurementGraphOutput.UFS, true, true);
                     // Show the screen force-graph without the Zeropoint-axis
                     uc.ShowDefaultButtons();
                     WindowLargeGraph window = new WindowLargeGraph(uc);
@@ -1279,7 +1280,7 @@ namespace WELRORA.CondorSigma
                     }
                     
                     // Show the screen square wave without the Zeropoint-axis
-                    WindowLargeGraph window = new WindowLargeGraph(new UserControlHysteresisGraph(extrameaslist, curmeas, curmethod, curresultval, MeasurementGraphOutput.UFS, true, false, null));
+                    WindowLargeGraph window = new WindowLargeGraph(new UserControlHysteresisGraph(extrameaslist, curmeas, curmethod, curresultval, MeasurementGraphOutput.UFS, true, false));
                     window.Owner = Window.GetWindow(this);
                     window.ShowInTaskbar = true;
                     window.Show();

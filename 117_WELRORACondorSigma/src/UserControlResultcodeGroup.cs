@@ -170,7 +170,7 @@ namespace WELRORA.CondorSigma
                     RCGR_ResultcodeGroups rcgr = (RCGR_ResultcodeGroups)comboResultcodeGroups.SelectedItem;
 
                     // The default answer is No, so a stray Enter does not delete.
-                    if (MessageBoxResult.Yes == Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), string.Format(Properties.Resources.F1_The_resultcode_group_0_and_all_resultcodes_for_this_group_will_be_deleted_Are_you_sure, rcgr.RCGR_ResultcodeGroupDescription), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, false))
+                    if (MessageBoxResult.Yes == Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), string.Format(CondorSigma.Resources.F1_The_resultcode_group_0_and_all_resultcodes_for_this_group_will_be_deleted_Are_you_sure, rcgr.RCGR_ResultcodeGroupDescription), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, false))
                     {
                         _repository.DeleteResultcodeGroup(rcgr);
                         // Images are stored apart from the database rows and are removed by group
@@ -216,7 +216,7 @@ namespace WELRORA.CondorSigma
                 if (rcgr != null)
                 {
                     // Unlike Delete, the default answer here is Yes.
-                    if (MessageBoxResult.Yes == Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), string.Format(Properties.Resources.F1_The_resultcode_group_0_and_all_resultcodes_for_this_group_will_be_copied_in_a_new_group_Are_you_sure, rcgr.RCGR_ResultcodeGroupDescription), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, false))
+                    if (MessageBoxResult.Yes == Utils.MessageBoxImpl.MessageBoxShow(Window.GetWindow(this), string.Format(CondorSigma.Resources.F1_The_resultcode_group_0_and_all_resultcodes_for_this_group_will_be_copied_in_a_new_group_Are_you_sure, rcgr.RCGR_ResultcodeGroupDescription), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, false))
                     {
                         RCGR_ResultcodeGroups rcgr_copy = _repository.CopyResultcodeGroup(rcgr);
                         // Needs the new group's number, so it runs after the group itself is

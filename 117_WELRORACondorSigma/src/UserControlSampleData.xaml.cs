@@ -6,6 +6,7 @@ using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.CondorSigma;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

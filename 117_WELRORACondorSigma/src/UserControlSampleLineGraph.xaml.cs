@@ -11,6 +11,7 @@ using Syncfusion.Windows.Chart;
 using WELRORA.SPCDatabase;
 using WELRORA.MeasurementResultStats;
 using WELRORA.Statistics;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 namespace WELRORA.CondorSigma
 {
     public partial class UserControlSampleLineGraph : UserControl

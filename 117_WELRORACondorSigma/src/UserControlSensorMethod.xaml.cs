@@ -5,6 +5,7 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged45;
 
 using WELRORA.UtilsManaged;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 namespace WELRORA.CondorSigma
 {
     public partial class UserControlSensorMethod : UserControl

@@ -22,6 +22,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using WELRORA.SPCExport;
 using WELRORA.ResultCodesCore;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

@@ -570,7 +570,7 @@ namespace WELRORA.CondorSigma
 
  
 
-        public List<UIAuthorisation> GetUIElementsWithAuthorisations()
+        public List<UIAuthorisation> GetUIElementsWithAuthorizations()
         {
             string group = SigmaResources.Test_screen;
 

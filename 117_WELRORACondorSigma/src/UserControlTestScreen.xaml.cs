@@ -41,6 +41,7 @@ using System.Data.Entity.ModelConfiguration.Conventions;
 using WELRORA.PluginModules;
 using WELRORA.MeasurementResultStats;
 using ImageInfo = System.Collections.Generic.KeyValuePair<string, System.Windows.Media.Imaging.BitmapSource>;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 
 namespace WELRORA.CondorSigma

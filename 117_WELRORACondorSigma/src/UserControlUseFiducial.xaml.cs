@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using AutomationModel.Entries;
 
 namespace WELRORA.CondorSigma
 {

@@ -7,6 +7,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SharedClasses;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 
 namespace WELRORA.CondorSigma

@@ -10,6 +10,7 @@ using WELRORA.SPCDatabase;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

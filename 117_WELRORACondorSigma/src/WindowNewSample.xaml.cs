@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SharedClasses;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {
@@ -246,16 +247,16 @@ namespace WELRORA.CondorSigma
                         switch (item.FIELD_Control)
                         {
                             case (int)FieldItemControlThings.ListControlComboNotEditable1:
-                                Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(Properties.Resources.F2_Input_value_for_field_does_not_exist_Make_sure_to_choose_an_existing_value, item.FITM_Value, item.FIELD_Name),
-                                Properties.Resources.Input_error_for_selectonly_control);
+                                Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(CondorSigma.Resources.F2_Input_value_for_field_does_not_exist_Make_sure_to_choose_an_existing_value, item.FITM_Value, item.FIELD_Name),
+                                CondorSigma.Resources.Input_error_for_selectonly_control);
                                 break;
                             case (int)FieldItemControlThings.ListControlTextBox3:
-                                Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(Properties.Resources.F2_Inputvalue_for_field_already_exists_Make_sure_to_type_a_new_value, item.FITM_Value, item.FIELD_Name),
-                                    Properties.Resources.Input_error_for_addonly_control);
+                                Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(CondorSigma.Resources.F2_Inputvalue_for_field_already_exists_Make_sure_to_type_a_new_value, item.FITM_Value, item.FIELD_Name),
+                                    CondorSigma.Resources.Input_error_for_addonly_control);
                                 break;
                             default:
-                                Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(Properties.Resources.F2_Inputvalue_for_field_is_not_correct_Make_sure_to_type_or_select_a_new_value, item.FITM_Value, item.FIELD_Name),
-                                    String.Format(Properties.Resources.F1_Input_error_for, item.FIELD_Name));
+                                Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(CondorSigma.Resources.F2_Inputvalue_for_field_is_not_correct_Make_sure_to_type_or_select_a_new_value, item.FITM_Value, item.FIELD_Name),
+                                    String.Format(CondorSigma.Resources.F1_Input_error_for, item.FIELD_Name));
                                 break;
                         }
                         allitemsok = false;
@@ -275,8 +276,8 @@ namespace WELRORA.CondorSigma
             // be lost.
             if (_measurementwarning)
             {
-                if (MessageBox.Show(Properties.Resources.Are_you_sure_you_wish_to_cancel_creating_a_new_sample_Your_latest_measurement_may_be_lost,
-                    Properties.Resources.Cancel_warning, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MessageBox.Show(CondorSigma.Resources.Are_you_sure_you_wish_to_cancel_creating_a_new_sample_Your_latest_measurement_may_be_lost,
+                    CondorSigma.Resources.Cancel_warning, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     ValueOk = false;
                     Close();
@@ -337,7 +338,7 @@ namespace WELRORA.CondorSigma
         private void ScanBarcodeWithExternalScanner()
         {
             string scanError = null;
-            textMessages.Text = Properties.Resources.WindowNewSample_PerformingManualBarcodeScan;
+            textMessages.Text = CondorSigma.Resources.WindowNewSample_PerformingManualBarcodeScan;
 
             //input box for manual barcode scans
             WindowManualBarcodeScan window = new WindowManualBarcodeScan(this);
@@ -348,16 +349,16 @@ namespace WELRORA.CondorSigma
                 ScannedCode = window.BarcodeScanned;
                 if(String.IsNullOrWhiteSpace(ScannedCode))
                 {
-                     scanError = Properties.Resources.WindowNewSample_ScannedCodeEmpty;
+                     scanError = CondorSigma.Resources.WindowNewSample_ScannedCodeEmpty;
                 }
                 if (scanError == null) 
                 {
-                    textMessages.Text = Properties.Resources.WindowNewSample_BarcodeScannedSuccessfully;
+                    textMessages.Text = CondorSigma.Resources.WindowNewSample_BarcodeScannedSuccessfully;
                     ParseBarcode();
                 }
                 else
                 {
-                    textMessages.Text = Properties.Resources.WindowNewSample_ErrorWhileScanningBarcode + scanError; 
+                    textMessages.Text = CondorSigma.Resources.WindowNewSample_ErrorWhileScanningBarcode + scanError; 
                     barcodeScanError = true;
                 }
             }
@@ -369,7 +370,7 @@ namespace WELRORA.CondorSigma
         /// </summary>
         private async void ScanBarcodeWithInternalScanner(bool autoBarcodeScan)
         {
-            textMessages.Text = Properties.Resources.WindowNewSample_PerformingAutomaticBarcodeScan;
+            textMessages.Text = CondorSigma.Resources.WindowNewSample_PerformingAutomaticBarcodeScan;
             DisableFormControls(autoBarcodeScan);
             string scanError = null;
             // Cleared at the start so an earlier failed scan does not block a confirm after a
@@ -382,7 +383,7 @@ namespace WELRORA.CondorSigma
                 {
                     ScannedCode = _tester.ScanBarcode();
                     if (String.IsNullOrWhiteSpace(ScannedCode))
-                        scanError = Properties.Resources.WindowNewSample_ScannedCodeEmpty;
+                        scanError = CondorSigma.Resources.WindowNewSample_ScannedCodeEmpty;
                     // UI updates and parsing are marshalled back to the dispatcher, since this
                     // lambda runs on a worker thread.
                     WpfControlExtensions.QueueInvoke(() =>
@@ -391,12 +392,12 @@ namespace WELRORA.CondorSigma
                         {
                             if (scanError == null)
                             {
-                                textMessages.Text = Properties.Resources.WindowNewSample_BarcodeScannedSuccessfully;
+                                textMessages.Text = CondorSigma.Resources.WindowNewSample_BarcodeScannedSuccessfully;
                                 ParseBarcode();
                             }
                             else
                             {
-                                textMessages.Text = Properties.Resources.WindowNewSample_ErrorWhileScanningBarcode + scanError; 
+                                textMessages.Text = CondorSigma.Resources.WindowNewSample_ErrorWhileScanningBarcode + scanError; 
                                 barcodeScanError = true;
                             }
                             EnableFormControls(autoBarcodeScan);

@@ -58,7 +58,7 @@ namespace WELRORA.CondorSigma
                 ISensor sensor = assembly.Sensor;
                 if (sensor != null)
                 {
-                    this.Title = String.Format(CondorSigma.Properties.Resources.WindowPreviousCalibrationForSensor_F2_PreviousCalibrations, assembly.Name, sensor.SerialNumber);
+                    this.Title = String.Format(CondorSigma.Resources.WindowPreviousCalibrationForSensor_F2_PreviousCalibrations, assembly.Name, sensor.SerialNumber);
                 }
 
                 // A null or empty history leaves sensorhistories null, so OK shows the
@@ -99,7 +99,7 @@ namespace WELRORA.CondorSigma
                 }
                 else
                 {
-                    Utils.MessageBoxImpl.MessageBoxShow(this, CondorSigma.Properties.Resources.WindowPreviousCalibrationForSensor_MakeDureToSelectASensorHistory, MessageBoxButton.OK);
+                    Utils.MessageBoxImpl.MessageBoxShow(this, CondorSigma.Resources.WindowPreviousCalibrationForSensor_MakeDureToSelectASensorHistory, MessageBoxButton.OK);
                 }
             }
             catch (Exception exc)

@@ -11,6 +11,7 @@ using WELRORA.UtilsManaged45;
 using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
 using WELRORA.MeasurementResultStats;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

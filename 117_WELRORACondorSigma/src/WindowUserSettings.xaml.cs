@@ -205,8 +205,8 @@ namespace WELRORA.CondorSigma
                 if (string.Compare(UserSetting.Name, "welrora", true) == 0)
                 {
                     Utils.MessageBoxImpl.MessageBoxShow(this,
-                        string.Format(Properties.Resources.F1_The_user_name_is_not_allowed_Please_change_this_name, UserSetting.Name),
-                        Properties.Resources.User_name_error,
+                        string.Format(CondorSigma.Resources.F1_The_user_name_is_not_allowed_Please_change_this_name, UserSetting.Name),
+                        CondorSigma.Resources.User_name_error,
                         MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK, false);
                     return;
                 }
@@ -228,8 +228,8 @@ namespace WELRORA.CondorSigma
                             if (textPassword.Password != textConfirm.Password)
                             {
                                 Utils.MessageBoxImpl.MessageBoxShow(this,
-                                    Properties.Resources.The_user_password_and_the_confirm_password_must_be_the_same_Please_check_the_password_or_confirmation,
-                                    Properties.Resources.Password_not_confirmed_error,
+                                    CondorSigma.Resources.The_user_password_and_the_confirm_password_must_be_the_same_Please_check_the_password_or_confirmation,
+                                    CondorSigma.Resources.Password_not_confirmed_error,
                                     MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK, false);
                                 return;
                             }

@@ -13,6 +13,7 @@ using WELRORA.SensorAssemblies;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SharedClasses.Calibration;
+using WELRORA.DatabaseFunctionality.TesterRepository;
 
 namespace WELRORA.CondorSigma
 {

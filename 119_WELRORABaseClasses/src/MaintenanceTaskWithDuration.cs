@@ -18,7 +18,7 @@ namespace WELRORA.BaseClasses
     /// Run through IMaintenanceTask (the cleanup and maintenance screens), the task keeps how long
     /// its last execution took (Duration) and when it was last saved (LastSave).
     /// </summary>
-    public abstract class MaintenanceTaskWithDuration : IMaintenanceTask, IXmlSerializable, INotifyPropertyChanged
+    public abstract partial class MaintenanceTaskWithDuration : IMaintenanceTask, IXmlSerializable, INotifyPropertyChanged
     {
         public abstract string Description { get; }
 

@@ -11,7 +11,7 @@ namespace WELRORA.LeadframeDatastructures
     /// Recipe of one leadframe (strip) type, lengths in metres: its size, where its elements lie
     /// in a row (measured from the left edge), and the magazine it comes in.
     /// </summary>
-    public class LeadframeParameters : ILeadframeParameters
+    public partial class LeadframeParameters : ILeadframeParameters
     {
         public LeadframeParameters()
         {

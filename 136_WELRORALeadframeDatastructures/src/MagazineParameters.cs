@@ -5,7 +5,7 @@ namespace WELRORA.LeadframeDatastructures
     /// <summary>
     /// Recipe of one magazine type, lengths in metres: its slots and size.
     /// </summary>
-    public class MagazineParameters : IMagazineParameters
+    public partial class MagazineParameters : IMagazineParameters
     {
         public MagazineParameters()
         {

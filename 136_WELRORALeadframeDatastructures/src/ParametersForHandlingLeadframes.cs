@@ -9,7 +9,7 @@ namespace WELRORA.LeadframeDatastructures
     /// and mask are, the speeds and margins for detecting, pulling in and pushing back a
     /// leadframe. Stored on the loader as PeripheralFilename.
     /// </summary>
-    public class ParametersForHandlingLeadframes : IParametersForHandlingLeadframes
+    public partial class ParametersForHandlingLeadframes : IParametersForHandlingLeadframes
     {
         public const string PeripheralFilename = "parametersforhandlingleadframes.json";
 

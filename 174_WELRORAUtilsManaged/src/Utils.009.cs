@@ -12,8 +12,6 @@ namespace WELRORA.UtilsManaged
 {
     public static partial class Utils
     {
-        private static readonly ConcurrentDictionary<string, Mutex> claimedControls = new ConcurrentDictionary<string, Mutex>();
-
         /// <summary>
         /// Whether messages may also be spoken (set in the tester's settings screen).
         /// </summary>
@@ -170,22 +168,18 @@ namespace WELRORA.UtilsManaged
         public static void StartNewLogfile() => SetupLogging();
 
         /// <summary>
-        /// Claims control of the named device for this process; false when another process already
-        /// holds it. A claim lasts until the process ends; claiming again here answers true.
+        /// Claims control of the named device for this process and returns the claim, held until it is
+        /// closed; throws ApplicationAlreadyRunningException when another claim on it is still held.
         /// </summary>
-        public static bool TestAndSetControlToCondor(string name)
+        public static Mutex TestAndSetControlToCondor(string name)
         {
-            if (claimedControls.ContainsKey(name))
-            {
-                return true;
-            }
             var mutex = new Mutex(true, "WELRORA.Control." + name, out bool createdNew);
             if (!createdNew)
             {
                 mutex.Dispose();
-                return false;
+                throw new ApplicationAlreadyRunningException("Another application already controls " + name);
             }
-            return claimedControls.TryAdd(name, mutex);
+            return mutex;
         }
     }
 }

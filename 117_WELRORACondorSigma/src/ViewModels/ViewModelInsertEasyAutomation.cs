@@ -9,7 +9,6 @@ using WELRORA.UtilsManaged45;
 using WELRORA.NuGet.GenericIocContainer;
 using WELRORA.NuGet.CameraService.Common;
 using WELRORA.BaseClasses;
-using Tester = WELRORA.CoreCondorSigma.Tester;
 using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.CondorSigma.ViewModels

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using WELRORA.CondorSigma.Views;
-using Tester = WELRORA.CoreCondorSigma.Tester;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 
