@@ -1646,7 +1646,7 @@ namespace WELRORA.Rorze.WaferLoader
                 // the Rorze System sometimes keeps asking for a status report over and over: Status report are the same, there is no need to send them again and again.
                 // async = request by Wafer Loader. For now me means that async = "status report coming from Wafer Loader.
                 // not async (replying to Wafer loader)
-                if (previousStatusCommandParameters != messageData)
+                if (!Equals(previousStatusCommandParameters, messageData))
                 {
                     previousStatusCommandParameters = messageData;
                     SendEventAsync(msg);
@@ -1735,7 +1735,7 @@ namespace WELRORA.Rorze.WaferLoader
 
             SendStatus(true);
 
-            _bondTester.PrepareToReceiveWafer(WaferTypeHelper.WaferType2LiftWafer(waferType), ApplyVacuumToPinsBeforeReceivingWafer);
+            _bondTester.PrepareToReceiveWafer(WaferTypeHelper.WaferType2LiftWafer(waferType), ApplyVacuumToPinsBeforeReceivingWafer, CancellationToken.None);
 
             // Perform various checks before
             // 1. the robot cobots
@@ -1904,7 +1904,7 @@ namespace WELRORA.Rorze.WaferLoader
                                 }
                                 _bondTester.ExchangeRemoteOnline(this);
 
-                                _bondTester.ExecuteSelectedRecipe(this);
+                                _bondTester.ExecuteSelectedRecipe(this, null);
                             }
                             catch (Exception ex)
                             {

@@ -18,6 +18,8 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
     // byte (commandGroups), its command byte and the fields (TesterBitConverter), an event is the
     // group byte, the event byte and the fields; from protocol 0.3 on a big-endian 16-bit length
     // follows the event byte. A client here speaks that protocol the way the tester core does.
+    // One collection: the tests of this assembly that serve the fixed pipe "simDsp" run one after the other.
+    [Collection("simDsp")]
     public class SimDspTests : IClassFixture<SimulatorFixture>
     {
         private readonly SimulatePhysicalTester simulator;
