@@ -108,6 +108,7 @@ namespace WELRORA.CoreCondorSigma
         LeadframeMaskingFailed = 159,
         RightEdgeDetectionOfLeadframeNotSupported = 160,
         MoveMaskOverElementWithIndexNotSupported = 161,
+        LeadFrameSensorError = 162,
 
         HomingProblem = 200,
         ReferencingException = 201,

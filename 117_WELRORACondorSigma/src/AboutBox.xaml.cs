@@ -158,7 +158,7 @@ namespace WELRORA.CondorSigma
 
 		private void BtnBrowseDirectoryToCheck_Click(object sender, RoutedEventArgs e)
 		{
-			_ = Utils45.OperatorLogSend(this, nameof(BtnBrowseDirectoryToCheck_Click));
+			Utils45.OperatorLogSend(this, nameof(BtnBrowseDirectoryToCheck_Click));
 			try
 			{
 				using (FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog())
@@ -184,7 +184,7 @@ namespace WELRORA.CondorSigma
 
 		private async void BtnCheckDirectory_Click(object sender, RoutedEventArgs e)
 		{
-			_ = Utils45.OperatorLogSend(this, nameof(BtnCheckDirectory_Click));
+			Utils45.OperatorLogSend(this, nameof(BtnCheckDirectory_Click));
 			try
 			{
 				// The scan runs off the UI thread. Because of ConfigureAwait(false), nothing after

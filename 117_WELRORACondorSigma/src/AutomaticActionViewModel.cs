@@ -31,7 +31,7 @@ namespace WELRORA.CondorSigma
         /// </summary>
         private void CleanNowCommand_Click()
         {
-            _ = Utils45.OperatorLogSend(this);
+            Utils45.OperatorLogSend(this);
 
             try
             {

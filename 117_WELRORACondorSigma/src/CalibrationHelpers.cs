@@ -34,7 +34,7 @@ internal static class CalibrationHelpers
         // entries this throws IndexOutOfRangeException.
         if (!WELRORA.UtilsManaged.Utils.AlmostEquals(calibratedForceAdcs[0], calibratedForceAdcs[1], 0.000001))
         {
-            throw new CalibrationException("Applying temperature calibration does result in the same force regardless of the temperature", ApplicationErrors.TemperatureCalibrationVerificationFailed);
+            throw new CalibrationException("Applying temperature calibration does result in the same force regardless of the temperature", ApplicationErrors.ErrorInApplyingTemperatureCalibration);
         }
     }
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -116,7 +117,7 @@ namespace WELRORA.CondorSigma
                 {
                     // If the value is new but the control is not editable, the lookup below finds
                     // nothing and the record gets item number -1.
-                    if ((_isEditable == true) && (repository.CheckIfFieldItemNotExists(_fitem.FIELD_FieldNr, newvalue) == true))
+                    if ((_isEditable == true) && (!repository.GetSPCFieldItemsForSPCField(_fitem.FIELD_FieldNr, null, false).Any(i => i.ItemValue == newvalue)))
                     {
                         FITM_FieldItems newitem = repository.InsertFieldItem(_fitem.FIELD_FieldNr);
                         if (newitem != null)
@@ -133,7 +134,7 @@ namespace WELRORA.CondorSigma
                     }
                     else
                     {
-                        Int32? itemnr = repository.GetItemNrforFieldandValue(_fitem.FIELD_FieldNr, newvalue);
+                        Int32? itemnr = repository.GetSPCFieldItemsForSPCField(_fitem.FIELD_FieldNr, null, false).FirstOrDefault(i => i.ItemValue == newvalue)?.ItemNr;
                         if (itemnr != null)
                         {
                             _fitem.FITM_ItemNr = (Int32)itemnr;

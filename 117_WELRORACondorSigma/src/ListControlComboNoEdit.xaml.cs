@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -145,7 +146,7 @@ namespace WELRORA.CondorSigma
                 {
                     // Duplicates of an existing value for this field are rejected with a message.
                     // The editor stays open so the text can be changed.
-                    if (repository.CheckIfFieldItemNotExists(_fitem.FIELD_FieldNr, newvalue) == true)
+                    if (!repository.GetSPCFieldItemsForSPCField(_fitem.FIELD_FieldNr, null, false).Any(i => i.ItemValue == newvalue))
                     {
                         ButtonCancel.Visibility = Visibility.Collapsed;
                         ButtonSave.Visibility = Visibility.Collapsed;

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -83,7 +84,7 @@ namespace WELRORA.CondorSigma
                 _date = (DateTime)datecalendar.SelectedDate;
                 // Dates are stored as their short-date text, so the same day written under a
                 // different culture is not matched.
-                Int32? itemnr = repository.GetItemNrforFieldandValue(_fitem.FIELD_FieldNr, _date.ToShortDateString());
+                Int32? itemnr = repository.GetSPCFieldItemsForSPCField(_fitem.FIELD_FieldNr, null, false).FirstOrDefault(i => i.ItemValue == _date.ToShortDateString())?.ItemNr;
                 if (itemnr == null)
                 {
                     FITM_FieldItems newitem = repository.InsertFieldItem(_fitem.FIELD_FieldNr);

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -74,7 +75,7 @@ namespace WELRORA.CondorSigma
                     ITesterRepository repository = App.MachineParameters.repository;
                     // This control accepts only values not yet stored for the field; an existing
                     // one is rejected with a message.
-                    if (repository.CheckIfFieldItemNotExists(_fitem.FIELD_FieldNr, newvalue) == true)
+                    if (!repository.GetSPCFieldItemsForSPCField(_fitem.FIELD_FieldNr, null, false).Any(i => i.ItemValue == newvalue))
                     {
                         FITM_FieldItems newitem = repository.InsertFieldItem(_fitem.FIELD_FieldNr);
                         if (newitem != null)

@@ -27,6 +27,7 @@ using WELRORA.BarCodeDataCodeService;
 using WELRORA.BaseClasses;
 using WELRORA.CameraManagementService;
 using WELRORA.CondorSigma.Properties;
+using WELRORA.PluggableDeviceFactory;
 using Settings = WELRORA.CondorSigma.Properties.Settings;
 using WELRORA.CondorSigma.Services;
 using WELRORA.CondorSigma.Views;
@@ -211,7 +212,7 @@ namespace WELRORA.CondorSigma
             catch (ManagementException ex)
             {
                 Utils.HandleException(new CondorSigmaException("WMI might be corrupt (See https://stackoverflow.com/questions/6918265/c-sharp-invalid-class-in-a-simple-wmi-query)",
-                    ApplicationErrors.PluggableDeviceFactoryCouldNotBeInitialized, ex), false);
+                    ApplicationErrors.WMIMightBeCorrupt, ex), false);
             }
 
             try
@@ -225,9 +226,9 @@ namespace WELRORA.CondorSigma
                     // parameters are injected into the tester.
                     Tester.TestAlreadyRunning();
                     IObjectFactory objectFactoryToInject = objectFactory;
-                    Tester.Inject(ref objectFactoryToInject);
+                    Tester.Inject(objectFactoryToInject);
                     IMachineParameters machineParameters = this.MachineParameters;
-                    Tester.Inject(ref machineParameters);
+                    Tester.Inject(machineParameters);
                     var asPluggableTester = Tester as IPluggableDevice;
 
                     if (asPluggableTester != null)
@@ -335,9 +336,9 @@ namespace WELRORA.CondorSigma
             {
                 // The factory and machine parameters are injected again before the repository is
                 // rebuilt, so the tester refers to the new database connection.
-                Tester.Inject(ref objectFactory);
+                Tester.Inject(objectFactory);
                 IMachineParameters machineParameters = this.MachineParameters;
-                Tester.Inject(ref machineParameters);
+                Tester.Inject(machineParameters);
                 GetRepository();
                 // The model is set up again against the freshly fetched repository before the UI
                 // reset below, so the screens rebuilt afterwards read from the new database.

@@ -132,10 +132,10 @@ namespace WELRORA.CondorSigma
             var list = new System.Collections.Generic.List<IDisposable>();
             // Only members implementing IDisposable are collected; all are disposed together in
             // one SafeDispose call.
-            list.AddRange(new object[] { Tester, _pluggableDeviceFactory }.GetInterfaceImplementers<IDisposable>());
-            list.AddRange(Peripherals.GetInterfaceImplementers<IDisposable>());
-            list.AddRange(_doTriggers.GetInterfaceImplementers<IDisposable>());
-            list.SafeDispose();
+            list.AddRange(Utils.GetInterfaceImplementers<IDisposable>(new object[] { Tester, _pluggableDeviceFactory }));
+            list.AddRange(Utils.GetInterfaceImplementers<IDisposable>(Peripherals));
+            list.AddRange(Utils.GetInterfaceImplementers<IDisposable>(_doTriggers));
+            Utils.SafeDispose(list);
 
             // References are cleared after disposal so later code sees null rather than disposed
             // devices.
@@ -287,7 +287,7 @@ namespace WELRORA.CondorSigma
             catch (CompositionException cEx)
             {
                 new CondorSigmaException("We could not initialize add-ons. Send a logfile to support@vendor.example",
-                    ApplicationErrors.AddOnInitializeFail, cEx).HandleException();
+                    ApplicationErrors.MEFCompositionException, cEx).HandleException();
             }
             catch (Exception exception)
             {

@@ -424,7 +424,7 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
                 // Thrown after the title and rights are updated, so the UI matches the new user
                 // even without a tester.
                 if (Tester == null)
-                    throw new CondorSigmaException("Tester not connected", ApplicationErrors.TesterNotConnected);
+                    throw new CondorSigmaException("Tester not connected", ApplicationErrors.NotConnected);
 
                 Task.Run(() =>
                 {
@@ -614,7 +614,7 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
 
             try
             {
-                ILight[] lights = _cameraManagementService.GetAllLights();
+                ILight[] lights = _cameraManagementService.GetAllLights().ToArray();
                 if (lights != null) foreach (ILight light in lights) light.TurnOff();
             }
             catch (Exception ex)

@@ -142,7 +142,7 @@ namespace WELRORA.CondorSigma
                 container = Context.GetInstance().CompositionContainer;
                 // Passed by ref; the container field is not used afterwards, so only the tester's
                 // view of it matters.
-                Tester.InjectCompositionContainer(ref container);
+                Tester.InjectCompositionContainer(container);
             }
             catch (Exception ex)
             {
@@ -152,12 +152,12 @@ namespace WELRORA.CondorSigma
             {
                 // Copied into a local because a property cannot be passed by ref.
                 var iasList = Peripherals;
-                Tester.Inject(ref iasList);
+                Tester.Inject(iasList);
             }
 
             // Passed by ref on the field itself, so the tester may replace the window's system
             // state manager; later code here reads _systemStateManager after this call.
-            Tester.Inject(ref _systemStateManager);
+            Tester.Inject(_systemStateManager);
 
             Tester.SetAutomationExecutionEngine(_recipeExecutionService);
 
@@ -170,28 +170,28 @@ namespace WELRORA.CondorSigma
                 // ReSharper disable once RedundantAssignment
                 var injectable = Buzzer;
                 // Local copy so the Buzzer property is not written back through ref.
-                Tester.InjectBuzzer(ref injectable);
+                Tester.InjectBuzzer(injectable);
             }
 
             // By ref on the field: whatever the tester assigns becomes the window's barcode
             // scanner.
-            Tester.InjectBarcodeScanner(ref _barcodeScanner);
+            Tester.InjectBarcodeScanner(_barcodeScanner);
 
-            Tester.InjectMockLeadframeHandlingModule(ref _controlMockLeadframeHandlingModule);
+            Tester.InjectMockLeadframeHandlingModule(_controlMockLeadframeHandlingModule);
 
             {
                 // ReSharper disable once RedundantAssignment
                 var tweezerList = _tweezers;
                 // The container field is passed by ref and may be replaced; the tweezer list goes
                 // through a local so _tweezers itself is not reassigned.
-                Tester.InjectTweezers(ref _tweezerContainer, ref tweezerList);
+                Tester.InjectTweezers(_tweezerContainer, tweezerList);
             }
 
             try
             {
                 // ReSharper disable once RedundantAssignment
                 var dto = _digitalIoExtensions;
-                Tester.InjectDigitalIOExtensions(ref dto);
+                Tester.InjectDigitalIOExtensions(dto);
             }
             catch (Exception ex)
             {
@@ -201,7 +201,7 @@ namespace WELRORA.CondorSigma
             {
                 // ReSharper disable once RedundantAssignment
                 var dto = AnalogOutputConsumers;
-                Tester.InjectAnalogIOConsumers(ref dto);
+                Tester.InjectAnalogIOConsumers(dto);
             }
 
             {
@@ -211,7 +211,7 @@ namespace WELRORA.CondorSigma
                 {
                     // ReSharper disable once RedundantAssignment
                     var tmpExternalInputTrigger = ExternalInputTrigger;
-                    Tester.InjectExternalInputTrigger(ref tmpExternalInputTrigger);
+                    Tester.InjectExternalInputTrigger(tmpExternalInputTrigger);
                 }
             }
 
@@ -223,7 +223,7 @@ namespace WELRORA.CondorSigma
                         // ReSharper disable once RedundantAssignment
                         var tmpSimpleInlineMachine = _simpleInlineMachine;
 
-                        Tester.InjectSimpleInlineMachine(ref tmpSimpleInlineMachine);
+                        Tester.InjectSimpleInlineMachine(tmpSimpleInlineMachine);
                     }
                     catch (Exception ex)
                     {
@@ -241,7 +241,7 @@ namespace WELRORA.CondorSigma
                     {
                         // ReSharper disable once RedundantAssignment
                         var stackLight = _stackLight;
-                        Tester.InjectStacklight(ref stackLight);
+                        Tester.InjectStacklight(stackLight);
                     }
                     catch (Exception ex)
                     {
@@ -254,7 +254,7 @@ namespace WELRORA.CondorSigma
                     {
                         // By ref on the field, so the tester may swap the mock stack light held by
                         // the window.
-                        Tester.InjectStacklight(ref _mockStacklight);
+                        Tester.InjectStacklight(_mockStacklight);
                     }
                     catch (Exception ex)
                     {
@@ -271,7 +271,7 @@ namespace WELRORA.CondorSigma
                     // receives it.
                     _waferLoader.InjectMapVariableNamesToFieldNamesService(_mapVariableNameToFieldNameServiceUi);
 
-                    Tester.InjectWaferloader(ref _waferLoader);
+                    Tester.InjectWaferloader(_waferLoader);
                 }
                 catch (Exception ex)
                 {
@@ -285,16 +285,16 @@ namespace WELRORA.CondorSigma
                 Tester.LeadframeLoader == null)
             {
                 Utils.ReportError(
-                    new ConfigurationException(
+                    new WELRORA.CoreCondorSigma.ConfigurationException(
                                                "Check your configuration. Have a workholder for leadframes but no leadframe loader is a weird, not supported, configuration. Maybe the leadframe loader software cannot be loaded. Contact support",
-                                               ApplicationErrors.FUR_OnlyWorkholderForLeadframes
+                                               WELRORA.CoreCondorSigma.ApplicationErrors.NoLeadframeLoader
                                               ));
             }
 
             {
                 // ReSharper disable once RedundantAssignment
                 var doTriggers = _doTriggers;
-                Tester.InjectDoTriggers(ref doTriggers);
+                Tester.InjectDoTriggers(doTriggers);
             }
 
             // Adds the system state manager to the status bar list, creating the list if needed.
@@ -316,19 +316,19 @@ namespace WELRORA.CondorSigma
                 var components = ComponentsWithStatusBar;
                 // Must follow the addition above, otherwise the tester receives the list without
                 // the system state manager.
-                Tester.InjectComponentsWithStatusBar(ref components);
+                Tester.InjectComponentsWithStatusBar(components);
             }
 
-            Tester.InjectExternalMotionPlatform(ref _externalMotionPlatform);
+            Tester.InjectExternalMotionPlatform(_externalMotionPlatform);
 
             try
             {
                 // These four share one try: if one throws, the ones after it in this block are not
                 // injected.
-                Tester.InjectSafetyControl(ref _safetyControl);
-                Tester.InjectExternalTouchdownProvider(ref _externalTouchdownProvider);
-                Tester.InjectSlowSpeedModeProvider(ref _slowSpeedModeProvider);
-                Tester.InjectExternalProgressIndicator(ref _externalProgressIndicator);
+                Tester.InjectSafetyControl(_safetyControl);
+                Tester.InjectExternalTouchdownProvider(_externalTouchdownProvider);
+                Tester.InjectSlowSpeedModeProvider(_slowSpeedModeProvider);
+                Tester.InjectExternalProgressIndicator(_externalProgressIndicator);
             }
             catch (Exception ex)
             {
@@ -337,7 +337,7 @@ namespace WELRORA.CondorSigma
 
             try
             {
-                Tester.InjectRotatingTable(ref _rotatingTable);
+                Tester.InjectRotatingTable(_rotatingTable);
             }
             catch (Exception ex)
             {
@@ -351,7 +351,7 @@ namespace WELRORA.CondorSigma
 
                 // The window injects itself through its IKnownModuleEPTStatus role; the cast into
                 // a local is needed because 'this' cannot be passed by ref.
-                Tester.InjectIKnowModuleEPTStatus(ref tmp);
+                Tester.InjectIKnowModuleEPTStatus(tmp);
             }
             catch (Exception ex)
             {
@@ -409,14 +409,14 @@ namespace WELRORA.CondorSigma
 
                 if (measurementUnit == null)
                 {
-                    throw new CondorSigmaException("No measurement unit", ApplicationErrors.SPW_NoMeasurementUnit);
+                    throw new CondorSigmaException("No measurement unit", ApplicationErrors.NoMeasurementUnit);
                 }
 
                 var sensorAssemblies = measurementUnit.SensorAssemblies;
 
                 if (sensorAssemblies == null)
                 {
-                    throw new CondorSigmaException("No sensors", ApplicationErrors.SPW_NoSensors);
+                    throw new CondorSigmaException("No sensors", ApplicationErrors.NoValidSensorAvailable);
                 }
 
                 // First pass: every sensor assembly without a stored setting gets a default
@@ -579,7 +579,7 @@ namespace WELRORA.CondorSigma
                 {
                     // A missing native library is reported as an installation error rather than a
                     // generic failure.
-                    Utils.ReportError(new CondorSigmaException("Installation error", ApplicationErrors.SPW_InstallationError, ex));
+                    Utils.ReportError(new CondorSigmaException("Installation error", ApplicationErrors.InstallationError, ex));
                 }
                 catch (Exception ex)
                 {

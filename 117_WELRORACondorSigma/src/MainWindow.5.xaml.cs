@@ -143,7 +143,7 @@ namespace WELRORA.CondorSigma
 					{
 						// User names are made into valid file names; two users whose names map to
 						// the same file name overwrite each other's backup.
-						var destFile = Utils.mkValidFileName(item.Name, ".xml");
+						var destFile = Utils.mkValidFileName(item.Name) + ".xml";
 						XmlUtils.XmlWriteWithTypeInfoFile(Path.Combine(dbBackupDir, destFile), "User", item);
 					}
 					catch (IOException ioe)
@@ -340,7 +340,7 @@ namespace WELRORA.CondorSigma
 			Utils45.LogFunctionCall(this);
 			// The directory must exist and must not be a drive root; each failure throws before
 			// any wait window opens.
-			var databaseDirectory = Utils.FolderBrowserDialog(this, WELRORA.CondorSigma.Resources.Select_a_directory_path_for_the_database_files);
+			var databaseDirectory = Utils.FolderBrowserDialog(this);
 			if (string.IsNullOrEmpty(databaseDirectory))
 				throw new DatabaseCreationException("The database path is not selected. The database can not be created");
 			if (!Directory.Exists(databaseDirectory))
@@ -779,7 +779,7 @@ namespace WELRORA.CondorSigma
 			catch (Exception ex)
 			{
 				Utils.HandleException(ex);
-				Utils.ReportError(new CondorSigmaException("Backing-up system files failed", ApplicationErrors.SystemFileBackupError, ex));
+				Utils.ReportError(new CondorSigmaException("Backing-up system files failed", ApplicationErrors.BackingUpSystemFilesFailed, ex));
 			}
 		}
 
@@ -794,7 +794,7 @@ namespace WELRORA.CondorSigma
 			catch (Exception ex)
 			{
 				Utils.HandleException(ex);
-				Utils.ReportError(new CondorSigmaException("Backing-up system files failed", ApplicationErrors.SystemFileBackupError, ex));
+				Utils.ReportError(new CondorSigmaException("Backing-up system files failed", ApplicationErrors.BackingUpSystemFilesFailed, ex));
 			}
 		}
 
@@ -855,7 +855,7 @@ namespace WELRORA.CondorSigma
 								{
 									Utils.ReportError(new CondorSigmaException(
 										                  "Restore system files from '" + directory + "' failed",
-										                  ApplicationErrors.SystemFileRestoreError, ex));
+										                  ApplicationErrors.RestoreSystemFilesFailed, ex));
 								}
 							});
 					}

@@ -109,19 +109,19 @@ namespace WELRORA.CondorSigma
                     // in when no real one is present, so the tester always receives a manager.
                     if (_stackLight == null)
                     {
-                        _systemStateManager = new SystemStateManager(ref _mockStacklight, ref semiE10ToStacklightStateMapper, ref _dialogService);
+                        _systemStateManager = new SystemStateManager(_mockStacklight, semiE10ToStacklightStateMapper, _dialogService);
                     }
                     else
                     {
                         // A local copy is needed because the constructor takes the stacklight by
                         // ref, and the ref must not be able to replace the _stackLight field.
                         IStacklight stackLight = _stackLight;
-                        _systemStateManager = new SystemStateManager(ref stackLight, ref semiE10ToStacklightStateMapper, ref _dialogService);
+                        _systemStateManager = new SystemStateManager(stackLight, semiE10ToStacklightStateMapper, _dialogService);
                     }
 
                     // The tester must be injected again, otherwise it keeps the manager built with
                     // the old mapper.
-                    Tester.Inject(ref _systemStateManager);
+                    Tester.Inject(_systemStateManager);
                 }
             }
             catch (Exception ex)

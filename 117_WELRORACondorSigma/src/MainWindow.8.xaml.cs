@@ -80,7 +80,7 @@ namespace WELRORA.CondorSigma
                     // InjectDigitalIOExtensions takes the sequence by ref, so it is first copied
                     // into a local of the interface type.
                     IEnumerable<IDigitalIOProvider> digitalIoExtensions = _digitalIoExtensions;
-                    Tester.InjectDigitalIOExtensions(ref digitalIoExtensions);
+                    Tester.InjectDigitalIOExtensions(digitalIoExtensions);
                     SigmaApplicationResolver.ResolveAndInitializeViewModelMockDigitalIoModule(mockDigitalIoService, this);
                 }
 
@@ -291,7 +291,7 @@ namespace WELRORA.CondorSigma
                 var barcodeScanner = SigmaApplicationResolver.SigmaMainResolver.ResolveService<IMockBarcodeScannerServiceUi>();
                 barcodeScanner.Initialize(((JToken)mockBarcodeScanner.Settings).ToObject<MockBarcodeScannerServiceSettings>());
                 _barcodeScanner = barcodeScanner;
-                Tester.InjectBarcodeScanner(ref _barcodeScanner);
+                Tester.InjectBarcodeScanner(_barcodeScanner);
             }
 
             if (IsServiceSelected(ServiceIds.MockStacklight, out _))
@@ -304,11 +304,11 @@ namespace WELRORA.CondorSigma
                 // The system state manager is rebuilt around the mock stacklight. The Loadport
                 // block above has already received the previous _systemStateManager, so this one
                 // only affects code that uses it later.
-                _systemStateManager = new SystemStateManager(ref stacklightService, ref semiE10ToStacklightStateMapper, ref _dialogService);
+                _systemStateManager = new SystemStateManager(stacklightService, semiE10ToStacklightStateMapper, _dialogService);
                 // The constructor takes the stacklight by ref, so the local is set back to the
                 // mock before it is injected into Tester.
                 stacklightService = stacklight;
-                Tester.InjectStacklight(ref stacklightService);
+                Tester.InjectStacklight(stacklightService);
             }
 
             if (IsServiceSelected(ServiceIds.MockLeadframeWorkholder, out var mockLeadframeWorkholderService))
@@ -328,7 +328,7 @@ namespace WELRORA.CondorSigma
                 // because this assignment comes later.
                 _workholderForLeadframes = mockLeadframeWorkholder;
                 _controlMockLeadframeHandlingModule = mockLeadframeWorkholder;
-                Tester.InjectMockLeadframeHandlingModule(ref _controlMockLeadframeHandlingModule);
+                Tester.InjectMockLeadframeHandlingModule(_controlMockLeadframeHandlingModule);
             }
             
             // The real light curtain is used only when the factory host link is enabled and
@@ -355,7 +355,7 @@ namespace WELRORA.CondorSigma
             // applies, null is injected, which removes the curtain from Tester.
             Tester.LightCurtain?.TurnOff();
             lightCurtain?.Initialize(OnLightCurtainDetectionFailed);
-            Tester.InjectLightCurtain(ref lightCurtain);
+            Tester.InjectLightCurtain(lightCurtain);
 
             if (IsServiceSelected(ServiceIds.MockSmemaSimpleInlineMachine, out var mockSmemaSimpleInlineMachineService))
             {

@@ -225,7 +225,7 @@ namespace WELRORA.CondorSigma
           if (newUICulture != null)
           {
             var textInfo = newUICulture.TextInfo;
-            FlowDirection = textInfo.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            FlowDirection = textInfo.IsRightToLeft ? System.Windows.FlowDirection.RightToLeft : System.Windows.FlowDirection.LeftToRight;
             IsTopToBottomLanguage = WELRORA.UtilsManaged.CultureInfoHelper.IsTopToBottomLanguage(newUICulture);
           }
           _softwareAuthorizationShouldBeReloadedBecauseOfCultureChange = true;
@@ -270,10 +270,10 @@ namespace WELRORA.CondorSigma
         // Copied to a local because the value is passed by ref, so the manager cannot replace the
         // _stackLight field.
         var stackLight = _stackLight;
-        _systemStateManager = new SystemStateManager(ref stackLight, ref stacklightStateMapper, ref _dialogService);
+        _systemStateManager = new SystemStateManager(stackLight, stacklightStateMapper, _dialogService);
       }
       else
-        _systemStateManager = new SystemStateManager(ref _mockStacklight, ref stacklightStateMapper, ref _dialogService);
+        _systemStateManager = new SystemStateManager(_mockStacklight, stacklightStateMapper, _dialogService);
     }
 
     private void InitializeAutomationDataService()
@@ -678,7 +678,7 @@ namespace WELRORA.CondorSigma
       catch (System.DllNotFoundException dllNotFoundException)
       when (dllNotFoundException.Message.Contains("WELRORA.Communications.dll"))
       {
-        throw new CondorSigmaException("Cannot control the tweezer. Try installing 'vcredist_x64.exe' from Resources\\Install\\Microsoft", ApplicationErrors.TweezeMDLLExceptionThrown, dllNotFoundException);
+        throw new CondorSigmaException("Cannot control the tweezer. Try installing 'vcredist_x64.exe' from Resources\\Install\\Microsoft", ApplicationErrors.MicrosoftVCRedistributables64NotInstalled, dllNotFoundException);
       }
     }
 
@@ -695,7 +695,7 @@ namespace WELRORA.CondorSigma
       if (Tester == null)
       {
         throw new CondorSigmaException("Tester not connected",
-          ApplicationErrors.TesterNotConnected);
+          ApplicationErrors.NotConnected);
       }
 
       ((IGeneralControlApi)Tester).EnableJoysticks(false, false);

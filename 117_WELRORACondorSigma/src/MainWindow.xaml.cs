@@ -415,7 +415,7 @@ namespace WELRORA.CondorSigma
         private int _nrOfResolvableErrors;
         private string _firmwareDir;
         private ITester _tester;
-        private TextualStateType _textualStateType = TextualStateType.Neutral;
+        private TextualStateType _textualStateType = TextualStateType.Message;
         private IUser _user;
         private MachineParameters _machineParameters;
         private ObservableDictionary<IPublishesModuleStatusChangedEvents, ModuleStatus> _equipmentStatusses;

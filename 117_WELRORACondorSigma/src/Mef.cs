@@ -514,7 +514,7 @@ namespace WELRORA.CondorSigma
                 default:
                     throw new BackwardCompatibiltyDigitalIoException(
                               "No digitalIOConsumer named '" + lowerCaseNameDigitalIoConsumer + "' found in lookup table",
-                              ApplicationErrors.BackwardsCompatibilityIssue);
+                              ApplicationErrors.BackwardCompatibiltyDigitalIoException);
             }
         }
 
@@ -547,7 +547,7 @@ namespace WELRORA.CondorSigma
             }
                 throw new BackwardCompatibiltyDigitalIoException(
                     "Cannot find directory with '" + lowerCaseComponentSubDir + "'" + " in path in directories with MEF modules",
-                    ApplicationErrors.BackwardsCompatibilityIssue);      
+                    ApplicationErrors.BackwardCompatibiltyDigitalIoException);      
         }
 
         /// <summary>

@@ -46,8 +46,8 @@ namespace WELRORA.CondorSigma
                         MethodTypeClass = mt.MethodType.Name,
                         MethodTypeHelp = mt.HelpText,
                         MethodTypeName = BaseMethod.MethodInterfaceToText(mt),
-                        MethodTypePictGray = mt.Pictogram,
-                        MethodTypePictWhite = mt.PictogramForLightBackground
+                        MethodTypePictGray = mt.Pictogram as BitmapImage,
+                        MethodTypePictWhite = mt.PictogramForLightBackground as BitmapImage
                     };
                     retList.Add(oMethod);
                 }

@@ -31,7 +31,7 @@ namespace WELRORA.CondorSigma
             if(!IsLargeAddressAware)
             {
                 Utils.ReportError(new CondorSigmaException("The application cannot handle large bitmap images or image recognition (Halcon) (is not 'LargeAddressAware')", 
-                                        ApplicationErrors.SystemNotLargeAddressAware));
+                                        ApplicationErrors.NotLargeAddressAware));
             }
         }
 

@@ -28,6 +28,7 @@ using WELRORA.CondorSigma.Views;
 using WELRORA.ImageProcessing;
 using WELRORA.ImageProcessing.ServiceUI;
 using WELRORA.AutomationDataService.ServiceUI;
+using WELRORA.CondorSigma.Database;
 
 namespace WELRORA.CondorSigma
 {

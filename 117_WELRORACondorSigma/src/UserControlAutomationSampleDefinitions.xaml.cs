@@ -192,9 +192,9 @@ namespace WELRORA.CondorSigma
             // The speed fields are filled by SetTesterSpeeds, so these bindings and the
             // PropertyChanged hooks below must come after that call or they would see null.
             this.velocityMaxSettings.DataContext = this.maxSpeed;
-            this.velocityMaxSettings.Child = new WELRORA.MoveApi.UserControlVelocityXYZPUserUnits();
+            this.velocityMaxSettings.Child = new WELRORA.SharedClasses.UserControlVelocityXYZPUserUnits();
             this.velocityLowSettings.DataContext = this.lowSpeed;
-            this.velocityLowSettings.Child = new WELRORA.MoveApi.UserControlVelocityXYZPUserUnits();
+            this.velocityLowSettings.Child = new WELRORA.SharedClasses.UserControlVelocityXYZPUserUnits();
 
             this.buttonCurrentZHeight.Click += (s, e) =>
             {

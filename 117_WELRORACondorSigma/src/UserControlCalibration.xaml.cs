@@ -195,7 +195,7 @@ namespace WELRORA.CondorSigma
 		private void ReducePowerToTheStages()
 		{
 			Trace.WriteLine("Reducing power to the stages");
-			this.Tester.PrepareStages(0);
+			this.Tester.PrepareStages(0, null);
 		}
 
 		private void SaveCalibrationData()
@@ -720,7 +720,7 @@ namespace WELRORA.CondorSigma
 				}
 				sensorcombo.IsEnabled = false;
 			}, functionName + ", Prepare the sensor combo box for changing the sensor");
-			await TaskServices.RunTask("UserControlCalibration.comboSensorList_SelectionChanged,rotate to the selected sensor", () => this.Tester.SelectSensorByPosition(selectedPosition)).ConfigureAwait(false);
+			await TaskServices.RunTask("UserControlCalibration.comboSensorList_SelectionChanged,rotate to the selected sensor", () => this.Tester.SelectSensorByPosition(selectedPosition, true)).ConfigureAwait(false);
 			// After ConfigureAwait(false) this continues on a pool thread, so control access goes
 			// through the dispatcher.
 			TaskServices.PerformInvokeDispatcherAction(() =>
@@ -1152,11 +1152,11 @@ namespace WELRORA.CondorSigma
 									{
 										if (startStopSegementHigherComparerAverage == startStopSegementLowestcomparerAverage)
 										{
-											throw new CalibrationException("The previous and current average ADC values can not be the same! Prev average ADC: " + startStopSegementLowestcomparerAverage + " Current average ADC: " + startStopSegementHigherComparerAverage, ApplicationErrors.CalibrationFactor);
+											throw new CalibrationException("The previous and current average ADC values can not be the same! Prev average ADC: " + startStopSegementLowestcomparerAverage + " Current average ADC: " + startStopSegementHigherComparerAverage, ApplicationErrors.ADCountsForForceSensorNotTrusted);
 										}
 										else
 										{
-											throw new CalibrationException("Unexpected decline in average ADC. Prev weight: " + startStopSegementLowestcomparer + " Current Weight: " + startStopSegementHigherComparer + " Prev average ADC: " + startStopSegementLowestcomparerAverage + " Current average ADC: " + startStopSegementHigherComparerAverage, ApplicationErrors.CalibrationDecline);
+											throw new CalibrationException("Unexpected decline in average ADC. Prev weight: " + startStopSegementLowestcomparer + " Current Weight: " + startStopSegementHigherComparer + " Prev average ADC: " + startStopSegementLowestcomparerAverage + " Current average ADC: " + startStopSegementHigherComparerAverage, ApplicationErrors.UnexpectedDeclineInADCValues);
 										}
 									}
 								}
@@ -1565,14 +1565,14 @@ namespace WELRORA.CondorSigma
 				PrintCalibrationReport printer = new PrintCalibrationReport();
 				printer.Initialize(Window.GetWindow(this), this.Tester, this.repository, this.machineParameters, this.machineParameters, this.machineParameters.CurrentUser, this.calibration_measurements, measurements, this.showprevious);
 
-				if (reportMode == ENReportModes.ReportDesigner)
+				if (reportMode == ENReportModes.Edit)
 				{
 					// The cursor is reset before the report editor opens, so the editor does not
 					// show the wait cursor.
 					Mouse.OverrideCursor = null;
 					printer.LoadReportEditor();
 				}
-				else if (reportMode == ENReportModes.Preview)
+				else if (reportMode == ENReportModes.Print)
 				{
 					printer.LoadPrinterPreview();
 				}
@@ -1625,7 +1625,7 @@ namespace WELRORA.CondorSigma
 					Utils45.GetNameOfCallingFunction();
 					if (sensorAssembly == null || !sensorAssembly.IsValid())
 					{
-						throw new CalibrationException($"No sensor available or sensor not valid", ApplicationErrors.CalibrationParameters);
+						throw new CalibrationException($"No sensor available or sensor not valid", ApplicationErrors.NoValidSensorAvailable);
 					}
 
 					this.calibration_measurements.Set(sensorAssembly);
@@ -1641,7 +1641,7 @@ namespace WELRORA.CondorSigma
 					// ranges. The run is refused before any lift.
 					if (maxForce == 0)
 					{
-						throw new CalibrationException($"Current sensor {sensorAssembly.Sensor?.SerialNumber} has a maximum force of {formatter.Convert(sensorAssembly.Sensor?.MaxValue, typeof(string), null, UnitForcePreset.Culture)} {UnitForcePreset.UnitInBrackets}. This maximum force is not supported for the currently available force ranges. Please adjust the maximum force or make a requirement to add a new force range to the available ranges.", ApplicationErrors.CalibrationForceRange);
+						throw new CalibrationException($"Current sensor {sensorAssembly.Sensor?.SerialNumber} has a maximum force of {formatter.Convert(sensorAssembly.Sensor?.MaxValue, typeof(string), null, UnitForcePreset.Culture)} {UnitForcePreset.UnitInBrackets}. This maximum force is not supported for the currently available force ranges. Please adjust the maximum force or make a requirement to add a new force range to the available ranges.", ApplicationErrors.ConfigurationError);
 					}
 
 					comparer = maxForce;
@@ -1743,7 +1743,7 @@ namespace WELRORA.CondorSigma
 				calMethod.SetParentWindow(Window.GetWindow(this));
 			});
 
-			await Task.Run(() => this.Tester.PerformActionAsync(this.RunCalibrationMethod(calMethod), cancel));
+			await Task.Run(() => ((IWrapAroundJoystick)this.Tester).PerformActionAsync(this.RunCalibrationMethod(calMethod), cancel));
 		}
 
 		private static void CollapseAllContextMenuItems(ContextMenu menu)
@@ -1812,7 +1812,7 @@ namespace WELRORA.CondorSigma
 			try
 			{
 				this.SaveCalibrationData();
-				this.LaunchWindow(this.calibration_measurements.calibrationmeasurements, ENReportModes.Preview);
+				this.LaunchWindow(this.calibration_measurements.calibrationmeasurements, ENReportModes.Print);
 			}
 			catch (Exception err)
 			{
@@ -1842,7 +1842,7 @@ namespace WELRORA.CondorSigma
 			{
 				this.SaveCalibrationData();
 				// whole list is supplied to see what has previously been tested, sorting is done in printclass itself
-				this.LaunchWindow(this.calibration_measurements.calibrationmeasurements, ENReportModes.ReportDesigner);
+				this.LaunchWindow(this.calibration_measurements.calibrationmeasurements, ENReportModes.Edit);
 			}
 			catch (Exception err)
 			{
@@ -1960,15 +1960,15 @@ namespace WELRORA.CondorSigma
 				// temperature ADC values in the first two, before GetCoefficients is called.
 				if (averagedTemperatureADCs == null || normalisedAveragedForceADCs == null || averagedTemperatureADCs.Length <= 1 || normalisedAveragedForceADCs.Length <= 1)
 				{
-					throw new CalibrationException("For temperature calibration the maximum weight needs to be lifted at two different temperatures! Calculation not possible", ApplicationErrors.CalibrationTempNoWeights);
+					throw new CalibrationException("For temperature calibration the maximum weight needs to be lifted at two different temperatures! Calculation not possible", ApplicationErrors.TemperatureCalibrationShouldBeDoneAtDifferentTemperatures);
 				}
 				if (normalisedAveragedForceADCs[1] == normalisedAveragedForceADCs[0])
 				{
-					throw new CalibrationException($"Please check the sensor assembly's sensor. Both force values are {normalisedAveragedForceADCs[0]} [AD Counts]", ApplicationErrors.CalibrationTempADC2);
+					throw new CalibrationException($"Please check the sensor assembly's sensor. Both force values are {normalisedAveragedForceADCs[0]} [AD Counts]", ApplicationErrors.ADCountsForForceSensorNotTrusted);
 				}
 				if (averagedTemperatureADCs[1] == averagedTemperatureADCs[0])
 				{
-					throw new CalibrationException($"Please check the sensor assembly's temperature sensor. Both values are {averagedTemperatureADCs[0]} [AD Counts]", ApplicationErrors.CalibrationTempADC2);
+					throw new CalibrationException($"Please check the sensor assembly's temperature sensor. Both values are {averagedTemperatureADCs[0]} [AD Counts]", ApplicationErrors.ADCountsForTemperatureOnForceSensorNotTrusted);
 				}
 				ICalculateCoefficientsTemperatureCalibrationForceSensor calc = new CalculateCoefficientsTemperatureCalibrationForceSensor();
 				calc.GetCoefficients(averagedTemperatureADCs, normalisedAveragedForceADCs, out double coefposition, out double coefmultiplier);
@@ -2304,7 +2304,7 @@ namespace WELRORA.CondorSigma
 				var result = this.dbCalibrationMeasurements.InputHitTest(p);
 				if (result != null)
 				{
-					var row = result.GetVisualParent<Xceed.Wpf.DataGrid.Row>();
+					var row = WpfUtils.GetVisualParent<Xceed.Wpf.DataGrid.Row>(result);
 					if (row != null)
 					{
 						this.dbCalibrationMeasurements.SelectedItem = row.DataContext;
@@ -2333,7 +2333,7 @@ namespace WELRORA.CondorSigma
 				var result = this.dbTemperatureMeasurements.InputHitTest(p);
 				if (result != null)
 				{
-					var row = result.GetVisualParent<Xceed.Wpf.DataGrid.Row>();
+					var row = WpfUtils.GetVisualParent<Xceed.Wpf.DataGrid.Row>(result);
 					if (row != null)
 					{
 						this.dbTemperatureMeasurements.SelectedItem = row.DataContext;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using WELRORA.UtilsManaged;
 using WELRORA.BaseClasses;
 using WELRORA.UtilsManaged45;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
 
 namespace WELRORA.CondorSigma
 {
@@ -38,8 +39,8 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    MethodRecord usemethod = machineParameters.CurrentlySelectedMethod;
-                    ButtonEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
+                    IMethod usemethod = machineParameters.CurrentlySelectedMethod;
+                    ButtonEdit.Visibility = UtilsReports.IsReportEditorAllowed(machineParameters.CurrentUser);
 
                     this.axisX.Header = WELRORA.CondorSigma.Resources.Histogram_of_all_measurements +
                                         string.Format(" X-{0}: ", WELRORA.CondorSigma.Resources.axis) + " " +
@@ -87,8 +88,8 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    MethodRecord usemethod = machineParameters.CurrentlySelectedMethod;
-                    ButtonEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
+                    IMethod usemethod = machineParameters.CurrentlySelectedMethod;
+                    ButtonEdit.Visibility = UtilsReports.IsReportEditorAllowed(machineParameters.CurrentUser);
 
                     string rightHeaderPart = "";
                     if (_datatype == GraphDataType.Measurement)
@@ -274,7 +275,7 @@ namespace WELRORA.CondorSigma
                 bool ret = UtilsSyncfusion.SaveGraphForReport(histoGram);
                 if (ret)
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Histogram, false);
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Histogram, false);
                 }
             }
             catch (Exception ex)
@@ -291,7 +292,7 @@ namespace WELRORA.CondorSigma
                 bool ret = UtilsSyncfusion.SaveGraphForReport(histoGram);
                 if (ret)
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Histogram, true);
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Histogram, true);
                 }
             }
             catch (Exception ex)

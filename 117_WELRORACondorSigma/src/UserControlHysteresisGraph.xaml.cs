@@ -239,13 +239,13 @@ namespace WELRORA.CondorSigma
             // sample passes the threshold test.
             double threshold = double.MinValue;
 
-            IMethodRequiringBondTester bondmeth = meassetting.Method;
+            IMethodRequiringBondTester bondmeth = meassetting.Method as IMethodRequiringBondTester;
             if (bondmeth != null)
             {
                 MeasurementGraphSettings gs = bondmeth.MeasurementGraphSettings;
                 if (gs != null)
                 {
-                    threshold = gs.GraphThreshold;
+                    threshold = gs.GraphThreshold ?? threshold;
                 }
             }
 
@@ -628,19 +628,19 @@ namespace WELRORA.CondorSigma
             List<ITestResult> testresults = _imeas.TestResults;
             if (testresults != null)
             {
-                ITestResult touchdown_force = testresults.Find(t => t.TestResultType == TestResultType.Touchdown_force);
+                ITestResult touchdown_force = testresults.Find(t => t.TestResultType == TestResultType.TouchdownForce);
                 if (touchdown_force != null && touchdown_force.Value >= threshold)
                 {
                     AddForceValue(touchdown_force.Value, width, sample_data, returndata, startposition, corr, threshold);
                 }
 
-                ITestResult auto_touchdown_force = testresults.Find(t => t.TestResultType == TestResultType.Automatic_Touchdown_force);
+                ITestResult auto_touchdown_force = testresults.Find(t => t.TestResultType == TestResultType.TouchdownForce);
                 if (auto_touchdown_force != null && auto_touchdown_force.Value >= threshold)
                 {
                     AddForceValue(auto_touchdown_force.Value, width, sample_data, returndata, startposition, corr, threshold);
                 }
 
-                ITestResult peak_force = testresults.Find(t => t.TestResultType == TestResultType.Peak_force);
+                ITestResult peak_force = testresults.Find(t => t.TestResultType == TestResultType.ForcePeakValue);
                 if (peak_force != null && peak_force.Value >= threshold)
                 {
                     AddForceValue(peak_force.Value, width, sample_data, returndata, startposition, corr, threshold);
@@ -652,8 +652,8 @@ namespace WELRORA.CondorSigma
             {
                 if (_timegraph)
                 {
-                    IMeasurementEvent start_lifting_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.StartLifting);
-                    IMeasurementEvent end_lifting_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.EndLifting);
+                    IMeasurementEvent start_lifting_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.LiftStarted);
+                    IMeasurementEvent end_lifting_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.LiftEnded);
                     // Phase areas are drawn only on time graphs, and only when both bounding
                     // events exist.
                     if (start_lifting_area != null && end_lifting_area != null)
@@ -661,42 +661,42 @@ namespace WELRORA.CondorSigma
                         DisplayVerticalArea(start_lifting_area.SampleIndex, end_lifting_area.SampleIndex, colorAreaLift, sample_data, returndata, startposition, corr, threshold);
                     }
 
-                    IMeasurementEvent start_test_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.StartTest);
-                    IMeasurementEvent end_test_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.EndTest);
+                    IMeasurementEvent start_test_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.TestStart);
+                    IMeasurementEvent end_test_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.TestEnd);
                     if (start_test_area != null && end_test_area != null)
                     {
                         DisplayVerticalArea(start_test_area.SampleIndex, end_test_area.SampleIndex, colorAreaTest, sample_data, returndata, startposition, corr, threshold);
                     }
 
-                    IMeasurementEvent start_touchdown_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.StartTouchdown);
-                    IMeasurementEvent touchdown_loaded_event = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.TouchdownLoaded);
+                    IMeasurementEvent start_touchdown_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.TouchdownStart);
+                    IMeasurementEvent touchdown_loaded_event = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.TouchdownEnd);
                     if (start_touchdown_area != null && touchdown_loaded_event != null)
                     {
                         DisplayVerticalArea(start_touchdown_area.SampleIndex, touchdown_loaded_event.SampleIndex, colorAreaTouchdown, sample_data, returndata, startposition, corr, threshold);
                     }
 
-                    IMeasurementEvent start_nulling_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.StartNulling);
-                    IMeasurementEvent end_nulling_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.EndNulling);
+                    IMeasurementEvent start_nulling_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.NullingStarted);
+                    IMeasurementEvent end_nulling_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.NullingEnded);
                     if (start_nulling_area != null && end_nulling_area != null)
                     {
                         DisplayVerticalArea(start_nulling_area.SampleIndex, end_nulling_area.SampleIndex, colorAreaNulling, sample_data, returndata, startposition, corr, threshold);
                     }
 
-                    IMeasurementEvent start_clamp_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.StartClamping);
-                    IMeasurementEvent end_clamp_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.EndClamping);
+                    IMeasurementEvent start_clamp_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.ClampStarted);
+                    IMeasurementEvent end_clamp_area = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.ClampEnded);
                     if (start_clamp_area != null && end_clamp_area != null)
                     {
                         DisplayVerticalArea(start_clamp_area.SampleIndex, end_clamp_area.SampleIndex, colorAreaClamping, sample_data, returndata, startposition, corr, threshold);
                     }
                 }
 
-                IMeasurementEvent lift_detected_line = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.LiftDetection);
+                IMeasurementEvent lift_detected_line = testevents.Find(e => e.MeasurementEventType == MeasurementEventType.LiftDetected);
                 if (lift_detected_line != null)
                 {
                     DisplayVerticalLine(lift_detected_line.SampleIndex, width, colorLineLiftDetection, sample_data, returndata, startposition, corr, threshold);
                 }
 
-                var peakfinder_peaks = testevents.FindAll(e => e.MeasurementEventType == MeasurementEventType.DAC_AMUX0_Max_Value);
+                var peakfinder_peaks = testevents.FindAll(e => e.MeasurementEventType == MeasurementEventType.PeakfinderPeak);
                 // Troughs are shown only when at least one peak event exists.
                 if (peakfinder_peaks != null && peakfinder_peaks.Count > 0)
                 {
@@ -705,7 +705,7 @@ namespace WELRORA.CondorSigma
                         DisplayVerticalLine(peak.SampleIndex, width, colorPeakFinderPeaks, sample_data, returndata, startposition, corr, threshold);
                     }
 
-                    var peakfinder_troughs = testevents.FindAll(e => e.MeasurementEventType == MeasurementEventType.DAC_AMUX0_Min_Value);
+                    var peakfinder_troughs = testevents.FindAll(e => e.MeasurementEventType == MeasurementEventType.PeakfinderTrough);
                     foreach (var trough in peakfinder_troughs)
                     {
                         DisplayVerticalLine(trough.SampleIndex, width, ColorPeakFinderTroughs, sample_data, returndata, startposition, corr, threshold);
@@ -869,10 +869,10 @@ namespace WELRORA.CondorSigma
 
                         GraphForceData start = null;
                         GraphForceData end = null;
-                        if (mgs.LimitOnTime)
+                        if (mgs.AxisXUnit == UnitTimePreset.UnitInBrackets)
                         {
-                            double startlimit = (double)calctime.Convert(mgs.LimitTimeStart, typeof(double), null, UnitTimePreset.Culture);
-                            double endlimit = (double)calctime.Convert(mgs.LimitTimeEnd, typeof(double), null, UnitTimePreset.Culture);
+                            double startlimit = (double)calctime.Convert(mgs.DomainMinX, typeof(double), null, UnitTimePreset.Culture);
+                            double endlimit = (double)calctime.Convert(mgs.DomainMaxX, typeof(double), null, UnitTimePreset.Culture);
 
                             if (_timegraph)
                             {
@@ -896,8 +896,8 @@ namespace WELRORA.CondorSigma
                         }
                         else
                         {
-                            double startlimit = (double)calclength.Convert(mgs.LimitDistanceStart, typeof(double), null, UnitLengthPreset.Culture);
-                            double endlimit = (double)calclength.Convert(mgs.LimitDistanceEnd, typeof(double), null, UnitLengthPreset.Culture);
+                            double startlimit = (double)calclength.Convert(mgs.DomainMinX, typeof(double), null, UnitLengthPreset.Culture);
+                            double endlimit = (double)calclength.Convert(mgs.DomainMaxX, typeof(double), null, UnitLengthPreset.Culture);
                             if (_timegraph)
                             {
                                 // For a distance limit on a time graph, the matching points are
@@ -923,8 +923,8 @@ namespace WELRORA.CondorSigma
 
                 if (mgs.LimitYAxis)
                 {
-                    double startlimit = (double)calcforce.Convert(mgs.LimitForceStart, typeof(double), null, UnitForcePreset.Culture);
-                    double endlimit = (double)calcforce.Convert(mgs.LimitForceEnd, typeof(double), null, UnitForcePreset.Culture);
+                    double startlimit = (double)calcforce.Convert(mgs.DomainMinY, typeof(double), null, UnitForcePreset.Culture);
+                    double endlimit = (double)calcforce.Convert(mgs.DomainMaxY, typeof(double), null, UnitForcePreset.Culture);
 
                     yLimitArea.Start = startlimit;
                     yLimitArea.Width = endlimit - startlimit;

@@ -13,6 +13,8 @@ using WELRORA.BaseClasses;
 using WELRORA.UtilsManaged45;
 using System.Linq;
 using WELRORA.MeasurementResultStats;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 
 namespace WELRORA.CondorSigma
 {
@@ -42,7 +44,7 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    ButtonEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
+                    ButtonEdit.Visibility = UtilsReports.IsReportEditorAllowed(App.MachineParameters.CurrentUser);
                     this.syncYSeries.Header = TestResultUtils.TestResultType2a(type) + " " + UnitCurrentTestResultPreset.UnitInBrackets;
                     SetLineGraph(header, stats);
                     ShowControlLimits(spcparameters, ENControlLimitTypes.AllMeasurementStatistics);
@@ -283,7 +285,7 @@ namespace WELRORA.CondorSigma
                 bool ret = UtilsSyncfusion.SaveGraphForReport(chartBoxPlot);
                 if (ret)
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Trend_graph, false);
+                    GraphReport.Show(Window.GetWindow(this), App.MachineParameters, WELRORA.CondorSigma.Resources.Trend_graph, false);
                 }
             }
             catch (Exception ex)
@@ -300,7 +302,7 @@ namespace WELRORA.CondorSigma
                 bool ret = UtilsSyncfusion.SaveGraphForReport(chartBoxPlot);
                 if (ret)
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Trend_graph, true);
+                    GraphReport.Show(Window.GetWindow(this), App.MachineParameters, WELRORA.CondorSigma.Resources.Trend_graph, true);
                 }
             }
             catch (Exception ex)

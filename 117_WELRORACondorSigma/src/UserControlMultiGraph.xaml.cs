@@ -9,6 +9,8 @@ using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.MeasurementResultStats;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 
 namespace WELRORA.CondorSigma
 {
@@ -55,7 +57,7 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    ButtonEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
+                    ButtonEdit.Visibility = UtilsReports.IsReportEditorAllowed(machineParameters.CurrentUser);
                     chartMultigraph1.BeginInit();
                     syncYSeries1.Header = "x̅ of: " + TestResultUtils.TestResultType2a(type) + " " + UnitCurrentTestResultPreset.UnitInBrackets;
                     syncYSeries1.LabelFormat = UnitCurrentTestResultPreset.GetAccurateLabelFormat();
@@ -458,7 +460,7 @@ namespace WELRORA.CondorSigma
                 // The report is opened only when the chart image was written for it.
                 if (UtilsSyncfusion.SaveGraphForReport(chartMultigraph1))
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Trend_graph, editmode);
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Trend_graph, editmode);
                 }
             }
             catch (Exception ex)

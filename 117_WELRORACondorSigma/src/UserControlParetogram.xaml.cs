@@ -7,6 +7,8 @@ using WELRORA.SPCDatabase;
 using WELRORA.Statistics;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 
 namespace WELRORA.CondorSigma
 {
@@ -42,7 +44,7 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    ButtonEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
+                    ButtonEdit.Visibility = UtilsReports.IsReportEditorAllowed(App.MachineParameters.CurrentUser);
                     paretoGram.BeginInit();
                     axisSeries.Header = header;
                     SetParetogram(stats);
@@ -117,7 +119,7 @@ namespace WELRORA.CondorSigma
                 // argument is true here for editing and false in Print.
                 if (UtilsSyncfusion.SaveGraphForReport(paretoGram))
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Paretogram, true);
+                    GraphReport.Show(Window.GetWindow(this), App.MachineParameters, WELRORA.CondorSigma.Resources.Paretogram, true);
                 }
             }
             catch (Exception ex)
@@ -133,7 +135,7 @@ namespace WELRORA.CondorSigma
             {
                 if (UtilsSyncfusion.SaveGraphForReport(paretoGram))
                 {
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Paretogram, false);
+                    GraphReport.Show(Window.GetWindow(this), App.MachineParameters, WELRORA.CondorSigma.Resources.Paretogram, false);
                 }
             }
             catch (Exception ex)

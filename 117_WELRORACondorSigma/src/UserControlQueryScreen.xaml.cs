@@ -27,6 +27,7 @@ using WELRORA.SharedClasses;
 using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.XceedDatagridExtensions;
 using WELRORA.DatabaseFunctionality.TesterRepository;
+using WELRORA.SharedClasses.Calibration;
 
 namespace WELRORA.CondorSigma
 {

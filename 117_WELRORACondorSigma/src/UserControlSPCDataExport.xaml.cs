@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -91,7 +92,7 @@ namespace WELRORA.CondorSigma
             {
                 return;//to avoid overwriting with an accidentally (or because of some bug) cleared list or one that was not yet loaded. User has to delete the file manually if he wants to remove all definitions!
             }
-            SPCDataExportList.SaveExportSettings(machineParameters.BaseDir, AvailableExports);
+            SPCDataExportList.SaveExportSettings(machineParameters.BaseDir, new BindingList<ISPCDataExport>(AvailableExports));
         }
 
         private void PrepareDataStructureAndLoadSampleData()

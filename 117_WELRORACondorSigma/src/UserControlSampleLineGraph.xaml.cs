@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,6 +13,7 @@ using WELRORA.SPCDatabase;
 using WELRORA.MeasurementResultStats;
 using WELRORA.Statistics;
 using WELRORA.DatabaseFunctionality.TesterRepository;
+using WELRORA.ReportGeneratorUtilsStimulsoft;
 namespace WELRORA.CondorSigma
 {
     public partial class UserControlSampleLineGraph : UserControl
@@ -51,7 +53,7 @@ namespace WELRORA.CondorSigma
                     // LoadGraph.
                     _type = (Byte)type;
 
-                    ButtonEdit.Visibility = UtilsStimulsoftReports.IsReportEditorAllowed();
+                    ButtonEdit.Visibility = UtilsReports.IsReportEditorAllowed(machineParameters.CurrentUser);
 
                     syncYSeries.Header = string.Format("Y axis: {0} {1}", TestResultUtils.TestResultType2a(type), UnitCurrentTestResultPreset.UnitInBrackets);
 
@@ -79,7 +81,7 @@ namespace WELRORA.CondorSigma
                 // points.
                 measresults = new List<MeasurementResult>();
 
-                List<MRES_MeasurementResults> list = repository.GetMeasurementResultsForWhereClause(repository.GetSampleNumberFilter(_sampleNr));
+                List<MRES_MeasurementResults> list = repository.GetMeasurementsForSampleNr(_sampleNr, machineParameters.LimitNrofrecords ? machineParameters.Nrofrecords : (int?)null)?.SelectMany(m => repository.GetMeasurementResults(m.MEAS_SampleNr, m.MEAS_MeasurementNr)).ToList();
 
                 if (list != null)
                     foreach (MRES_MeasurementResults row in list)
@@ -230,7 +232,7 @@ namespace WELRORA.CondorSigma
                 // The report is shown only if the chart image was stored; the second argument
                 // selects print (false) or edit (true) mode.
                 if (UtilsSyncfusion.SaveGraphForReport(this.chartBoxPlot))
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Trend_graph, false);
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Trend_graph, false);
             }
             catch (Exception ex)
             {
@@ -245,7 +247,7 @@ namespace WELRORA.CondorSigma
             try
             {
                 if (UtilsSyncfusion.SaveGraphForReport(this.chartBoxPlot))
-                    GraphReport.Show(WELRORA.CondorSigma.Resources.Trend_graph, true);
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Trend_graph, true);
             }
             catch (Exception ex)
             {

@@ -35,11 +35,11 @@ namespace WELRORA.CondorSigma
                 // Each info panel is filled only when its part is fitted; the rights evaluator
                 // decides what the part's own UI element shows.
                 if (sensor != null)
-                    groupSensorInfo.Content = sensor.GetUIElementSensorInfo(userRightsEvaluator);
+                    groupSensorInfo.Content = sensor.GetUIElementSensorInfo(userRightsEvaluator, (int)WELRORA.SensorAssemblies.SigmaPelviliaGlobals.DisplayLevel.DisplayLevel0);
 
                 WELRORA.SigmaInterfaces.ITool tool = sensorAssembly.Tool;
                 if (tool != null)
-                    groupToolInfo.Content = tool.GetUIElementToolInfo(userRightsEvaluator);
+                    groupToolInfo.Content = tool.GetUIElementToolInfo(userRightsEvaluator, (int)WELRORA.SensorAssemblies.SigmaPelviliaGlobals.DisplayLevel.DisplayLevel0);
             }
 
         }

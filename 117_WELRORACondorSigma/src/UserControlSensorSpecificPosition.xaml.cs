@@ -70,10 +70,10 @@ namespace WELRORA.CondorSigma
 				await Task.Factory.StartNew(() =>
 				{
 					WELRORA.UtilsManaged45.Utils45.LogStartBackgroundTask(this, "GotoPosition", nameof(btnMoveTo_Click));
-					(simpleMoveApi as IWrapAroundJoystick).WrapAroundJoyStick(() =>
+					(simpleMoveApi as IWrapAroundJoystick).PerformAction(() =>
 					{
 						this.simpleMoveApi.MoveToSensorSpecificPosition(this.SensorSpecificPosition.Vector, "initial/unload/clean");
-					}, true, true, false);
+					}, CancellationToken.None);
 				}, CancellationToken.None, TaskCreationOptions.DenyChildAttach | TaskCreationOptions.LongRunning, TaskScheduler.Default).ConfigureAwait(false);
 			}
 			catch (Exception exception)

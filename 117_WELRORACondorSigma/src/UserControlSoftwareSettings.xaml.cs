@@ -25,6 +25,7 @@ using WELRORA.Wpf.ControlLibrary;
 using WELRORA.Wpf.MVVM;
 using WELRORA.CondorSigma.ViewModels.Service_configuration;
 using WELRORA.CondorSigma.Views.Service_configuration;
+using Test;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;
@@ -448,7 +449,7 @@ namespace WELRORA.CondorSigma
         {
             InitializeComponent();
             var context = Context.GetInstance();
-            MachineParameters = context.MachineParameters;
+            MachineParameters = (MachineParameters)context.MachineParameters;
             repository = context.TesterRepository;
         }
 

@@ -23,6 +23,7 @@ using System.ComponentModel.Composition.Hosting;
 using WELRORA.SPCExport;
 using WELRORA.ResultCodesCore;
 using WELRORA.DatabaseFunctionality.TesterRepository;
+using WELRORA.DatabaseFunctionality;
 
 namespace WELRORA.CondorSigma
 {

@@ -1,3 +1,4 @@
+using System.Threading;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -78,7 +79,7 @@ namespace WELRORA.CondorSigma
                             var pos = new PositionWithEnabledAxes
                                 { z = tester.AbsPositionRmuRotationZ, MoveX = false, MoveY = false, MoveZ = true, MoveP = false };
                             _tester.GotoPositionMaxSpeed(pos);
-                        });
+                        }, CancellationToken.None);
                     }).ConfigureAwait(false);
                 }
                 catch (Exception ex) {Utils.HandleException(ex, false);}

@@ -11,6 +11,7 @@ using Syncfusion.Windows.Chart;
 using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.MoveApi;
 
 namespace WELRORA.CondorSigma
 {
@@ -285,7 +286,7 @@ namespace WELRORA.CondorSigma
             {
                 if (UtilsSyncfusion.SaveGraphForReport(this.disttimeChart))
                 {
-                    GraphReport.Show(Window.GetWindow(this), machineParameters, GetLabelOrTitle(_velocity), usereditor: true);
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, GetLabelOrTitle(_velocity), true);
                 }
             }
             catch (Exception ex)
@@ -301,7 +302,7 @@ namespace WELRORA.CondorSigma
             {
                 if (UtilsSyncfusion.SaveGraphForReport(this.disttimeChart))
                 {
-                    GraphReport.Show(Window.GetWindow(this), machineParameters, GetLabelOrTitle(_velocity));
+                    GraphReport.Show(Window.GetWindow(this), machineParameters, GetLabelOrTitle(_velocity), false);
                 }
             }
             catch (Exception ex)

@@ -134,7 +134,7 @@ namespace WELRORA.CondorSigma
             {
                 // Only date-picker fields store the picked date, as a short date string that the
                 // constructor parses back.
-                if (_field.FIELD_Control == (int)FormField.fieldControlType.DATETimePicker)
+                if (_field.FIELD_Control == WELRORA.SharedClasses.FieldControlTypesMagicNumbers.CalendarText)
                 {
                     _date = (DateTime)datecalendar.SelectedDate;
                     _item.FITM_Value = _date.ToShortDateString();
@@ -163,7 +163,7 @@ namespace WELRORA.CondorSigma
 
                 if (formsHost.IsInitialized &&
                     mtb.MaskFull == true &&
-                    mtb.Text != _item.FITM_Value && _field.FIELD_Control < (int)FormField.fieldControlType.DATETimePicker)
+                    mtb.Text != _item.FITM_Value && _field.FIELD_Control < WELRORA.SharedClasses.FieldControlTypesMagicNumbers.CalendarText)
                     _item.FITM_Value = mtb.Text;
             }
             catch (Exception ex)

@@ -12,6 +12,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.SharedClasses;
 using WELRORA.DatabaseFunctionality.TesterRepository;
+using WELRORA.TesterInterface;
 
 namespace WELRORA.CondorSigma
 {
@@ -156,14 +157,14 @@ namespace WELRORA.CondorSigma
             foreach (var item in _setformfielditems)
             {
                 ListBoxItem li = new ListBoxItem();
-                switch ((FieldItemControlThings)(item.FIELD_Control))
+                switch (item.FIELD_Control)
                 {
-                    case FieldItemControlThings.ListControlComboEditable0:
+                    case FieldControlTypesMagicNumbers.SelectAddText:
                         // An editable combo with an input mask uses the non-editable combo control
                         // instead.
                         if (item.FIELD_InputMask == null || item.FIELD_InputMask == "")
                         {
-                            li.Content = new ListControlCombo(item, _allfielditems, li);
+                            li.Content = new ListControlCombo(item, _allfielditems, li, true);
                             listFormControls.Items.Add(li);
                         }
                         else
@@ -172,19 +173,19 @@ namespace WELRORA.CondorSigma
                             listFormControls.Items.Add(li);
                         }
                         break;
-                    case FieldItemControlThings.ListControlComboNotEditable1:
+                    case FieldControlTypesMagicNumbers.SelectOnlyText:
                         li.Content = new ListControlCombo(item, _allfielditems, li, false);
                         listFormControls.Items.Add(li);
                         break;
-                    case FieldItemControlThings.ListControlComboImages2:
+                    case FieldControlTypesMagicNumbers.SelectOnlyImagesText:
                         li.Content = new ListControlComboImages(item, _allfielditems);
                         listFormControls.Items.Add(li);
                         break;
-                    case FieldItemControlThings.ListControlTextBox3:
+                    case FieldControlTypesMagicNumbers.AddOnlyText:
                         li.Content = new ListControlTextBox(item, _allfielditems);
                         listFormControls.Items.Add(li);
                         break;
-                    case FieldItemControlThings.ListControlDatePicker4:
+                    case FieldControlTypesMagicNumbers.CalendarText:
                         li.Content = new ListControlDatePicker(item, _allfielditems);
                         listFormControls.Items.Add(li);
                         break;
@@ -246,11 +247,11 @@ namespace WELRORA.CondorSigma
                     {
                         switch (item.FIELD_Control)
                         {
-                            case (int)FieldItemControlThings.ListControlComboNotEditable1:
+                            case FieldControlTypesMagicNumbers.SelectOnlyText:
                                 Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(CondorSigma.Resources.F2_Input_value_for_field_does_not_exist_Make_sure_to_choose_an_existing_value, item.FITM_Value, item.FIELD_Name),
                                 CondorSigma.Resources.Input_error_for_selectonly_control);
                                 break;
-                            case (int)FieldItemControlThings.ListControlTextBox3:
+                            case FieldControlTypesMagicNumbers.AddOnlyText:
                                 Utils.MessageBoxImpl.MessageBoxShow(this, String.Format(CondorSigma.Resources.F2_Inputvalue_for_field_already_exists_Make_sure_to_type_a_new_value, item.FITM_Value, item.FIELD_Name),
                                     CondorSigma.Resources.Input_error_for_addonly_control);
                                 break;
@@ -454,8 +455,8 @@ namespace WELRORA.CondorSigma
                                     if (fitem == null)
                                     {
                                         //It is a listcontrolcombo or listcontroltextbox...
-                                        if (field.FIELD_Control == (int)FieldItemControlThings.ListControlComboEditable0
-                                            || field.FIELD_Control == (int)FieldItemControlThings.ListControlTextBox3)
+                                        if (field.FIELD_Control == FieldControlTypesMagicNumbers.SelectAddText
+                                            || field.FIELD_Control == FieldControlTypesMagicNumbers.AddOnlyText)
                                             {
                                             // An unknown value is stored as a new field item only
                                             // for the editable combo and text box controls; other
@@ -485,7 +486,7 @@ namespace WELRORA.CondorSigma
                                         if (field_fitm != null)
                                         {
                                             field_fitm.FITM_Value = fitem.FITM_Value;
-                                            if (field.FIELD_Control != (int)FieldItemControlThings.ListControlTextBox3)
+                                            if (field.FIELD_Control != FieldControlTypesMagicNumbers.AddOnlyText)
                                                 field_fitm.FITM_ItemNr = fitem.FITM_ItemNr;
                                             else
                                                 field_fitm.FITM_ItemNr = -1;
@@ -591,8 +592,7 @@ namespace WELRORA.CondorSigma
             {
                 if (_tester != null)
                 {
-                    WindowManualControlScanner window = new WindowManualControlScanner(this, _tester);
-                    window.ShowDialog();
+                    WELRORA.Wpf.MVVM.UtilsParentWindowTracking.WrapWindowShowDialogAroundUIElement(Title, _tester.GetUIElementScannerManualControl(), true);
                 }
             }
             catch (Exception ex)

@@ -6,6 +6,7 @@ using WELRORA.SPCExportFormatter;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.Wpf.ControlLibrary;
+using WELRORA.TesterInterface;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows.Controls;

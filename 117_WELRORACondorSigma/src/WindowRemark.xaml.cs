@@ -9,6 +9,7 @@ using System.IO.Ports;
 using System.Reflection;
 using System.Windows.Controls;
 using WELRORA.SharedClasses;
+using WELRORA.TesterInterface;
 
 namespace WELRORA.CondorSigma
 {

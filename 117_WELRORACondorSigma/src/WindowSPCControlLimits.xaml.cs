@@ -6,6 +6,7 @@ using WELRORA.UtilsManaged45;
 using System.Reflection;
 using WELRORA.SharedClasses;
 using WELRORA.MeasurementResultStats;
+using WELRORA.Statistics;
 
 namespace WELRORA.CondorSigma
 {
@@ -36,7 +37,7 @@ namespace WELRORA.CondorSigma
                                     CondorSigma.Resources.F3_SPC_Parameters_for_0_result_type_1_and_2,
                                     mrsp.ScreenName,
                                     TestResultUtils.TestResultType2a(mrsp.TestResultType),
-                                    Utils.CustomEnumTypeConverter<ENControlLimitTypes>.GetDescription(mrsp.PropertyStatisticsType));
+                                    CustomEnumTypeConverter<ENControlLimitTypes>.GetDescription(mrsp.PropertyStatisticsType));
 
             UserControlSPCParameters _userControlSPCParameters = new UserControlSPCParameters ();
             _userControlSPCParameters.DataContext = mrsp;

@@ -38,7 +38,7 @@ namespace WELRORA.CondorSigma
 
             // With FilterOnTester off, all methods are listed regardless of tester serial number.
             string serialNumber = machineParameters.FilterOnTester ? tester.SerialNumber : null;
-            List<METH_Methods> methods = repository.GetAllMethods(inputPortMethodsOnly: false, filterOnTesterSerialNumber: serialNumber);
+            List<METH_Methods> methods = repository.GetAllMethods(automationMethods: false, testerSerialNr: serialNumber);
 
             if (methods != null)
             {

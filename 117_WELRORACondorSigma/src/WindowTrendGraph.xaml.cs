@@ -12,6 +12,7 @@ using WELRORA.UtilsManaged;
 using WELRORA.SharedClasses;
 using WELRORA.MeasurementResultStats;
 using WELRORA.DatabaseFunctionality.TesterRepository;
+using GeneralStatisticsWithCategory = WELRORA.StatisticsSpcAware.GeneralStatisticsWithCategory;
 
 namespace WELRORA.CondorSigma
 {

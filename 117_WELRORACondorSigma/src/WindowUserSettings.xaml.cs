@@ -239,7 +239,7 @@ namespace WELRORA.CondorSigma
 
                 _user.USER_Password = null;
                 string sPass = UtilsPasswordEncryption.ToInsecureString(textPassword.SecurePassword);
-                _userSetting.Password = sPass.StringToByteArray();
+                _userSetting.Password = Utils.StringToByteArray(sPass);
 
                 repository.UserCopyFromSetting(_user, UserSetting);
 

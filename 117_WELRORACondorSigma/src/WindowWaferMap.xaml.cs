@@ -660,7 +660,7 @@ namespace WELRORA.CondorSigma
 
 					// apply a small relative correction to get the camera directly above the die (rather than the tool/stylus)
 					Point posCorrected = position;
-					BaseXYZPVector offsetToolToCamera = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(_tester.CurrentStagePosition, _tester.GetPosition(false, true));
+					BaseXYZPVector offsetToolToCamera = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(_tester.CurrentStagePosition, _tester.GetPosition(false, true), true);
 					posCorrected.X += offsetToolToCamera.x;
 					posCorrected.Y += offsetToolToCamera.y;
 
@@ -700,7 +700,7 @@ namespace WELRORA.CondorSigma
 
 						// the correction is independent from the changes we might do, so do it before and store in a local value
 						Point position = _tester.GetPositionRaw(false, true).XYToWindowPoint();
-						BaseXYZPVector offsetToolToCamera = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(_tester.CurrentStagePosition, _tester.GetPosition(false, true));
+						BaseXYZPVector offsetToolToCamera = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(_tester.CurrentStagePosition, _tester.GetPosition(false, true), false);
 						position.X -= offsetToolToCamera.x;
 						position.Y -= offsetToolToCamera.y;
 

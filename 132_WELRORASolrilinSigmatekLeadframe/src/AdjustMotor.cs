@@ -67,6 +67,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
         /// </summary>
         private readonly SigmaTekBase sigmaTek;
 
+        public AdjustMotor(in SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+        }
+
         /// <summary>
         /// Gets the command
         /// </summary>
@@ -181,7 +186,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                 // element was not consumed here.
                 default:
                 {
-                    XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwIfNotHandled: false);
+                    XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwException: false);
                     return false;
                 }
             }

@@ -74,6 +74,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
         /// </summary>
         private readonly SigmaTekBase sigmaTek;
 
+        public AirCylinder(in SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+        }
+
         /// <summary>
         /// Gets the external command
         /// </summary>
@@ -305,7 +310,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                 // not consume the element.
                 default:
                 {
-                    XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwIfNotHandled: false);
+                    XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwException: false);
                     return false;
                 }
             }

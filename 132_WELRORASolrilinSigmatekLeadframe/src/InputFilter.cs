@@ -15,6 +15,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
         /// </summary>
         private readonly SigmaTekBase sigmaTek;
 
+        public InputFilter(in SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+        }
+
         /// <summary>
         /// Gets the signal activation delay time.
         /// Zero means "no filtering". If input signal becomes true and is stable true for a
@@ -65,7 +70,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                 // handled here.
                 default:
                 {
-                    XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwIfNotHandled: false);
+                    XmlUtils.HandleUnhandledElement(reader, elementName, this.GetType(), throwException: false);
                     return false;
                 }
             }

@@ -105,6 +105,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
         private readonly SigmaTekBase sigmaTek;
 
+        public Motor2Q(in SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+        }
+
         #region Objects
         /// <summary>
         /// These properties are never assigned in the code shown here. They are expected to be

@@ -228,6 +228,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
         private readonly SigmaTekBasedLeadframeLoader leadframeLoader;
 
+        public PLCLeadframeLoader(SigmaTekBasedLeadframeLoader leadframeLoader)
+        {
+            this.leadframeLoader = leadframeLoader;
+        }
+
         #region Objects
         public SigmaTekObjectLoaderCommand Command { get; private set; }
 

@@ -31,7 +31,7 @@ using WELRORA.CoreCondorSigma;
 
 namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 {
-    public class SigmaTekBasedLeadframeLoader : SigmaTekBase, ILeadframeLoaderMef, ILeadframeLoader, ILoader, IPeripheral, ISupportsSanityCheck, ISupportsReportConfiguration, ISupportsGetOverView, ILaunchableAssemblyBase, IAbortable, IXmlSerializable, IMustBeHomed, ILaunchableAssembly, ISupportsBackup, ISavesConfigurationExternally, IBackup, IRestore
+    public partial class SigmaTekBasedLeadframeLoader : SigmaTekBase, ILeadframeLoaderMef, ILeadframeLoader, ILoader, IPeripheral, ISupportsSanityCheck, ISupportsReportConfiguration, ISupportsGetOverView, ILaunchableAssemblyBase, IAbortable, IXmlSerializable, IMustBeHomed, ILaunchableAssembly, ISupportsBackup, ISavesConfigurationExternally, IBackup, IRestore
     {
         private EventWaitHandle _isSlotMapVerified;
         private List<string> _slotList = new List<string>();
@@ -231,7 +231,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
         {
             switch (currentCarrierSlotMapStateRequest.State)
             {
-                case CarrierManagementSlotMapState.VerificationOK:
+                case CarrierManagementSlotMapState.VerificationOk:
                     // Only VerificationOK releases the wait in ReadSlotsWithSlotSensor; the other
                     // states leave it to time out. The handle is null until a slot map has been
                     // read, so an early OK would throw here.
@@ -277,7 +277,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             // this same guard comes back in every carrier and substrate step.
             if ((_secsGemUsingFablinkServiceUi != null) && (_bondTester.OnlineRemote))
             {
-                if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusBusyAsync(EPTTrackerModule.LeadframeLoader, nameof(LoadCarrier), EPTTrackerModuleTaskType.LoadProcess, cancellationToken).GetAwaiter().GetResult())
+                if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusBusyAsync(EPTTrackerModule.LoadingModuleEPTTracker, nameof(LoadCarrier), EPTTrackerModuleTaskType.Process, cancellationToken).GetAwaiter().GetResult())
                 {
                     Utils.ReportProgress("An error occurred while changing loading module busy status !");
                 }
@@ -390,7 +390,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 					throw new Exception("An error occurred while proccessing carrier finished !");
 				}
 
-				if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusBusyAsync(EPTTrackerModule.LeadframeUnloader, nameof(UnloadCarrier), EPTTrackerModuleTaskType.LoadProcess, cancellationToken).GetAwaiter().GetResult())
+				if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusBusyAsync(EPTTrackerModule.UnloadingModuleEPTTracker, nameof(UnloadCarrier), EPTTrackerModuleTaskType.Process, cancellationToken).GetAwaiter().GetResult())
 				{
 					Utils.ReportProgress("An error occurred while changing unloading module busy status !");
 				}
@@ -409,12 +409,12 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
 			if ((_secsGemUsingFablinkServiceUi != null) && (_bondTester.OnlineRemote))
 			{
-				if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusIdleAsync(EPTTrackerModule.LeadframeLoader, cancellationToken).GetAwaiter().GetResult())
+				if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusIdleAsync(EPTTrackerModule.LoadingModuleEPTTracker, cancellationToken).GetAwaiter().GetResult())
 				{
 					Utils.ReportProgress("An error occurred while changing loading module idle status !");
 				}
 
-				if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusIdleAsync(EPTTrackerModule.LeadframeUnloader, cancellationToken).GetAwaiter().GetResult())
+				if (!_secsGemUsingFablinkServiceUi.ChangeModuleStatusIdleAsync(EPTTrackerModule.UnloadingModuleEPTTracker, cancellationToken).GetAwaiter().GetResult())
 				{
 					Utils.ReportProgress("An error occurred while changing unloading module idle status !");
 				}
@@ -945,7 +945,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             this.CheckStateForLoadingOrUnloading(cancellationToken);
             Trace.WriteLine("Finished for calling CheckStateForLoadingOrUnloading");
             // The target slot is written before the move command, which reads NewSlot.
-            this.Write(PlcLeadframeLoader.NewSlot, (uint)slotNr, true);
+            this.Write(PlcLeadframeLoader.NewSlot, (uint)slotNr, log: true);
             this.SendLoaderCommand(tLoaderCommands.Lc_GoToNewSlotNr, this.MaxTimeGoToSlotNr, cancellationToken);
             Trace.WriteLine("Finished for calling SendLoaderCommand with tLoaderCommands.Lc_GoToNewSlotNr");
             // This waits up to 30 s for the slot move to settle before the transfer starts.
@@ -1468,12 +1468,12 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				// The start and pause button LEDs are masked so that the PC-driven start and stop
 				// presses do not fight over those outputs.
 				this.SystemMaster.IgnoreMaskOutputs.Value = tLoaderOutputs.oLedStartButton | tLoaderOutputs.oLedPauseButton;
-				this.Write(this.SystemMaster.IgnoreMaskOutputs, (uint)this.SystemMaster.IgnoreMaskOutputs.Value, true);
+				this.Write(this.SystemMaster.IgnoreMaskOutputs, (uint)this.SystemMaster.IgnoreMaskOutputs.Value, log: true);
 
 				if (_externallyControlledOnStartup)
 				{
 					// This is required to bring up the IO indicators in the user interface
-					this.Write(this.SystemMaster.ResetAlarms, 1, true);
+					this.Write(this.SystemMaster.ResetAlarms, 1, log: true);
 					if (this.SystemMaster.SystemState.Value.HasFlag(tSystemState.SystemRunning))
 					{
 						MimicStopButtonPress();
@@ -1481,7 +1481,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
 					// External control is enabled before the start press; the PLC takes commands
 					// from the PC only in this mode.
-					this.Write(this.SystemMaster.ExternallyControlledObject, 1, true);
+					this.Write(this.SystemMaster.ExternallyControlledObject, 1, log: true);
 
 					try
 					{
@@ -1651,7 +1651,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				throw new LeadframeLoaderException("No magazine present", ApplicationErrors.NoMagazinePresent) { ShowInMessageBox = true };
 			}
 
-			Write(PlcLeadframeLoader.NewSlot, (uint)slotNr, true);
+			Write(PlcLeadframeLoader.NewSlot, (uint)slotNr, log: true);
 			SendLoaderCommand(tLoaderCommands.Lc_GoToNewSlotNr, MaxTimeGoToSlotNr, cancellationToken);
 			TransferLeadframeFromTesterToLoader(cancellationToken);
 		}
@@ -1719,7 +1719,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				// The exception thrown here is caught by SetRecipeParameters, which offers to
 				// eject the magazine and retry.
 				AssertNoMagazinePresent("NrOfSlots");
-				this.Write(recipe.NrOfSlots, magazineParameters.NrOfSlots, true);
+				this.Write(recipe.NrOfSlots, magazineParameters.NrOfSlots, log: true);
 				recipe.NrOfSlots.Value = magazineParameters.NrOfSlots;
 			}
 
@@ -1728,21 +1728,21 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				AssertNoMagazinePresent("StackedMagazineHeight");
 				// Metres are scaled by MeterToInternalUnits (10000), so 0.12345 m becomes 1234.5
 				// and rounds to 1235 IUs. A negative parameter would wrap when cast to uint.
-				this.Write(recipe.StackedMagazineHeight, (uint)Math.Round(MeterToInternalUnits * magazineParameters.StackedMagazineHeight), true);
+				this.Write(recipe.StackedMagazineHeight, (uint)Math.Round(MeterToInternalUnits * magazineParameters.StackedMagazineHeight), log: true);
 				recipe.StackedMagazineHeight.Value = (int)Math.Round(MeterToInternalUnits * magazineParameters.StackedMagazineHeight);
 			}
 
 			if (recipe.DistanceOuterSlots.Value != (int)Math.Round(MeterToInternalUnits * magazineParameters.DistanceOuterSlots))
 			{
 				AssertNoMagazinePresent("DistanceOuterSlots");
-				this.Write(recipe.DistanceOuterSlots, (uint)Math.Round(MeterToInternalUnits * magazineParameters.DistanceOuterSlots), true);
+				this.Write(recipe.DistanceOuterSlots, (uint)Math.Round(MeterToInternalUnits * magazineParameters.DistanceOuterSlots), log: true);
 				recipe.DistanceOuterSlots.Value = (int)Math.Round(MeterToInternalUnits * magazineParameters.DistanceOuterSlots);
 			}
 
 			if (recipe.OffsetBottomMostSlot.Value != (int)Math.Round(MeterToInternalUnits * magazineParameters.OffsetBottomMostSlot))
 			{
 				AssertNoMagazinePresent("OffsetBottomMostSlot");
-				this.Write(recipe.OffsetBottomMostSlot, (uint)Math.Round(MeterToInternalUnits * magazineParameters.OffsetBottomMostSlot), true);
+				this.Write(recipe.OffsetBottomMostSlot, (uint)Math.Round(MeterToInternalUnits * magazineParameters.OffsetBottomMostSlot), log: true);
 				recipe.OffsetBottomMostSlot.Value = (int)Math.Round(MeterToInternalUnits * magazineParameters.OffsetBottomMostSlot);
 			}
 
@@ -1753,7 +1753,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				if (recipe.MagazineLength.Value != magazineLength)
 				{
 					AssertNoMagazinePresent("MagazineLength");
-					this.Write(recipe.MagazineLength, (uint)magazineLength, true);
+					this.Write(recipe.MagazineLength, (uint)magazineLength, log: true);
 					recipe.MagazineLength.Value = magazineLength;
 					leadframeLoaderWillBeAdjusted = true;
 				}
@@ -1762,7 +1762,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				if (recipe.MagazineWidth.Value != magazineWidth)
 				{
 					AssertNoMagazinePresent("MagazineWidth");
-					this.Write(recipe.MagazineWidth, (uint)magazineWidth, true);
+					this.Write(recipe.MagazineWidth, (uint)magazineWidth, log: true);
 					recipe.MagazineWidth.Value = magazineWidth;
 					leadframeLoaderWillBeAdjusted = true;
 				}
@@ -1771,7 +1771,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				if (recipe.LeadframeWidth.Value != leadframeWidth)
 				{
 					AssertNoMagazinePresent("LeadframeWidth");
-					this.Write(recipe.LeadframeWidth, (uint)leadframeWidth, true);
+					this.Write(recipe.LeadframeWidth, (uint)leadframeWidth, log: true);
 					recipe.LeadframeWidth.Value = leadframeWidth;
 					leadframeLoaderWillBeAdjusted = true;
 				}
@@ -1781,7 +1781,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				int useRollersUp = leadframeParameters.UseRollersUp ? 1 : 0;
 				if (recipe.UseRollersUp.Value != useRollersUp)
 				{
-					this.Write(recipe.UseRollersUp, (uint)useRollersUp, true);
+					this.Write(recipe.UseRollersUp, (uint)useRollersUp, log: true);
 					recipe.UseRollersUp.Value = useRollersUp;
 				}
 			}
@@ -2049,7 +2049,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             if (this.SystemMaster.AlarmNr.Value != tSystemAlarms.Alarm_None)
             {
                 Trace.WriteLine($"  resetting {nameof(SystemMaster.AlarmNr)}: {SystemMaster.AlarmNr}");
-                this.Write(this.SystemMaster.ResetAlarms, 1, true);
+                this.Write(this.SystemMaster.ResetAlarms, 1, log: true);
             }
 
             if (!SystemRunning)
@@ -2070,11 +2070,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             // This is a handshake. The PC raises CommandBusy and waits to see it set, then writes
             // the command; the PLC clears CommandBusy when it is done. Writing the command before
             // CommandBusy is seen could let the PLC miss the command.
-            this.Write(PlcLeadframeLoader.CommandBusy, 1, true);
+            this.Write(PlcLeadframeLoader.CommandBusy, 1, log: true);
             WaitCommandBusyFlag(true, BusyFlagsWaitTimeSeconds, cancellationToken);
             try
             {
-                this.Write(PlcLeadframeLoader.Command, (uint)loaderCommand, true);
+                this.Write(PlcLeadframeLoader.Command, (uint)loaderCommand, log: true);
                 // Wait to return to non-busy state
                 if (loaderCommand != tLoaderCommands.Lc_ChangeMagazine)
                 {
@@ -2085,12 +2085,12 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             {
                 // On timeout or cancel the command is set back to Lc_Idle so that the next
                 // SendLoaderCommand does not find a stale command still pending.
-                this.Write(PlcLeadframeLoader.Command, (uint)tLoaderCommands.Lc_Idle, true);
+                this.Write(PlcLeadframeLoader.Command, (uint)tLoaderCommands.Lc_Idle, log: true);
                 throw;
             }
             catch (OperationCanceledException)
             {
-                this.Write(PlcLeadframeLoader.Command, (uint)tLoaderCommands.Lc_Idle, true);
+                this.Write(PlcLeadframeLoader.Command, (uint)tLoaderCommands.Lc_Idle, log: true);
                 throw;
             }
         }
@@ -2245,7 +2245,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             TryStopSystemRunning(cancellationToken);
             try
             {
-                this.Write(this.SystemMaster.ExternallyControlledObject, (uint)0, true);
+                this.Write(this.SystemMaster.ExternallyControlledObject, (uint)0, log: true);
             }
             catch (AccessDeniedSigmaTekException exc)
             {
@@ -2419,7 +2419,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                 while (this.SystemMaster.AlarmNr.Value != tSystemAlarms.Alarm_None)
                 {
                     Trace.WriteLine($"  SystemMaster.{nameof(SystemMaster.AlarmNr)} = {this.SystemMaster.AlarmNr.Value}");
-                    this.Write(this.SystemMaster.ResetAlarms, 1, true);
+                    this.Write(this.SystemMaster.ResetAlarms, 1, log: true);
                     MimicStartButtonPress(false);
                     if ((++iter) >= 2)
                     {
@@ -2435,7 +2435,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 		{
 			Trace.WriteLine($"{Utils45.GetNameOfCallingFunction(nameof(GoToSlot))}({slotNr})");
 
-			Write(PlcLeadframeLoader.NewSlot, (uint)slotNr, true);
+			Write(PlcLeadframeLoader.NewSlot, (uint)slotNr, log: true);
 
 			SendLoaderCommand(tLoaderCommands.Lc_GoToNewSlotNr, MaxTimeGoToSlotNr, cancellationToken);
 		}

@@ -69,6 +69,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
         private readonly SigmaTekBase sigmaTek;
 
+        public StepperController(in SigmaTekBase sigmaTek)
+        {
+            this.sigmaTek = sigmaTek;
+        }
+
         #region Objects
         public SigmaTekObject Command { get; private set; }
 

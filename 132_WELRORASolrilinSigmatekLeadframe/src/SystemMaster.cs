@@ -33,6 +33,11 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
 		private readonly SigmaTekBase sigmaTek;
 
+		public SystemMaster(in SigmaTekBase sigmaTek)
+		{
+			this.sigmaTek = sigmaTek;
+		}
+
 		private bool _externallyControlled;
 		public bool ExternallyControlled
 		{

@@ -33,7 +33,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 			Utils45.OperatorLogSend(this);
 			try
 			{
-				sigmaTek.Write(airCylinder.Command, (uint)tAirCylinderCommand.MoveOut);
+				sigmaTek.Write(airCylinder.Command, (uint)AirCylinder.tAirCylinderCommands.Cc_MoveOut);
 			}
 			catch (Exception ex)
 			{
@@ -46,7 +46,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 			Utils45.OperatorLogSend(this);
 			try
 			{
-				sigmaTek.Write(airCylinder.Command, (uint)tAirCylinderCommand.MoveIn);
+				sigmaTek.Write(airCylinder.Command, (uint)AirCylinder.tAirCylinderCommands.Cc_MoveIn);
 			}
 			catch (Exception ex)
 			{

@@ -472,7 +472,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                 // Each jog button writes a single command word; movement continues until the Stop
                 // command is written or the PLC ends the travel.
                 this.sigmaTek.Write(this.motor2Q.Command,
-                                     Motor2Q.tCommand.TRAVEL_POSITION_CCW);
+                                     (uint)Motor2Q.tMotor2qCommands.M2Qc_MoveCww);
             }
             catch (Exception ex)
             {
@@ -488,7 +488,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             try
             {
                 this.sigmaTek.Write(this.motor2Q.Command,
-                                     Motor2Q.tCommand.TRAVEL_POSITION_CW);
+                                     (uint)Motor2Q.tMotor2qCommands.M2Qc_MoveCw);
             }
             catch (Exception ex)
             {
@@ -504,7 +504,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
             try
             {
                 this.sigmaTek.Write(this.motor2Q.Command,
-                                     Motor2Q.tCommand.COMMAND_STOP);
+                                     (uint)Motor2Q.tMotor2qCommands.M2Qc_StopMovement);
             }
             catch (Exception ex)
             {

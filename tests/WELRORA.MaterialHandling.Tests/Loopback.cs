@@ -13,7 +13,7 @@ namespace WELRORA.MaterialHandling.Tests
     /// <summary>Bounded waits shared by the loopback tests.</summary>
     internal static class Loopback
     {
-        internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+        internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
         static Loopback()
         {

@@ -21,7 +21,7 @@ namespace WELRORA.DatabaseFunctionality.TesterRepository
     /// backup, users, methods, forms and fields, result codes, sensors, testers, automations,
     /// measurements).
     /// </summary>
-    public interface ITesterRepository : ISPCDataProviderInterface, ISupportsGetOverView, ILookupResultCodesService
+    public partial interface ITesterRepository : ISPCDataProviderInterface, ISupportsGetOverView, ILookupResultCodesService
     {
         void AddMethodSensor(string sensorSerial, int methodNr);
         SSET_SensorSetting AddSensorSetting(ISensorAssembly sensor_assembly, CalibrationMeasurements calibration_measurements);

@@ -172,7 +172,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                     // On timeout the tasks keep running in the background and no carrier is fed.
                     Utils.ReportError(new LeadframeLoaderException(
                         $"Timeout while waiting max {timeoutTimespan.TotalSeconds} [s] for adjusting leadframe loader and leadframe handling module",
-                        ApplicationErrors.TimeoutWaitingForLeadframeLoaderAndHandlingModuleToFinish));
+                        ApplicationErrors.TimeoutAdjustingLeadframeLoaderAndHandlingModule));
                 }
                 return;
             }

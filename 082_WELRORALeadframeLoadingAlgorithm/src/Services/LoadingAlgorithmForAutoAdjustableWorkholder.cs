@@ -87,7 +87,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             {
                 IBarcodeScanner barcodeScanner = BarcodeScanner;
                 if (barcodeScanner != null && barcodeScanner.Connected)
-                    BarcodeScanner.ScanAndWait();
+                    BarcodeScanner.ScanAndWait(5d);
                 LeadframeLoader.TransferLeadframeFromLoaderToTester(leadframeParameters, magazineParameters, slotNr, cancellationToken);
             }
             // The host is told about the substrate before the holder takes the strip. The async
@@ -98,9 +98,9 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 // barcode.
                 string barcodeResult = BarcodeScanner.ScannedBarcode;
                 Utils.ReportProgress("Read substrate id with leadframe loader's barcode scanner. Substrate id : " + barcodeResult + " !");
-                if (!SecsGemUsingFablink.SubstrateIdReadAsync(barcodeResult, slotNr).GetAwaiter().GetResult())
+                if (!SecsGemUsingFablink.SubstrateIdReadAsync(barcodeResult, slotNr, System.Threading.CancellationToken.None).GetAwaiter().GetResult())
                     throw new Exception("Substrate id could not read correctly!");
-                if (!SecsGemUsingFablink.SubstrateMovesFromCarrierToEquipmentAsync().GetAwaiter().GetResult())
+                if (!SecsGemUsingFablink.SubstrateMovesFromCarrierToEquipmentAsync(System.Threading.CancellationToken.None).GetAwaiter().GetResult())
                     throw new Exception("An error occurred while changing the substrate state !");
             }
             _workholderAutoAdjustable.LoadStrip(cancellationToken);
@@ -239,20 +239,20 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                         // A carrier is fed only if both adjustments succeeded. A failure was
                         // already reported inside its task.
                         if (shouldFeedCarrier && task1FinishedSuccessFully && task2FinishedSuccessFully)
-                            LeadframeLoader.LoadCarrier();
+                            LeadframeLoader.LoadCarrier(cancellationToken);
                     }
                     else
-                        Utils.ReportError(new LeadframeLoaderException(string.Format("Timeout while waiting max {0} [s] for adjusting leadframe loader and leadframe handling module", (object)30.0), ApplicationErrors.ADJUST_LEADFRAME_HANDLING_MODULE_TIMEOUT));
+                        Utils.ReportError(new LeadframeLoaderException(string.Format("Timeout while waiting max {0} [s] for adjusting leadframe loader and leadframe handling module", (object)30.0), ApplicationErrors.TimeoutAdjustingLeadframeLoaderAndHandlingModule));
                 }
             }
             else
             {
                 // No adjustment is needed, so the recipe is applied without the confirmation
                 // dialog or the timeout.
-                LeadframeLoader.SetRecipeParameters(leadframeParameters, magazineParameters, out bool _);
+                LeadframeLoader.SetRecipeParameters(leadframeParameters, magazineParameters, out bool _, System.Threading.CancellationToken.None);
                 if (!shouldFeedCarrier)
                     return;
-                LeadframeLoader.LoadCarrier();
+                LeadframeLoader.LoadCarrier(System.Threading.CancellationToken.None);
             }
         }
 
@@ -304,12 +304,12 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
           bool skipUnclamping = false)
         {
             // Both overloads throw for this workholder. The error code is passed on as it is.
-            throw new LeadframeLoaderException("DetectPositionOfRightEdgeOfLeadframe is not supported by the auto adjustable workholder.", ApplicationErrors.NO_CANCEL_OPERATIONS_AVAILABLE);
+            throw new LeadframeLoaderException("DetectPositionOfRightEdgeOfLeadframe is not supported by the auto adjustable workholder.", ApplicationErrors.RightEdgeDetectionOfLeadframeNotSupported);
         }
 
         public override double DetectPositionOfRightEdgeOfLeadframe(System.Threading.CancellationToken cancellationToken)
         {
-            throw new LeadframeLoaderException("DetectPositionOfRightEdgeOfLeadframe is not supported by the auto adjustable workholder.", ApplicationErrors.NO_CANCEL_OPERATIONS_AVAILABLE);
+            throw new LeadframeLoaderException("DetectPositionOfRightEdgeOfLeadframe is not supported by the auto adjustable workholder.", ApplicationErrors.RightEdgeDetectionOfLeadframeNotSupported);
         }
 
         public override void MoveMaskOverElementWithIndex(
@@ -319,12 +319,12 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
           IParametersForHandlingLeadframes parametersForHandlingLeadframes,
           System.Threading.CancellationToken cancellationToken)
         {
-            throw new LeadframeLoaderException("MoveMaskOverElementWithIndex is not supported by the auto adjustable workholder.", ApplicationErrors.NOT_AVAILABLE_CURRENTLY);
+            throw new LeadframeLoaderException("MoveMaskOverElementWithIndex is not supported by the auto adjustable workholder.", ApplicationErrors.MoveMaskOverElementWithIndexNotSupported);
         }
 
         public override void MoveMaskOverElementWithIndex(int index, System.Threading.CancellationToken cancellationToken)
         {
-            throw new LeadframeLoaderException("MoveMaskOverElementWithIndex is not supported by the auto adjustable workholder.", ApplicationErrors.NOT_AVAILABLE_CURRENTLY);
+            throw new LeadframeLoaderException("MoveMaskOverElementWithIndex is not supported by the auto adjustable workholder.", ApplicationErrors.MoveMaskOverElementWithIndexNotSupported);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             Utils.ReportProgress("pulling the leadframe in");
             // The axis moves to the right-edge position after loading plus the pull-in. For
             // example, 120.0 and 5.0 give 125.0.
-            MoveApi.LinearAxisMoveAbsolute(LinearAxis.Fir_X, Positions.PositionRightEdgeLeadframeAfterLoading + PositionsData.pullInDistance, speed);
+            MoveApi.LinearAxisMoveAbsolute(LinearAxis.X, Positions.PositionRightEdgeLeadframeAfterLoading + PositionsData.pullInDistance, speed);
             _mockWorkholder.PullInLeadframe(PositionsData.pullInDistance);
             cancellationToken.ThrowIfCancellationRequested();
             // Only the pull-in distance is stored, not the absolute axis target moved to above.
@@ -82,7 +82,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             {
                 IBarcodeScanner barcodeScanner = BarcodeScanner;
                 if (barcodeScanner != null && barcodeScanner.Connected)
-                    BarcodeScanner.ScanAndWait();
+                    BarcodeScanner.ScanAndWait(5d);
                 LeadframeLoader.TransferLeadframeFromLoaderToTester(leadframeParameters, magazineParameters, slotNr, cancellationToken);
                 // The leadframe length is passed for both arguments of the mock.
                 _mockWorkholder.SetLeadframeLoaded(leadframeParameters.LeadframeLength, leadframeParameters.LeadframeLength);
@@ -103,7 +103,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             // The check only fires without a mock. It allows 2e-6 below the work area maximum so
             // rounding at the end stop does not count as sensor bounce.
             if (linearAxisX.AbsPosition < linearAxisX.CurrentlyActiveWorkAreaMax - 2.0E-06 && _mockWorkholder == null)
-                throw new LeadframeLoaderException("The 'leadframe detect sensor' of the leadframe handling module seems to dender, please adjust", ApplicationErrors.LEADFRAME_DETECT_SENSOR_DENDERS);
+                throw new LeadframeLoaderException("The 'leadframe detect sensor' of the leadframe handling module seems to dender, please adjust", ApplicationErrors.LeadframeDetectionSensorFiresTooQuickly);
         }
     }
 }

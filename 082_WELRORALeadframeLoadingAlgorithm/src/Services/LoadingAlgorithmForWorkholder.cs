@@ -112,7 +112,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             }
             else if (!WorkholderForLeadframes.LeadframeDetected)
             {
-                new LeadframeLoaderException("No lead frame detected. Cannot continue moving the mask over the left most index.", ApplicationErrors.LeadFrameNearSensorError);
+                new LeadframeLoaderException("No lead frame detected. Cannot continue moving the mask over the left most index.", ApplicationErrors.LeadframeExpected);
             }
         }
 
@@ -229,7 +229,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 {
                     // The scan happens before the transfer so the id belongs to the carrier in
                     // front of the scanner at this moment.
-                    BarcodeScanner.ScanAndWait();
+                    BarcodeScanner.ScanAndWait(5d);
                 }
 
                 // from the loader to the tester
@@ -377,7 +377,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 // Moves to the detected edge plus a set distance so there is travel room for
                 // pushing toward the belt.
                 MoveApi.LinearAxisMoveAbsolute(LinearAxis.X, positionRightEdgeLeadframe + parametersForHandlingLeadframes.DistanceToMoveToTheRightBeforePushing,
-                    parametersForHandlingLeadframes.SearchLeadFrameFastSpeed, waitForEncoderInRange: true);
+                    parametersForHandlingLeadframes.SearchLeadFrameFastSpeed);
 
                 LogAlgorithmStep("make the loader wait for the leadframe", nameof(UnloadLeadframeFromWorkholder));
 
@@ -457,7 +457,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 if (!task.Wait((int)TimeSpan.FromSeconds(16).TotalMilliseconds, cancellationToken))
                 {
                     throw new LeadframeLoaderException($"Error while waiting for leadframe loader to finish unloading the leadframe. Unloading did not seem to finish within {16:F0}[s]",
-                      ApplicationErrors.LeadFrameLoaderTaskFailed);
+                      ApplicationErrors.UnloadingLeadframeError);
                 }
             }
 
@@ -465,7 +465,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             if (unloadFailedException != null)
             {
                 throw new LeadframeLoaderException($"Error while unloading leadframe ('{unloadFailedException.Message}')",
-                  ApplicationErrors.LeadFrameLoaderTaskFailed);
+                  ApplicationErrors.UnloadingLeadframeError);
             }
 
             FinishTransferringLeadframeToLoader();
@@ -511,11 +511,11 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             }
             if (WorkholderForLeadframes == null)
             {
-                throw new LeadframeLoaderException("No leadframe handling module, check configuration", ApplicationErrors.LeadFrameHandlingModuleError);
+                throw new LeadframeLoaderException("No leadframe handling module, check configuration", ApplicationErrors.NoLeadframeHandlingModule);
             }
             if (AbsPositionRobotLoadUnload == null)
             {
-                throw new LeadframeLoaderException("No Load/unload position defined for leadframe loader (or wafer)", ApplicationErrors.LoaderRelatedError);
+                throw new LeadframeLoaderException("No Load/unload position defined for leadframe loader (or wafer)", ApplicationErrors.NoLeadframeLoader);
             }
         }
 
@@ -595,7 +595,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 if (gotoStartFromLeftEdge)
                 {
                     // protect from never ending loop
-                    throw new LeadframeLoaderException("Endless loop while looking for right edge of leadframe", ApplicationErrors.CannotFindLeadFrameError);
+                    throw new LeadframeLoaderException("Endless loop while looking for right edge of leadframe", ApplicationErrors.EndlessLoop);
                 }
                 Logger.Logger.Debug("goto StartFromLeftEdge");
                 gotoStartFromLeftEdge = true;
@@ -608,8 +608,8 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             if (!WorkholderForLeadframes.LeadframeDetected)
             {
                 // Let's be tolerant and continue anyway. That is expected with relatively low search speeds (sensor may jitter a bit)
-                HandleExpectedException(new LeadframeLoaderException("We would expect to detect a leadframe here (with relatively low search speeds the sensor may jitter a bit). Continue anyway)",
-                  ApplicationErrors.LeadFrameNearSensorError), waitForPrompt: false);
+                Utils.HandleExpectedException(new LeadframeLoaderException("We would expect to detect a leadframe here (with relatively low search speeds the sensor may jitter a bit). Continue anyway)",
+                  ApplicationErrors.LeadframeExpected));
             }
 
             // remember position of right edge of leadframe, that we will bring back
@@ -697,7 +697,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                     }
                     else
                     {
-                        Utils.ReportError(new LeadframeLoaderException($"Timeout while waiting max {30000} [s] for adjusting leadframe loader and leadframe handling module", ApplicationErrors.FailedToAdjustLeadframeHandler));
+                        Utils.ReportError(new LeadframeLoaderException($"Timeout while waiting max {30000} [s] for adjusting leadframe loader and leadframe handling module", ApplicationErrors.TimeoutAdjustingLeadframeLoaderAndHandlingModule));
                     }
                 }
             }
@@ -717,7 +717,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             // earlier while still detecting is treated as a chattering sensor.
             if (linearAxisX.AbsPosition < linearAxisX.CurrentlyActiveWorkAreaMax - FromMicroMeter(2))
             {
-                throw new LeadframeLoaderException("The 'leadframe detect sensor' of the leadframe handling module seems to dender, please adjust", ApplicationErrors.LeadFrameSensorError);
+                throw new LeadframeLoaderException("The 'leadframe detect sensor' of the leadframe handling module seems to dender, please adjust", ApplicationErrors.LeadframeDetectionSensorFiresTooQuickly);
             }
         }
 
@@ -739,7 +739,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                     throw new LeadframeLoaderException(
                       string.Format(CultureInfo.InvariantCulture, "We have moved the leadframe's length ({0:F1} [mm]) + a 'SensorDetectionWidthMargin' ({1:F1} [mm]) and still detect a leadframe. Select the right leadframe type or consider increasing the 'Sensor detection width' margin for the leadframe detection sensor on the leadframe handling module (see parameters for leadframe handler module)",
                         1000 * leadframeParameters.LeadframeLength, 1000 * parametersForHandlingLeadframes.SensorDetectionWidthMargin),
-                      ApplicationErrors.LeadFrameLengthMismatchError);
+                      ApplicationErrors.WrongLeadframeSelected);
                 }
                 else
                 {
@@ -821,7 +821,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                     if (!WorkholderForLeadframes.LeadframeDetected)
                     {
                         // not expected to reach this position without detecting a leadframe
-                        throw new LeadframeLoaderException("We would expect to detect a leadframe somewhere on the handling module", ApplicationErrors.LeadFrameDetectionError);
+                        throw new LeadframeLoaderException("We would expect to detect a leadframe somewhere on the handling module", ApplicationErrors.LeadframeExpectedSomewhereOnLeadframeHandler);
                     }
 
                     // THIS will only work IF the left side of the leadframe is BETWEEN the minimum and maximum work area of its left-most chuck!
@@ -918,7 +918,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             if (parametersForHandlingLeadframes.ExecuteLeadframeDetectSensorCheck && WorkholderForLeadframes.LeadframeDetected)
             {
                 // we have moved the leadframe back, but it still seems to be detected
-                throw new LeadframeLoaderException("The leadframe is still detected afeter masking. Maybe the leadframe is warped?", ApplicationErrors.LeadFrameStillDetectedAfterMasking);
+                throw new LeadframeLoaderException("The leadframe is still detected afeter masking. Maybe the leadframe is warped?", ApplicationErrors.StillDetectLeadframe);
             }
 
             ReportProgress($"At frame nr {index + 1}");

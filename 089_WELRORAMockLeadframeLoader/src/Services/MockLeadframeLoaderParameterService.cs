@@ -6,10 +6,10 @@ namespace WELRORA.Mock.LeadframeLoader.Services
     using System.IO;
     using CoreCondorSigma;
     using LeadframeDatastructures;
-    using MainLogger.Services;
+    using NuGet.MainLogger.Services;
     using Mock.LeadframeLoader.Interfaces;
     using SecsGemUsingFabLink;
-    using SerializationService.ServiceUI;
+    using NuGet.SerializationService.ServiceUI;
     using SigmaInterfaces;
     using UtilsManaged;
 
@@ -127,7 +127,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, handled: false);
+                Utils.HandleException(ex);
             }
 
 
@@ -137,7 +137,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, handled: false);
+                Utils.HandleException(ex);
             }
 
 
@@ -150,7 +150,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, handled: false);
+                Utils.HandleException(ex);
             }
             if (_model.Magazines == null)
             {
@@ -232,7 +232,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
         {
             if (_model.Leadframes == null)
             {
-                throw new LeadframeLoaderException("No leadframes defined", ApplicationErrors.LEADFRAMELOADER_NOLEADFRAMES);
+                throw new LeadframeLoaderException("No leadframes defined", ApplicationErrors.NoLeadframesDefined);
             }
 
             var leadframesList = new List<string>();
@@ -269,7 +269,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
             }
             catch (Exception ex)
             {
-                Utils.HandleException(ex, handled: false);
+                Utils.HandleException(ex);
             }
 
             return null;
@@ -304,7 +304,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
                 }
             }
 
-            throw new LeadframeLoaderException($"Leadframe named '{name}' not found", ApplicationErrors.LEADFRAMELOADER_NOLEADFRAMENAMED);
+            throw new LeadframeLoaderException($"Leadframe named '{name}' not found", ApplicationErrors.NoLeadframeWithThisName);
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
 
             if (string.IsNullOrEmpty(name))
             {
-                throw new LeadframeLoaderException("No magazine name specified", ApplicationErrors.LEADFRAMELOADER_NOMAGAZINENAMED);
+                throw new LeadframeLoaderException("No magazine name specified", ApplicationErrors.MagazineNameNotSpecified);
             }
 
             // Matching ignores case, and the first match wins when two names differ only in case.
@@ -334,7 +334,7 @@ namespace WELRORA.Mock.LeadframeLoader.Services
                 }
             }
 
-            throw new LeadframeLoaderException($"Magazine named '{name}' not found", ApplicationErrors.LEADFRAMELOADER_NOMAGAZINENAMED);
+            throw new LeadframeLoaderException($"Magazine named '{name}' not found", ApplicationErrors.MagazineParametersNotFound);
         }
 
         /// <summary>

@@ -9,5 +9,7 @@ namespace WELRORA.SecsGemUsingFabLink.Helper
         WaitingForHost,
         VerificationOk,
         VerificationFailed,
+        VerificationSkipped,
+        VerificationErrorNotVerified,
     }
 }

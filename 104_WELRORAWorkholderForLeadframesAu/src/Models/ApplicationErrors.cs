@@ -23,5 +23,6 @@ namespace WELRORA.WorkholderForLeadframesAutoAdjustable.Models
         InterlockFoilHomeCylinderOutFoilVacuumOn,
         InterlockXCylinderOutGripperClosedVacuumStripOn,
         InterlockXCylinderInGripperClosedVacuumStripOn,
+        STRIP_PRESENT_DURING_WORKHOLDER_INITIALIZATION,
     }
 }

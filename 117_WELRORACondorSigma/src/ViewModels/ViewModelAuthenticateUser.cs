@@ -67,7 +67,7 @@ namespace WELRORA.CondorSigma.ViewModels
         {
             if (user?.Password != null)
             {
-                var passwordFromDatabase = Utils.ByteArrayToString(user.Password).ToSecureString();
+                var passwordFromDatabase = UtilsPasswordEncryption.ToSecureString(Utils.ByteArrayToString(user.Password));
                 if (passwordFromDatabase != null)
                 {
                     if (UtilsPasswordEncryption.CompareSecureStrings(securePasswordFromPasswordBox, passwordFromDatabase))
@@ -81,7 +81,7 @@ namespace WELRORA.CondorSigma.ViewModels
             else
             {
                 var encryptedPasswordConvertedToSecureString =
-                    encryptedPassword != null ? encryptedPassword.DecryptString() : new SecureString();
+                    encryptedPassword != null ? UtilsPasswordEncryption.DecryptString(encryptedPassword) : new SecureString();
                 if (encryptedPassword == null ||
                     UtilsPasswordEncryption.CompareSecureStrings(securePasswordFromPasswordBox,
                         encryptedPasswordConvertedToSecureString))

@@ -6,7 +6,7 @@ namespace WELRORA.CondorSigma
     /// Temperature correction of a force sensor: corrects raw force counts for the temperature
     /// read in AD counts on the sensor.
     /// </summary>
-    public interface ITemperatureCalibrationData
+    public partial interface ITemperatureCalibrationData
     {
         double ApplyCalibration(double adcountsForce, double adcountsTemperature);
         double InverseCalibration(double temperatureCorrectedCounts, double adcountsTemperature);
