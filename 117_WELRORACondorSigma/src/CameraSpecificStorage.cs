@@ -63,7 +63,7 @@ namespace WELRORA.CondorSigma
 
 		public void WriteXml(XmlWriter writer)
 		{
-			byte[] placementBytes = HelperWINDOWPLACEMENT.GetBytes(WindowPlacement);
+			byte[] placementBytes = Utils.WindowPlacementToBytes(WindowPlacement);
 			writer.WriteElementString("WindowPlacement", Convert.ToBase64String(placementBytes));
 		}
 

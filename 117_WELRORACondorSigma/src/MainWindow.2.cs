@@ -28,6 +28,7 @@ using WELRORA.DatabaseFunctionality;
 using WELRORA.Mock.CameraService.ServiceUI;
 using WELRORA.NuGet.CameraService.Common.Models;
 using WELRORA.NuGet.CameraService.Common.ServiceUI;
+using WELRORA.NuGet.GenICam;
 using WELRORA.NuGet.GenericIocContainer;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.Lights.Common;
@@ -306,7 +307,7 @@ namespace WELRORA.CondorSigma
             }
 
             SerializationServiceUi serializer = new SerializationServiceUi();
-            serializer.Initialize(SerializationType.local);
+            serializer.Initialize(SerializationType.Json);
             byte[] extendedBytes = camera.ReadDataFromPersistentMemory(FileSelection.PersistentMemoryExtended);
             // Extended memory counts as empty when it is null, all 0x00 or all 0xFF. An empty
             // array also counts as empty, because All is true on no elements. For example, { 0xFF,
@@ -456,7 +457,7 @@ namespace WELRORA.CondorSigma
                 ShowToolOverlay = persistentMemory.ShowToolOverlay,
                 FlipXCoordinate = persistentMemory.FlipXCoordinate,
                 AllowRelativeMoves = true,
-                AllowFullResolution = persistentMemory.CameraSettings.DefaultImageFormat == ImageFormatType.BMP
+                AllowFullResolution = persistentMemory.CameraSettings.DefaultImageFormat == ImageFormatType.FullResolution
             };
             if (!File.Exists(viewSettingsFilePath))
             {

@@ -59,6 +59,8 @@ using WELRORA.Mock.DigitalIo;
 using WELRORA.Mock.BarcodeScanner;
 using WELRORA.Mock.Stacklight;
 using WELRORA.Mock.Camera;
+using WELRORA.SPCDatabase.ViewModels;
+using WELRORA.SPCDatabase.Views;
 
 #pragma warning disable CS1572 // XML comment has a param tag, but there is no parameter by that name
 #pragma warning restore CS1573 // Parameter has no matching param tag in the XML comment (but other parameters do)
@@ -446,7 +448,7 @@ namespace WELRORA.CondorSigma
                 // The resolve callback resets the setting to false and reports the issue as
                 // resolved by returning true.
                 Utils.ReportError(new ResolvableException("The 'startup as welrora user' option is enabled",
-                    ResolvableExceptionErrors.StartupAsWelroraUserEnabled, _ =>
+                    ResolvableExceptionErrors.StartupAsWelroraUser, _ =>
                     {
                         Settings.Default.StartupAsWelroraUser = false;
                         return true;

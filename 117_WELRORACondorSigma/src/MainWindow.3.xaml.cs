@@ -718,7 +718,9 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
                 if (pluggableTester != null)
                     try
                     {
-                        pluggableTester.Setup(cancellationToken);
+                        // No plug event has reported the device at this point (the factory calls
+                        // Setup with true itself on a plug event), so the tester picks its channel.
+                        pluggableTester.Setup(cancellationToken, false);
 
                         DoSensorSetup();
 

@@ -31,6 +31,7 @@ using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
+using WELRORA.BaseClasses;
 using WELRORA.Wpf.MVVM;
 
 namespace WELRORA.CondorSigma
@@ -390,7 +391,7 @@ namespace WELRORA.CondorSigma
         {
             var mefAssembliesOptional = GetMEFAssembliesOptional();
 
-            foreach (var name in Tester.GetNamesDigitalIOConsumersFromIOConnectionRules().Where(t => !Array.Exists(mefAssembliesOptional, mao => mao == t)))
+            foreach (var name in Tester.GetNamesDigitalIOConsumersFromIOConnectionRules().Where(t => !mefAssembliesOptional.Exists(mao => mao.Name == t)))
             {
                 Tester.ClearConnectionsOfDigitalIOConsumer(name);
             }

@@ -30,6 +30,8 @@ using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
 using WELRORA.SPCDatabase.Extensions;
+using WELRORA.SPCDatabase.ViewModels;
+using WELRORA.SPCDatabase.Views;
 using WELRORA.UtilsManaged;
 using WELRORA.UtilsManaged45;
 using WELRORA.CameraManagementService.ServiceUI;

@@ -37,6 +37,7 @@ using WELRORA.NuGet.Communication;
 using WELRORA.NuGet.GenericIocContainer.Helper;
 using WELRORA.NuGet.InfrastructureModels;
 using WELRORA.NuGet.MainExceptionHandler;
+using WELRORA.NuGet.MainExceptionHandler.ExceptionHandler;
 using WELRORA.NuGet.MainLogger.Services;
 using WELRORA.RecipeExecutionEngine.ServiceUI;
 using WELRORA.RemoteService.ServiceUI;
@@ -191,7 +192,8 @@ namespace WELRORA.CondorSigma
                     _automationModelServices,
                     _remoteHost,
                     _mapVariableNameToFieldNameServiceUi,
-                    this);
+                    this,
+                    Properties.Settings.Default.SaveAutomationIn515OrOlderFormat);
             }
 
             // This must run after the fab link block, because the loadport view model takes the
@@ -474,6 +476,8 @@ namespace WELRORA.CondorSigma
                             {"numberOfSendsForManualFlush", 5}
                         });
 
+                    var logger = SigmaApplicationResolver.SigmaMainResolver.ResolveService<IMainLoggerInterceptor>();
+                    var exceptionHandler = SigmaApplicationResolver.SigmaMainResolver.ResolveService<IMainExceptionHandlerInterceptor>();
                     var autoClamperProtocolService = SigmaApplicationResolver.SigmaMainResolver.ResolveService<IAutoClamperProtocolServiceUi>();
                     autoClamperProtocolService.Initialize(communicationService, logger, exceptionHandler);
 

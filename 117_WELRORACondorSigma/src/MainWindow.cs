@@ -61,6 +61,7 @@ using WELRORA.SharedClasses.Users;
 using WELRORA.SigmaInterfaces;
 using WELRORA.SPCDatabase;
 using WELRORA.SPCModel;
+using WELRORA.SPCModel.Services;
 using WELRORA.SubstrateMapService;
 using WELRORA.ToolInspection;
 using WELRORA.UtilsManaged;

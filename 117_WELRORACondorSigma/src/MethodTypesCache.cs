@@ -45,7 +45,7 @@ namespace WELRORA.CondorSigma
                     {
                         MethodTypeClass = mt.MethodType.Name,
                         MethodTypeHelp = mt.HelpText,
-                        MethodTypeName = BaseMethod.MethodInterfaceToText(mt),
+                        MethodTypeName = string.IsNullOrEmpty(mt.Name) ? mt.MethodType.Name : mt.Name,
                         MethodTypePictGray = mt.Pictogram as BitmapImage,
                         MethodTypePictWhite = mt.PictogramForLightBackground as BitmapImage
                     };

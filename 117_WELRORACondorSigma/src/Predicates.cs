@@ -44,4 +44,15 @@ class Predicates
             return (rcgr.RCGR_ResultcodeGroupNr == groupnr);
         };
     }
+
+    /// <summary>
+    /// Predicate by control type number in <see cref="FieldControlType"/>
+    /// </summary>
+    public static Predicate<FieldControlType> ByControlType(byte controltypenr)
+    {
+        return delegate (FieldControlType type)
+        {
+            return (type.FieldControlTypeNr == controltypenr);
+        };
+    }
 }

@@ -995,8 +995,8 @@ namespace WELRORA.CondorSigma
             Utils45.OperatorLogSend(this);
             try
             {
-                BarcodeServices.PrepareBarcodeServices(_tester, machineParameters, this);
-                BarcodeServices.ShowBarcodeParser(new AutomationBarcodeParserData(machineParameters), true);
+                SharedClasses.BarcodeServices.PrepareBarcodeServices(_tester, machineParameters, this);
+                SharedClasses.BarcodeServices.ShowBarcodeParser(new AutomationBarcodeParserData(machineParameters), true);
             }
             catch (Exception ex)
             {

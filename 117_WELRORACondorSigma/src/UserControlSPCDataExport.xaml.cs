@@ -229,7 +229,7 @@ namespace WELRORA.CondorSigma
             {
                 var export = lbExports.SelectedItem as ISPCDataExport;
                 // Thrown so the shared handler below reports it to the operator in a message box.
-                if(export == null) { var exception = new CondorSigmaException("Select one of the exports", ApplicationErrors.SPC_ExportPathIsNotDefined); exception.ShowInMessageBox = true; throw exception; }
+                if(export == null) { var exception = new CondorSigmaException("Select one of the exports", ApplicationErrors.NoExportDefinitionSelected); exception.ShowInMessageBox = true; throw exception; }
                 if (export != null)
                 {
                     // Exports the measurements gathered at load time, not any taken since.

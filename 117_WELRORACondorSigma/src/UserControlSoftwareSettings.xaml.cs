@@ -963,8 +963,7 @@ namespace WELRORA.CondorSigma
                 {
                     Utils45.LogStartBackgroundTask();
                     var sigmaApplicationAssemblies =
-                       Utils.FilterAssemblyByCompanyName(
-                           AppDomain.CurrentDomain.GetAssemblies(), "WELRORA");
+                       AppDomain.CurrentDomain.GetAssemblies().FilterAssemblyByCompanyName("WELRORA");
                     Trace.WriteLine(
                        $"Error list WELRORA Sigma as generated {Utils.FormatDateTime(DateTime.Now)} by version {Utils.GetEntryAssemblyVersion()}:");
                     Trace.WriteLine(ApplicationErrorByCategory.GetStringWithAllPossibleErrorCodes(sigmaApplicationAssemblies));
@@ -1242,7 +1241,7 @@ namespace WELRORA.CondorSigma
             }
             // Reached only when the reader runs out of nodes without meeting an end element, for
             // example on an empty or cut-off file.
-            throw new CondorSigmaException($"Error reading '{path}'", ApplicationErrors.ralnoTorErrorWhileReadingConfig);
+            throw new CondorSigmaException($"Error reading '{path}'", ApplicationErrors.ConfigurationError);
         }
 
         #endregion

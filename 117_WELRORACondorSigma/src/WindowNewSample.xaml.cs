@@ -614,16 +614,16 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    if (btn == JoystickButtons.Button2)
+                    if (btn == JoystickButtons.DoTest)
                         NewSampleConfirmed();
-                    else if (btn == JoystickButtons.Button3)
+                    else if (btn == JoystickButtons.Delete)
                     {
                         // The joystick cancel clears the warning flag, so it closes without
                         // asking.
                         _measurementwarning = false;
                         NewSampleCanceled();
                     }
-                    else if (btn == JoystickButtons.Button6)
+                    else if (btn == JoystickButtons.Grading)
                     {
                         SelectNext();
                     }

@@ -167,9 +167,9 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    if (btn == JoystickButtons.X)
+                    if (btn == JoystickButtons.DoTest)
                         ConfirmNewSample();
-                    else if (btn == JoystickButtons.Circle)
+                    else if (btn == JoystickButtons.Delete)
                         Close();
                 }
                 catch (Exception exc)

@@ -79,14 +79,14 @@ namespace WELRORA.CondorSigma
             {
                 try
                 {
-                    // X accepts the typed text like the OK button; Circle closes without storing
+                    // DoTest accepts the typed text like the OK button; Delete closes without storing
                     // it.
-                    if (btn == JoystickButtons.X)
+                    if (btn == JoystickButtons.DoTest)
                     {
                         Remark = textInputRemark.Text;
                         Close();
                     }
-                    else if (btn == JoystickButtons.Circle)
+                    else if (btn == JoystickButtons.Delete)
                         Close();
                 }
                 catch (Exception exc)

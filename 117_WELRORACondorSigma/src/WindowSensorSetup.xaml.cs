@@ -17,6 +17,7 @@ namespace WELRORA.CondorSigma
     public partial class WindowSensorSetup : Window, INotifyPropertyChanged
     {
         private readonly ITester tester;
+        private readonly IUserRightsEvaluator userRightsEvaluator;
         private readonly ISensorAssembly sensorAssembly;
         private readonly ITweezer tweezer;
         private bool _hasChangeableTool = false;
@@ -51,6 +52,7 @@ namespace WELRORA.CondorSigma
             this.Owner = owner;
             this.sensorAssembly = sensorAssembly;
             this.tester = tester;
+            this.userRightsEvaluator = userRightsEvaluator;
 
             if (sensorAssembly != null)
             {
@@ -82,7 +84,7 @@ namespace WELRORA.CondorSigma
                 // With no tester, the click is logged and nothing else happens.
                 if (tester != null)
                 {
-                    tester.ChangeTool(this);
+                    (tester as WELRORA.CoreCondorSigma.CoreCondorSigma)?.GetWindowChangeTool(userRightsEvaluator)?.ShowDialog();
                 }
             }
             catch (Exception ex)

@@ -71,9 +71,9 @@ namespace WELRORA.CondorSigma
         {
             List<EnOperatorLevel> result = new List<EnOperatorLevel>(3)
             {
-                EnOperatorLevel.Admin,
-                EnOperatorLevel.Production,
-                EnOperatorLevel.Qualified_Operator,
+                EnOperatorLevel.Engineer,
+                EnOperatorLevel.Operator,
+                EnOperatorLevel.Supervisor,
             };
             return result;
         }

@@ -688,7 +688,7 @@ namespace WELRORA.CondorSigma
 				// Checked before the task starts, so the exception reaches the outer catch
 				// synchronously and is shown in a message box.
 				if (index < 1 || index > 2)
-					throw new WindowWaferMapException($"Reference point with index {index} not supported", ApplicationErrors.CondorSigmaApplication_IndexOutOfRange) { ShowInMessageBox = true };
+					throw new WindowWaferMapException($"Reference point with index {index} not supported", ApplicationErrors.Define1Or2ReferencePoints) { ShowInMessageBox = true };
 
 				// Returns before the point is recorded. The properties change later on a pool
 				// thread, so a caller cannot read ReferencePoint1/2 right after this call.
@@ -737,7 +737,7 @@ namespace WELRORA.CondorSigma
 							// are kept.
 							var difference = SimpleVectorMathematics.Distance(GetAbsolutePositionOfDie(die.Index), ReferencePoint2);
 							if (difference > 0.001) /* 1 mm */
-								Utils.ReportError(new WindowWaferMapException($"Are the stages really at the die you now marked as a 2nd reference die? And are they at the same position within the die as when you marked the first reference die? Just asking since the deviation with what we calculate is quite large.", ApplicationErrors.CondorSigmaApplication_MarkReferencePointError));
+								Utils.ReportError(new WindowWaferMapException($"Are the stages really at the die you now marked as a 2nd reference die? And are they at the same position within the die as when you marked the first reference die? Just asking since the deviation with what we calculate is quite large.", ApplicationErrors.SecondReferencePointProbablyNotOnSamePositionWithinDieAsFirst));
 						}
 
 						SelectDie(die);
@@ -1374,7 +1374,8 @@ namespace WELRORA.CondorSigma
 							double pixelPitchY;
 
 							// get a picture at specified position
-							await Tester.TakePictureAtToolPositionAsync(Tester.StagePositionForPicturesOfDie, new List<PositionAndFilename> { new PositionAndFilename { Position = posWithFocusZPosition, Filename = fullFilenameAsPng } }, out pixelPitchX, out pixelPitchY, (FocusFindingModel) null).ConfigureAwait(false);
+							Tester.CameraFromStagePosition(Tester.StagePositionForPicturesOfDie).GetCurrentPixelSizes(out pixelPitchX, out pixelPitchY);
+							await Tester.TakePictureAtToolPositionAsync(Tester.StagePositionForPicturesOfDie, new List<PositionAndFilename> { new PositionAndFilename { Position = posWithFocusZPosition, Filename = fullFilenameAsPng } }, (FocusFindingModel) null).ConfigureAwait(false);
 
 							// load the image
 							var pngImage = System.Drawing.Image.FromFile(fullFilenameAsPng);
@@ -1391,8 +1392,8 @@ namespace WELRORA.CondorSigma
 							bitmapManipulation.MarkDefectsOnBitmap(pngImage, selectedDie, pixelPitchX, pixelPitchY);
 
 							// show measurement positions in the image
-							var positions = BaseXYVector.PositionsToXYPoints(startMeasurementPositions);
-							bitmapManipulation.MarkPositionsOnBitmap(pngImage, positions, position, pixelPitchX, pixelPitchY, System.Drawing.Brushes.Green, Marker.Cross3D);
+							var positions = startMeasurementPositions.Select(p => p.XYToWindowPoint());
+							bitmapManipulation.MarkPositionsOnBitmap(pngImage, positions, position, pixelPitchX, pixelPitchY, System.Drawing.Brushes.Green, ImageUtils.Marker.Circle);
 
 							// save the resulting image with another name
 							var fullFilenameMarkedAsPng = Path.Combine(pictureDir, String.Format("{0}_die_{1:D2}_{2:D2}_marked.png", filenameWithoutExt, selectedDie.Index.X, selectedDie.Index.Y));

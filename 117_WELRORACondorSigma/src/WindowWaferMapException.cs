@@ -13,6 +13,8 @@ namespace WELRORA.CondorSigma
         /// </summary>
         public WindowWaferMapException() : base() { }
 
+        public WindowWaferMapException(string message) : this(message, ApplicationErrors.Unknown) { }
+
         public WindowWaferMapException(string message, ApplicationErrors applicationError) : base(message, applicationError)
         {
             ErrorSeverity = defaultErrorSeverity;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Data;
 using WELRORA.DatabaseFunctionality.TesterRepository;
+using WELRORA.SharedClasses;
 
 namespace WELRORA.CondorSigma.Converters
 {

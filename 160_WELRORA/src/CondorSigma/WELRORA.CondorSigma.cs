@@ -60,7 +60,8 @@ namespace WELRORA.CondorSigma
         NoMeasurementUnit = 520,
         MicrosoftVCRedistributables64NotInstalled = 521,
         CannotSelectSensorWhileInBetweenTwoSensors = 522,
-        LicenseInvalid = 523
+        LicenseInvalid = 523,
+        FUR_ExportOverViewRetrievalImpossible = 524
     }
 
     /// <summary>
