@@ -28,6 +28,7 @@ using WELRORA.NuGet.MainLogger;
 using WELRORA.NuGet.SerializationService;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
+using WELRORA.CondorSigma.Helper;
 using WELRORA.SPCDatabase;
 using WELRORA.SPCDatabase.Extensions;
 using WELRORA.SPCDatabase.ViewModels;
@@ -565,7 +566,7 @@ namespace WELRORA.CondorSigma
 				var user = MachineParameters.CurrentUser;
 				// Resolving an error needs at least supervisor level; with no user logged in it is
 				// refused as well.
-				if (user == null || user.OperatorLevel < OperatorLevels.Supervisor)
+				if (user == null || user.OperatorLevel < EnOperatorLevel.Supervisor)
 				{
 					Utils.MessageBoxImpl.MessageBoxFail(this,
 						WELRORA.CondorSigma.Resources.Resolving_errors_requires_a_user_with_supervisor_privileges);

@@ -106,7 +106,7 @@ namespace WELRORA.CondorSigma
                 // loader scanner or the full mock scanner further down can provide it.
                 if (_barcodeScanner == null)
                 {
-                    _barcodeScanner = SigmaApplicationResolver.LeadframeLoaderBarcodeScannerServiceUI.BarcodeScannerService;
+                    _barcodeScanner = SigmaApplicationResolver.LeadframeLoaderBarcodeScannerServiceUI.BarcodeScannerService as IBarcodeScanner;
                 }
             }
 
@@ -168,7 +168,7 @@ namespace WELRORA.CondorSigma
                     _secsGemFablinkServiceUi = SigmaApplicationResolver.SecsGemUsingFablinkServiceUI;
                     _automationModelServices?.SetSecsgemFablinkService(_secsGemFablinkServiceUi);
                     _remoteHost = SigmaApplicationResolver.SecsGemUsingFablinkServiceUI.SecsGemUsingFablinkWaferLoaderRemoteHostService;
-                    MachineParameters.AvailableExportTypes.Add(_remoteHost);
+                    MachineParameters.AvailableExportTypes.Add((ISPCDataExport)_remoteHost);
                     // The handler is removed before it is added, so a repeat call never subscribes
                     // it twice.
                     _secsGemFablinkServiceUi.SecsGemImplUsingFabLink.PropertyChanged -= propChangedHandler;
@@ -177,7 +177,7 @@ namespace WELRORA.CondorSigma
 
                 AddManualControlViewModel(SigmaApplicationResolver.ViewModelSecsGemImplUsingFabLinkModule);
 
-                BarcodeServices.InjectSecsGemUsingFablinkServiceUI(_secsGemFablinkServiceUi);
+                WELRORA.SharedClasses.BarcodeServices.InjectSecsGemUsingFablinkServiceUI(_secsGemFablinkServiceUi?.SecsGemUsingFablinkWaferLoaderRemoteHostService);
                 _secsGemFablinkServiceUi.InjectMapVariableNameToFieldNameService(_mapVariableNameToFieldNameServiceUi);
             }
 

@@ -239,7 +239,7 @@ namespace WELRORA.CondorSigma.ViewModels
                     // The offset depends on the current stage position, so the result differs
                     // between tool and camera positions for the same stored height.
                     var offsetTipCam = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(
-                        _tester.CurrentStagePosition, currentTipPosition);
+                        _tester.CurrentStagePosition, currentTipPosition, true);
                     // Heights are kept in camera terms, so the tool-to-camera offset is added back
                     // here. For example, a stored 12.0 with an offset z of 3.5 sends the tip to z
                     // = 15.5. This is the inverse of the subtraction in GetHeight.
@@ -270,7 +270,7 @@ namespace WELRORA.CondorSigma.ViewModels
                     Utils45.LogStartBackgroundTask();
                     Position currentTipPosition = _tester.GetPosition(false);
                     var offsetTipCam = _tester.GetSensorSpecificOffsetFromToolToCameraAccurate(
-                        _tester.CurrentStagePosition, currentTipPosition);
+                        _tester.CurrentStagePosition, currentTipPosition, true);
                     // The stored height is the tip z minus the tool-to-camera offset z. For
                     // example, a tip at 15.5 with an offset of 3.5 stores 12.0, so GoToHeight can
                     // later add the same offset back.
