@@ -11,7 +11,28 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
     {
         public SimulatePhysicalTester Simulator { get; } = new SimulatePhysicalTester(false);
 
-        public void Dispose() => Simulator.Dispose();
+        public void Dispose()
+        {
+            Simulator.Dispose();
+            // The simulator's listeners stay blocked waiting for a client after Dispose; one short
+            // connection to each pipe lets them end, so the next test's simulator alone serves them.
+            foreach (var name in new[] { "simDsp", "simDspForSimWaferLoader" })
+            {
+                try
+                {
+                    using (var client = new NamedPipeClientStream(".", name))
+                    {
+                        client.Connect(500);
+                    }
+                }
+                catch (TimeoutException)
+                {
+                }
+                catch (System.IO.IOException)
+                {
+                }
+            }
+        }
     }
 
     // The tester simulator serves the pipe "simDsp" as the Sigma's DSP board: a command is its group

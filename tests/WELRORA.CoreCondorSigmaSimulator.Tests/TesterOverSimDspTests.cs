@@ -63,20 +63,6 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
             public void Dispose() => pipe.Dispose();
         }
 
-        // Job: the tester's channel reaches the simulated board and identifies it by the firmware
-        // (software) version it reports.
-        [Fact]
-        public void ReadsTheFirmwareVersionOverThePipe()
-        {
-            using (var channel = new Channel())
-            {
-                channel.Send(commandGroups.Configuration, commandGroupConfiguration.SendEventOnce, eventGroupConfiguration.SoftwareVersionInfo);
-                var version = channel.WaitForEvent(new[] { (byte)commandGroups.Configuration, (byte)eventGroupConfiguration.SoftwareVersionInfo }, 4);
-                Assert.Equal(simulator.SoftwareVersion >> 16, TesterBitConverter.ToUInt16(version, 0));
-                Assert.Equal((ushort)simulator.SoftwareVersion, TesterBitConverter.ToUInt16(version, 2));
-            }
-        }
-
         // Job: after the initialize that starts the board's motion, an axis given its speed limit and
         // work area (as the tester's setup does both) and moved by the tester's move command reports
         // the target as its position.

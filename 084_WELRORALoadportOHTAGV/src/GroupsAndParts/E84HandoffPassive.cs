@@ -105,23 +105,25 @@ namespace WELRORA.Loadport_OHT_AGV.GroupsAndParts
         private void SendChangedPassiveCmds()
         {
             Dictionary<string, bool> onChangedCmds = new Dictionary<string, bool>();
+            // One snapshot is compared, sent and kept as the shadow, so a signal that another thread
+            // changes meanwhile is sent on the next pass instead of being taken as sent.
+            var now = _passive;
 
-            if (L_REQ != _passiveShadow.L_REQ || _getAllE84Status) { onChangedCmds.Add(nameof(L_REQ  ), L_REQ  ); }
-            if (U_REQ != _passiveShadow.U_REQ || _getAllE84Status) { onChangedCmds.Add(nameof(U_REQ  ), U_REQ  ); }
-            if (READY != _passiveShadow.READY || _getAllE84Status) { onChangedCmds.Add(nameof(READY  ), READY  ); }
-            if (HO_AVBL != _passiveShadow.HO_AVBL || _getAllE84Status) { onChangedCmds.Add(nameof(HO_AVBL), HO_AVBL); }
-            if (ES != _passiveShadow.ES || _getAllE84Status) { onChangedCmds.Add(nameof(ES   ), ES   ); }
-            if (VA != _passiveShadow.VA || _getAllE84Status) { onChangedCmds.Add(nameof(VA   ), VA   ); }
-            if (VS_0 != _passiveShadow.VS_0 || _getAllE84Status) { onChangedCmds.Add(nameof(VS_0 ), VS_0 ); }
-            if (VS_1 != _passiveShadow.VS_1 || _getAllE84Status) { onChangedCmds.Add(nameof(VS_1 ), VS_1 ); }
+            if (now.L_REQ != _passiveShadow.L_REQ || _getAllE84Status) { onChangedCmds.Add(nameof(L_REQ  ), now.L_REQ  ); }
+            if (now.U_REQ != _passiveShadow.U_REQ || _getAllE84Status) { onChangedCmds.Add(nameof(U_REQ  ), now.U_REQ  ); }
+            if (now.READY != _passiveShadow.READY || _getAllE84Status) { onChangedCmds.Add(nameof(READY  ), now.READY  ); }
+            if (now.HO_AVBL != _passiveShadow.HO_AVBL || _getAllE84Status) { onChangedCmds.Add(nameof(HO_AVBL), now.HO_AVBL); }
+            if (now.ES != _passiveShadow.ES || _getAllE84Status) { onChangedCmds.Add(nameof(ES   ), now.ES   ); }
+            if (now.VA != _passiveShadow.VA || _getAllE84Status) { onChangedCmds.Add(nameof(VA   ), now.VA   ); }
+            if (now.VS_0 != _passiveShadow.VS_0 || _getAllE84Status) { onChangedCmds.Add(nameof(VS_0 ), now.VS_0 ); }
+            if (now.VS_1 != _passiveShadow.VS_1 || _getAllE84Status) { onChangedCmds.Add(nameof(VS_1 ), now.VS_1 ); }
 
             if (onChangedCmds.Count > 0)
             {
                 OnPassiveCmds(this, onChangedCmds);
             }
 
-            // Struct copy, so later writes to _passive do not alter the snapshot.
-            _passiveShadow      = _passive;
+            _passiveShadow      = now;
 
             _getAllE84Status    = false;
         }
