@@ -64,5 +64,6 @@ namespace WELRORA.BaseClasses
         RemoveTweezerFromSensorConfiguration = 009,
         TweezerMappingError = 010,
         CameraMappingError = 011,
+        ClampCalibrationRequired = 012,
     }
 }

@@ -100,6 +100,6 @@ namespace WELRORA.MoveApi
     /// <summary>
     /// Location for the XY table map data, next to XYTableMapDataDir in the machine parameters.
     /// </summary>
-    string LocationXYTableMapData { get; }
+    string LocationXYTableMapData { get; set; }
   }
 }

@@ -109,7 +109,7 @@ namespace WELRORA.SharedClasses
         #region XY table map (stage accuracy correction)
         bool XYTableMapEnabled { get; }
         bool EnableXYTableMap { get; set; }
-        bool UseMultipleXYTableMapValues { get; }
+        bool UseMultipleXYTableMapValues { get; set; }
         void UseTableMap(bool enable);
         void SendXYTableMapValues(string pathXYTableMapData);
         void SendCommandMotionEnableXYTableMap(bool enable);

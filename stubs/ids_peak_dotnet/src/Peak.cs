@@ -15,6 +15,10 @@ namespace peak
         {
         }
 
+        public static void Close()
+        {
+        }
+
         public static string Version() => "stand-in";
     }
 
