@@ -5,6 +5,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using WELRORA.AutoClamper.ServiceUI;
 using System.Text;
 using System.Windows;
 using MvvmFoundation.Wpf;
@@ -293,6 +294,22 @@ namespace WELRORA.CoreCondorSigma {
         // only the field is stored.
         IClampingProvider clampingProvider = this;
         measurementUnit.SetExternalClampingProvider(ref clampingProvider);
+      }
+    }
+
+    /// <summary>
+    /// The tool is then clamped and released by the auto clamper as well (see ClampTouchdownTool).
+    /// </summary>
+    public void InjectAutoClamper(ref IAutoClamperServiceUi autoClamper) {
+      this.autoClamper = autoClamper;
+    }
+
+    /// <summary>
+    /// With an external touchdown provider injected, the DSP is told to take its touchdowns.
+    /// </summary>
+    public void EnableExternalTouchdownIfConfigured() {
+      if (externalTouchdownProvider != null) {
+        SendCommandConfigurationEnableExternalTouchdownInterrupt(true);
       }
     }
 

@@ -825,6 +825,17 @@ namespace WELRORA.CoreCondorSigma
             Utils45.LogFunctionCall(clampOn.ToString());
             //send output 1
             SendCommandGenericSetExternalOutput(GPOUT_port.port_0, clampOn ? 0 : 1);
+            if (autoClamper != null)
+            {
+                if (clampOn)
+                {
+                    autoClamper.Clamp(CancellationToken.None);
+                }
+                else
+                {
+                    autoClamper.Unclamp(CancellationToken.None);
+                }
+            }
         }
 
         private void OnNullingOrCalibrationChanged()

@@ -482,6 +482,13 @@ namespace WELRORA.CoreCondorSigma
             WriteFile(command);
         }
 
+        protected void SendCommandConfigurationEnableExternalTouchdownInterrupt(bool enabled)
+        {
+            LogSend(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction(nameof(SendCommandConfigurationEnableExternalTouchdownInterrupt)), enabled));
+            byte[] command = { 6, (byte)commandGroupConfiguration.EnableExternalTouchdownInterrupt, (byte)(enabled ? 1 : 0) };
+            WriteFile(command);
+        }
+
         private void SendCommandConfigurationMapJoystick(JoystickAxes joystickAxis, JoystickMapping joystickMapping, bool up_and_right_increments)
         {
             LogSend(string.Format("{0}({1,-23}, {2}, up_and_right_increments: {3})", Utils45.GetNameOfCallingFunction(nameof(SendCommandConfigurationMapJoystick)), joystickAxis, joystickMapping, up_and_right_increments));

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Serialization;
+using WELRORA.AutoClamper.ServiceUI;
 using WELRORA.ImageStoreImpl;
 using WELRORA.Mock.LeadframeLoader.Interfaces;
 using WELRORA.MoveApi;
@@ -97,6 +98,7 @@ namespace WELRORA.CoreCondorSigma
         protected const int indexGPSafetySwitch3 = 4;
         private volatile bool homingFatalError;
         protected IExternalTouchdownProvider externalTouchdownProvider;
+        protected IAutoClamperServiceUi autoClamper;
         protected IExternalMotionPlatform externalMotionPlatform;
         protected ISlowSpeedModeProvider slowSpeedModeProvider;
         private bool restoreMachineConfigInProgress;

@@ -109,7 +109,7 @@ namespace WELRORA.NuGet.Communication
         {
             this.CreateConnectionTask = Task.Run(async () =>
             {
-                while (this.ConnectionStateRequest.ConnectionState != ConnectionState.Connected)
+                while (this.ConnectionStateRequest.ConnectionState != ConnectionState.Connected && !this._disconnectRequested)
                 {
                     try
                     {
@@ -188,11 +188,43 @@ namespace WELRORA.NuGet.Communication
                 await UpdateOnlineAsync(false).ConfigureAwait(false);
                 await CloseConnectionAsync().ConfigureAwait(false);
                 // Not awaited; it only queues a new connect task.
-                CreateConnection();
+                if (!_disconnectRequested)
+                {
+                    CreateConnection();
+                }
             }
         }
 
         protected abstract Task CloseConnectionAsync();
+
+        private volatile bool _disconnectRequested;
+
+        /// <summary>
+        /// Closes the link and keeps it closed until ForceReconnectAsync.
+        /// </summary>
+        public Task DisconnectAsync()
+        {
+            _disconnectRequested = true;
+            return CloseConnectionAsync();
+        }
+
+        /// <summary>
+        /// Closes a connected link, which the listen loop then connects again; after a disconnect
+        /// a new connect starts.
+        /// </summary>
+        public async Task ForceReconnectAsync()
+        {
+            bool wasDisconnected = _disconnectRequested;
+            _disconnectRequested = false;
+            if (ConnectionStateRequest.ConnectionState == ConnectionState.Connected)
+            {
+                await CloseConnectionAsync().ConfigureAwait(false);
+            }
+            else if (wasDisconnected)
+            {
+                CreateConnection();
+            }
+        }
         
         private byte[] _leftoverBytes = Array.Empty<byte>();
 

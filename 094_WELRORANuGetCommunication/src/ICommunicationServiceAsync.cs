@@ -23,6 +23,10 @@ namespace WELRORA.NuGet.Communication
 
         Task SendAsync(byte[] bytes);
 
+        Task DisconnectAsync();
+
+        Task ForceReconnectAsync();
+
         void RegisterConnectionStateAsync(Func<ConnectionStateRequest, Task<ConnectionStateResponse>> handler);
 
         void RegisterInitialDataExchangeAsync(Func<InitialDataExchangeRequest, Task<InitialDataExchangeResponse>> handler);

@@ -1,6 +1,7 @@
 using System;
 using System.IO.Pipes;
 using System.Linq;
+using System.Threading;
 using WELRORA.CoreCondorSigmaSimulator;
 using WELRORA.TesterInterface;
 using Xunit;
@@ -14,6 +15,11 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
         public void Dispose()
         {
             Simulator.Dispose();
+            FreePipes();
+        }
+
+        public static void FreePipes()
+        {
             // The simulator's listeners stay blocked waiting for a client after Dispose; one short
             // connection to each pipe lets them end, so the next test's simulator alone serves them.
             foreach (var name in new[] { "simDsp", "simDspForSimWaferLoader" })
@@ -31,6 +37,37 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
                 catch (System.IO.IOException)
                 {
                 }
+            }
+        }
+    }
+
+    // Job: the simulator's start, the export the assembly launcher initializes, serves "simDsp".
+    // The export implements the launcher's contract, which names WPF types: Windows only.
+    [Collection("simDsp")]
+    public class LaunchedSimulatorTests
+    {
+        [WindowsOnlyFact]
+        public void TheLaunchersStartServesSimDsp()
+        {
+            var launchable = new LaunchableCondorSigmaSimulator();
+            try
+            {
+                launchable.Initialize(CancellationToken.None);
+                using (var client = new NamedPipeClientStream(".", "simDsp", PipeDirection.InOut))
+                {
+                    client.Connect(5000);
+                    var query = new[] { (byte)commandGroups.Configuration, (byte)commandGroupConfiguration.SendEventOnce, (byte)eventGroupConfiguration.ProtocolVersionInfo };
+                    client.Write(query, 0, query.Length);
+                    var answer = new byte[2];
+                    var read = client.ReadAsync(answer, 0, 2);
+                    Assert.True(read.Wait(TimeSpan.FromSeconds(5)) && read.Result > 0, "no answer");
+                    Assert.Equal((byte)commandGroups.Configuration, answer[0]);
+                }
+            }
+            finally
+            {
+                launchable.Dispose();
+                SimulatorFixture.FreePipes();
             }
         }
     }

@@ -120,6 +120,39 @@ namespace WELRORA.NuGet.Communication.Tests
         }
 
         [Fact]
+        public void DisconnectKeepsTheLinkClosedUntilForceReconnect()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var cts = new CancellationTokenSource();
+            try
+            {
+                var service = Start(((IPEndPoint)device.LocalEndpoint).Port, cts.Token);
+                using (Accept(device))
+                {
+                    WaitFor(ConnectionState.Connected);
+                    Assert.True(service.DisconnectAsync().Wait(Loopback.Timeout));
+                    WaitFor(ConnectionState.None);
+                    Thread.Sleep(500);
+                    Assert.False(device.Pending());
+                    Assert.False(service.IsOnline());
+                }
+
+                Assert.True(service.ForceReconnectAsync().Wait(Loopback.Timeout));
+                using (Accept(device))
+                {
+                    WaitFor(ConnectionState.Connected);
+                    Assert.True(service.IsOnline());
+                }
+            }
+            finally
+            {
+                cts.Cancel();
+                device.Stop();
+            }
+        }
+
+        [Fact]
         public void RefusedConnectionIsReportedAndRetriedUntilCancelled()
         {
             var cts = new CancellationTokenSource();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
+using WELRORA.AutoClamper.ServiceUI;
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses.Users;
 using WELRORA.SigmaInterfaces;
@@ -26,5 +27,7 @@ namespace WELRORA.SharedClasses
         void TestAlreadyRunning();
         void Inject(IWaferTable waferTable, ICleanDebris cleanDebris, IHeatedCleaner heatedCleaner, IWaferTableCleaner waferTableCleaner);
         void Inject(IWaferPusher waferPusher, IAirValve airValve);
+        void InjectAutoClamper(ref IAutoClamperServiceUi autoClamper);
+        void EnableExternalTouchdownIfConfigured();
     }
 }

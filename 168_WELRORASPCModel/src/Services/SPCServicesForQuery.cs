@@ -4,7 +4,9 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
+using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
@@ -14,9 +16,10 @@ namespace WELRORA.SPCModel.Services
     /// <summary>
     /// Services on a selection of measurements (sample nr, measurement nr) as the query results
     /// and the test screen offer them: export of their database records to a CSV or XML file the
-    /// user chooses.
+    /// user chooses; the units a query is shown in, and its method settings. The report, import,
+    /// graph and trigger services of the interface are offered by no screen that uses this class.
     /// </summary>
-    public sealed class SPCServicesForQuery
+    public sealed class SPCServicesForQuery : ISPCServicesForQuery
     {
         public static SPCServicesForQuery Instance { get; } = new SPCServicesForQuery();
 
@@ -97,6 +100,56 @@ namespace WELRORA.SPCModel.Services
                 }
             }
             return table;
+        }
+
+        /// <summary>
+        /// The history's setting when a history number is given, else the method's current one.
+        /// </summary>
+        public IMethod GetMethodSettingsForMethodNr(int? methodnr, int? historynr)
+        {
+            ISPCDataProviderInterface dataProvider = SPCModel.GetSPCDataProviderInterface();
+            ISPCMethodHistory history = historynr.HasValue ? dataProvider?.TryGetMethodHistoryFromHistorynr(historynr.Value) : null;
+            if (history != null)
+            {
+                return dataProvider.GetMethodSetting(history);
+            }
+            return methodnr.HasValue ? dataProvider?.GetMethodSettingFromMethodNr(methodnr.Value) : null;
+        }
+
+        public bool? ShowMethodSettingsControl(IMethod method, int? historynr)
+        {
+            return SPCModel.ShowMethodSettingsControl(method);
+        }
+
+        public void SyncQueryUnitsWithUserUnits(UnitSettings unitsettings)
+        {
+            TestResultUnitSettings.SetUnitSettings(unitsettings);
+        }
+
+        /// <summary>
+        /// Back to the units of the user who is logged on.
+        /// </summary>
+        public void RestoreUserUnits()
+        {
+            TestResultUnitSettings.SetUnitSettings(SPCModel.GetMachineParameters()?.CurrentUser?.UserUnitSettings);
+        }
+
+        public void EditReportQuery(IMethod method, List<object> allQueryData, List<Tuple<string, string>> GroupNamesAndTitles, UnitSettings unitsettings, string reportname) => throw NotOffered();
+        public void ExportReportQuery(IMethod method, List<object> allQueryData, List<Tuple<string, string>> GroupNamesAndTitles, UnitSettings unitsettings, string reportname) => throw NotOffered();
+        public void PrintReportQuery(IMethod method, List<object> allQueryData, List<Tuple<string, string>> GroupNamesAndTitles, UnitSettings unitsettings, string reportname) => throw NotOffered();
+        public IMethod GetMethodSettingsForSensor(string sensorserialnr) => throw NotOffered();
+        public bool ImportMeasurementsFromMeasurementFiles(string[] filenameswithpath, string resultspath) => throw NotOffered();
+        public void TriggerExportForSelectedMeasurements(List<Tuple<int, int>> selectedmeasurements) => throw NotOffered();
+        public void TriggerExportForSelectedSamples(List<int> selectedsamples, CancellationToken cancelationtoken) => throw NotOffered();
+        public void ShowForceTimeGraphForSelectedMeasurements(List<Tuple<int, int>> selectedmeasurements) => throw NotOffered();
+        public void ShowForceDistanceGraphForSelectedMeasurements(List<Tuple<int, int>> selectedmeasurements) => throw NotOffered();
+        public void ShowGradingOverview(List<Tuple<int, int>> selectedmeasurements, IMethod method) => throw NotOffered();
+        public void ShowMeasurementPictures(List<Tuple<int, int>> selectedmeasurements) => throw NotOffered();
+        public void ShowTrendGraphs(IMethod method, List<object> allQueryData, List<Tuple<string, string>> GroupNamesAndTitles, UnitSettings unitsettings) => throw NotOffered();
+
+        private static NotSupportedException NotOffered([System.Runtime.CompilerServices.CallerMemberName] string service = null)
+        {
+            return new NotSupportedException($"{service} is not offered on query results");
         }
 
         private static string AskFileName(string filter, string defaultName)

@@ -90,12 +90,14 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
 
         private IAutoClamperServiceUi _autoClamper;
         private IMainLoggerInterceptor _logger;
+        private ICommunicationServiceAsync _communicator;
         private ResourceManager _errorMessageManager;
 
         public void Initialize(IAutoClamperServiceUi autoClamper, ICommunicationServiceAsync communicator, IMainLoggerInterceptor logger, IUserRightsEvaluator userRightsEvaluator)
         {
             _autoClamper = autoClamper;
             _logger = logger;
+            _communicator = communicator;
             UserRightsEvaluator = userRightsEvaluator;
 
             ErrorState = new ViewModelAutoClamperErrorState();
@@ -199,6 +201,16 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
         private void AbortMotion()
         {
             _autoClamper.SendAbortMotionCommand();
+        }
+
+        private async void Disconnect()
+        {
+            await _communicator.DisconnectAsync();
+        }
+
+        private async void ForceReconnect()
+        {
+            await _communicator.ForceReconnectAsync();
         }
 
         /// <summary>

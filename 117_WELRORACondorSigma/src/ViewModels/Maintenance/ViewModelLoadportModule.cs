@@ -81,7 +81,7 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
             MoveToLoadCommand = new RelayCommand( MoveToLoad, $"{moduleName}.{nameof (MoveToLoad)}", true );
             SendCommand = new DelegateCommand( Send(), $"{moduleName}.{nameof (Send)}", true );
             StartDurationTestCommand = new RelayCommand( StartDurationTest, $"{moduleName}.{nameof (StartDurationTest)}", true );
-            StartStressTestCommand = new RelayCommand( StartStressTest, $"{moduleName}.{nameof (StartStressTest)}", true );
+            StartStressTestCommand = new RelayCommand( StartDurationTest, $"{moduleName}.{nameof (StartDurationTest)}", true );
             UnloadFromDecenterCommand = new RelayCommand( UnloadFromDecenter, $"{moduleName}.{nameof (UnloadFromDecenter)}", true );
             UnloadFromLeadframeLoaderCommand = new RelayCommand( UnloadFromLeadframeLoader, $"{moduleName}.{nameof (UnloadFromLeadframeLoader)}", true );
             ResetSafetyAndContinueCommand = new RelayCommand( ResetSafetyAndContinue, $"{moduleName}.{nameof (ResetSafetyAndContinue)}", true );
