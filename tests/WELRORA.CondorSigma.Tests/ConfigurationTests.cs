@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using WELRORA.UtilsManaged;
+using Xunit;
+
+namespace WELRORA.CondorSigma.Tests
+{
+    /// <summary>
+    /// The PC configuration as the program keeps it: Context builds MachineParameters, which reads
+    /// Config.xml (PCConfig), and PCConfig.Store saves it back to the file MachineParameters names.
+    /// </summary>
+    public class ConfigurationTests
+    {
+        private static string ConfigXml(string additionalPathInformation) =>
+$@"<?xml version=""1.0"" encoding=""utf-8""?>
+<PCConfig>
+  <AdditionalPathInformation>{additionalPathInformation}</AdditionalPathInformation>
+  <MEFAssembliesFixed>
+    <MefAssemblyNameAndPath>
+      <Name>WELRORA.Methods.MethodPull</Name>
+      <RelativePath>mef_fixed\x64\Release\Methods\WELRORA.Methods.MethodPull.dll</RelativePath>
+    </MefAssemblyNameAndPath>
+  </MEFAssembliesFixed>
+</PCConfig>";
+
+        /// <summary>
+        /// MachineParameters implements IMachineParameters, whose signatures hold WPF types, and Context takes
+        /// the dialog owner from the WPF application: Mono can load neither.
+        /// </summary>
+        [WindowsOnlyFact]
+        public void ContextBuildsMachineParametersFromConfigXmlAndItsConfigurationSavesAndLoads()
+        {
+            if (Application.Current == null)
+                new Application();
+            // Context reads, in the program folder, the file its first argument names, else Config.xml.
+            string[] arguments = Environment.GetCommandLineArgs();
+            string configFile = Path.Combine(Utils.BaseDir, arguments.Length > 1 ? arguments[1] : "Config.xml");
+            Assert.True(!File.Exists(configFile) || File.ReadAllText(configFile).Contains("<PCConfig>"), "Not a configuration: " + configFile);
+            File.WriteAllText(configFile, ConfigXml("AQID"));
+
+            var machineParameters = (MachineParameters)Context.GetInstance().MachineParameters;
+
+            Assert.Equal(configFile, machineParameters.ConfigFile);
+            Assert.Equal(new byte[] { 1, 2, 3 }, machineParameters.Config.AdditionalPathInformation);
+            Assert.Equal("WELRORA.Methods.MethodPull", machineParameters.Config.MEFAssembliesFixed.Single().Name);
+
+            machineParameters.Config.AdditionalPathInformation = new byte[] { 4, 5 };
+            machineParameters.SaveConfigurationFile();
+            var saved = PCConfig.ReadFromFile(configFile, machineParameters.AutomaticBackupsDir, null);
+
+            Assert.Equal(new byte[] { 4, 5 }, saved.AdditionalPathInformation);
+            Assert.Equal(machineParameters.Config.MEFAssembliesFixed, saved.MEFAssembliesFixed);
+        }
+
+        [Fact]
+        public void AnUnreadableConfigXmlIsReadFromTheMostRecentAutomaticBackup()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string backups = Directory.CreateDirectory(Path.Combine(folder, "AutomaticBackups")).FullName;
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "Config.xml"), "<PCConfig>\n  <AdditionalPath");
+                File.WriteAllText(Path.Combine(backups, "Config_older.xml"), ConfigXml("AQ=="));
+                File.SetLastWriteTime(Path.Combine(backups, "Config_older.xml"), DateTime.Now.AddDays(-1));
+                File.WriteAllText(Path.Combine(backups, "Config_newer.xml"), ConfigXml("AQID"));
+
+                var config = PCConfig.ReadFromFile(Path.Combine(folder, "Config.xml"), backups, null);
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, config.AdditionalPathInformation);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
