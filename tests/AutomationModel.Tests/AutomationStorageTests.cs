@@ -1,23 +1,13 @@
 using System.Linq;
 using AutomationModel.Entries;
 using AutomationModel.Matrices;
+using WELRORA.Tests;
 using Xunit;
 
 namespace AutomationModel.Tests
 {
-    /// <summary>
-    /// Every automation entry has a virtual System.Windows.Media.Brush member (PresentationCore),
-    /// which Mono cannot load: these tests run on Windows only.
-    /// </summary>
-    public sealed class WindowsOnlyFactAttribute : FactAttribute
-    {
-        public WindowsOnlyFactAttribute()
-        {
-            if (System.Type.GetType("Mono.Runtime") != null)
-                Skip = "Automation entries need PresentationCore, which does not load under Mono";
-        }
-    }
-
+    // Every automation entry has a virtual System.Windows.Media.Brush member (PresentationCore),
+    // which Mono cannot load: these tests run on Windows only.
     public class AutomationStorageTests
     {
         [WindowsOnlyFact]

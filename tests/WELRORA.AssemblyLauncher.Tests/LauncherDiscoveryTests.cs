@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
+using WELRORA.Tests;
 using Xunit;
 
 namespace WELRORA.AssemblyLauncher.Tests

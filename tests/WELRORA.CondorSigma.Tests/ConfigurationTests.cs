@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using WELRORA.UtilsManaged;
+using WELRORA.Tests;
 using Xunit;
 
 namespace WELRORA.CondorSigma.Tests

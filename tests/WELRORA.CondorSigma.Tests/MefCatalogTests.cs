@@ -7,6 +7,7 @@ using System.Threading;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
+using WELRORA.Tests;
 using Xunit;
 
 namespace WELRORA.CondorSigma.Tests

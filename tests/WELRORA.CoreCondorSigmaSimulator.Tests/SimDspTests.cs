@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using WELRORA.CoreCondorSigmaSimulator;
 using WELRORA.TesterInterface;
+using WELRORA.Tests;
 using Xunit;
 
 namespace WELRORA.CoreCondorSigmaSimulator.Tests

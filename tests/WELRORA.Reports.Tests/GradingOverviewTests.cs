@@ -3,6 +3,7 @@ using System.Linq;
 using WELRORA.CondorSigma;
 using WELRORA.GradingOverview.ViewModels;
 using WELRORA.SharedClasses;
+using WELRORA.Tests;
 using Xunit;
 
 namespace WELRORA.Reports.Tests

@@ -2,6 +2,7 @@ using System.IO;
 using System.Text;
 using WELRORA.ReportGeneratorUsingStimulsoft;
 using WELRORA.UtilsManaged;
+using WELRORA.Tests;
 using Xunit;
 
 namespace WELRORA.Reports.Tests

@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-namespace WELRORA.CondorSigma.Tests
+namespace WELRORA.Tests
 {
     /// <summary>
     /// A test of a class that declares WPF types (PresentationCore/PresentationFramework), which
