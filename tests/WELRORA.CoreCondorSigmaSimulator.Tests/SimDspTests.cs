@@ -47,6 +47,15 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
     [Collection("simDsp")]
     public class LaunchedSimulatorTests
     {
+        // With no simulator serving "simDsp" the tester core's pipe channel gives up with the
+        // TimeoutException that Motherboard.AttachChannel takes as "no simulator" (it then tries the
+        // serial port).
+        [Fact]
+        public void WithoutASimulatorThePipeChannelTimesOut()
+        {
+            Assert.Throws<TimeoutException>(() => new WELRORA.CoreCondorSigma.PipeWrapper(ThreadPriority.AboveNormal, ".", "simDsp"));
+        }
+
         [WindowsOnlyFact]
         public void TheLaunchersStartServesSimDsp()
         {
