@@ -6,10 +6,6 @@ using WELRORA.UtilsManaged;
 using WELRORA.Tests;
 using Xunit;
 
-// Mono crashed once loading, on two test threads at a time, the program's classes that name missing
-// WPF types: the tests of this assembly run one after the other.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace WELRORA.CondorSigma.Tests
 {
     /// <summary>

@@ -56,7 +56,8 @@ namespace WELRORA.NuGet.Communication.Tests
                 using (var peer = Accept(device))
                 {
                     WaitFor(ConnectionState.Connected);
-                    Assert.True(service.IsOnline());
+                    // The service goes online just after it reports Connected.
+                    Assert.True(SpinWait.SpinUntil(service.IsOnline, Loopback.Timeout));
 
                     // 300 bytes: size 0x012C in two little-endian bytes, checksum = sum mod 256.
                     var payload = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
@@ -142,7 +143,7 @@ namespace WELRORA.NuGet.Communication.Tests
                 using (Accept(device))
                 {
                     WaitFor(ConnectionState.Connected);
-                    Assert.True(service.IsOnline());
+                    Assert.True(SpinWait.SpinUntil(service.IsOnline, Loopback.Timeout));
                 }
             }
             finally
