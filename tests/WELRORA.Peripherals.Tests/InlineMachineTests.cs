@@ -86,6 +86,12 @@ namespace WELRORA.Peripherals.Tests
             finally
             {
                 cancellation.Cancel();
+                // The cancelled loop still waits in AcceptTcpClient: one more peer lets it end, so
+                // no thread is left blocked in accept when the test domain unloads.
+                using (var last = new TcpClient())
+                {
+                    last.Connect(IPAddress.Loopback, 50102);
+                }
             }
         }
     }
