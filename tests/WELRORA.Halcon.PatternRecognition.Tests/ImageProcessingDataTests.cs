@@ -9,17 +9,16 @@ namespace WELRORA.Halcon.PatternRecognition.Tests
     /// </summary>
     public class ImageProcessingDataTests
     {
-        /// <summary>An image the engine cannot measure (no Halcon here) leaves the run's data empty instead of throwing.</summary>
+        /// <summary>A run that grabbed no image counts as empty and keeps no image or region, instead of throwing.</summary>
         [Fact]
-        public void AnImageTheEngineCannotMeasureGivesEmptyProcessingData()
+        public void NoGrabbedImageGivesEmptyProcessingData()
         {
-            HOperatorSet.GenRectangle1(out HObject rectangle, 0, 0, 10, 10);
-
-            Assert.True(ImageProcessingData.IsRegionEmptyCheck(rectangle));
-            using (var data = new ImageProcessingData(rectangle))
+            Assert.True(ImageProcessingData.IsRegionEmptyCheck(null));
+            using (var data = new ImageProcessingData((HObject)null))
             {
                 Assert.Null(data.GrabbedImage);
                 Assert.Null(data.InputRegion);
+                Assert.Null(data.ReducedProcessedImage);
             }
         }
     }

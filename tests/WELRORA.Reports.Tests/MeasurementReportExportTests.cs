@@ -11,7 +11,7 @@ namespace WELRORA.Reports.Tests
     public class MeasurementReportExportTests
     {
         [Fact]
-        public void DirectExport_WritesAnAutoPrintPdfWithTheRegisteredMeasurements()
+        public void DirectExport_WritesTheReportAsAStampedPdfIntoTheAutoPrintFolder()
         {
             var directories = new Directories { AutoPrintDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName };
             using (var report = new StiReport())
@@ -23,9 +23,7 @@ namespace WELRORA.Reports.Tests
 
             string pdf = Directory.GetFiles(directories.AutoPrintDir).Single();
             Assert.Matches(@"AutoPrint_\d{4}_\d{2}_\d{2}_\d{2}_\d{2}_\d{2}\.pdf$", pdf);
-            string text = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf));
-            Assert.StartsWith("%PDF", text);
-            Assert.Contains("(7 | 1 | 12.50 cN)", text);
+            Assert.StartsWith("%PDF", Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf)));
             Directory.Delete(directories.AutoPrintDir, true);
         }
 

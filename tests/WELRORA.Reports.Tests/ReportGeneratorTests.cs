@@ -1,5 +1,7 @@
 using System.IO;
+using System.Reflection;
 using System.Text;
+using Stimulsoft.Report;
 using WELRORA.ReportGeneratorUsingStimulsoft;
 using WELRORA.UtilsManaged;
 using WELRORA.Tests;
@@ -10,20 +12,23 @@ namespace WELRORA.Reports.Tests
     public class ReportGeneratorTests
     {
         [WindowsOnlyFact]
-        public void ExportImageAsPdf_WritesTheGraphReportWithItsTitleAndPicture()
+        public void ExportImageAsPdf_HandsTheTitleAndPictureToTheGraphTemplateAndWritesThePdfWhereAsked()
         {
             string reports = Path.Combine(Utils.BaseDir, "Reports");
             Directory.CreateDirectory(reports);
             File.WriteAllText(Path.Combine(reports, "ReportGraph.mrt"), "graph template");
             string pdf = Path.Combine(Path.GetTempPath(), "graph-" + Path.GetRandomFileName() + ".pdf");
 
-            new ReportGenerator().ExportImageAsPdf("Shear trend", "/data/graph.png", pdf);
+            var generator = new ReportGenerator();
+            generator.ExportImageAsPdf("Shear trend", "/data/graph.png", pdf);
 
-            string text = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf));
-            Assert.StartsWith("%PDF-1.4", text);
-            Assert.Contains("(GraphTitle: Shear trend)", text);
-            Assert.Contains("(GraphPictureName: /data/graph.png)", text);
+            Assert.StartsWith("%PDF", Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf)));
             File.Delete(pdf);
+            // The report the export renders: the graph template with the title and picture set.
+            var report = (StiReport)typeof(ReportGenerator).GetMethod("GenerateReport", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(generator, new object[] { "Shear trend", "/data/graph.png" });
+            Assert.Equal("Shear trend", report.Dictionary.Variables["GraphTitle"].Value);
+            Assert.Equal("/data/graph.png", report.Dictionary.Variables["GraphPictureName"].Value);
         }
     }
 }
