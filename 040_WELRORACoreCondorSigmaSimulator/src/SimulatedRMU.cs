@@ -139,10 +139,11 @@ namespace WELRORA.CoreCondorSigmaSimulator
 		}
 
 		/// <summary>
-		/// Byte 0 of the frame is not read here. data[1] is the command group and data[2] the
-		/// command, and the switch dispatches on the group alone. Each case advances i by the size
-		/// of what it reads: 1 for a byte or bool, 2 for ushort, 4 for uint or int, 8 for double.
-		/// An unknown group returns false after a trace line, and no event is sent back.
+		/// Reads the frame the driver sends: byte 0 (the measurement unit's group, 100) is not read
+		/// here, data[1] is the command and its arguments follow from data[2]. Each case advances i
+		/// by the size of what it reads: 1 for a byte or bool, 2 for ushort, 4 for uint or int, 8
+		/// for double.
+		/// An unknown command returns false after a trace line, and no event is sent back.
 		/// </summary>
 		public bool Parse(byte[] data)
 		{
@@ -150,7 +151,6 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 			// Get the first payload byte.
 			commandGroupMU cg = (commandGroupMU)data[i++];
-			byte cmd = data[i++];
 
 			switch (cg)
 			{
@@ -199,9 +199,9 @@ namespace WELRORA.CoreCondorSigmaSimulator
 						MuChip chip = (MuChip)data[i++];
 						uint sourceAddress = TesterBitConverter.ToUInt32(data, i); i += 4;
 						uint n = TesterBitConverter.ToUInt32(data, i); i += 4;
-						// The payload starts at index 12: group at 1, command at 2, chip at 3,
-						// address at 4..7, count at 8..11. The store receives the whole frame plus
-						// this offset, not a sliced copy.
+						// The payload starts at index 11: command at 1, chip at 2, address at
+						// 3..6, count at 7..10. The store receives the whole frame plus this
+						// offset, not a sliced copy.
 						HandleCommandMUStoreEepromData(chip, sourceAddress, n, data, i);
 					}
 					break;

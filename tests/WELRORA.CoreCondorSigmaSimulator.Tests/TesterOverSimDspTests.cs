@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using WELRORA.CoreCondorSigma;
 using WELRORA.CoreCondorSigmaSimulator;
+using WELRORA.MeasurementUnitInterface;
 using WELRORA.TesterInterface;
 using Xunit;
 
@@ -81,6 +82,34 @@ namespace WELRORA.CoreCondorSigmaSimulator.Tests
                     channel.Send(commandGroups.Motion, commandGroupMotion.SendEventOnce, MotionAxes.X, eventGroupMotion.PositionLinear);
                     return Math.Abs(TesterBitConverter.ToDouble(channel.WaitForEvent(positionEvent, 8), 0) - 0.010) < 1e-6;
                 }, TimeSpan.FromSeconds(10)));
+            }
+        }
+
+        // Job: the tester core asks the simulated measurement unit for its type and for the
+        // configuration of its EEPROM in the driver's frames (120's BaseMUWithTypeInfo and
+        // BaseMUWithEeproms: [MU, command, args]), reads the answers as the driver parses them, and
+        // the link still answers after.
+        [Fact]
+        public void ReadsTheMeasurementUnitsTypeAndEepromConfigurationAndTheLinkStillAnswers()
+        {
+            using (var channel = new Channel())
+            {
+                byte mu = (byte)commandGroups.MU;
+                channel.Send(mu, commandGroupMU.RetrieveType);
+                const string type = "WELRORA.CondorSigmaMeasurementUnits.RMU";
+                var typeEvent = channel.WaitForEvent(new[] { mu, (byte)eventGroupMU.Type }, 2 + type.Length);
+                int i = 0;
+                Assert.Equal(type, TesterBitConverter.ToString(typeEvent, ref i));
+
+                channel.Send(mu, commandGroupMU.GetEepromConfig, MuChip.EepromAssignedToMuConfiguration);
+                var config = channel.WaitForEvent(new[] { mu, (byte)eventGroupMU.EepromConfig, (byte)MuChip.EepromAssignedToMuConfiguration }, 13);
+                Assert.Equal(4096u, TesterBitConverter.ToUInt32(config, 0)); // size
+                Assert.Equal(4096u, TesterBitConverter.ToUInt32(config, 4)); // totally stored
+                Assert.Equal(53u, TesterBitConverter.ToUInt32(config, 8)); // largest package
+                Assert.Equal(0xff, config[12]); // an unwritten byte
+
+                channel.Send(commandGroups.Generic, commandGroupGeneric.SendEventOnce, eventGroupGeneric.UserData);
+                channel.WaitForEvent(new[] { (byte)commandGroups.Generic, (byte)eventGroupGeneric.UserData }, 4);
             }
         }
     }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using WELRORA.CommunicationsManaged;
 using WELRORA.CoreTweezerSimulator;
+using WELRORA.Tests;
 using WELRORA.UtilsManaged;
 using Xunit;
 
@@ -47,7 +48,15 @@ namespace WELRORA.Tweezer.Tests
             finally
             {
                 Trace.Listeners.Remove(received);
+                FreeSimulatorPipe();
             }
+        }
+
+        // The simulator's listener stays blocked waiting for a client after Dispose; one short
+        // connection lets it end, so the next simulator alone serves "simTweezer".
+        internal static void FreeSimulatorPipe()
+        {
+            TweezerSimulatorConnection.TryConnect()?.Dispose();
         }
 
         // The sample targets of the tweezer's manual control: fully closed with 20 N is
@@ -179,6 +188,33 @@ namespace WELRORA.Tweezer.Tests
                     default:
                         return null;
                 }
+            }
+        }
+    }
+
+    // Job: started as the assembly launcher starts it (its ILaunchableSimulator export, initialized),
+    // the tweezer simulator serves the tweezer on "simTweezer". The export implements the launcher's
+    // contract, which names WPF types: Windows only; under Mono TweezerTests runs the simulator
+    // beneath it.
+    public class LaunchedTweezerSimulatorTests
+    {
+        [WindowsOnlyFact]
+        public void TheLaunchersStartServesTheTweezer()
+        {
+            try
+            {
+                using (var launchable = new LaunchableTweezerSimulator())
+                {
+                    launchable.Initialize(CancellationToken.None);
+                    using (var tweezer = new TweezerInADCounts(TweezerSimulatorConnection.TryConnect()))
+                    {
+                        Assert.Throws<EmptyEepromException>(() => tweezer.RetrieveConfiguration());
+                    }
+                }
+            }
+            finally
+            {
+                TweezerTests.FreeSimulatorPipe();
             }
         }
     }
