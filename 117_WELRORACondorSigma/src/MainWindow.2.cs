@@ -72,6 +72,8 @@ namespace WELRORA.CondorSigma
         private void InitializeIoCContainer()
         {
             AvailableSoftwareModuleList = new System.Collections.ObjectModel.ObservableCollection<ViewModelModuleBase>();
+            // The main window lists these modules; DeclareAvailableSoftwareModules may add the last of them after an await off the UI thread.
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(AvailableSoftwareModuleList, AvailableSoftwareModuleList);
 
             // The container is built before anything is resolved from it.
             GenericContainerBuilder containerBuilder = new SigmaApplicationContainer().Bootstrap();

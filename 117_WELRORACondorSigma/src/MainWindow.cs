@@ -529,6 +529,12 @@ namespace WELRORA.CondorSigma
         }
       };
 
+      // Selecting a tab shows its placeholder, which is then brought into view: that builds its screen.
+      foreach (var placeHolder in new[] { placeHolderSoftwareSettings, placeHolderResultcodeGroup, placeholderQueryScreen, placeholderForms, placeholderMethods,
+        placeHolderUsersScreen, placeHolderUserGroupsScreen, placeHolderTestScreen, placeHolderGRRscreen, placeHolderAutomation,
+        placeHolderTesterSetup, placeHolderMUSetup, placeHolderCalibration, placeholderSPCDataExport })
+        placeHolder.IsVisibleChanged += (_, e) => { if ((bool)e.NewValue) placeHolder.BringIntoView(); };
+
       placeHolderTesterSetup.RequestBringIntoView += (_, __) =>
       {
         try

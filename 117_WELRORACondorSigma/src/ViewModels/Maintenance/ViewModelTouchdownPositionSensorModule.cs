@@ -43,6 +43,7 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
             GetPositionCommand = new RelayCommand(GetPosition, string.Format("{0}.GetPosition", className));
             NullTouchdownSensorCommand = new RelayCommand(NullTouchdownSensor, string.Format("{0}.NullTouchdownSensor", className));
             GetVersionInfoCommand = new RelayCommand(GetVersionInfo, string.Format("{0}.GetVersionInfo", className));
+            SetMaxTouchdownLevelCommand = new RelayCommand(SetMaxTouchdownLevel, string.Format("{0}.SetMaxTouchdownLevel", className));
             EnableTouchdownCommand = new RelayCommand(EnableTouchdown, string.Format("{0}.EnableTouchdown", className));
             DisableTouchdownCommand = new RelayCommand(DisableTouchdown, string.Format("{0}.DisableTouchdown", className));
         }
