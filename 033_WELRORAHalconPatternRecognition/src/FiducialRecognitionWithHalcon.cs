@@ -165,7 +165,7 @@ namespace WELRORA.Halcon.PatternRecognition
             viewModel.StoreAsFile = false;
             viewModel.LoadImage(imagePath);
             viewModel.SetImagingProgram(control);
-            viewModel.SelectedCamera = selectedCamera as ICameraApi;
+            viewModel.SelectedCamera = selectedCamera;
 
             ViewUserControlImageProcessEditor imageProcessEditor = new ViewUserControlImageProcessEditor(viewModel);
             imageProcessEditor.Unloaded += (s, e) =>

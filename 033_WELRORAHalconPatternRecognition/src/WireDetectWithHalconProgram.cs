@@ -331,7 +331,7 @@ namespace WELRORA.Halcon.PatternRecognition
             {
                 ImageProcessAnalysis = this,
                 AdditionalUI = additionalUI,
-                SelectedCamera = selectedCamera as ICameraApi,
+                SelectedCamera = selectedCamera,
             };
 
             return new ViewUserControlImageProcessEditor(vm);

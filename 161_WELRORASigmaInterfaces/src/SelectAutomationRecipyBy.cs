@@ -1,20 +1,28 @@
 namespace WELRORA.SigmaInterfaces
 {
     /// <summary>
-    /// How a remote host or handler picks the automation recipe to run.
+    /// How a remote host or handler picks the automation recipe to run. The callers' names for
+    /// the same selection share one value (switch on the first name of each); ToString of such a
+    /// value may give any of its names.
     /// </summary>
     public enum SelectAutomationRecipyBy
     {
         None = 0,
-        Automatic = 1,
         Barcode = 2,
-        Filnename = 3,
-        Manual = 4,
+        /// <summary>MinoVel loader: the loader read the barcode.</summary>
+        Automatic = Barcode,
         ManuallyEnterBarcode = 5,
-        Name = 6,
+        /// <summary>MinoVel loader: the barcode is entered by hand.</summary>
+        Manual = ManuallyEnterBarcode,
         NotImportant = 7,
-        OnName = 8,
         RecipeName = 9,
-        TestHandlerRecipeName = 10,
+        /// <summary>Rorze loader and SECS/GEM remote command.</summary>
+        Name = RecipeName,
+        /// <summary>MinoVel loader with a recipe name.</summary>
+        OnName = RecipeName,
+        /// <summary>SECS/GEM process job: the process program (recipe) name.</summary>
+        Filnename = RecipeName,
+        /// <summary>Tester core: the recipe the test handler selected.</summary>
+        TestHandlerRecipeName = RecipeName,
     }
 }

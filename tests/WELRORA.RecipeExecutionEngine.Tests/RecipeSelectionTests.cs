@@ -40,6 +40,40 @@ namespace WELRORA.RecipeExecutionEngine.Tests
         }
 
         [Fact]
+        public async Task EachCallersSelectionNameSelectsTheRecipeTheDataHoldsUnderThatName()
+        {
+            var qfn = new MACR_Automations { MACR_AutomationNr = 1, MACR_AutomationName = "QFN-7" };
+            var bga = new MACR_Automations { MACR_AutomationNr = 2, MACR_AutomationName = "BGA-2" };
+            var qfnMethod = new Mock<IMethodExport>().Object;
+            var bgaMethod = new Mock<IMethodExport>().Object;
+            _data.Setup(d => d.GetAllAutomationsWithAutomationName("QFN-7")).Returns(new List<MACR_Automations> { qfn });
+            _data.Setup(d => d.GetAllAutomationsWithAutomationName("BGA-2")).Returns(new List<MACR_Automations> { bga });
+            _data.Setup(d => d.GetAllAutomationsWithBarcode("LOT-BGA", null)).Returns(new List<MACR_Automations> { bga });
+            _data.Setup(d => d.GetAllMethodsForAutomation(qfn)).Returns(new List<IMethodExport> { qfnMethod });
+            _data.Setup(d => d.GetAllMethodsForAutomation(bga)).Returns(new List<IMethodExport> { bgaMethod });
+
+            // Rorze loader and SECS/GEM (Name), MinoVel loader (OnName, Automatic with a barcode),
+            // SECS/GEM process job (Filnename), tester core (TestHandlerRecipeName).
+            var cases = new[]
+            {
+                (SelectAutomationRecipyBy.RecipeName, "BGA-2"), (SelectAutomationRecipyBy.Name, "BGA-2"),
+                (SelectAutomationRecipyBy.OnName, "BGA-2"), (SelectAutomationRecipyBy.Filnename, "BGA-2"),
+                (SelectAutomationRecipyBy.TestHandlerRecipeName, "BGA-2"), (SelectAutomationRecipyBy.Automatic, "LOT-BGA"),
+            };
+            foreach (var (by, criterium) in cases)
+            {
+                await _engine.SelectRecipeForExecution(SelectAutomationRecipyBy.RecipeName, "QFN-7");
+                _host.Invocations.Clear();
+
+                await _engine.SelectRecipeForExecution(by, criterium);
+                await _engine.ExchangeRemoteOnline(null);
+
+                _host.Verify(h => h.ReportMethodParameters(bgaMethod), Times.Once, by.ToString());
+                _host.Verify(h => h.ReportMethodParameters(qfnMethod), Times.Never, by.ToString());
+            }
+        }
+
+        [Fact]
         public async Task NameWithoutRecipeIsRefusedAndClearsTheSelection()
         {
             _data.Setup(d => d.GetAllAutomationsWithAutomationName("Nope")).Returns(new List<MACR_Automations>());

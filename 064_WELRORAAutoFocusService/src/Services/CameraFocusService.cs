@@ -650,11 +650,12 @@ namespace WELRORA.AutoFocusService.Services
                 var focusAlgorithmSettings = GetFocusAlgorithmSettings(camera.GetSerialNumber());
 
                 // The first pass goes down to the lower bound and the second sweeps up to the
-                // upper bound. Focus data and the best position are not reset in between, so the
-                // best result covers both passes.
+                // upper bound. The best position is not reset in between, so the best result
+                // covers both passes; the focus data is, so the second pass's trend starts afresh.
                 await MoveWithFocusCalculationAsync(camera, moveZ, minZPosition, zMovementSpeed, focusAlgorithmSettings.NumberEntriesForTrendCalculation, focusAlgorithmSettings.DownwardTrendThreshold, cancelationToken).ConfigureAwait(false);
 
                 cancelationToken.ThrowIfCancellationRequested();
+                _focusData.Clear();
 
                 await MoveWithFocusCalculationAsync(camera, moveZ, maxZPosition, zMovementSpeed, focusAlgorithmSettings.NumberEntriesForTrendCalculation, focusAlgorithmSettings.DownwardTrendThreshold, cancelationToken).ConfigureAwait(false);
 
@@ -818,8 +819,7 @@ namespace WELRORA.AutoFocusService.Services
         private double CalculateCurrentFocusTrend(int numberEntriesForTrendCalculation)
         {
             // Too few samples for a trend, so 0 is returned. With a negative threshold that can
-            // never count as a downward trend. The count includes entries left over from the
-            // earlier pass in the same search.
+            // never count as a downward trend.
             if (_focusData.Count < numberEntriesForTrendCalculation)
             {
                 return 0;

@@ -1,10 +1,13 @@
 using Microsoft.Win32;
 using WELRORA.BridgeInterfaces;
+using WELRORA.CameraService.BackwardsCompatibility;
+using WELRORA.CameraService.UI.BackwardsCompatibility;
 using WELRORA.CondorSigma;
 using WELRORA.SharedClasses;
 using WELRORA.SigmaInterfaces;
 using WELRORA.UtilsManaged;
 using WELRORA.Wpf.MVVM;
+using WELRORA.NuGet.CameraService.Common.ServiceUI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -364,7 +367,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                 }
             }
         }
-        public ICameraApi SelectedCamera { get; set; }
+        public ICameraServiceUi SelectedCamera { get; set; }
         public System.Collections.ObjectModel.ObservableCollection<UIElement> PanelCameraControls
         {
             get { return _panelCameraControls; }
@@ -916,7 +919,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
         {
             if (SelectedCamera != null)
             {
-                UtilsParentWindowTracking.WrapWindowShowDialogAroundUIElement("Options", SelectedCamera.GetUIElement_Exposure_Lights_Resolution());
+                UtilsParentWindowTracking.WrapWindowShowDialogAroundUIElement("Options", SelectedCamera.GetUiElementExposureLightsResolution());
             }
         }
         private void RefreshCameraImage()
@@ -1275,7 +1278,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
             if (getStagePosition != null)
             {
                 StagePosition stagePos = getStagePosition.CurrentStagePosition;
-                SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos) as ICameraApi;
+                SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos);
             }
             // All pictures use fixed names in the HalconPath folder, so each new picture
             // overwrites the one before it.
@@ -1287,9 +1290,12 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                 {
                     System.IO.File.Delete(path);
                 }
-                if (SelectedCamera != null)
+                ICameraServiceUi camera = SelectedCamera;
+                if (camera != null)
                 {
-                    SelectedCamera.TakePicture(path);
+                    // Taken off the calling thread, so waiting here on the UI thread cannot block
+                    // the camera service's own continuations.
+                    System.Threading.Tasks.Task.Run(() => camera.SaveCameraPictureAsync(this, path, camera.GetDefaultImageFormat())).GetAwaiter().GetResult();
                 }
             }
 
@@ -1314,7 +1320,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                 // A failing camera lookup is ignored, so SelectedCamera keeps its earlier value.
                 try
                 {
-                    SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos) as ICameraApi;
+                    SelectedCamera = getStagePosition.CameraFromStagePosition(stagePos);
                 }
                 catch { }
             }
