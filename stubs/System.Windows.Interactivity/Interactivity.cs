@@ -1,5 +1,5 @@
-// Stand-in for System.Windows.Interactivity (Microsoft Blend SDK): Behavior<T>, Interaction.Triggers,
-// EventTrigger and InvokeCommandAction, the members this code base uses, written from their callers.
+// Stand-in for System.Windows.Interactivity (Microsoft Blend SDK): Behavior<T>, Interaction.Behaviors,
+// Interaction.Triggers, EventTrigger and InvokeCommandAction, the members this code base uses, written from their callers.
 using System;
 using System.Collections.Specialized;
 using System.Reflection;
@@ -13,10 +13,16 @@ namespace System.Windows.Interactivity
 {
     /// <summary>
     /// Base of behaviors: Attach sets AssociatedObject and calls OnAttached; Detach calls
-    /// OnDetaching and clears it.
+    /// OnDetaching and clears it. Freezable, so that bindings on it see the data context of the
+    /// element it is attached to.
     /// </summary>
-    public abstract class Behavior : DependencyObject
+    public abstract class Behavior : Freezable
     {
+        protected override Freezable CreateInstanceCore()
+        {
+            return (Freezable)Activator.CreateInstance(GetType());
+        }
+
         protected DependencyObject AssociatedDependencyObject { get; private set; }
 
         public void Attach(DependencyObject dependencyObject)
@@ -215,8 +221,44 @@ namespace System.Windows.Interactivity
         }
     }
 
+    /// <summary>
+    /// The behaviors of an element; each behavior added is attached to the element.
+    /// </summary>
+    public sealed class BehaviorCollection : FreezableCollection<Behavior>
+    {
+        internal BehaviorCollection(DependencyObject owner)
+        {
+            ((INotifyCollectionChanged)this).CollectionChanged += (s, e) =>
+            {
+                if (e.OldItems != null)
+                    foreach (Behavior behavior in e.OldItems) behavior.Detach();
+                if (e.NewItems != null)
+                    foreach (Behavior behavior in e.NewItems) behavior.Attach(owner);
+            };
+        }
+
+        protected override Freezable CreateInstanceCore()
+        {
+            throw new NotSupportedException("A behavior collection belongs to one element and is not copied.");
+        }
+    }
+
     public static class Interaction
     {
+        private static readonly DependencyProperty BehaviorsProperty =
+            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata());
+
+        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        {
+            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
+            if (behaviors == null)
+            {
+                behaviors = new BehaviorCollection(obj);
+                obj.SetValue(BehaviorsProperty, behaviors);
+            }
+            return behaviors;
+        }
+
         private static readonly DependencyProperty TriggersProperty =
             DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata());
 

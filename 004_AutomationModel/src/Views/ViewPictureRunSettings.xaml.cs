@@ -18,9 +18,8 @@ namespace AutomationModel.Views
             // must be set on groupVector rather than in XAML.
             groupVector.Content = new UserControlBasePELVILIAVectorUserUnits();
 
-            // The DataContext is only read here, right after InitializeComponent, so the offset
-            // control is bound only when the XAML itself sets a PictureRunSettings context; a
-            // context assigned later by the caller does not reach it.
+            // The XAML binds groupVector's DataContext to Offset, so a context the caller assigns
+            // later reaches the offset control too; this only covers a context already set here.
             if (this.DataContext is PictureRunSettings settings)
                 groupVector.DataContext = settings.Offset;
         }

@@ -5,8 +5,7 @@ namespace AutomationModel.Views
     public partial class ViewWindowSetTransferPosition : Window
     {
         /// <summary>
-        /// Creates the empty window; its markup declares no content, so nothing is shown beyond the
-        /// frame.
+        /// Creates the window from its markup; the caller sets the DataContext.
         /// </summary>
         public ViewWindowSetTransferPosition()
         {

@@ -9,7 +9,7 @@ namespace AutomationModel.Views
     public partial class ViewWindowShapeModelManagement : Window
     {
         /// <summary>
-        /// Creates the window from markup that declares no child elements.
+        /// Creates the window from its markup; the caller sets the DataContext.
         /// </summary>
         public ViewWindowShapeModelManagement()
         {

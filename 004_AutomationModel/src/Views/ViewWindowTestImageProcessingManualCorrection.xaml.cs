@@ -14,8 +14,7 @@ namespace AutomationModel.Views
     public partial class ViewWindowTestImageProcessingManualCorrection : Window
     {
         /// <summary>
-        /// Builds the window from its markup; the markup declares only a name and no controls, so
-        /// nothing here binds to data.
+        /// Builds the window from its markup; the caller sets the DataContext.
         /// </summary>
         public ViewWindowTestImageProcessingManualCorrection()
         {

@@ -9,7 +9,7 @@ namespace AutomationModel.Views
     public partial class ViewWindowTesterSpecificAutomationSettings : Window
     {
         /// <summary>
-        /// Builds the window from its markup, which currently declares no controls or bindings.
+        /// Builds the window from its markup; the caller sets the DataContext.
         /// </summary>
         public ViewWindowTesterSpecificAutomationSettings()
         {

@@ -9,7 +9,7 @@ namespace AutomationModel.Views
     public partial class ViewWindowUpdateToolCameraOffsets : Window, IView
     {
         /// <summary>
-        /// Builds the window declared as an IView; its markup holds no controls.
+        /// Builds the window declared as an IView; the caller sets the DataContext.
         /// </summary>
         public ViewWindowUpdateToolCameraOffsets()
         {

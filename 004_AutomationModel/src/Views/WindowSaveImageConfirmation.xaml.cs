@@ -8,7 +8,7 @@ namespace AutomationModel.Views
     public partial class WindowSaveImageConfirmation : Window
     {
         /// <summary>
-        /// No code-behind logic; the content and buttons come from the XAML.
+        /// No code-behind logic; the content comes from the XAML.
         /// </summary>
         public WindowSaveImageConfirmation()
         {
