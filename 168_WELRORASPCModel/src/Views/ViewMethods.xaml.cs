@@ -48,6 +48,17 @@ namespace WELRORA.SPCModel.Views
             }
         }
 
+        /// <summary>
+        /// The row chosen in the grid is the method that copy, delete and settings act on.
+        /// </summary>
+        private void xcdgDataGridControl_SelectionChanged(object sender, Xceed.Wpf.DataGrid.DataGridSelectionChangedEventArgs e)
+        {
+            if (DataContext is ViewModels.ViewModelMethods viewModel)
+            {
+                viewModel.SelectedMethod = xcdgDataGridControl.SelectedItem as ViewModels.ViewModelSPCMethod;
+            }
+        }
+
         private void ViewMethods_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
             Trace.WriteLine("ViewMethods_Unloaded");

@@ -7,12 +7,18 @@ namespace WELRORA.SPCModel.Views
 {
 	public partial class ViewNewSampleFromForm : Window
 	{
-		/// <summary>
-		/// This window has no code-behind logic; everything it shows is declared in XAML.
-		/// </summary>
 		public ViewNewSampleFromForm()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// OK accepts the entered form values: the caller reads them only when the dialog returns true.
+		/// </summary>
+		private void BtnOK_Click(object sender, RoutedEventArgs e)
+		{
+			Utils45.OperatorLogSend(this);
+			DialogResult = true;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -31,6 +32,35 @@ namespace WELRORA.SPCModel.Views
             InitializeComponent();
             _viewmodel = viewmodel;
             this.DataContext = viewmodel;
+        }
+
+        /// <summary>
+        /// The rows chosen in the measurement grid are the measurements the commands act on.
+        /// </summary>
+        private void xcdgMeasurementData_SelectionChanged(object sender, Xceed.Wpf.DataGrid.DataGridSelectionChangedEventArgs e)
+        {
+            if (_viewmodel == null) return;
+            _viewmodel.SelectedSPCMeasurements.Clear();
+            _viewmodel.SelectedSPCMeasurements.AddRange(xcdgMeasurementData.SelectedItems.OfType<ISPCMeasurement>().ToList());
+            _viewmodel.SelectedSPCMeasurement = xcdgMeasurementData.SelectedItem as ISPCMeasurement;
+        }
+
+        private void xcdgSampleData_SelectionChanged(object sender, Xceed.Wpf.DataGrid.DataGridSelectionChangedEventArgs e)
+        {
+            if (_viewmodel == null) return;
+            _viewmodel.SelectedSPCSamples.Clear();
+            _viewmodel.SelectedSPCSamples.AddRange(xcdgSampleData.SelectedItems.OfType<ISPCSample>().ToList());
+            _viewmodel.SelectedSPCSample = xcdgSampleData.SelectedItem as ISPCSample;
+        }
+
+        /// <summary>
+        /// The pictures chosen in the list are the ones delete acts on.
+        /// </summary>
+        private void lbMeasurementImages_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (_viewmodel == null) return;
+            _viewmodel.SelectedViewMeasurementImageFiles.Clear();
+            _viewmodel.SelectedViewMeasurementImageFiles.AddRange(lbMeasurementImages.SelectedItems.OfType<string>().ToList());
         }
 
         public void ResetRunStatistics()
