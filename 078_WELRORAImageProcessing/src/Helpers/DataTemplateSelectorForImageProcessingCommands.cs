@@ -20,7 +20,7 @@ namespace WELRORA.ImageProcessing.Helpers
             if (_resourcetemplates == null)
             {
                 var assemblylocation = Utils.TypeToResourceDirectoryInPackNotation(typeof(BaseImageProcessingCommand));
-                var resourcelocation = assemblylocation + "/Views/ImageProcessingCommandResources.xaml";
+                var resourcelocation = assemblylocation + "Views/ImageProcessingCommandResources.xaml";
                 _resourcetemplates = ResourceDictionaryHelper.ResourceDictionaryToTypeBasedDictionary(resourcelocation);
             }
 
