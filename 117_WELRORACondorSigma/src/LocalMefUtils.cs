@@ -106,7 +106,7 @@ namespace WELRORA.CondorSigma
                     Directory = @"Components\WaferLoaders\MinoVel",
                     Names = new List<string>
                     {
-                        @"Libraries\WELRORA.MinoVel.WaferLoader"
+                        "WELRORA.MinoVel.WaferLoader"
                     }
                 },
                 new()
@@ -231,7 +231,7 @@ namespace WELRORA.CondorSigma
         {
             Utils.ReportProgress("Composing MEF graph, fixed part: Get locations for fixed extensions");
             string pathToFixedMefFolder = RunningFromDevelopmentEnvironment()
-                ? Path.GetFullPath(Path.Combine(@"..\..\..\..\..\", MefFixedDirectory, "x64", GetConfiguration()))
+                ? Path.GetFullPath(Path.Combine(@"..\..\..\..\", MefFixedDirectory, "x64", GetConfiguration()))
                 : Path.GetFullPath(Path.Combine(MefFixedDirectory, "x64", GetConfiguration()));
             Trace.WriteLine($"Looking for fixed MEF modules in '{pathToFixedMefFolder}'");
             List<string> searchDirectories = new List<string>();
@@ -293,7 +293,7 @@ namespace WELRORA.CondorSigma
         {
             cancellationToken.ThrowIfCancellationRequested();
             string pathToOptionalMefFolder = RunningFromDevelopmentEnvironment()
-                ? Path.GetFullPath(Path.Combine(@"..\..\..\..\..\", MefOptionalDirectory, "x64", GetConfiguration()))
+                ? Path.GetFullPath(Path.Combine(@"..\..\..\..\", MefOptionalDirectory, "x64", GetConfiguration()))
                 : Path.GetFullPath(Path.Combine(MefOptionalDirectory, "x64", GetConfiguration()));
             Trace.WriteLine($"Looking for optional MEF modules in '{pathToOptionalMefFolder}'");
             List<string> directoriesOptionalMEFExtensions = new List<string>();

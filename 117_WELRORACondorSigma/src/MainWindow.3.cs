@@ -197,14 +197,23 @@ namespace WELRORA.CondorSigma
             // The optional list is passed by ref so the existing selection goes in and the updated
             // list comes back; both results are then persisted with Store().
             LocalMefUtils.ComposeMEFGraph(RunningFromDevelopmentEnvironment, out var mefAssembliesFixed, ref mefAssembliesOptional, cancellationToken);
-            pcConfig.MEFAssembliesFixed = mefAssembliesFixed;
-            pcConfig.MEFAssembliesOptional = mefAssembliesOptional;
+            // Stored in the lists that InitializeMEF reads.
+            if (RunningFromDevelopmentEnvironment)
+            {
+                pcConfig.MEFAssembliesFixedDeveloperMachine = mefAssembliesFixed;
+                pcConfig.MEFAssembliesOptionalDeveloperMachine = mefAssembliesOptional;
+            }
+            else
+            {
+                pcConfig.MEFAssembliesFixed = mefAssembliesFixed;
+                pcConfig.MEFAssembliesOptional = mefAssembliesOptional;
+            }
             pcConfig.Store();
         }
 
         private System.Collections.Generic.List<SelectableMefAssemblyNameAndPath> GetMEFAssembliesOptional()
         {
-            return MachineParameters.Config.MEFAssembliesOptional;
+            return RunningFromDevelopmentEnvironment ? MachineParameters.Config.MEFAssembliesOptionalDeveloperMachine : MachineParameters.Config.MEFAssembliesOptional;
         }
 
         private void InitializeMEF()

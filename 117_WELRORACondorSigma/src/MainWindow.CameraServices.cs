@@ -43,6 +43,7 @@ namespace WELRORA.CondorSigma
             if (Tester is CoreCondorSigma.CoreCondorSigma sigma)
             {
                 sigma.CameraManagementService = _cameraManagementService;
+                sigma.VideoRecorder = SigmaApplicationResolver.SigmaMainResolver.ResolveService<WELRORA.CameraService.VideoRecorder.ServiceUI.IVideoRecordingServiceUi>();
                 CheckCameraMapping(sigma);
             }
 

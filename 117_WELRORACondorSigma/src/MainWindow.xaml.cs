@@ -401,7 +401,8 @@ namespace WELRORA.CondorSigma
 
         private int _onAutomationScreenCounter;
 
-        private bool _runningFromDevelopmentEnvironment;
+        // Run from a build output folder (bin\Debug, ...): InitializeMEF then uses the developer machine's plug-in lists.
+        private bool _runningFromDevelopmentEnvironment = LocalMefUtils.RunningFromDevelopmentEnvironment();
         private bool _waferMapWindowOpen;
         private bool _isTopToBottomLanguage;
         private bool _isTopToBottomLanguageAndText;
