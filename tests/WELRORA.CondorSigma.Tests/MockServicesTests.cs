@@ -1,9 +1,12 @@
 using System.Threading;
+using StacklightState;
 using WELRORA.ApplicationService.Models;
 using WELRORA.Mock.BarcodeScanner.ServiceUI;
 using WELRORA.Mock.LeadframeWorkholder.ServiceUI;
 using WELRORA.Mock.LightCurtain.ServiceUI;
 using WELRORA.Mock.SmemaSimpleInlineMachine.ServiceUI;
+using WELRORA.Mock.Stacklight.ServiceUI;
+using WELRORA.Mock.Stacklight.UI;
 using WELRORA.SigmaInterfaces;
 using Xunit;
 
@@ -89,6 +92,27 @@ namespace WELRORA.CondorSigma.Tests
             workholder.SetLeadframeUnloaded();
             Assert.False(workholder.LeadframeDetected);
             Assert.Equal(3, changes);
+        }
+
+        [Fact]
+        public void MockStacklightShowsTheStateSetOnIt()
+        {
+            IMockStacklightServiceUI stacklight = new MockStacklightServiceUI();
+            stacklight.Initialize();
+            var statusbarItem = new UserControlStatusbarItemViewModel(stacklight);
+            int changes = 0;
+            statusbarItem.PropertyChanged += (s, e) => changes++;
+
+            var state = new StacklightState.StacklightState();
+            state.Segments.Add(new StacklightSegment { SegmentColor = SegmentColors.Red, Blink = true });
+            state.Segments.Add(new StacklightSegment { SegmentColor = SegmentColors.Unused });
+            state.Segments.Add(new StacklightSegment { SegmentColor = SegmentColors.Green });
+            stacklight.SetState(state);
+            Assert.Equal("Red (blinking), Green", statusbarItem.Lights);
+
+            stacklight.Clear();
+            Assert.Equal("", statusbarItem.Lights);
+            Assert.Equal(2, changes);
         }
 
         private class Host : IBarcodeHost
