@@ -169,7 +169,7 @@ namespace WELRORA.CondorSigma
                     Directory = @"Components\vEye_v1_1",
                     Names = new List<string>
                     {
-                        "WELRORA.vEye"
+                        "WELRORA.vEye_v1_1"
                     }
                 },
                 new()
