@@ -70,6 +70,21 @@ namespace WELRORA.Statistics {
 
         public double Median { get; set; }
 
+        /// <summary>
+        /// The lower and upper hinge of the enabled values (the medians of the lower and upper
+        /// half, each half holding the median when the count is odd), for the candle charts.
+        /// </summary>
+        public double FirstQuartile { get; set; }
+
+        public double ThirdQuartile { get; set; }
+
+        /// <summary>
+        /// Min and Max as the trend charts read them: the figures of the enabled values, 0 without any.
+        /// </summary>
+        public double SafeMin => Min;
+
+        public double SafeMax => Max;
+
         public double Range { get; set; }
 
         /// <summary>
@@ -254,6 +269,9 @@ namespace WELRORA.Statistics {
             Range = max - min;
             Avg = values.Count > 0 ? values.Average() : 0;
             Median = GetMedian(values);
+            List<double> sorted = values.OrderBy(v => v).ToList();
+            FirstQuartile = GetMedian(sorted.Take((sorted.Count + 1) / 2).ToList());
+            ThirdQuartile = GetMedian(sorted.Skip(sorted.Count / 2).ToList());
             StandardDev = sdv;
             LowerControlLimit = sdv.HasValue ? Avg - ControlLimitFactor * sdv / Math.Sqrt(n) : null;
             UpperControlLimit = sdv.HasValue ? Avg + ControlLimitFactor * sdv / Math.Sqrt(n) : null;

@@ -13,6 +13,9 @@ public class StatisticsTests
 
         Assert.Equal(3, s.Avg, 10);
         Assert.Equal(3, s.Median, 10);
+        // The hinges, for the candle charts: the medians of 1, 2, 3 and of 3, 4, 5.
+        Assert.Equal(2, s.FirstQuartile, 10);
+        Assert.Equal(4, s.ThirdQuartile, 10);
         Assert.Equal(4, s.Range, 10);
         Assert.Equal(Math.Sqrt(2.5), s.StandardDev.Value, 10);
         // Avg ± 3 s/√N
