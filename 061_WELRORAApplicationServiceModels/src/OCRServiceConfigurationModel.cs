@@ -12,7 +12,11 @@ namespace WELRORA.ApplicationService.Models
         private string _serviceId = ServiceIds.OCR.ToString();
         private bool _isRunning;
         private bool _isEnabled;
-        private bool _requiresAuthorization;
+        /// <summary>
+        /// Defaults to true, as for the bar/data code service, so authorization is required unless it
+        /// is turned off.
+        /// </summary>
+        private bool _requiresAuthorization = true;
         private bool _isInternalService;
         private bool _isVisible;
         /// <summary>

@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using WELRORA.AutoClamper.ServiceUI;
 using WELRORA.AutoClamperProtocol.ServiceUI;
 using WELRORA.NuGet.Communication;
 using WELRORA.NuGet.GenericIocContainer;
@@ -16,7 +18,7 @@ using Xunit;
 namespace WELRORA.MaterialHandling.Tests
 {
     /// <summary>
-    /// The auto-clamper protocol (063) over the socket client the main resolver gives
+    /// The auto clamper (over 063's protocol) on the socket client the main resolver gives
     /// (CommunicationType.Socket_Client), with a loopback peer that plays the clamper.
     /// </summary>
     public class AutoClamperTests
@@ -47,18 +49,26 @@ namespace WELRORA.MaterialHandling.Tests
             stream.Write(frame, 0, frame.Length);
         }
 
+        /// <summary>
+        /// As the main window sets the clamper up (MainWindow.8): the communicator and both service
+        /// UIs come from the main container, registered as SigmaMainModule registers them; the
+        /// protocol's Initialize starts the link, and the clamper blocks in Clamp and Unclamp until
+        /// the device's result event.
+        /// </summary>
         [Fact]
         public void IdentifiesTheClamperAndClampsAndUnclamps()
         {
             var clamper = new TcpListener(IPAddress.Loopback, 0);
             clamper.Start();
             var log = new TestLog();
-            var results = new BlockingCollection<string>();
-            var serviceUi = new AutoClamperProtocolServiceUi();
+            var identification = new BlockingCollection<string>();
+            IAutoClamperProtocolServiceUi protocol = null;
             try
             {
                 var mainContainer = new GenericContainerBuilder();
                 mainContainer.RegisterKeyedService<SocketClientCommunicationServiceAsync, ICommunicationServiceAsync>(CommunicationType.Socket_Client);
+                mainContainer.RegisterSingleInstanceService<AutoClamperProtocolServiceUi, IAutoClamperProtocolServiceUi>();
+                mainContainer.RegisterSingleInstanceService<AutoClamperServiceUi, IAutoClamperServiceUi>();
                 mainContainer.Build();
                 var communicator = mainContainer.ResolveKeyed<ICommunicationServiceAsync>(CommunicationType.Socket_Client,
                     new Dictionary<string, object>
@@ -69,11 +79,12 @@ namespace WELRORA.MaterialHandling.Tests
                         { "numberOfSendsForManualFlush", 5 },
                     });
 
-                serviceUi.Initialize(communicator, log, new MainExceptionHandlerInterceptor(log));
-                serviceUi.RegisterCallbackIdentificationMessage((company, model, serial, version) => results.Add($"id {company}|{model}|{serial}|{version}"));
-                serviceUi.RegisterCallbackClampingResultEvent(ok => results.Add("clamped " + ok));
-                serviceUi.RegisterCallbackUnclampingResultEvent(ok => results.Add("unclamped " + ok));
-                serviceUi.StartCommunication();
+                protocol = mainContainer.Resolve<IAutoClamperProtocolServiceUi>();
+                protocol.Initialize(communicator, log, new MainExceptionHandlerInterceptor(log));
+                var autoClamper = mainContainer.Resolve<IAutoClamperServiceUi>();
+                autoClamper.Initialize(protocol);
+                autoClamper.SetUnclampTargetPosition(1234);
+                autoClamper.RegisterCallbackIdentificationMessage((company, model, serial, version) => identification.Add($"{company}|{model}|{serial}|{version}"));
 
                 var accept = clamper.AcceptTcpClientAsync();
                 Assert.True(accept.Wait(Loopback.Timeout), "the service did not connect");
@@ -84,26 +95,27 @@ namespace WELRORA.MaterialHandling.Tests
 
                     Assert.Equal("*IDN?", Encoding.ASCII.GetString(ReadFrame(stream)));
                     Write(stream, Encoding.ASCII.GetBytes("WELRORA,AC-1,SN0815,1.2.0"));
-                    Assert.Equal("id WELRORA|AC-1|SN0815|1.2.0", Loopback.Next(results));
-                    Assert.Equal("AC-1", serviceUi.GetDeviceModel());
+                    Assert.Equal("WELRORA|AC-1|SN0815|1.2.0", Loopback.Next(identification));
+                    Assert.Equal("AC-1", autoClamper.GetDeviceModel());
 
                     // Clamp: command 0x0202, version 1.0; the clamper answers with the clamping result event.
-                    serviceUi.SendClampCommandAsync().Wait(Loopback.Timeout);
+                    var clamp = Task.Run(() => autoClamper.Clamp(CancellationToken.None));
                     Assert.Equal(new byte[] { 0x02, 0x02, 1, 0 }, ReadFrame(stream));
+                    Assert.False(clamp.Wait(100), "Clamp returned before the result");
                     Write(stream, new byte[] { 0x02, 0x02, 1, 0, 1 });
-                    Assert.Equal("clamped True", Loopback.Next(results));
+                    Assert.True(clamp.Wait(Loopback.Timeout), "Clamp did not return");
 
                     // Unclamp carries its target position as parameter 1, a UInt32.
-                    serviceUi.SendUnclampCommandAsync(1234).Wait(Loopback.Timeout);
+                    var unclamp = Task.Run(() => autoClamper.Unclamp(CancellationToken.None));
                     Assert.Equal(new byte[] { 0x02, 0x03, 1, 0, 0x01, 6, 0xD2, 0x04, 0, 0 }, ReadFrame(stream));
-                    Write(stream, new byte[] { 0x02, 0x03, 1, 0, 0 });
-                    Assert.Equal("unclamped False", Loopback.Next(results));
+                    Write(stream, new byte[] { 0x02, 0x03, 1, 0, 1 });
+                    Assert.True(unclamp.Wait(Loopback.Timeout), "Unclamp did not return");
                 }
             }
             finally
             {
-                serviceUi.CancelMessageProcessing();
-                serviceUi.StopCommunication();
+                protocol?.CancelMessageProcessing();
+                (protocol as AutoClamperProtocolServiceUi)?.StopCommunication();
                 clamper.Stop();
             }
         }

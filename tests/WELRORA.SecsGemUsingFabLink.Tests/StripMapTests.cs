@@ -1,13 +1,13 @@
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Xml.Serialization;
 using WELRORA.E142_1_V0211_Schema;
 using WELRORA.SecsGemDataStructures;
 using WELRORA.SecsGemUsingFabLink.Helper;
 using WELRORA.SigmaInterfaces;
+using WELRORA.SubstrateMapService.ServiceUI;
 using Xunit;
 using static WELRORA.SecsGemUsingFabLink.Tests.FabLinkLoopback;
 
@@ -31,29 +31,33 @@ namespace WELRORA.SecsGemUsingFabLink.Tests
             "</Overlay></SubstrateMap></SubstrateMaps></MapData>";
 
         /// <summary>
-        /// The host's E142 strip map comes in through the object services (E39), 158 reads it into
-        /// the cell matrix, and the processed map 158 writes back goes out as ProcessedMapData.
+        /// The host's E142 strip map comes in through the object services (E39) and the substrate
+        /// map service keeps the cell matrix 158 reads from it, as the remote host service hands it
+        /// on (whose class names WPF types, which Mono does not load); the matrix the automation
+        /// marked goes back as ProcessedMapData: the host's document with the tested and skipped
+        /// bin codes.
         /// </summary>
         [Fact]
-        public async Task AStripMapIsReadFromTheHostAndTheProcessedMapReported()
+        public async Task TheSubstrateMapServiceKeepsTheHostsMapAndReportsTheProcessedMap()
         {
             loopback.Replies["GetAttributesFromHost"] = "<Reply AckCode=\"0\"><Objects><Object ID=\"S1\"><AttributeValue Name=\"MapData\">" +
                 "<Element Format=\"A\" Value=\"" + SecurityElement.Escape(StripMap("S1")) + "\" /></AttributeValue></Object></Objects></Reply>";
+            var bins = loopback.Impl.BinDefinitionsOutgoingMapData;
+            ISubstrateMapServiceUI substrateMaps = new SubstrateMapServiceUI();
+            substrateMaps.InitializeBincodes(new List<char> { '1' }, bins[1].Bincode, bins[0].Bincode);
 
             string fromHost = await loopback.Objects.GetAttributesFromHostAsync("S1", new CancellationTokenSource(MaxWait).Token);
             var request = Next(loopback.ToolRequests, r => (string)r.Attribute("Name") == "GetAttributesFromHost");
             Assert.Contains("StripMap", request.ToString());
-
-            var mapData = MapData.ReadMapDataTypeFromXmlMultipleNamespaces(fromHost, "S1");
-            var strip = (StripmapData)MapData.ParseE142MapData(mapData, "S1", loopback.Impl.BincodesIncomingMapData);
-            Assert.Equal((3, 2), (strip.SubstrateMapSizeX, strip.SubstrateMapSizeY));
+            substrateMaps.SetCurrentSubstrateMapString("S1", fromHost);
+            ISubstrateMapData strip = substrateMaps.GetCurrentSubstrateMapData();
             Assert.Equal(new[] { "1.1", "11." }, StripmapData.BincodeArrayStringFromBincodeMatrix(strip));
 
-            var bins = loopback.Impl.BinDefinitionsOutgoingMapData;
-            MapData.OverWriteBincodeMap(mapData, MapData.BincodeStringsToBitmapType(new[] { "T.T", "TS." }, bins[1], bins[0]));
-            var text = new StringWriter();
-            new XmlSerializer(typeof(MapDataType)).Serialize(text, mapData);
-            loopback.Client.SetVariable(CustomVariable.ProcessedMapData, text.ToString());
+            char tested = substrateMaps.GetBincodeForTest().Value;
+            strip.BincodeMatrix[0, 0].Bincode = strip.BincodeMatrix[2, 0].Bincode = strip.BincodeMatrix[0, 1].Bincode = tested;
+            strip.BincodeMatrix[1, 1].Bincode = substrateMaps.GetBincodeForSkip().Value;
+            substrateMaps.SetSubstrateMapDataForReporting(strip);
+            loopback.Client.SetVariable(CustomVariable.ProcessedMapData, substrateMaps.CreateSubstrateMapStringFromSubstrateMapDataToReport());
 
             var reported = MapData.ReadMapDataTypeFromXmlMultipleNamespaces((string)Next(loopback.Variables, v => v.Name == "ProcessedMapData").Value, "S1");
             var processed = (BinCodeMapType)reported.SubstrateMaps[0].Overlay[0].Items[0];

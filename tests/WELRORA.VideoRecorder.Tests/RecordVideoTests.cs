@@ -60,7 +60,7 @@ namespace WELRORA.VideoRecorder.Tests
             Assert.False(File.Exists(path));
         }
 
-        private static int IndexOf(byte[] data, string fourCC)
+        internal static int IndexOf(byte[] data, string fourCC)
         {
             byte[] pattern = Encoding.ASCII.GetBytes(fourCC);
             for (int i = 0; i + 4 <= data.Length; i++)

@@ -27,7 +27,8 @@ public class AutoClamperProtocolServiceUi : IAutoClamperProtocolServiceUi, IIden
 
     /// <summary>
     /// Must be called before any other member, because until then the service and handler fields
-    /// are null.
+    /// are null. It starts the link: the communicator connects in the background and asks the
+    /// device for its identification once connected.
     /// </summary>
     public void Initialize(ICommunicationServiceAsync communicator, IMainLoggerInterceptor logger,
         IMainExceptionHandlerInterceptor exceptionHandler)
@@ -48,6 +49,7 @@ public class AutoClamperProtocolServiceUi : IAutoClamperProtocolServiceUi, IIden
 
         _autoClamperProtocolService.Initialize(_communicator, _autoClamperProtocolEventHandler, protocolCodec,
             logger, exceptionHandler);
+        _autoClamperProtocolService.StartCommunication();
     }
 
     public string GetDeviceCompany()

@@ -2,6 +2,7 @@ using WELRORA.AuthorizationService.ServiceUI;
 using WELRORA.AutoClamper.ServiceUI;
 using WELRORA.AutomationDataService.ServiceUI;
 using WELRORA.AutomationRunOrEditService.ServiceUI;
+using WELRORA.CameraService.VideoRecorder.ServiceUI;
 using WELRORA.AutoClamperProtocol.ServiceUI;
 using WELRORA.Autograding.ServiceUI;
 using WELRORA.HalconScriptRunner.ServiceUI;
@@ -14,11 +15,13 @@ using WELRORA.Loadport_OHT_AGV.ServiceUI;
 using WELRORA.MainContainer.Resolver;
 using WELRORA.MapToFieldNamesService.ServiceUI;
 using WELRORA.Mock.BarcodeScanner.ServiceUI;
+using WELRORA.Mock.CameraService.ServiceUI;
 using WELRORA.Mock.DigitalIo.ServiceUI;
 using WELRORA.Mock.LeadframeLoader.ServiceUI;
 using WELRORA.Mock.LeadframeWorkholder.ServiceUI;
 using WELRORA.Mock.LightCurtain.ServiceUI;
 using WELRORA.Mock.SmemaSimpleInlineMachine.ServiceUI;
+using WELRORA.Mock.Stacklight.ServiceUI;
 using WELRORA.MockPtiRequestRecipeName.ServiceUI;
 using WELRORA.NuGet.Communication;
 using WELRORA.NuGet.Communicators;
@@ -30,6 +33,7 @@ using WELRORA.QueryModel.ServiceUI;
 using WELRORA.RecipeExecutionEngine.ServiceUI;
 using WELRORA.RemoteService.ServiceUI;
 using WELRORA.SecsGemUsingFabLink.ServiceUI;
+using WELRORA.SubstrateMapService.ServiceUI;
 using WELRORA.TableMapSetupWizard.ServiceUI;
 using WELRORA.WorkholderForLeadframesAutoAdjustable.ServiceUI;
 
@@ -85,6 +89,10 @@ namespace WELRORA.MainContainer.Bootstrap
             container.RegisterSingleInstanceService<RecipeExecutionServiceUI, IRecipeExecutionServiceUI>();
             container.RegisterSingleInstanceService<AutomationRunOrEditServiceUI, IAutomationRunOrEditServiceUI>();
             container.RegisterSingleInstanceService<HalconScriptRunnerServiceUi, IHalconScriptRunnerServiceUi>();
+            container.RegisterSingleInstanceService<SubstrateMapServiceUI, ISubstrateMapServiceUI>();
+            container.RegisterSingleInstanceService<MockStacklightServiceUI, IMockStacklightServiceUI>();
+            container.RegisterSingleInstanceService<MockCameraServiceUi, IMockCameraServiceUi>();
+            container.RegisterSingleInstanceService<VideoRecordingServiceUi, IVideoRecordingServiceUi>();
 
             // The software modules by id.
             container.RegisterKeyedService<ApplicationServiceUi<IBarcodeScannerServiceUI>, IApplicationServiceUi>(ServiceIds.BarcodeScannerLoadport);
@@ -106,6 +114,8 @@ namespace WELRORA.MainContainer.Bootstrap
             container.RegisterKeyedService<ApplicationServiceUi<IMockLightCurtainServiceUi>, IApplicationServiceUi>(ServiceIds.MockLightCurtain);
             container.RegisterKeyedService<ApplicationServiceUi<IMockSmemaSimpleInlineMachineServiceUi>, IApplicationServiceUi>(ServiceIds.MockSmemaInlineMachine);
             container.RegisterKeyedService<ApplicationServiceUi<IMockPtiRequestRecipeNameServiceUi>, IApplicationServiceUi>(ServiceIds.MockPtiRequestRecipeName);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockStacklightServiceUI>, IApplicationServiceUi>(ServiceIds.MockStacklight);
+            container.RegisterKeyedService<ApplicationServiceUi<IMockCameraServiceUi>, IApplicationServiceUi>(ServiceIds.MockCamera);
 
             return container;
         }

@@ -1,3 +1,4 @@
+using System;
 using WELRORA.SigmaInterfaces;
 
 namespace WELRORA.Mock.Stacklight.ServiceUI
@@ -12,5 +13,15 @@ namespace WELRORA.Mock.Stacklight.ServiceUI
         /// Called once after the service is resolved, before the first state is set.
         /// </summary>
         void Initialize();
+
+        /// <summary>
+        /// The state set last; null while the light is cleared.
+        /// </summary>
+        IStacklightState State { get; }
+
+        /// <summary>
+        /// Raised after each SetState and Clear.
+        /// </summary>
+        event EventHandler StateChanged;
     }
 }
