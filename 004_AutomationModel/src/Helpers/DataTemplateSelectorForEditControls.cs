@@ -17,7 +17,7 @@ namespace AutomationModel.Helpers
         {
             if (_resourcetemplates is null)
             {
-                var dic = Utils.TypeToResourceDirectoryInPackNotation(typeof(Model))+ "/Views/EditControlsResourceDictionary.xaml";
+                var dic = Utils.TypeToResourceDirectoryInPackNotation(typeof(Model))+ "Views/EditControlsResourceDictionary.xaml";
                 _resourcetemplates = ResourceDictionaryHelper.ResourceDictionaryToTypeBasedDictionary(dic);
             }
 
