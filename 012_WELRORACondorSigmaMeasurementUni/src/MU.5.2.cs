@@ -883,6 +883,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         private void HandleMUEventHeadRotationClamped(bool clamped)
         {
             LogReceive(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction("HandleMUEventHeadRotationClamped"), clamped));
+
+            HeadClamped = clamped;
         }
 
         private void HandleMUEventHeadRotationHysteresisCompensation(UInt16 hysteresisCompensation)

@@ -771,6 +771,28 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
         }
 
+        private bool _headClamped;
+
+        /// <summary>
+        /// Head rotation clamp as the MU last reported it (HeadRotationClamped event).
+        /// </summary>
+        [XmlIgnore]
+        public bool HeadClamped
+        {
+            get
+            {
+                return _headClamped;
+            }
+            set
+            {
+                if (_headClamped != value)
+                {
+                    _headClamped = value;
+                    OnPropertyChanged("HeadClamped");
+                }
+            }
+        }
+
         private int _positionIndexActiveSensor;
 
         [XmlIgnore]
