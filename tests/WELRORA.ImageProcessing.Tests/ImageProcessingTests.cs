@@ -26,8 +26,8 @@ namespace WELRORA.ImageProcessing.Tests
             var (service, commands) = Services();
             var threshold = new ThresholdImageProcessingCommand { UseColorChannel = true, ColorSpace = "hsi" };
             threshold.Thresholds[0].Threshold2 = 40;
-            threshold.Thresholds.Add(new Threshold { Threshold1 = 50, Threshold2 = 90 });
-            threshold.Thresholds.Add(new Threshold { AutoThreshold = true });
+            threshold.Thresholds[1] = new Threshold { Threshold1 = 50, Threshold2 = 90 };
+            threshold.Thresholds[2] = new Threshold { AutoThreshold = true };
             var program = new ImageProcessingProgram
             {
                 ImageProcessingCommandList = new List<BaseImageProcessingCommand>

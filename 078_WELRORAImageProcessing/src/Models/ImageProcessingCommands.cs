@@ -529,7 +529,19 @@ namespace WELRORA.ImageProcessing.Models
         public bool UseColorChannel
         {
             get { return _useColorChannel; }
-            set { if (_useColorChannel != value) { _useColorChannel = value; OnPropertyChanged(nameof(UseColorChannel)); } }
+            set
+            {
+                if (_useColorChannel != value)
+                {
+                    _useColorChannel = value;
+                    // Grey mode keeps one threshold, colour mode one per channel (three).
+                    while (Thresholds.Count > (value ? 3 : 1))
+                        Thresholds.RemoveAt(Thresholds.Count - 1);
+                    while (Thresholds.Count < (value ? 3 : 1))
+                        Thresholds.Add(new Threshold());
+                    OnPropertyChanged(nameof(UseColorChannel));
+                }
+            }
         }
 
         private string _colorSpace = "rgb";

@@ -215,7 +215,6 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
             ThresholdImageProcessingCommand cloned = new ThresholdImageProcessingCommand()
             {
                 Subtract = command.Subtract,
-                UseColorChannel = command.UseColorChannel,
                 ColorSpace = command.ColorSpace,
                 UseCurrentlyRememberedRegion = command.UseCurrentlyRememberedRegion
             };
@@ -240,6 +239,8 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
                 iterator++;
             }
 
+            // Set after the copy, so the colour mode's three thresholds are the copied ones.
+            cloned.UseColorChannel = command.UseColorChannel;
             return cloned;
         }
         public override void ReadXml(XmlReader reader, BaseImageProcessingCommand command)

@@ -1,0 +1,35 @@
+using System.Linq;
+using WELRORA.ImageProcessing.Bootstrap;
+using WELRORA.ImageProcessing.Helpers;
+using WELRORA.ImageProcessing.Models;
+using WELRORA.ImageProcessing.ViewModels;
+using Xunit;
+
+namespace WELRORA.ImageProcessing.Tests
+{
+    public class ThresholdCommandTests
+    {
+        // The editor adds a step as the service's clone of the menu's template and copies a step the
+        // same way; the "Use color channels" check box sets UseColorChannel. The colour path of the
+        // threshold service reads one threshold per channel, Thresholds[0..2].
+        [Fact]
+        public void AColourThresholdStepHasOneThresholdPerChannelAndGreyOne()
+        {
+            var container = new ImageProcessingContainer().Bootstrap();
+            container.Build();
+            var service = CommandServiceResolverHelper.ResolveCommandServices(container)[nameof(ThresholdImageProcessingCommand)];
+            var template = new ViewModelCommandsMenu().RegionBasedCommands.Select(m => m.Command).OfType<ThresholdImageProcessingCommand>().Single();
+            var step = (ThresholdImageProcessingCommand)service.Clone(template);
+
+            step.UseColorChannel = true;
+            Assert.Equal(3, step.Thresholds.Count);
+            step.Thresholds[2].Threshold2 = 200;
+
+            var copy = (ThresholdImageProcessingCommand)service.Clone(step);
+            Assert.Equal(new[] { 0, 0, 200 }, copy.Thresholds.Select(t => t.Threshold2));
+
+            step.UseColorChannel = false;
+            Assert.Single(step.Thresholds);
+        }
+    }
+}
