@@ -268,7 +268,9 @@ namespace AutomationModel.ViewModels
             {
                 if(x is AutomationEntryContainer automationEntryContainer)
                 {
-                    if(automationEntryContainer.EasyAutomation.IsEnabled == false)
+                    // The check box's two-way binding has toggled IsEnabled before the command
+                    // runs: enabled now means the click started from off, so configure it.
+                    if(automationEntryContainer.EasyAutomation.IsEnabled)
                     {
                         ShowConfigurationDialog(automationEntryContainer);
                     }
@@ -483,7 +485,8 @@ namespace AutomationModel.ViewModels
                 {
                     ViewModelAutomationCommands.Instance.SetEditorSelection(setSampleDefinitionEntry);
                     
-                    // Entries without picture settings get a new instance for the dialog.
+                    // Entries without picture settings get a new instance for the dialog, which
+                    // the entry keeps afterwards.
                     PictureRunSettings tempPictureRunSettings = setSampleDefinitionEntry.PictureRunSettings;
                     if (tempPictureRunSettings == null)
                     {
@@ -495,6 +498,7 @@ namespace AutomationModel.ViewModels
                         DataContext = tempPictureRunSettings,
                     };
                     UtilsParentWindowTracking.WrapAroundShowDialogWindow(viewPictureRunSettings);
+                    setSampleDefinitionEntry.PictureRunSettings = tempPictureRunSettings;
                 }
             };
         }
