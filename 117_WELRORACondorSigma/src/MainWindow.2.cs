@@ -752,6 +752,10 @@ namespace WELRORA.CondorSigma
                             Trace.WriteLine($"  {service,-50} | -"); 
                         }
                     }
+
+                    // The module list is rebuilt with the modules started above, and the recipe
+                    // engine gets the automation services created above.
+                    _ = DeclareAvailableSoftwareModules().ContinueWith(t => Utils.HandleException(t.Exception, false), TaskContinuationOptions.OnlyOnFaulted);
                 });
             }
             catch (Exception ex)

@@ -28,7 +28,7 @@ namespace WELRORA.CondorSigma
             // Index 3 is selected only with a connected tester; otherwise index 5 is shown.
             if (Tester != null && Tester.IsConnected)
             {
-                TabcontrolSubSPC.SelectedIndex = 3;
+                TabcontrolSubSPC.SelectedIndex = 2;
                 MainTabControlMenu.SelectedIndex = 3;
                 SideBarText = WELRORA.CondorSigma.Resources.Test;
 

@@ -694,6 +694,10 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
             });
         }
 
+        // The tester's camera-to-stage mapping is read by its setup.
+        if (Tester is CoreCondorSigma.CoreCondorSigma sigma)
+            ExecuteContinueOnException(() => CheckCameraMapping(sigma));
+
         // Resolvable errors collected during setup are shown after the please-wait window closes,
         // unless the tester keeps message boxes to a minimum.
         if (Tester?.MinimizeMessageBoxes == false && ResolvableErrors.Count > 0)

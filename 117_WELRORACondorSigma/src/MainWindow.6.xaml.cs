@@ -441,6 +441,9 @@ namespace WELRORA.CondorSigma
 
         private void MiTestRunningUnderRemoteControl_Click(object sender, RoutedEventArgs e)
         {
+            Utils45.OperatorLogSend(this);
+            // The menu item is checkable: checked shows the indication, unchecked ends it.
+            IndicateAutomationUnderRemoteControl(((MenuItem)sender).IsChecked);
         }
 
         private async void MiLogAllAutomationsThatShouldBeConverted_Click(object sender, RoutedEventArgs e)
@@ -592,7 +595,17 @@ namespace WELRORA.CondorSigma
         }
 
         private void MiTestBuzzer_Click(object sender, RoutedEventArgs e)
-        {            
+        {
+            Utils45.OperatorLogSend(this);
+            try
+            {
+                if (Buzzer != null)
+                    ShowBuzzerWindow("Test buzzer");
+            }
+            catch (Exception ex)
+            {
+                Utils.HandleException(ex);
+            }
         }
 
         private void MiCreateExportClearImportErrorOverrides_Click(object sender, RoutedEventArgs e)
@@ -601,6 +614,8 @@ namespace WELRORA.CondorSigma
 
         private void MiRunGarbageCollector_Click(object sender, RoutedEventArgs e)
         {
+            Utils45.OperatorLogSend(this);
+            Utils.CollectGarbage();
         }
 
         /// <summary>

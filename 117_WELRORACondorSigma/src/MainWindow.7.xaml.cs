@@ -54,6 +54,11 @@ namespace WELRORA.CondorSigma
         
         public async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // The tester is set up once, when the window is shown: its please-wait window is owned
+            // by this one.
+            Loaded -= MainWindow_Loaded;
+            ExecuteContinueOnException(SetupTester);
+
             // The checks run on a thread-pool thread so the window can finish loading; because the
             // method is async void, an exception thrown here is not returned to the caller.
             await Task.Run(() =>

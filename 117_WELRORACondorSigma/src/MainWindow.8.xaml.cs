@@ -181,20 +181,18 @@ namespace WELRORA.CondorSigma
                 _secsGemFablinkServiceUi.InjectMapVariableNameToFieldNameService(_mapVariableNameToFieldNameServiceUi);
             }
 
-            // This is created once and receives _remoteHost as it is at that moment. When fab link
-            // is enabled on a later call, the recipe engine keeps its earlier value.
+            // This is created once and initialized on every call, so it gets the automation
+            // services that log-on creates and the _remoteHost of that moment.
             if (_recipeExecutionService == null)
-            {
                 _recipeExecutionService = SigmaApplicationResolver.SigmaMainResolver.ResolveService<IRecipeExecutionServiceUI>();
-                _recipeExecutionService.Initialize(
-                    _automationDataService,
-                    _automationRunOrEditService,
-                    _automationModelServices,
-                    _remoteHost,
-                    _mapVariableNameToFieldNameServiceUi,
-                    this,
-                    Properties.Settings.Default.SaveAutomationIn515OrOlderFormat);
-            }
+            _recipeExecutionService.Initialize(
+                _automationDataService,
+                _automationRunOrEditService,
+                _automationModelServices,
+                _remoteHost,
+                _mapVariableNameToFieldNameServiceUi,
+                this,
+                Properties.Settings.Default.SaveAutomationIn515OrOlderFormat);
 
             // This must run after the fab link block, because the loadport view model takes the
             // fab link service UI that was created there.

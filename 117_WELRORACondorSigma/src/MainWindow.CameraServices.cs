@@ -44,7 +44,6 @@ namespace WELRORA.CondorSigma
             {
                 sigma.CameraManagementService = _cameraManagementService;
                 sigma.VideoRecorder = SigmaApplicationResolver.SigmaMainResolver.ResolveService<WELRORA.CameraService.VideoRecorder.ServiceUI.IVideoRecordingServiceUi>();
-                CheckCameraMapping(sigma);
             }
 
             // Opens the mock camera (before its first await) and wires the selected modules into

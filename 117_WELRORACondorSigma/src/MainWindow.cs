@@ -247,6 +247,7 @@ namespace WELRORA.CondorSigma
       // The tester is initialized before SPC, the cameras, the automation data service and user
       // rights, because InitializeAutomationDataService and InitializeUserRights use Tester.
       ExecuteContinueOnException(InitializeTester);
+      ExecuteContinueOnException(InitializeHalconScriptRunner);
       
       ExecuteContinueOnException(InitializeSpc);
 
@@ -389,6 +390,27 @@ namespace WELRORA.CondorSigma
       };
 
 
+      placeHolderMethodGroups.RequestBringIntoView += (_, __) =>
+      {
+        try
+        {
+          if (placeHolderMethodGroups.Visibility == Visibility.Visible && placeHolderMethodGroups.IsEnabled)
+          {
+            SideBarText = WELRORA.CondorSigma.Resources.Method_groups;
+            if (placeHolderMethodGroups.Content == null)
+            {
+              placeHolderMethodGroups.Content = new UserControlMethodGroups(Tester);
+            }
+          }
+          else
+            placeHolderMethodGroups.Content = null;
+        }
+        catch (Exception ex)
+        {
+          Utils.HandleException(ex);
+        }
+      };
+
       placeholderMethods.RequestBringIntoView += (_, __) =>
       {
         try
@@ -530,7 +552,7 @@ namespace WELRORA.CondorSigma
       };
 
       // Selecting a tab shows its placeholder, which is then brought into view: that builds its screen.
-      foreach (var placeHolder in new[] { placeHolderSoftwareSettings, placeHolderResultcodeGroup, placeholderQueryScreen, placeholderForms, placeholderMethods,
+      foreach (var placeHolder in new[] { placeHolderSoftwareSettings, placeHolderResultcodeGroup, placeholderQueryScreen, placeholderForms, placeHolderMethodGroups, placeholderMethods,
         placeHolderUsersScreen, placeHolderUserGroupsScreen, placeHolderTestScreen, placeHolderGRRscreen, placeHolderAutomation,
         placeHolderTesterSetup, placeHolderMUSetup, placeHolderCalibration, placeholderSPCDataExport })
         placeHolder.IsVisibleChanged += (_, e) => { if ((bool)e.NewValue) placeHolder.BringIntoView(); };
