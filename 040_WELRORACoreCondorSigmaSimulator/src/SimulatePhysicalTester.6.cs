@@ -434,6 +434,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                         Trace.WriteLine(ex.Message + ": Waiting for renewed connection to " + pipeServerName);
                         Utils.HandleExpectedException(ex);
                         this.WaferloaderOnline = false;
+                        // A broken pipe has to be disconnected before WaitForConnection takes a renewed connection.
+                        try { streamToWaferloaderSimulator.Disconnect(); } catch (InvalidOperationException) { }
                         cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(0.5));
                     }
 
@@ -531,6 +533,8 @@ namespace WELRORA.CoreCondorSigmaSimulator
                     {
                         Utils.ReportProgress(ex.Message + ": Waiting for renewed connection to " + pipeServerName);
                         Utils.HandleExpectedException(ex);
+                        // A broken pipe has to be disconnected before WaitForConnection takes a renewed connection.
+                        try { streamToSigmaApplication.Disconnect(); } catch (InvalidOperationException) { }
                         cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(0.5));
                     }
 
