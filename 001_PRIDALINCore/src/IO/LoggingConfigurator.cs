@@ -143,9 +143,10 @@ namespace PRIDALIN.Core.IO
                 var info = SelectedNode.Tag as TreeNodeInfo;
                 if (info != null)
                 {
-                    // A node counts as changed and configured only when the picked entry differs
-                    // from the text it already shows.
-                    info.Changed = info.Configured = SelectedNode.Text != currentText;
+                    // A node becomes changed and configured when the picked entry differs from
+                    // the text it already shows; closing on the same entry keeps its flags.
+                    if (SelectedNode.Text != currentText)
+                        info.Changed = info.Configured = true;
                 }
                 UpdateNodeSeverities(SelectedNode, severity, true);
             }
