@@ -404,12 +404,15 @@ namespace PRIDALIN.Core.IO
                 // without a flush, and its buffered queue stays in place for the new handler.
                 if (string.IsNullOrEmpty(module))
                 {
-                    if (defaultHandler.Handler != null)
+                    lock (defaultHandler)
                     {
-                        (defaultHandler.Handler as IDisposable)?.Dispose();
-                    }
+                        if (defaultHandler.Handler != null)
+                        {
+                            (defaultHandler.Handler as IDisposable)?.Dispose();
+                        }
 
-                    defaultHandler.Handler = handler;
+                        defaultHandler.Handler = handler;
+                    }
                     return;
                 }
 
@@ -418,6 +421,7 @@ namespace PRIDALIN.Core.IO
                 {
                     if (handlerData.Handler != null)
                     {
+                        lock (handlerData.MessageQueue)
                         lock (handlerData)
                         {
                             // Buffered messages go to the outgoing handler before it is disposed.
