@@ -163,6 +163,12 @@ namespace PRIDALIN.Core.IO
             // Clearing both cached names first makes CheckFilePermissions below rebuild them from
             // the new configuration.
             LockFileName = LogFileName = null;
+            if (logfile != null)
+            {
+                logfile.Dispose();
+                logfile = null;
+            }
+
             configurator = LoggingFileHandlerConfigurator.Parse(configuration);
             rotationCalculator.NewFilePattern = configurator.NewFilePattern;
             // Measured from now, so a time pattern takes effect from the moment of configuration
@@ -234,6 +240,10 @@ namespace PRIDALIN.Core.IO
                             // Retries the open once the directory exists; if creating it fails,
                             // the method returns instead.
                             continue;
+                        }
+                        catch (IOException)
+                        {
+                            // The lock is held elsewhere; the code below decides whether to try again
                         }
                         catch (Exception)
                         {
