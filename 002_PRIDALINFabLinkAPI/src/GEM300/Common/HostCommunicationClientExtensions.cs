@@ -271,6 +271,11 @@ namespace PRIDALIN.FabLink.API.GEM300.Common
 
             public void SetSensors(uint loadPortIdentifier, (bool TransferSensor, bool LoadSensor, bool ClampSensor) sensors)
             {
+                if (!sensorsByLoadPort.Any())
+                {
+                    sensorsByLoadPort = persistentStorage.Value.Load<List<(uint loadPortId, bool TransferSensor, bool LoadSensor, bool ClampSensor)>>(PersistenceKey);
+                }
+
                 // Removing before adding keeps at most one entry per load port.
                 sensorsByLoadPort.RemoveAll(x => x.loadPortId == loadPortIdentifier);
                 sensorsByLoadPort.Add((loadPortIdentifier, sensors.TransferSensor, sensors.LoadSensor, sensors.ClampSensor));
