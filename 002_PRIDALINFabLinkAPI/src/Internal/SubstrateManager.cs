@@ -229,9 +229,9 @@ namespace PRIDALIN.FabLink.API.Internal {
                 PersistentStorage.Save(LocationsStorageKey, knownLocations);
             }
 
-            // LocationList is read here without a null check, unlike SubstrateList in the
-            // substrate update.
-            var location = response.LocationList.FirstOrDefault();
+            // An empty or null location list in the reply stops the update here, as SubstrateList
+            // does in the substrate update.
+            var location = response.LocationList?.FirstOrDefault();
             if (location == null) {
                 return;
             }
