@@ -11,6 +11,11 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
         private static volatile uint dataId = 1;
 
         /// <summary>
+        /// Lock guarding increments of dataId.
+        /// </summary>
+        private static readonly object dataIdLock = new object();
+
+        /// <summary>
         /// Get next data ID
         /// </summary>
         /// <param name="communicationState">
@@ -26,9 +31,12 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
                 case "Request":
                 case "Reply":
                     {
-                        // This increment is not atomic, since volatile does not make ++ atomic,
+                        // The increment is made under a lock, since volatile does not make ++ atomic,
                         // and it wraps to 0 after uint.MaxValue; the first ID issued is 2.
-                        return ++dataId;
+                        lock (dataIdLock)
+                        {
+                            return ++dataId;
+                        }
                     }
 
                 case "Event":
