@@ -122,6 +122,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
         public override void CancelReceivingMessage()
         {
             // Throws if the task has already completed, for instance after a reply or a timeout.
+            this.timeoutTimer?.Dispose();
             this.task.SetCanceled();
         }
 
@@ -218,7 +219,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
             var exceptionMessage = messageContainer.Timeout != null
                                        ? string.Format("Timeout of {0} ms elapsed", messageContainer.Timeout.Value.TotalMilliseconds)
                                        : string.Format("Timeout elapsed");
-            messageContainer.task.SetResult(
+            messageContainer.task.TrySetResult(
                 new MessageReceivedArgs(
                     messageContainer.requestDataId,
                     messageContainer.request,
