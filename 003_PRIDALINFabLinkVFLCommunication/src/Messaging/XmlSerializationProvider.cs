@@ -34,11 +34,11 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
                 // types already present. For [A, B] with A known, added is 1.
                 int added = typeList.Count(typeToAdd => ContentTypes.Add(typeToAdd));
 
-                // Without createSerializer the cached serializer is left as it is, so it may not
-                // cover the newly added types until one of the GetSerializer methods rebuilds it.
-                if (added > 0 && createSerializer)
+                // Without createSerializer the cached serializer is dropped, so the next call of
+                // one of the GetSerializer methods rebuilds it with the newly added types.
+                if (added > 0)
                 {
-                    serializer = CreateSerializer(ContentTypes);
+                    serializer = createSerializer ? CreateSerializer(ContentTypes) : null;
                 }
             }
         }
@@ -187,11 +187,12 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
                 {
                     return CreateSerializer(serializationTypes);
                 }
-                // A null cached serializer means none has been built yet, so the method falls
-                // through to build one under the lock.
-                if (serializer != null)
+                // A null cached serializer means none has been built for the current types, so the
+                // method falls through to build one under the lock.
+                var cached = serializer;
+                if (cached != null)
                 {
-                    return serializer;
+                    return cached;
                 }
             }
 
@@ -205,7 +206,8 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
                     {
                         return CreateSerializer(serializationTypes);
                     }
-                    return serializer ?? CreateSerializer(serializationTypes);
+                    serializer = serializer ?? CreateSerializer(serializationTypes);
+                    return serializer;
                 }
 
                 // An unknown type is added to the set for good, and the shared serializer is
@@ -239,9 +241,10 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
                 {
                     return CreateSerializer(serializationTypes);
                 }
-                if (serializer != null)
+                var cached = serializer;
+                if (cached != null)
                 {
-                    return serializer;
+                    return cached;
                 }
             }
 
@@ -255,7 +258,8 @@ namespace PRIDALIN.FabLink.VFLCommunication.Messaging
                     {
                         return CreateSerializer(serializationTypes);
                     }
-                    return serializer ?? CreateSerializer(serializationTypes);
+                    serializer = serializer ?? CreateSerializer(serializationTypes);
+                    return serializer;
                 }
 
                 // HashSet.Add ignores duplicates, so types that are already known stay once.
