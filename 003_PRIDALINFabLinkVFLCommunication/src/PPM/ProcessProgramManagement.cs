@@ -660,11 +660,24 @@ namespace PRIDALIN.FabLink.VFLCommunication.PPM
                 return;
             }
 
-            // The handler's task is not awaited by the caller. If the handler faults, Result
-            // throws inside the continuation, no reply is sent, and the error goes unobserved.
+            // The handler's task is not awaited by the caller. If the handler faults or is
+            // canceled, the error is logged and an error reply is sent instead, as for a handler
+            // that throws at once.
             handler
                 .Invoke(receivedRequest.Message)
-                .ContinueWith(resultTask => messageProvider.SendReplyAsync(receivedRequest, resultTask.Result).Wait());
+                .ContinueWith(resultTask =>
+                {
+                    if (resultTask.Status != TaskStatus.RanToCompletion)
+                    {
+                        LogError($"The handler for request of type {typeof(TRequest).Name} did not complete " +
+                                 $"({resultTask.Status}): {resultTask.Exception}");
+                        var error = new ErrorReply { ErrorMessage = resultTask.Exception?.GetBaseException().Message ?? resultTask.Status.ToString() };
+                        messageProvider.SendReplyAsync(receivedRequest, error).Wait();
+                        return;
+                    }
+
+                    messageProvider.SendReplyAsync(receivedRequest, resultTask.Result).Wait();
+                });
         }
 
         #endregion Handling of incoming requests
