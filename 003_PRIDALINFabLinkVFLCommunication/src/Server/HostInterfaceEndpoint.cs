@@ -126,6 +126,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Server
             // starts the watchdog. Repeat Pings from the same session only refresh the reply time.
             if (context != null && sessionId != context.SessionId)
             {
+                Close("a new session started");
                 IEquipmentContract equipmentCallback = context.GetCallbackChannel<IEquipmentContract>();
                 equipmentEndpointProxy = new EquipmentEndpointProxy(equipmentCallback);
                 publicServerObject = (VFLCommunicationServer)context.Host;
@@ -237,7 +238,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Server
         private void PingTimerOnElapsed(object sender, ElapsedEventArgs args)
         {
             // The timer is stopped while Pong runs so that ticks cannot overlap. It restarts only
-            // if a proxy exists and Pong returned normally.
+            // if a proxy exists and Pong did not fail with a communication error.
             pingTimer.Stop();
 
             try
@@ -259,6 +260,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Server
                     LoggingSeverity.Error,
                     exception,
                     "Exception occurred in VFLServiceFactory.PingTimerOnElapsed");
+                pingTimer.Start();
             }
 
             var timeSinceLastReply = (DateTime.UtcNow - lastReplyTimeUtc);
