@@ -69,6 +69,7 @@ namespace PRIDALIN.FabLink.VFLCommunication.Server
         /// Отправляет сообщение-список с информацией о доступных ресурсах УУП.
         /// </summary>
         /// <param name="directory">Объектная модель SEMI-сообщения</param>
+        [OperationContract]
         void SendProcessProgramDirectory(SemiValueList directory);
 
         /// <summary>
