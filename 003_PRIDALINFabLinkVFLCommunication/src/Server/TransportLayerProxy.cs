@@ -46,11 +46,26 @@ namespace PRIDALIN.FabLink.VFLCommunication.Server
                 throw new ArgumentNullException("newRealTransportLayer");
             }
 
+            if (realTransportLayer != null)
+            {
+                realTransportLayer.MessageReceived -= OnRealMessageReceived;
+                realTransportLayer.ConnectionClosed -= OnRealConnectionClosed;
+            }
+
             realTransportLayer = newRealTransportLayer;
-            // Handlers attached to a previous transport are never removed, so that transport can
-            // still raise this proxy's events after a replacement.
-            realTransportLayer.MessageReceived += (sender, args) => MessageReceived?.Invoke(sender, args);
-            realTransportLayer.ConnectionClosed += (sender, args) => ConnectionClosed?.Invoke(sender, args);
+            // Handlers attached to a previous transport are removed before the new one is attached.
+            realTransportLayer.MessageReceived += OnRealMessageReceived;
+            realTransportLayer.ConnectionClosed += OnRealConnectionClosed;
+        }
+
+        private void OnRealMessageReceived(object sender, MessageReceivedEventArgs args)
+        {
+            MessageReceived?.Invoke(sender, args);
+        }
+
+        private void OnRealConnectionClosed(object sender, EventArgs args)
+        {
+            ConnectionClosed?.Invoke(sender, args);
         }
     }
 }
