@@ -97,8 +97,8 @@ namespace PRIDALIN.FabLink.VFLCommunication.TerminalServices.COM
 		{
 			lock (lockObject)
 			{
-				// Only the latest pending request of each kind is held. A new S10F1 or S10F9
-				// replaces the older source, whose task then never completes.
+				// Pending S10F3 requests share one source and are answered together, and so do
+				// pending S10F9 requests.
 				if (s10F3CompletionSource == null && s10F9CompletionSource == null)
 				{
 					ErrorOccurred?.Invoke($"No unacknowledged message from the host exists (no S10F3 or S10F9 from host)");
@@ -146,7 +146,10 @@ namespace PRIDALIN.FabLink.VFLCommunication.TerminalServices.COM
 			{
 				// The task is taken inside the lock so that an acknowledgement on another thread
 				// cannot clear the field before it is read.
-				s10F3CompletionSource = new TaskCompletionSource<TerminalMessageReply>();
+				if (s10F3CompletionSource == null)
+				{
+					s10F3CompletionSource = new TaskCompletionSource<TerminalMessageReply>();
+				}
 				task = s10F3CompletionSource.Task;
 
 			}
@@ -162,7 +165,10 @@ namespace PRIDALIN.FabLink.VFLCommunication.TerminalServices.COM
 			Task<BroadcastReply> task;
 			lock (lockObject)
 			{
-				s10F9CompletionSource = new TaskCompletionSource<BroadcastReply>();
+				if (s10F9CompletionSource == null)
+				{
+					s10F9CompletionSource = new TaskCompletionSource<BroadcastReply>();
+				}
 				task = s10F9CompletionSource.Task;
 			}
 
