@@ -211,9 +211,20 @@ namespace PRIDALIN.FabLink.VFLCommunication.TerminalServices
 			}
 
 			// The reply goes out only when the handler's task finishes; if that task faults or is
-			// cancelled, reading Result throws inside the continuation and no reply is sent.
+			// cancelled, the error is logged and the reply says the text will not be displayed.
 			broadcastHandler(receivedRequest.Message)
-				.ContinueWith(resultTask => messageProvider.SendReplyAsync(receivedRequest, resultTask.Result));
+				.ContinueWith(resultTask =>
+				{
+					if (resultTask.IsFaulted || resultTask.IsCanceled)
+					{
+						LogError($"The handler for '{nameof(BroadcastRequest)}' failed: " +
+							$"{resultTask.Exception?.GetBaseException().Message ?? "cancelled"}");
+						messageProvider.SendReplyAsync(receivedRequest,
+							new BroadcastReply(TerminalMessageAcknowledgeCode.WillNotBeDisplayed));
+						return;
+					}
+					messageProvider.SendReplyAsync(receivedRequest, resultTask.Result);
+				});
 		}
 
 		private void OnTerminalMessageRequestReceived(IMessageReceived<TerminalMessageRequest> receivedRequest)
@@ -257,7 +268,17 @@ namespace PRIDALIN.FabLink.VFLCommunication.TerminalServices
 			else
 			{
 				handler(receivedRequest.Message).ContinueWith(resultTask =>
-					messageProvider.SendReplyAsync(receivedRequest, resultTask.Result));
+				{
+					if (resultTask.IsFaulted || resultTask.IsCanceled)
+					{
+						LogError($"The handler for '{nameof(TerminalMessageRequest)}' failed: " +
+							$"{resultTask.Exception?.GetBaseException().Message ?? "cancelled"}");
+						messageProvider.SendReplyAsync(receivedRequest,
+							new TerminalMessageReply(TerminalMessageAcknowledgeCode.WillNotBeDisplayed));
+						return;
+					}
+					messageProvider.SendReplyAsync(receivedRequest, resultTask.Result);
+				});
 			}
 		}
 
