@@ -359,10 +359,12 @@ namespace PRIDALIN.FabLink.VFLCommunication
                 if (int.MaxValue < this.maxRcvdMsgSize)
                 {
                     binding.MaxReceivedMessageSize = int.MaxValue;
+                    binding.MaxBufferSize = int.MaxValue;
                     this.logger.WriteStatus(LoggerIdentity, "Communication endpoint can not used the given MaxReceivedMessageSize ({0}) because the MaxBufferSize ({1}) is smaller than that.", this.maxRcvdMsgSize, binding.MaxBufferSize);
                 }
                 else
                 {
+                    binding.MaxBufferSize = (int)this.maxRcvdMsgSize;
                     binding.MaxReceivedMessageSize = this.maxRcvdMsgSize;                    
                 }
 
