@@ -158,7 +158,8 @@ namespace AutomationModel
                 if (services != null)
                 {
                     var arrayData = GetByteArray();
-                    services.SaveAutomation(arrayData);
+                    if (arrayData != null)
+                        services.SaveAutomation(arrayData);
                 }
             }
             catch (Exception exc)
@@ -173,13 +174,13 @@ namespace AutomationModel
 		    {
 		        try
 		        {
-		            // If serialization fails, the exception is handled and whatever was already
-		            // written to the stream is still returned.
+		            // If serialization fails, the exception is handled and null is returned.
 		            serializer.Serialize(memStream, this);
 		        }
 		        catch (Exception exc)
 		        {
 		            Utils.HandleException(exc);
+		            return null;
 		        }
 		        var arrayData = memStream.ToArray();
                 Trace.WriteLine($"Creating byte array at: {DateTime.Now}");
