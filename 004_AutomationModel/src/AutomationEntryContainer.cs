@@ -452,7 +452,7 @@ namespace AutomationModel
 
     public void DeleteSetMatrixEntry(MatrixEntry entry)
     {
-      this.MatrixEntries.RemoveAll(m => entry.Name.Equals(m.Name));
+      this.MatrixEntries.RemoveAll(m => entry.Name != null ? entry.Name.Equals(m.Name) : m == entry);
       RemoveNameFromKnownNames(entry.Name);
     }
 
@@ -492,6 +492,22 @@ namespace AutomationModel
     public void Clear()
     {
       this.AutomationEntries.Clear();
+
+      foreach (var fiducial in this.FiducialEntries)
+      {
+        RemoveNameFromKnownNames(fiducial.Name);
+      }
+      foreach (var matrix in this.MatrixEntries)
+      {
+        RemoveNameFromKnownNames(matrix.Name);
+      }
+      foreach (var pattern in this.PatternEntries)
+      {
+        RemoveNameFromKnownNames(pattern.Name);
+      }
+      this.FiducialEntries.Clear();
+      this.MatrixEntries.Clear();
+      this.PatternEntries.Clear();
 
       var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
 
