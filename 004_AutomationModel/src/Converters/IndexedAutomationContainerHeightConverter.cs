@@ -30,8 +30,8 @@ namespace AutomationModel.Converters
                     {
                         var mirroredPositionOfPositionOfHighestPixel = new BaseXYVector();
                         mirroredPositionOfPositionOfHighestPixel.x = mirrorAroundZeroDefault ? positionOfHighestPixel.x : maxWidth - positionOfHighestPixel.x;
-                        mirroredPositionOfPositionOfHighestPixel.y = positionOfLowestPixel.y;
-                        return mirroredPositionOfPositionOfHighestPixel.y = mirroredPositionOfLowestPixel.y;
+                        mirroredPositionOfPositionOfHighestPixel.y = positionOfHighestPixel.y;
+                        return Math.Abs(mirroredPositionOfPositionOfHighestPixel.y - mirroredPositionOfLowestPixel.y);
                     }
                     // Height is returned only when the highest pixel is missing.
                     return height;
