@@ -30,7 +30,7 @@ namespace AutomationModel.Converters
                         var mirroredPositionOfPositionOfHighestPixel = new BaseXYVector
                         {
                             x = mirrorAroundZeroDefault ? positionOfHighestPixel.x : maxWidth - positionOfHighestPixel.x,
-                            y = positionOfLowestPixel.y
+                            y = positionOfHighestPixel.y
                         };
 
                         // Left edge is the smaller mirrored X of the two corners, so the box stays
