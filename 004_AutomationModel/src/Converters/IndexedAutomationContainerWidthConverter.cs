@@ -98,7 +98,7 @@ namespace AutomationModel.Converters
                                 BaseXYVector processedFinalPosition = new BaseXYVector
                                 {
                                     x = isSelectedOrGloballyRelative ? endPosition.x : maxDist - originalposition.x,
-                                    y = originalposition.y
+                                    y = endPosition.y
                                 };
 
                                 return processedFinalPosition.y - processedOriginPosition.y;
@@ -221,8 +221,8 @@ namespace AutomationModel.Converters
             {
                 if (currentEntry.Item is Entries.TestImageProcessingEntry testentry)
                 {
-                    string index = $"{testentry.GetParent().AutomationEntries.IndexOf(testentry)}";
-                    TestImageProcessingPosition position = testentry.GetParent().GetTestImageProcessingPosition(index);
+                    string index = $"{testentry.GetParent()?.AutomationEntries?.IndexOf(testentry)}";
+                    TestImageProcessingPosition position = string.IsNullOrEmpty(index) ? null : testentry.GetParent().GetTestImageProcessingPosition(index);
                     if (position != null)
                     {
                         // DistY is scaled by 1,000,000 in the same way as DistX.
@@ -269,7 +269,7 @@ namespace AutomationModel.Converters
                             {
                                 BaseXYVector processedFinalPosition = new BaseXYVector
                                 {
-                                    x = isSelectedOrGloballyRelative ? endPosition.x : maxDist - originalposition.x,
+                                    x = isSelectedOrGloballyRelative ? endPosition.x : maxDist - endPosition.x,
                                     y = originalposition.y
                                 };
                                 return processedFinalPosition.x - processedOriginPosition.x;
