@@ -481,6 +481,7 @@ namespace AutomationModel.Entries
                 catch (Exception ae)
                 {
                     WELRORA.UtilsManaged.Utils.HandleException(ae);
+                    throw;
                 }
                 var stuff = memStream.ToArray();
 
@@ -927,13 +928,30 @@ namespace AutomationModel.Entries
 
             if (checkIndirectReferences)
             {
+                var visited = new HashSet<int>();
                 foreach (var AutomationReference in myAutomationReferences)
                 {
-                    if (GetAutomationFromByteArray(AutomationDataService.GetAutomationBytes(AutomationReference.SelectedAutomationId), GetTester()).HasReferenceTo(automationNumber, true))
+                    if (HasIndirectReferenceTo(AutomationReference.SelectedAutomationId, automationNumber, visited))
                     {
                         return true;
                     }
                 }
+            }
+            return false;
+        }
+
+        private bool HasIndirectReferenceTo(int referencedAutomationId, int automationNumber, HashSet<int> visited)
+        {
+            if (!visited.Add(referencedAutomationId))
+                return false;
+            var referencedAutomation = GetAutomationFromByteArray(AutomationDataService.GetAutomationBytes(referencedAutomationId), GetTester());
+            var references = referencedAutomation.GetEntriesOfType<AutomationReferenceEntry>();
+            if (references.Any(r => r.SelectedAutomationId == automationNumber))
+                return true;
+            foreach (var reference in references)
+            {
+                if (HasIndirectReferenceTo(reference.SelectedAutomationId, automationNumber, visited))
+                    return true;
             }
             return false;
         }
