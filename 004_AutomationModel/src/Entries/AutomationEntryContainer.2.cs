@@ -34,6 +34,12 @@ namespace AutomationModel.Entries
 		private bool blockCollectionChangedEvent;
 
 		/// <summary>
+		/// The source container followed by the constructor and its handler, unsubscribed at Dispose
+		/// </summary>
+		private IAmContainerReference _followedItem;
+		private NotifyCollectionChangedEventHandler _followedItemChanged;
+
+		/// <summary>
 		/// Container items of IndexedAutomationEntry for automation leadframe item 
 		/// This also includes information about
 		///		execute image processing for this container
@@ -122,7 +128,7 @@ namespace AutomationModel.Entries
 			// container patches itself on the dispatcher.
 			if (Item is IAmContainerReference && !(item is MatrixElementEntry))
 			{
-				item.CollectionChanged += (s, e) =>
+				_followedItemChanged = (s, e) =>
 				{
 					if (this is IndexedAutomation)
 						RebuildIndexedAutomation();
@@ -166,6 +172,8 @@ namespace AutomationModel.Entries
 						}, null, false);
 					}
 				};
+				item.CollectionChanged += _followedItemChanged;
+				_followedItem = item;
 			}
 
 			SequentialAdd(index, level);
@@ -221,7 +229,7 @@ namespace AutomationModel.Entries
 							ContainerItems.Insert(currentIndex, inditem);
 
 							// only needed when not added at end of list (this is in normal use)
-							if (currentIndex < maxIndex)
+							if (currentIndex <= maxIndex)
 								Renumber(currentIndex);
 
 							// set start and stop of indexed item
@@ -1299,13 +1307,36 @@ namespace AutomationModel.Entries
 				return true;
 
 			var autoStartIndex = GetAutomationStartIndex();
-			// The start index is compared as text. Containers whose index is a prefix of it are
-			// its ancestors and run. Example: with start "2,1", "2" runs because it is a prefix,
-			// "3" runs because it compares greater, and "1" does not run.
-			if (autoStartIndex.StartsWith(Index) || string.Compare(Index, autoStartIndex) >= 0)
+			// The start index is compared part by part as numbers. Containers whose index parts
+			// lead its parts are its ancestors and run. Example: with start "2,1", "2" runs
+			// because it is an ancestor, "3" and "10" run because they compare greater, and "1"
+			// does not run.
+			if (IsAtOrAfterStartIndex(Index, autoStartIndex))
 				return true;
 
 			return false;
+		}
+
+		/// <summary>
+		/// True when index is an ancestor of, equal to, or after startIndex, comparing parts numerically
+		/// </summary>
+		private static bool IsAtOrAfterStartIndex(string index, string startIndex)
+		{
+			var indexParts = index.Split(',');
+			var startParts = startIndex.Split(',');
+			for (int i = 0; i < indexParts.Length && i < startParts.Length; i++)
+			{
+				int compare;
+				if (int.TryParse(indexParts[i], out int a) && int.TryParse(startParts[i], out int b))
+					compare = a.CompareTo(b);
+				else
+					compare = string.Compare(indexParts[i], startParts[i]);
+
+				if (compare != 0)
+					return compare > 0;
+			}
+
+			return true;
 		}
 
 		public override async Task ExecuteAsync(bool runFromOtherAutomation = false, bool useSafeZHeight = false)
@@ -1345,7 +1376,7 @@ namespace AutomationModel.Entries
 							container.SetRunAutomationMessage(Index + ", Execute '" + message + "'");
 
 						// execute container itself
-						await container.SafeExecuteAsync(this, useSafeZHeight, true).ConfigureAwait(false);
+						await container.SafeExecuteAsync(this, runFromOtherAutomation, true).ConfigureAwait(false);
 
 						// execute all entries INSIDE the container
 						try
@@ -1381,7 +1412,7 @@ namespace AutomationModel.Entries
 												if (rs.CancelAutomation()) break;
 
 												// execute item
-												await indItem.ExecuteAsync(useSafeZHeight).ConfigureAwait(false);
+												await indItem.ExecuteAsync(runFromOtherAutomation, useSafeZHeight).ConfigureAwait(false);
 
 												PauseIfRequested();
 												if (rs.CancelAutomation()) break;
@@ -1445,6 +1476,9 @@ namespace AutomationModel.Entries
 
 			if (disposing)
 			{
+				if (_followedItem != null)
+					_followedItem.CollectionChanged -= _followedItemChanged;
+
 				Parent = null;
 				foreach (var indexedEntry in ContainerItems)
 					indexedEntry.Dispose();
