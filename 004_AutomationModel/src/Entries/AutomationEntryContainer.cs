@@ -513,7 +513,7 @@ namespace AutomationModel.Entries
 
         public void DeleteSetMatrixEntry(MatrixEntry entry)
         {   
-            MatrixEntries.RemoveAll(m => entry.Name.Equals(m.Name));
+            MatrixEntries.RemoveAll(m => entry.Name != null ? entry.Name.Equals(m.Name) : m == entry);
             RemoveNameFromKnownNames(entry.Name);
         }
 
