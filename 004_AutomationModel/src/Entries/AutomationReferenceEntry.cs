@@ -73,6 +73,7 @@ namespace AutomationModel.Entries
                 if (_selectedAutomationId != value)
                 {
                     _selectedAutomationId = value;
+                    _selectedAutomation = null;
                     OnPropertyChanged("SelectedAutomationId");
                 }
             }
@@ -137,7 +138,7 @@ namespace AutomationModel.Entries
 
                 // LoadAutomation returns null when the automation or its tester is missing, which
                 // would make this call throw.
-                await LoadAutomation(_selectedAutomation).ExecuteAsync(useSafeZHeight: useSafeZHeight)
+                await LoadAutomation(_selectedAutomation).ExecuteAsync(runFromOtherAutomation: true, useSafeZHeight: useSafeZHeight)
                     .ConfigureAwait(continueOnCapturedContext: false);
             }
             finally
