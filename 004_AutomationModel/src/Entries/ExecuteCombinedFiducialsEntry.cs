@@ -16,11 +16,11 @@ namespace AutomationModel.Entries
         /// </summary>
         private bool _includeSubContainers = true;
         /// <summary>
-        /// This property hides the base member instead of overriding it, so a call through the base
-        /// type does not return this value.
+        /// This property overrides the base member, so a call through the base
+        /// type returns this value.
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public bool SupportEditAction
+        public override bool SupportEditAction
         {
             get { return true; }
         }
