@@ -190,13 +190,21 @@ namespace AutomationModel.Entries
                             {
                                 Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item1 + Environment.NewLine + Environment.NewLine + Resources.ToolCounterError_AutomationCanceled, Resources.ToolCounterError_Title, MessageBoxButton.OK);
                                 // These early returns happen before the try block, so the finally
-                                // cleanup does not run: cameras stay open, the pause handlers stay
-                                // attached, and the edit mode stays Unlimited.
+                                // cleanup does not run; the edit mode, the pause handlers and the
+                                // idle state are restored here instead.
+                                runsettings.EditMode = editmode;
+                                tester.PauseRequested -= HandlePauseRequest;
+                                tester.ResumeRequested -= HandleResumeRequest;
+                                ((ISystemStateManager)tester).SetSystemStateProductiveTime(SystemStateSubStateProductiveTime.AutomationIdle);
                                 return;
                             }
                             var answer = Utils.MessageBoxImpl.MessageBoxShow(toolCounterResult.Item1 + Environment.NewLine + Environment.NewLine + Resources.ToolCounterError_YesToContinueNoToCancel, Resources.ToolCounterError_Title, MessageBoxButton.YesNo);
                             if (answer == MessageBoxResult.No)
                             {
+                                runsettings.EditMode = editmode;
+                                tester.PauseRequested -= HandlePauseRequest;
+                                tester.ResumeRequested -= HandleResumeRequest;
+                                ((ISystemStateManager)tester).SetSystemStateProductiveTime(SystemStateSubStateProductiveTime.AutomationIdle);
                                 return;
                             }
                         }
@@ -219,6 +227,10 @@ namespace AutomationModel.Entries
                 // with the execution count once entries run, since loops can execute an entry more
                 // than once.
                 MaxProgressIndex = GetAutomationEntries().Distinct().Count();
+                if (tester != null)
+                {
+                    ((IProgressIndicator)tester).MaxProgressIndex = MaxProgressIndex;
+                }
 
                 // triggered after each entry - indexedautomationentry...
                 // not after each item in case of loop...?
@@ -276,7 +288,7 @@ namespace AutomationModel.Entries
 
                 // The easy automation safe height is reached before unspreading and before the
                 // tool stage move below.
-                if (automation.EasyAutomation?.IsEnabled == true)
+                if (tester != null && automation.EasyAutomation?.IsEnabled == true)
                 {
                     TesterServices.GotoEasyAutomationSafeHeight(tester, runsettings, automation.EasyAutomation);
                 }
@@ -344,6 +356,11 @@ namespace AutomationModel.Entries
         /// </summary>
         private async Task CheckToOpenCamerasAsync(ITester tester)
         {
+            if (tester == null)
+            {
+                return;
+            }
+
             var ids = GetCameraIdsToClose();
             var connectedCameras = tester.CameraManagementService.GetConnectedCameras(true);
 
@@ -374,6 +391,10 @@ namespace AutomationModel.Entries
 
         private void CheckToCloseCameras(ITester tester)
         {
+            if (tester == null)
+            {
+                return;
+            }
             // clean up any cameras in case of error etc.
             // => cameras that are made available by this automation run
             // should also be cleaned up after this automation is done.
@@ -395,6 +416,7 @@ namespace AutomationModel.Entries
 			CurrentProgressIndex++;
             if ((Item as Automation)?.GetTester() is ITester tester)
             {
+                ((IProgressIndicator)tester).MaxProgressIndex = MaxProgressIndex;
                 ((IProgressIndicator)tester).CurrentProgressIndex = CurrentProgressIndex;
                 // The idle state is reported as soon as the last counted execution finishes,
                 // before the finally block reports it again.
@@ -559,10 +581,10 @@ namespace AutomationModel.Entries
 
             if (entry != null)
             {
-                // When the step lands on a non-empty container, the path descends to its last
-                // child, e.g. [1] with three children becomes [1, 2], so moving backwards enters
-                // containers at their end.
-                if (entry is IndexedAutomationEntryContainer && (entry as IndexedAutomationEntryContainer).ContainerItems.Count > 0)
+                // When the step lands on a non-empty previous sibling container, the path descends
+                // to its last child, e.g. [1] with three children becomes [1, 2], so moving
+                // backwards enters containers at their end.
+                if (indexvalue > 0 && entry is IndexedAutomationEntryContainer && (entry as IndexedAutomationEntryContainer).ContainerItems.Count > 0)
                 {
                     newindex.Add((entry as IndexedAutomationEntryContainer).ContainerItems.Count - 1);
                 }
