@@ -1014,18 +1014,18 @@ namespace AutomationModel.Entries
             if (this.Item is SensorEntry)
             {
                 // We want to execute a sensor entry if we're before the automation start index and it is the last one before where we want to start the current work order entry.
-                return GetAutomationEntries().Where(e => string.Compare(e.Index, GetAutomationStartIndex()) <= 0).
+                return GetAutomationEntries().Where(e => string.Compare(PaddedIndex(e.Index), startindex) <= 0).
                                               Where(e=>e.Item is SensorEntry).
-                                              All(e => string.Compare(e.Index, Index) <= 0);
+                                              All(e => string.Compare(PaddedIndex(e.Index), indexstr) <= 0);
             }
 
 
             if (this.Item is DetectSurfaceEntry)
             {
                 // We want to execute a detect surface entry if we're before the automation start index and it is the last one before where we want to start the current work order entry.
-                return GetAutomationEntries().Where(e => string.Compare(e.Index, GetAutomationStartIndex()) <= 0).
+                return GetAutomationEntries().Where(e => string.Compare(PaddedIndex(e.Index), startindex) <= 0).
                                               Where(e => e.Item is DetectSurfaceEntry).
-                                              All(e => string.Compare(e.Index, Index) <= 0);
+                                              All(e => string.Compare(PaddedIndex(e.Index), indexstr) <= 0);
             }
 
             if (this.Item is ExecuteCombinedFiducialsEntry)
