@@ -21,6 +21,8 @@ namespace AutomationModel.Entries
         /// Keeps the forwarding handler from being subscribed to the container more than once.
         /// </summary>
         private bool collectionChangedSet = false;
+        [NonSerialized]
+        private AutomationEntryContainer _hookedContainer;
         private string _Name;
         private string _Description;
         private Dictionary<string, FiducialPosition> _fiducialPositions = new Dictionary<string, FiducialPosition>();
@@ -59,7 +61,7 @@ namespace AutomationModel.Entries
         { 
             // When nothing resolves, a new empty list is returned each time, so entries added to
             // it are lost. Change forwarding is hooked lazily, on the first read that finds
-            // entries.
+            // entries, and again when the resolved container differs.
             get 
             { 
                 // try to find an included container, if none is found check the shared ones
@@ -72,8 +74,8 @@ namespace AutomationModel.Entries
                         var entries = container.AutomationEntries;
                         if (entries != null)
                         {
-                            // hook for notification if nested automationentriescontainer changes, only call once
-                            if(!collectionChangedSet)
+                            // hook for notification if nested automationentriescontainer changes, only call once per container
+                            if(!collectionChangedSet || !ReferenceEquals(_hookedContainer, container))
                             {
                                 SetCollectionChanged();
                                 collectionChangedSet = true;
@@ -192,8 +194,18 @@ namespace AutomationModel.Entries
             {
                 var container = GetContainer();
 				if (container != null)
-					container.CollectionChanged += (s, e) => CollectionChanged?.Invoke(this, e);
+				{
+					if (_hookedContainer != null)
+						_hookedContainer.CollectionChanged -= ForwardCollectionChanged;
+					container.CollectionChanged += ForwardCollectionChanged;
+					_hookedContainer = container;
+				}
 			}
+        }
+
+        private void ForwardCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            CollectionChanged?.Invoke(this, e);
         }
 
         public bool IsFiducial()
