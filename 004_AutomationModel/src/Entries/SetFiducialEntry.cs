@@ -1139,6 +1139,7 @@ namespace AutomationModel.Entries
                 AddNameToKnownNames(newName);
                 // UseFiducialEntry entries that pointed at the old name follow the rename.
                 foreach (var dosemEntry in entries) dosemEntry.Name = newName;
+                foreach (var testEntry in testEntries) testEntry.EndPointParentName = newName;
             }
         }
 
@@ -1623,22 +1624,9 @@ namespace AutomationModel.Entries
 
             CheckFiducialParameters();
 
-            var fiducialPositions = this.Parent?.FiducialPositions;
-            if (fiducialPositions != null && fiducialPositions.Count > 0)
-            {
-                // Every stored fiducial position whose key contains this name is removed, so
-                // cell-postfixed copies of it are recalculated.
-                var listToDelete = fiducialPositions.Where(f => f.Key.Contains(Name));
-                var testEntriesIndexes = new List<string>();
-                foreach (var item in listToDelete)
-                {
-                    testEntriesIndexes.Add(item.Key);
-                }
-                foreach (var index in testEntriesIndexes)
-                {
-                    fiducialPositions.Remove(index);
-                }
-            }
+            // Every stored position of this fiducial is removed, cell-postfixed copies included,
+            // so they are recalculated; positions of other fiducials ("F10" for "F1") stay.
+            FindFiducialHelpers.UpdateFiducialPositionsAfterDelete(Parent, Name);
 
         }
 
@@ -2002,6 +1990,7 @@ namespace AutomationModel.Entries
                                         // has an image, otherwise the current base fiducial.
                                         if (posWithOffset == null)
                                         {
+                                            findfiducial = true;
                                             try
                                             {
                                                 BaseFiducial bf = GetCurrentBaseOperatorFiducial();
