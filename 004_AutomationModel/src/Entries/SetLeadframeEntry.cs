@@ -539,8 +539,9 @@ namespace AutomationModel.Entries
 			}
 			
 			int numberOfLeadframesInMagazine = GetTester().LeadframeLoader.GetNumberOfLeadframesInMagazine();
-			// The selection dialog must run on the UI thread; a cancel is handled inside and does
-			// not reach the caller.
+			// The selection dialog must run on the UI thread; a cancel is passed on to the caller
+			// as an exception.
+			bool selectionCanceled = false;
 			WpfControlExtensions.Invoke(() =>
 			{
 				try
@@ -554,11 +555,19 @@ namespace AutomationModel.Entries
 						throw new RunAutomationException("Leadframe selection was canceled.", AutomationApplicationErrors.OperatorCancelRequested);
 					}
 				}
+				catch (RunAutomationException)
+				{
+					selectionCanceled = true;
+				}
 				catch (Exception e)
 				{
 					Utils.HandleException(e, false);
 				}
 			});
+			if (selectionCanceled)
+			{
+				throw new RunAutomationException("Leadframe selection was canceled.", AutomationApplicationErrors.OperatorCancelRequested);
+			}
 		}
 
 		private void AddAllSlots()
