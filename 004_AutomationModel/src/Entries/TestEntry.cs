@@ -346,7 +346,7 @@ namespace AutomationModel.Entries
                             methodAOI.SetCancelationToken(runSettings.CancellationToken);
 
                             //select the right sensor
-                            TesterServices.GetSensorPosition(tester, method, runSettings, currentSampleDefinition.ForceRange);
+                            sensorPos = TesterServices.GetSensorPosition(tester, method, runSettings, currentSampleDefinition.ForceRange);
                             // Sensor selection moves the machine. The position is stored first,
                             // and after selection the machine goes back there, so the test still
                             // runs on the same spot.
@@ -638,8 +638,10 @@ namespace AutomationModel.Entries
 
                                         if(null != warning)
                                         {
-                                            warning.CheckIfValuesAreFail(measurementTemp.TestResults, this.CorrelationFactor);
-                                            runStorage.TotalNrFailedMeasLastRun++;
+                                            if(warning.CheckIfValuesAreFail(measurementTemp.TestResults, this.CorrelationFactor))
+                                            {
+                                                runStorage.TotalNrFailedMeasLastRun++;
+                                            }
                                         }
                                     }
                                 }
@@ -674,7 +676,7 @@ namespace AutomationModel.Entries
                                     measurementSingle.EndPoint = endPoint;
 
                                     //Copy the image data
-                                    IMethodAOI tempMethodAOI = multiMeasurMethod as IMethodAOI;
+                                    IMethodAOI tempMethodAOI = method as IMethodAOI;
                                     if(null != tempMethodAOI)
                                     {
                                         //Copy the method images
@@ -686,7 +688,10 @@ namespace AutomationModel.Entries
                                         // Only this path keeps the fail result. It decides whether
                                         // a WhenFailed picture is taken after the save.
                                         methodFailed = warning.CheckIfValuesAreFail(measurementSingle.TestResults, this.CorrelationFactor);
-                                        runStorage.TotalNrFailedMeasLastRun++;
+                                        if(methodFailed)
+                                        {
+                                            runStorage.TotalNrFailedMeasLastRun++;
+                                        }
                                     }
 
                                     // A default result code on the definition overrides the
@@ -771,6 +776,7 @@ namespace AutomationModel.Entries
                                                 // longer exists for later passes.
                                                 File.Copy(pictureFileName, nameOfMeasurement);
                                                 File.Delete(pictureFileName);
+                                                pictureFileName = null;
                                                 SetLogAutomationMessage($"Rename picture before measurement. Picture name:{Path.GetFileName(nameOfMeasurement)}.");
                                             }
                                         }
@@ -797,6 +803,7 @@ namespace AutomationModel.Entries
                                                 //we will block if the picture is not completely stored.
                                                 //We must prevent writing the run master with out this picture.
                                                 PauseIfRequested();
+                                                pictureFileName = null;
                                             }
                                         }
 
