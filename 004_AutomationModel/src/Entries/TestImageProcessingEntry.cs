@@ -1287,10 +1287,9 @@ namespace AutomationModel.Entries
         public Position CalculateTestPosition(double distx, double disty, double calchalconangle, IndexedAutomationEntry indexedentry, StagePosition stagePosition, bool applydistancevector = true)
         {
             var baseSigmaPosition = this.CalculateTestPosition(this.WireDetectMode, this.TestQuadrant, this.DistanceFrom, this.ZHeightFromTestPoint, this.ClockWise, this.DistanceFromStartPointAsPercentage, distx, disty, calchalconangle, indexedentry, applydistancevector);
-            // This depends on the entry's StagePosition, not on the stagePosition argument, which
-            // is not used here. The result is null when no start point can be computed, so this
-            // line would throw in that case.
-            if (this.StagePosition == StagePosition.StagePositionTool && this.UseZHeightCorrection)
+            // This depends on the stagePosition argument. The result is null when no start point
+            // can be computed, so this line would throw in that case.
+            if (stagePosition == StagePosition.StagePositionTool && this.UseZHeightCorrection)
             {
                 baseSigmaPosition.z -= this.RelativZHeightCorrection;
             }
@@ -1398,6 +1397,11 @@ namespace AutomationModel.Entries
                     }
                     while (!(runSettings.IsManualCorrectionSkipped() || runSettings.IsManualCorrectionConfirmed()));
                 }));
+
+                if (runSettings.CancelAutomation())
+                {
+                    return;
+                }
 
                 // Verify was the manual correction cancelled or skipped.
                 bool cancel = runSettings.IsManualCorrectionCanceled();
