@@ -17,8 +17,7 @@ namespace AutomationModel
 		public bool SupportEditAction { get { return true; } }
 
 		/// <summary>
-		/// On by default. Execute passes a constant true for sub-containers and does not read this
-		/// value.
+		/// On by default. Execute passes this value for sub-containers.
 		/// </summary>
 		private bool _includeSubContainers = true;
 
@@ -35,8 +34,8 @@ namespace AutomationModel
 		public override void Execute(bool safeZHeight = true)
 		{
 			// The arguments are: no safe z-height check, all fiducials rather than only matrices,
-			// and sub-containers included.
-			Parent.ExecuteImageProcessing(false, false, true);
+			// and whether sub-containers are included.
+			Parent.ExecuteImageProcessing(false, false, IncludeSubContainers);
 		}
 
 		public override UIElement GetEditControl()
