@@ -161,7 +161,7 @@ public static class CalculateMoveHelpersForIndexedItems
                                 if (result.IsChanged && !result.IsRelative && indexedentry.Index == item.Index)
                                     break;
 
-                                result = CalculatePositionFromIndexedContainer(indexedentry, container, result, level + 1, ignorefiducials, true);
+                                result = CalculatePositionFromIndexedContainer(i == currentindex ? indexedentry : item, container, result, level + 1, ignorefiducials, true);
                                 if (result.IsRelative)
                                     continue;
 
