@@ -118,9 +118,9 @@ namespace AutomationModel.Helpers
                                 if (automationentry.Item is IAutomationEntryWithPosition iap)
                                 {
                                     iap.GetPosition(out _, out bool isvalidpoint);
-                                    // Within a container, the search stops at a valid position,
-                                    // which is the opposite of the rule at the top level.
-                                    if (isvalidpoint)
+                                    // Within a container, the search stops at a valid position other
+                                    // than the entry's own, which is the opposite of the rule at the top level.
+                                    if (isvalidpoint && automationentry.Index != indexedentry.Index)
                                     {
                                         break;
                                     }
