@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using WELRORA.MoveApi;
 using WELRORA.SigmaInterfaces;
 using WELRORA.Wpf.MVVM;
@@ -183,8 +184,8 @@ namespace AutomationModel.Helpers
         }
 
         /// <summary>
-        /// With no name every stored position is removed; with a name every key that contains the
-        /// name as a substring is removed, so "F1" also removes "F10".
+        /// With no name every stored position is removed; with a name the keys of that name are
+        /// removed, with or without a cell postfix (see AddFiducialPosition), so "F1" leaves "F10" in place.
         /// </summary>
         internal static void UpdateFiducialPositionsAfterDelete(AutomationEntryContainer entrycontainer, string fiducialname = null)
         {
@@ -206,7 +207,8 @@ namespace AutomationModel.Helpers
 
                         foreach (var fiducialposition in fiducialpositions)
                         {
-                            if (fiducialposition.Key.Contains(fiducialname))
+                            if (fiducialposition.Key.EndsWith(fiducialname, StringComparison.Ordinal)
+                                && Regex.IsMatch(fiducialposition.Key.Substring(0, fiducialposition.Key.Length - fiducialname.Length), @"^(o:\d+c:-?\d+r:-?\d+)*$"))
                             {
                                 removekeys.Add(fiducialposition.Key);
                             }
