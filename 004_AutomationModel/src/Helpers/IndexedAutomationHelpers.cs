@@ -144,9 +144,9 @@ namespace AutomationModel.Helpers
                         {
                             if (matchingsetmatrixentry is IndexedAutomationEntryContainer matchingsetmatrixentrycontainer)
                             {
-                                if (matrixelemententry.Row == selectionMode || matrixelemententry.Column == selectionMode)
+                                if ((matrixelemententry.Row == selectionMode || matrixelemententry.Column == selectionMode) && !indexedmatrixdictionary.ContainsKey(level + 1))
                                 {
-                                    // Dictionary.Add throws if two branches report the same level.
+                                    // The first branch that reports a level keeps it.
                                     indexedmatrixdictionary.Add(level + 1, firstmatrixcontainer);
                                 }
                                 // Descends into the matching matrix container only, not into the
