@@ -225,7 +225,8 @@ namespace AutomationModel
 			// An empty index list throws here, because Count - 1 is -1.
 			int i = nextindex[nextindex.Count - 1];
 			nextindex[nextindex.Count - 1] = i + 1;
-			if (FromIndexToIndexedEntryItem(indexcontainer, nextindex) != null)
+			IndexedAutomationEntry nextitem = FromIndexToIndexedEntryItem(indexcontainer, nextindex);
+			if (nextitem != null && !ReferenceEquals(nextitem, FromIndexToIndexedEntryItem(indexcontainer, index)))
 				return nextindex;
 			else
 				return index;
@@ -253,9 +254,9 @@ namespace AutomationModel
 
 			if (item != null)
 			{
-				// Stepping back onto a non-empty container enters its last child. Example: [3]
-				// becomes [2,k-1] when item 2 has k children.
-				if (item as IndexedAutomationEntryContainer != null && (item as IndexedAutomationEntryContainer).ContainerItems.Count > 0)
+				// Stepping back onto a non-empty previous sibling container enters its last child.
+				// Example: [3] becomes [2,k-1] when item 2 has k children.
+				if (i > 0 && item as IndexedAutomationEntryContainer != null && (item as IndexedAutomationEntryContainer).ContainerItems.Count > 0)
 					previousindex.Add((item as IndexedAutomationEntryContainer).ContainerItems.Count - 1);
 				return previousindex;
 			}
