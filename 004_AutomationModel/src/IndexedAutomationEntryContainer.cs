@@ -24,6 +24,24 @@ namespace AutomationModel
         AsyncObservableCollection<IndexedAutomationEntry> _containerItems =
             new AsyncObservableCollection<IndexedAutomationEntry>();
 
+        /// <summary>
+        /// Removes the rebuild subscription on the referenced container, when one was made.
+        /// </summary>
+        Action _detachFromItem;
+
+        private void OnReferencedItemChanged(object sender, EventArgs e)
+        {
+            Rebuild();
+        }
+
+        private void DetachFromItem()
+        {
+            _detachFromItem?.Invoke();
+            _detachFromItem = null;
+            foreach (var child in ContainerItems.OfType<IndexedAutomationEntryContainer>())
+                child.DetachFromItem();
+        }
+
         public AsyncObservableCollection<IndexedAutomationEntry> ContainerItems
         {
             get
@@ -66,7 +84,8 @@ namespace AutomationModel
             {
                 // Any change in the referenced container's entries rebuilds this whole subtree
                 // rather than patching single items.
-                item.CollectionChanged += (s, e) => { Rebuild(); };
+                item.CollectionChanged += OnReferencedItemChanged;
+                _detachFromItem = () => { item.CollectionChanged -= OnReferencedItemChanged; };
             }
 
             // Matrix containers are flagged to skip execution.
@@ -90,6 +109,8 @@ namespace AutomationModel
             {
                 try
                 {
+                    foreach (var child in this.ContainerItems.OfType<IndexedAutomationEntryContainer>())
+                        child.DetachFromItem();
                     this.ContainerItems.Clear();
 
                     var index = this.GetIndex();
