@@ -40,7 +40,7 @@ namespace AutomationModel {
 				// The matrix is resolved lazily by Name on first use.
 				if(_matrix == null)
 					SetMatrix();
-				return _matrix.Description;
+				return _matrix?.Description;
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace AutomationModel {
 				if(_matrix == null)
 					SetMatrix();
 
-				return _matrix.OffsetMatrix;
+				return _matrix?.OffsetMatrix ?? false;
 			}
 		}
 
@@ -287,6 +287,8 @@ namespace AutomationModel {
         /// </summary>
         private void SetMatrix() {
 			_matrix = GetMatrix(Name);
+			if(_matrix == null)
+				return;
 			_matrix.PropertyChanged += (s, e) => {
 				if(e.PropertyName == "Description") {
 					OnPropertyChanged("Description");
