@@ -224,12 +224,11 @@ namespace AutomationModel
         {
             Position startPosition = new Position(position);
             List<FrameworkElement> frameworkElements = new List<FrameworkElement>();
-            // The preview loops over the main grid's Columns and Rows even when the offset grid is
-            // selected. SetCurrentActiveCell still checks each cell against NrColumns and NrRows,
-            // so an offset grid smaller than the main grid throws here.
-            for (var col = 0; col < Columns; col++)
+            // The preview loops over NrColumns and NrRows, the same counts that
+            // SetCurrentActiveCell checks each cell against.
+            for (var col = 0; col < NrColumns; col++)
             {
-                for (var row = 0; row < Rows; row++)
+                for (var row = 0; row < NrRows; row++)
                 {
                     
                     // Offset_X is subtracted to match the negated X direction used in GetOffset.
