@@ -50,15 +50,15 @@ namespace AutomationModel
             if (Name != null)
             {
 
-                // The first access that finds a container also forwards its collection changes.
-                // This hookup happens only once per instance.
+                // The first access that finds a container also forwards its collection changes,
+                // and so does the first access after the name resolves to another container.
                 var container =  GetContainer();
                 if (container != null)
                 {
                     var entries = container.AutomationEntries;
                     if (entries != null)
                     {
-                        if (!collectionChangedSet)
+                        if (!collectionChangedSet || !ReferenceEquals(_hookedContainer, container))
                         {
                             SetCollectionChanged();
                             collectionChangedSet = true;
@@ -119,8 +119,8 @@ namespace AutomationModel
         {
             Trace.WriteLine($@"getting pattern: {Name}");
             // The placeholder name stands for a pattern not yet created and draws nothing. A null
-            // Name throws here.
-            if (Name.Equals(@"<create new>"))
+            // Name draws nothing as well.
+            if (Name == null || Name.Equals(@"<create new>"))
                 return new List<FrameworkElement>();
             AutomationEntryContainer container = GetContainer();
             // The shared pattern is re-parented to this reference's parent before drawing, so its
@@ -185,6 +185,8 @@ namespace AutomationModel
         }
 
         private bool collectionChangedSet;
+        [NonSerialized]
+        private AutomationEntryContainer _hookedContainer;
         private void SetCollectionChanged()
         {
             if (Name != null)
@@ -192,12 +194,19 @@ namespace AutomationModel
                 var container = GetContainer();
                 if (container != null)
                 {
-                    // Events are re-raised with this reference as the sender. The handler stays
-                    // attached to the container for this object's lifetime.
-                    container.CollectionChanged += (s, e) =>
- CollectionChanged?.Invoke(this, e);
+                    // Events are re-raised with this reference as the sender. The handler moves
+                    // from the previously hooked container to this one.
+                    if (_hookedContainer != null)
+                        _hookedContainer.CollectionChanged -= ForwardCollectionChanged;
+                    container.CollectionChanged += ForwardCollectionChanged;
+                    _hookedContainer = container;
                 }
             }
+        }
+
+        private void ForwardCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            CollectionChanged?.Invoke(this, e);
         }
 
         public void PrepareContainer(Position pos)
