@@ -54,6 +54,7 @@ namespace AutomationModel
         private bool imageprocessingmonitorshow = false;
 
         const int _fiducialMonitorDelay = 2000; // In milliseconds
+        int fiducialMonitorCleanupGeneration;
 
         public ITester Tester;
         public RemoteHostParameters RemoteHostParameters;
@@ -389,6 +390,7 @@ namespace AutomationModel
         /// </summary>
         public void CleanupFiducialMonitorWindow()
         {
+            int cleanupGeneration = Volatile.Read(ref fiducialMonitorCleanupGeneration);
             if (fiducialMonitorWindow == null)
             {
                 if (ImageProcessingService != null && ImageProcessingService.ImageProcessingMonitorShown())
@@ -397,8 +399,11 @@ namespace AutomationModel
                     {
                         //Hack for showing the fiducial position
                         await Task.Delay(_fiducialMonitorDelay).ConfigureAwait(false);
-                        ImageProcessingService?.ImageProcessingMonitor(false);
-                        imageprocessingmonitorshow = false;
+                        if (cleanupGeneration == Volatile.Read(ref fiducialMonitorCleanupGeneration))
+                        {
+                            ImageProcessingService?.ImageProcessingMonitor(false);
+                            imageprocessingmonitorshow = false;
+                        }
                     });
                 }
             }
@@ -421,7 +426,7 @@ namespace AutomationModel
                         // This check runs again on the dispatcher because another cleanup may
                         // already have closed the window during the delay. Clearing
                         // doNotShowFiducialMonitor lets the next Show call open a new window.
-                        if (fiducialMonitorWindow != null)
+                        if (fiducialMonitorWindow != null && cleanupGeneration == Volatile.Read(ref fiducialMonitorCleanupGeneration))
                         {
                             fiducialMonitorWindow.Content = null;
                             fiducialMonitorWindow?.Close();
@@ -466,6 +471,7 @@ namespace AutomationModel
             action.Invoke();
             if (wasShown == true)
             {
+                Interlocked.Increment(ref fiducialMonitorCleanupGeneration);
                 ShowFiducialMonitor(tester, null, currentFiducialAPI, currentFiducial);
             }
         }
