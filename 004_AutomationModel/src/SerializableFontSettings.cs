@@ -134,7 +134,7 @@ namespace AutomationModel
         /// The hex strings start null.
         /// </summary>
         double _fontSize = 16;
-        bool _bold, _italic;
+        bool _bold = true, _italic;
         Brush _textColor = Brushes.White;
         Brush _backgroundColor = Brushes.Red;
         FontFamily _fontFamily = new FontFamily("Segoe UI");
