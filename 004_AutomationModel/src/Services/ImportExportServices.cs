@@ -50,6 +50,11 @@ namespace AutomationModel.Services
                     var setLeadframeEntry = new SetLeadframeEntry();
                     var useLeadframeEntry = new UseLeadframeEntry { SlotNr = leadframeEntry.SlotNr };
                     var index = container.AutomationEntries.IndexOf(leadframeEntry);
+                    if (index < 0)
+                    {
+                        // Already absorbed into an earlier set entry.
+                        continue;
+                    }
                     var setLeadframeEntryEntries = new System.Collections.Generic.List<AutomationEntry>();
                     // Collects the entries after the load entry up to and including the first
                     // unload entry, or to the end of the list if there is none.
