@@ -70,7 +70,7 @@ namespace AutomationModel.Services
 
       int pos = mu.PositionIndexActiveSensor;
       // The selection may show a dialog, so it runs on the base control's thread; an exception
-      // there leaves pos unchanged.
+      // there sets pos to -1.
       runSettings.BaseControl.GetBaseControl().Invoke(() =>
       {
         try
@@ -80,6 +80,7 @@ namespace AutomationModel.Services
         catch (Exception ex)
         {
           ex.HandleException(false);
+          pos = -1;
         }
       });
       // -1 means no sensor was chosen; that becomes a resolvable error for the operator.
@@ -413,10 +414,8 @@ namespace AutomationModel.Services
       var warnings = method.SPCWarnings;
       if (warnings != null)
       {
-        warnings.CheckIfValuesAreFail(em.TestResults, correlationFactor);
-        // Counts a failed measurement whenever the method has SPC warnings, regardless of the
-        // check result.
-        runStorage.TotalNrFailedMeasLastRun++;
+        if (warnings.CheckIfValuesAreFail(em.TestResults, correlationFactor))
+          runStorage.TotalNrFailedMeasLastRun++;
       }
 
       if (sampleDefinition.DefaultResultCodeNr != null)
