@@ -512,7 +512,10 @@ namespace AutomationModel
 
                 // If the stored index is beyond the list, it is reset to 0 but null is still
                 // returned for this call, so callers treat it as no selection once. A negative
-                // index is not caught here.
+                // index selects the first entry.
+                if (SelectedBaseFiducial < 0)
+                    SelectedBaseFiducial = 0;
+
                 if (BaseFiducials.Count <= SelectedBaseFiducial)
                 {
                     SelectedBaseFiducial = 0;
@@ -532,6 +535,9 @@ namespace AutomationModel
             {
                 if (RotationalFiducials == null || RotationalFiducials.Count == 0)
                     return null;
+
+                if (SelectedRotationalFiducial < 0)
+                    SelectedRotationalFiducial = 0;
 
                 if (RotationalFiducials.Count <= SelectedRotationalFiducial)
                 {
@@ -1757,6 +1763,7 @@ namespace AutomationModel
                                 {
                                     if (!tester.RunningAutomation)
                                         return null;
+                                    rotpos.p = tester.GetPosition().p;
                                     tester.GotoPosition(rotpos, movSpeed);
 
                                     if (!tester.RunningAutomation)
