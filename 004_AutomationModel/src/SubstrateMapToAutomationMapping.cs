@@ -200,8 +200,8 @@ namespace AutomationModel
                 var bincode = _bincodePriorities[i];
 
                 var priorityCount = CountUntestedPrioritiesForSubstrateMap(new List<char>() { bincode });
-                // Max throws on an empty sequence, which happens when no slot has map data yet.
-                var maxprioritycount = priorityCount.Max(c => c.Item2);
+                // When no slot has map data yet, the count is taken as zero.
+                var maxprioritycount = priorityCount.Count > 0 ? priorityCount.Max(c => c.Item2) : 0;
 
                 if (maxprioritycount > 0)
                 {
