@@ -186,10 +186,10 @@ namespace AutomationModel
 
             var fes = new List<FrameworkElement>();
                               
-            var method = GetSampleDefinition().Method.MethodType;
+            var method = GetSampleDefinition()?.Method?.MethodType;
             // TrimStart removes any leading characters found in the set "IMethod", not the exact
             // prefix. A name that starts with more of those letters loses them too.
-            var label = new Label{FontSize = 15, Content = method.Name.TrimStart("IMethod".ToCharArray())};
+            var label = new Label{FontSize = 15, Content = method?.Name.TrimStart("IMethod".ToCharArray())};
             ret.Children.Add(label);
 
             var arrow = new Arrow
@@ -416,7 +416,7 @@ namespace AutomationModel
 									// above 1 only the first measurement gets the before picture.
 									if (PictureMode == ENPictureModes.BeforeTest || PictureMode == ENPictureModes.BeforeAndAfter)
 									{
-										if (tempPicturePath != null)
+										if (tempPicturePath != null && System.IO.File.Exists(tempPicturePath))
 										{
 											string picturePath = BaseMeasurement.SuggestFileName(runSettings.PicturePath, 
 												currentSampleDefinition.SampleNr, 
@@ -436,7 +436,8 @@ namespace AutomationModel
 										// CorrelationFactor is passed into the pass/fail check, so
 										// the limits are judged on the scaled results.
 										measurementFailed = methodSpcWarnings.CheckIfValuesAreFail(measurement.TestResults, CorrelationFactor);
-										runStorage.TotalNrFailedMeasLastRun += 1;
+										if (measurementFailed)
+											runStorage.TotalNrFailedMeasLastRun += 1;
 									}
 
 									//Make a picture after the test if requested
