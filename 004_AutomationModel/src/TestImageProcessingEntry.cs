@@ -976,13 +976,13 @@ namespace AutomationModel
             var startp = this.CalculatedStartPoint;
             var endp = this.CalculatedEndPoint;
 
-            // The z component always comes out 0 because it subtracts endp.z from itself. As a
-            // result, the test point keeps the start point height.
+            // The z component is the height difference between the end and start points, so the
+            // test point follows the height along the segment.
             var vec = new BasePELVILIAVector
             {
                 x = endp.x - startp.x,
                 y = endp.y - startp.y,
-                z = endp.z - endp.z
+                z = endp.z - startp.z
             };
 
             // The percentage picks a point along the start-to-end segment. For example, 50 over a
