@@ -79,7 +79,7 @@ namespace AutomationModel
         {
             // A start position measured during the run wins over the taught one; both are copied
             // so the visualisation never edits the stored position through the ref argument.
-            Position sp = Parent.GetFiducialPosition(Name)?.StartPosition;
+            Position sp = Parent?.GetFiducialPosition(Name)?.StartPosition;
             if (sp != null)
             {
                 position = new Position(sp);
