@@ -10,10 +10,10 @@ namespace AutomationModel.ViewModels
 
         IndexedAutomation _indexedautomation;
         IndexedAutomationEntryContainer _currentindexedcontainer;
+        int _currentindex = -1;
 
         /// <summary>
-        /// Current starts null, so the first MoveNext returns false and calls Reset. Only after
-        /// that does Current point at the first item.
+        /// Current starts null; the first MoveNext points it at the first item.
         /// </summary>
         public IndexedAutomationEnumerator(IndexedAutomation indexedautomation)
         {
@@ -35,13 +35,14 @@ namespace AutomationModel.ViewModels
 
         public bool MoveNext()
         {
-            if (this.Current == null)
+            var items = this._currentindexedcontainer?.ContainerItems;
+            if (items == null || this._currentindex + 1 >= items.Count())
             {
-                this.Reset();
-
                 return false; // no next node to move to
             }
 
+            this._currentindex++;
+            this.Current = items.ElementAt(this._currentindex);
             return true;
         }
 
@@ -50,6 +51,7 @@ namespace AutomationModel.ViewModels
             // There is always only one head node in the whole tree, so it's ok to hardcode it
 
             this._currentindexedcontainer = this._indexedautomation;
+            this._currentindex = -1;
             // Null when the automation or its item list is missing or empty; the null-conditionals
             // keep this from throwing.
             this.Current = this._currentindexedcontainer?.ContainerItems?.FirstOrDefault();
