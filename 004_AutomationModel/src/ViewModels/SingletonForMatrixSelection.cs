@@ -70,6 +70,7 @@ namespace AutomationModel.ViewModels
                 {
                     _numberOfSelectableCells = value;
                     OnPropertyChanged();
+                    OnPropertyChanged(nameof(CellSelectionComplete));
                 }
             }
         }
@@ -97,7 +98,7 @@ namespace AutomationModel.ViewModels
                     _countSelectedCells = value;
                     OnPropertyChanged();
                     // CellSelectionComplete depends on this count, so its notification is raised
-                    // here. NumberOfSelectableCells does not raise it.
+                    // here. NumberOfSelectableCells raises it as well.
                     OnPropertyChanged(nameof(CellSelectionComplete));
                 }
             }
