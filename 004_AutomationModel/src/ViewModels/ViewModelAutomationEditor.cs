@@ -1614,11 +1614,12 @@ namespace AutomationModel.ViewModels
 
                     IAmContainerReference SelectedItemIAmContainerReference = SelectedItem.Item as IAmContainerReference;
                     // This repeats the empty-container case for any selected item that is a
-                    // container reference, including ones that report no add support. The target
-                    // index gets one more level with 0 for the first child, for example [3]
-                    // becomes [3, 0]. The item is then re-parented and the container is expanded
-                    // so the new child is visible.
-                    if (SelectedItemIAmContainerReference != null && addAfter && SelectedItemIAmContainerReference.AutomationEntries.Count == 0)
+                    // container reference that reports add support, except for reference entries,
+                    // which stay in the root. The target index gets one more level with 0 for the
+                    // first child, for example [3] becomes [3, 0]. The item is then re-parented and
+                    // the container is expanded so the new child is visible.
+                    if (SelectedItemIAmContainerReference != null && addAfter && SelectedItemIAmContainerReference.AutomationEntries.Count == 0
+                        && SelectedItemIAmContainerReference.SupportsAdd() && !(item is AutomationReferenceEntry))
                     {
                         parentEntry = SelectedItemIAmContainerReference;
 
@@ -2311,7 +2312,7 @@ namespace AutomationModel.ViewModels
                 {
                     if (fiducialSettingsConfirmed)
                     {
-                        ActionAsync(entry);
+                        ActionAsync(entry).ConfigureAwait(false).GetAwaiter().GetResult();
                     }
 
                     if (LiveImage)
