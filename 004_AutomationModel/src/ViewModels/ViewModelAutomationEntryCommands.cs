@@ -585,7 +585,7 @@ namespace AutomationModel.ViewModels
             {
                 if ((setDigitalIOEntry.OutputSelectionHelpers == null || setDigitalIOEntry.OutputSelectionHelpers.Count == 0) || isPropertyChanged)
                 {
-                    var digitalInputs = setDigitalIOEntry.GetTester().GetDigitalOutputs(setDigitalIOEntry.ProviderName);
+                    var digitalInputs = setDigitalIOEntry.GetTester()?.GetDigitalOutputs(setDigitalIOEntry.ProviderName);
                     if (digitalInputs != null)
                     {
                         // A new list is assigned rather than the old one being cleared, so the
