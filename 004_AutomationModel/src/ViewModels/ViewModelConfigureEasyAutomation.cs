@@ -129,8 +129,7 @@ namespace AutomationModel.ViewModels
 
             await Task.Run(() =>
             {
-                // Exceptions are handled here rather than rethrown, so a failed read returns 0 and
-                // the caller stores that height.
+                // Exceptions are handled here and then rethrown, so a failed read stores no height.
                 try
                 {
                     Utils45.LogStartBackgroundTask((string)null, nameof(GetHeight));
@@ -144,6 +143,7 @@ namespace AutomationModel.ViewModels
                 catch (Exception e)
                 {
                     Utils.HandleException(e, false);
+                    throw;
                 }
             })
             .ConfigureAwait(false);
