@@ -85,7 +85,7 @@ namespace AutomationModel.ViewModels
                     SelectedPattern = new PatternEntry { Name = _parent.GetNextAvailableName(Resources.Pattern) };
                 }
 
-                var model = new ViewModelEditElement(SelectedPattern.Name, pname, null);
+                var model = new ViewModelEditElement(SelectedPattern.Name, pname, _parent.PatternEntries.ConvertAll(p => p.Name));
 
                 var window = new ViewWindowEditElement(model);
                 // Blocks on a modal rename dialog; cancelling returns null.
