@@ -128,9 +128,8 @@ namespace AutomationModel.ViewModels
 
             if (_waitEntry.GetTester() is ITester tester)
             {
-                // The result is discarded; CloseDoorVisible stays Collapsed because nothing here
-                // sets it.
-                tester.HasExternalMotionPlatform();
+                // The close-door option is shown only when the tester has an external motion platform.
+                CloseDoorVisible = tester.HasExternalMotionPlatform() ? Visibility.Visible : Visibility.Collapsed;
             }
 
 
