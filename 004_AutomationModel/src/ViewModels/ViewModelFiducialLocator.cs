@@ -35,6 +35,10 @@ namespace AutomationModel.ViewModels
         /// Speeds in force before the dialog opened; UnLoad hands them back to the tester.
         /// </summary>
         private IList<double> previousJoystickSpeeds;
+        /// <summary>
+        /// Task started by Load; UnLoad waits for it before reading the stored state.
+        /// </summary>
+        private Task loadTask;
 
         public BaseFiducial Fiducial { get; private set; }
         public ITester Tester { get; private set; }
@@ -221,9 +225,9 @@ namespace AutomationModel.ViewModels
 
         private void Load()
         {
-            // Runs on a worker thread, so UnLoad may start before Load has stored the joystick
+            // Runs on a worker thread; UnLoad waits for this task before it reads the joystick
             // state and speeds.
-            Task.Run(() =>
+            loadTask = Task.Run(() =>
             {
                 Utils45.LogStartBackgroundTask(this, "Set SystemState", "Load");
                 try
@@ -246,11 +250,14 @@ namespace AutomationModel.ViewModels
 
         private void UnLoad()
         {
+            var pendingLoad = loadTask;
             Task.Run(() =>
             {
                 Utils45.LogStartBackgroundTask(this, "Set SystemState", "UnLoad");
                 try
                 {
+                    if (pendingLoad != null)
+                        pendingLoad.Wait();
                     this.Tester.SetSystemStateStandByTime(SystemStateSubStateStandbyTime.Disabled);
                     if (!joysticksEnabledBeforeDisplayingWindow)
                     {
