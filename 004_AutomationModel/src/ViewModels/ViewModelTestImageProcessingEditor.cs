@@ -790,37 +790,48 @@ namespace AutomationModel.ViewModels
     /// </summary>
     private async void SaveHalconResultPictureAsync()
     {
-      await MakePictureAsync();
-      byte[] program = _imageProcessingService.GetCurrentProgram();
-
-      // The analysis runs on the dispatcher, so its results are set before the confirmation window
-      // below is built from them.
-      TaskServices.PerformInvokeDispatcherAction(() => { SaveHalconAnalysis(program); }, nameof(SaveHalconResultPictureAsync));
-
-      var runSettings = _testImageProcessingEntry.GetActiveRunSettings();
-      var halconResultFile = runSettings?.ImageProcessingService?.GetHalconResultImagePath();
-      CameraFoVTeachImage = new Point
+      try
       {
-        X = SelectedCamera.GetCurrentFieldOfViewWidth(),
-        Y = SelectedCamera.GetCurrentFieldOfViewHeight()
-      };
+        await MakePictureAsync();
+        byte[] program = _imageProcessingService.GetCurrentProgram();
 
-      TaskServices.PerformInvokeDispatcherAction(() =>
-      {
-        var vm = new ViewModelWindowSaveImageConfirmation(halconResultFile, AdditionalInfoText, DistanceFrom,
-          TestQuadrant, PixelOffsetFromCenterTeachImageX, PixelOffsetFromCenterTeachImageY, RotationTeachImage,
-          ClockWise, Tester.CurrentlyActiveSensorAssembly?.Tool, SelectedCamera, _testImageProcessingEntry);
-        // Only the info text flows back from the window; edits of other values there do not reach
-        // this view model.
-        vm.PropertyChanged += (sender, args) =>
+        // The analysis runs on the dispatcher, so its results are set before the confirmation window
+        // below is built from them.
+        TaskServices.PerformInvokeDispatcherAction(() => { SaveHalconAnalysis(program); }, nameof(SaveHalconResultPictureAsync));
+
+        var runSettings = _testImageProcessingEntry.GetActiveRunSettings();
+        var halconResultFile = runSettings?.ImageProcessingService?.GetHalconResultImagePath();
+        CameraFoVTeachImage = new Point
         {
-          if (args.PropertyName.Equals(nameof(ViewModelWindowSaveImageConfirmation.AdditionalInfoText)))
-          {
-            AdditionalInfoText = vm.AdditionalInfoText;
-          }
+          X = SelectedCamera.GetCurrentFieldOfViewWidth(),
+          Y = SelectedCamera.GetCurrentFieldOfViewHeight()
         };
-        new WindowSaveImageConfirmation { DataContext = vm }.Show();
-      }, nameof(SaveHalconResultPictureAsync));
+
+        TaskServices.PerformInvokeDispatcherAction(() =>
+        {
+          var vm = new ViewModelWindowSaveImageConfirmation(halconResultFile, AdditionalInfoText, DistanceFrom,
+            TestQuadrant, PixelOffsetFromCenterTeachImageX, PixelOffsetFromCenterTeachImageY, RotationTeachImage,
+            ClockWise, Tester.CurrentlyActiveSensorAssembly?.Tool, SelectedCamera, _testImageProcessingEntry);
+          // Only the info text flows back from the window; edits of other values there do not reach
+          // this view model.
+          vm.PropertyChanged += (sender, args) =>
+          {
+            if (args.PropertyName.Equals(nameof(ViewModelWindowSaveImageConfirmation.AdditionalInfoText)))
+            {
+              AdditionalInfoText = vm.AdditionalInfoText;
+            }
+          };
+          new WindowSaveImageConfirmation { DataContext = vm }.Show();
+        }, nameof(SaveHalconResultPictureAsync));
+      }
+      catch (OperationCanceledException)
+      {
+        Trace.WriteLine($"{nameof(SaveHalconResultPictureAsync)} cancelled");
+      }
+      catch (Exception exception)
+      {
+        Utils.HandleException(exception);
+      }
     }
 
     private void SaveHalconAnalysis(byte[] program)
