@@ -161,9 +161,8 @@ namespace AutomationModel.ViewModels
                     return null;
                 }
 
-                // TestWithImageProcessing is dereferenced without a null check, unlike the other
-                // getters.
-                if (TIP.TestWithImageProcessing.TeachImage is null)
+                // A missing TestWithImageProcessing is treated like a missing teach image.
+                if (TIP.TestWithImageProcessing?.TeachImage is null)
                 {
                     return null;
                 }
