@@ -119,8 +119,7 @@ namespace AutomationModel.ViewModels
         }
 
         /// <summary>
-        /// SlotNr is loaded from the entry but not written back here, so a SlotNr changed in the
-        /// dialog does not reach the entry.
+        /// Writes the dialog values, including SlotNr, back to the entry.
         /// </summary>
         private void SaveViewModelProperties()
         {
@@ -130,6 +129,7 @@ namespace AutomationModel.ViewModels
                 _useleadframeentry.EnforceMaxNrOfUnitsToTest = EnforceMaxNrOfUnitsToTest;
                 _useleadframeentry.MaxNrOfUnitsToTest = MaxNrOfUnitsToTest;                
                 _useleadframeentry.NumberOfSlots = NumberOfSlots;
+                _useleadframeentry.SlotNr = SlotNr;
             }
         }
 
