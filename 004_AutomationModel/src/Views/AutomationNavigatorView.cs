@@ -88,8 +88,8 @@ namespace AutomationModel.Views
 			var yOffsetAutomation = _automationCenter.y - _automationFoV.Y / 2 - theY;
 
 			_visualisation.Margin = new Thickness(
-				((this.ActualWidth - _visualisation.ActualWidth) / 2).ValidateThicknessComponent(), 
-				((this.ActualHeight - _visualisation.ActualHeight) / 2).ValidateThicknessComponent(), 0, 0);
+				((this.ActualWidth - _visualisation.Width) / 2).ValidateThicknessComponent(), 
+				((this.ActualHeight - _visualisation.Height) / 2).ValidateThicknessComponent(), 0, 0);
 
 			_camera.Margin = new Thickness(
 				ToPixels(xOffsetCamera).ValidateThicknessComponent(), 
