@@ -163,7 +163,8 @@ namespace AutomationModel.Views
                             e.GetMatrix(e.Name).GetSubmatrixElements().Exists(f => f.SelectDuringRun)).ToList();
                 // All chosen cells are stored on the first matching element, which shares this
                 // list instance. The other matching elements get empty lists.
-                matrixElements.First().Locations = _selectedLocations;
+                if (matrixElements.Count > 0)
+                    matrixElements.First().Locations = _selectedLocations;
                 for (int i = 1; i < matrixElements.Count; i++)
                     matrixElements[i].Locations = new List<MatrixLocation>();
             }
