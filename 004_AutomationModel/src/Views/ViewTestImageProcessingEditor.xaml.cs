@@ -231,20 +231,27 @@ namespace AutomationModel.Views
         }
 
         /// <summary>
-        /// No try/catch here, unlike the other handlers, so a failure in taking the picture escapes
-        /// this async void handler.
+        /// Like the other handlers, a failure in taking the picture is handled here and does not
+        /// escape this async void handler.
         /// </summary>
         private async void buttonImageProcessingEditor_Click(object sender, RoutedEventArgs e)
         {
-            // make picture before image processing editor is prepared
-            await _viewmodel.MakePictureAsync().ConfigureAwait(false);
-            // The picture is taken first so the editor is prepared with a current image;
-            // preparation runs on the UI thread.
-            TaskServices.PerformInvokeDispatcherAction(() =>
+            try
             {
-                // prepare image processing editor
-                _viewmodel.PrepareImageEditor();
-            }, nameof(buttonImageProcessingEditor_Click));
+                // make picture before image processing editor is prepared
+                await _viewmodel.MakePictureAsync().ConfigureAwait(false);
+                // The picture is taken first so the editor is prepared with a current image;
+                // preparation runs on the UI thread.
+                TaskServices.PerformInvokeDispatcherAction(() =>
+                {
+                    // prepare image processing editor
+                    _viewmodel.PrepareImageEditor();
+                }, nameof(buttonImageProcessingEditor_Click));
+            }
+            catch (Exception ex)
+            {
+                Utils.HandleException(ex);
+            }
         }
 
         #endregion Event handler
