@@ -120,19 +120,19 @@ namespace AutomationModel.Views
         }
 
         /// <summary>
-        /// The Yes/No answer from the message box is discarded, so callers go on regardless of
-        /// which button the operator picks.
+        /// Returns true when the sample is closed or the operator answers Yes to the warning.
         /// </summary>
-        private void CheckSampleIsClosed()
+        private bool CheckSampleIsClosed()
         {
             if (!_viewmodel.CurrentSampleIsClosed())
             {
-                Utils.MessageBoxImpl.MessageBoxShow(this,
+                return Utils.MessageBoxImpl.MessageBoxShow(this,
                                                     "The sample is not closed yet. Do you still want to close this window?",
                                                     MessageBoxButton.YesNo,
                                                     MessageBoxImage.Exclamation,
-                                                    MessageBoxResult.No);
-            }  
+                                                    MessageBoxResult.No) == MessageBoxResult.Yes;
+            }
+            return true;
         }
 
         #endregion
@@ -146,7 +146,10 @@ namespace AutomationModel.Views
             {
                 if (Settings.Default.WarnForUnclosedSamplesBeforeClosingWindow)
                 {
-                    this.CheckSampleIsClosed();
+                    if (!this.CheckSampleIsClosed())
+                    {
+                        return;
+                    }
                 }
 
                 Close();
