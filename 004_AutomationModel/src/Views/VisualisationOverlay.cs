@@ -97,51 +97,57 @@ namespace AutomationModel.Views
         }
         public void AddCanvasToContent()
         {
-            // Guards against re-entry while a rebuild is under way; the flag is only cleared when
-            // the whole rebuild completes.
+            // Guards against re-entry while a rebuild is under way; the flag is cleared when
+            // the rebuild ends, whether or not it completes.
             if (!_isProcessingSizeChange)
             {
                 _isProcessingSizeChange = true;
-                var scaleTransform = new ScaleTransform();
-                var canvas = new Canvas()
-                {
-                    Width = 1E7,
-                    Height = 1E7,
-                    Background = Brushes.Transparent,
-                    LayoutTransform = scaleTransform
-                };
-                // Mirrors the canvas horizontally, which is why the X scroll offset is measured
-                // from the canvas's right edge.
-                scaleTransform.ScaleX = -1;
                 try
                 {
-                    if (this.Content is Canvas)
+                    var scaleTransform = new ScaleTransform();
+                    var canvas = new Canvas()
                     {
-                        ((Canvas)this.Content).Children.Clear();
-                        ((Canvas)this.Content).MouseLeftButtonDown -= OnMouseLeftButtonDown;
+                        Width = 1E7,
+                        Height = 1E7,
+                        Background = Brushes.Transparent,
+                        LayoutTransform = scaleTransform
+                    };
+                    // Mirrors the canvas horizontally, which is why the X scroll offset is measured
+                    // from the canvas's right edge.
+                    scaleTransform.ScaleX = -1;
+                    try
+                    {
+                        if (this.Content is Canvas)
+                        {
+                            ((Canvas)this.Content).Children.Clear();
+                            ((Canvas)this.Content).MouseLeftButtonDown -= OnMouseLeftButtonDown;
+                        }
+                        this.Content = null;
                     }
-                    this.Content = null;
-                }
-                catch (Exception e)
-                {
-                    Utils.HandleException(e);
-                }
+                    catch (Exception e)
+                    {
+                        Utils.HandleException(e);
+                    }
                
-                // Fits the camera image inside the control keeping the aspect ratio: for 800x600
-                // with ratio 4/3, width is min(800, 800) = 800 and height is min(600, 600) = 600.
-                var maxPreferedWidth = ActualHeight * _aspectRatio;
-                var maxPreferedHeight = ActualWidth / _aspectRatio;
-                _cameraWidth = Math.Min(maxPreferedWidth, ActualWidth);
-                _cameraHeight = Math.Min(maxPreferedHeight, ActualHeight);
-                canvas.MouseLeftButtonDown += OnMouseLeftButtonDown;
-                _fov = _camera.FoV;
-                foreach (var overlayElem in _automation.GetVisualisation(_cameraWidth, _cameraHeight, _fov.X, _fov.Y))
-                {
-                    canvas.Children.Add(overlayElem);
+                    // Fits the camera image inside the control keeping the aspect ratio: for 800x600
+                    // with ratio 4/3, width is min(800, 800) = 800 and height is min(600, 600) = 600.
+                    var maxPreferedWidth = ActualHeight * _aspectRatio;
+                    var maxPreferedHeight = ActualWidth / _aspectRatio;
+                    _cameraWidth = Math.Min(maxPreferedWidth, ActualWidth);
+                    _cameraHeight = Math.Min(maxPreferedHeight, ActualHeight);
+                    canvas.MouseLeftButtonDown += OnMouseLeftButtonDown;
+                    _fov = _camera.FoV;
+                    foreach (var overlayElem in _automation.GetVisualisation(_cameraWidth, _cameraHeight, _fov.X, _fov.Y))
+                    {
+                        canvas.Children.Add(overlayElem);
+                    }
+                    this.Invoke(() => Content = canvas);
+                    StartVisualisationTimer();
                 }
-                this.Invoke(() => Content = canvas);
-                StartVisualisationTimer();
-                _isProcessingSizeChange = false;
+                finally
+                {
+                    _isProcessingSizeChange = false;
+                }
             }
         }
 
