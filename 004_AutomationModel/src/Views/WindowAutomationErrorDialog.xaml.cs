@@ -112,6 +112,7 @@ namespace AutomationModel.Views
                 ButtonRetry.IsEnabled = false;
                 ButtonSkip.IsEnabled = false;
                 ButtonStop.IsEnabled = false;
+                ErrorDialogChoice = ENAutomationErrorResult.Stop;
             }
 
             // Setting Owner throws InvalidOperationException when the owner cannot own this
@@ -238,6 +239,7 @@ namespace AutomationModel.Views
                 ButtonRetry.IsEnabled = true;
                 ButtonSkip.IsEnabled = true;
                 ButtonStop.IsEnabled = true;
+                ErrorDialogChoice = ENAutomationErrorResult.Retry;
             }
         }
 
