@@ -1168,7 +1168,7 @@ namespace AutomationModel
                             // window as its data holder.
                             ImageProcessingProgram = baseFiducial.TheFiducialParameters;
                             
-                            UIElement imageProcessingEditorCtrl = currentFiducialAPI.GetImageProcessEditorControl(this, baseFiducial.FiducialResult, runsettings.HalconPath, Path.Combine(runsettings.HalconPath, "halcon.png"));
+                            UIElement imageProcessingEditorCtrl = currentFiducialAPI.GetImageProcessEditorControl(this, baseFiducial.FiducialResult, runsettings.HalconPath, halconPath);
                             if (imageProcessingEditorCtrl != null)
                             {
                                 Utils.GetSimpleWindowCloseBasedOnGrid(AutomationModel.Resources.Image_processing_editor_base, 1360, 860, imageProcessingEditorCtrl, this).ShowDialog();
