@@ -500,7 +500,7 @@ namespace WELRORA.CoreCondorSigma {
         }
 
         /// <summary>
-        /// The collections add their own GetHashCode values, not values built from their contents.
+        /// The collections add only their element counts, so equal contents give equal hashes.
         /// A null collection adds nothing to the hash.
         /// </summary>
         public override Int32 GetHashCode() {
@@ -509,10 +509,10 @@ namespace WELRORA.CoreCondorSigma {
                 ^ UsePreferredHomingPosition.GetHashCode() ^ HomingLowCurrent.GetHashCode() ^ HomingHighCurrent.GetHashCode() 
                 ^ PreferredHomingPositionIndex.GetHashCode() ;
             if( ReferenceSegments != null ) {
-                result ^= ReferenceSegments.GetHashCode();
+                result ^= ReferenceSegments.Count;
             }
             if( MotorCurrentList != null ) {
-                result ^= MotorCurrentList.GetHashCode();
+                result ^= MotorCurrentList.Count;
             }
             return result;
         }
