@@ -57,6 +57,13 @@ namespace WELRORA.CoreCondorSigma
         /// <param name="reader"></param>
         public void ReadXml(XmlReader reader)
         {
+            // An empty wrapping element has no content and no separate end tag, so the reader
+            // is handed back on that element itself.
+            if (reader.IsEmptyElement)
+            {
+                return;
+            }
+
             // Reads forward until the first EndElement at this level. That end tag belongs to the
             // element that wraps this object, so returning there hands the reader back on it.
             while (reader.Read())
