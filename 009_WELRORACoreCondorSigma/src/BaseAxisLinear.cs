@@ -1179,7 +1179,7 @@ namespace WELRORA.CoreCondorSigma
     }
     /// <summary>
     /// Compares the persisted settings only; motion state, position and homing are ignored.
-    /// HysteresisUp, CalibrationFactor and ScalingFactor are not compared here although GetHashCode
+    /// HysteresisUp, CalibrationFactor and ScalingFactor are compared here as GetHashCode
     /// includes them.
     /// </summary>
     public bool Equals(BaseAxisLinear other)
@@ -1231,6 +1231,18 @@ namespace WELRORA.CoreCondorSigma
       }
 
       if (HysteresisDown != other.HysteresisDown)
+      {
+        return false;
+      }
+      if (HysteresisUp != other.HysteresisUp)
+      {
+        return false;
+      }
+      if (CalibrationFactor != other.CalibrationFactor)
+      {
+        return false;
+      }
+      if (ScalingFactor != other.ScalingFactor)
       {
         return false;
       }
