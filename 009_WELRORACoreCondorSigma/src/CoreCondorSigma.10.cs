@@ -192,7 +192,7 @@ namespace WELRORA.CoreCondorSigma
         /// <summary>
         /// Takes one live picture and searches it for the active mark. It returns whether the mark
         /// was found, with offsets of 0 on a miss. When throwFindFiducialExceptionOnError is set, a
-        /// miss throws, and the pushed camera mode is then not popped.
+        /// miss throws, and the pushed camera mode is still popped.
         /// </summary>
         private bool FindFiducial(ICameraServiceUi camera, bool throwFindFiducialExceptionOnError, out double xOffset, out double yOffset)
         {
@@ -202,29 +202,35 @@ namespace WELRORA.CoreCondorSigma
             // The push and pop must stay paired around the picture so the camera returns to the
             // mode it had before.
             camera.PushCameraModeAsync(this, CameraMode.LiveImage, camera.GetDefaultImageFormat()).ConfigureAwait(false).GetAwaiter().GetResult();
-            using (var bitmap = camera.TakePictureAsync().ConfigureAwait(false).GetAwaiter().GetResult())
+            try
             {
-                UpdateMemoryUsageProperties();
-                success = PreferredFiducialRecognitionApi.GetFiducial(bitmap, out var fiducialLocationXInPixels,
-                    out var fiducialLocationYInPixels, out var fiducialAngle, out var recognitionCertainty, out var reasonOfFailure);
-                // success is a bad name because of compatibility: it actually indicates that a fiducial has been found
-                if (success)
+                using (var bitmap = camera.TakePictureAsync().ConfigureAwait(false).GetAwaiter().GetResult())
                 {
-                    FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
-                        bitmap.Width, bitmap.Height, out xOffset, out yOffset);
-                    OnFiducialRecognitionProgress(bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle,
-                        PreferredFiducialRecognitionApi.WidthActiveFiducial, PreferredFiducialRecognitionApi.HeightActiveFiducial, recognitionCertainty);
-                }
-                else
-                {
-                    if (throwFindFiducialExceptionOnError)
+                    UpdateMemoryUsageProperties();
+                    success = PreferredFiducialRecognitionApi.GetFiducial(bitmap, out var fiducialLocationXInPixels,
+                        out var fiducialLocationYInPixels, out var fiducialAngle, out var recognitionCertainty, out var reasonOfFailure);
+                    // success is a bad name because of compatibility: it actually indicates that a fiducial has been found
+                    if (success)
                     {
-                        var activeFiducialBitmap = Utils.ImageFromByteArray(PreferredFiducialRecognitionApi.FiducialByteArray) as Bitmap;
-                        HandleFiducialRecognitionfailure(activeFiducialBitmap, bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle, recognitionCertainty, reasonOfFailure);
+                        FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
+                            bitmap.Width, bitmap.Height, out xOffset, out yOffset);
+                        OnFiducialRecognitionProgress(bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle,
+                            PreferredFiducialRecognitionApi.WidthActiveFiducial, PreferredFiducialRecognitionApi.HeightActiveFiducial, recognitionCertainty);
+                    }
+                    else
+                    {
+                        if (throwFindFiducialExceptionOnError)
+                        {
+                            var activeFiducialBitmap = Utils.ImageFromByteArray(PreferredFiducialRecognitionApi.FiducialByteArray) as Bitmap;
+                            HandleFiducialRecognitionfailure(activeFiducialBitmap, bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle, recognitionCertainty, reasonOfFailure);
+                        }
                     }
                 }
             }
-            camera.PopCameraModeAsync(this).ConfigureAwait(false).GetAwaiter().GetResult();
+            finally
+            {
+                camera.PopCameraModeAsync(this).ConfigureAwait(false).GetAwaiter().GetResult();
+            }
             return success;
         }
 
@@ -244,8 +250,8 @@ namespace WELRORA.CoreCondorSigma
         /// <summary>
         /// Moves Z through a search range until the recognition API reports the mark, then returns
         /// its XY offset in meters and moves Z back to where it was seen. Offsets stay NaN when
-        /// either argument is null. Throws FindFiducialFocusException on a too-low frame rate or
-        /// when the range is covered without recognition.
+        /// either argument is null. Throws FindFiducialFocusException on a too-low frame rate, on a
+        /// scan speed of 0, or when the range is covered without recognition.
         /// </summary>
         public void MoveZStageUntilFiducialFound(CancellationToken cancellationToken, WELRORA.BridgeInterfaces.IFiducialRecognitionApi fiducialRecognitionApi, ICameraServiceUi cameraService, out double xOffset, out double yOffset)
         {
@@ -296,6 +302,10 @@ namespace WELRORA.CoreCondorSigma
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "TravelDistanceFindFocus       = {0} [µm]", 1e6 * travelDistance));
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "frameRate                     = {0:F1} [fps]", frameRate));
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "zSpeed                        = {0:F1} [µm/s]", 1e6 * zSpeedScan));
+            if (zSpeedScan <= 0)
+            {
+                throw new FindFiducialFocusException($"Scan speed {zSpeedScan} is not positive. Finding fiducial while moving is not possible. Make sure the distance between consecutive frames is configured for the camera.");
+            }
             // end - scan movement configuration section //
 
             // Move to the starting position
@@ -316,9 +326,8 @@ namespace WELRORA.CoreCondorSigma
             // Start moving to the end position
             IMoveZ moveZ = this;
             // The timeout allows 20% more time than the ideal travel from the current Z to zFinal
-            // at scan speed. Example: 400 µm left at 100 µm/s is 4 s, so the limit is 4.8 s. If
-            // zSpeedScan is 0, the division yields infinity or NaN, and DateTime addition of that
-            // span throws.
+            // at scan speed. Example: 400 µm left at 100 µm/s is 4 s, so the limit is 4.8 s.
+            // zSpeedScan is positive here, as checked above.
             var timeOut = DateTime.Now + TimeSpan.FromSeconds(Math.Abs(1.2 * (zFinal - moveZ.GetZPosition()) / zSpeedScan));
             moveZ.SendMoveCommand(zFinal, zSpeedScan);
             var timeOutExpired = false;
@@ -373,7 +382,7 @@ namespace WELRORA.CoreCondorSigma
         /// <summary>
         /// Returns (0, 0) only on paths that never complete, because a miss always throws through
         /// HandleFiducialRecognitionfailure. When focus finding is requested and fails, it throws
-        /// before any picture is taken. In both throwing cases the pushed camera mode stays pushed.
+        /// before any picture is taken. In both throwing cases the pushed camera mode is popped.
         /// </summary>
         public async Task<Tuple<double, double>> TakePictureGetOffsetOfFiducialInInMetersAsync(CancellationToken cancellationToken, ICameraServiceUi camera, FocusFindingModel focusFindingModel = null, bool findFocusBeforeTakePicture = true)
         {
@@ -385,32 +394,38 @@ namespace WELRORA.CoreCondorSigma
             }
             await camera.PushCameraModeAsync(this, CameraMode.LiveImage, camera.GetDefaultImageFormat()).ConfigureAwait(false);
             Tuple<double, double> xyOffsets = new Tuple<double, double>(0, 0);
-            var focusFindingFailed = await FindFocusIfConfiguredAsync(camera, findFocusBeforeTakePicture, focusFindingModel).ConfigureAwait(false);
-            if (findFocusBeforeTakePicture  && focusFindingFailed)
+            try
             {
-                throw new FindFiducialFocusException("Call to GetFiducial failed. Reason: optimal focus could not be found within the focus-traveldistance.");
-            }
-            using (var bitmap = await camera.TakePictureAsync().ConfigureAwait(false))
-            {
-                UpdateMemoryUsageProperties();
-                if (PreferredFiducialRecognitionApi.GetFiducial(bitmap, out double fiducialLocationXInPixels,
-                    out double fiducialLocationYInPixels, out double fiducialAngle, out double recognitionCertainty, out string reasonOfFailure))
+                var focusFindingFailed = await FindFocusIfConfiguredAsync(camera, findFocusBeforeTakePicture, focusFindingModel).ConfigureAwait(false);
+                if (findFocusBeforeTakePicture  && focusFindingFailed)
                 {
-                    FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
-                        bitmap.Width, bitmap.Height, out var xOffset, out var yOffset);
-                    xyOffsets = new Tuple<double, double>(xOffset, yOffset);
-                    OnFiducialRecognitionProgress(bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle,
-                        PreferredFiducialRecognitionApi.WidthActiveFiducial, PreferredFiducialRecognitionApi.HeightActiveFiducial, recognitionCertainty);
+                    throw new FindFiducialFocusException("Call to GetFiducial failed. Reason: optimal focus could not be found within the focus-traveldistance.");
                 }
-                else
+                using (var bitmap = await camera.TakePictureAsync().ConfigureAwait(false))
                 {
-                    xyOffsets = new Tuple<double, double>(0, 0);
+                    UpdateMemoryUsageProperties();
+                    if (PreferredFiducialRecognitionApi.GetFiducial(bitmap, out double fiducialLocationXInPixels,
+                        out double fiducialLocationYInPixels, out double fiducialAngle, out double recognitionCertainty, out string reasonOfFailure))
+                    {
+                        FiducialRecognitionImpl.FindFiducialHelper.CalculateOffsetInMeters(camera, fiducialLocationXInPixels, fiducialLocationYInPixels,
+                            bitmap.Width, bitmap.Height, out var xOffset, out var yOffset);
+                        xyOffsets = new Tuple<double, double>(xOffset, yOffset);
+                        OnFiducialRecognitionProgress(bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle,
+                            PreferredFiducialRecognitionApi.WidthActiveFiducial, PreferredFiducialRecognitionApi.HeightActiveFiducial, recognitionCertainty);
+                    }
+                    else
+                    {
+                        xyOffsets = new Tuple<double, double>(0, 0);
 
-                    var activeFiducialBitmap = Utils.ImageFromByteArray(PreferredFiducialRecognitionApi.FiducialByteArray) as Bitmap;
-                    HandleFiducialRecognitionfailure(activeFiducialBitmap, bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle, recognitionCertainty, reasonOfFailure);
+                        var activeFiducialBitmap = Utils.ImageFromByteArray(PreferredFiducialRecognitionApi.FiducialByteArray) as Bitmap;
+                        HandleFiducialRecognitionfailure(activeFiducialBitmap, bitmap, fiducialLocationXInPixels, fiducialLocationYInPixels, fiducialAngle, recognitionCertainty, reasonOfFailure);
+                    }
                 }
             }
-            await camera.PopCameraModeAsync(this).ConfigureAwait(false);
+            finally
+            {
+                await camera.PopCameraModeAsync(this).ConfigureAwait(false);
+            }
             return xyOffsets;
         }
 
