@@ -546,7 +546,7 @@ namespace WELRORA.CoreCondorSigma
 
                             // The table must be empty before a table-clean pass. A wafer still
                             // detected there aborts the pass before the stage moves.
-                            if (WaferTableCleaningEnabledAndMustBeCleanedAfterUnloading && WaferTable.AnyWaferOnWorkholder)
+                            if (!WaferWillBeCleaned && WaferTableCleaningEnabledAndMustBeCleanedAfterUnloading && WaferTable.AnyWaferOnWorkholder)
                                 throw new WaferLoaderRelatedException("Clean " + deviceToClean + " aborted: a wafer is detected on the table", SubstrateLoadingErrors.DetectedWaferOnTable);
                         }
 
