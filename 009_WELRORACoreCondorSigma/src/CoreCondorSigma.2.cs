@@ -439,13 +439,18 @@ namespace WELRORA.CoreCondorSigma
             // them off.
             HeatedCleaner.ApplyHeater(true);
             HeatedCleaner.ApplyAir(true);
+            _tweezertipCavityCleanPressed = true;
         }
 
-        // Release switches heater and air off together, but it is also skipped when the machine is
-        // busy or automation runs. A release during busy therefore leaves both on.
+        private bool _tweezertipCavityCleanPressed;
+
+        // Release switches heater and air off together. While the machine is busy or automation
+        // runs it does so only when the press switched them on, so a release during busy does
+        // not leave them on and does not switch off what the running job uses.
         private void PerformTweezertipCavityCleanReleased()
         {
-            if (MachineBusy || RunningAutomation) return;
+            if ((MachineBusy || RunningAutomation) && !_tweezertipCavityCleanPressed) return;
+            _tweezertipCavityCleanPressed = false;
 
             if (null == HeatedCleaner)
             {
