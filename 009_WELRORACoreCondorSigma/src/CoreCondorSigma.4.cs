@@ -225,8 +225,8 @@ namespace WELRORA.CoreCondorSigma
         public void LinearAxisMoveAbsolute(LinearAxis axis, double targetPosition, double speed, bool clip)
         {
             BaseAxisLinear linearAxis = LinearAxes[(int)axis];
-            // Always moves without clipping. The clip argument is not passed on.
-            LinearAxisMoveAbsolute(LinearAxis2MotionAxes(axis), targetPosition, linearAxis.AbsPosition, speed, false/*clip*/, false/*ignoreSafetyIssues*/);
+            // The clip argument is passed on to the move.
+            LinearAxisMoveAbsolute(LinearAxis2MotionAxes(axis), targetPosition, linearAxis.AbsPosition, speed, false/*assertWorkArea*/, clip);
         }
 
         public void LinearAxisMoveRelative(LinearAxis axis, double distance, double speed)
@@ -295,7 +295,6 @@ namespace WELRORA.CoreCondorSigma
                     // moveReady is always set, even when the move throws, so the waiter wakes up
                     // and reports the move's exception through exOuter.
                     _ = moveReady.Set();
-                    moveReady.Close();
                 }
 
             }, ct, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
