@@ -122,9 +122,9 @@ namespace WELRORA.CoreCondorSigma
             if (_rememberedcommands?.Count > 0)
             {
                 var tmp = _rememberedcommands.Pop();
-                // An empty snapshot is popped but not applied, so remembering an empty map and
-                // then restoring keeps whatever commands were added in between.
-                if (tmp?.Count > 0)
+                // The popped snapshot is applied even when it is empty, so commands added in
+                // between are dropped.
+                if (tmp != null)
                 {
                     joystickCommandsWhenButtonPressed = tmp;
                 }
