@@ -121,6 +121,7 @@ namespace WELRORA.CoreCondorSigma
                                 // Accepted and ignored, so files that carry a description load
                                 // without being reported as unhandled.
                                 case "CommandDescription":
+                                    reader.ReadString();
                                     break;
 
                                 case nameof(Button):
