@@ -25,6 +25,7 @@ namespace WELRORA.CoreCondorSigma
         public async Task PerformAutomationActionAsync(Func<Task> asyncAction, bool disableJoysticks,
             CancellationToken cancellationToken)
         {
+            var oldRunningAutomation = RunningAutomation;
             RunningAutomation = true;
             try
             {
@@ -72,7 +73,7 @@ namespace WELRORA.CoreCondorSigma
             }
             finally
             {
-                RunningAutomation = false;
+                RunningAutomation = oldRunningAutomation;
             }
         }
 
@@ -369,10 +370,14 @@ namespace WELRORA.CoreCondorSigma
 
             axis.ClearLowerLimit();
 
-            // The joystick range goes back to the currently active maximum, which depends on the
-            // last work area mode set.
-            SendCommandConfigurationSetJoystickWorkAreaLimits(axis.AxisId, axis.WorkAreaSetMin,
-                axis.CurrentlyActiveWorkAreaMax);
+            // The joystick range, or on old firmware the motion work area, goes back to the
+            // currently active maximum, which depends on the last work area mode set.
+            if (VersionFirmware < minimumVersionJoystickWorkArea)
+                SendCommandMotionSetPropertiesLinearWorkArea(axis.AxisId, axis.WorkAreaSetMin,
+                    axis.CurrentlyActiveWorkAreaMax);
+            else
+                SendCommandConfigurationSetJoystickWorkAreaLimits(axis.AxisId, axis.WorkAreaSetMin,
+                    axis.CurrentlyActiveWorkAreaMax);
         }
 
         private bool CurrentSensorHasNulltrackingAssociatedAndEnabled()
