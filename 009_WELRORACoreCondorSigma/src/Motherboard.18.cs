@@ -155,6 +155,7 @@ namespace WELRORA.CoreCondorSigma
 							SetToolProtectionLimits(false, true, "Move to remembered start-position");
 							LinearAxisMoveAbsolute(moduleAxis.AxisId, oldPosition, moduleAxis.AbsPosition,
 								moduleAxis.MaxSpeedUser, false, false);
+							SetToolProtectionLimits(true, true, "Returned to remembered start-position");
 						}
 						catch (InvalidOperationException)
 						{
@@ -387,6 +388,7 @@ namespace WELRORA.CoreCondorSigma
 						Trace.WriteLine("Exception occurred during restoring the reference segments: " + ex2.Message + ".");
 					}
 				}
+				throw;
 			}
 			finally
 			{
@@ -893,6 +895,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 if (touchdownSensorFiredEventArgs.On)
                 {
+                    touchdownDelayTimer?.Change(Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
                     touchdownEvent?.Set();
 
                     TDDetectedTDSensor = true;
