@@ -186,9 +186,9 @@ namespace WELRORA.CoreCondorSigma
             var ax = AxisIndexToAxis(motionAxis) as IHasTechnosoftMotorDriver;
             if (ax != null) { ax.MotorDriverFirmareVersion = version; }
 
-            // The last character of the version is compared against 'E'. An empty string throws
-            // here, and the error is reported after the version has been stored.
-            if (version[version.Length - 1] > 'E')
+            // The last character of the version is compared against 'E'. An empty string is not
+            // compared, and the error is reported after the version has been stored.
+            if (version.Length > 0 && version[version.Length - 1] > 'E')
             {
                 Utils.ReportError(new MotherboardException("Technosoft firmware version '" + version + "' does not seem appropriate", ApplicationErrors.ConfigurationErrorTechnosoftDriversWrongFirmware));
             }
