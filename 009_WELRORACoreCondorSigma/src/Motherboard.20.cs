@@ -418,23 +418,23 @@ namespace WELRORA.CoreCondorSigma
 
             result = result ^ this.SpeedToShearHeight.GetHashCode();
 
-            // This adds the list object's own GetHashCode, whereas Equals compares lists through
-            // Utils.CompareLists.
+            // Lists contribute the hashes of their elements, matching the content comparison of
+            // Utils.CompareLists in Equals.
             if (!object.ReferenceEquals(this.LinearAxes, null))
             {
-                result = result ^ this.LinearAxes.GetHashCode();
+                result = result ^ GetListContentHashCode(this.LinearAxes);
             }
 
             if (!object.ReferenceEquals(this.JoystickButtonMappings, null))
             {
-                result = result ^ this.JoystickButtonMappings.GetHashCode();
+                result = result ^ GetListContentHashCode(this.JoystickButtonMappings);
             }
 
             result = result ^ this.JoysticksConnected.GetHashCode();
 
             if (!object.ReferenceEquals(this.JoystickParametersList, null))
             {
-                result = result ^ this.JoystickParametersList.GetHashCode();
+                result = result ^ GetListContentHashCode(this.JoystickParametersList);
             }
 
             result = result ^ this.EnableNonDestructivePID.GetHashCode();
@@ -456,7 +456,7 @@ namespace WELRORA.CoreCondorSigma
 
             if (!object.ReferenceEquals(this.LightChannels, null))
             {
-                result = result ^ this.LightChannels.GetHashCode();
+                result = result ^ GetListContentHashCode(this.LightChannels);
             }
 
             // The flags are XORed bitwise, so equal contributions cancel. For example, two true
@@ -481,6 +481,20 @@ namespace WELRORA.CoreCondorSigma
             result = result ^ this.EnableSafetySwitch3.GetHashCode();
             result = result ^ this.AbortOnVacuumDetectFailureOnSafetySwitch3.GetHashCode();
             result = result ^ this.NoStartOfTestOnSafetySwitch3.GetHashCode();
+
+            return result;
+        }
+
+        private static int GetListContentHashCode(System.Collections.IEnumerable list)
+        {
+            int result = 0;
+            foreach (object item in list)
+            {
+                if (item != null)
+                {
+                    result ^= item.GetHashCode();
+                }
+            }
 
             return result;
         }
