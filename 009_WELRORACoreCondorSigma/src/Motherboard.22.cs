@@ -330,7 +330,9 @@ namespace WELRORA.CoreCondorSigma {
 			}
 
 			foreach (BaseAxisLinear linearAxis in LinearAxes) {
-				return linearAxis is IHasTechnosoftMotorDriver;
+				if (linearAxis is IHasTechnosoftMotorDriver) {
+					return true;
+				}
 			}
 
 			return false;
