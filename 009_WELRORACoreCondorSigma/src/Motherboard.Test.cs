@@ -353,8 +353,8 @@ namespace WELRORA.CoreCondorSigma {
                     // limits are inclusive.
                     var parts = Path.GetFileNameWithoutExtension(fileInfo.Name).Split('_');
                     if (parts.Length >= 4) {
-                        var min = int.Parse(parts[2]) / 1e3;
-                        var max = int.Parse(parts[3]) / 1e3;
+                        var min = int.Parse(parts[2]) / 1e6;
+                        var max = int.Parse(parts[3]) / 1e6;
                         if (min <= workArea && workArea <= max) {
                             list.Add(new MotorDriverConfigurationFile {
                                 Filename = fileInfo.FullName,
@@ -521,10 +521,9 @@ namespace WELRORA.CoreCondorSigma {
                         p = velocityIn.p
                     };
                 }
-                // When moving Y and Z, Y is checked against the first-axis range (skipSpeed1), not
-                // the second-axis range.
+                // When moving Y and Z, Y is checked against the second-axis range (skipSpeed2).
                 if (moveY && moveZ) {
-                    ClipSpeed(velocityIn.y, out var velocityOutY, skipSpeed1Min, skipSpeed1Max,
+                    ClipSpeed(velocityIn.y, out var velocityOutY, skipSpeed2Min, skipSpeed2Max,
                         velocityIn.z, out var velocityOutZ, skipSpeed3Min, skipSpeed3Max);
                     return new Velocity {
                         x = velocityIn.x, y = velocityOutY, z = velocityOutZ,
