@@ -616,12 +616,18 @@ namespace WELRORA.CoreCondorSigma
 
                     MachineMoving = false;
 
-                    if (doCalibration)
+                    try
                     {
-                        // update rspccf
-                        rspccf = SendCommandMUAndMotionGetRotationalVelocityCorrectionFactorSync();
+                        if (doCalibration)
+                        {
+                            // update rspccf
+                            rspccf = SendCommandMUAndMotionGetRotationalVelocityCorrectionFactorSync();
+                        }
                     }
-                    Monitor.Exit(syncObjectMachineMoving);
+                    finally
+                    {
+                        Monitor.Exit(syncObjectMachineMoving);
+                    }
                 }
             }
             else
