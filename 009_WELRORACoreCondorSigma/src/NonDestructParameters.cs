@@ -69,9 +69,17 @@ namespace WELRORA.CoreCondorSigma
             this.ErrorThreshold = source.ErrorThreshold;
             this.ForceMarginFactor = source.ForceMarginFactor;
 
-            // Copies into the existing PidParameters; this throws if this instance or the source
-            // has none, for example one read from XML without that element.
-            this.PidParameters.Copy(source.PidParameters);
+            // Copies into the existing PidParameters, creating one if this instance has none;
+            // a source without PidParameters leaves this instance without one as well.
+            if (source.PidParameters == null)
+            {
+                this.PidParameters = null;
+            }
+            else
+            {
+                if (this.PidParameters == null) { this.PidParameters = new PIDParameters(); }
+                this.PidParameters.Copy(source.PidParameters);
+            }
         }
 
         /// <summary>
