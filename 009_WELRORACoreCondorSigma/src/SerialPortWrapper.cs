@@ -156,7 +156,9 @@ namespace WELRORA.CoreCondorSigma
                             if (bytesCount > 0)
                             {
                                 var buffer = new byte[bytesCount];
-                                serialPort.Read(buffer, 0, bytesCount);
+                                int readCount = serialPort.Read(buffer, 0, bytesCount);
+                                if (readCount < bytesCount)
+                                    Array.Resize(ref buffer, readCount);
 
                                 // Subscribers get the event on the serial port's event thread, not
                                 // on the UI thread.
