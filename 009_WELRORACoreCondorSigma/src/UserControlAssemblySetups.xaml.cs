@@ -243,9 +243,12 @@ namespace WELRORA.CoreCondorSigma
             string funcname = Utils45.GetNameOfCallingFunction();
             return Task.Run(() =>
             {
-                // The thread is named after the calling function so that its trace output can be
-                // told apart.
-                Thread.CurrentThread.Name = funcname;
+                // An unnamed thread is named after the calling function so that its trace output
+                // can be told apart.
+                if (Thread.CurrentThread.Name == null)
+                {
+                    Thread.CurrentThread.Name = funcname;
+                }
                 //
                 coreCondorSigma.RenewDefinition();
                 //
