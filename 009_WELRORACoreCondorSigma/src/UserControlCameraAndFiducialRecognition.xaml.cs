@@ -98,11 +98,26 @@ namespace WELRORA.CoreCondorSigma
             focusFindingModel: focusFindingModel)
         {
             // The value is set after the chained constructor has run, so the last-fiducial reload
-            // in that constructor sees it as false.
+            // in that constructor sees it as false; the reload is therefore done here.
             ShowXYTableMapRecording = showXyTableMapRecording;
 
             if (showXyTableMapRecording)
             {
+                try
+                {
+                    var fileName = Settings.Default.StageAccuracyLastFiducial;
+                    if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
+                    {
+                        using (var image = new System.Drawing.Bitmap(fileName))
+                        {
+                            UpdateCurrentlyActiveFiducial(image);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Utils.HandleException(ex, false);
+                }
                 placeHolderXYTableMapRecording.Content = new UserControlXYTableMap(
                     this,
                     tester,
@@ -818,10 +833,10 @@ namespace WELRORA.CoreCondorSigma
                         // catch reports it and the finally still re-enables the window.
                         imageFormatSettings = dictionaryImageFormat[Camera.GetImageFormat()];
 
-                        Camera.GetParameterValue(GenICamParameterId.WidthMax, out XUsedInPixels);
-                        Camera.GetParameterValue(GenICamParameterId.HeightMax, out YUsedInPixels);
-                        Camera.GetParameterValue(GenICamParameterId.Width, out XMaxInPixels);
-                        Camera.GetParameterValue(GenICamParameterId.Height, out YMaxInPixels);
+                        Camera.GetParameterValue(GenICamParameterId.Width, out XUsedInPixels);
+                        Camera.GetParameterValue(GenICamParameterId.Height, out YUsedInPixels);
+                        Camera.GetParameterValue(GenICamParameterId.WidthMax, out XMaxInPixels);
+                        Camera.GetParameterValue(GenICamParameterId.HeightMax, out YMaxInPixels);
 
                         var subSamplingFactor = imageFormatSettings.SubSamplingFactor;
                         
