@@ -709,7 +709,7 @@ namespace WELRORA.CoreCondorSigma
                         // JustRawData_<time>.xml and JustRawData_<time>.csv side by side.
                         ForceGraphData.SaveAsCSV(Path.ChangeExtension(path, ".csv"), measurementSamples);
                     }
-                }).ConfigureAwait(false);
+                }).ConfigureAwait(true);
 
                 var whatToShow = HelperClassShowSelectionOfMeasurementDataGraphically.GetWhatToShowFromListOfCheckBoxes(
                     (placeHolderCheckBoxes.Content as System.Windows.Controls.Panel).Children);
@@ -778,7 +778,7 @@ namespace WELRORA.CoreCondorSigma
                         ForceGraphData.SaveAsCSV(Path.ChangeExtension(path, ".csv"), measurementSamples);
                     }
                 }, CancellationToken.None, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach,
-                    TaskScheduler.Default).ConfigureAwait(false);
+                    TaskScheduler.Default).ConfigureAwait(true);
 
                 var whatToShow = HelperClassShowSelectionOfMeasurementDataGraphically.GetWhatToShowFromListOfCheckBoxes(
                     (placeHolderCheckBoxes.Content as System.Windows.Controls.Panel).Children);
@@ -1993,7 +1993,7 @@ namespace WELRORA.CoreCondorSigma
                             Utils45.LogStartBackgroundTask(this, "Updating validity of dsp images");
                             this.CoreCondorSigma.UpdateValidityProperties();
                         })
-                    .ConfigureAwait(false);
+                    .ConfigureAwait(true);
 
                 // Re-evaluated after the validity refresh so that the button state follows the new
                 // results.
