@@ -99,10 +99,8 @@ namespace WELRORA.CoreCondorSigma
 
                 // Digital is checked first, so a context implementing both consumer interfaces is
                 // treated as digital.
-                if (this.DataContext is IDigitalIOPortConsumer)
-                    digitalIoConnectionRules = true;
-                else if (this.DataContext is IAnalogIOPortConsumer)
-                    analogIoConnectionRules = true;
+                digitalIoConnectionRules = this.DataContext is IDigitalIOPortConsumer;
+                analogIoConnectionRules = !digitalIoConnectionRules && this.DataContext is IAnalogIOPortConsumer;
             }
             catch (Exception ex)
             {
