@@ -43,7 +43,7 @@ namespace WELRORA.CoreCondorSigma
 				{
 					Utils45.LogStartBackgroundTask(this, "GetPosition", nameof(btnUpdate_Click));
 					position = simpleMoveApi.GetPositionRaw(false);
-				}).ConfigureAwait(false);
+				});
 
 				// The fields are copied into the existing bound instance, so anything holding that
 				// object sees the new values.
