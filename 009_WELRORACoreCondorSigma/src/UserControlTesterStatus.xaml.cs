@@ -536,7 +536,7 @@ namespace WELRORA.CoreCondorSigma
                     if (CoreCondorSigma != null)
                     {
                         var mu = CoreCondorSigma.MeasurementUnitOrBootLoader;
-                        placeHolderMU.Child = mu?.GetUIElementStatus(UserRightsEvaluator, CoreCondorSigma);
+                        placeHolderMU.Child = AddUIElementMu(mu);
                     }
                 }
                 catch (Exception ex)
@@ -1574,25 +1574,34 @@ namespace WELRORA.CoreCondorSigma
                 // The source is kept in the field so that btnAbort_Click can cancel it. The loop
                 // below repeats SingleTestLoadPortEtc until that happens, and nothing else in this
                 // control stops it.
-                using (cancellationTokenSource = new CancellationTokenSource())
+                using (var source = cancellationTokenSource = new CancellationTokenSource())
                 {
-                    CancellationToken cancellationToken = cancellationTokenSource.Token;
-                    await Task.Factory.StartNew(() =>
+                    try
                     {
-                        Utils45.LogStartBackgroundTask($@"Duration Test loadport, loader etc", nameof(miDurationTestLoadPortEtc_Click));
-                        CoreCondorSigma.WrapAroundJoyStick(() =>
+                        CancellationToken cancellationToken = source.Token;
+                        await Task.Factory.StartNew(() =>
                         {
-                            while (!cancellationToken.IsCancellationRequested)
+                            Utils45.LogStartBackgroundTask($@"Duration Test loadport, loader etc", nameof(miDurationTestLoadPortEtc_Click));
+                            CoreCondorSigma.WrapAroundJoyStick(() =>
                             {
-                                CoreCondorSigma.SingleTestLoadPortEtc(cancellationToken);
-                            }
-                        });
-                    }, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default
-                    ).ConfigureAwait(false);
+                                while (!cancellationToken.IsCancellationRequested)
+                                {
+                                    CoreCondorSigma.SingleTestLoadPortEtc(cancellationToken);
+                                }
+                            });
+                        }, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default
+                        ).ConfigureAwait(true);
+                    }
+                    finally
+                    {
+                        // Cleared on the UI thread before the using block disposes the source, so
+                        // a later Abort finds null and its ?.Cancel call does nothing.
+                        if (cancellationTokenSource == source)
+                        {
+                            cancellationTokenSource = null;
+                        }
+                    }
                 }
-                // Cleared once the using block has disposed the source, so a later Abort finds
-                // null and its ?.Cancel call does nothing.
-                cancellationTokenSource = null;
             }
             catch (Exception ex)
             {
