@@ -501,13 +501,16 @@ namespace WELRORA.CoreCondorSigma
 					{
 						await ExecuteRecordingRunAsync(owner, cancellationToken, verificationRun).ConfigureAwait(false);
 					}, cancellationToken).ConfigureAwait(false);
-				// The previous enable state is restored only on success. If the run throws or is
-				// cancelled, the state set above stays in effect.
-				EnableXYTableMap(previousValue);
 			}
 			catch (Exception ex)
 			{
 				Utils.HandleException(ex, false);
+			}
+			finally
+			{
+				// The previous enable state is restored whether the run succeeds, throws or is
+				// cancelled.
+				EnableXYTableMap(previousValue);
 			}
 
 
@@ -578,9 +581,9 @@ namespace WELRORA.CoreCondorSigma
 			{
 				bool createNewFile = true;
 
-                // This stays null when the operator picks an existing file but declines to update
-                // it. In that case nothing is written to the .tblmapex file, although the CSV
-                // below is still written next to it.
+                // This is loaded from the selected existing file when the operator agrees to update
+                // it. Otherwise a new file with a new dictionary is created below, and the CSV
+                // is written next to it.
                 var xyTableMapWithStagePositionEntries = default(SerializableDictionary<StagePosition, XYTableMapValues>);
 				fileName = CoreCondorSigma.PathXYTableMapDataCurrentlyLoaded;
 
@@ -639,6 +642,10 @@ namespace WELRORA.CoreCondorSigma
 					{
 						createNewFile = false;
 						xyTableMapWithStagePositionEntries = XYTableMapWithStagePositionEntriesHelper.FromFile(fileName);
+					}
+					else
+					{
+						createNewFile = true;
 					}
 				}
 
@@ -730,13 +737,14 @@ namespace WELRORA.CoreCondorSigma
 		{
 			Utils45.OperatorLogSend(this, nameof(btnRunXYTableMapRecording_Click));
 
+			var cancellationTokenSource = new CancellationTokenSource();
 			try
 			{
-				// Each action replaces the shared token source, and the finally block disposes it
-				// and sets it to null. Because of this, Cancel only reaches the action that is
-				// currently running.
-				CancellationTokenSourceAnyAction = new CancellationTokenSource();
-				await TableMapRecordingRunAsync(false, CancellationTokenSourceAnyAction.Token).ConfigureAwait(false);
+				// Each action replaces the shared token source. The finally block disposes the
+				// action's own source and clears the property only while it still holds it, so
+				// Cancel reaches the action started last.
+				CancellationTokenSourceAnyAction = cancellationTokenSource;
+				await TableMapRecordingRunAsync(false, cancellationTokenSource.Token).ConfigureAwait(false);
 			}
 			catch (Exception ex)
 			{
@@ -744,8 +752,9 @@ namespace WELRORA.CoreCondorSigma
 			}
 			finally
 			{
-				CancellationTokenSourceAnyAction?.Dispose();
-				CancellationTokenSourceAnyAction = null;
+				if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+					CancellationTokenSourceAnyAction = null;
+				cancellationTokenSource.Dispose();
 			}
 		}
 
@@ -753,9 +762,10 @@ namespace WELRORA.CoreCondorSigma
 		{
 			Utils45.OperatorLogSend(this, nameof(btnRunVerification_Click));
 
+			var cancellationTokenSource = new CancellationTokenSource();
 			try
 			{
-				CancellationTokenSourceAnyAction = new CancellationTokenSource();
+				CancellationTokenSourceAnyAction = cancellationTokenSource;
 				// The recorded map is sent to the controller before the verification run, so the
 				// run measures the stage with that map applied.
 				if (CoreCondorSigma.UseMultipleXYTableMapValues &&
@@ -770,7 +780,7 @@ namespace WELRORA.CoreCondorSigma
 					CoreCondorSigma.SendXYTableMapValues(StageAccuracyPathLastXYTableMapRecordedXml);
 				}
 
-				await TableMapRecordingRunAsync(true, CancellationTokenSourceAnyAction.Token).ConfigureAwait(false);
+				await TableMapRecordingRunAsync(true, cancellationTokenSource.Token).ConfigureAwait(false);
 			}
 			catch (Exception ex)
 			{
@@ -778,8 +788,9 @@ namespace WELRORA.CoreCondorSigma
 			}
 			finally
 			{
-				CancellationTokenSourceAnyAction?.Dispose();
-				CancellationTokenSourceAnyAction = null;
+				if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+					CancellationTokenSourceAnyAction = null;
+				cancellationTokenSource.Dispose();
 			}
 		}
 
@@ -1109,17 +1120,18 @@ namespace WELRORA.CoreCondorSigma
 
 		private async void GotoPosition(Position position)
 		{
+			var cancellationTokenSource = new CancellationTokenSource();
 			try
 			{
 
-				CancellationTokenSourceAnyAction = new CancellationTokenSource();
+				CancellationTokenSourceAnyAction = cancellationTokenSource;
 				await Task.Run(() =>
 				{
 					Utils45.LogStartBackgroundTask(this,
 						nameof(CoreCondorSigma.GotoPositionMaxSpeed),
 						nameof(GotoPosition));
 					CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.GotoPositionMaxSpeed(position));
-				}, CancellationTokenSourceAnyAction.Token).ConfigureAwait(false);
+				}, cancellationTokenSource.Token).ConfigureAwait(false);
 			}
 			catch (Exception ex)
 			{
@@ -1127,8 +1139,9 @@ namespace WELRORA.CoreCondorSigma
 			}
 			finally
 			{
-				CancellationTokenSourceAnyAction?.Dispose();
-				CancellationTokenSourceAnyAction = null;
+				if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+					CancellationTokenSourceAnyAction = null;
+				cancellationTokenSource.Dispose();
 			}
 		}
 
@@ -1208,9 +1221,10 @@ namespace WELRORA.CoreCondorSigma
 		{
 			Utils45.OperatorLogSend(this, nameof(btnPositionOffsetGo_Click));
 
+			var cancellationTokenSource = new CancellationTokenSource();
 			try
 			{
-				CancellationTokenSourceAnyAction = new CancellationTokenSource();
+				CancellationTokenSourceAnyAction = cancellationTokenSource;
 
 				var button = sender as Button;
 				BasicPositionOffsetVector bpv = button.DataContext as BasicPositionOffsetVector;
@@ -1228,9 +1242,9 @@ namespace WELRORA.CoreCondorSigma
 					// If the move fails, the stage position is restored to AtTool.
 					CoreCondorSigma.SetStagePositionRestoreOnError(StagePosition.AtTool, () =>
 					{
-						CoreCondorSigma.PerformAction(() => CoreCondorSigma.GotoPositionXYSimultanouslyWithFlyHeight(new Position(bpv.Position), true), CancellationTokenSourceAnyAction.Token);
+						CoreCondorSigma.PerformAction(() => CoreCondorSigma.GotoPositionXYSimultanouslyWithFlyHeight(new Position(bpv.Position), true), cancellationTokenSource.Token);
 					});
-				}, CancellationTokenSourceAnyAction.Token).ConfigureAwait(false);
+				}, cancellationTokenSource.Token).ConfigureAwait(false);
 
 				Utils.ReportProgress($@"At {bpv.Description} position");
 			}
@@ -1240,8 +1254,9 @@ namespace WELRORA.CoreCondorSigma
 			}
 			finally
 			{
-				CancellationTokenSourceAnyAction?.Dispose();
-				CancellationTokenSourceAnyAction = null;
+				if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+					CancellationTokenSourceAnyAction = null;
+				cancellationTokenSource.Dispose();
 			}
 		}
 
