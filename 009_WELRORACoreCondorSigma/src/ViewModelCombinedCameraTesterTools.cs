@@ -87,9 +87,8 @@ namespace WELRORA.CoreCondorSigma {
       }
       try {
         cancellationTokenSourceFindFocus = new CancellationTokenSource();
-        // StartNew with an async lambda yields a Task<Task>; awaiting it once waits only until the
-        // inner lambda hits its first await, so finally can clear the token source while focusing
-        // still runs.
+        // StartNew with an async lambda yields a Task<Task>; it is unwrapped so the await lasts
+        // until focusing ends and finally clears the token source only afterwards.
         await Task.Factory.StartNew(async () => {
           Utils45.LogStartBackgroundTask(this, "Find focus", nameof(FindFocus));
           // The focus search runs inside the joystick wrapper so it happens while the joystick is
@@ -97,7 +96,7 @@ namespace WELRORA.CoreCondorSigma {
           await CoreCondorSigma.WrapAroundJoyStickAsync(async () => {
             await cameraControl.FindFocusUnconditionallyAsync(camera, CancellationToken.None).ConfigureAwait(false);
           }, true, true, false).ConfigureAwait(false);
-        }, cancellationTokenSourceFindFocus.Token).ConfigureAwait(false);
+        }, cancellationTokenSourceFindFocus.Token).Unwrap().ConfigureAwait(false);
       } catch (Exception e) {
         Utils.HandleException(e);
       } finally {
