@@ -309,10 +309,10 @@ namespace WELRORA.CoreCondorSigma.Viewmodels
             {
                 this.IOProviders = new List<IIOProvider>(providers);
             }
-            this.SelectedIOProvider = IOProviders.FirstOrDefault(p => p.TypeName == _connectionRule?.Provider);
+            this.SelectedIOProvider = IOProviders?.FirstOrDefault(p => p.TypeName == _connectionRule?.Provider);
             if (this.SelectedIOProvider == null)
             {
-                this.SelectedIOProvider = IOProviders.FirstOrDefault();
+                this.SelectedIOProvider = IOProviders?.FirstOrDefault();
             }
             this.AssociatedFunctionsDictionary = _coreCondorSigma.GetAllAssociatedFunctions();
             // On a miss, FirstOrDefault returns a default KeyValuePair, and its null Key triggers
