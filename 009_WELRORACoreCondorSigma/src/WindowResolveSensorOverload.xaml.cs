@@ -13,6 +13,7 @@ namespace WELRORA.CoreCondorSigma
     {
 		private IList<double> previousJoystickSpeeds;
 		private bool joysticksEnabledBeforeDisplayingWindow;
+		private Task loadTask;
 
 		private WindowResolveSensorOverload()
 		{
@@ -33,7 +34,7 @@ namespace WELRORA.CoreCondorSigma
 				Trace.WriteLine("WindowResolveSensorOverload.Loaded");
 				try
 				{
-					await Task.Run(() =>
+					this.loadTask = Task.Run(() =>
 					{
 						Utils45.LogStartBackgroundTask();
 
@@ -48,7 +49,8 @@ namespace WELRORA.CoreCondorSigma
 						{
 							motherboard.EnableJoystickUnconditionally();
 						}
-					}).ConfigureAwait(false);
+					});
+					await this.loadTask.ConfigureAwait(false);
 				}
 				catch (Exception ex)
 				{
@@ -63,6 +65,11 @@ namespace WELRORA.CoreCondorSigma
 				Trace.WriteLine("WindowResolveSensorOverload.Unloaded");
 				try
 				{
+					if (this.loadTask != null)
+					{
+						await Task.WhenAny(this.loadTask).ConfigureAwait(false);
+					}
+
 					await Task.Run(() =>
 					{
 						Utils45.LogStartBackgroundTask();
