@@ -220,7 +220,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             SetClampCalibrationRequiredForShearSensorsBeforeFirmwareUpdate(owner);
 
             // This check also catches shear sensors that were already flagged before this call.
-            if (SensorAssemblies?.Any(s => s.IsValid() && s.ClampCalibrationRequired && s.Sensor is IShearSensor) ?? false)
+            if (SensorAssemblies?.Any(s => s != null && s.IsValid() && s.ClampCalibrationRequired && s.Sensor is IShearSensor) ?? false)
             {
                 TaskServices.PerformInvokeDispatcherAction(() => Utils.MessageBoxImpl.MessageBoxShow(owner, Resources.MU_Firmware_Update_Shear_ClampCalcibrationMessage, false), nameof(StartBootloader));
             }
