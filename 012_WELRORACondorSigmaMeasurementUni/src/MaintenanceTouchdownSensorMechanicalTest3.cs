@@ -47,7 +47,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             cancellationToken.ThrowIfCancellationRequested();
             ((IMoveZ)(moveZWithTDDetection)).MoveZ(startZ, TouchdownSensorMoveBelowSurfaceTestSpeed);
             Utils.ReportProgress("Move below surface finished (back at original position)");
-            throw new WELRORA.CondorSigma.MaintenanceTaskException("'" + GetType().Name + "' failed");
         }
 
         public override UIElement GetUIElement()
