@@ -295,6 +295,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 		{
             Utils45.OperatorLogSend(this, "btnSet0Load_Click");
             ADCount0Load = mu.TouchdownSensorADCount;
+            CalculateButtonEnabled = CalculateButtonEnabled && ADCountFullLoad > ADCount0Load;
 		}
 		#endregion
 		#region EventHandlers: button
