@@ -61,7 +61,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
     public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected",
                                                                              typeof(bool),
                                                                                 typeof(UserControlConfigureSensors),
-                                                                             new FrameworkPropertyMetadata(null));
+                                                                             new FrameworkPropertyMetadata(false));
     public bool IsSelected {
       get {
         return (bool)GetValue(IsSelectedProperty);
