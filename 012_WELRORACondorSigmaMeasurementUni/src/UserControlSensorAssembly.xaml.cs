@@ -115,7 +115,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
 					catch (Exception exc) {
 						Utils.HandleException(exc);
 					}
-				}).ConfigureAwait(false);
+				});
 
 
 				// The editor dialog is modal, so the restore step below starts only once the
