@@ -169,8 +169,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
         {
             Utils45.OperatorLogSend(this);
 
-            CancellationTokenSource = new CancellationTokenSource();
-            var cancellationToken = CancellationTokenSource.Token;
+            var cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource = cancellationTokenSource;
+            var cancellationToken = cancellationTokenSource.Token;
 
             try
             {
@@ -216,8 +217,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
             {
                 // With ConfigureAwait(false) this may run on a pool thread, so PropertyChanged for
                 // CancellationTokenSource can be raised off the UI thread.
-                CancellationTokenSource?.Dispose();
-                CancellationTokenSource = null;
+                if (CancellationTokenSource == cancellationTokenSource)
+                    CancellationTokenSource = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
