@@ -403,6 +403,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         private void btnStoreResultsCalibrationRun_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
+            if (sensorWithTDSensor == null || sensorAssembly == null)
+            {
+                return;
+            }
             sensorWithTDSensor.ShearHeightClampCurrent = ClampCurrent;
             mu.SendCommandMUSetShearHeightClampCurrent(ClampCurrent);
             sensorAssembly.ClampCalibrationRequired = false;
