@@ -267,9 +267,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // A fresh source for each run. The old one was disposed and cleared when its run
             // finished.
-            CancellationTokenSource = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            CancellationTokenSource = cts;
             // Cancelling also calls Abort, so the Z move stops as well as the task.
-            CancellationTokenSource.Token.Register(() => Abort());
+            cts.Token.Register(() => Abort());
 
             try
             {
@@ -285,9 +286,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     {
                         maintenanceTask.Execute(sensorController, 
                                                 moveZWithTDDetection,
-                                                CancellationTokenSource.Token);
-                    }, CancellationTokenSource.Token);
-                }, CancellationTokenSource.Token).ConfigureAwait(false);
+                                                cts.Token);
+                    }, cts.Token);
+                }, cts.Token).ConfigureAwait(true);
             }
             catch (Exception exception)
             {
@@ -295,10 +296,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
             finally
             {
-                // After ConfigureAwait(false), this block runs on a pool thread, so the property
+                // After ConfigureAwait(true), this block runs on the UI thread, so the property
                 // change is raised there.
-                CancellationTokenSource?.Dispose();
-                CancellationTokenSource = null;
+                if (CancellationTokenSource == cts) CancellationTokenSource = null;
+                cts.Dispose();
             }
         }
 
@@ -327,7 +328,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             Utils45.OperatorLogSend(this, "btnManipulateTestPinTouchdownSensor_Click");
 
-            CancellationTokenSource = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            CancellationTokenSource = cts;
 
             try
             {
@@ -336,8 +338,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                     Utils45.LogStartBackgroundTask();
                     // No Abort is registered for this run, so Cancel only signals the token to
                     // ManipulateTestPinTouchdownSensor.
-                    mu.ManipulateTestPinTouchdownSensor(CancellationTokenSource.Token);
-                }, CancellationTokenSource.Token).ConfigureAwait(false);
+                    mu.ManipulateTestPinTouchdownSensor(cts.Token);
+                }, cts.Token).ConfigureAwait(true);
             }
             catch (Exception ex)
             {
@@ -345,8 +347,8 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
             finally
             {
-                CancellationTokenSource?.Dispose();
-                CancellationTokenSource = null;
+                if (CancellationTokenSource == cts) CancellationTokenSource = null;
+                cts.Dispose();
             }
         }
 
