@@ -16,7 +16,7 @@ namespace WELRORA.LightCurtain
 
     private Action _onLightCurtainDetectedFailed;
 
-    private bool _isCheckRunning = false;
+    private volatile bool _isCheckRunning = false;
 
     private IDigitalInput _inputLightDetected;
 
@@ -131,11 +131,12 @@ namespace WELRORA.LightCurtain
       TurnOff();
       LightCurtainTask?.Wait();
       _cancellationTokenSource = new CancellationTokenSource();
-      // The token is only handed to Task.Run. The loop stops on _isCheckRunning, which the new
-      // task sets true itself.
+      // The token is only handed to Task.Run. The loop stops on _isCheckRunning, which is set
+      // true here before the new task starts.
+      _isCheckRunning = true;
+      IsActive = true;
       LightCurtainTask = Task.Run(() => CheckLightCurtain()
       , _cancellationTokenSource.Token);
-      IsActive = true;
     }
 
     /// <summary>
@@ -179,9 +180,7 @@ namespace WELRORA.LightCurtain
     /// </summary>
     private void CheckLightCurtain()
     {
-      // The flag is set here on the task thread, so a TurnOff call made before this line runs is
-      // overwritten and the loop still starts.
-      _isCheckRunning = true;
+      // The flag is set by TurnOn before this task starts, so an early TurnOff call is honoured.
       //Stop checking when this is turned off.
       while (_isCheckRunning)
       {
@@ -190,7 +189,7 @@ namespace WELRORA.LightCurtain
         if (IsLightDetected == false
           || IsRedundantLightDetected == false)
         {
-          _onLightCurtainDetectedFailed();
+          _onLightCurtainDetectedFailed?.Invoke();
         }
       }
       // IsOn() keeps returning true after TurnOff until the loop has actually exited.
