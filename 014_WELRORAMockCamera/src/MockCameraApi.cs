@@ -108,8 +108,8 @@ namespace WELRORA.Mock.Camera
       _serializer.Initialize(SerializationType.Json);
       _xAxis = xAxis;
       _yAxis = yAxis;
-      // The bitmap and work area are computed from the default model, before LoadConfiguration
-      // replaces it. The stored image and FoV are applied only when the parameter screen unloads.
+      // The bitmap and work area are computed from the default model first, and computed again
+      // after LoadConfiguration replaces it.
       _bitmap = LoadBitmap();
       InitializeCommands();
       // Without a serial number there is no file name, so the default model is kept and nothing is
@@ -117,6 +117,7 @@ namespace WELRORA.Mock.Camera
       if (!string.IsNullOrEmpty(SerialNumber))
       {
         LoadConfiguration();
+        _bitmap = LoadBitmap();
         ApplyConfiguration();
       }
     }
