@@ -51,7 +51,7 @@ namespace UtilsSQLServer
         [Obsolete]
         public static void BackupDatabase(string databaseName, string userName, string password, string serverName, string destinationPath)
         {
-            BackupDatabase(new ServerConnection(serverName), databaseName, destinationPath);
+            BackupDatabase(new ServerConnection(serverName, userName, password), databaseName, destinationPath);
         }
 
         /// <summary>
