@@ -458,10 +458,8 @@ namespace WELRORA.CondorSigma {
         try {
           // seperator is '-' (things may follow its name after this -, which we need to discssard)
           int splitIndex = filtername.IndexOf("-");
-          // The name must contain '-', because only the text before the first '-' is parsed.
-          // Without one, IndexOf gives -1, Substring throws, and the catch below turns that into
-          // CannotDetermineCutofFrequencyFromFileNameException.
-          string filternameWithoutExtension = filtername.Substring(0, splitIndex);
+          // Only the text before the first '-' is parsed. Without one, the whole name is parsed.
+          string filternameWithoutExtension = splitIndex >= 0 ? filtername.Substring(0, splitIndex) : filtername;
           int hzIx = filternameWithoutExtension.IndexOf("MHz", StringComparison.OrdinalIgnoreCase);
           if (hzIx > 0) {
             // "MHz" is tried before "Hz" because "Hz" also matches inside "MHz". The number is
