@@ -22,7 +22,7 @@ namespace WELRORA.CondorSigmaSensor
     {
         /// <summary>
         /// The default clamp current used by the parameterless constructor. Copying from a
-        /// BaseSensor leaves ShearHeightClampCurrent at 0.
+        /// BaseSensor also sets ShearHeightClampCurrent to this value.
         /// </summary>
         private const double defaultShearHeightClampCurrent = 0.8;
 
@@ -64,6 +64,7 @@ namespace WELRORA.CondorSigmaSensor
         public ShearSensor(BaseSensor p)
             : base(p)
         {
+            ShearHeightClampCurrent = defaultShearHeightClampCurrent;
         }
 
         public ShearSensor(ShearSensor p)
