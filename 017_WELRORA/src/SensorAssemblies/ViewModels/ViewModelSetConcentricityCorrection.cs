@@ -260,9 +260,11 @@ namespace WELRORA.SensorAssemblies.ViewModels
                             {
                                 // note: vector is set into axis no matter what here
                                 Utils.HandleException(ex);
+                                _refPosisionAt90 = null;
+                                ErrorText = ex.Message;
+                                return;
                             }
-                            // If the rotation threw, this stores the factor from the last
-                            // successful rotation, or 0 if none has run yet.
+                            // Only reached when the rotation succeeded, so the factor is fresh.
                             _axis.ConcentricityCorrectionRotVelocityFactor = _concentricityCorrectionRotVelocityFactor;
                             success = true;
 
