@@ -154,7 +154,7 @@ namespace Syvelia.CV
                 abs_angle = Math.PI - abs_angle; // reduce angle to [0,90]
 
             double height = rect.Height; double width = rect.Width;
-            double a = Math.Atan(height / width),
+            double a = Math.Atan(Math.Min(height, width) / Math.Max(height, width)),
                 b = (Math.PI / 2.0) - a - abs_angle;
 
             double smallEdge = (double)Math.Min(height, width);
@@ -378,8 +378,8 @@ namespace Syvelia.CV
                 // Search halfway range to find next best in this neighborhood
                 int halfi = (int)Math.Ceiling((double)TList.Count / Math.Pow(2, iter_count + 1));
                 halfi = Math.Max(1, halfi);
-                prev_match_index = Math.Max(0, prev_match_index + max_idx - halfi);
-                prev_fiducial_index = Math.Min(prev_match_index + max_idx + halfi, TList.Count - 1);
+                prev_match_index = Math.Max(0, last_pyr_idx - halfi);
+                prev_fiducial_index = Math.Min(last_pyr_idx + halfi, TList.Count - 1);
 
                 // Interpolate angle using three nearest match results
                 if ((max_idx == 0) || (max_idx == (num_fid - 1)) || (!subpixel))
@@ -407,12 +407,12 @@ namespace Syvelia.CV
                 if (score_roi_images[max_idx] != null && subpixel)
                 {
                     // The fitted peak offset is relative to the 3x3 patch centre, so foracc ranges
-                    // roughly from -1 to 1 plus the pixel position.
+                    // roughly from -1 to 1 around the pixel position.
                     foracc = MGetInterp2Max(score_roi_images[max_idx]);
                 }
                 else
                 {
-                    foracc = new PointF(localmax.X, localmax.Y);
+                    foracc = new PointF(0, 0);
                 }
 
                 // Update final location;
@@ -430,7 +430,7 @@ namespace Syvelia.CV
 
 
             // The final location uses the finest-level window corner; with subpixel refinement
-            // foracc is an offset around the peak, otherwise the integer peak.
+            // foracc is an offset around the peak, otherwise zero.
             location.X = finalROI.X + foracc.X + TemplateCenter.X;
             location.Y = finalROI.Y + foracc.Y + TemplateCenter.Y;
 
@@ -445,7 +445,7 @@ namespace Syvelia.CV
 
                 Image<Gray, Byte> compresult = fromimage.SmoothBlur(5, 5, true).AbsDiff(timage.SmoothBlur(5, 5, true));
                 // Compute average score2
-                score2 = compresult.Pow(2).GetAverage().Intensity;
+                score2 = compresult.Convert<Gray, float>().Pow(2).GetAverage().Intensity;
             }
 
             // Clean up!
