@@ -67,11 +67,10 @@ namespace Syvelia.CV
                 throw new ArgumentException("Parameter cannot be null", "scan0");
             }
 
-            // Stride must be an exact multiple of width; a width of zero makes this modulo throw
-            // DivideByZeroException rather than ArgumentException.
-            if ((stride % width) != 0)
+            // Stride must hold at least one row of pixels in bytes; rows may be padded beyond that.
+            if (Math.Abs(stride) < width * (Image.GetPixelFormatSize(pixelformat) / 8))
             {
-                throw new ArgumentException("Parameter should be multiple of width", "stride");
+                throw new ArgumentException("Parameter should cover width in bytes", "stride");
             }
 
             Image<Gray, Byte> image;
