@@ -40,6 +40,9 @@ namespace Emgu.CV
             }
         }
 
+        /// <summary>A copy of the region of interest.</summary>
+        public Image<TColor, TDepth> Copy() => Copy(ROI);
+
         /// <summary>A copy of the given rectangle (image coordinates, clipped to the image).</summary>
         public Image<TColor, TDepth> Copy(Rectangle roi)
         {

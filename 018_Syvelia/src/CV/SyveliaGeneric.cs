@@ -48,7 +48,8 @@ namespace Syvelia.CV
                 else if (bmp.PixelFormat == PixelFormat.Format8bppIndexed)
                 {
                     // Indexed 8bpp pixels are used as gray levels as-is, without the palette.
-                    image = new Image<Gray, Byte>(bmp.Width, bmp.Height, bitmapdata.Stride, bitmapdata.Scan0);
+                    image = new Image<Gray, Byte>(bmp.Width, bmp.Height, bitmapdata.Stride, bitmapdata.Scan0)
+                        .Copy();
                 }
                 else
                 {
