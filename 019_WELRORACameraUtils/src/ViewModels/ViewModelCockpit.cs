@@ -158,9 +158,9 @@ namespace WELRORA.CameraUtils.ViewModels
             Dictionary<StagePosition, UserControl> userControlsSetStagePosition,
             Func<StagePosition, Window> getCameraControlWindow)
         {
-            // Only one cockpit may be open at a time. The flag is set before anything else is
-            // built and is cleared only by Closing, so if this constructor throws later, the flag
-            // stays set.
+            // Only one cockpit may be open at a time. The flag is set after everything else is
+            // built and is cleared only by Closing, so if this constructor throws, the flag
+            // stays clear.
             if (cockpitRunning)
             {
                 var cameraException = new CameraException("Cockpit is already opened",
@@ -171,7 +171,6 @@ namespace WELRORA.CameraUtils.ViewModels
                 };
                 throw cameraException;
             }
-            cockpitRunning = true;
 
             InitCommands();
 
@@ -191,6 +190,7 @@ namespace WELRORA.CameraUtils.ViewModels
                 tester, userRightsEvaluator, stagePositionsWithCamera, userControlsSetStagePosition, 4));
             CockpitCameraView6 = new UserControlCockpitCameraView(new ViewModelCockpitCameraView(
                 tester, userRightsEvaluator, stagePositionsWithCamera, userControlsSetStagePosition, 5));
+            cockpitRunning = true;
         }
 
         /// <summary>
@@ -215,8 +215,8 @@ namespace WELRORA.CameraUtils.ViewModels
                 {
                     // The window is placed at the top-left corner of the saved screen, not at its
                     // exact saved position.
-                    WindowTop = screen.Bounds.Top;
-                    WindowLeft = screen.Bounds.Left;
+                    WindowTop = screen.Bounds.Top * SystemParameters.PrimaryScreenHeight / Screen.PrimaryScreen.Bounds.Height;
+                    WindowLeft = screen.Bounds.Left * SystemParameters.PrimaryScreenWidth / Screen.PrimaryScreen.Bounds.Width;
                 }
             }
             // Star sizes are clamped to at least 1, so a missing or zero setting cannot collapse a
