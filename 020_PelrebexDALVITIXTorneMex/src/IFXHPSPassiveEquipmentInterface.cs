@@ -154,6 +154,7 @@ namespace Pelrebex.DALVITIX.TorneMex
             {
                 string fname = Path.Combine(_config.DemoDataPath, string.Format("SendEventRESPONSE.xml"));
                 response.Message = File.ReadAllText(fname);
+                response.State = "OK";
             }
             catch (Exception ex)
             {
