@@ -32,15 +32,15 @@ namespace WELRORA.NuGet.BinaryUtilities
         public static short ExtractBitRangeTwoComplement(ushort value, int startingPos, int n)
         {
             // Takes the n bits starting at startingPos; the sign test below uses the bit at
-            // startingPos.
+            // startingPos + n - 1.
             ushort result = ExtractBitRange(value, startingPos, n);
-            bool bit = ExtractBit(value, startingPos);
+            bool bit = ExtractBit(value, startingPos + n - 1);
             if (bit)
             {
                 // convert to negative short value
-                ushort negative = (ushort) ~result;
-                // Two's complement negation over the full 16 bits of the field: -(~r + 1) equals r
-                // - 65536 as a short.
+                ushort negative = (ushort) (~result & ~(0xffff << n));
+                // Two's complement negation over the n bits of the field: -((~r & mask) + 1) equals r
+                // - 2^n as a short.
                 return (short) (-1*(short) (negative + 1));
             }
             else
