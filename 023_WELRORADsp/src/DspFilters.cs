@@ -242,7 +242,7 @@ namespace WELRORA.Dsp
 
         /// <summary>
         /// Adds only positive noise in [0, NoisePercentage/100) to the first np samples. Later
-        /// entries stay 0, and np above the input length throws.
+        /// entries keep their input values, and np above the input length throws.
         /// </summary>
         public static double[] AddNoise(int np, double NoisePercentage, double[] input)
         {
@@ -251,7 +251,7 @@ namespace WELRORA.Dsp
                 return input;
             }
 
-            var result = new double[input.Length];
+            var result = (double[])input.Clone();
             double size = NoisePercentage / 100.0f;
             for (int i = 0; i < np; i++)
             {
