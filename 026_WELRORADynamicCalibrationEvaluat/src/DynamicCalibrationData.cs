@@ -63,29 +63,29 @@ namespace WELRORA.DynamicCalibrationEvaluator
     }
 
     /// <summary>
-    /// Writes one comma-separated line for this sample. Numbers are formatted with the current
-    /// culture, so the decimal separator follows the machine's settings.
+    /// Writes one comma-separated line for this sample. Numbers are formatted with the invariant
+    /// culture, so the decimal separator is always a point.
     /// </summary>
     public void SaveAsCSV(System.IO.TextWriter textWriter)
     {
       System.Text.StringBuilder sb = new System.Text.StringBuilder();
-      sb.Append(this.Time);
+      sb.Append(this.Time.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.Force);
+      sb.Append(this.Force.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.Displacement);
+      sb.Append(this.Displacement.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.Speed);
+      sb.Append(this.Speed.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.Acceleration);
+      sb.Append(this.Acceleration.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.VelocityForce);
+      sb.Append(this.VelocityForce.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.AccelerationForce);
+      sb.Append(this.AccelerationForce.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.TrueForce);
+      sb.Append(this.TrueForce.ToString(System.Globalization.CultureInfo.InvariantCulture));
       sb.Append(',');
-      sb.Append(this.Error);
+      sb.Append(this.Error.ToString(System.Globalization.CultureInfo.InvariantCulture));
       textWriter.WriteLine(sb.ToString());
     }
 
