@@ -11,6 +11,7 @@ namespace WELRORA.DynamicCalibrationEvaluator
     using System.Windows.Input;
     using System.Windows.Markup;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Text;
     using WELRORA.Interfaces;
@@ -323,17 +324,17 @@ namespace WELRORA.DynamicCalibrationEvaluator
         public void SaveAsCSV(TextWriter textWriter)
         {
             var sb = new System.Text.StringBuilder();
-            sb.Append(Index);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0}", Index);
             sb.Append(',');
-            sb.Append(xPos);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0}", xPos);
             sb.Append(',');
-            sb.Append(yPos);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0}", yPos);
             sb.Append(',');
-            sb.Append(zPos);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0}", zPos);
             sb.Append(',');
-            sb.Append(Force);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0}", Force);
             sb.Append(',');
-            sb.Append(Distance);
+            sb.AppendFormat(CultureInfo.InvariantCulture, "{0}", Distance);
             textWriter.WriteLine(sb.ToString());
         }
     }
