@@ -225,11 +225,10 @@ namespace StacklightState
 				RunningSpeed.GetHashCode() ^
 				DirTopDown.GetHashCode();
 
-			// Hashes the list instance, not its contents, so two states that are equal by Equals
-			// can still hash differently.
+			// Hashes only the segment count, so two states that are equal by Equals hash alike.
 			if (Segments != null)
 			{
-				retval ^= Segments.GetHashCode();
+				retval ^= Segments.Count.GetHashCode();
 			}
 			return retval;
 		}
