@@ -20,6 +20,7 @@ namespace WELRORA.solbenix
 				var exception = e.Exception;
 				Utils.HandleException(exception, false);
 				MessageBox.Show(exception.ToString());
+				e.Handled = true;
 			};
 
 			// Handle all unhandled exception that cannot (should not) be ignored.
