@@ -162,6 +162,7 @@ namespace WELRORA.solbenix
       if (usbCommunicator != null)
       {
         usbCommunicator.Dispose();
+        usbCommunicator = null;
         this.connected = false;
       }
       try
