@@ -39,12 +39,11 @@ namespace WELRORA.solbenix
         }
 
         /// <summary>
-        /// Uses the reference hash, so two instances that are equal by path can still hash
-        /// differently.
+        /// Hashes the path name, so two instances that are equal by path hash the same.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return PathName == null ? 0 : PathName.GetHashCode();
         }
 
         public OpenCloseParameters()
