@@ -1123,7 +1123,7 @@ namespace WELRORA.solbenix
                 {
                     if (shutdownFreqs[i] < targetSpeedInHz) // first step can be skipped, as this is already covered by the running speed
                     {
-                        retval.Steps.Add(new ProfileStep() { TimerCounts = CalcTimerCounts(shutdownFreqs[i]), Displacement = CalcDisplacement(shutdownFreqs[i], motorProperties.StartupTime, shutdownFreqs.Length) });
+                        retval.Steps.Add(new ProfileStep() { TimerCounts = CalcTimerCounts(shutdownFreqs[i]), Displacement = CalcDisplacement(shutdownFreqs[i], motorProperties.ShutdownTime, shutdownFreqs.Length) });
                     }
                 }
             }
