@@ -78,14 +78,14 @@ namespace WELRORA.solbenix
       get { return _imageOfTweezerTip; }
       // This is a reference comparison, so a new array with the same bytes still raises the change
       // notice.
-      set { if (_imageOfTweezerTip != value) { _imageOfTweezerTip = value; OnPropertyChanged("Picture"); } }
+      set { if (_imageOfTweezerTip != value) { _imageOfTweezerTip = value; _picture = null; OnPropertyChanged("Picture"); } }
     }
 
     private byte[] _imageOfTweezerTipCloseUp;
     public byte[] ImageOfTweezerTipCloseUp
     {
       get { return _imageOfTweezerTipCloseUp; }
-      set { if (_imageOfTweezerTipCloseUp != value) { _imageOfTweezerTipCloseUp = value; OnPropertyChanged("PictureCloseUp"); } }
+      set { if (_imageOfTweezerTipCloseUp != value) { _imageOfTweezerTipCloseUp = value; _pictureCloseUp = null; OnPropertyChanged("PictureCloseUp"); } }
     }
 
     /// <summary>
