@@ -33,8 +33,7 @@ namespace WELRORA.solbenix
 
         #region ChangeTipImage
         /// <summary>
-        /// Returns null when the dialog is cancelled or the chosen file is gone, so the caller's
-        /// image is then cleared.
+        /// Returns null when the dialog is cancelled or the chosen file is gone.
         /// </summary>
         private byte[] GetNewImage()
         {
@@ -55,12 +54,20 @@ namespace WELRORA.solbenix
         }
         private void btnChangeImage(object sender, RoutedEventArgs e)
         {
-            Tip.ImageOfTweezerTip = GetNewImage();
+            byte[] newImage = GetNewImage();
+            if (newImage != null)
+            {
+                Tip.ImageOfTweezerTip = newImage;
+            }
         }
 
         private void btnChangeCloseUpImage(object sender, RoutedEventArgs e)
         {
-            Tip.ImageOfTweezerTipCloseUp = GetNewImage();
+            byte[] newImage = GetNewImage();
+            if (newImage != null)
+            {
+                Tip.ImageOfTweezerTipCloseUp = newImage;
+            }
         }
         #endregion
     }
