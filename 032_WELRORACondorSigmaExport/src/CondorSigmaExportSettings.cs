@@ -307,7 +307,7 @@ namespace WELRORA.CondorSigmaExport
                     // file names throws and marks export 2 as failed.
                     for (int i = 0; i < listdata2string.Count; i++)
                     {
-                        string filename = Path.Combine(exportDirectory, listfilenamestring[i]);
+                        string filename = Path.Combine(exportDirectory, OneSamplePerFile ? listfilenamestring[i].Substring(16) : listfilenamestring[i]);
                         string dataString = listdata2string[i];
                         Trace.WriteLine("filename : " + filename);
                         Trace.WriteLine("export: " + dataString);
