@@ -423,6 +423,8 @@ namespace WELRORA.CondorSigmaExport
 			Utils45.OperatorLogSend(this);
 			try
 			{
+				// Saved on close, so the next launch does not start the timer.
+				this.exportsettings.autoStart = false;
 				StopExportTimerTask();
 			}
 			catch (Exception exception)
