@@ -149,10 +149,10 @@ namespace WELRORA.CondorSigmaExport
             }
             else
             {
-                // On a count mismatch, all bodies go into a new file named by the first filename
-                // entry.
+                // On a count mismatch, all bodies are appended to the file named by the first
+                // filename entry.
                 Trace.WriteLine(String.Format("{0}: {1} filenames, {2} bodies", Utils45.GetNameOfCallingFunction(), listfilenamestring.Count, listdata1string.Count));
-                using (StreamWriter sw = File.CreateText(Path.Combine(directory, listfilenamestring[0])))
+                using (StreamWriter sw = File.AppendText(Path.Combine(directory, listfilenamestring[0])))
                 {
                     foreach (string s in listdata1string)
                     {
