@@ -118,8 +118,8 @@ namespace WELRORA.CondorSigmaExport
                 "IIF(MRES_LFL <> 0 AND MRES_UFL <> 0, " +
                     "IIF(MRES_Result <= MRES_LFL OR " +
                         "MRES_Result >= MRES_UFL, " +
-                    "'Pass', " +
-                    "'Fail'), " +
+                    "'Fail', " +
+                    "'Pass'), " +
                 "'Pass') " +
                 "+ CHAR(13) + CHAR(10)";
 
