@@ -96,7 +96,7 @@ namespace WELRORA.Halcon.PatternRecognition
                 // apply together.
                 return;
             }
-            else if (Channel != ENColorChannel.red && channelsOutput > 1)
+            else if (Channel != ENColorChannel.All && channelsOutput > 1)
             {
                 HObject output;
                 // The enum value is passed as the HALCON channel index, so the enum's numeric
