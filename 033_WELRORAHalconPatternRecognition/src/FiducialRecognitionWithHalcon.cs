@@ -282,6 +282,7 @@ namespace WELRORA.Halcon.PatternRecognition
 
                 fiducialLocationFromCenterXInPixels = xPixel;
                 fiducialLocationFromCenterYInPixels = yPixel;
+                fiducialAngle = hookAngle;
             }
             else
             { 
@@ -349,8 +350,8 @@ namespace WELRORA.Halcon.PatternRecognition
                     Utils.ReportProgress("Fiducial not detected, shapemodel not found.");
                     return;
                 }
-                halconWindow.SetColor("green");
-                halconWindow.WriteString($"Fiducial score: {Score}.");
+                halconWindow?.SetColor("green");
+                halconWindow?.WriteString($"Fiducial score: {Score}.");
                 phi = AngleShapeModel;
                 HOperatorSet.SmallestCircle(RegionUnion, out row, out column,out Radius);
                 HOperatorSet.GenRectangle2(out selectedRegion, row, column, AngleShapeModel, Radius, Radius);
