@@ -599,7 +599,7 @@ namespace WELRORA.Halcon.PatternRecognition
                 HOperatorSet.VectorAngleToRigid((HTuple)0, (HTuple)0, (HTuple)0, row, col, angle, out sourceToTarget);
 
                 HTuple scaletrans;
-                HOperatorSet.HomMat2dScale(sourceToTarget, minScale, maxScale, row, col, out scaletrans);
+                HOperatorSet.HomMat2dScale(sourceToTarget, (HTuple)1.0, (HTuple)1.0, row, col, out scaletrans);
 
                 HObject foundshape;
                 HOperatorSet.AffineTransContourXld(shapecontours, out foundshape, scaletrans);
@@ -1405,8 +1405,8 @@ namespace WELRORA.Halcon.PatternRecognition
             HTuple s1, centerrow, centercol;
             HOperatorSet.AreaCenter(srectx, out s1, out centerrow, out centercol);
 
-            int height = Math.Abs((int)(colend - colbegin));
-            int width = Math.Abs((int)(rowend - rowbegin));
+            int height = Math.Abs((int)(colend - colbegin)) + 1;
+            int width = Math.Abs((int)(rowend - rowbegin)) + 1;
 
             HHomMat2D hommat = new HHomMat2D();
 
@@ -1414,7 +1414,7 @@ namespace WELRORA.Halcon.PatternRecognition
 
             // The scale factors stretch the current region about the centre of its bounding
             // rectangle to the commanded size. The target sizes are divided by the measured
-            // extents, which must be non-zero.
+            // extents in pixels (corner difference plus one).
             HOperatorSet.AffineTransRegion(processData.InputRegion, out transregion, (HTuple)hommat.HomMat2dScale(command.Height / width, command.Width / height, centerrow.D, centercol.D),
                                                             (HTuple)"nearest_neighbor");
 
