@@ -118,6 +118,7 @@ namespace WELRORA.Halcon.PatternRecognition
 						HObject ho_Reducedimage = default(HObject);
 						HOperatorSet.ReduceDomain(UnreducedProcessedImage, _inputRegion, out ho_Reducedimage);
 						ReducedProcessedImage = ho_Reducedimage;
+						ho_Reducedimage?.Dispose();
 					}
 				}
 				// Any new region, even null, breaks the match with the last remembered region
