@@ -422,6 +422,7 @@ namespace WELRORA.Halcon.PatternRecognition
             // holding old commands.
             ImageProcessingCommandList = new BindingList<IImageProcessingCommand>();
             TeachImageProcessingCommandList = new BindingList<IImageProcessingCommand>();
+            TeachedShapeModel = null;
 
             while (reader.Read())
             {
@@ -537,7 +538,7 @@ namespace WELRORA.Halcon.PatternRecognition
                             case "TeachedShapeModel":
                                 
                                 // The model bytes are stored as base64 text; an element absent
-                                // from the XML leaves the previous TeachedShapeModel in place.
+                                // from the XML leaves TeachedShapeModel null.
                                 this.TeachedShapeModel = Convert.FromBase64String(reader.ReadString());
                                 
                                 break;
@@ -589,8 +590,8 @@ namespace WELRORA.Halcon.PatternRecognition
 
             ImageProcessingProgram.WriteImageProcessingCommandsFromList(writer, "TeachImageProcessingCommandList", this.TeachImageProcessingCommandList);
 
-            // The model element is omitted when none is teached, so loading such a file keeps
-            // whatever model was already set.
+            // The model element is omitted when none is teached, so loading such a file leaves
+            // no model set.
             if (this.TeachedShapeModel != null)
             {
                 writer.WriteElementString("TeachedShapeModel", Convert.ToBase64String(this.TeachedShapeModel));
