@@ -77,7 +77,7 @@ namespace WELRORA.Halcon.PatternRecognition
             }
             HObject region;
             // The axis-parallel bounding box's diameter runs corner to corner, so its row and
-            // column differences give the box's extent.
+            // column differences plus one give the box's extent in pixels.
             HOperatorSet.ShapeTrans(processData.InputRegion, out region, "rectangle1");
             HTuple r1, c1, r2, c2, diameter;
             HOperatorSet.DiameterRegion(region, out r1, out c1, out r2, out c2, out diameter);
@@ -87,8 +87,8 @@ namespace WELRORA.Halcon.PatternRecognition
             // instead of around the image origin.
             HOperatorSet.AreaCenter(region, out area, out row, out column);
 
-            System.Int32 w = System.Math.Abs((Int32)(c2 - c1));
-            System.Int32 h = System.Math.Abs((Int32)(r2 - r1));
+            System.Int32 w = System.Math.Abs((Int32)(c2 - c1)) + 1;
+            System.Int32 h = System.Math.Abs((Int32)(r2 - r1)) + 1;
          
             HHomMat2D resizeTransformation= new HHomMat2D();
             // HomMat2dScale takes the row factor first, hence Height/h before Width/w. For
