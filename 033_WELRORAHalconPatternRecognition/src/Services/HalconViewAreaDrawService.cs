@@ -115,7 +115,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                 if (_pixelwidth.Length > 0 && _pixelheight.Length > 0)
                 {
                     // Scales only when one side exceeds the view; a 1280x960 image gives factors 2
-                    // and 2, while a 320x240 image keeps the factors from before.
+                    // and 2, while a 320x240 image gets factors 1 and 1.
                     if (_pixelwidth > contwidth || _pixelheight > contheight)
                     {
                         // Both sides are scaled separately, so a 1000x480 image gives a column
@@ -123,6 +123,15 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                         // kept.
                         _colsizefactor = _pixelwidth / contwidth;
                         _rowsizefactor = _pixelheight / contheight;
+                        if (_viewModel != null)
+                        {
+                            _viewModel.SetSizeFactor(_rowsizefactor, _colsizefactor);
+                        }
+                    }
+                    else
+                    {
+                        _colsizefactor = 1;
+                        _rowsizefactor = 1;
                         if (_viewModel != null)
                         {
                             _viewModel.SetSizeFactor(_rowsizefactor, _colsizefactor);
@@ -385,6 +394,7 @@ namespace WELRORA.Halcon.PatternRecognition.Services
                 }
                 if (!IsRegionEmpty(r))
                 {
+                    _displayArea?.Dispose();
                     if (_viewModel.ShowImage && _processedImage != null && !IsRegionEmpty(_processedImage))
                     {
                         // Keeps the current rectangle as a region so the next call can paint over
