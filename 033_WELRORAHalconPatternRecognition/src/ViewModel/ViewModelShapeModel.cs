@@ -298,7 +298,7 @@ namespace WELRORA.Halcon.PatternRecognition.ViewModel
         {
             if (!string.IsNullOrEmpty(Utils.GetFilePathDialog("Image Process files (*.aoi.xml)", "*.aoi.xml", true)))
             {
-                if (ShapeModelCommand.TeachedShapeModel != null)
+                if (ShapeModelCommand != null && ShapeModelCommand.TeachedShapeModel != null)
                 {
                     MessageColor = Brushes.DarkGreen;
                     Message = "Shapemodel has been imported.";
