@@ -1055,11 +1055,10 @@ namespace WELRORA.Halcon.PatternRecognition
                     if (_measurements != null && _measurements.Count > 0)
                     {
                         angle = HalconVersionIndependent.NormalizeAngle(angle);
-                        // Average throws on an empty sequence, so this needs at least one Width
-                        // and one Height entry. Script measurements alone, without the percentage
-                        // method, may lack them.
-                        var avgwidth = Math.Round(_measurements.Where(meas => meas.Type == "Width").Select(meas => meas.Value).Average(), 0);
-                        var avgheight = Math.Round(_measurements.Where(meas => meas.Type == "Height").Select(meas => meas.Value).Average(), 0);
+                        // Without any Width or Height entry the average falls back to 0. Script
+                        // measurements alone, without the percentage method, may lack them.
+                        var avgwidth = Math.Round(_measurements.Where(meas => meas.Type == "Width").Select(meas => meas.Value).DefaultIfEmpty(0).Average(), 0);
+                        var avgheight = Math.Round(_measurements.Where(meas => meas.Type == "Height").Select(meas => meas.Value).DefaultIfEmpty(0).Average(), 0);
                         if ((avgheight >= 0) && (avgwidth >= 0))
                         {
                             measurements = new List<IImageMeasurementToolkitData>();
@@ -1093,6 +1092,8 @@ namespace WELRORA.Halcon.PatternRecognition
 
             if (_halconViewAreaDrawService != null && imageProcessProgramm != null)
             {
+                // The field, not the property: NaN must not reach the auto-grade monitor's slider.
+                _percentage = double.NaN;
                 HalconVersionIndependent.GetHalconExecuteImageProcessing()?.SetMemoryCache();
 
                 _halconViewAreaDrawService.SetAnalysis(this);
@@ -1115,8 +1116,8 @@ namespace WELRORA.Halcon.PatternRecognition
                     HalconVersionIndependent.GetHalconExecuteImageProcessing()?.ClearMemoryCache();
                 }
 
-                // The value is read from the property, so if no percentage was found it keeps the
-                // value from the previous call rather than NaN.
+                // The value is read from the property, which is reset to NaN before the run, so
+                // it stays NaN if no percentage was found.
                 percentage = this.Percentage;
             }
         }
