@@ -59,8 +59,8 @@ namespace WELRORA.ByteDataStore {
 		/// </summary>
 		/// <param name="data"></param>
 		public virtual void Store(byte[] data, int offset) {
-			// Store may be called with any offset, but the capacity below is fixed by the offset
-			// of the first call only.
+			// Store may be called with any offset, but the effective capacity below, which
+			// Retrieve uses, is fixed by the offset of the first call only.
 			Trace.WriteLine(string.Format("{0}({1} bytes, offset = {2} in '{3}')",
 				MethodInfo.GetCurrentMethod().Name,
 				data.Length,
@@ -72,9 +72,9 @@ namespace WELRORA.ByteDataStore {
 				effectiveCapacity = MaxCapacity - offset;  
 				
 			}
-			if (offset + data.Length > effectiveCapacity) {
+			if (offset + data.Length > MaxCapacity) {
 				throw new InvalidDataStructureException(string.Format("Attempt to store {0} bytes at offset = {1}, in storage medium '{2}' with capacity = {3}",
-					data.Length, offset, name, effectiveCapacity), ApplicationErrorsByteDataStore.ProgrammingError);
+					data.Length, offset, name, MaxCapacity), ApplicationErrorsByteDataStore.ProgrammingError);
 			}
 
 			uint totalBytesStored = 0;
@@ -126,7 +126,7 @@ namespace WELRORA.ByteDataStore {
 				throw new InvalidDataStructureException(string.Format("Attempt to retrieve {0} bytes from storage medium '{1}' with capacity = {2}",
 					bytesToRetrieve, name, effectiveCapacity), ApplicationErrorsByteDataStore.ReadError);
 			}
-			byte[] data = new byte[bytesToRetrieve];
+			byte[] data = new byte[offset + bytesToRetrieve];
 
 			uint totalBytesRetrieved = 0;
 			uint bytesRetrieved;
