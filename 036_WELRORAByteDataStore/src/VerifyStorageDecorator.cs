@@ -24,8 +24,8 @@ namespace WELRORA.ByteDataStore
             Utils.ReportProgress(0, "Verifying ...");
             try
             {
-                // Read-back always uses offset 0, whatever offset was used to store.
-                Byte[] readBackData = decoratedStore.Retrieve(offset: 0);
+                // Read-back uses the same offset that was used to store.
+                Byte[] readBackData = decoratedStore.Retrieve(offset: offset);
 
                 if (readBackData == null)
                 {
