@@ -167,6 +167,8 @@ namespace Alraro.Talranix.SecsLib.GemCC
                 this.buttonDeleteEventFromAlarm.Visible = false;
                 this.buttonSet.Visible = false;
                 this.buttonClear.Visible = false;
+                this.listViewAlarm.ContextMenuStrip = null;
+                this.listViewAlarmEvents.ContextMenuStrip = null;
             }
             // The list is filled on load, so the configuration must already be available from
             // MainForm.
@@ -175,7 +177,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 
         private void listViewAlarm_MouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right && !Program.ReadOnly)
             {
                 if (this.listViewAlarm.SelectedItems.Count > 0)
                 {
@@ -271,6 +273,8 @@ namespace Alraro.Talranix.SecsLib.GemCC
         /// </summary>
         private void listViewAlarm_ItemActivate(object sender, EventArgs e)
         {
+            if (Program.ReadOnly)
+                return;
             OnEditEvent(sender, e);
         }
 
@@ -407,9 +411,9 @@ namespace Alraro.Talranix.SecsLib.GemCC
                 {
                     Alarm alarm = (Alarm)selectedLvi.Tag;
 
-                    // Every row of the event list is unlinked, selected or not. A row that does
+                    // Each selected row of the event list is unlinked. A row that does
                     // not match EventSet is treated as the clear event.
-                    foreach (ListViewItem lvi in this.listViewAlarmEvents.Items)
+                    foreach (ListViewItem lvi in this.listViewAlarmEvents.SelectedItems)
                     {
                         CollectionEvent ce = (CollectionEvent)lvi.Tag;
                         if (alarm.EventSet == ce.EcId)
