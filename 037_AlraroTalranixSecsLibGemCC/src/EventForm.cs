@@ -29,9 +29,12 @@ namespace Alraro.Talranix.SecsLib.GemCC
                 buttonAddEvent.Visible = false;
                 buttonAddReport.Visible = false;
                 buttonRaiseEvent.Visible = false;
-                buttonAddEvent.Visible = false;
+                buttonDeleteReport.Visible = false;
                 buttonDeleteEvent.Visible = false;
                 buttonEditEvent.Visible = false;
+                listViewEvent.ContextMenuStrip = null;
+                listViewEventReport.ContextMenuStrip = null;
+                listViewEvent.ItemActivate -= OnEditEvent;
             }
 
             FillEventList();
@@ -99,6 +102,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
                     MainForm.GetInstace().EqConfig.EventCollection.Add(ce);
 
                     FillEventList();
+                    OnDataChanged();
                 }
                 catch
                 {
@@ -125,6 +129,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
                 FillEventList();
                 // The report panel showed reports of events that no longer exist.
                 listViewEventReport.Items.Clear();
+                OnDataChanged();
             }
         }
 
@@ -180,7 +185,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 
         private void listViewEvent_MouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right && !Program.ReadOnly)
             {
                 if (listViewEvent.SelectedItems.Count > 0)
                 {
@@ -243,6 +248,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
             }
 
             FillEventList();
+            OnDataChanged();
         }
 
         private void toolStripMenuItemDisable_Click(object sender, EventArgs e)
@@ -253,6 +259,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
             }
 
             FillEventList();
+            OnDataChanged();
         }
 
         private void raiseToolStripMenuItem_Click(object sender, EventArgs e)
@@ -313,6 +320,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
                             EventReport er = (EventReport)lvit.Tag;
 
                             ce.EventReports.Add(er.RptId);
+                            OnDataChanged();
                         }
                         FillReportList(ce);
                     }
@@ -334,19 +342,25 @@ namespace Alraro.Talranix.SecsLib.GemCC
                 if (MessageBox.Show("Are you sure to delete the selected report(s) from the event?", "Warning", MessageBoxButtons.YesNo) != DialogResult.Yes)
                     return;
 
+                List<EventReport> reports = new List<EventReport>();
+                foreach (ListViewItem lvi in listViewEventReport.SelectedItems)
+                {
+                    reports.Add((EventReport)lvi.Tag);
+                }
+
                 foreach (ListViewItem ldi in listViewEvent.SelectedItems)
                 {
                     CollectionEvent tempCe = (CollectionEvent)ldi.Tag;
                     // The event is fetched from the configuration by its EcId, not taken from the
                     // row Tag.
                     CollectionEvent ce = MainForm.GetInstace().EqConfig.EventCollection[tempCe.EcId];
-                    foreach (ListViewItem lvi in listViewEventReport.SelectedItems)
+                    foreach (EventReport er in reports)
                     {
-                        EventReport er = (EventReport)lvi.Tag;
                         ce.EventReports.Remove(er.RptId);
                         FillReportList(ce);
                     }
                 }
+                OnDataChanged();
             }
             else
             {
@@ -401,7 +415,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 
         private void listViewEventReport_MouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right && !Program.ReadOnly)
             {
                 if (listViewEventReport.SelectedItems.Count > 0)
                 {
