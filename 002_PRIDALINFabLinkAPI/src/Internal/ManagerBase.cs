@@ -17,7 +17,7 @@ namespace PRIDALIN.FabLink.API.Internal
 	{
 		private readonly IMessageProvider messageProvider;
 		private readonly ConcurrentDictionary< Type, IXmlSerializer > serializers = new ConcurrentDictionary< Type, IXmlSerializer >();
-		private uint currentDataId;
+		private int currentDataId;
 		private List< Task > runningTasks = new List< Task >();
 
 		protected ManagerBase( IMessageProvider messageProvider, ILoggingMessages loggingMessages, GEM300.Common.IPersistentStorage persistentStorage )
@@ -120,9 +120,9 @@ namespace PRIDALIN.FabLink.API.Internal
 
 		protected uint GetNextDataId()
 		{
-			// Not interlocked, so concurrent callers can get the same id; wraps to 0 after
-			// uint.MaxValue.
-			return ++currentDataId;
+			// Interlocked, so concurrent callers never get the same id; as a uint it wraps to 0
+			// after uint.MaxValue.
+			return unchecked( (uint)Interlocked.Increment( ref currentDataId ) );
 		}
 
 		protected void UpdateTaskMonitor( Task task )
