@@ -39,11 +39,8 @@ namespace WELRORA.CoreCondorSigma
         /// <returns>Returns a hash code</returns>
         public override int GetHashCode()
         {
+            // The camera-to-stage mappings are left out, as Equals does not compare them.
             var hash = base.GetHashCode();
-            if (_cameraToStagePositionMappings != null)
-            {
-                hash = hash ^ _cameraToStagePositionMappings.GetHashCode();
-            }
 
             hash = hash ^ OptimizeMuWhenMovingToCameraPosition.GetHashCode();
             hash = hash ^ StagePositionForPicturesAfterMeasurement.GetHashCode();
