@@ -357,7 +357,7 @@ namespace WELRORA.CoreCondorSigma
             hash ^= this.Columns.GetHashCode();
             hash ^= this.Rows   .GetHashCode();
             if (this.PositionOffsets != null)
-                hash ^= this.PositionOffsets.GetHashCode();
+                hash ^= this.PositionOffsets.Count;
             return hash;
         }
 
