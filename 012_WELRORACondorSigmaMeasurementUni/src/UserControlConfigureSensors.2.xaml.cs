@@ -30,7 +30,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         public static readonly DependencyProperty MachineParametersSensorsWithFiltersProperty = DependencyProperty.Register("MachineParametersSensorsWithFilters", typeof(IMachineParametersSensorsWithFilters), typeof(UserControlConfigureSensors), new FrameworkPropertyMetadata(null));
         public IMachineParametersSensorsWithFilters MachineParametersSensorsWithFilters { get { return (IMachineParametersSensorsWithFilters)GetValue(MachineParametersSensorsWithFiltersProperty); } set { SetValue(MachineParametersSensorsWithFiltersProperty, value); } }
 
-        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(UserControlConfigureSensors), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(UserControlConfigureSensors), new FrameworkPropertyMetadata(false));
         public bool IsSelected { get { return (bool)GetValue(IsSelectedProperty); } set { SetValue(IsSelectedProperty, value); } }
 
         public MU Mu 
