@@ -1485,10 +1485,11 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         private async void btnRotationTest_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
+            var cancellationTokenSource = new CancellationTokenSource();
             try
             {
-                CancellationTokenSourceAnyAction = new CancellationTokenSource();
-                CancellationToken token = CancellationTokenSourceAnyAction.Token;
+                CancellationTokenSourceAnyAction = cancellationTokenSource;
+                CancellationToken token = cancellationTokenSource.Token;
 
                 await Task.Factory.StartNew(
                     () =>
@@ -1520,8 +1521,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
             finally 
             {
-                CancellationTokenSourceAnyAction.Dispose();
-                CancellationTokenSourceAnyAction = null;
+                if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+                    CancellationTokenSourceAnyAction = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
@@ -1529,8 +1531,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             Utils45.OperatorLogSend(this);
 
-            CancellationTokenSourceAnyAction = new CancellationTokenSource();
-            CancellationToken token = CancellationTokenSourceAnyAction.Token;
+            var cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSourceAnyAction = cancellationTokenSource;
+            CancellationToken token = cancellationTokenSource.Token;
 
             try
             {
@@ -1565,8 +1568,9 @@ namespace WELRORA.CondorSigmaMeasurementUnits
             }
             finally
             {
-                CancellationTokenSourceAnyAction.Dispose();
-                CancellationTokenSourceAnyAction = null;
+                if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+                    CancellationTokenSourceAnyAction = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
