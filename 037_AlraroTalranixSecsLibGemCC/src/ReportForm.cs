@@ -257,6 +257,8 @@ namespace Alraro.Talranix.SecsLib.GemCC
                 this.buttonAdd.Visible =
                     this.buttonDelete.Visible =
                         this.buttonEdit.Visible = this.buttonAddVariable.Visible = this.buttonDeleteVariable.Visible = false;
+                this.listViewReport.ContextMenuStrip = null;
+                this.listViewVariable.ContextMenuStrip = null;
             }
             this.FillReportList();
         }
@@ -279,7 +281,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
         private void listViewReport_MouseUp(object sender, MouseEventArgs e)
         {
             //check if right button pressed then update the context menu items
-            if (e.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right && !Program.ReadOnly)
             {
                 if (this.listViewReport.SelectedItems.Count > 0)
                 {
@@ -355,7 +357,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
         private void listViewVariable_MouseUp(object sender, MouseEventArgs e)
         {
             //check if right button pressed then update the context menu items
-            if (e.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right && !Program.ReadOnly)
             {
                 if (this.listViewVariable.SelectedItems.Count > 0)
                 {

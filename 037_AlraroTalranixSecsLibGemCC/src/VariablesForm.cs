@@ -60,6 +60,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 				this.buttonAdd.Visible = false; 
 				this.buttonDelete.Visible = false;
 				this.buttonEdit.Text = "Details";
+				this.listViewVariable.ContextMenuStrip = null;
 			}
 		}
 		
@@ -319,7 +320,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 		}
 		void ListViewStatusVariableMouseUp(object sender, MouseEventArgs e)
 		{
-			if (e.Button == MouseButtons.Right)
+			if (e.Button == MouseButtons.Right && !Program.ReadOnly)
 			{
 				if (this.listViewVariable.SelectedItems.Count > 0)
 				{
