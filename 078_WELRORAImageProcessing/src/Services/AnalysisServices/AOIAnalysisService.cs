@@ -244,10 +244,10 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
             {
                 HalconHelperMethods.NormalizeAngle(angle); 
 
-                // Passed-through data may contain no Width or Height entries. Average throws on an
-                // empty sequence, so results then depend on what earlier steps supplied.
-                var widths = measurements.Where(meas => meas.Type == "Width").Select(meas => meas.Value);
-                var heights = measurements.Where(meas => meas.Type == "Height").Select(meas => meas.Value);
+                // Passed-through data may contain no Width or Height entries; the average then
+                // falls back to 0.
+                var widths = measurements.Where(meas => meas.Type == "Width").Select(meas => meas.Value).DefaultIfEmpty(0);
+                var heights = measurements.Where(meas => meas.Type == "Height").Select(meas => meas.Value).DefaultIfEmpty(0);
                 // The averages are rounded to whole pixels and used as the cell size for snapping
                 // rotated positions to grid rows and columns.
                 var avgwidth = Math.Round(widths.Average(), 0);

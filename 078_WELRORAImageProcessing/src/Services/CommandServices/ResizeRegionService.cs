@@ -44,10 +44,10 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 						HalconDotNet.HTuple Column2;
 						retVal.TryGetValue("col2", out Column2);
 
-						// Sizes are truncated to int. A region one pixel wide or tall gives 0
-						// here, and the scale below would then divide by zero.
-						int ImageWidth = Math.Abs((int)(Column2 - Column1));
-						int ImageHeight = Math.Abs((int)(Row2 - Row1));
+						// Sizes are truncated to int; the corner difference plus one gives the
+						// extent in pixels, so a region one pixel wide or tall gives 1.
+						int ImageWidth = Math.Abs((int)(Column2 - Column1)) + 1;
+						int ImageHeight = Math.Abs((int)(Row2 - Row1)) + 1;
 
 						using (var retVal2 = HOperatorSetHelpers.AreaCenter(regionRectangle))
 						{
