@@ -54,6 +54,19 @@ namespace PRIDALIN.FabLink.Tests
             Assert.Equal((byte)0, LoopbackFixture.Next(acks).Acknowledge.Value);
         }
 
+        /// <summary>The tool's process program directory (S7F20) reaches the server half.</summary>
+        [Fact]
+        public void AProcessProgramDirectoryReachesTheServer()
+        {
+            var directories = new BlockingCollection<PPM_EPPDEventArgs>();
+            loopback.Server.ProcessProgramDirectoryReceived += (s, e) => directories.Add(e);
+
+#pragma warning disable CS0618 // the old S7F20 entry point is the one that uses this operation
+            Assert.True(loopback.Client.SendProcessPrograms(new SemiValueList { new SemiValue(SemiType.A, "R1") }, true));
+#pragma warning restore CS0618
+            Assert.Equal("R1", (string)LoopbackFixture.Next(directories).EPPD[0].Value);
+        }
+
         [Fact]
         public void ValuesThatDoNotMatchTheirFormatAreNotSent()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using PRIDALIN.Core.IO;
 using PRIDALIN.FabLink.VFLCommunication;
@@ -28,6 +29,9 @@ namespace PRIDALIN.FabLink.Tests
             Assert.True(Server.Open(Port), "the server half did not open");
             Client = new VFLCommunicationClient(new LoggingListMessages());
             Assert.True(Client.Open("127.0.0.1", Port, 1000000), "the client did not connect");
+            // The server binds the session on the client's first (one-way) Ping; until then it
+            // drops what it sends.
+            Assert.True(SpinWait.SpinUntil(() => Server.IsConnected, Timeout), "the server did not take the connection");
         }
 
         public int Port { get; }
