@@ -36,5 +36,17 @@ namespace WELRORA.WaferHandling.Tests
                 Assert.False(curtain.IsOn());
             }
         }
+
+        [Fact]
+        public void TurnOnWithoutInitializeCanBeTurnedOnAgainAndOff()
+        {
+            // No inputs and no failure handler: both beams read as broken from the start.
+            var curtain = new LightCurtain.LightCurtain();
+            curtain.TurnOn();
+            curtain.TurnOn();
+            curtain.TurnOff();
+            Assert.True(curtain.LightCurtainTask.Wait(2000));
+            Assert.False(curtain.IsOn());
+        }
     }
 }
