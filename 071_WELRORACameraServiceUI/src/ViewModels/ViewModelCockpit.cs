@@ -57,9 +57,6 @@ namespace WELRORA.CameraService.UI.ViewModels
                 };
                 throw e;
             }
-            // Set before the views are built. If a constructor below throws, the flag stays set
-            // and the cockpit cannot open again.
-            _cockpitRunning = true;
             InitCommands();
             LoadPrefs();
 
@@ -75,6 +72,8 @@ namespace WELRORA.CameraService.UI.ViewModels
                 userRightsEvaluator, stagePositionsWithCamera, userControlsSetStagePosition, 4));
             CockpitCameraView6 = new UserControlCockpitCameraView(new ViewModelCockpitCameraView(tester, 
                 userRightsEvaluator, stagePositionsWithCamera, userControlsSetStagePosition, 5));
+            // Set after the views are built, so a constructor that throws leaves the flag clear.
+            _cockpitRunning = true;
         }
 
         public ICommand ClosingCommand { get; private set; }
@@ -145,8 +144,8 @@ namespace WELRORA.CameraService.UI.ViewModels
                 var screen = Screen.AllScreens.ToList().FirstOrDefault(s => s.DeviceName == Settings.Default.CockpitScreenName);
                 if (screen != null)
                 {
-                    WindowTop = screen.Bounds.Top;
-                    WindowLeft = screen.Bounds.Left;
+                    WindowTop = screen.Bounds.Top * SystemParameters.PrimaryScreenHeight / Screen.PrimaryScreen.Bounds.Height;
+                    WindowLeft = screen.Bounds.Left * SystemParameters.PrimaryScreenWidth / Screen.PrimaryScreen.Bounds.Width;
                 }
             }
 
