@@ -918,7 +918,7 @@ namespace WELRORA.AutoFocusService.Services
         /// <exception cref="ArgumentException">
         /// Throws an ArgumentException when bitmap is null.
         /// Throws an ArgumentException when bitmap scan0 is equal to IntPtr.Zero.
-        /// Throws an ArgumentException when the stride is not a multiple of the width.
+        /// Throws an ArgumentException when the stride does not cover the width in bytes.
         /// </exception>
         /// <exception cref="Exception">
         /// Throws an Exception when the image data cannot be converted into an emgu.Image.
@@ -961,7 +961,7 @@ namespace WELRORA.AutoFocusService.Services
         /// <returns>Casted focus value for the given pixel values.</returns>
         /// <exception cref="ArgumentException">
         /// Throws an ArgumentException when scan0 is equal to IntPtr.Zero.
-        /// Throws an ArgumentException when the stride is not a multiple of the width.
+        /// Throws an ArgumentException when the stride does not cover the width in bytes.
         /// </exception>
         /// <exception cref="Exception">
         /// Throws an Exception when the image data cannot be converted into an emgu.Image.
@@ -974,11 +974,10 @@ namespace WELRORA.AutoFocusService.Services
             {
                 throw new ArgumentException("Parameter cannot be null", nameof(scan0));
             }
-            // The stride is checked against the width in pixels, not bytes. A width of 0 throws
-            // DivideByZeroException here.
-            if (stride % width != 0)
+            // Stride must hold at least one row of pixels in bytes; rows may be padded beyond that.
+            if (Math.Abs(stride) < width * (Image.GetPixelFormatSize(pixelFormat) / 8))
             {
-                throw new ArgumentException("Parameter should be multiple of width", nameof(stride));
+                throw new ArgumentException("Parameter should cover width in bytes", nameof(stride));
             }
 
             Image<Gray, byte> image;
