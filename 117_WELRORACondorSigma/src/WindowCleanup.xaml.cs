@@ -132,13 +132,14 @@ namespace WELRORA.CondorSigma
         private async void btnExecute_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
-            CancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource = cancellationTokenSource;
             try
             {
                 // Cancelling also aborts the Z movement, so motion stops and not only the token.
                 // Registered callbacks run synchronously inside Cancel, so the exception is
                 // handled here rather than thrown back into btnCancel_Click.
-                CancellationTokenSource.Token.Register(() =>
+                cancellationTokenSource.Token.Register(() =>
                 {                  
                     Utils45.LogStartBackgroundTask();
                     try
@@ -161,10 +162,10 @@ namespace WELRORA.CondorSigma
                     Utils45.LogStartBackgroundTask();
                     moveZWithTDDetection.PerformAction(() =>
                     {
-                        mt.Execute(sensorController, moveZWithTDDetection, CancellationTokenSource.Token);
+                        mt.Execute(sensorController, moveZWithTDDetection, cancellationTokenSource.Token);
                     }
-                    , CancellationTokenSource.Token);
-                }, CancellationTokenSource.Token).ConfigureAwait(continueOnCapturedContext: false);
+                    , cancellationTokenSource.Token);
+                }, cancellationTokenSource.Token).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
             {
@@ -173,8 +174,9 @@ namespace WELRORA.CondorSigma
             finally
             {
                 // Disposed and cleared, so a later Cancel click finds null and does nothing.
-                CancellationTokenSource?.Dispose();
-                CancellationTokenSource = null;
+                if (CancellationTokenSource == cancellationTokenSource)
+                    CancellationTokenSource = null;
+                cancellationTokenSource.Dispose();
             }
         }
 

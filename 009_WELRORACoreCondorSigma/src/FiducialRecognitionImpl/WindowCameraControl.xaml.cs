@@ -969,15 +969,16 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
         private async void BtnMakePictureOfColorGaugeTarget_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this, "BtnMakePictureOfColorGaugeTarget_Click");
+            var cancellationTokenSource = new CancellationTokenSource();
             try
             {
-                this.CancellationTokenSourceFindFocus = new CancellationTokenSource();
+                this.CancellationTokenSourceFindFocus = cancellationTokenSource;
                 Utils45.LogStartBackgroundTask(this, "Find focus");
                 await this.CoreCondorSigma.WrapAroundJoyStickAsync(async () =>
                 {
                     // Focus is found first so that the picture of the gauge target is taken in
                     // focus.
-                    await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera, this.CancellationTokenSourceFindFocus.Token).ConfigureAwait(false);
+                    await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera, cancellationTokenSource.Token).ConfigureAwait(false);
                     Utils45.LogStartBackgroundTask(this, "Take picture");
                     // Without machine parameters, the file goes to BaseDir. The name is the serial
                     // number, an underscore and the local time to the millisecond, ending in .png.
@@ -992,8 +993,12 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             }
             finally
             {
-                this.CancellationTokenSourceFindFocus?.Dispose();
-                this.CancellationTokenSourceFindFocus = null;
+                if (this.CancellationTokenSourceFindFocus == cancellationTokenSource)
+                {
+                    this.CancellationTokenSourceFindFocus = null;
+                }
+
+                cancellationTokenSource.Dispose();
             }
         }
 
@@ -1196,9 +1201,10 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                 return;
             }
 
+            var cancellationTokenSource = new CancellationTokenSource();
             try
             {
-                this.CancellationTokenSourceFindFocus = new CancellationTokenSource();
+                this.CancellationTokenSourceFindFocus = cancellationTokenSource;
                 // StartNew with an async lambda returns a Task<Task>. Unwrap makes this await
                 // cover the whole focus loop, so the finally below disposes the token source only
                 // after the loop has ended.
@@ -1207,7 +1213,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                     Utils45.LogStartBackgroundTask(this, "Find focus duration test");
                     await this.CoreCondorSigma.WrapAroundJoyStickAsync(async () =>
                     {
-                        CancellationToken cancellationToken = this.CancellationTokenSourceFindFocus.Token;
+                        CancellationToken cancellationToken = cancellationTokenSource.Token;
                         // The token is checked only between focus runs, so a focus run that has
                         // already started always completes before the loop stops.
                         while (!cancellationToken.IsCancellationRequested)
@@ -1215,7 +1221,7 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
                             await this.CameraControl.FindFocusUnconditionallyAsync(this.Camera, cancellationToken).ConfigureAwait(false);
                         }
                     }).ConfigureAwait(false);
-                }, this.CancellationTokenSourceFindFocus.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default).Unwrap();
+                }, cancellationTokenSource.Token, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default).Unwrap();
             }
             catch (Exception exception)
             {
@@ -1223,8 +1229,12 @@ namespace WELRORA.CoreCondorSigma.FiducialRecognitionImpl
             }
             finally
             {
-                this.CancellationTokenSourceFindFocus?.Dispose();
-                this.CancellationTokenSourceFindFocus = null;
+                if (this.CancellationTokenSourceFindFocus == cancellationTokenSource)
+                {
+                    this.CancellationTokenSourceFindFocus = null;
+                }
+
+                cancellationTokenSource.Dispose();
             }
         }
 
