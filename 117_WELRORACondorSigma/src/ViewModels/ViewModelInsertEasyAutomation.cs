@@ -259,9 +259,7 @@ namespace WELRORA.CondorSigma.ViewModels
 
         private async Task<double> GetHeight()
         {
-            // Stays 0 if reading the position or offset throws, because the exception is handled
-            // inside the task. A failed read therefore stores 0 as the height rather than
-            // propagating.
+            // Exceptions are handled here and then rethrown, so a failed read stores no height.
             double height = new double();
             await Task.Run(() =>
             {
@@ -279,6 +277,7 @@ namespace WELRORA.CondorSigma.ViewModels
                 catch (Exception ex)
                 {
                     WELRORA.UtilsManaged.Utils.HandleException(ex, false);
+                    throw;
                 }
             }).ConfigureAwait(false);
             return height;
