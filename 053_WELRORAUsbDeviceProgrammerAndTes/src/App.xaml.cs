@@ -24,6 +24,7 @@ namespace WELRORA.UsbDeviceProgrammerAndTester
                 // Flush so the logged error is written before the message box blocks.
                 System.Diagnostics.Trace.Flush();
                 MessageBox.Show(e.Exception.ToString());
+                e.Handled = true;
             };
             WELRORA.UtilsManaged.Utils.SetupLoggingWithCleaning();
             // A zero timeout returns false at once while another copy holds the mutex.

@@ -25,6 +25,7 @@ namespace WELRORA.AssemblyLauncher
                 var ex = e.Exception;
                 Utils.HandleException(ex, false);
                 MessageBox.Show(ex.ToString());
+                e.Handled = true;
             };
             AppDomain.CurrentDomain.UnhandledException += (s, e) =>
             {

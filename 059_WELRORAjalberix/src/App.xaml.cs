@@ -24,6 +24,7 @@ namespace WELRORA.jalberix
                 Trace.WriteLine(Utils.DescribeException(e.Exception));
                 Trace.Flush();
                 MessageBox.Show(e.Exception.ToString());
+                e.Handled = true;
             };
         }
 
