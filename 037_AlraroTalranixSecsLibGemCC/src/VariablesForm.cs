@@ -222,6 +222,9 @@ namespace Alraro.Talranix.SecsLib.GemCC
 								MessageBox.Show("Variable ID already exists");
 								throw new Exception();
 							}
+							Item newMinValue = Item.CreateItem(addVariable.Format, addVariable.MinValue);
+							Item newMaxValue = Item.CreateItem(addVariable.Format, addVariable.MaxValue);
+							Item newValue = varItem.Format == typeof(ListItem) ? varItem.Value : Item.CreateItem(addVariable.Format, addVariable.Value);
 							varItem.Name = addVariable.Description;
 							varItem.VId = newVid; 
 							varItem.Unit = addVariable.Unit;
@@ -239,10 +242,10 @@ namespace Alraro.Talranix.SecsLib.GemCC
 							}
 							else
 							{						
-								varItem.Value = Item.CreateItem(addVariable.Format, addVariable.Value);
+								varItem.Value = newValue;
 							}
-							varItem.MinValue = Item.CreateItem(addVariable.Format, addVariable.MinValue);
-							varItem.MaxValue = Item.CreateItem(addVariable.Format, addVariable.MaxValue);
+							varItem.MinValue = newMinValue;
+							varItem.MaxValue = newMaxValue;
 							
 							// The edited text goes to the running controller under the new ID,
 							// after the stored item is updated.
