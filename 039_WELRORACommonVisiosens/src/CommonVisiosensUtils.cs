@@ -83,8 +83,8 @@ namespace WELRORA.CommonVisiosens
         }
 
         /// <summary>
-        /// The buffer size passed is width times height times bytes per pixel, with no row padding.
-        /// It can fall short of what the stride needs, and the write then throws ArgumentException.
+        /// The buffer size passed is stride times height, so padded rows are covered. A size
+        /// mismatch with the target makes the write throw ArgumentException.
         /// </summary>
         public static void CopyBitmapToWriteableBitmap(System.Drawing.Bitmap bitmap, ref System.Windows.Media.Imaging.WriteableBitmap writeableBitmap)
         {
@@ -92,14 +92,14 @@ namespace WELRORA.CommonVisiosens
             System.Drawing.Imaging.BitmapData bitmapdata = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
             try
             {
-                writeableBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, writeableBitmap.PixelWidth, writeableBitmap.PixelHeight), bitmapdata.Scan0, bitmap.Width * bitmap.Height * bytesPerPixel, bitmapdata.Stride, 0, 0);
+                writeableBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, writeableBitmap.PixelWidth, writeableBitmap.PixelHeight), bitmapdata.Scan0, bitmapdata.Stride * bitmap.Height, bitmapdata.Stride, 0, 0);
             }
             catch (System.ArgumentException)
             {
                 // Logs the sizes involved so a mismatch can be diagnosed, then rethrows the
                 // original exception.
                 Trace.WriteLine(string.Format("Rectangle = 0, 0, {0}, {1}", (object)writeableBitmap.PixelWidth, (object)writeableBitmap.PixelHeight));
-                Trace.WriteLine(string.Format("sourceBufferSize = Width * Height * bytesPerPixel = {0} x {1} x {2} = {3}", (object)bitmap.Width, (object)bitmap.Height, (object)bytesPerPixel, (object)(bitmap.Width * bitmap.Height * bytesPerPixel)));
+                Trace.WriteLine(string.Format("sourceBufferSize = Stride * Height = {0} x {1} = {2}, bytesPerPixel = {3}", (object)bitmapdata.Stride, (object)bitmap.Height, (object)(bitmapdata.Stride * bitmap.Height), (object)bytesPerPixel));
                 Trace.WriteLine(string.Format("bitmapData.Stride = {0}", (object)bitmapdata.Stride));
                 throw;
             }
