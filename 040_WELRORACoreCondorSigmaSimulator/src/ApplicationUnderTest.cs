@@ -298,6 +298,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 					} break;
 					
 					case XmlNodeType.EndElement:
+						reader.ReadEndElement();
 						return;
 				}
 			}
