@@ -35,6 +35,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
                 ,0x00, 0x00, 0x00, 0x00 // start of data
                                         // no data put in store
             };
+            for (int k = 0; k < SizeOfStore; ++k) StoreData[k] = ByteValueWhenNotInitialized;
             // Writes the header straight to address 0 without going through Store, so
             // HighestStoreWrittenTo stays 0 and a caller's first Store may begin at 0.
             WriteDataInStore(0, InitiallyWrittenData, InitiallyWrittenData.Length);
@@ -98,12 +99,13 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
         /// <summary>
         /// Refills every byte with ByteValueWhenNotInitialized, then rewrites the header.
-        /// HighestStoreWrittenTo is left as it was.
+        /// HighestStoreWrittenTo is reset to 0.
         /// </summary>
         public void Clear()
         {
             // clear store
             for (int k = 0; k < SizeOfStore; ++k) StoreData[k] = ByteValueWhenNotInitialized;
+            HighestStoreWrittenTo = 0;
             // write initial data
             WriteDataInStore(0, InitiallyWrittenData, InitiallyWrittenData.Length);
         }
