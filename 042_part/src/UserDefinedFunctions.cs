@@ -11,7 +11,8 @@ public class UserDefinedFunctions {
     public static SqlString VarBinaryToSqlString(SqlBinary binfield) {
         UTF8Encoding encoding = new UTF8Encoding(true);
 
-        // Casting a null SqlBinary throws SqlNullValueException, so SQL NULL input fails here.
+        // Casting a null SqlBinary throws SqlNullValueException, so SQL NULL input is returned as null first.
+        if (binfield.IsNull) return SqlString.Null;
         byte[] bFile = (byte[])binfield;
         String FileContent = encoding.GetString(bFile);
 
@@ -23,6 +24,7 @@ public class UserDefinedFunctions {
     [Microsoft.SqlServer.Server.SqlFunction]
     public static SqlXml VarBinaryToXml(SqlBinary binfield) {
         UTF8Encoding encoding = new UTF8Encoding(true);
+        if (binfield.IsNull) return SqlXml.Null;
 
         byte[] bFile = (byte[])binfield;
         String FileContent = encoding.GetString(bFile);
