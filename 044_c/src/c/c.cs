@@ -267,12 +267,16 @@ namespace c
                     pFaultEx = ex;
                     System.Diagnostics.Trace.WriteLine(Utils.DescribeException( pFaultEx));
                     proxy = null;
+                    if (i >= maxNrTries-1)
+                        throw;
                 }
                 catch (CommunicationException ex)
                 {
                     pCommEx = ex;
                     System.Diagnostics.Trace.WriteLine(Utils.DescribeException( pCommEx));
                     proxy = null;
+                    if (i >= maxNrTries-1)
+                        throw;
                 }
             }
         }
@@ -463,7 +467,6 @@ namespace c
             {
                 ex = eex;
                 System.Diagnostics.Trace.WriteLine(Utils.DescribeException( ex));
-                proxy.CloseApplication();
                 proxy = null;
                 throw;
             }
