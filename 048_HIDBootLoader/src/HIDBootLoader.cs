@@ -234,12 +234,13 @@ namespace HIDBootLoader
         try
         {
             streamReader = new global::System.IO.StreamReader(fileName);
-            // Any exception from opening or parsing is swallowed, so a failed read leaves no sign
-            // to the caller beyond what ReadHex itself reports.
+            // Any exception from opening or parsing is passed on to the caller, after the reader
+            // is closed.
             ReadHex(streamReader);
         }
         catch (Exception)
         {
+            throw;
         }
         finally
         {
