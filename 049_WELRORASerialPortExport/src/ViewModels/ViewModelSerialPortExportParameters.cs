@@ -30,7 +30,7 @@ namespace WELRORA.SerialPortExport.ViewModels
 
         public Array SerialPortStopBits
         {
-            get { return Enum.GetValues(typeof(StopBits)); }
+            get { return new[] { StopBits.One, StopBits.OnePointFive, StopBits.Two }; }
         }
 
         public Array SerialPortDataBits
