@@ -1404,17 +1404,17 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
             // Does nothing until SetImprintPositions has built the position list.
             if (ConcentricityPositions != null)
             {
-                // Looked up before ImprintDegree advances below, so the camera position recorded
+                // Looked up before ImprintCount advances below, so the camera position recorded
                 // at the end belongs to the imprint just made. Find returns null if no entry has
                 // this exact angle.
-                var imprintConcentricityPosition = ConcentricityPositions.Find(x => x.Angle == ImprintDegree);
+                var imprintConcentricityPosition = ConcentricityPositions.Find(x => x.Angle == Angle * ImprintCount);
                 // Lifts the tool by the imprint depth before rotating, so the tool is not turned
                 // while it touches the surface.
                 Tester.LinearAxisMoveRelative(LinearAxis.Z, -1.0 * ImprintDepth, TesterSlowSpeed.z);
 
                 var posImprintDegree = new Position(Tester.GetPosition(true, false))
                 {
-                    p = ImprintDegree,
+                    p = Angle * ImprintCount,
                 };
 
                 // The rotation runs with concentricity correction off, so the imprints show the
@@ -1435,9 +1435,9 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
                 // Pre-increment and assign give the same result as a single increment;
                 // ImprintCount also names the picture file taken later.
                 ImprintCount = ++ImprintCount;
-                // Uses the rounded angle in whole degrees, so with Angle 120 the next imprint goes
-                // to 120, then 240.
-                ImprintDegree = Convert.ToInt32(Angle) * ImprintCount;
+                // Holds the next imprint angle rounded to whole degrees, so with Angle 120 the next
+                // imprint goes to 120, then 240.
+                ImprintDegree = Convert.ToInt32(Angle * ImprintCount);
 
                 // Undoes the first lift, so Z ends where the imprint sequence started.
                 Tester.LinearAxisMoveRelative(LinearAxis.Z, 1.0 * ImprintDepth, TesterSlowSpeed.z);
