@@ -456,7 +456,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 			}
 			set
 			{
-				if (_selectedStagePosition != value)
+				if (_selectedStagePosition != value || _selectedCamera == null)
 				{
 					_selectedStagePosition = value;
 					OnPropertyChanged(nameof(SelectedStagePosition));
@@ -847,7 +847,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
 		{
 			// Stops physical motion before the token is cancelled, so a move in progress does not
 			// have to finish first.
-			if(Tester.MachineBusy)
+			if(Tester?.MachineBusy == true)
 			{
 				Tester.StopMotion();
 			}
