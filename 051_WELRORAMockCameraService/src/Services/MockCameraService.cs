@@ -301,6 +301,7 @@ namespace WELRORA.Mock.CameraService.Services
 			var parameterChanged = _parameterHandler.SetParameterValue(parameterId, value);
 			if (parameterChanged)
 			{
+				_isChangedSettingVisualized = false;
 				// A GainMode change is stored and reported as changed, but no change event is
 				// raised for it.
 				if (parameterId != GenICamParameterId.GainMode)
