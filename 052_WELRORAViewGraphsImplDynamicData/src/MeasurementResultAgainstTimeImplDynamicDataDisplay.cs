@@ -52,7 +52,8 @@ namespace WELRORA.ViewGraphsImplDynamicDataDisplay
                 else
                 {
                     EnumerableDataSource<ForceGraphData> graph = GetDataToPlot(graphToShow, measurementSamples);
-                    plotter.AddLineGraph(graph, Colors.Red, 1, graphToShow.ToString());
+                    if (graph != null)
+                        plotter.AddLineGraph(graph, Colors.Red, 1, graphToShow.ToString());
                 }
             return plotter;
         }
@@ -152,9 +153,9 @@ namespace WELRORA.ViewGraphsImplDynamicDataDisplay
                 case GraphsToShowAgainstTime.RawForceCounts:
                     graph.SetYMapping(s => s.RawForceCounts);
                     break;
-                // Same as the extended version: an unhandled value leaves the Y mapping unset.
+                // Unlike the extended version, an unhandled value yields no data source, so no line is added.
                 default:
-                    break;
+                    return null;
             }
             return graph;
         }
