@@ -217,6 +217,12 @@ namespace WELRORA.AssemblyLauncher
 
                     if (isMEFUpdated) {
                         compositionContainer = InitializeMEF(catalog);
+                        foreach (var assembly in this.LaunchableAssemblies) {
+                            if (assembly is INeedsDialogService temp) {
+                                IDialogService s = dialogServiceProvider;
+                                temp.SetDialogService(ref s);
+                            }
+                        }
                     }
                 }
                 #endregion
