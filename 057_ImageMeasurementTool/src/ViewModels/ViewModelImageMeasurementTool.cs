@@ -353,7 +353,7 @@ namespace ImageMeasurementTool.ViewModels
                 }
                 else
                 {
-                    if ( _shapeBeingEdited != null )
+                    if ( _shapeBeingEdited is SelectionRectangle )
                     {
                         foreach ( var shape in Shapes.Where(s => s.EnclosedBy(_shapeBeingEdited.X1, _shapeBeingEdited.Y1, _shapeBeingEdited.X2, _shapeBeingEdited.Y2)) )
                         {
