@@ -150,8 +150,8 @@ namespace WELRORA.jalberix
                         {
                             Console.WriteLine("MGXP_*.xml files expected");
                         }
-                        // Shutdown is only reached when both paths are given; otherwise the usage
-                        // text is printed and the application keeps running with no window.
+                        // Shutdown follows the run when both paths are given; otherwise the usage
+                        // text is printed and the application shuts down as well.
                         App.Current.Shutdown(0);
                     }
                     else
@@ -161,6 +161,7 @@ namespace WELRORA.jalberix
                         {
                             Console.WriteLine(use);
                         }
+                        App.Current.Shutdown(1);
                     }
                 }
                 else
@@ -182,6 +183,9 @@ namespace WELRORA.jalberix
             catch (Exception all)
             {
                 Trace.Write(Utils.DescribeException(all));
+                Trace.Flush();
+                Console.WriteLine(all.Message);
+                App.Current.Shutdown(1);
             }
         }
     }
