@@ -88,7 +88,7 @@ namespace WELRORA.jalberix
 			try
 			{
 				// prefixIsMgr is static, so once one element has switched it to 'fgr', every later
-				// element and file is read with 'fgr' until the process restarts.
+				// element of that file is read with 'fgr' until the next file is loaded.
 				if (prefixIsMgr) // this check is much more performant than handling a runtime error since it is exectued once per element
 				{
 					return ElementWithMgrPrefixToForceGraphMeasurement(item, storagefactor);
@@ -123,6 +123,7 @@ namespace WELRORA.jalberix
 			{
 				return null;
 			}
+			prefixIsMgr = true;
 			XElement elem;
 			// DTDs are parsed but XmlResolver is null, so no external entity or DTD file is
 			// fetched while loading.
