@@ -127,8 +127,10 @@ namespace WELRORA.jalberix
         {
             // Reads child elements until the first end tag, which is taken as the end of this
             // element; unknown elements are skipped.
-            while (reader.Read())
+            bool advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -136,6 +138,7 @@ namespace WELRORA.jalberix
                         switch (name)
                         {
                             case "Description": Description = reader.ReadElementString();
+                                advanced = true;
                                 break;
                         }
                         break;
@@ -242,8 +245,10 @@ namespace WELRORA.jalberix
 
         public override void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            bool advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -251,8 +256,10 @@ namespace WELRORA.jalberix
                         switch (name)
                         {
                             case "Description": Description = reader.ReadElementString();
+                                advanced = true;
                                 break;
                             case "ForceThreshold": string forceThreshold = reader.ReadElementString();
+                                advanced = true;
                                 // Invariant culture matches WriteXml, so a saved file reads the
                                 // same under any regional setting.
                                 ForceThreshold = Double.Parse(forceThreshold, System.Globalization.CultureInfo.InvariantCulture);
