@@ -149,7 +149,8 @@ namespace WELRORA.jalberix
         /// </summary>
         public override void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 switch (reader.NodeType)
                 {
@@ -165,10 +166,14 @@ namespace WELRORA.jalberix
                             case "RightMargin": string rightMargin = reader.ReadElementString();
                                 RightMargin = Double.Parse(rightMargin, System.Globalization.CultureInfo.InvariantCulture);
                                 break;
+                            default: reader.Read();
+                                break;
                         }
                         break;
                     case XmlNodeType.EndElement:
                         return;
+                    default: reader.Read();
+                        break;
                 }
             }
         }
