@@ -196,9 +196,8 @@ namespace WELRORA.jalberix {
 
 
         /// <summary>
-        /// Runs on a worker thread and assigns m_samples there; exceptions are caught and traced,
-        /// so RunWorkerCompleted sees no Error and still enables the UI and fills the combo boxes,
-        /// even when m_samples is null or holds the previously loaded samples.
+        /// Runs on a worker thread and assigns m_samples there; exceptions are traced and rethrown,
+        /// so RunWorkerCompleted sees the Error and leaves the UI disabled.
         /// </summary>
         void bw_DoWorkLoadSampleFiles(object sender, DoWorkEventArgs e) {
             try {
@@ -208,6 +207,7 @@ namespace WELRORA.jalberix {
             catch(Exception ex) {
                 Trace.WriteLine(Utils.DescribeException(ex));
                 Trace.Flush();
+                throw;
             }
         }
 
