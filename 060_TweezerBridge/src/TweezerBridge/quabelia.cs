@@ -707,6 +707,8 @@ namespace TweezerBridge
                     proxy = null;
                 }
             }
+            if (nrTries > maxNrTries)
+                throw secondExc ?? firstExc;
         }
         // TWEEZER COMMAND
         public static void Open()
@@ -736,6 +738,8 @@ namespace TweezerBridge
                     proxy = null;
                 }
             }
+            if (nrTries > maxNrTries)
+                throw secondExc ?? firstExc;
         }
         // TWEEZER COMMAND
         public static void Close()
@@ -765,6 +769,8 @@ namespace TweezerBridge
                     proxy = null;
                 }
             }
+            if (nrTries > maxNrTries)
+                throw secondExc ?? firstExc;
         }
         // TWEEZER COMMAND
         public static WELRORA.Interfaces.TweezerState GetState()
@@ -827,6 +833,8 @@ namespace TweezerBridge
                     proxy = null;
                 }
             }
+            if (nrTries > maxNrTries)
+                throw secondExc ?? firstExc;
         }
         // TWEEZER COMMAND
         public static void CloseApplication()
