@@ -192,7 +192,7 @@ namespace c
                         proxy = InitProxy();
                     }
                     proxy.Trigger();
-                    break;
+                    return;
                 }
                 catch (FaultException ex)
                 {
@@ -207,6 +207,7 @@ namespace c
                     proxy = null;
                 }
             }
+            throw communicationException ?? faultException;
         }
 
 
@@ -225,7 +226,7 @@ namespace c
                          proxy = InitProxy();
                     }
                     proxy.Open();
-                    break;
+                    return;
                 }
                 catch (FaultException ex)
                 {
@@ -240,6 +241,7 @@ namespace c
                     proxy = null;
                 }
             }
+            throw communicationException ?? faultException;
         }
 
         public static void Close()
@@ -257,7 +259,7 @@ namespace c
                         proxy = InitProxy();
                     }
                     proxy.Close();
-                    break;
+                    return;
                 }
                 catch (FaultException ex)
                 {
@@ -272,6 +274,7 @@ namespace c
                     proxy = null;
                 }
             }
+            throw communicationException ?? faultException;
         }
 
         public static TweezerState GetState()
