@@ -251,9 +251,10 @@ namespace WELRORA.Autograding.Service
                 foreach (KeyValuePair<int, string> rule in rules)
                 {
                     var ruleCount = rule.Key;
-                    // A value of "---" marks an unused rule line and is only reported; blank or
-                    // whitespace values are skipped silently and produce no query.
-                    if (rule.Value != "---")
+                    // A value of "---", with or without an And/Or prefix, marks an unused rule line
+                    // and is only reported; blank or whitespace values are skipped silently and
+                    // produce no query.
+                    if (rule.Value != "---" && rule.Value != "Or----" && rule.Value != "And----")
                     {
                         if (!string.IsNullOrWhiteSpace(rule.Value))
                         {
@@ -399,9 +400,9 @@ namespace WELRORA.Autograding.Service
 
                 }
 
-                // With no usable rows, analyzeRules stays true, so a result code whose rules are
-                // all empty always applies in the pull path.
-                if (analyzeRules)
+                // With no usable rows, analyzeRules stays true, but a result code whose rules are
+                // all empty never applies in the pull path.
+                if (analyzeRules && linqQueries.Count > 0)
                 {
                     GradingRule rule = resulcodeWithRules.Value;
                     tempResultcodes.Add(rule);
