@@ -263,8 +263,10 @@ namespace WELRORA.AutomationDataService.Services
 					if (definition.MACR_MethodNr != null)
 					{
 						int methodnumber = (int)definition.MACR_MethodNr;
-						// The result is used without a null check.
+						// A method number that no longer exists is skipped like a row with no method.
 						METH_Methods method = _repository.TryGetMethodByNumber(methodnumber, true);
+						if (method == null)
+							continue;
 
 						IMethod machinemethod = _repository.GetMethodSettingFromMethodNr(method.METH_MethodNr);
 
