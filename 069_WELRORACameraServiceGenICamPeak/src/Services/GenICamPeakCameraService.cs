@@ -98,14 +98,13 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
             }
         }
 
-        public override Task LoadSettingsAsync(string filePath)
+        public override async Task LoadSettingsAsync(string filePath)
         {
             // Selector setting is suppressed only while the base loader runs, and switched back on
             // afterwards, so other file operations still set FileOperationSelector.
             _parameterHandler.SkipSetFileOperationSelector(true);
-            base.LoadSettingsAsync(filePath);
+            await base.LoadSettingsAsync(filePath);
             _parameterHandler.SkipSetFileOperationSelector(false);
-            return Task.CompletedTask;
         }
 
         private void StopAcquisitionAndRevokeBuffers()
@@ -259,13 +258,15 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
             // Convert image.
             try
             {
-                // If conversion fails, the warning is logged and the unconverted image is used,
-                // although the bitmap below still treats it as 32-bit ARGB.
+                // If conversion fails, the warning is logged and the frame is skipped.
                 image = _imageConverter.Convert(image, targetPixelFormat);
             }
             catch (Exception ex)
             {
                 Logger.Logger.Warning(ex.Message);
+                image.Dispose();
+                _dataStream.QueueBuffer(buffer);
+                return Task.CompletedTask;
             }
 
             // Queue buffer so that it can be used again
@@ -283,10 +284,14 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
             var originalBitmap = new Bitmap(imageWidth, imageHeight, bytesPerPixel, System.Drawing.Imaging.PixelFormat.Format32bppArgb, image.Data());
             var colorCorrectedBitmap = CreateColorCorrectedCopy(originalBitmap);
 
-            // When nobody receives the colour-corrected bitmap, it isn't disposed here.
+            // When nobody receives the colour-corrected bitmap, it is disposed here.
             if (IsCameraTaskRunning && HasOnNewImageSubscribers())
             {
                 ReportNewBitmap(colorCorrectedBitmap, true);
+            }
+            else
+            {
+                colorCorrectedBitmap.Dispose();
             }
 
             image.Dispose();
@@ -370,6 +375,8 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
         public override void CloseCamera()
         {
             StopCamera();
+            _dataStream.Dispose();
+            _camera.Dispose();
         }
 
         public override bool HasSubSamplingSupport()
@@ -414,9 +421,15 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
             }
             catch (Exception ex)
             {
-                // On failure a close is tried, which can throw again if the file never opened.
-                PerformFileOperation(FileOperationSelection.Close);
+                // On failure a close is tried; an error from it is ignored, since the file may never have opened.
                 Logger.Logger.Error(ex.Message);
+                try
+                {
+                    PerformFileOperation(FileOperationSelection.Close);
+                }
+                catch
+                {
+                }
                 return null;
             }
         }

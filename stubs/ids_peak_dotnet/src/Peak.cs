@@ -84,8 +84,9 @@ namespace peak.core
         public Device OpenDevice(DeviceAccessType accessType) => null;
     }
 
-    public class Device
+    public class Device : IDisposable
     {
+        public void Dispose() { }
         public DataStreamDescriptorCollection DataStreams() => new DataStreamDescriptorCollection();
         public RemoteDevice RemoteDevice() => new RemoteDevice();
         public Interface ParentInterface() => new Interface();
@@ -120,8 +121,9 @@ namespace peak.core
     {
     }
 
-    public class DataStream
+    public class DataStream : IDisposable
     {
+        public void Dispose() { }
         public bool IsGrabbing() => false;
         public void StartAcquisition(AcquisitionStartMode mode, ulong numberOfImages) => throw new InvalidOperationException("No IDS peak device.");
         public void StopAcquisition(AcquisitionStopMode mode) { }
