@@ -99,10 +99,12 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
 
         private void SetLineSource()
         {
-            // Every output line is driven from UserOutput0, so all lines share one user output
-            // value.
-            _genICamNodeMap.FindNode<EnumerationNode>(GenICamParameterId.LineSource.ToString()).SetCurrentEntry("UserOutput0");
-            _genICamNodeMap.FindNode<EnumerationNode>(GenICamParameterId.UserOutputSelector.ToString()).SetCurrentEntry("UserOutput0");
+            // Each output line is driven from its own user output, matching the pin index of the
+            // selected line.
+            var selectedLine = _genICamNodeMap.FindNode<EnumerationNode>(GenICamParameterId.IOSelector.ToString()).CurrentEntry().SymbolicValue();
+            var userOutput = $"UserOutput{int.Parse(selectedLine.Substring(4)) - 2}";
+            _genICamNodeMap.FindNode<EnumerationNode>(GenICamParameterId.LineSource.ToString()).SetCurrentEntry(userOutput);
+            _genICamNodeMap.FindNode<EnumerationNode>(GenICamParameterId.UserOutputSelector.ToString()).SetCurrentEntry(userOutput);
         }
 
         /// <summary>
