@@ -42,9 +42,9 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
             new Dictionary<string, GainType>
             {
                 {GenICamParameterId.Gain.ToString(), GainType.AllAnalog},
-                {GenICamParameterId.GainB.ToString(), GainType.AllRedAnalog},
+                {GenICamParameterId.GainB.ToString(), GainType.AllBlueAnalog},
                 {GenICamParameterId.GainGb.ToString(), GainType.AllGreenAnalog},
-                {GenICamParameterId.GainGr.ToString(), GainType.AllBlueAnalog},
+                {GenICamParameterId.GainGr.ToString(), GainType.AllRedAnalog},
             };
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace WELRORA.CameraService.GenICam.Peak.Services
                 DisplayName = node.DisplayName(),
                 IsStreamable = node.IsStreamable(),
                 Visibility = (GenICamVisibility)node.Visibility(),
-				GenICamParameterType = GenICamParameterType.String,
+				GenICamParameterType = GenICamParameterType.Enum,
             };
 
             // Only entries that are currently available are offered as choices.
