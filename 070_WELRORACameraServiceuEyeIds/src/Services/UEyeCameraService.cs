@@ -288,8 +288,8 @@ namespace WELRORA.CameraService.uEyeIds.Services
 
         /// <summary>
         /// Frame handler of the capture: the newest image memory is copied into a bitmap that goes
-        /// to the new-image subscribers, and the frame rate is measured. The first frame after
-        /// StopStreaming detaches the handler and ends streaming.
+        /// to the new-image subscribers, and the frame rate is measured. A frame that reaches the
+        /// handler after StopStreaming has cleared the flag reports nothing.
         /// </summary>
         private void OnNewCameraFrame(object sender, EventArgs e)
         {
@@ -351,9 +351,14 @@ namespace WELRORA.CameraService.uEyeIds.Services
         /// <inheritdoc/>
         public override void StopStreaming()
         {
-            // Only clears the task flag; capture is not stopped and the frame handler stays
-            // attached.
+            // Detaches the frame handler, stops capture and ends streaming here, since no frame
+            // reaches the handler once capture has stopped.
             IsCameraTaskRunning = false;
+            _camera.EventFrame -= this.OnNewCameraFrame;
+            _errorHandler.CheckStatus(_camera.Acquisition.Stop, DeviceParameter.FORCE_VIDEO_STOP);
+            IsCameraStreaming = false;
+            StreamingStoppedEvent.Set();
+            ResetFrameRateCalculation();
         }
 
         /// <inheritdoc/>
