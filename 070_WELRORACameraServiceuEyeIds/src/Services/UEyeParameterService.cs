@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using uEye;
 using uEye.Defines;
@@ -64,8 +65,8 @@ namespace WELRORA.CameraService.uEyeIds.Services
         private (int, int, int, int)? _currentAOI;
 
         /// <summary>
-        /// These entries are static, so every instance shares them. GetParameter writes Name,
-        /// DisplayName, Description and Access into them on each call. Only ids listed here are
+        /// These entries are static, so every instance shares them. GetParameter copies an entry on
+        /// each call and writes Name, DisplayName, Description and Access into the copy. Only ids listed here are
         /// returned by GetAllParameters or resolved by GetParameter.
         /// </summary>
         private static readonly Dictionary<GenICamParameterId, GenICamParameter> Parameters = new Dictionary<GenICamParameterId, GenICamParameter>
@@ -155,7 +156,7 @@ namespace WELRORA.CameraService.uEyeIds.Services
             if (!_cameraDimensionsInitialized) { InitializeCameraDimensions(camera); }
             if (!Parameters.ContainsKey(parameterId)) { return null; }
 
-            GenICamParameter parameter = Parameters[parameterId];
+            GenICamParameter parameter = CopyTemplate(Parameters[parameterId]);
             // A parameter with no declared access is reported as read-write. Read-only entries
             // keep their declared access.
             if (parameter.Access == GenICamAccessType.NI)
@@ -772,6 +773,12 @@ namespace WELRORA.CameraService.uEyeIds.Services
             parameterConverted.Value = Convert.ToDouble(currentValue);
             parameterConverted.Range = new GenICamRange<double> { Current = Convert.ToDouble(currentValue), Maximum = Convert.ToDouble(max), Minimum = Convert.ToDouble(min), StepSize = Convert.ToDouble(inc) };
             return parameterConverted;
+        }
+
+        private static GenICamParameter CopyTemplate(GenICamParameter template)
+        {
+            MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance);
+            return (GenICamParameter)memberwiseClone.Invoke(template, null);
         }
 
         private string SplitCamelCase(string camelCasedString)
