@@ -176,9 +176,9 @@ namespace WELRORA.CameraService.UI.ViewModels
 
         private void UpdateImageFormat(ImageFormatType imageFormat)
         {
-            // With no preview only the property changes; the camera and focus area stay as they
-            // are.
-            if (_cameraPreview == null)
+            // With no preview or no camera only the property changes; the camera and focus area
+            // stay as they are.
+            if (_cameraPreview?.Camera == null)
             {
                 return;
             }
