@@ -209,6 +209,7 @@ namespace WELRORA.CameraService.UI.ViewModels
             // Clearing ToolOverlay makes the next DrawTool build a fresh pair of canvases instead
             // of reusing the old rotating one.
             ToolOverlay = null;
+            _rotatingOverlay?.Children.Clear();
             _rotatingOverlay = null;
         }
 
