@@ -227,16 +227,17 @@ namespace WELRORA.CameraService.UI.ViewModels
         /// <summary>
         /// Overall load. Pause live streaming - if used - to see the color enhancements.
         /// </summary>
-        private void OnWindowLoad()
+        private async void OnWindowLoad()
         {
             if (_camera == null)
             {
                 return;
             }
 
-            // The call is not awaited, so the window can show before the stream has actually
-            // paused.
-            _camera.PauseStreamingAsync();
+            // The window can show before the stream has actually paused, so the editing flag is
+            // queried again once the pause has completed.
+            await _camera.PauseStreamingAsync();
+            RaisePropertyChanged(nameof(IsMatrixEditingEnabled));
         }
 
         /// <summary>
@@ -259,7 +260,7 @@ namespace WELRORA.CameraService.UI.ViewModels
         {
             // Only a user-defined matrix is written back; any other type returns without touching
             // the device.
-            if (_camera == null || ColorCorrectionTypes[SelectedColorCorrectionTypeIndex] != ColorCorrectionMatrixType.UserDefined.ToString())
+            if (_camera == null || ColorCorrectionTypes == null || ColorCorrectionTypes[SelectedColorCorrectionTypeIndex] != ColorCorrectionMatrixType.UserDefined.ToString())
             {
                 return;
             }
