@@ -31,6 +31,8 @@ namespace WELRORA.DatabaseFunctionality {
 
         public string MACR_ApplicationName { get; set; }
 
+        public string MACR_AutomationName { get; set; }
+
         public int MACR_AutomationNr { get; set; }
 
         public bool MACR_Continuous { get; set; }
@@ -54,6 +56,7 @@ namespace WELRORA.DatabaseFunctionality {
         public MACR_Automations_XML(MACR_Automations automation) {
             this.EntityKey = automation.EntityKey;
             this.MACR_ApplicationName = automation.MACR_ApplicationName;
+            this.MACR_AutomationName = automation.MACR_AutomationName;
             this.MACR_AutomationNr = automation.MACR_AutomationNr;
             this.MACR_Continuous = automation.MACR_Continuous;
             // Bytes are decoded as UTF-8, so the round trip is exact only when the stored bytes
@@ -76,6 +79,7 @@ namespace WELRORA.DatabaseFunctionality {
             MACR_Automations automation = new MACR_Automations();
             automation.EntityKey = this.EntityKey;
             automation.MACR_ApplicationName = this.MACR_ApplicationName;
+            automation.MACR_AutomationName = this.MACR_AutomationName;
             automation.MACR_AutomationNr = this.MACR_AutomationNr;
             automation.MACR_Continuous = this.MACR_Continuous;
             automation.MACR_MaxSpeed = this.CDataToBytes(this.MACR_MaxSpeed);
