@@ -561,11 +561,11 @@ namespace WELRORA.DatabaseFunctionality
                     }
                     else
                     {
-                        // A method is marked as filtered when it has an exclusion row for any user
-                        // group other than the current user's.
+                        // A method is marked as filtered when it has an exclusion row for the
+                        // current user's group.
                         IQueryable<int> filteronusersgroup =
                             from meug in _dataContext.MEUG_MethodsNotForUserGroup
-                            where (meug.MEUG_MethodNr == spcmethod.MethodNr && meug.MEUG_UserGroupNr != currentUserGroupNr)
+                            where (meug.MEUG_MethodNr == spcmethod.MethodNr && meug.MEUG_UserGroupNr == currentUserGroupNr)
                             select meug.MEUG_MethodNr;
                         spcmethod.FilteredForUserGroup = filteronusersgroup.Contains(spcmethod.MethodNr);
                     }
