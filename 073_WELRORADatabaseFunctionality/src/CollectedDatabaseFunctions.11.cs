@@ -232,7 +232,7 @@ namespace WELRORA.DatabaseFunctionality
                                 // are skipped even when the force range matches.
                                 if (newmethodsettings is IMethodPull || newmethodsettings is IMethodShear)
                                 {
-                                    if (tsDatabaseActivity.TraceInfo)
+                                    if (tsDatabaseActivity?.TraceInfo ?? false)
                                         System.Diagnostics.Trace.WriteLine(string.Format(" Method: {0}: {1}", newmethodsettings.ToString(), ((IMethodRequiringBondTester)newmethodsettings).IsSensorAssemblySuitable(sensorassembly) ? "suitable" : "not suitable"));
                                     // The sensor must suit the method and also pass the serial
                                     // number check for this method number.
