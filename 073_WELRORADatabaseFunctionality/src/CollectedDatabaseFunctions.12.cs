@@ -128,6 +128,7 @@ namespace WELRORA.DatabaseFunctionality
                     TryGetDatesandTimesfromSampleNr(dbsample.SAMP_SampNr, out date, out time, out datelastmeas, out timelastmeas);
                     dbsample.SAMP_EndDate = datelastmeas;
                     dbsample.SAMP_EndTime =  timelastmeas;
+                    SavePendingChanges();
                     sample.UpdateAfterOpenOrCloseSample();
                 }
             }
@@ -610,13 +611,37 @@ namespace WELRORA.DatabaseFunctionality
 
                     Trace.WriteLine((String.Format("{0} samples will be deleted", query.Count())));
 
-                    foreach (var selection in query)
+                    // The join gives a sample once per old measurement, so the list is made
+                    // distinct and read in full before saving. Each sample is deleted with its
+                    // measurements, their positions and results, and saved before its result
+                    // files are removed.
+                    foreach (var selection in query.Distinct().ToList())
                     {
+                        int sampleNr = selection.SAMP_SampNr;
+                        foreach (MRPO_MeasurementPositions position in _dataContext.MRPO_MeasurementPositions.Where(mpos => mpos.MRPO_SampleNr == sampleNr).ToList())
+                        {
+                            _dataContext.DeleteObject(position);
+                        }
+                        foreach (MEAS_Measurements measurement in GetMeasurementsForSampleNr(sampleNr, null))
+                        {
+                            foreach (MRES_MeasurementResults result in GetMeasurementResults(measurement.MEAS_SampleNr, measurement.MEAS_MeasurementNr))
+                            {
+                                _dataContext.DeleteObject(result);
+                            }
+                            _dataContext.DeleteObject(measurement);
+                        }
                         _dataContext.DeleteObject(selection);
+                        SavePendingChanges();
+                        // A failed save is only reported, so the files of a sample still stored
+                        // are kept.
+                        if (_dataContext.SAMP_Samples.Any(samp => samp.SAMP_SampNr == sampleNr))
+                        {
+                            continue;
+                        }
 
                         // Result files of the sample are found by a name pattern in the results
                         // directory, and every match is deleted.
-                        string samplepattern = DeletePatternSample(selection.SAMP_SampNr);
+                        string samplepattern = DeletePatternSample(sampleNr);
                         string[] deletefiles = Directory.GetFiles(_databaseFunctionalityParameters.ResultsDir, samplepattern);
                         foreach (string filename in deletefiles)
                         {
