@@ -203,8 +203,49 @@ namespace WELRORA.DatabaseFunctionality
 
             Utils.ReportProgress("Restoring database from '" + srcDir + "' via separate process with admin privileges ...");
 
-            List<string> offlineCommands = GetCommandsRestore(srcDir, dstDir, automaticBackupDirectoryDatabase);
-            this.ExecuteOfflineDatabaseCommands(offlineCommands);
+            if (isLocalDB)
+            {
+                SqlConnectionStringBuilder localDBconnectionStringBuilder = connection.ToSqlConnectionStringBuilder();
+                if (localDBconnectionStringBuilder != null)
+                {
+                    string instanceName = localDBconnectionStringBuilder.DataSource.Replace(@"(localdb)\", "");
+                    using (SqlLocalDbApi localDb = new SqlLocalDbApi())
+                    {
+                        ISqlLocalDbInstanceInfo instanceInfo = localDb.GetInstanceInfo(instanceName);
+                        ISqlLocalDbInstanceManager instance = instanceInfo.Manage();
+
+                        // The LocalDb instance is stopped so its files can be replaced. It is always
+                        // started again afterwards, even if it was not running before.
+                        if (instanceInfo.IsRunning)
+                        {
+                            instance.Stop();
+                        }
+                        try
+                        {
+                            if (this.backupPriorToRestore)
+                            {
+                                foreach (var file in Directory.GetFiles(dstDir))
+                                {
+                                    File.Copy(file, Path.Combine(automaticBackupDirectoryDatabase, Path.GetFileName(file)), true);
+                                }
+                            }
+                            foreach (var file in Directory.GetFiles(srcDir))
+                            {
+                                File.Copy(file, Path.Combine(dstDir, Path.GetFileName(file)), true);
+                            }
+                        }
+                        finally
+                        {
+                            instance.Start();
+                        }
+                    }
+                }
+            }
+            else
+            {
+                List<string> offlineCommands = GetCommandsRestore(srcDir, dstDir, automaticBackupDirectoryDatabase);
+                this.ExecuteOfflineDatabaseCommands(offlineCommands);
+            }
         }
 
         private void ExecuteOfflineDatabaseCommands(IEnumerable<string> offlineCommands)
