@@ -714,6 +714,12 @@ namespace WELRORA.DatabaseFunctionality
                 // returns 12.
                 _dataContext.AddObject("MACR_Automations", auto);
                 SavePendingChanges();
+                // A failed save only reports the error and detaches every entity, so an automation
+                // that was not stored is not handed back as if it were.
+                if (auto.EntityState == EntityState.Detached)
+                {
+                    throw new CollectedDatabaseFunctionsException("The new automation could not be saved", ApplicationErrorsDb.Unspecified);
+                }
 
                 auto.MACR_AutomationName = $"{auto.MACR_AutomationName} {GetLatestAutomationNr()}";
                 SavePendingChanges();
