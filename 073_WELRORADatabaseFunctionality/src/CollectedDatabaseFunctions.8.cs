@@ -104,13 +104,14 @@ namespace WELRORA.DatabaseFunctionality
                                                             (field, ffld) => new { field, ffld })
                                          .Where(h => h.ffld.FFLD_FormNr == formnr)
                                          .OrderBy(h => h.ffld.FFLD_LineNr)
-                                         .Select(h => h.field);
+                                         .Select(h => h.field)
+                                         .ToList();
 
                 // Detached fields are no longer tracked by the context, so changes to them are not
-                // saved by SavePendingChanges.
+                // saved by SavePendingChanges. A field on several lines is detached once.
                 if (detachfields)
                 {
-                    foreach (FIELD_Fields field in fields)
+                    foreach (FIELD_Fields field in fields.Distinct())
                     {
                         _dataContext.Detach(field);
                     }
@@ -468,6 +469,10 @@ namespace WELRORA.DatabaseFunctionality
             if (meas != null)
             {
                 var newmeas = TransferMeasurement(meas, samplenr);
+                if (newmeas == null)
+                {
+                    return null;
+                }
                 newmeas.SetSPCResults(false);
                 // TransferMeasurement does not set the result code, so it is taken from the source
                 // object.
