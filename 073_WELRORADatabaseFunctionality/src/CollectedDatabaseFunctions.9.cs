@@ -357,7 +357,8 @@ namespace WELRORA.DatabaseFunctionality
                     // A measurement that carries an exception is still stored, but it is marked
                     // disabled.
                     measdb.MEAS_Disabled = (meas.Ex != null);
-                    measdb.MEAS_Remark = meas.Ex?.Message;
+                    if (meas.Ex != null)
+                        measdb.MEAS_Remark = meas.Ex.Message;
 
                     if (toolCounter != null)
                         measdb.MEAS_ToolCounter = ++(toolCounter);
@@ -482,7 +483,10 @@ namespace WELRORA.DatabaseFunctionality
                                     // Any other ISPCMeasurementResult is copied into a new
                                     // MRES_MeasurementResults row.
                                     if (spcresult is MRES_MeasurementResults)
+                                    {
                                         _dataContext.AddObject("MRES_MeasurementResults", spcresult);
+                                        spcresults.Add(spcresult);
+                                    }
                                     else
                                     {
                                         var result = new MRES_MeasurementResults();
@@ -509,7 +513,7 @@ namespace WELRORA.DatabaseFunctionality
                             }
                         }
                     }
-                    // Only the tracked results and the newly copied results end up in the list
+                    // Only the tracked, newly attached and newly copied results end up in the list
                     // handed to SetSPCResults.
                     meas.SetSPCResults(spcresults);
                     meas.SetSPCResults(true);
