@@ -237,7 +237,7 @@ namespace WELRORA.DatabaseFunctionality
             }
             else
             {
-                return $"SELECT * FROM View_Query WHERE MEAS_Index IN (SELECT TOP {limitNrRecords.Value} MEAS_Index FROM MEAS_Measurements WHERE MEAS_Measurements.MEAS_SampleNr{whereClause} ORDER BY MEAS_SampleNr DESC,MEAS_MeasurementNr) ORDER BY View_Query.MRES_SampleNr, View_Query.MRES_MeasurementNr";
+                return $"SELECT * FROM View_Query WHERE MEAS_Index IN (SELECT TOP {limitNrRecords.Value} MEAS_Index FROM MEAS_Measurements WHERE MEAS_Measurements.MEAS_SampleNr {whereClause} ORDER BY MEAS_SampleNr DESC,MEAS_MeasurementNr) ORDER BY View_Query.MRES_SampleNr, View_Query.MRES_MeasurementNr";
             }
         }
 
