@@ -391,7 +391,16 @@ namespace WELRORA.DatabaseFunctionality
                                 methodToSaveInDb.METH_ModificationDate = modificationdate;
                                 methodToSaveInDb.METH_ModificationTime = modificationtime;
 
-                                _dataContext.SaveChanges();
+                                try
+                                {
+                                    _dataContext.SaveChanges();
+                                }
+                                catch (UpdateException)
+                                {
+                                    // Remove the unsaved method from the shared context so later saves are not affected.
+                                    _dataContext.Detach(methodToSaveInDb);
+                                    throw;
+                                }
                             }
 
                             // The list returns the method as read back from the database, not the
