@@ -180,12 +180,12 @@ namespace WELRORA.DatabaseFunctionality
             lock (this.syncObject)
             {
                 MACR_Automations sourceAutomation = automationHelper.AutomationScript;
-                // This keeps the source number only until a new automation is inserted. After that
-                // it is replaced by the new database number, which all child rows are linked to.
+                // This keeps the source number only until the target automation is known. After that
+                // it is replaced by the target's database number, which all child rows are linked to.
                 int automationNumber = automationHelper.AutomationScript.MACR_AutomationNr;
 
                 // overwrite automation with same name
-                System.Collections.Generic.List<MACR_Automations> allAutomationsWithAutomationName = this.GetAllAutomationsWithAutomationName(newAutomationName);
+                System.Collections.Generic.List<MACR_Automations> allAutomationsWithAutomationName = this.GetAllAutomationsWithAutomationName(newAutomationName ?? sourceAutomation.MACR_AutomationName);
                 MACR_Automations theOtherAutomation = null;
                 // The existing automation is overwritten only when checking is requested and
                 // exactly one automation has the name. With zero or several matches, a new
@@ -201,6 +201,7 @@ namespace WELRORA.DatabaseFunctionality
                     // number.
                     this.CopyAllAutomationFieldValuesExceptAutomationName(automationHelper.AutomationScript, theOtherAutomation, importExportPreparer, convertLeadframeLoadEntryToSetUseLeadframeEntries);
                     this.SavePendingChanges();
+                    automationNumber = theOtherAutomation.MACR_AutomationNr;
                 }
                 else
                 {
@@ -219,7 +220,6 @@ namespace WELRORA.DatabaseFunctionality
                     // Old-format imports still hold separate entry, pattern and fiducial rows.
                     // These rows are attached to the new automation number before any conversion.
                     this.Compatibility511importAutomationEntries(automationHelper, automationNumber); // still hold AutomationEntries instead of 'FiducialAtAlignStation'
-                    this.Compatibility511importPatterns(automationHelper, automationNumber);
                     this.Compatibility511importPatternEntries(automationHelper, automationNumber);
                     this.Compatibility511importFiducialEntries(automationHelper, automationNumber);
 
@@ -314,9 +314,8 @@ namespace WELRORA.DatabaseFunctionality
                 }
             }
 
-            // This block runs even when the insert returned null, because it uses
-            // newSampleDefinition without checking it.
-            if (sampleDefinition.MACR_FormNr != null)
+            // This block is skipped when the insert returned null.
+            if (newSampleDefinition != null && sampleDefinition.MACR_FormNr != null)
             {
                 newSampleDefinition.MACR_FormNr = sampleDefinition.MACR_FormNr;
                 // A form number that does not exist in this database is cleared rather than kept.
@@ -423,8 +422,8 @@ namespace WELRORA.DatabaseFunctionality
         }
 
         /// <summary>
-        /// This adds the same pattern objects as Compatibility511importPatternEntries, which is
-        /// called right after it for the same helper.
+        /// This adds the same pattern objects as Compatibility511importPatternEntries, so only
+        /// one of the two is called for a helper.
         /// </summary>
         private void Compatibility511importPatterns(AutomationHelper automationHelper, int automationNumber)
         {
