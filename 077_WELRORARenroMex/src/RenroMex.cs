@@ -93,7 +93,7 @@ namespace WELRORA.RenroMex
 
         /// <summary>
         /// Static, so every instance, including sample exports, shares one interface; Init creates
-        /// it only once and Dispose on any instance disposes it for all.
+        /// it when missing and Dispose on any instance disposes and clears it for all.
         /// </summary>
         private static IFXHPSActiveEquipmentInterface IFXInterface;
 
@@ -147,7 +147,10 @@ namespace WELRORA.RenroMex
         public void Dispose()
         {
             if (IFXInterface != null)
+            {
                 IFXInterface.Dispose();
+                IFXInterface = null;
+            }
         }
 
         public UIElement GetUserControlExportSettings()
