@@ -128,9 +128,9 @@ namespace WELRORA.ImageProcessing.Models
                     // ReducedProcessedImage keeps its previous value.
                     using (HObject regionReduced = HOperatorSetHelpers.ReduceDomain(UnreducedProcessedImage, _inputRegion))
                     {
-                        // The setter clones once more, so the temporary from ReduceDomain can be
+                        // The setter clones it, so the temporary from ReduceDomain can be
                         // disposed by the using block.
-                        ReducedProcessedImage = regionReduced?.Clone();
+                        ReducedProcessedImage = regionReduced;
                     }
 
                 }
