@@ -331,7 +331,7 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                                                                         new HalconDrawingData
                                                                         {
                                                                             Color = procData.CircleColor,
-                                                                            HalconObject = resText,
+                                                                            HalconObject = resText.Clone(),
                                                                             Mode = "fill"
                                                                         });
                                                                 }
@@ -345,21 +345,21 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                                                                         new HalconDrawingData
                                                                         {
                                                                             Color = procData.LineColor,
-                                                                            HalconObject = resText,
+                                                                            HalconObject = resText.Clone(),
                                                                             Mode = "fill"
                                                                         });
                                                                 }
                                                             }
                                                         }
 
-                                                        // The line regions are added while still inside
-                                                        // their using blocks, so the drawing list holds
-                                                        // objects that are disposed once these blocks end.
+                                                        // The line regions are added as copies, so the
+                                                        // drawing list keeps valid objects after these
+                                                        // using blocks end.
                                                         viewmodeldrawingitems.DrawingItems.Add(
                                                                                 new HalconDrawingData
                                                                                 {
                                                                                     Color = ENColors.blue,
-                                                                                    HalconObject = yLineDiagonal,
+                                                                                    HalconObject = yLineDiagonal.Clone(),
                                                                                     Mode = "fill"
                                                                                 });
                                                     }
@@ -368,7 +368,7 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                                                         new HalconDrawingData
                                                         {
                                                             Color = procData.LineColor,
-                                                            HalconObject = xLineDiagonal,
+                                                            HalconObject = xLineDiagonal.Clone(),
                                                             Mode = "fill"
                                                         });
                                                 }
@@ -377,7 +377,7 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                                                     new HalconDrawingData
                                                     {
                                                         Color = procData.LineColor,
-                                                        HalconObject = lineSum,
+                                                        HalconObject = lineSum.Clone(),
                                                         Mode = "fill"
                                                     });
                                             }
@@ -387,7 +387,7 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                                                 new HalconDrawingData
                                                 {
                                                     Color = procData.LineColor,
-                                                    HalconObject = rectangle,
+                                                    HalconObject = rectangle.Clone(),
                                                     Mode = "margin"
                                                 });
                                         }
