@@ -60,10 +60,10 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
                         else
                         {
                             // If the image does not have exactly three channels,
-                            // GetColorSpaceChannel returns null, and that null is assigned to the
-                            // image.
-                            using (var img = GetColorSpaceChannel(imageprocessdata.ReducedProcessedImage, command.ColorSpace, command.ChannelNr)) imageprocessdata.ReducedProcessedImage = img;
-                            using (var img = GetColorSpaceChannel(imageprocessdata.UnreducedProcessedImage, command.ColorSpace, command.ChannelNr)) imageprocessdata.UnreducedProcessedImage = img;
+                            // GetColorSpaceChannel returns null, and the image is then left as
+                            // it is.
+                            using (var img = GetColorSpaceChannel(imageprocessdata.ReducedProcessedImage, command.ColorSpace, command.ChannelNr)) if (img != null) imageprocessdata.ReducedProcessedImage = img;
+                            using (var img = GetColorSpaceChannel(imageprocessdata.UnreducedProcessedImage, command.ColorSpace, command.ChannelNr)) if (img != null) imageprocessdata.UnreducedProcessedImage = img;
                         }
                     }
                 }
