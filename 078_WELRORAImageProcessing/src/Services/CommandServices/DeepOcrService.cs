@@ -141,11 +141,10 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
                                             var numofwords = words_word.Count();
                                             for (int i = 0; i < numofwords; i++)
                                             {
-                                                // The contour is disposed when this using block
-                                                // ends, while OCRRegion keeps a reference to it. Any
-                                                // later use of Region depends on how the helper and
-                                                // HALCON handle a disposed object.
-                                                using (HObject region = HOperatorSetHelpers.GenRectangle2ContourXld((double)row[i], (double)col[i], (double)phi[i], (double)length1[i], (double)length2[i]))
+                                                // The contour is not disposed here, because
+                                                // OCRRegion keeps a reference to it and later use
+                                                // of Region needs the object to stay alive.
+                                                HObject region = HOperatorSetHelpers.GenRectangle2ContourXld((double)row[i], (double)col[i], (double)phi[i], (double)length1[i], (double)length2[i]);
                                                 {
                                                     using (var hypotenuse = HOperatorSetHelpers.TupleHypot(length1[i], length2[i]))
                                                     {
