@@ -308,7 +308,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices {
                         // .D reads the tuple as a single double.
                         var distance = Math.Sqrt((rowdist * rowdist + coldist * coldist).D);
 
-                        this.AddDefaultMeasurementsForAOIView(processData, sourcelabel, centerrow.D, centercol.D, rowdist.D, coldist.D);
+                        this.AddDefaultMeasurementsForAOIView(processData, sourcelabel, centerrow.D, centercol.D, Math.Abs(rowdist.D), Math.Abs(coldist.D));
 
                         if (manhattan) {
                             // The Manhattan form sums the absolute centroid offsets, so offsets of
