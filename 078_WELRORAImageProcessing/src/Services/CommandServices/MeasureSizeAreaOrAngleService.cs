@@ -133,11 +133,11 @@ namespace WELRORA.ImageProcessing.Services.CommandServices {
                                     areacenters.TryGetValue("row", out var rowresults1);
                                     areacenters.TryGetValue("column", out var colresults2);
                                     using (var smallestRectangle2 = HOperatorSetHelpers.SmallestRectangle2(union)) {
-                                        // Phi and both half-lengths are read from the per-contour
-                                        // rectangle results computed above.
-                                        smallestRectangle2XLD.TryGetValue("phi", out var phi);
-                                        smallestRectangle2XLD.TryGetValue("length1", out var length1);
-                                        smallestRectangle2XLD.TryGetValue("length2", out var length2);
+                                        // Phi and both half-lengths are read from the rectangle
+                                        // of the union.
+                                        smallestRectangle2.TryGetValue("phi", out var phi);
+                                        smallestRectangle2.TryGetValue("length1", out var length1);
+                                        smallestRectangle2.TryGetValue("length2", out var length2);
 
                                         // Width is the smaller of twice length1 and twice the sum
                                         // of all component length1 values. With a single component
