@@ -208,7 +208,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
         /// <summary>
         /// Copies the flags and the thresholds. The first threshold is copied into the clone's
         /// existing default entry if it has one, so the clone does not end up with an extra leading
-        /// threshold. The later threshold objects are added as the same instances, not copies.
+        /// threshold. The later thresholds are added as new copies, not the same instances.
         /// </summary>
         public ThresholdImageProcessingCommand CloneThresholdImageProcessingCommand(ThresholdImageProcessingCommand command)
         {
@@ -227,14 +227,14 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
                     Threshold originalFirstThreshold = cloned.Thresholds.FirstOrDefault();
                     if (originalFirstThreshold == null)
                     {
-                        cloned.Thresholds.Add(t);
+                        cloned.Thresholds.Add(ThresholdSerializationHelper.Clone(t));
                     }
                     else
                     {
                         ThresholdSerializationHelper.CopyProperties(t, originalFirstThreshold);
                     }
                 }
-                else cloned.Thresholds.Add(t);
+                else cloned.Thresholds.Add(ThresholdSerializationHelper.Clone(t));
 
                 iterator++;
             }
