@@ -555,8 +555,8 @@ namespace WELRORA.ImageProcessing.ViewModels
                 else
                 {
                     // With exactly one service it is taken directly. An empty dictionary makes
-                    // FirstOrDefault return a default pair whose Value is null, so this throws.
-                    SelectedAnalysisService = _analysisservices.FirstOrDefault().Value.Item2;
+                    // FirstOrDefault return a default pair whose Value is null, so no service is selected.
+                    SelectedAnalysisService = _analysisservices.FirstOrDefault().Value?.Item2;
                 }
             }
 
@@ -1237,9 +1237,8 @@ namespace WELRORA.ImageProcessing.ViewModels
         }
 
         /// <summary>
-        /// Loads an .aoi.xml file into the current program object, then appends its steps to the
-        /// displayed list. The existing list is not cleared first, so loading twice shows both
-        /// programs.
+        /// Loads an .aoi.xml file into the current program object, then shows its steps in place
+        /// of the displayed list.
         /// </summary>
         private void ProcessFileBrowser()
         {
@@ -1251,6 +1250,7 @@ namespace WELRORA.ImageProcessing.ViewModels
                 {
                     _imageprocessingprogramservice.SerializeFromXmlFile(filepath, _imageProcessingProgram, _imageprocessservicedictionary);
 
+                    ImageProcessingCommandList.Clear();
                     SetViewModelProperties();
 
                     ProcessFilePath = filepath;
@@ -1547,9 +1547,8 @@ namespace WELRORA.ImageProcessing.ViewModels
         }
 
         /// <summary>
-        /// In batch mode, moves to the next image and wraps to the first after the last. Resetting
-        /// the index to 0 and then stepping forward loads index 1, so when it wraps the first file
-        /// is skipped. Example: with 3 files it goes 0, 1, 2, 1, 2.
+        /// In batch mode, moves to the next image and wraps to the first after the last. Example:
+        /// with 3 files it goes 0, 1, 2, 0, 1.
         /// </summary>
         private void LoopNextBatchImage()
         {
@@ -1558,10 +1557,13 @@ namespace WELRORA.ImageProcessing.ViewModels
             {
                 TaskServices.PerformInvokeDispatcherAction(() =>
                 {
-                    BatchNextImage();
-                    if (!IsNextBatchImageEnabled)
+                    if (IsNextBatchImageEnabled)
                     {
-                        SelectedBatchImageIndex = 0;
+                        BatchNextImage();
+                    }
+                    else if (BatchFileImageList != null)
+                    {
+                        SelectedBatchImageIndex = -1;
                         BatchNextImage();
                     }
                 }, nameof(LoopNextBatchImage));
