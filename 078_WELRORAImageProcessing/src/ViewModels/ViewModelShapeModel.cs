@@ -674,10 +674,10 @@ namespace WELRORA.ImageProcessing.ViewModels
       {
         if (this.ShapeModelCommand.FindNrMatches != value)
         {
-          // The notification is raised before the model is updated, so a listener that reads back
-          // FindNrMatches during the event still sees the old value.
-          this.OnPropertyChanged(nameof(this.FindNrMatches));
+          // The model is updated before the notification is raised, so a listener that reads back
+          // FindNrMatches during the event sees the new value.
           this.ShapeModelCommand.FindNrMatches = value;
+          this.OnPropertyChanged(nameof(this.FindNrMatches));
         }
       }
     }
@@ -1110,9 +1110,8 @@ namespace WELRORA.ImageProcessing.ViewModels
       for (int l = 0; l < _encontrastvalues.Count; l++)
       {
         ENAutoContrasts metric = _encontrastvalues[l];
-        // Each value is cast to ENContrasts to get its text, so this relies on the two enums
-        // lining up value for value.
-        encontrastdescriptions.Add(EnumUtils.stringValueOf((ENContrasts)metric));
+        // Each value's own text is used, matching the texts of AutoContrastChoices.
+        encontrastdescriptions.Add(EnumUtils.stringValueOf(metric));
       }
       return encontrastdescriptions;
     }
@@ -1123,10 +1122,9 @@ namespace WELRORA.ImageProcessing.ViewModels
     private void Init()
     {
       // Converts stored fractions to the tenths scale the dialog shows, e.g. a stored score of 0.7
-      // is shown as 7. These go through the setters, so a stored FindMinScore of 0.2 or lower,
-      // shown as 2 or lower, raises the warning box while the dialog is still being built, and a
-      // cancel there leaves the shown value at 0.
-      this.FindMinScore = this.ShapeModelCommand.FindMinScore * 10.0;
+      // is shown as 7. FindMinScore is set on its field directly, so a stored value of 0.2 or
+      // lower is shown as stored without a warning box while the dialog is being built.
+      _findMinScore = this.ShapeModelCommand.FindMinScore * 10.0;
       this.MinScore = this.ShapeModelCommand.MinScore * 10.0;
       this.FindNrMatches = this.ShapeModelCommand.FindNrMatches;
       this.FindMaxOverlap = this.ShapeModelCommand.FindMaxOverlap * 10.0;
