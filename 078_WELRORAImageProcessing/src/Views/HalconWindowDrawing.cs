@@ -527,13 +527,12 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
 
 
         /// <summary>
-        /// The Loaded and Unloaded handlers are detached here, so a later load of this instance
-        /// won't call LoadHalconControl again.
+        /// The Loaded and Unloaded handlers stay attached here, so a later load of this instance
+        /// calls LoadHalconControl again.
         /// </summary>
         private void HalconWindowDrawing_Unloaded(object sender, RoutedEventArgs e)
         {
             UnLoadHalconControl();
-            UnloadEventHandlers();
         }
 
 
@@ -553,6 +552,7 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
             if(disposing)
             {
                 UnLoadHalconControl();
+                UnloadEventHandlers();
             }
         }
         public new void Dispose()
@@ -785,7 +785,10 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
         {
             if (!_unloading && bmp != null)
             {
-                BackGroundImage = ImageConversionHelpers.Bitmap2HObjectBpp32(bmp);
+                using (var convertedImage = ImageConversionHelpers.Bitmap2HObjectBpp32(bmp))
+                {
+                    BackGroundImage = convertedImage;
+                }
             }
         }
 
@@ -825,11 +828,11 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
 
 
         /// <summary>
-        /// Texts are redrawn only when at least one drawing item exists.
+        /// Redraws all drawing items and then all texts.
         /// </summary>
         private void Redraw()
         {
-            if (!_unloading && _drawingObjects.Count > 0 && HalconWindow is HWindow hWindow)
+            if (!_unloading && HalconWindow is HWindow hWindow)
             {
                 foreach (var drawingData in _drawingObjects)
                 {
@@ -1082,8 +1085,8 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
         /// <summary>
         /// Removes entries starting at oldstartingindex, one per removed item. It assumes the local
         /// list mirrors the bound collection's order. Each Remove shifts the later entries down,
-        /// yet the index still moves on by offset. For two items removed at index 1, it removes [1]
-        /// and then [2] of the shortened list. Indexes past the end are skipped silently.
+        /// so every removal takes the entry at oldstartingindex. Indexes past the end are skipped
+        /// silently.
         /// </summary>
         private void RemoveDrawingItems(IEnumerable items, int oldstartingindex)
         {
@@ -1097,9 +1100,9 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
             {
                 // Guards against a removal index that falls outside the local list, for example
                 // when an earlier Add was dropped during unloading or had no HWindow.
-                if (_drawingObjects.Count > oldstartingindex + offset)
+                if (_drawingObjects.Count > oldstartingindex)
                 {
-                    var drawingData = _drawingObjects[oldstartingindex + offset];
+                    var drawingData = _drawingObjects[oldstartingindex];
                     _drawingObjects.Remove(drawingData);
                     // Disposes the HALCON objects of the removed entry, so the caller's item must
                     // not use them afterwards.
@@ -1128,9 +1131,9 @@ namespace WELRORA.ImageProcessing.Models.HalconDrawingWindow
             int offset = 0;
             foreach (var item in items)
             {
-                if (_textObjects.Count > oldstartingindex + offset)
+                if (_textObjects.Count > oldstartingindex)
                 {
-                    var textData = _textObjects[oldstartingindex + offset];
+                    var textData = _textObjects[oldstartingindex];
                     _textObjects.Remove(textData);
                 }
 
