@@ -50,7 +50,7 @@ namespace WELRORA.Keyence.TouchdownPositionSensor.HelperClasses
 				// becomes "+000000250".
 				int dataValueRounded = (int)Math.Round(dataValueToSent);
 
-	            string dataValueAsString = string.Format(CultureInfo.InvariantCulture, string.Format("{0:+000000000}", dataValueRounded));
+	            string dataValueAsString = string.Format(CultureInfo.InvariantCulture, string.Format("{0:+000000000;-000000000}", dataValueRounded));
 	            byte[] bytesDataValue = Encoding.ASCII.GetBytes(dataValueAsString);
 	            lstCommand.AddRange(bytesDataValue);
 			}
