@@ -154,8 +154,8 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 // The 30 s limit is shared by both tasks, since they run side by side under one
                 // WaitAll.
                 var timeoutTimespan = TimeSpan.FromSeconds(30);
-                // No one cancels the token source, so the wait ends only when both tasks finish or
-                // the 30000 ms run out.
+                // The token source is cancelled only on timeout, so the wait ends when both tasks
+                // finish or the 30000 ms run out.
                 if (Task.WaitAll(new[] { task1, task2 },
                         (int)Math.Round(timeoutTimespan.TotalMilliseconds), cancellationToken))
                 {
@@ -169,7 +169,10 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 }
                 else
                 {
-                    // On timeout the tasks keep running in the background and no carrier is fed.
+                    // On timeout the tasks are cancelled and awaited before the token source is
+                    // disposed, and no carrier is fed.
+                    tokenSource.Cancel();
+                    Task.WaitAll(task1, task2);
                     Utils.ReportError(new LeadframeLoaderException(
                         $"Timeout while waiting max {timeoutTimespan.TotalSeconds} [s] for adjusting leadframe loader and leadframe handling module",
                         ApplicationErrors.TimeoutAdjustingLeadframeLoaderAndHandlingModule));
