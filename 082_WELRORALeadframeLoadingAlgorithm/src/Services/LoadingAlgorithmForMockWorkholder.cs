@@ -62,9 +62,9 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             MoveApi.LinearAxisMoveAbsolute(LinearAxis.X, Positions.PositionRightEdgeLeadframeAfterLoading + PositionsData.pullInDistance, speed);
             _mockWorkholder.PullInLeadframe(PositionsData.pullInDistance);
             cancellationToken.ThrowIfCancellationRequested();
-            // Only the pull-in distance is stored, not the absolute axis target moved to above.
+            // The absolute axis target moved to above is stored.
             // Cancellation is checked after the move and the mock update.
-            Positions.LastPositionRightEdgeLeadframe = PositionsData.pullInDistance;
+            Positions.LastPositionRightEdgeLeadframe = Positions.PositionRightEdgeLeadframeAfterLoading + PositionsData.pullInDistance;
         }
 
         protected override void TransferLeadframeFromLoaderToWorkholder(
