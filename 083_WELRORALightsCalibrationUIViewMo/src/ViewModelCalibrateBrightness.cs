@@ -190,6 +190,7 @@ namespace WELRORA.Lights.Calibration.UI.ViewModels
 
             InitializeCommands();
             
+            CalibrationEntries = new ObservableCollection<CalibrationEntryBrightness>();
             NewCalibrationEntry();
         }
 
@@ -451,8 +452,8 @@ namespace WELRORA.Lights.Calibration.UI.ViewModels
 
         private void AddCalibrationEntry()
         {
-            // Entries may still be null at the first add, because NewCalibrationEntry only clears
-            // an existing collection and never creates one.
+            // The constructor creates the entries collection; NewCalibrationEntry only clears an
+            // existing collection and never creates one, so a null collection is still handled here.
             if (CalibrationEntries == null)
                 CalibrationEntries = new ObservableCollection<CalibrationEntryBrightness>();
 
