@@ -35,7 +35,7 @@ namespace WELRORA.Loadport_OHT_AGV.GroupsAndParts
         private readonly IE84HandoffPassive            _e84HandoffPassive   = new E84HandoffPassive(); 
         /// <summary>
         /// Delayed start after construction; the handoff runs only once ES is set, and this sets it
-        /// after 3000 ms.
+        /// after 3000 ms if safety is Ok then.
         /// </summary>
         private readonly System.Timers.Timer           _startE84PassiveTimer= new System.Timers.Timer(3000); 
         #endregion /// Member fields ///
@@ -104,7 +104,10 @@ namespace WELRORA.Loadport_OHT_AGV.GroupsAndParts
         /// <param name="e"></param>
         private void OnStartE84PassiveTimerElapsed(object source, ElapsedEventArgs e)
         {
-            _e84HandoffPassive.Start();
+            if (_plc.Safety.Ok)
+            {
+                _e84HandoffPassive.Start();
+            }
         }
 
         /// <summary>
