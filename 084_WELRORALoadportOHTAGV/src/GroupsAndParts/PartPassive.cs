@@ -65,9 +65,10 @@ namespace WELRORA.Loadport_OHT_AGV.GroupsAndParts
                     switch (keyValue.Key)
                     {
                         case "ES":
-                            // An ES key stops the handoff whatever its value, since the value is
-                            // never read.
-                            _e84HandoffPassive.Stop();
+                            // ES is on in normal operation, as in E84; an off value stops the
+                            // handoff.
+                            if (!keyValue.Value.ToObject<bool>())
+                                _e84HandoffPassive.Stop();
                             break;
                         case "L_REQ":
                             _e84HandoffPassive.LoadMagazineRequest(keyValue.Value.ToObject<bool>());
