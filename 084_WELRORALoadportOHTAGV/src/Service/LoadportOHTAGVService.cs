@@ -173,7 +173,16 @@ namespace WELRORA.Loadport_OHT_AGV.Service
                             {
                                 Utils.ReportProgress("Calling LoadToLeadframeLoader for moving to leadframe loader ...");
 
-                                LoadToLeadframeLoader(cancellationToken);
+                                try
+                                {
+                                    LoadToLeadframeLoader(cancellationToken);
+                                }
+                                catch (Exception ex)
+                                {
+                                    _loadport.ReadyForLeadframeLoaderProcessing = false;
+
+                                    Utils.ReportProgress($"LoadToLeadframeLoader failed: {ex.Message}");
+                                }
                             }
                         });                        
                     }
@@ -206,7 +215,16 @@ namespace WELRORA.Loadport_OHT_AGV.Service
                         {
                             Utils.ReportProgress("Calling LoadToLeadframeLoader for moving to leadframe loader ...");
 
-                            LoadToLeadframeLoader(cancellationToken);
+                            try
+                            {
+                                LoadToLeadframeLoader(cancellationToken);
+                            }
+                            catch (Exception ex)
+                            {
+                                _loadport.ReadyForLeadframeLoaderProcessing = false;
+
+                                Utils.ReportProgress($"LoadToLeadframeLoader failed: {ex.Message}");
+                            }
                         }
                     });
                 }
@@ -225,7 +243,16 @@ namespace WELRORA.Loadport_OHT_AGV.Service
                     {
                         Utils.ReportProgress("Calling LoadToLeadframeLoader for moving to leadframe loader ...");
 
-                        LoadToLeadframeLoader(cancellationToken);
+                        try
+                        {
+                            LoadToLeadframeLoader(cancellationToken);
+                        }
+                        catch (Exception ex)
+                        {
+                            _loadport.ReadyForLeadframeLoaderProcessing = false;
+
+                            Utils.ReportProgress($"LoadToLeadframeLoader failed: {ex.Message}");
+                        }
                     }
                 });
             }
@@ -283,12 +310,12 @@ namespace WELRORA.Loadport_OHT_AGV.Service
                 case WaitHandle.WaitTimeout:
                     var exception = new LoadportException($"Moving a magazine to '{destination}' on the loadport timed out after {maxWaitTime} [s]", ApplicationErrors.TimeoutMovingMagazine);
 
-                    break;
+                    throw exception;
 
                 case 1: // cancellationToken.WaitHandle
                     exception = new LoadportException($"Moving a magazine to '{destination}' on the loadport cancelled", ApplicationErrors.MovingMagazineHadBeenCancelled);
 
-                    break;
+                    throw exception;
             }
         }
 
@@ -396,6 +423,9 @@ namespace WELRORA.Loadport_OHT_AGV.Service
 
             if (_loadport.Connected)
             {
+                // Load-Presence-event aktivieren
+                _loadport.Load.PropertyChanged -= CompartmentLoad_PropertyChanged;
+                _loadport.Load.PropertyChanged += CompartmentLoad_PropertyChanged;
                 // A watchdog period of 0 turns off the watchdog and also skips the PLC info,
                 // status and belt timing requests sent on connect.
                 if (_loadport._watchDogPeriod != 0)
@@ -923,12 +953,12 @@ namespace WELRORA.Loadport_OHT_AGV.Service
                 case WaitHandle.WaitTimeout:
                     var exception = new LoadportException($"Timeout while waiting for '{partName}' Ready on the loadport after {maxWaitTime} [s]", ApplicationErrors.TimeoutMovingMagazine);
 
-                    break;
+                    throw exception;
 
                 case 1: // cancellationToken.WaitHandle
                     exception = new LoadportException($"waiting for '{partName}' Ready on the loadport was cancelled", ApplicationErrors.MovingMagazineHadBeenCancelled);
 
-                    break;
+                    throw exception;
             }
         }
 
