@@ -170,7 +170,15 @@ namespace WELRORA.Mock.DownlineMachine.Services
             // _disposed is set only on the disposing path.
             if (disposing)
             {
-                _cancellationTokenSource?.Dispose();
+                var cancellationTokenSource = _cancellationTokenSource;
+                try
+                {
+                    // The waiting call disposes its own token source in its finally block.
+                    cancellationTokenSource?.Cancel();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
                 _disposed = true;
             }
         }
