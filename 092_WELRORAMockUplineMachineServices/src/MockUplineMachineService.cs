@@ -149,11 +149,12 @@ namespace WELRORA.Mock.UplineMachine.Services
         {
             // Each simulation creates its own source and stores it in the field, so Dispose can
             // reach the one that is currently waiting.
-            this._cancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            this._cancellationTokenSource = cancellationTokenSource;
 
             try
             {
-                var ct = this._cancellationTokenSource.Token;
+                var ct = cancellationTokenSource.Token;
 
                 this._logger.Logger.Information($"{nameof(this._model.UplineMachineHasBoardAvailable)} = {this._model.UplineMachineHasBoardAvailable}");
 
@@ -188,10 +189,10 @@ namespace WELRORA.Mock.UplineMachine.Services
             }
             finally
             {
-                this._cancellationTokenSource?.Dispose();
                 // Clearing the field means a later Dispose finds null and does not touch this
-                // source again.
-                this._cancellationTokenSource = null;
+                // source again. A field that already holds a newer run's source is kept.
+                Interlocked.CompareExchange(ref this._cancellationTokenSource, null, cancellationTokenSource);
+                cancellationTokenSource.Dispose();
             }
         }
 
