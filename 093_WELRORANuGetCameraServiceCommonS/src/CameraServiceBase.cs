@@ -1668,7 +1668,10 @@ namespace WELRORA.NuGet.CameraService.Common.Services
                         MidpointRounding.AwayFromZero);
                     int height = (int)Math.Round(sizeCorrectionFactor * result.Height,
                         MidpointRounding.AwayFromZero);
-                    result = ResizeImage(result, width, height);
+                    // The full-size copy is replaced by the scaled one, so it is released here.
+                    Bitmap fullSize = result;
+                    result = ResizeImage(fullSize, width, height);
+                    fullSize.Dispose();
                 }
             }
 
@@ -1712,6 +1715,7 @@ namespace WELRORA.NuGet.CameraService.Common.Services
         {
             lock (PictureLockObject)
             {
+                TakePictureBitmap?.Dispose();
                 TakePictureBitmap = bitmap;
             }
 
