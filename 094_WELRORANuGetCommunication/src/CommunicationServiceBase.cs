@@ -142,6 +142,13 @@ namespace WELRORA.NuGet.Communication
                     }
                     catch (Exception ex)
                     {
+                        if (this.ConnectionStateRequest.ConnectionState == ConnectionState.Connected)
+                        {
+                            this.UpdateConnectionState(ConnectionState.None);
+                            this.UpdateOnline(false);
+                            this.CloseConnection();
+                        }
+
                         if (this.ConnectionErrorTypes.Contains(ex.GetType()))
                         {
                             // Returns early if the token is cancelled, so shutdown is not delayed
@@ -265,8 +272,14 @@ namespace WELRORA.NuGet.Communication
         /// </summary>
         public void Dispose()
         {
-            this.CreateConnectionTask?.Dispose();
-            this.ListenLoopTask?.Dispose();
+            if (this.CreateConnectionTask?.IsCompleted == true)
+            {
+                this.CreateConnectionTask.Dispose();
+            }
+            if (this.ListenLoopTask?.IsCompleted == true)
+            {
+                this.ListenLoopTask.Dispose();
+            }
             this.Dispose(true);
             GC.SuppressFinalize(this);
         }
