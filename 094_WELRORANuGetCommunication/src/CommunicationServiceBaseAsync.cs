@@ -147,6 +147,13 @@ namespace WELRORA.NuGet.Communication
                     }
                     catch (Exception ex)
                     {
+                        if (this.ConnectionStateRequest.ConnectionState == ConnectionState.Connected)
+                        {
+                            await this.UpdateConnectionStateAsync(ConnectionState.None).ConfigureAwait(false);
+                            await this.UpdateOnlineAsync(false).ConfigureAwait(false);
+                            await this.CloseConnectionAsync().ConfigureAwait(false);
+                        }
+
                         if (this.ConnectionErrorTypes.Contains(ex.GetType()))
                         {
                             // Blocks the pool thread for up to the retry period or until
@@ -293,8 +300,14 @@ namespace WELRORA.NuGet.Communication
 
         public void Dispose()
         {
-            this.CreateConnectionTask?.Dispose();
-            this.ListenLoopTask?.Dispose();
+            if (this.CreateConnectionTask?.IsCompleted == true)
+            {
+                this.CreateConnectionTask.Dispose();
+            }
+            if (this.ListenLoopTask?.IsCompleted == true)
+            {
+                this.ListenLoopTask.Dispose();
+            }
             this.Dispose(true);
             GC.SuppressFinalize(this);
         }
