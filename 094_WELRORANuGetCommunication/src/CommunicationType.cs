@@ -8,9 +8,9 @@ namespace WELRORA.NuGet.Communication
         TcpIpClient,
         TcpIpServer,
         /// <summary>
-        /// Shares the value of NamedPipeServer, so the two cannot be told apart.
+        /// Has its own value, distinct from NamedPipeServer.
         /// </summary>
-        SerialPort = NamedPipeServer,
+        SerialPort,
         /// <summary>
         /// The TCP/IP client as the application resolves it (SocketClientCommunicationServiceAsync).
         /// </summary>
