@@ -63,6 +63,7 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
                     if (numberOfBytesRead == 0)
                     {
                         _log.Logger.Information("0 bytes returned");
+                        Online = false;
                         break;
                     }
 
