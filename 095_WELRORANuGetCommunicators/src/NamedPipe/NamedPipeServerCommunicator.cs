@@ -156,6 +156,14 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
                 {
                     ReportProgress(ioException.Message + ": Waiting for renewed connection (not yet tested)");
                     HandleException(ioException);
+                    Online = false;
+                    try
+                    {
+                        _stream.Disconnect();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                     // Pause before retrying so a persistent pipe error does not spin.
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(0.5));
                 }
