@@ -105,6 +105,14 @@ namespace WELRORA.NuGet.Communicators.NamedPipe
                 {
                     ReportProgress(ioException.Message + ": Waiting for renewed connection (not yet tested)");
                     HandleException(ioException);
+                    Online = false;
+                    try
+                    {
+                        _stream?.Disconnect();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(0.5));
                 }
             } while (!_disposed);
