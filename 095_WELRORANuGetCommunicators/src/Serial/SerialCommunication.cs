@@ -102,9 +102,9 @@ namespace WELRORA.NuGet.Communicators.Serial
                     HandleException(exception);
                 }
 
-                // Runs after every Chars event, successful or not, so Online is true only from
-                // Open until the first received data.
-                Online = false;
+                // Runs after every Chars event, successful or not, so Online follows whether the
+                // port is still open.
+                Online = serialPort.IsOpen;
             }
         }
 
