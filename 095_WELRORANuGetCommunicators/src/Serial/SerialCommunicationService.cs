@@ -82,9 +82,8 @@ namespace WELRORA.NuGet.Communicators.Serial
             {
                 HandleException(ex);
             }
-            // This runs after every event, even a successful read, so Online becomes false after
-            // the first data received.
-            Online = false;
+            // This runs after every event, so Online follows whether the port is still open.
+            Online = sp.IsOpen;
         }
 
         protected virtual void Dispose(bool disposing)
