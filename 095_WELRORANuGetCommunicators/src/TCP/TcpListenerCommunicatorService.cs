@@ -38,8 +38,8 @@ namespace WELRORA.NuGet.Communicators.TCP
                 try
                 {
                     _tcpListener.Start();
-                    // The token is a fresh default one, so it never signals.
-                    ListenLoop( new CancellationToken());
+                    // The caller's token is handed on to the loop and receivers.
+                    ListenLoop(cancellationToken);
                 }
                 catch (Exception ex)
                 {
@@ -108,6 +108,7 @@ namespace WELRORA.NuGet.Communicators.TCP
                         finally
                         {
                             Online = false;
+                            _socket.Close();
                         }
                     }
                 }
