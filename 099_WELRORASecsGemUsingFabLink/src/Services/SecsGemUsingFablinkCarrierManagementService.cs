@@ -93,8 +93,8 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         // map is then compared in ReadAndSendSlotMapAsync against the map the sensors read.
         _secsGemSlotMapSlotStates = (List<SlotState>)slotStates;
         // MagazineSlotCount comes from the slot map, not the content map, so the two counts can
-        // differ. A null slotStates here throws once carrierContents is non-null.
-        _secsGemImplUsingFabLink.MagazineSlotCount = slotStates.Count;
+        // differ. A null slotStates here leaves the count at 0.
+        _secsGemImplUsingFabLink.MagazineSlotCount = slotStates?.Count ?? 0;
         _secsGemImplUsingFabLink.PersistentStorage.Save("HostSubstrateIdentifiersPerSlot", _secsGemImplUsingFabLink.HostSubstrateIdentifiersPerSlot);
       }
     }
@@ -565,6 +565,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         Utils.ReportError(new SecsGemUsingFablinkException(
           "Slot map slot states did not match within the slot sensor's slot states !",
           Helper.ApplicationErrors.Unknown));
+        _secsGemSlotMapSlotStates = null;
         return false;
       }      
 
@@ -573,6 +574,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
           new SlotMapReadArguments(_secsGemImplUsingFabLink.CarrierIdentifier,
               _secsGemImplUsingFabLink.LoadPortIdentifier, _secsGemSlotMapSlotStates),
           CancellationToken.None).ConfigureAwait(false);
+      _secsGemSlotMapSlotStates = null;
       if (!result.Acknowledge)
       {
         FablinkResponseModelErrorHandler(result.ErrorList, "SlotMapReadAsync");
