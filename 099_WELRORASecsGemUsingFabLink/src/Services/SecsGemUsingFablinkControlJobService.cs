@@ -53,8 +53,8 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         /// <summary>
         /// Reads the newly created control job back from the manager. If no job is current, it
         /// becomes current and is set to Selected; otherwise it is appended to the queue. It
-        /// retries only when the read throws. A null result is retried too, with no count, so the
-        /// loop runs until the job appears or a read throws more than three times.
+        /// retries when the read throws or returns null, so the loop runs until the job appears
+        /// or more than three reads fail.
         /// </summary>
         async Task<bool> CheckControlJob(string controlJobId, CancellationToken cancellationToken)
         {
@@ -77,6 +77,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
                             isFinished = true;
                         }
                     }
+                    else controlJobQueryCount++;
                 }
                 catch (Exception ex) { controlJobQueryCount++; }
             }
@@ -98,7 +99,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
             if (!string.IsNullOrWhiteSpace(jobId))
             {
                 var deleteControlJobResponse = await _controlJobManager.DeleteJobAsync(new DeleteControlJobRequest(jobId), cancellationToken);
-                if (deleteControlJobResponse.Acknowledge) { Utils.ReportProgress($"Control job within job id : {jobId} deleted succesfully !"); }
+                if (deleteControlJobResponse.Acknowledge) { _controlJobList.RemoveAll(c => c.JobIdentifier == jobId); Utils.ReportProgress($"Control job within job id : {jobId} deleted succesfully !"); }
                 else {  _secsGemUsingFablinkCarrierManagementService.FablinkResponseModelErrorHandler(deleteControlJobResponse.ErrorList, nameof(DeleteControlJobAsync)); }
                 return deleteControlJobResponse.Acknowledge;
             }
@@ -149,13 +150,20 @@ namespace WELRORA.SecsGemUsingFabLink.Services
                             // process jobs. The remaining process jobs are skipped.
                             var resultOfControlJobAbortRequest = await _controlJobManager.AbortJobAsync(new ControlJobAbortRequest(_currentControlJob.JobIdentifier, ProcessJobDispositionAction.RemoveJobs), cancellationToken).ConfigureAwait(false);
                             if (!resultOfControlJobAbortRequest.Acknowledge) { Utils.ReportProgress($"Aborting request is cancelled for control job id : {_currentControlJob.JobIdentifier} !"); _secsGemUsingFablinkCarrierManagementService.FablinkResponseModelErrorHandler(resultOfControlJobAbortRequest.ErrorList, "AbortJobAsync"); }
+                            _currentControlJob = null;
+                            _ = Task.Run(async () => { return await SelectCJHOQ(cancellationToken).ConfigureAwait(false); }).ConfigureAwait(false);
                             isProcessJobsFinishedSuccessfully = false;
                             break;
                         }
                     }
                     // Completed is reported only after every process job has started. A refused
                     // state change turns the result false.
-                    if (isProcessJobsFinishedSuccessfully) isProcessJobsFinishedSuccessfully = await StateChangeAsync(_currentControlJob.JobIdentifier, ControlJobState.Completed, cancellationToken).ConfigureAwait(false);
+                    if (isProcessJobsFinishedSuccessfully)
+                    {
+                        isProcessJobsFinishedSuccessfully = await StateChangeAsync(_currentControlJob.JobIdentifier, ControlJobState.Completed, cancellationToken).ConfigureAwait(false);
+                        _currentControlJob = null;
+                        _ = Task.Run(async () => { return await SelectCJHOQ(cancellationToken).ConfigureAwait(false); }).ConfigureAwait(false);
+                    }
                 }
                 return await Task.FromResult(isProcessJobsFinishedSuccessfully).ConfigureAwait(false);
             }
@@ -372,7 +380,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
                         foreach (var processJob in _currentControlJob.ProcessJobs)
                         {
                             if (!await _secsGemUsingFablinkProcessJobService.StartProcessJobAsync(processJob.ProcessJobIdentifier, cancellationToken).ConfigureAwait(false))
-                            { Utils.ReportProgress($"Starting request is cancelled for process job id : {processJob.ProcessJobIdentifier} ! Aborting process is starting for control job id : {_currentControlJob.JobIdentifier}"); var abortJobResponse = await _controlJobManager.AbortJobAsync(new ControlJobAbortRequest(_currentControlJob.JobIdentifier, ProcessJobDispositionAction.RemoveJobs), cancellationToken).ConfigureAwait(false); if (!abortJobResponse.Acknowledge) { Utils.ReportProgress($"Aborting request is cancelled for control job id : {_currentControlJob.JobIdentifier} !"); _secsGemUsingFablinkCarrierManagementService.FablinkResponseModelErrorHandler(abortJobResponse.ErrorList, "AbortJobAsync"); } isProcessJobsStartedCorrectly = false; break; }
+                            { Utils.ReportProgress($"Starting request is cancelled for process job id : {processJob.ProcessJobIdentifier} ! Aborting process is starting for control job id : {_currentControlJob.JobIdentifier}"); var abortJobResponse = await _controlJobManager.AbortJobAsync(new ControlJobAbortRequest(_currentControlJob.JobIdentifier, ProcessJobDispositionAction.RemoveJobs), cancellationToken).ConfigureAwait(false); if (!abortJobResponse.Acknowledge) { Utils.ReportProgress($"Aborting request is cancelled for control job id : {_currentControlJob.JobIdentifier} !"); _secsGemUsingFablinkCarrierManagementService.FablinkResponseModelErrorHandler(abortJobResponse.ErrorList, "AbortJobAsync"); } _currentControlJob = null; _ = Task.Run(async () => { return await SelectCJHOQ(cancellationToken).ConfigureAwait(false); }).ConfigureAwait(false); isProcessJobsStartedCorrectly = false; break; }
                         }
                         if (isProcessJobsStartedCorrectly)
                         {
