@@ -54,9 +54,9 @@ namespace WELRORA.SecsGemUsingFabLink.Services
             if (getAttributesResponse.Acknowledge)
             {
                 ObjectAttributeValues objectAttributeValues = getAttributesResponse.ObjectAttributeValues.FirstOrDefault();
-                // No null check here: an empty object list or a null value throws, unlike the
-                // null-conditional used in GetAttributesFromFabLinkAsync.
-                substrateMapDataString = objectAttributeValues.AttributeValues.FirstOrDefault().Value.ToString();
+                // An empty object list or a null value gives an empty string, using null-conditional
+                // access as in GetAttributesFromFabLinkAsync.
+                substrateMapDataString = objectAttributeValues?.AttributeValues?.FirstOrDefault().Value?.ToString() ?? string.Empty;
             }
             return substrateMapDataString;
         }
@@ -94,9 +94,9 @@ namespace WELRORA.SecsGemUsingFabLink.Services
             if (getAttributesResponse.Acknowledge)
             {
                 ObjectAttributeValues objectAttributeValues = getAttributesResponse.ObjectAttributeValues.FirstOrDefault();
-                // A null attribute value yields null instead of an empty string, so callers can
-                // receive either one.
-                result = objectAttributeValues.AttributeValues.FirstOrDefault().Value?.ToString();
+                // No object or a null attribute value yields null instead of an empty string, so
+                // callers can receive either one.
+                result = objectAttributeValues?.AttributeValues?.FirstOrDefault().Value?.ToString();
             }
             return result;
         }
