@@ -287,7 +287,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
 
             // Carrier and recipe are kept from the old entry, while the slot count is taken from
             // SlotNumberList as rebuilt by the call above.
-            CarrierAndRecipeAndSlotsCountAndMetaDataByProcessJob.Add(new Tuple<string, string, string, int, Dictionary<string, string>>(request.JobIdentifier, currentProcessJobParameters.Item2, currentProcessJobParameters.Item3, _secsGemImplUsingFabLink.SlotNumberList.Count, _secsGemImplUsingFabLink.RecipeMetaData));
+            CarrierAndRecipeAndSlotsCountAndMetaDataByProcessJob.Add(new Tuple<string, string, string, int, Dictionary<string, string>>(request.JobIdentifier, currentProcessJobParameters.Item2, currentProcessJobParameters.Item3, _secsGemImplUsingFabLink.SlotNumberList.Count, _secsGemImplUsingFabLink.RecipeMetaData == null ? null : new Dictionary<string, string>(_secsGemImplUsingFabLink.RecipeMetaData)));
 
             return await Task.FromResult(new SetRecipeVariableResponse(true)).ConfigureAwait(false);
         }
