@@ -297,8 +297,8 @@ namespace WELRORA.Smema
                 PinSigmaHasFailedBoardAvailable.Write(available);
                 SigmaHasFailedBoardAvailable = available;
 
-                // The same timer is armed as for a good board, but its callback clears only the
-                // board-available output and property, not the failed-board ones.
+                // The same timer is armed as for a good board; its callback clears both the
+                // board-available and the failed-board outputs and properties.
                 if (PinDownlineMachineIsReady.Value)
                 {
                     ArmBoardNoLongerAvailableTimer(T7);
@@ -524,7 +524,7 @@ namespace WELRORA.Smema
 
             // The timer is armed only on a rising edge while a board is offered. A falling edge
             // only raises the event.
-            if (value && SigmaHasBoardAvailable)
+            if (value && (SigmaHasBoardAvailable || SigmaHasFailedBoardAvailable))
             {
                 // other machine became ready, and Sigma has board available
                 ArmBoardNoLongerAvailableTimer(T3);
@@ -540,10 +540,15 @@ namespace WELRORA.Smema
             {
                 // turn all outputs to false
                 SetSigmaIsReady(false);
-                // With false, these two calls only clear the properties; they do not write the
-                // pins.
+                // With false, the two high-level calls only clear the properties, so the pins are
+                // written through the low-level calls.
+                SetSigmaHasBoardAvailableLowLevel(false);
                 SetSigmaHasBoardAvailable(false);
-                SetSigmaHasFailedBoardAvailable(false);
+                if (PinSigmaHasFailedBoardAvailable != null)
+                {
+                    SetSigmaHasFailedBoardAvailableLowLevel(false);
+                    SetSigmaHasFailedBoardAvailable(false);
+                }
             }
         }
 
@@ -553,7 +558,7 @@ namespace WELRORA.Smema
             bool programError = (PinSigmaIsReady == null) || (PinSigmaHasBoardAvailable == null);
             if (includeFailedBoard)
             {
-                programError |= (PinSigmaHasBoardAvailable == null);
+                programError |= (PinSigmaHasFailedBoardAvailable == null);
             }
             if (programError)
             {
@@ -574,6 +579,8 @@ namespace WELRORA.Smema
                     {
                         PinSigmaHasBoardAvailable.Write(false);
                         SigmaHasBoardAvailable = false;
+                        PinSigmaHasFailedBoardAvailable?.Write(false);
+                        SigmaHasFailedBoardAvailable = false;
                     }
                     catch (Exception exc)
                     {
