@@ -291,7 +291,8 @@ namespace WELRORA.TableMapSetupWizard.Models
         /// If no entries were read, path is taken as an old XYTableMapping file. It is renamed to
         /// name_original with the same extension, read through XYTableMapping.FromFile and
         /// rewritten at path in the new style, so the next read takes the direct route. When the
-        /// _original file already exists, that file is read instead and path is not moved.
+        /// _original file already exists, that file is read instead and path is not moved. A moved
+        /// file that cannot be converted is moved back.
         /// </summary>
         private void ReadXMLFile(string path)
         {
@@ -312,17 +313,33 @@ namespace WELRORA.TableMapSetupWizard.Models
                 string ext = Path.GetExtension(path);
                 // Example: table.xml gives table_original.xml in the same folder.
                 string origFile = Path.Combine(origDir, Path.ChangeExtension(origFileName + "_original", ext));
+                bool moved = false;
                 if (!File.Exists(origFile))
                 {
                     File.Move(path, origFile);
+                    moved = true;
                 }
 
-                Dictionary<StagePosition, XYTableMapValues> retVal = XYTableMapping.FromFile(origFile).XYTableMapWithStagePositionEntries;
+                Dictionary<StagePosition, XYTableMapValues> retVal;
+                try
+                {
+                    retVal = XYTableMapping.FromFile(origFile)?.XYTableMapWithStagePositionEntries;
+                }
+                catch (Exception) when (moved)
+                {
+                    // Content of neither style: the file goes back to its own name.
+                    File.Move(origFile, path);
+                    throw;
+                }
                 if (retVal != null)
                 {
                     XYTableMapWithStagePositionEntries = SerializableDictionary<StagePosition, XYTableMapValues>.ToSerializableDictionary(retVal);
 
                     WriteXMLFile(path, XYTableMapWithStagePositionEntries);
+                }
+                else if (moved)
+                {
+                    File.Move(origFile, path);
                 }
             }
         }
