@@ -308,6 +308,10 @@ namespace WELRORA.TableMapSetupWizard.Services
                     xyTableMapWithStagePositionEntries = XYTableMapWithStagePositionEntriesHelper.FromFile(fullFileName);
                     fileName = Path.GetFileName(fullFileName);
                 }
+                else
+                {
+                    createNewFile = true;
+                }
 
                 if (createNewFile)
                 {
@@ -448,7 +452,7 @@ namespace WELRORA.TableMapSetupWizard.Services
                         z = positionOffset.Position.z,
                         p = positionOffset.Position.p
                     };
-                    gridItem.Disabled = gridItem.Disabled;
+                    gridItem.Disabled = positionOffset.Disabled;
                     gridItem.ExpectedPositionX = gridItem.ExpectedPosition.x;
                     gridItem.ExpectedPositionY = gridItem.ExpectedPosition.y;
                     gridItem.ExpectedPositionZ = gridItem.ExpectedPosition.z;
