@@ -261,13 +261,23 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
             TableMapSetupRunModel selection = TableMapSetupRunModelGridSelectedItem;
             if (selection is object)
             {
-                // Editing stays off while the machine moves. If the move throws, it is not turned
-                // back on.
+                // Editing stays off while the machine moves. It is turned back on when the move
+                // ends, also when the move throws.
                 RunDataCanBeEdited = false;
                 _ = Task.Run(async () =>
                 {
-                    await _tableMapWizardService.AsyncGoToPosition(selection.ExpectedPosition, _viewModelTableMapWizard).ConfigureAwait(false);
-                    RunDataCanBeEdited = true;
+                    try
+                    {
+                        await _tableMapWizardService.AsyncGoToPosition(selection.ExpectedPosition, _viewModelTableMapWizard).ConfigureAwait(false);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        System.Windows.MessageBox.Show(ex.Message);
+                    }
+                    finally
+                    {
+                        RunDataCanBeEdited = true;
+                    }
                 }).ConfigureAwait(false);
             }
         }
