@@ -541,7 +541,9 @@ namespace WELRORA.TALLEVIK.PostMeasurement
             MeasurementForce measurement = MeasurementFileReader.ReadMeasurement(
                 fileName, compositionService) as MeasurementForce;
 
-            Apply(fileName, measurement, true);
+            string baseName = fileName.EndsWith(".gz", StringComparison.OrdinalIgnoreCase)
+                ? fileName.Substring(0, fileName.Length - 3) : fileName;
+            Apply(baseName, measurement, baseName != fileName);
         }
 
         private void Apply(string fileName, MeasurementForce measurement, bool useCompression)
