@@ -560,8 +560,11 @@ namespace WELRORA.WorkholderForLeadframesAutoAdjustable.Services
         /// </summary>
         private void ReadXml(XmlReader reader, AutoAdjustableWorkholderSettings settings)
         {
-            while (reader.Read())
+            // The reader may already stand on the first child element when no whitespace precedes it.
+            var onElement = reader.NodeType == XmlNodeType.Element;
+            while (onElement || reader.Read())
             {
+                onElement = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -570,6 +573,9 @@ namespace WELRORA.WorkholderForLeadframesAutoAdjustable.Services
                         {
                             var elementName = reader.Name;
                             ReadXmlElement(reader, elementName, settings);
+                            // A position consumes its end tag, so the reader may already stand on
+                            // the next element.
+                            onElement = reader.NodeType == XmlNodeType.Element;
                         }
 
                         break;
