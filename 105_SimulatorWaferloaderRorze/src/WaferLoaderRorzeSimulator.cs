@@ -662,6 +662,7 @@ namespace SimulatorWaferloaderRorze
         {
             WELRORA.UtilsManaged.Utils.ReportProgress("Listening ...");
             var buffer = new byte[16 * 1024];
+            var pending = new List<byte>();
             int length;
             // Read returns 0 only when the peer closes the connection, which ends the loop. A read
             // exception leaves the method and reaches the caller's handler in Connect, which marks
@@ -671,9 +672,16 @@ namespace SimulatorWaferloaderRorze
                 try
                 {
                     // The received bytes are copied out because the 16 KB buffer is reused by the
-                    // next read.
-                    byte[] received = new byte[length];
-                    Array.Copy(buffer, received, received.Length);
+                    // next read. Only complete messages, up to the last carriage return, are
+                    // parsed; a trailing partial message waits for the next read.
+                    pending.AddRange(buffer.Take(length));
+                    int lastIndex = pending.LastIndexOf((byte)'\r');
+                    if (lastIndex < 0)
+                    {
+                        continue;
+                    }
+                    byte[] received = pending.GetRange(0, lastIndex + 1).ToArray();
+                    pending.RemoveRange(0, lastIndex + 1);
                     Parse(received);
                 }
                 catch (RorzeSimulatorException exc)
@@ -694,8 +702,8 @@ namespace SimulatorWaferloaderRorze
         {
             // One read can hold several messages separated by carriage returns, so the text is
             // split into single messages. The trailing carriage return is trimmed first so the
-            // split gives no empty last element. A message cut across two reads is not joined
-            // here; each part is parsed on its own.
+            // split gives no empty last element. A message cut across two reads is joined by the
+            // listener before it reaches here.
             var receivedStrings = encoding.GetString(bytes).TrimEnd('\r').Split('\r');
             foreach (var receivedString in receivedStrings)
             {
@@ -858,6 +866,7 @@ namespace SimulatorWaferloaderRorze
                 case CommandFromWaferLoader.BondTesterProcessWaferAutomatically:
                 case CommandFromWaferLoader.BondTesterRequestGetParameters:
                 case CommandFromWaferLoader.BondTesterResponseNumberOfMethods:
+                case CommandFromWaferLoader.BondTesterStoreSetting:
                     break;
                 default:
                     throw new ApplicationException(string.Format("'{0}': not recognized as (the acknowledge of) a command that the Rorze wafer loader could have sent to the Sigma", acknowledgededCommandFromWaferLoader));
