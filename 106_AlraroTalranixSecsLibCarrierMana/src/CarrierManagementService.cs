@@ -440,11 +440,11 @@ namespace Alraro.Talranix.SecsLib.CarrierManagement
 
         void ICarrierEquipmentAccess.CarrierIDRead(byte loadPort, string carrierID)
         {
-            // The ID is stored before the comparison, so the check always matches and the waiting
-            // branch is never taken.
+            // The read ID is compared with the expected one before it is stored.
+            bool idMatches = LoadPorts[loadPort].Carrier.CarrierID.Equals(carrierID);
             LoadPorts[loadPort].Carrier.CarrierID = carrierID;
 
-            if (LoadPorts[loadPort].Carrier.CarrierID.Equals(carrierID))
+            if (idMatches)
             {
                 StateTransition(LoadPorts[loadPort].Carrier, CarrierIDStatus.IDVerificationOK);
             }
@@ -460,10 +460,12 @@ namespace Alraro.Talranix.SecsLib.CarrierManagement
 
         void ICarrierEquipmentAccess.SlotMapRead(byte loadPort, SlotStatus[] slotMap)
         {
+            // The read map is compared with the expected one before it is stored.
+            bool mapMatches = LoadPorts[loadPort].Carrier.SlotMap != null
+                && System.Linq.Enumerable.SequenceEqual(LoadPorts[loadPort].Carrier.SlotMap, slotMap);
             LoadPorts[loadPort].Carrier.SlotMap = slotMap;
 
-            // The map is assigned first, so this comparison always matches.
-            if (System.Linq.Enumerable.SequenceEqual(LoadPorts[loadPort].Carrier.SlotMap, slotMap))
+            if (mapMatches)
             {
                 StateTransition(LoadPorts[loadPort].Carrier, CarrierSlotMapStatus.SlotMapVerificationOK);
             }
