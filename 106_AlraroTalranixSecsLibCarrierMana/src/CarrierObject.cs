@@ -229,7 +229,7 @@ namespace Alraro.Talranix.SecsLib.CarrierManagement
 				{
 					// ContentMap needs Capacity set first, since its length is checked against
 					// Capacity.
-					this.InitContentMap(item0[1].Value as ListItem);
+					this.InitContentMap(item0[1] as ListItem);
 				}
 				else if (string.Compare(name, "LocationID", false) == 0)
 				{
