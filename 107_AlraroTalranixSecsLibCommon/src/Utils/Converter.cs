@@ -310,12 +310,12 @@ namespace Alraro.Talranix.SecsLib.Common.Utils
     /// <returns></returns>
     public static TimeSpan StringToTimeSpan(string time)
     {
-      // With 8 characters, the last two digits are passed as milliseconds. Example: "13054007"
-      // becomes 13:05:40 plus 7 ms.
+      // With 8 characters, the last two digits are hundredths of a second. Example: "13054007"
+      // becomes 13:05:40 plus 70 ms.
       int tenthP = 0;
 
       if (time.Length == 8)
-        tenthP = int.Parse(time.Substring(6,2));
+        tenthP = int.Parse(time.Substring(6,2)) * 10;
       else
         if (time.Length != 6) throw new Exception("Invalid time string");
 
