@@ -178,6 +178,11 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 Console.WriteLine(ex.Message);
                 return;
             }
+            catch (ObjectDisposedException ex)
+            {
+                hsmsLogger.Debug("SOCKET: " + ex.Message);
+                return;
+            }
             if (Connected != null)
             {
                 Connected();
