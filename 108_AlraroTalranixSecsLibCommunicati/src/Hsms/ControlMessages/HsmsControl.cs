@@ -41,8 +41,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms.ControlMessages
     }
 
     /// <summary>
-    /// Starts from the whole rejected message, header included. reasonCode is not written anywhere
-    /// here.
+    /// Starts from the header of the rejected message. reasonCode is written into byte 3.
     /// </summary>
     class RejectReq : HsmsControlMessage
     {
@@ -50,8 +49,9 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms.ControlMessages
             : base()
         {
             messageHeader = new System.Collections.Generic.List<byte>();
-            messageHeader.AddRange(rejectedMessage.ToArray());
+            messageHeader.AddRange(rejectedMessage.MessageHeader);
 
+            messageHeader[3] = reasonCode;
             messageHeader[5] = 8;   // reject request 0x08
         }
     }
