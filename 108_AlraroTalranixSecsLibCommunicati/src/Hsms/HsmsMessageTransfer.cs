@@ -368,7 +368,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
 
                     
                     // attach message header to transaction
-                    transaction.AttachMessageHeader(currentHsmsDataMessages[0].MessageHeader);
+                    transaction.AttachMessageHeader(hsmsDataMessage.MessageHeader);
 
                     // log on raw data
                     logHsmsBin.Info(
@@ -735,10 +735,17 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                                 // remove timer
                                 this.hsmsTransactions.Remove(pTransactionId);
 
-                                if (this.openTransaction.ContainsKey((uint)pTransactionId))
+                                Transaction timedOut;
+                                lock (this)
                                 {
-                                    OnMessageReplyTimeoutEvent(new MessageEventArgs(this.openTransaction[(uint)pTransactionId]));
-                                    openTransaction.Remove((uint)pTransactionId);
+                                    if (this.openTransaction.TryGetValue((uint)pTransactionId, out timedOut))
+                                    {
+                                        openTransaction.Remove((uint)pTransactionId);
+                                    }
+                                }
+                                if (timedOut != null)
+                                {
+                                    OnMessageReplyTimeoutEvent(new MessageEventArgs(timedOut));
                                 }
                             }
                         }
@@ -843,6 +850,12 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 if (!socket.Send(currentHsmsDataMessages[0].ToArray()))
                 {
                     logHsms.Debug("Send failed");
+                    if (currentHsmsDataMessages[0].WBit)
+                    {
+                        // start T3 timer so that the open transaction times out
+                        hsmsTransactions[(int)currentHsmsDataMessages[0].SystemBytes] = new HsmsTransaction(parameter.ReplyTo);
+                        hsmsTransactions[(int)currentHsmsDataMessages[0].SystemBytes].SetReplyTimer();
+                    }
                 }
                 else
                 {
@@ -1194,11 +1207,14 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
 
                 if (newHsmsMessages[0].IsSecondary || newHsmsMessages[0].Stream == 9)
                 {
-                    if (openTransaction.ContainsKey(newHsmsMessages[0].SystemBytes))
+                    lock (this)
                     {
-                        transaction = openTransaction[newHsmsMessages[0].SystemBytes];
-                        openTransaction.Remove(newHsmsMessages[0].SystemBytes);
-                        transaction.AddSecondary(message);
+                        if (openTransaction.ContainsKey(newHsmsMessages[0].SystemBytes))
+                        {
+                            transaction = openTransaction[newHsmsMessages[0].SystemBytes];
+                            openTransaction.Remove(newHsmsMessages[0].SystemBytes);
+                            transaction.AddSecondary(message);
+                        }
                     }
                 }
                 if (transaction == null && newHsmsMessages[0].IsPrimary)
@@ -1209,11 +1225,18 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                         new TransactionItem(newHsmsMessages[0].SystemBytes));
                     transaction.AttachMessageHeader(newHsmsMessages[0].MessageHeader);
                 }
+
+                if (transaction == null)
+                {
+                    logHsms.Debug(string.Format("No open transaction for received reply (0x{0:x8}), message discarded", newHsmsMessages[0].SystemBytes));
+                    return;
+                }
                
                 if (!this.IgnoreDeviceID && newHsmsMessages[0].SessionID != deviceId)
                 {
                     transaction.AddSecondary(UnrecognizedDeviceId.Create(transaction.MessageHeader));
                     SendMessage(transaction);
+                    return;
                }
 
                e = new MessageEventArgs(transaction);
