@@ -191,11 +191,15 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
 
         /// <summary>
         /// Assumes every child is a self-closing param element. Whitespace, comments or nested
-        /// content would reach ConvertValue with null attributes, and an empty wrapper ends the
-        /// loop only if the reader lands on an EndElement.
+        /// content would reach ConvertValue with null attributes. An empty wrapper has no end
+        /// element; the reader is left on it.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
+            if (reader.IsEmptyElement)
+            {
+                return;
+            }
             // Steps past the wrapper start element onto the first param.
             reader.Read();
 
