@@ -25,10 +25,9 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 // Reply time exceeded
                 if (replyToSet)
                 {
-                    // TickCount wraps about every 49.7 days. The signed-minus-unsigned result is
-                    // promoted to long, so after a wrap the difference can go negative and read as
-                    // not exceeded.
-                    if (System.Environment.TickCount - replyTo > ReplyTimeout)
+                    // TickCount wraps about every 49.7 days. The difference is taken in unsigned
+                    // arithmetic, so it stays correct across a wrap.
+                    if (unchecked((uint)System.Environment.TickCount - replyTo) > ReplyTimeout)
                     {
                         return true;
                     }
