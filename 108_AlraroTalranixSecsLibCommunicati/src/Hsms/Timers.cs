@@ -42,9 +42,9 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 // Seperation time exceeded
                 if (seperationToSet)
                 {
-                    // Same wrap behaviour as the T3 check: near a TickCount rollover the signed
-                    // difference can hide an expiry.
-                    if (System.Environment.TickCount - seperationTo > SeperationsTimeout)
+                    // Unsigned subtraction keeps the elapsed time correct across a TickCount
+                    // rollover.
+                    if (unchecked((uint)System.Environment.TickCount - seperationTo) > SeperationsTimeout)
                     {
                         return true;
                     }
@@ -84,7 +84,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 // Control transaction time exceeded
                 if (contolToSet)
                 {
-                    if (System.Environment.TickCount - controlTo > ControlTimeout)
+                    if (unchecked((uint)System.Environment.TickCount - controlTo) > ControlTimeout)
                     {
                         return true;
                     }
@@ -119,7 +119,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 // Not selected time exceeded
                 if (notSelectedToSet)
                 {
-                    if (System.Environment.TickCount - notSelectedTo > NotSelectedTimeout)
+                    if (unchecked((uint)System.Environment.TickCount - notSelectedTo) > NotSelectedTimeout)
                     {
                         return true;
                     }
@@ -154,7 +154,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Hsms
                 // Intercharacter time exceeded
                 if (interChrToSet)
                 {
-                    if (System.Environment.TickCount - interChrTo > InterCharacterTimeout)
+                    if (unchecked((uint)System.Environment.TickCount - interChrTo) > InterCharacterTimeout)
                     {
                         return true;
                     }
