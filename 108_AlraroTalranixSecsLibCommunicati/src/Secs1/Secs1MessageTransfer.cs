@@ -336,6 +336,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
                     logSecsI.Debug("STATE_RECEIVE.WAIT_FOR_LENGTH_BYTE: No length byte received (protocol timeout)");
                     SendHandshakeCode(HandshakeCodes.NAK);
                     currentState_Btp = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_BTP.IDLE;
+                    currentState_IDLE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_IDLE.SEND_REQUEST;
                   }
                   break;
 
@@ -369,6 +370,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
                     logSecsI.Debug("STATE_RECEIVE.LISTEN: No Character received (inter character timeout, send NAK to host");
                     SendHandshakeCode(HandshakeCodes.NAK);
                     currentState_Btp = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_BTP.IDLE;
+                    currentState_IDLE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_IDLE.SEND_REQUEST;
                   }
                   break;
 
@@ -543,9 +545,11 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
                     currentState_TRANSACTION_BLOCK_RECEIVE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.IS_DUPLICATE;
                   } else {
                     logSecsI.Debug("STATE_TRANSACTION_BLOCK_RECEIVE.KNOWN_DEVICE: Device #" + newBlock.BlockHeader.DeviceID + "unknown");
-                    currentSendTransaction.AddSecondary(UnrecognizedDeviceId.Create(currentSendTransaction.MessageHeader));
-                    logSecsII.Debug(currentSendTransaction.Secondary.ToShortString());
-                    SendMessage(currentSendTransaction);
+                    var unknownDeviceTrans = new Alraro.Talranix.SecsLib.Data.Transaction.Transaction(0, this);
+                    unknownDeviceTrans.AttachMessageHeader(newBlock.BlockHeader.GetBytes());
+                    unknownDeviceTrans.AddSecondary(UnrecognizedDeviceId.Create(unknownDeviceTrans.MessageHeader));
+                    logSecsII.Debug(unknownDeviceTrans.Secondary.ToShortString());
+                    SendMessage(unknownDeviceTrans);
                     currentState_TRANSACTION_BLOCK_RECEIVE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.BlOCK_ERROR;
                   }
                   break;
@@ -555,7 +559,6 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
                   // a resend and discarded without rebuilding the message.
                   if (newBlock.IsBlockDuplicate(blockMessage)) {
                     lock (this) {
-                      receivedBlocks.RemoveAt(0);
                       logSecsI.Debug("STATE_TRANSACTION_BLOCK_RECEIVE.DUPLICATE: Block duplicate");
                     }
                     currentState_TRANSACTION_BLOCK_RECEIVE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.BLOCK_RECEIVED;
