@@ -90,7 +90,7 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
                 foreach (ListItem itemList in (ListItem)Item)
                 {
                     EquipmentConstantNamelistItem ecn = new EquipmentConstantNamelistItem();
-                    ecn.Ecid      = (INumericItem)itemList.Items[0];
+                    ecn.Ecid      = itemList.Items[0] as INumericItem;
                     ecn.Ecname    = (AsciiItem)   itemList.Items[1];
                     // Min, max and default are kept as plain Items, since their format can differ
                     // per constant.
