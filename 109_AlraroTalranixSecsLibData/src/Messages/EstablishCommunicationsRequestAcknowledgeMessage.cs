@@ -11,8 +11,7 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
     [System.Serializable()]
     [Metadata(
         F = 0x0E,
-        Mnemonic = "CRA",
-        ReplyOption=MessageReplyOption.Required)]
+        Mnemonic = "CRA")]
     public sealed class EstablishCommunicationsRequestAcknowledgeMessage : EquipmentStatusMessage
     {
         #region Construct/Destruct
