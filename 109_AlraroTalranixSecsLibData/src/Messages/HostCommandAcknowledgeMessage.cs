@@ -78,14 +78,17 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 
 			foreach(IEnumerable<IDictionary<INumericItem,BinaryItem>> @enum in param)
 			{
-				ListItem inlist = new ListItem();
-
 				foreach(IDictionary<INumericItem,BinaryItem> dictionary in @enum)
 				{
-					inlist.AddItem((Item)dictionary.Keys);
-					inlist.AddItem((Item)dictionary.Values);
+					foreach(KeyValuePair<INumericItem,BinaryItem> pair in dictionary)
+					{
+						ListItem inlist = new ListItem();
 
-					list.AddItem(inlist);
+						inlist.AddItem((Item)pair.Key);
+						inlist.AddItem(pair.Value);
+
+						list.AddItem(inlist);
+					}
 				}
 			}
 
