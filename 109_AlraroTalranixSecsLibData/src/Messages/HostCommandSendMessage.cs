@@ -71,14 +71,17 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 		}
 
 		/// <summary>
-		/// Here the body is the bare command item with no surrounding list. Rcmd, Parameters and
-		/// GetParameter all cast the body to a list and throw on such a message.
+		/// Here the body is a list of the command item followed by an empty parameter list.
 		/// </summary>
 		public static HostCommandSendMessage Create(
 			INumericOrAsciiItem item)
 		{
+			ListItem body = new ListItem();
+			body.AddItem((Item)item);
+			body.AddItem(new ListItem());
+
 			return new HostCommandSendMessage(
-				(Item)item,
+				body,
 				MessageDirection.HostToEquipment);
 		}
 
@@ -94,14 +97,17 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 
 			foreach(IEnumerable<IDictionary<INumericItem,Item>> @enum in param)
 			{
-				ListItem inlist = new ListItem();
-
 				foreach(IDictionary<INumericItem,Item> dictionary in @enum)
 				{
-					inlist.AddItem((Item)dictionary.Keys);
-					inlist.AddItem((Item)dictionary.Values);
+					foreach(KeyValuePair<INumericItem,Item> pair in dictionary)
+					{
+						ListItem inlist = new ListItem();
 
-					list.AddItem(inlist);
+						inlist.AddItem((Item)pair.Key);
+						inlist.AddItem(pair.Value);
+
+						list.AddItem(inlist);
+					}
 				}
 			}
 
