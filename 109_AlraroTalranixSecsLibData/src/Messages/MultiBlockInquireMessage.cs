@@ -49,8 +49,8 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 
         public INumericItem Datalength
         {
-            // Reads the Value of the second item, not the item itself.
-            get { return (INumericItem)((ListItem)Item).Items[1].Value; }
+            // Reads the second item itself.
+            get { return (INumericItem)((ListItem)Item).Items[1]; }
         }
 
         #endregion
