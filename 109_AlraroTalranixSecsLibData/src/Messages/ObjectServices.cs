@@ -267,14 +267,19 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 			}
 			errLi.AddItem(Item.Create(ack));
 
-			// No empty-list padding is added after the errors here, so with no errors the error
-			// part holds only the acknowledge code, unlike the other replies in this file.
+			// As in the other replies in this file, an empty list is added after the acknowledge
+			// code when there are no errors.
 			foreach (ErrorItem error in errors)
 			{
 				var errorLi = new ListItem();
 				errorLi.AddItem(Item.CreateItem("U8", error.ErrCode.ToString()));
 				errorLi.AddItem(Item.CreateItem("A", error.ErrText));
 				errLi.AddItem(errorLi);
+			}
+			//No Error found
+			if (errLi.Items.Count == 1)
+			{
+				errLi.AddItem(new ListItem());
 			}
 
 			li.AddItem(dataLi);
