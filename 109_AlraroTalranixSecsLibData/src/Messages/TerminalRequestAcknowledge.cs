@@ -27,11 +27,11 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 
         /// <summary>
         /// The body is one binary byte holding the acknowledge code. The direction passed in is
-        /// equipment-to-host even though the metadata allows host-to-equipment only.
+        /// host-to-equipment, as the metadata allows.
         /// </summary>
         public static TerminalRequestAcknowledge Create(AcknowledgeCodeS10 ackc10)
         {
-            return new TerminalRequestAcknowledge(new BinaryItem(new Byte[] { (Byte)ackc10 }), MessageDirection.EquipmentToHost);
+            return new TerminalRequestAcknowledge(new BinaryItem(new Byte[] { (Byte)ackc10 }), MessageDirection.HostToEquipment);
         }
         #endregion
 
