@@ -166,12 +166,12 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 
         public INumericItem Dataid
         {
-            get { return (INumericItem)((ListItem)Item).Items[0]; }
+            get { ListItem list = Item as ListItem; return list != null ? (INumericItem)list.Items[0] : null; }
         }
 
         public INumericItem Ceid
         {
-            get { return (INumericItem)((ListItem)Item).Items[1]; }
+            get { ListItem list = Item as ListItem; return list != null ? (INumericItem)list.Items[1] : null; }
         }
 
 
@@ -181,9 +181,15 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
             {
                 List<EventReportSendItem> reportList = new List<EventReportSendItem>();
 
-                // This reads a list from index 3 of the top-level list, so it needs a body of at
-                // least four items with a list in the fourth place.
-                ListItem reportItemMain = (ListItem)((ListItem)Item).Items[3];
+                // When the body is a list, the report list is read from index 2 of it. A body that
+                // is not a list gives an empty result.
+                ListItem body = Item as ListItem;
+                if (body == null)
+                {
+                    return reportList;
+                }
+
+                ListItem reportItemMain = (ListItem)body.Items[2];
 
                 foreach (ListItem reportItem in reportItemMain.Items)
                 {
@@ -242,16 +248,15 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
                     ListItem reportItemR = new ListItem();
                     foreach (IDictionary<INumericItem, Item> vidVidElement in reportItemInstance.Value)
                     {
-                        ListItem vidVidItem = new ListItem();
                         foreach (KeyValuePair<INumericItem, Item> kvp in vidVidElement)
                         {
-                            // Id and value are added in pairs into one list per inner dictionary.
+                            // Each id and value pair is written as its own two-item list.
                             // Entries are written in the dictionary's enumeration order.
+                            ListItem vidVidItem = new ListItem();
                             vidVidItem.AddItem((Item)kvp.Key);
                             vidVidItem.AddItem(kvp.Value);
+                            reportItemR.AddItem(vidVidItem);
                         }
-
-                        reportItemR.AddItem(vidVidItem);
                     }
 
                     reportItem.AddItem(reportItemR);
