@@ -415,9 +415,11 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Communication
         protected void StateWaitDelay(State state)
         {
             commDelay.Reset();
-            // Waits at most 10000 ms, then re-enters WaitCra, which sends S1,F13 again.
+            // Waits at most 10000 ms, then, unless acknowledged, re-enters WaitCra, which sends
+            // S1,F13 again.
             commDelay.WaitOne(10000, false);
-            TriggerTransition((int)CommStates.WaitCra);
+            if (!IsCommunicating)
+                TriggerTransition((int)CommStates.WaitCra);
         }
 
         #region Utility methods
