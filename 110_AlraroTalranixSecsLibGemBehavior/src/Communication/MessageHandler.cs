@@ -427,6 +427,8 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Communication
             // Only empties the send queue. Nothing is called on secsComm.
             lock (m_sendQueue)
             {
+                foreach (Transaction t in m_sendQueue)
+                    t.NotifyAll();
                 m_sendQueue.Clear();
             }
         }
@@ -499,9 +501,11 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Communication
             // The notify event is created before posting, so a completion from the send thread
             // that arrives early is not missed.
             ManualResetEvent waitEvent = transaction.CreateNotifyEvent();
+            bool queued = CommunicationStateModel.Instance.IsCommunicating || transaction.Primary.IsMessage(1, 13) || transaction.Primary.Stream == 9;
             PostMessage(transaction);
-            // Waits with no limit until the transaction is notified.
-            waitEvent.WaitOne();
+            // Waits with no limit until the transaction is notified, unless PostMessage drops it.
+            if (queued)
+                waitEvent.WaitOne();
         }
         /// <summary>
         /// Sends the given message and waits until the transaction
