@@ -58,12 +58,12 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior
         /// </summary>
         public override void ReadXml(System.Xml.XmlReader reader)
         {
-            reader.ReadElementString("ID");
+            ID = new UInt4Item(reader.ReadElementString("ID"));
             XmlSerializer xml = new XmlSerializer(typeof(Item));
             NewValue = (Item)xml.Deserialize(reader);
             OldValue = (Item)xml.Deserialize(reader);
 
-            reader.ReadElementString("Reject");
+            Reject = bool.Parse(reader.ReadElementString("Reject"));
         }
 
         public override void WriteXml(System.Xml.XmlWriter writer)
