@@ -209,6 +209,11 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Events
                 // OnlineLocal count as online.
                 if ((int)ControlStateModel.Instance.ControlState >= (int)GemControlState.OnlineLocal)
                 {
+                    if (!e.Enabled)
+                    {
+                        logger.Debug(string.Format("Event '{0}' disabled, not raised", e.EcId));
+                        return false;
+                    }
                     this.sendEvent = e;
 
                     lock (sendEventList)
