@@ -557,7 +557,8 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.ProcessRecipe
                 }
                 else if (item != null)
                 {
-                    string fileName = GetRecipeFilePath(EquipmentConfiguration.Instance.RecipeDirectory, ppid);
+                    string ext = Path.GetExtension(EquipmentConfiguration.Instance.RecipeFilter);
+                    string fileName = GetRecipeFilePath(EquipmentConfiguration.Instance.RecipeDirectory, ppid + ext);
                     FileStream fs = File.Create(fileName);
                     fs.Write(item.Data, 0, item.Data.Length);
                     fs.Close();
