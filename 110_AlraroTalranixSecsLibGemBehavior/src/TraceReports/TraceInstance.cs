@@ -189,6 +189,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.TraceReports
             {
                 _currentSampleCount = 0;
                 _currentReportSampleCount = 0;
+                Finished = false;
 
                 _currentValues.Clear();
 
