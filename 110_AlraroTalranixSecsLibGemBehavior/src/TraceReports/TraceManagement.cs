@@ -159,6 +159,8 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.TraceReports
                         // For a known id, total 0 stops the trace and a positive total restarts it
                         // with the new settings. For an unknown id, only a positive total adds a
                         // trace. Every case is acknowledged as no error.
+                        lock (this)
+                        {
                         if (_traceInstances.ContainsKey(id))
                         {
                             
@@ -185,6 +187,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.TraceReports
                             {
                                 logger.Warning("Trace is ignored because ID {0} not known and TOTSMP {1} invalid", id, totalSamples);
                             }
+                        }
                         }
 
                         // The acknowledgement goes out before any sampling thread is started.
