@@ -387,6 +387,11 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         /// <param name="reader"></param>
         public void ReadXml(XmlReader reader)
         {
+            // An empty alarmcollection element has no alarms; stop on it as the loop below would.
+            if (reader.IsEmptyElement && reader.LocalName.ToLower().Equals("alarmcollection"))
+            {
+                return;
+            }
             // Loops until the closing or empty alarmcollection element. Matching is
             // case-insensitive, and every element named "alarm" found before that point becomes an
             // entry.
