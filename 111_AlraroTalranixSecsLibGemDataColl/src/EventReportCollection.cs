@@ -210,6 +210,9 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         /// <param name="reader">The XML reader which provides the XML code.</param>
         public void ReadXml(XmlReader reader)
         {
+            if (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement
+                && reader.LocalName.ToLower().Equals("eventreportcollection"))
+                return;
             // Stops at </EventReportCollection>, at an empty <EventReportCollection/>, or at the
             // end of input. Elements outside eventreport are skipped.
             while (reader.Read()
