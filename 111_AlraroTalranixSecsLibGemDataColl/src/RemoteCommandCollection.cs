@@ -253,6 +253,11 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         {
 			// Scans forward node by node until the closing collection element; each remotecommand
 			// element found is handed to RemoteCommand.ReadXml.
+			if (reader.IsEmptyElement && reader.LocalName.ToLower().Equals("remotecommandcollection"))
+			{
+				reader.Read();
+				return;
+			}
 			while (reader.Read())
 			{
 				// An empty collection element has no end tag, so IsEmptyElement stops the loop as
@@ -260,7 +265,10 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
 				if (reader.LocalName.ToLower().Equals("remotecommandcollection") 
 					&& (reader.NodeType == XmlNodeType.EndElement
 					|| reader.IsEmptyElement))
+				{
+					reader.Read();
 					break;
+				}
 				if (reader.LocalName.ToLower().Equals("remotecommand")) 
 				{
 					// read the remote command
@@ -285,8 +293,8 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         {
             try
             {
-                // Commands are written one after another with the standard serializer; any failure
-                // is only printed to the console, so the output may end part way through.
+                // Commands are written one after another with the standard serializer; a failure is
+                // printed to the console and passed on to the caller.
                 XmlSerializer valSerializer = new XmlSerializer(typeof(RemoteCommand));
                 foreach (RemoteCommand rcmd in Values)
                 {
@@ -296,6 +304,7 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
             catch (Exception e)
             {
                 System.Console.WriteLine(GetType().Name + ": " + e.Message);
+                throw;
             }
         }
 
