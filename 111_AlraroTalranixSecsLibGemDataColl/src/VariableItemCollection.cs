@@ -358,10 +358,18 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         /// <returns></returns>
         public bool Remove(UInt4Item key)
         {
-            // Removing by key does not clear the standard-variable map, which can still return the
+            // Removing by key also clears the standard-variable map entry that points to the
             // removed variable.
-            if (dict.Remove(key))
+            VariableItem removed;
+            if (dict.TryGetValue(key, out removed) && dict.Remove(key))
             {
+                VariableItem mapped;
+                if (removed != null
+                    && gemVariableItemMap.TryGetValue(removed.Qualifier, out mapped)
+                    && ReferenceEquals(mapped, removed))
+                {
+                    gemVariableItemMap[removed.Qualifier] = null;
+                }
                 return true;
             }
             return false;
@@ -602,8 +610,8 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         {
             try
             {
-                // Writes each variable as a "variable" element; a failure is only printed, leaving
-                // the output incomplete.
+                // Writes each variable as a "variable" element; a failure is printed and passed on
+                // to the caller.
                 foreach (UInt4Item key in Keys)
                 {
                     VariableItem dv;
@@ -618,6 +626,7 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
             catch (Exception e)
             {
                 Console.WriteLine(GetType().Name + ": " + e.Message);
+                throw;
             }
         }
 
