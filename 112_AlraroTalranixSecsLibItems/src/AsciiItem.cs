@@ -101,6 +101,11 @@ namespace Alraro.Talranix.SecsLib.Items
         /// <returns></returns>
         public override bool Equals(object obj)
         {
+            AsciiItem other = obj as AsciiItem;
+            if (other != null)
+            {
+                return Value.Equals(other.Value);
+            }
             return Value.Equals(obj);
         }
 
