@@ -26,6 +26,7 @@ namespace Alraro.Talranix.SecsLib.Items
 		public Char2Item()
 		{
 		    _value = " ";
+		    encoding = Char2ItemEncoding.Unicode;
 		}
 
 		/// <summary>
@@ -106,7 +107,19 @@ namespace Alraro.Talranix.SecsLib.Items
 	    /// <see cref="Item.Length"/>
 	    public override int Length
 	    {
-            get { return Value.Length*2 + 2; } // always 2 bytes per char, plus 2-byte header
+            get
+            {
+                // encoded byte count of the value, plus 2-byte header
+                switch (encoding)
+                {
+                    case Char2ItemEncoding.UTF8:
+                        return System.Text.Encoding.UTF8.GetByteCount(Value) + 2;
+                    case Char2ItemEncoding.Ascii7Bit:
+                        return System.Text.Encoding.ASCII.GetByteCount(Value) + 2;
+                    default:
+                        return Value.Length*2 + 2;
+                }
+            }
 	    }
 
         internal override void GetStringRepresentation(StringBuilder sb, int indentLevel)
