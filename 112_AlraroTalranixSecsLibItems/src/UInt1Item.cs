@@ -65,8 +65,8 @@ namespace Alraro.Talranix.SecsLib.Items
 
         public override int GetHashCode()
         {
-            // Equality and hash use only the first value, so items that differ after index 0
-            // compare equal. This also affects ListItem.RemoveItem.
+            // The hash uses only the first value; equal items always share it, so the hash
+            // stays consistent with Equals.
             return Value.GetHashCode();
         }
 
@@ -74,9 +74,16 @@ namespace Alraro.Talranix.SecsLib.Items
         {
             if (obj is UInt1Item)
             {
-                byte v1 = this.Value;
-                byte v2 = ((UInt1Item)obj).Value;
-                return v1 == v2;
+                byte[] v1 = (byte[])this._value;
+                byte[] v2 = (byte[])((UInt1Item)obj)._value;
+                if (v1.Length != v2.Length)
+                    return false;
+                for (int i = 0; i < v1.Length; i++)
+                {
+                    if (v1[i] != v2[i])
+                        return false;
+                }
+                return true;
             }
             else
                 return false;
