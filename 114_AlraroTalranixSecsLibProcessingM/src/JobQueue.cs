@@ -146,15 +146,17 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement
                 throw new ArgumentException("object with the id '" + obj.ObjId + "' does not exist");
             }
 
-            // Does not check for an existing entry, so enqueuing twice puts the identifier in the
-            // order twice.
-            queue.Add(obj.ObjId);
+            // A job that is already waiting keeps its place, so the identifier appears in the order
+            // only once.
+            if (!queue.Contains(obj.ObjId))
+            {
+                queue.Add(obj.ObjId);
+            }
         }
 
         public IEnumerator<KeyValuePair<string, OssObject>> GetEnumerator()
         {
-            // Builds a snapshot in queue order, so enumeration skips jobs not in the order and
-            // throws on a duplicated identifier.
+            // Builds a snapshot in queue order, so enumeration skips jobs not in the order.
             Dictionary<string, OssObject> temp = new Dictionary<string, OssObject>();
             foreach (string key in queue)
             {
