@@ -142,6 +142,7 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement.ProcessJob
         }
         internal ProcessJobObject(string jobID, string recipe, IEnumerable<MaterialObject> materialList) : this(jobID)
         {
+            this.RecID = recipe;
             // Only the ObjId of each material is kept, so every element must be an OssObject.
             this.PRMtlNameList = new List<string>(materialList.Select(p => (p as OssObject).ObjId));
         }
