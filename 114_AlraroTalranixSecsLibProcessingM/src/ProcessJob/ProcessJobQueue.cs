@@ -49,7 +49,7 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement.ProcessJob
         [Obsolete("Will be done via ObjectServices")]
         public void Enqueue(ProcessJobObject job)
         {
-            (this.objectService[typeof(ControlJob.ControlJobObject)] as JobQueue).Enqueue(job);
+            (this.objectService[typeof(ProcessJobObject)] as JobQueue).Enqueue(job);
         }
 
         /// <summary>
