@@ -159,7 +159,7 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement
             if (pj.IsInState(ProcessJobState.PostActive))
             {
                 // The owning control job must be Active and hold this process job in CurrentPRJob.
-                ControlJobObject cj = controlJobQueue.First(p => p.IsInState(ControlJobState.Active) && p.CurrentPRJob.Contains(pj));
+                ControlJobObject cj = controlJobQueue.FirstOrDefault(p => p.IsInState(ControlJobState.Active) && p.CurrentPRJob.Contains(pj));
 
                 // All() is true for an empty ProcessingCtrlSpec, so a control job with no process
                 // jobs completes on the first matching call.
@@ -760,7 +760,8 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement
             string prJobId = ProcessJobObject.GenerateID();
             string recipeId = l[1].Value.ToString();
 
-            ProcessJobAckEventArgs args = new ProcessJobAckEventArgs(null, ackaObj, errorList);
+            ProcessJobObject prJob = new ProcessJobObject(prJobId, l, 16, 3);
+            ProcessJobAckEventArgs args = new ProcessJobAckEventArgs(prJob, ackaObj, errorList);
 
             if (OssObjectService.Instance.GetObject<ProcessJobObject>(prJobId) != null)
             {
@@ -768,8 +769,8 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement
             }
             else
             {
-                ProcessJobObject prJob = new ProcessJobObject(prJobId, l, 16, 3);
                 this.OnProcessJobCreateRequest(args);
+                ackaObj = args.Acka && OssObjectService.Instance.Add(args.Job);
             }
 
             if (ackaObj)
@@ -850,6 +851,7 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement
 
             ProcessJobAckEventArgs args = new ProcessJobAckEventArgs(prJob, ackaObj, errorList);
             this.OnProcessJobCreateRequest(args);
+            ackaObj = args.Acka;
 
             // The job is stored only if the handler acknowledged it. A failed Add, such as a
             // duplicate ID, clears the ack and adds an error.
