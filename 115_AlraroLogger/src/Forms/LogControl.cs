@@ -413,7 +413,7 @@ namespace Alraro.Logger.Forms
 
         public void StartWrite()
         {
-            if ((writeThread == null) || (writeThread.ThreadState != System.Threading.ThreadState.Running))
+            if ((writeThread == null) || !writeThread.IsAlive)
             {
                 writeThread = new System.Threading.Thread(Write);
                 writeThread.Start();
@@ -478,7 +478,8 @@ namespace Alraro.Logger.Forms
             messagesWithoutFirst.RemoveAt(0);
 
             SplitAddMessages(new List<LogMessage>() { messages[0] }, true);
-            SplitAddMessages(new List<LogMessage>(messagesWithoutFirst), true);
+            if (messagesWithoutFirst.Count > 0)
+                SplitAddMessages(new List<LogMessage>(messagesWithoutFirst), true);
 
             Application.DoEvents();
 
@@ -492,7 +493,8 @@ namespace Alraro.Logger.Forms
                 messageListSkip.RemoveAt(0);
 
                 SplitAddMessages(new List<LogMessage>() { messageList[0] }, false);
-                SplitAddMessages(new List<LogMessage>(messageListSkip), false);
+                if (messageListSkip.Count > 0)
+                    SplitAddMessages(new List<LogMessage>(messageListSkip), false);
 
                 Application.DoEvents();
             }
@@ -563,7 +565,7 @@ namespace Alraro.Logger.Forms
                         // ExitMessage is a sentinel queued by Disconnect and Dispose to wake the
                         // blocked Dequeue and end the loop.
                         if (ReferenceEquals(msg, LogMessage.ExitMessage) || msg.Equals(LogMessage.ExitMessage))
-                            break;
+                            continue;
 
                         // Rows are added on the UI thread through BeginInvoke, so this thread does
                         // not wait for each row to be added.
