@@ -34,6 +34,7 @@ namespace Alraro.Logger
 
         private bool isDisposed = false;
         private static LogManager theManager = null;
+        private static readonly object s_instanceLock = new object();
         private string configPath;
 
         /// <summary>
@@ -102,9 +103,12 @@ namespace Alraro.Logger
         {
             // Built lazily on first call; after Dispose clears theManager, the next call creates
             // and loads a fresh instance.
-            if (theManager == null)
+            lock (s_instanceLock)
             {
-                theManager = new LogManager();
+                if (theManager == null)
+                {
+                    theManager = new LogManager();
+                }
             }
 
             return theManager;
@@ -199,9 +203,9 @@ namespace Alraro.Logger
                 {
                     m_loggerList.Add(name, new AlraroLogger(name, this));
                 }
-            }
 
-            return m_loggerList[name];
+                return m_loggerList[name];
+            }
         }
 
         /// <summary>
@@ -225,9 +229,12 @@ namespace Alraro.Logger
         {
             // log must be a AlraroLogger, since the name is read through the cast; if the name
             // exists, the existing logger is kept and log is ignored.
-            if (!m_loggerList.ContainsKey((log as AlraroLogger).Name))
+            lock (m_loggerList)
             {
-                m_loggerList.Add((log as AlraroLogger).Name, log);
+                if (!m_loggerList.ContainsKey((log as AlraroLogger).Name))
+                {
+                    m_loggerList.Add((log as AlraroLogger).Name, log);
+                }
             }
         }
 
@@ -405,7 +412,10 @@ namespace Alraro.Logger
 
         public void RemoveLogger(string loggerKey)
         {
-            m_loggerList.Remove(loggerKey);
+            lock (m_loggerList)
+            {
+                m_loggerList.Remove(loggerKey);
+            }
             Console.WriteLine("Removed " + loggerKey);
         }
 
@@ -436,9 +446,12 @@ namespace Alraro.Logger
             writer.WriteStartElement("Logger");
             if (m_loggerList != null)
             {
-                foreach (KeyValuePair<string, ILogger> logger in m_loggerList)
+                lock (m_loggerList)
                 {
-                    logger.Value.WriteXml(writer);
+                    foreach (KeyValuePair<string, ILogger> logger in m_loggerList)
+                    {
+                        logger.Value.WriteXml(writer);
+                    }
                 }
             }
             writer.WriteEndElement();
@@ -475,9 +488,9 @@ namespace Alraro.Logger
                 {
                     // The event is manual-reset, so it must be reset before waiting or WaitOne
                     // would return at once.
+                    m_eventWakeup.Reset();
                     if (m_logQueue.Count == 0)
                     {
-                        m_eventWakeup.Reset();
                         m_eventWakeup.WaitOne();
                     }
                     else
