@@ -282,7 +282,7 @@ namespace Alraro.Logger
             }
             catch (SocketException)
             {
-                throw;
+                return;
             }
             while (!exit)
             {
