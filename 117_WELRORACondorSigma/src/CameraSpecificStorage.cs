@@ -44,7 +44,7 @@ namespace WELRORA.CondorSigma
 								case "WindowPlacement":
 									// Stored as Base64 of the placement's bytes, mirroring
 									// WriteXml.
-									byte[] bytes = Convert.FromBase64String(reader.ReadElementString());
+									byte[] bytes = Convert.FromBase64String(reader.ReadString());
 									WindowPlacement = HelperWINDOWPLACEMENT.BytesToWindowPlacement(bytes);
 									break;
 								default:
