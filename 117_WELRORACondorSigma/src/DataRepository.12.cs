@@ -172,14 +172,13 @@ namespace WELRORA.CondorSigma
                     // Count runs a separate query before the loop enumerates it again.
                     Trace.WriteLine($"{query.Count()} samples will be deleted");
 
-                    // Each sample is marked for deletion and its result files are removed at once,
-                    // but no SavePendingChanges runs here, so the database rows stay until a later
-                    // save. A sample with several old measurements comes back once per measurement
-                    // from the join.
-                    foreach (SAMP_Samples s in query)
+                    // Each sample is deleted and saved together with its measurements and results
+                    // before its result files are removed. The join returns a sample once per old
+                    // measurement, so the list is made distinct and read in full before saving.
+                    foreach (SAMP_Samples s in query.Distinct().ToList())
                     {
 
-                        _dataContext.DeleteObject(s);
+                        DeleteSample(s);
 
                         var pattern = DeletePatternSample(s.SAMP_SampNr);
 
