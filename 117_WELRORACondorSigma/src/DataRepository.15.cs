@@ -437,8 +437,9 @@ namespace WELRORA.CondorSigma
                 }
                 else
                 {
-                    // A copy carries only the name with " copy" added and the same authorisations
-                    // bytes; it is not given a group number here.
+                    // A copy gets the next number, the name with " copy" added and the same
+                    // authorisations bytes.
+                    newGroup.UGRP_UserGroupNr = next_group_nr;
                     newGroup.UGRP_UserGroupName = sel_ugrp.UGRP_UserGroupName + " copy";
                     newGroup.UGRP_Authorisations = sel_ugrp.UGRP_Authorisations;
                 }
