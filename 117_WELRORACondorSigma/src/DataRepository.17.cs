@@ -366,9 +366,10 @@ namespace WELRORA.CondorSigma
                                 }
                                 catch (Exception exception)
                                 {
-                                    // SQL errors from the drop are only logged, and the context is
-                                    // still disposed and the database reported as deleted.
+                                    // Errors from the drop are logged and passed on, so the context
+                                    // is kept and the database is not reported as deleted.
                                     exception.HandleException(showInMessageBox: false);
+                                    throw;
                                 }
                                 finally
                                 {
