@@ -156,6 +156,7 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
             {
                 CopyAllAutomationFieldValuesExceptAutomationName(automationHelper.AutomationScript, newAutomationScript, convertLeadframeLoadEntryToSetUseLeadframeEntries);
                 SavePendingChanges();
+                oldAutomationNr = newAutomationScript.MACR_AutomationNr;
             } else {
                 newAutomationScript = new WELRORA.SPCDatabase.MACR_Automations();
                 string automationName = newAutomationName ?? oldAutomationScript.MACR_AutomationName;
@@ -239,7 +240,7 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
                     InsertSampleDefinitionForImport(sampleDefinition, automationNumber, associatedMethods);
                 }
                 else {
-                    UpdateSampleDefinitionForImport(existingSampleDefinition, sampleDefinition, associatedMethods);
+                    UpdateSampleDefinitionForImport(sampleDefinition, existingSampleDefinition, associatedMethods);
                 }
             }
         }
@@ -256,7 +257,7 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
         if (newSampleDefinition != null) {
             newSampleDefinition.MACR_DefinitionDescription = sampleDefinition.MACR_DefinitionDescription;
 
-            if (associatedMethods != null) {
+            if (associatedMethods != null && sampleDefinition.MACR_MethodNr != null) {
                 var meth = GetMethodByNumber(associatedMethods, (int)sampleDefinition.MACR_MethodNr);
                 if (meth != null) {
                     IMethod methodSettings = GetMethodSetting(meth);
@@ -289,8 +290,8 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
 
         // A method that is missing, not flagged as an automation method, or renamed is added as a
         // new copy. A matching one has its fields overwritten in place.
-        if (associatedMethods != null) {
-            foreach (var m in associatedMethods) {
+        if (associatedMethods != null && sampleDefinitionSource.MACR_MethodNr != null) {
+            foreach (var m in associatedMethods.Where(x => x.METH_MethodNr == sampleDefinitionSource.MACR_MethodNr).Take(1)) {
                 // With the exception suppressed, an unknown number yields null, which the check
                 // below handles.
                 WELRORA.SPCDatabase.METH_Methods existingMethod = TryGetMethodByNumber(m.METH_MethodNr, supressException:true);
@@ -300,6 +301,7 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
                     WELRORA.SPCDatabase.METH_Methods newMethod = CopyMethod(m, methodSetting, string.Empty); // string.Empty instead of null avoids Exception "String cannot have zero length"
                     newMethod.METH_AutomationMethods = true;
                     SavePendingChanges();
+                    sampleDefinitionTarget.MACR_MethodNr = newMethod.METH_MethodNr;
                 }
                 else {
                     existingMethod.METH_MethodObject = m.METH_MethodObject;
