@@ -71,11 +71,10 @@ namespace WELRORA.CondorSigma
 
             foreach (var form in fields)
             {
-                // Items of every form field are collected together, including items of fields that
-                // were already seen.
+                // Items of every form field are collected together, once per field.
                 var fielditemsforfield = GetSPCFieldItemsForSPCField(form.FieldNr, null, false);
 
-                if (fielditemsforfield != null)
+                if (fielditemsforfield != null && !rootFields.Any((f) => f.FieldNr == form.FieldNr))
                     fieldItems.AddRange(fielditemsforfield);
 
                 // Every field is fetched and then filtered per form field. Fields shared by
@@ -405,8 +404,8 @@ namespace WELRORA.CondorSigma
                     try
                     {
                         SavePendingChanges();
-                        // A save error is handled without being rethrown, and the failed row then
-                        // stays attached to the context.
+                        // SavePendingChanges handles a save error itself and then detaches every
+                        // entity, this row included.
                         _dataContext.Detach(methodsensor);
                     }
                     catch (Exception ex)
