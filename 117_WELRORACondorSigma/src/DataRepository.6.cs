@@ -30,14 +30,15 @@ namespace WELRORA.CondorSigma
                              where ffld.FFLD_FormNr == formnr
                              orderby ffld.FFLD_LineNr
                              select field;
-                // Enumerating the query here runs it once to detach the entities; the ToList below
-                // runs it a second time, so the returned fields come from a new query.
+                var fieldlist = fields.ToList<FIELD_Fields>();
+                // The query runs once; the same entities are detached when requested, each once
+                // even if its field stands on several lines, and then returned.
                 if (detachfields)
                 {
-                    foreach (var field in fields)
+                    foreach (var field in fieldlist.Distinct())
                         _dataContext.Detach(field);
                 }
-                return fields.ToList<FIELD_Fields>();
+                return fieldlist;
             }
         }
 
