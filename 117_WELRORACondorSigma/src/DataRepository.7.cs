@@ -331,7 +331,7 @@ namespace WELRORA.CondorSigma
                     // A measurement that carries an exception is stored as disabled, with the
                     // exception message in the remark.
                     dbmeasurement.MEAS_Disabled = measurement.Ex != null;
-                    dbmeasurement.MEAS_Remark = measurement.Ex?.Message;
+                    dbmeasurement.MEAS_Remark = measurement.Ex != null ? measurement.Ex.Message : measurement.Remark;
 
                     if (sensorCounter != null)
                     {
