@@ -389,7 +389,7 @@ namespace WELRORA.CondorSigma
 					else
 					{
 						var methodUserGroupQuery = from meug in _dataContext.MEUG_MethodsNotForUserGroup
-																			 where meug.MEUG_MethodNr == spcmethod.MethodNr && meug.MEUG_UserGroupNr != userGroupNr
+																			 where meug.MEUG_MethodNr == spcmethod.MethodNr && meug.MEUG_UserGroupNr == userGroupNr
 																			 select meug.MEUG_MethodNr;
 						spcmethod.FilteredForUserGroup = methodUserGroupQuery.Contains(spcmethod.MethodNr);
 					}
