@@ -47,7 +47,7 @@ namespace WELRORA.CondorSigma
 						//check for sensor range
 						double forceRange = sensorassembly.GetForceRange();
 						// A method with no maximum force range set is never skipped by this check.
-						if (meth.METH_SensorMaxForceRange.HasValue && meth.METH_SensorMaxForceRange.Value == forceRange)
+						if (meth.METH_SensorMaxForceRange.HasValue && meth.METH_SensorMaxForceRange.Value != forceRange)
 							continue;
 
 						// A method whose settings resolve to null is passed over instead of ending
