@@ -816,9 +816,8 @@ namespace WELRORA.CondorSigma
 						WindowRemark remark = new WindowRemark(this.parentWindow, meas.MEAS_Remark, Properties.Resources.Measurement_remark, null, this._tester);
 						remark.ShowDialog();
 						// Holds the text to copy to other selected rows; if the remark did not
-						// change it stays empty, so applying to several rows then clears their
-						// remarks.
-						string removeRemark = "";
+						// change it keeps the shown remark.
+						string removeRemark = meas.MEAS_Remark;
 						if (meas.MEAS_Remark != WindowRemark.Remark)
 						{
 							meas.MEAS_Remark = WindowRemark.Remark;
