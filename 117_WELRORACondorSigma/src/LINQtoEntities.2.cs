@@ -203,6 +203,7 @@ namespace WELRORA.CondorSigma
 					{
 						database.AddObject("FOTS_FormsNotForTester", toBeSaved);
 					}
+					SavePendingChanges();
 				}
 			}
 		}
@@ -444,14 +445,15 @@ namespace WELRORA.CondorSigma
 
 				//when a boolean parameter is set then all fields need to be detached to avoid
 				//object with duplicate keys.
+				List<FIELD_Fields> fieldList = fields.ToList();
 				if (detachfields)
 				{
-					foreach (FIELD_Fields field in fields)
+					foreach (FIELD_Fields field in fieldList.Distinct())
 					{
 						database.Detach(field);
 					}
 				}
-				return fields.ToList();
+				return fieldList;
 			}
 		}
 
