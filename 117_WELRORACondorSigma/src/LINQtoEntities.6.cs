@@ -225,6 +225,15 @@ namespace WELRORA.CondorSigma
                             sampleFieldItem.SITM_FieldNr = item.FIELD_FieldNr;
                             SavePendingChanges();
                         }
+                        else
+                        {
+                            sampleFieldItem = new SITM_SampleFieldItems();
+                            sampleFieldItem.SITM_SampleNr = sample.SAMP_SampNr;
+                            sampleFieldItem.SITM_ItemNr = item.FITM_ItemNr;
+                            sampleFieldItem.SITM_FieldNr = item.FIELD_FieldNr;
+                            database.SITM_SampleFieldItems.AddObject(sampleFieldItem);
+                            SavePendingChanges();
+                        }
                     }
                 }
                 return sample;
@@ -397,9 +406,9 @@ namespace WELRORA.CondorSigma
 
                     System.Diagnostics.Trace.WriteLine(string.Format("{0} samples will be deleted", DeleteCandidates.Count()));
 
-                    foreach (SAMP_Samples sample in DeleteCandidates)
+                    foreach (SAMP_Samples sample in DeleteCandidates.Distinct().ToList())
                     {
-                        database.DeleteObject(sample);
+                        DeleteSample(sample);
 
                         // Delete the output files for this sample
                         string pattern = DeletePatternSample(sample.SAMP_SampNr);
