@@ -200,7 +200,14 @@ namespace Alraro.Talranix.SecsLib.GemCC
                             evr.Description = frmAddReport.Description;
                             // Description is assigned before CreateRptId runs, so an Id that
                             // CreateRptId rejects still leaves the new description on the report.
-                            evr.RptId = EventReport.CreateRptId(frmAddReport.Id);
+                            var rptId = EventReport.CreateRptId(frmAddReport.Id);
+                            var reports = MainForm.GetInstace().EqConfig.EventReportCollection;
+                            // The collection is keyed by RptId, so a changed Id is stored again under the new key.
+                            if (!rptId.Equals(evr.RptId) && reports.ContainsKey(rptId))
+                                throw new ArgumentException("Report Id already exists");
+                            reports.Remove(evr.RptId);
+                            evr.RptId = rptId;
+                            reports.Add(evr);
                             this.FillReportList();
                         }
                         catch
