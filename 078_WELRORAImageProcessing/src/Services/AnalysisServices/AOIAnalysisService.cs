@@ -48,9 +48,9 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                     return false;
                 }
 
-                // Disposing through this using releases the remembered region itself, not a copy
-                // made for this method.
-                using (var measRegion = recRegions[0]?.Region)
+                // The remembered region stays owned by the processing data, so it is not disposed
+                // here.
+                var measRegion = recRegions[0]?.Region;
                 {
                     List<HObject> Shapes = new List<HObject>();
                     if (!HalconHelperMethods.IsRegionEmptyCheck(measRegion))
@@ -104,7 +104,7 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                             var heightVals = new double[count];
                             var refAreas = new double[count];
 
-                            using (var computeRegion = recRegions[1]?.Region)
+                            var computeRegion = recRegions[1]?.Region;
                             {
                                  if (!HalconHelperMethods.IsRegionEmptyCheck(computeRegion))
                                  {
