@@ -75,7 +75,7 @@ namespace WELRORA.ImageProcessing.Services.AnalysisServices
                     (new HalconDrawingData
                     {
                         Color = ENColors.magenta,
-                        HalconObject = rect,
+                        HalconObject = rect.Clone(),
                         Mode = "margin"
                     });
                 }

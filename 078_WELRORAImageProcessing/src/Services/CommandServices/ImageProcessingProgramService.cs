@@ -88,7 +88,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
             viewModelDrawingItems.DrawingItems.Add(new HalconDrawingData()
             {
                 Color = processingData.LineColor,
-                HalconObject = processingData.InputRegion,
+                HalconObject = processingData.InputRegion?.Clone(),
                 Mode = "margin"
             });
 
@@ -100,7 +100,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
                     viewModelDrawingItems.DrawingItems.Add(new HalconDrawingData()
                     {
                         Color = processingData.RememberedColor,
-                        HalconObject = rememberedRegion.Region,
+                        HalconObject = rememberedRegion.Region?.Clone(),
                         Mode = "margin"
                     });
                 }
