@@ -712,8 +712,8 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModel
             {
                 if (ShapeModelCommand.FindNrMatches != value)
                 {
-                    OnPropertyChanged("FindNrMatches");
                     ShapeModelCommand.FindNrMatches = value;
+                    OnPropertyChanged("FindNrMatches");
                 }
             }
         }
@@ -1175,10 +1175,10 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModel
         private void Init()
         {
             // The model keeps scores and overlap as fractions, while the GUI shows them × 10. A
-            // stored 0.5 appears as 5. These assignments go through the property setters, so a
-            // stored FindMinScore of 0.2 or less (2 or less in the GUI) brings up the warning
+            // stored 0.5 appears as 5. FindMinScore is set on its field directly, so a stored
+            // value of 0.2 or less (2 or less in the GUI) is shown as stored without the warning
             // dialog while the view model is being built.
-            FindMinScore = ShapeModelCommand.FindMinScore * 10;
+            _findMinScore = ShapeModelCommand.FindMinScore * 10;
             MinScore = ShapeModelCommand.MinScore * 10;
             FindNrMatches = ShapeModelCommand.FindNrMatches;
             FindMaxOverlap = ShapeModelCommand.FindMaxOverlap * 10;

@@ -1216,8 +1216,8 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
         }
 
         /// <summary>
-        /// At the end of the batch the index is set back to 0 and moved on once, so the loop
-        /// continues at the second image, not the first.
+        /// At the end of the batch the index is set back before the first image and moved on
+        /// once, so the loop continues at the first image.
         /// </summary>
         private void LoopNextBatchImage()
         {
@@ -1225,10 +1225,13 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
             {
                 TaskServices.PerformInvokeDispatcherAction( ()=>
                     {
-                        BatchNextImage();
-                        if (!IsNextBatchImageEnabled)
+                        if (IsNextBatchImageEnabled)
                         {
-                            SelectedBatchImageIndex = 0;
+                            BatchNextImage();
+                        }
+                        else if (BatchFileImageList != null)
+                        {
+                            SelectedBatchImageIndex = -1;
                             BatchNextImage();
                         }
                     },
