@@ -27,11 +27,12 @@ namespace WELRORA.Mock.DownlineMachine.Services
 
             // A new token source is made for each call and disposed and nulled in the finally
             // block, so Dispose only meets one while a wait is in progress.
-            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            _cancellationTokenSource = cancellationTokenSource;
 
             try
             {
-                var cancellationToken = _cancellationTokenSource.Token;
+                var cancellationToken = cancellationTokenSource.Token;
 
                 if (_model.SigmaHasBoardAvailable)
                 {
@@ -82,8 +83,9 @@ namespace WELRORA.Mock.DownlineMachine.Services
             }
             finally
             {
-                _cancellationTokenSource?.Dispose();
-                _cancellationTokenSource = null;
+                // A field that already holds a newer call's source is kept.
+                Interlocked.CompareExchange(ref _cancellationTokenSource, null, cancellationTokenSource);
+                cancellationTokenSource.Dispose();
             }
         }
 

@@ -224,7 +224,14 @@ namespace WELRORA.Mock.UplineMachine.Services
 
             if (disposing)
             {
-                this._cancellationTokenSource?.Dispose();
+                try
+                {
+                    // The running simulation disposes its own source in its finally block.
+                    this._cancellationTokenSource?.Cancel();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
 
                 // The flag is set only on the disposing path, so a call with false leaves the
                 // instance disposable later.
