@@ -31,5 +31,25 @@ namespace WELRORA.ImageProcessing.Tests
             step.UseColorChannel = false;
             Assert.Single(step.Thresholds);
         }
+
+        // Copying a step in the editor and then editing the copy's channel thresholds must not
+        // change the step it was copied from.
+        [Fact]
+        public void EditingACopiedColourStepLeavesTheOriginalAlone()
+        {
+            var container = new ImageProcessingContainer().Bootstrap();
+            container.Build();
+            var service = CommandServiceResolverHelper.ResolveCommandServices(container)[nameof(ThresholdImageProcessingCommand)];
+            var step = new ThresholdImageProcessingCommand { UseColorChannel = true };
+            step.Thresholds[1].Threshold2 = 90;
+            step.Thresholds[2].Threshold2 = 200;
+
+            var copy = (ThresholdImageProcessingCommand)service.Clone(step);
+            copy.Thresholds[1].Threshold2 = 10;
+            copy.Thresholds[2].Threshold1 = 30;
+
+            Assert.Equal(new[] { 0, 90, 200 }, step.Thresholds.Select(t => t.Threshold2));
+            Assert.Equal(0, step.Thresholds[2].Threshold1);
+        }
     }
 }

@@ -111,5 +111,50 @@ namespace WELRORA.MaterialHandling.Tests
                 e84.Dispose();
             }
         }
+
+        [Fact]
+        public void TheDelayedStartWaitsForSafetyOk()
+        {
+            var plc = new PlcLink();
+            var plcGroup = new GroupPLC(plc);
+            var e84 = new GroupE84(plc, new CompartmentCycle(10, 10, 10, 1, 1), plcGroup, new GroupPC(), "E84");
+            try
+            {
+                e84.Initialize();
+                // The start delay (3 s) passes while the safety circuit is not Ok: nothing starts.
+                Assert.False(plc.Sent.TryTake(out var sent, TimeSpan.FromSeconds(4)), sent);
+
+                plcGroup.ParseMessage(JObject.Parse("{'Safety':{'Ok':true}}"));
+                WaitFor(plc, "HO_AVBL", true);
+            }
+            finally
+            {
+                e84.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AnEsEchoInItsNormalStateKeepsTheHandOffRunning()
+        {
+            var plc = new PlcLink();
+            var plcGroup = new GroupPLC(plc);
+            var e84 = new GroupE84(plc, new CompartmentCycle(10, 10, 10, 1, 1), plcGroup, new GroupPC(), "E84");
+            try
+            {
+                e84.Initialize();
+                plcGroup.ParseMessage(JObject.Parse("{'Safety':{'Ok':true}}"));
+                WaitFor(plc, "HO_AVBL", true);
+                WaitFor(plc, "VS_0", true);
+
+                // The PLC echoes the passive signals it got, ES on as in normal operation: no
+                // signal changes.
+                e84.ParseMessage(JObject.Parse("{'Passive':{'ES':true,'HO_AVBL':true}}"));
+                Assert.False(plc.Sent.TryTake(out var sent, TimeSpan.FromSeconds(1)), sent);
+            }
+            finally
+            {
+                e84.Dispose();
+            }
+        }
     }
 }
