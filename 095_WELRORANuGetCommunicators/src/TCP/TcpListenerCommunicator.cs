@@ -74,7 +74,7 @@ namespace WELRORA.NuGet.Communicators.TCP
                     _tcpListener.Start();
                     // The receiver is read at this point, so RegisterReceiver must be called
                     // before Initialize.
-                    ListenLoop(_receiver, cancellationToken1);
+                    ListenLoop(_receiver, cancellationToken);
                 }
                 catch (Exception ex)
                 {
@@ -170,6 +170,7 @@ namespace WELRORA.NuGet.Communicators.TCP
                     finally
                     {
                         Online = false;
+                        _socket.Close();
                     }
                 }
                 catch (ObjectDisposedException ex)
