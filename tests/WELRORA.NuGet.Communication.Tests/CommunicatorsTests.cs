@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -84,6 +86,70 @@ namespace WELRORA.NuGet.Communication.Tests
 
                 Assert.Equal(ConnectionState.Connecting, Loopback.Next(states));
                 Assert.Contains("refused", Loopback.Next(_log.Errors), StringComparison.OrdinalIgnoreCase);
+                Assert.False(client.Online);
+            }
+        }
+
+        /// <summary>
+        /// When the peer ends its session the listener closes the accepted socket, so the peer
+        /// sees the end of the stream.
+        /// </summary>
+        [Fact]
+        public void TcpListenersCloseTheSessionThePeerEnded()
+        {
+            var port = Loopback.FreePort();
+            using (var service = new TcpListenerCommunicatorService("device", false, "127.0.0.1", port, 1024, _log))
+            {
+                service.Initialize(CancellationToken.None);
+                AssertSessionIsClosedWhenThePeerEndsIt(port);
+            }
+            port = Loopback.FreePort();
+            using (var listener = new TcpListenerCommunicator("device", false, "127.0.0.1", port, 1024, _log))
+            {
+                listener.RegisterReceiver(new Receiver());
+                listener.Initialize(CancellationToken.None);
+                AssertSessionIsClosedWhenThePeerEndsIt(port);
+            }
+        }
+
+        private static void AssertSessionIsClosedWhenThePeerEndsIt(int port)
+        {
+            TcpClient peer = null;
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                peer = new TcpClient();
+                try { peer.Connect(IPAddress.Loopback, port); return true; }
+                catch (SocketException) { peer.Close(); Thread.Sleep(50); return false; }
+            }, Loopback.Timeout), "the listener did not accept");
+            using (peer)
+            {
+                peer.Client.Shutdown(SocketShutdown.Send);
+                peer.ReceiveTimeout = (int)Loopback.Timeout.TotalMilliseconds;
+                Assert.Equal(0, peer.GetStream().Read(new byte[1], 0, 1));
+            }
+        }
+
+        /// <summary>A client whose server closes the pipe ends its loop offline.</summary>
+        [Fact]
+        public void NamedPipeClientGoesOfflineWhenTheServerCloses()
+        {
+            var pipeName = "welrora-test-" + Guid.NewGuid().ToString("N");
+            var serverSide = new Receiver();
+            var clientSide = new Receiver();
+            var server = new NamedPipeServerCommunicator(pipeName, 1024, 1024, _log);
+            using (var client = new NamedPipeClientCommunicator(".", pipeName, 1024, _log))
+            {
+                server.RegisterReceiver(serverSide);
+                server.Initialize(CancellationToken.None);
+                client.RegisterReceiver(clientSide);
+                client.Initialize(CancellationToken.None);
+                Assert.True(Loopback.Next(serverSide.Online));
+
+                server.Dispose();
+
+                // The read that returns no bytes reports online; the ended loop then reports offline.
+                Assert.True(Loopback.Next(clientSide.Online));
+                Assert.False(Loopback.Next(clientSide.Online));
                 Assert.False(client.Online);
             }
         }

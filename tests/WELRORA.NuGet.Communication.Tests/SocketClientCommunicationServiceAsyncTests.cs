@@ -22,9 +22,13 @@ namespace WELRORA.NuGet.Communication.Tests
         private readonly BlockingCollection<byte[]> _received = new BlockingCollection<byte[]>();
         private readonly BlockingCollection<ConnectionState> _states = new BlockingCollection<ConnectionState>();
 
-        private ICommunicationServiceAsync Start(int port, CancellationToken token)
+        private ICommunicationServiceAsync Start(int port, CancellationToken token, Func<InitialDataExchangeRequest, Task<InitialDataExchangeResponse>> initialDataExchange = null)
         {
             ICommunicationServiceAsync service = new SocketClientCommunicationServiceAsync("127.0.0.1", port, 1024, 5);
+            if (initialDataExchange != null)
+            {
+                service.RegisterInitialDataExchangeAsync(initialDataExchange);
+            }
             service.RegisterReceiverAsync(r => { _received.Add(r.ReceivedMessage); return Task.FromResult(new ReceiverResponse()); });
             service.RegisterConnectionStateAsync(r => { _states.Add(r.ConnectionState); return Task.FromResult(new ConnectionStateResponse()); });
             service.Initialize(true, token, _log, new MainExceptionHandlerInterceptor(_log));
@@ -112,6 +116,70 @@ namespace WELRORA.NuGet.Communication.Tests
                     }
                 }
                 Assert.Empty(_received);
+            }
+            finally
+            {
+                cts.Cancel();
+                device.Stop();
+            }
+        }
+
+        /// <summary>A failed initial data exchange closes the new link and connects again.</summary>
+        [Fact]
+        public void AFailedInitialDataExchangeClosesTheLinkAndConnectsAgain()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var cts = new CancellationTokenSource();
+            var exchanges = 0;
+            try
+            {
+                var service = Start(((IPEndPoint)device.LocalEndpoint).Port, cts.Token, r =>
+                {
+                    if (Interlocked.Increment(ref exchanges) == 1)
+                    {
+                        throw new InvalidOperationException("the device did not answer");
+                    }
+                    return Task.FromResult(new InitialDataExchangeResponse());
+                });
+                using (var first = Accept(device))
+                {
+                    WaitFor(ConnectionState.Connected);
+                    WaitFor(ConnectionState.None);
+                    Assert.Equal(0, first.GetStream().Read(new byte[1], 0, 1));
+                }
+                using (Accept(device))
+                {
+                    WaitFor(ConnectionState.Connected);
+                    Assert.True(SpinWait.SpinUntil(service.IsOnline, Loopback.Timeout));
+                    Assert.Equal(2, exchanges);
+                }
+            }
+            finally
+            {
+                cts.Cancel();
+                device.Stop();
+            }
+        }
+
+        /// <summary>Disposing a listening service closes its link instead of throwing.</summary>
+        [Fact]
+        public void DisposeWhileListeningClosesTheLink()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var cts = new CancellationTokenSource();
+            try
+            {
+                var service = Start(((IPEndPoint)device.LocalEndpoint).Port, cts.Token);
+                using (var peer = Accept(device))
+                {
+                    WaitFor(ConnectionState.Connected);
+                    Assert.True(SpinWait.SpinUntil(service.IsOnline, Loopback.Timeout));
+
+                    service.Dispose();
+                    Assert.Equal(0, peer.GetStream().Read(new byte[1], 0, 1));
+                }
             }
             finally
             {

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using PRIDALIN.FabLink.API.GEM300.Common;
 using PRIDALIN.FabLink.API.GEM300.JobManagement;
+using PRIDALIN.FabLink.API.GEM300.JobManagement.Requests;
 using PRIDALIN.FabLink.VFLCommunication;
 using PRIDALIN.FabLink.VFLCommunication.PPM;
 using PRIDALIN.FabLink.VFLCommunication.TerminalServices;
@@ -88,6 +90,38 @@ namespace WELRORA.SecsGemUsingFabLink.Tests
             loopback.Impl.HostSubstrateIdentifiersPerSlot = new List<(int, string)>();
             await loopback.Substrates.SubstrateIdReadAsync("W1", 1, CancellationToken.None);
             Next(loopback.ToolRequests, r => ((string)r.Attribute("Name") ?? string.Empty).StartsWith("SubstrateIdRead"));
+        }
+
+        /// <summary>
+        /// A carrier that comes without a bind is not held against the slot map of the carrier
+        /// before it: each read slot map goes out.
+        /// </summary>
+        [Fact]
+        public async Task TheNextCarriersSlotMapGoesOutWithoutABindInBetween()
+        {
+            loopback.Impl.CarrierIdentifier = "C1";
+            Assert.True(await loopback.Carriers.ReadAndSendSlotMapAsync(new List<string> { "Slot01", "" }));
+            Next(loopback.ToolRequests, r => (string)r.Attribute("Name") == "SlotMapRead");
+
+            loopback.Impl.CarrierIdentifier = "C2";
+            Assert.True(await loopback.Carriers.ReadAndSendSlotMapAsync(new List<string> { "Slot01", "Slot02" }));
+            Next(loopback.ToolRequests, r => (string)r.Attribute("Name") == "SlotMapRead");
+        }
+
+        /// <summary>Recipe variables set on one job stay with it when the host creates the next job.</summary>
+        [Fact]
+        public async Task AJobKeepsItsRecipeVariablesWhenTheNextJobIsCreated()
+        {
+            var jobs = loopback.ProcessJobs;
+            var first = new SubstrateJobCreateRequest("PJ-V1", JobRecipeMethod.RecipeOnly, "R1") { Substrates = { "W1" }, RecipeParameters = { new RecipeParameter("LotId", "L0") } };
+            Assert.True((await jobs.OnCreateProcessJobAsync(first, CancellationToken.None)).Acknowledge);
+            var set = new SetRecipeVariableRequest("PJ-V1") { RecipeParameters = { new RecipeParameter("LotId", "L1") } };
+            Assert.True((await jobs.OnSetRecipeVariableFromHostAsync(set, CancellationToken.None)).Acknowledge);
+
+            var next = new SubstrateJobCreateRequest("PJ-V2", JobRecipeMethod.RecipeOnly, "R2") { Substrates = { "W2" }, RecipeParameters = { new RecipeParameter("LotId", "L2") } };
+            Assert.True((await jobs.OnCreateProcessJobAsync(next, CancellationToken.None)).Acknowledge);
+
+            Assert.Equal("L1", jobs.CarrierAndRecipeAndSlotsCountAndMetaDataByProcessJob.Single(j => j.Item1 == "PJ-V1").Item5["LotId"]);
         }
 
         [Fact]

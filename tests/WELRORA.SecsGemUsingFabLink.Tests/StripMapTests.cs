@@ -65,6 +65,22 @@ namespace WELRORA.SecsGemUsingFabLink.Tests
             Assert.Equal(new[] { "S", "T" }, processed.BinDefinitions.Select(b => b.BinCode).OrderBy(b => b));
         }
 
+        /// <summary>A host that acknowledges but returns no object gives no map, not an exception.</summary>
+        [Fact]
+        public async Task AnAnswerWithoutObjectsGivesAnEmptyMap()
+        {
+            loopback.Replies["GetAttributesFromHost"] = "<Reply AckCode=\"0\"><Objects /></Reply>";
+            try
+            {
+                Assert.Equal(string.Empty, await loopback.Objects.GetAttributesFromHostAsync("S9", new CancellationTokenSource(MaxWait).Token));
+                Next(loopback.ToolRequests, r => (string)r.Attribute("Name") == "GetAttributesFromHost");
+            }
+            finally
+            {
+                loopback.Replies.TryRemove("GetAttributesFromHost", out _);
+            }
+        }
+
         /// <summary>A V1016 map is read as V0211; a map of another substrate is refused.</summary>
         [Fact]
         public void MapsOfTheNewerVersionAreReadAndMapsOfAnotherSubstrateRefused()
