@@ -436,8 +436,7 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         /// <param name="writer"></param>
         public void WriteXml(XmlWriter writer)
         {
-            // Any serialization error is written to the console and swallowed, so the output may
-            // stop part way with no exception raised.
+            // Any serialization error is written to the console and passed on to the caller.
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Alarm));
@@ -453,6 +452,7 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
             catch (Exception ex)
             {
                 Console.WriteLine(GetType().Name + ": " + ex.Message);
+                throw;
             }
         }
 

@@ -493,6 +493,7 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
             catch (Exception ex)
             {
                 Console.WriteLine(GetType().Name + ": " + ex.Message);
+                throw;
             }
         }
 

@@ -241,8 +241,8 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         {
             try
             {
-                // Writes each report as its own EventReport element. An error is only printed to
-                // the console, so the output may be partial.
+                // Writes each report as its own EventReport element. An error is printed to the
+                // console and passed on to the caller.
                 XmlSerializer serializer = new XmlSerializer(typeof(EventReport));
                 foreach (UInt4Item key in Keys)
                 {
@@ -256,6 +256,7 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
             catch (Exception ex)
             {
                 System.Console.WriteLine(this.GetType().Name + ": " + ex.Message);
+                throw;
             }
         }
 	}
