@@ -90,6 +90,55 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
             }
         }
 
+        private const string Loaded = "ALARMS 7:Door open | EVENTS 100:Lot started:10 | REPORTS 10:1001 | VARIABLES 1001:StatusVariable:42,2001:EquipmentConstant:5 | COMMANDS START:OnlineRemote:";
+
+        [Fact]
+        public void A_save_that_fails_part_way_keeps_the_saved_configuration()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "gemcc-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EqConfig.xml"), file);
+            try
+            {
+                // A variable without a value (as ReadXml leaves one read without it) cannot be written.
+                InNewDomain(reader => reader.SaveWithoutValue(file, 1001));
+                Assert.Equal(Loaded, InNewDomain(reader => reader.Read(file)));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void Commands_after_an_empty_alarm_collection_are_read()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "gemcc-" + Guid.NewGuid().ToString("N") + ".xml");
+            string xml = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EqConfig.xml"));
+            int start = xml.IndexOf("<AlarmCollection>"), end = xml.IndexOf("</AlarmCollection>") + "</AlarmCollection>".Length;
+            File.WriteAllText(file, xml.Substring(0, start) + "<AlarmCollection />" + xml.Substring(end));
+            try
+            {
+                Assert.Equal(Loaded.Replace("7:Door open", ""), InNewDomain(reader => reader.Read(file)));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private static string InNewDomain(Func<ConfigurationReader, string> action)
+        {
+            AppDomain domain = AppDomain.CreateDomain("config", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                return action((ConfigurationReader)domain.CreateInstanceAndUnwrap(typeof(ConfigurationReader).Assembly.FullName, typeof(ConfigurationReader).FullName));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         /// <summary>
         /// The configured items; the GEM items the library adds itself are left out.
         /// </summary>
@@ -113,6 +162,14 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
             Settings.Default["EqConfigFile"] = file;
             EquipmentConfiguration.Instance.ReadEqConfig();
             return GemCcConfigurationTests.Summary(EquipmentConfiguration.Instance);
+        }
+
+        public string SaveWithoutValue(string file, uint vid)
+        {
+            Read(file);
+            EquipmentConfiguration.Instance.VariableCollection[new UInt4Item(vid)].Value = null;
+            EquipmentConfiguration.Instance.SaveEqConfig();
+            return null;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -77,6 +78,53 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
                 Assert.Equal("RCMD START", equipment.Peer.WaitFor("RCMD", 1000));
                 // A command the configuration does not hold never reaches the handler.
                 Assert.Equal(1, host.Peer.RemoteCommand("UNKNOWN"));
+            }
+        }
+
+        [Fact]
+        public void An_event_the_host_disabled_is_not_reported()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.ACTIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.PASSIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+
+                Assert.Equal(0, host.Peer.EnableEvent(100, false));
+                Assert.False(equipment.Peer.RaiseEvent(100, 3000));
+                Assert.Null(host.Peer.WaitFor("S6F11", 1000));
+            }
+        }
+
+        [Fact]
+        public void A_trace_stopped_and_started_again_before_its_next_sample_keeps_sampling()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.ACTIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.PASSIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+
+                // One sample every 4 s; TOTSMP 0 stops the trace, the third request starts it again.
+                Assert.Equal(0, host.Peer.TraceInitialize(1, "000004", 3, 1, 1001));
+                Assert.Equal(0, host.Peer.TraceInitialize(1, "000004", 0, 1, 1001));
+                Assert.Equal(0, host.Peer.TraceInitialize(1, "000004", 3, 1, 1001));
+                Thread.Sleep(5000);
+                Assert.Equal(1, equipment.Peer.TraceCount());
+            }
+        }
+
+        [Fact]
+        public void A_recipe_requested_from_the_host_is_stored_under_its_name()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.ACTIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.PASSIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+                File.WriteAllBytes(Path.Combine(host.Dir, "LOT.rcp"), new byte[] { 1, 2, 3 });
+
+                Assert.Equal("True LOT", equipment.Peer.RequestRecipe("LOT"));
             }
         }
     }

@@ -60,7 +60,11 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
             var side = new PeerDomain { Domain = domain, Peer = peer, Dir = dir };
             try
             {
-                peer.Run(isHost, Path.Combine(baseDir, "EqConfig.xml"), Path.Combine(dir, "EqComm.xml"));
+                // Each side works on its own copy, since S2F37 and S2F33 save the configuration.
+                // Its recipes are kept in its own directory.
+                File.WriteAllText(Path.Combine(dir, "EqConfig.xml"), File.ReadAllText(Path.Combine(baseDir, "EqConfig.xml"))
+                    .Replace("<EquipmentConfiguration ", "<EquipmentConfiguration RecipeDirectory=\"" + dir + "\" "));
+                peer.Run(isHost, Path.Combine(dir, "EqConfig.xml"), Path.Combine(dir, "EqComm.xml"));
             }
             catch
             {
@@ -138,6 +142,37 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
             var msg = HostCommandSendMessage.Create(new ListItem(new AsciiItem(rcmd), new ListItem()));
             var reply = gem.SendMessage(msg, 10000) as HostCommandAcknowledgeMessage;
             return reply == null ? -1 : reply.Hcack.Data[0];
+        }
+
+        /// <summary>
+        /// Host side: sends S2F37 for one event and returns ERACK, or -1 without a reply.
+        /// </summary>
+        public int EnableEvent(uint ceid, bool enable)
+        {
+            var msg = EnableDisableEventReportMessage.Create(new ListItem(new BooleanItem(enable), new ListItem(new UInt4Item(ceid))));
+            var reply = gem.SendMessage(msg, 10000) as EnableDisableEventReportAckMessage;
+            return reply == null ? -1 : reply.Erack.Data[0];
+        }
+
+        /// <summary>
+        /// Host side: sends S2F23 for one status variable and returns TIAACK, or -1 without a reply.
+        /// </summary>
+        public int TraceInitialize(uint trid, string period, uint totalSamples, uint groupSize, uint svid)
+        {
+            var msg = TraceInitializeSendMessage.Create(new ListItem(new UInt4Item(trid), new AsciiItem(period),
+                new UInt4Item(totalSamples), new UInt4Item(groupSize), new ListItem(new UInt4Item(svid))));
+            var reply = gem.SendMessage(msg, 10000) as TraceInitializeAcknowledgeMessage;
+            return reply == null ? -1 : reply.Tiaack.Data[0];
+        }
+
+        public int TraceCount() { return gem.GetCurrentTraces().Count; }
+
+        /// <summary>
+        /// Equipment side: asks the host for a recipe (S7F5) and returns the recipe names then held.
+        /// </summary>
+        public string RequestRecipe(string ppid)
+        {
+            return gem.RequestProcessProgram(ppid) + " " + string.Join(",", gem.GetRecipeNames());
         }
 
         public void Stop()

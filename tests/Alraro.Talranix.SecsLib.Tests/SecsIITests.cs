@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Alraro.Talranix.SecsLib.Common.CustomException;
+using Alraro.Talranix.SecsLib.Common.Properties;
+using Alraro.Talranix.SecsLib.Common.Utils;
+using Alraro.Talranix.SecsLib.Communication;
 using Alraro.Talranix.SecsLib.Data;
 using Alraro.Talranix.SecsLib.Data.Messages;
 using Alraro.Talranix.SecsLib.Gem.DataCollection;
@@ -36,6 +42,30 @@ namespace Alraro.Talranix.SecsLib.Tests
         }
 
         [Fact]
+        public void C2_items_announce_the_bytes_they_write_so_the_next_item_still_decodes()
+        {
+            // "Ma\u00DF" is 4 bytes in UTF-8, not 2 per character; a new C2 item writes as Unicode.
+            var list = new ListItem(new Char2Item("Ma\u00DF", Char2ItemEncoding.UTF8), new Char2Item(), new AsciiItem("X"));
+
+            var parsed = (ListItem)Item.Parse(list.ToBinary());
+
+            Assert.Equal("Ma\u00DF", ((Char2Item)parsed[0]).Value);
+            Assert.Equal(" ", ((Char2Item)parsed[1]).Value);
+            Assert.Equal("X", ((AsciiItem)parsed[2]).Value);
+        }
+
+        [Fact]
+        public void Items_are_equal_only_when_all_their_values_are()
+        {
+            Assert.True(new AsciiItem("LOT1").Equals(new AsciiItem("LOT1")));
+            Assert.False(new UInt1Item(1, 2).Equals(new UInt1Item(1, 3)));
+
+            var list = new ListItem(new UInt1Item(1, 2), new UInt1Item(1, 3));
+            list.RemoveItem(new UInt1Item(1, 3));
+            Assert.Equal(2, ((UInt1Item)list[0])[1]);
+        }
+
+        [Fact]
         public void Messages_encode_to_bytes_and_parse_back_to_their_types()
         {
             var s2f41 = HostCommandSendMessage.Create(new ListItem(
@@ -66,6 +96,69 @@ namespace Alraro.Talranix.SecsLib.Tests
             // A host-only message (S2F41) coming from the equipment.
             var body = new ListItem(new AsciiItem("START"), new ListItem()).ToBinary();
             Assert.Throws<MessageParsingException>(() => Message.Parse(2, 41, body, MessageDirection.EquipmentToHost));
+        }
+
+        [Fact]
+        public void Message_factories_build_the_bodies_their_readers_expect()
+        {
+            // S2F41 from the command alone: L,2 <RCMD> L,0.
+            Assert.Equal("START", ((AsciiItem)HostCommandSendMessage.Create(new AsciiItem("START")).Rcmd).Value);
+
+            // S2F41 and S2F42 with parameters: one L,2 per name/value pair. These two factories,
+            // and S2F39's, take the direction from the IsHost setting.
+            var parameters = new Dictionary<INumericItem, Item> { { new UInt4Item(1), new AsciiItem("A") }, { new UInt4Item(2), new AsciiItem("B") } };
+            Settings.Default["IsHost"] = true;
+            try
+            {
+                var command = HostCommandSendMessage.Create(new AsciiItem("START"), new[] { new[] { parameters } });
+                Assert.Equal(new[] { 2, 2 }, ((ListItem)((ListItem)command.Item).Items[1]).Items.Select(p => p.Length));
+                Assert.Equal(1000u, (uint)(UInt4Item)MultiBlockInquireMessage.Create(new UInt4Item(1), new UInt4Item(1000)).Datalength);
+            }
+            finally
+            {
+                Settings.Default["IsHost"] = false;
+            }
+            var acknowledges = new Dictionary<INumericItem, BinaryItem> { { new UInt4Item(1), new BinaryItem(0) }, { new UInt4Item(2), new BinaryItem(3) } };
+            var acknowledge = HostCommandAcknowledgeMessage.Create(new BinaryItem(1), new[] { new[] { acknowledges } });
+            Assert.Equal(new[] { 2, 2 }, ((ListItem)((ListItem)acknowledge.Item).Items[1]).Items.Select(p => p.Length));
+
+            // S6F13: every VID/V pair of a report is read back.
+            var variables = new Dictionary<INumericItem, Item> { { new UInt4Item(10), new AsciiItem("X") }, { new UInt4Item(11), new AsciiItem("Y") } };
+            var report = new Dictionary<INumericItem, IEnumerable<IDictionary<INumericItem, Item>>> { { new UInt4Item(5), new[] { variables } } };
+            var annotated = AnnotatedEventReportSendMessage.Create(new UInt4Item(1), new UInt4Item(2), new[] { report });
+            Assert.Equal(2, annotated.ReportList.Single().Vid_V.Count);
+
+            // S2F30 for an unknown constant, S10F2 from the host.
+            var names = EquipmentConstantNamelistMessage.Create(new[] { new EquipmentConstant[] { null } }).EquipmentConstantNameList.Single();
+            Assert.Null(names.Ecid);
+            Assert.Equal("", names.Ecname.Value);
+            Assert.Equal(MessageDirection.HostToEquipment, TerminalRequestAcknowledge.Create(AcknowledgeCodeS10.AcceptForDisplay).Direction);
+        }
+
+        [Fact]
+        public void Time_spans_with_hundredths_and_communication_settings_are_read()
+        {
+            // hhmmsscc: the last two digits are hundredths of a second.
+            Assert.Equal(TimeSpan.FromMilliseconds(90500), Converter.StringToTimeSpan("00013050"));
+
+            // The Hsms and Secs1 parameter elements may come in either order, and may be empty.
+            string path = Path.Combine(Path.GetTempPath(), "secscomm-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                File.WriteAllText(path, "<SecsCommunicationSettings DeviceID=\"3\"><Hsms><param name=\"T5\" value=\"4000\"/></Hsms><Secs1><param name=\"RTY\" value=\"7\"/></Secs1></SecsCommunicationSettings>");
+                var settings = new CommunicationSettings();
+                settings.Load(path);
+                Assert.Equal(4000u, settings.HsmsParam.SeperationsTo);
+                Assert.Equal(7, settings.Secs1Param.RetryLimit);
+
+                File.WriteAllText(path, "<SecsCommunicationSettings DeviceID=\"3\"><Hsms/><Secs1><param name=\"RTY\" value=\"6\"/></Secs1></SecsCommunicationSettings>");
+                settings.Load(path);
+                Assert.Equal(6, settings.Secs1Param.RetryLimit);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
