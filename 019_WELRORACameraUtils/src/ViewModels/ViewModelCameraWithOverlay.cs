@@ -142,6 +142,7 @@ namespace WELRORA.CameraUtils.ViewModels
             Camera = null;
             CameraPreviewControl = null;
             ToolOverlay = null;
+            _rotatingOverlay?.Children.Clear();
             _rotatingOverlay = null;
         }
 
