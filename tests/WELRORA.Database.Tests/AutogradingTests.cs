@@ -79,5 +79,37 @@ namespace WELRORA.Database.Tests
 
             Assert.Equal(31, measurement.ResultcodeIndex);
         }
+
+        [Fact]
+        public void PullRuleLinesLeftEmptyAreSkipped()
+        {
+            // Code 41 has only empty lines, the first row's and a later row's ("Or----"); code 42
+            // holds for a present ball bond, followed by an empty later row.
+            var settings = new AutogradingSettings { IsPullMethod = true };
+            settings.ResultcodeRulesDictionary[0] = new GradingRule { ResulcodeIndex = 41, GradingRulesDictionary = new Dictionary<int, string> { { 0, "---" }, { 1, "Or----" } } };
+            settings.ResultcodeRulesDictionary[1] = new GradingRule { ResulcodeIndex = 42, GradingRulesDictionary = new Dictionary<int, string> { { 0, "Bond 1 Bond-true" }, { 1, "And----" } } };
+            var output = new ClassificationScriptOutputModel { BallBondPreset = true };
+            var measurement = new MEAS_Measurements();
+
+            new AutogradingService().ConvertResultsToResultCodePull(output, settings, measurement);
+
+            Assert.Equal(42, measurement.ResultcodeIndex);
+            Assert.False(output.OperatorBool);
+        }
+
+        [Fact]
+        public void APullResultCodeWithoutRulesNeverApplies()
+        {
+            var settings = new AutogradingSettings { IsPullMethod = true };
+            settings.ResultcodeRulesDictionary[0] = new GradingRule { ResulcodeIndex = 51, GradingRulesDictionary = new Dictionary<int, string> { { 0, "---" } } };
+            settings.ResultcodeRulesDictionary[1] = new GradingRule { ResulcodeIndex = 52, GradingRulesDictionary = new Dictionary<int, string> { { 0, "Bond 1 Bond-true" } } };
+            var output = new ClassificationScriptOutputModel { BallBondPreset = true };
+            var measurement = new MEAS_Measurements();
+
+            new AutogradingService().ConvertResultsToResultCodePull(output, settings, measurement);
+
+            Assert.Equal(52, measurement.ResultcodeIndex);
+            Assert.False(output.OperatorBool);
+        }
     }
 }

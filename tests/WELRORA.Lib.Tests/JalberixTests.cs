@@ -44,5 +44,32 @@ namespace WELRORA.Lib.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // A file with the newer 'fgr' names loaded before one with the older 'mgr' names: both
+        // files load all their readings.
+        [Fact]
+        public void OlderMgrFileLoadsAfterANewerFgrFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string fgr = Path.Combine(dir, "MGXP_00000000000001_1.xml");
+                string mgr = Path.Combine(dir, "MGXP_00000000000001_2.xml");
+                File.WriteAllText(fgr, "<fgr><p><fgr.lse>1</fgr.lse><fgr.tim>0</fgr.tim><fgr.dat>10</fgr.dat><fgr.dis>0</fgr.dis></p>"
+                    + "<p><fgr.lse>2</fgr.lse><fgr.tim>1</fgr.tim><fgr.dat>20</fgr.dat><fgr.dis>1</fgr.dis></p></fgr>");
+                File.WriteAllText(mgr, "<mgr><p><mgr.lse>1</mgr.lse><mgr.tim>0</mgr.tim><mgr.dat>30</mgr.dat><mgr.dis>0</mgr.dis></p>"
+                    + "<p><mgr.lse>2</mgr.lse><mgr.tim>1</mgr.tim><mgr.dat>40</mgr.dat><mgr.dis>1</mgr.dis></p></mgr>");
+
+                Assert.Equal(2, ForceGraphMeasurement.LoadDataFromXmlFile(fgr, 1.0).Count);
+                var older = ForceGraphMeasurement.LoadDataFromXmlFile(mgr, 1.0);
+                Assert.Equal(2, older.Count);
+                Assert.Equal(40.0, older[1].Force, 9);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
