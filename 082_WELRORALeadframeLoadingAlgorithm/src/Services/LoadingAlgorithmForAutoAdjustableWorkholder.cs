@@ -182,8 +182,8 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                 // and feeds no carrier.
                 if (MessageBoxResult.OK != DialogService.ShowMessageBox(null, text, MessageBoxButton.OKCancel, MessageBoxImage.Exclamation, MessageBoxResult.OK))
                     return;
-                // This token source is never cancelled here. Its token only lets the adjustments
-                // and the wait observe a cancellation if one is requested.
+                // This token source is cancelled only on timeout, so the adjustments stop before
+                // it is disposed.
                 using (System.Threading.CancellationTokenSource cancellationTokenSource = new System.Threading.CancellationTokenSource())
                 {
                     task1FinishedSuccessFully = false;
@@ -228,7 +228,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                         }
                     });
                     // Both adjustments share a 30 s limit, which is 30000 ms. On timeout the tasks
-                    // are not stopped, and only an error is reported.
+                    // are cancelled and awaited, and an error is reported.
                     if (System.Threading.Tasks.Task.WaitAll(new System.Threading.Tasks.Task[]
                     {
                     task1,
@@ -242,7 +242,11 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
                             LeadframeLoader.LoadCarrier(cancellationToken);
                     }
                     else
+                    {
+                        cancellationTokenSource.Cancel();
+                        System.Threading.Tasks.Task.WaitAll(task1, task2);
                         Utils.ReportError(new LeadframeLoaderException(string.Format("Timeout while waiting max {0} [s] for adjusting leadframe loader and leadframe handling module", (object)30.0), ApplicationErrors.TimeoutAdjustingLeadframeLoaderAndHandlingModule));
+                    }
                 }
             }
             else

@@ -299,7 +299,7 @@ namespace WELRORA.LeadframeLoadingAlgorithmService.Services
             ReportProgress("pulling the leadframe in");
             MoveApi.LinearAxisMoveAbsolute(LinearAxis.X, Positions.PositionRightEdgeLeadframeAfterLoading + PositionsData.pullInDistance, speed);
             cancellationToken.ThrowIfCancellationRequested();
-            Positions.LastPositionRightEdgeLeadframe = PositionsData.pullInDistance;
+            Positions.LastPositionRightEdgeLeadframe = Positions.PositionRightEdgeLeadframeAfterLoading + PositionsData.pullInDistance;
         }
 
         protected virtual void UnclampLeadframe(CancellationToken cancellationToken)
