@@ -39,6 +39,29 @@ namespace WELRORA.DatabaseFunctionality.Tests
         }
 
         [Fact]
+        public void AnAutomationExportedInCDataImportsWithItsName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + AutomationHelper.extensionAutomationScript);
+            var helper = new AutomationHelper
+            {
+                AutomationScript = new MACR_Automations { MACR_AutomationName = "Shear row 1", MACR_Automation = new byte[] { 60, 65, 47, 62 }, MACR_MaxSpeed = new byte[0], MACR_LowSpeed = new byte[0] },
+            };
+            try
+            {
+                helper.Export(file, "test", null, true);
+
+                AutomationHelper imported = AutomationHelper.Import(file);
+
+                Assert.Equal("Shear row 1", imported.AutomationScript.MACR_AutomationName);
+                Assert.Equal(new byte[] { 60, 65, 47, 62 }, imported.AutomationScript.MACR_Automation);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void AnOldAutomationIsLeftAsItWasWhenNoConverterIsLoaded()
         {
             var automation = new MACR_Automations { MACR_AutomationName = "old" };

@@ -57,5 +57,29 @@ namespace WELRORA.MaterialHandling.Tests
                 Assert.Equal(0.00025, serviceUi.GetTouchdownPosition(), 9);
             }
         }
+
+        [Fact]
+        public void ANegativeTouchdownLevelIsSentWithOneSign()
+        {
+            using (var gt2 = new LinePeer("\r\n", Gt2))
+            {
+                var mainContainer = new GenericContainerBuilder();
+                mainContainer.RegisterKeyedService<TcpClientCommunicatorService, ICommunicatorServiceBase>(CommunicatorTypes.TCP_CLIENT);
+                mainContainer.Build();
+
+                var sensor = new GT2PositionSensor { ModuleName = "GT2", IPAddressAsString = "127.0.0.1", CommandPort = gt2.Port, InBufferSize = 1024, MaxResponseTimeLimitInSeconds = 2 };
+                var serviceUi = new TouchdownPositionSensorServiceUI();
+                serviceUi.InitializePositionSensor(sensor, mainContainer, CancellationToken.None);
+                for (int i = 0; i < 4; i++)
+                {
+                    Loopback.Next(gt2.Received);
+                }
+
+                // -0.25 mm is -2500 units of 100 nm.
+                serviceUi.SetTouchdownPosition(-0.00025);
+
+                Assert.Equal("SW,01,065,-000002500", Loopback.Next(gt2.Received));
+            }
+        }
     }
 }
