@@ -300,7 +300,7 @@ namespace WELRORA.CondorSigma
             }
             else
             {
-                return string.Format("SELECT * FROM View_Query WHERE MEAS_Index IN (SELECT TOP {0} MEAS_Index FROM MEAS_Measurements WHERE MEAS_Measurements.MEAS_SampleNr{1} ORDER BY MEAS_SampleNr DESC,MEAS_MeasurementNr) ORDER BY View_Query.MRES_SampleNr, View_Query.MRES_MeasurementNr", limitNrRecords.Value, whereClause);
+                return string.Format("SELECT * FROM View_Query WHERE MEAS_Index IN (SELECT TOP {0} MEAS_Index FROM MEAS_Measurements WHERE MEAS_Measurements.MEAS_SampleNr {1} ORDER BY MEAS_SampleNr DESC,MEAS_MeasurementNr) ORDER BY View_Query.MRES_SampleNr, View_Query.MRES_MeasurementNr", limitNrRecords.Value, whereClause);
             }
         }
 

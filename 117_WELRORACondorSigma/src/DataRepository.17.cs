@@ -627,8 +627,48 @@ namespace WELRORA.CondorSigma
 
             Utils.ReportProgress("Restoring database from '" + srcDir + "' via separate process with admin privileges ...");
 
-            List<string> commands = GetCommandsRestore(srcDir, dstDir, automaticBackupDirectoryDatabase);
-            ExecuteOfflineDatabaseCommands(commands);
+            if (isLocal)
+            {
+                SqlConnectionStringBuilder builder = connectionString.ToSqlConnectionStringBuilder();
+                if (builder != null)
+                {
+                    // As in Backup: the LocalDB instance is stopped so its files can be replaced,
+                    // and started again afterwards.
+                    string dataSource = builder.DataSource.Replace(@"(localdb)\", "");
+                    using (SqlLocalDbApi api = new SqlLocalDbApi())
+                    {
+                        var info = api.GetInstanceInfo(dataSource);
+                        ISqlLocalDbInstanceManager instanceManager = info.Manage();
+                        if (info.IsRunning)
+                        {
+                            instanceManager.Stop();
+                        }
+                        try
+                        {
+                            if (backupPriorToRestore)
+                            {
+                                foreach (string file in Directory.GetFiles(dstDir))
+                                {
+                                    System.IO.File.Copy(file, Path.Combine(automaticBackupDirectoryDatabase, Path.GetFileName(file)), true);
+                                }
+                            }
+                            foreach (string file in Directory.GetFiles(srcDir))
+                            {
+                                System.IO.File.Copy(file, Path.Combine(dstDir, Path.GetFileName(file)), true);
+                            }
+                        }
+                        finally
+                        {
+                            instanceManager.Start();
+                        }
+                    }
+                }
+            }
+            else
+            {
+                List<string> commands = GetCommandsRestore(srcDir, dstDir, automaticBackupDirectoryDatabase);
+                ExecuteOfflineDatabaseCommands(commands);
+            }
         }
 
         private void ExecuteOfflineDatabaseCommands(IEnumerable<string> offlineCommands)

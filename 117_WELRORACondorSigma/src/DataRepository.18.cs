@@ -148,7 +148,7 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
             WELRORA.SPCDatabase.MACR_Automations oldAutomationScript = automationHelper.AutomationScript;
             int oldAutomationNr = automationHelper.AutomationScript.MACR_AutomationNr;
 
-            var automationByName = GetAllAutomationsWithAutomationName(newAutomationName);
+            var automationByName = GetAllAutomationsWithAutomationName(newAutomationName ?? oldAutomationScript.MACR_AutomationName);
             WELRORA.SPCDatabase.MACR_Automations newAutomationScript;
             // The assignment inside the condition selects the single existing row as the overwrite
             // target.
@@ -174,7 +174,6 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
                 // the file.
                 Compatibility511importAutomationEntries(automationHelper, oldAutomationNr);
 
-                Compatibility511importPatterns(automationHelper, oldAutomationNr);
                 Compatibility511importPatternEntries(automationHelper, oldAutomationNr);
                 Compatibility511importFiducialEntries(automationHelper, oldAutomationNr);
 

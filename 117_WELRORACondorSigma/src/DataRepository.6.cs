@@ -382,8 +382,11 @@ namespace WELRORA.CondorSigma
             if (spcMeasurement is MEAS_Measurements measurementDBO)
             {
                 MEAS_Measurements target = TransferMeasurement(measurementDBO, samplenr);
-                // TransferMeasurement can return null after a failure, and this line dereferences
-                // the result without checking it.
+                // TransferMeasurement can return null after a failure, and then null is returned.
+                if (target == null)
+                {
+                    return null;
+                }
                 target.SetSPCResults(false);
                 target.SPCResultcode = spcMeasurement.SPCResultcode;
                 return target;
