@@ -194,6 +194,7 @@ namespace WELRORA.DatabaseFunctionality
                 else
                 {
                     //Copying
+                    new_ugrp.UGRP_UserGroupNr = max_group_nr;
                     new_ugrp.UGRP_UserGroupName = sel_ugrp.UGRP_UserGroupName + " copy";
                     new_ugrp.UGRP_Authorisations = sel_ugrp.UGRP_Authorisations;
                 }

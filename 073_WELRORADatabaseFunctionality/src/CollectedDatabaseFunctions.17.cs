@@ -715,11 +715,11 @@ namespace WELRORA.DatabaseFunctionality
                             }
                             catch (Exception ex)
                             {
-                                // Errors from the drop are only handled, not rethrown, so the
-                                // context is still disposed and "Database has been deleted" is
-                                // still reported. Only a SqlException raised outside this block
-                                // becomes CannotDeleteDatabase.
+                                // Errors from the drop are handled and passed on, so the context
+                                // is kept and the database is not reported as deleted; a
+                                // SqlException becomes CannotDeleteDatabase below.
                                 Utils.HandleException(ex, false);
+                                throw;
                             }
                             finally
                             {

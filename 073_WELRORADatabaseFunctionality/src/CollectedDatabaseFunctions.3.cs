@@ -47,7 +47,8 @@ namespace WELRORA.DatabaseFunctionality
                 var form = item;
 
                 var exportedFieldItem = GetSPCFieldItemsForSPCField(form.FieldNr, null, false);
-                if (exportedFieldItem != null)
+                // A field on several lines has its items written once.
+                if (exportedFieldItem != null && !exportedFields.Any(f => f.FieldNr == form.FieldNr))
                     exportedFieldItems.AddRange(exportedFieldItem);
 
                 var fieldsForFormField = GetAllSPCFields().Where(f => f.FieldNr == form.FieldNr);

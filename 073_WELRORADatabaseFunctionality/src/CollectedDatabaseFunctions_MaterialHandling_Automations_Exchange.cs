@@ -284,7 +284,7 @@ namespace WELRORA.DatabaseFunctionality
                     }
                     else
                     {
-                        this.UpdateSampleDefinitionForImport(sampleDefinitionInDB, sampleDefinition, associatedMethods);
+                        this.UpdateSampleDefinitionForImport(sampleDefinition, sampleDefinitionInDB, associatedMethods);
                     }
                 }
             }
@@ -330,15 +330,15 @@ namespace WELRORA.DatabaseFunctionality
 
         private void UpdateSampleDefinitionForImport(MACR_SampleDefinitions sampleDefinitionSource, MACR_SampleDefinitions sampleDefinitionTarget, System.Collections.Generic.List<METH_Methods> associatedMethods)
         {
-            // The method number is copied as is from the source file and is not remapped to a
-            // copied method.
+            // The method number from the source file is kept when it names the same automation
+            // method here, and remapped to the copy when one is made below.
             sampleDefinitionTarget.MACR_MethodNr = sampleDefinitionSource.MACR_MethodNr;
             sampleDefinitionTarget.MACR_FormNr = sampleDefinitionSource.MACR_FormNr;
             sampleDefinitionTarget.MACR_DefinitionDescription = sampleDefinitionSource.MACR_DefinitionDescription;
 
-            if (associatedMethods != null)
+            if (associatedMethods != null && sampleDefinitionSource.MACR_MethodNr != null)
             {
-                foreach (METH_Methods associatedMethod in associatedMethods)
+                foreach (METH_Methods associatedMethod in associatedMethods.Where(m => m.METH_MethodNr == sampleDefinitionSource.MACR_MethodNr).Take(1))
                 {
                     METH_Methods methodRecent = this.TryGetMethodByNumber(associatedMethod.METH_MethodNr, detach: true);
 
@@ -352,6 +352,7 @@ namespace WELRORA.DatabaseFunctionality
                         METH_Methods methodCopy = this.CopyMethod(associatedMethod, method, string.Empty);
                         methodCopy.METH_AutomationMethods = true;
                         this.SavePendingChanges();
+                        sampleDefinitionTarget.MACR_MethodNr = methodCopy.METH_MethodNr;
                     }
                     else
                     {
