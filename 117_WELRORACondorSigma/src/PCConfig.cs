@@ -642,7 +642,7 @@ namespace WELRORA.CondorSigma
 
                   case "AdditionalPathInformation":
                   {
-                    string base64Content = reader.ReadElementString();
+                    string base64Content = reader.ReadString();
                     this.AdditionalPathInformation = Convert.FromBase64String(base64Content);
                     break;
                   }

@@ -93,8 +93,8 @@ namespace WELRORA.xuEye
 		}
 
 		/// <summary>
-		/// Unknown elements are skipped by the next Read. "CameraSettings" uses ReadElementString,
-		/// which moves past its own end tag.
+		/// Unknown elements are skipped by the next Read. Values are read with ReadString, which
+		/// stops on the value's own end tag, so the next Read still meets the enclosing end tag.
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
@@ -123,7 +123,7 @@ namespace WELRORA.xuEye
 									if (name == "CameraSettings")
 									{
 										// Malformed Base64 throws FormatException.
-										this.CameraSettings = Convert.FromBase64String(reader.ReadElementString());
+										this.CameraSettings = Convert.FromBase64String(reader.ReadString());
 									}
 								}
 								else
