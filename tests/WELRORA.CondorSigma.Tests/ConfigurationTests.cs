@@ -76,5 +76,34 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
                 Directory.Delete(folder, true);
             }
         }
+
+        /// <summary>
+        /// A configuration written without line breaks: the element read after each stored value is
+        /// the next sibling or the enclosing end tag, which the reader must not skip.
+        /// </summary>
+        [Fact]
+        public void AConfigXmlWithoutWhitespaceReadsEveryPartAfterAStoredValue()
+        {
+            string placement = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("0,0,640,480;Normal;False"));
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            try
+            {
+                File.WriteAllText(file, "<PCConfig><AdditionalPathInformation>AQID</AdditionalPathInformation>"
+                    + "<CameraSpecificStorages><item><key><string>cam1</string></key><value><CameraSpecificStorage>"
+                    + "<WindowPlacement>" + placement + "</WindowPlacement></CameraSpecificStorage></value></item></CameraSpecificStorages>"
+                    + "<MEFAssembliesFixed><MefAssemblyNameAndPath><Name>WELRORA.Methods.MethodPull</Name>"
+                    + "<RelativePath>mef_fixed\\Methods\\WELRORA.Methods.MethodPull.dll</RelativePath></MefAssemblyNameAndPath></MEFAssembliesFixed></PCConfig>");
+
+                var config = PCConfig.ReadFromFile(file, null);
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, config.AdditionalPathInformation);
+                Assert.Equal("cam1", Assert.Single(config.CameraSpecificStorages).Key);
+                Assert.Equal("WELRORA.Methods.MethodPull", Assert.Single(config.MEFAssembliesFixed).Name);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
