@@ -112,10 +112,17 @@ namespace Alraro.Talranix.SecsLib.GemCC
                     {
                         try
                         {
-                            alarm.Description = form.Description;
                             // If the entered id cannot be turned into an ALID, this line throws
-                            // and the error message is shown.
-                            alarm.AlId = Alarm.CreateAlId(form.Id);
+                            // and the error message is shown, before the alarm is changed.
+                            Alraro.Talranix.SecsLib.Items.UInt4Item alId = Alarm.CreateAlId(form.Id);
+                            var alarms = MainForm.GetInstace().EqConfig.AlarmCollection;
+                            // The collection is keyed by AlId, so a changed Id is stored again under the new key.
+                            if (!alId.Equals(alarm.AlId) && alarms.ContainsKey(alId))
+                                throw new ArgumentException("Alarm Id already exists");
+                            alarm.Description = form.Description;
+                            alarms.Remove(alarm.AlId);
+                            alarm.AlId = alId;
+                            alarms.Add(alarm);
                             alarm.Enabled = form.AlarmEnabled;
                             FillAlarmList();
                         }

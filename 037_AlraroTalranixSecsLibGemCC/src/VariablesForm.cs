@@ -226,7 +226,7 @@ namespace Alraro.Talranix.SecsLib.GemCC
 							Item newMaxValue = Item.CreateItem(addVariable.Format, addVariable.MaxValue);
 							Item newValue = varItem.Format == typeof(ListItem) ? varItem.Value : Item.CreateItem(addVariable.Format, addVariable.Value);
 							varItem.Name = addVariable.Description;
-							varItem.VId = newVid; 
+							MainForm.GetInstace().EqConfig.VariableCollection.Update(varItem, newVid);
 							varItem.Unit = addVariable.Unit;
 							varItem.EnableMinMax = addVariable.MinMaxEnabled;
 							// For list variables the entered value is read as an element count.
