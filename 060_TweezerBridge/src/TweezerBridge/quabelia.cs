@@ -854,7 +854,6 @@ namespace TweezerBridge
             {
                 exPossibly = e;
                 Diagnostics.Trace.WriteLine(WELRORA.UtilsManaged.Utils.DescribeException(exPossibly));
-                proxy.CloseApplication();
                 proxy = null;
                 throw;
             }

@@ -330,7 +330,7 @@ namespace c
                     {
                         proxy = InitProxy();
                     }
-                    break;
+                    return;
                 }
                 catch (FaultException ex)
                 {
@@ -345,6 +345,7 @@ namespace c
                     proxy = null;
                 }
             }
+            throw communicationException ?? faultException;
         }
 
         public static void CloseApplication()
@@ -366,7 +367,6 @@ namespace c
             {
                 exception = ex;
                 Trace.WriteLine(Utils.DescribeException(exception));
-                proxy.CloseApplication();
                 proxy = null;
                 throw;
             }
