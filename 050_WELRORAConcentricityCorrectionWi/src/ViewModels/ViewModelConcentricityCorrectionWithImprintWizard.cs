@@ -1252,7 +1252,7 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
                     window.Close();
                 }
 
-                if (Tester.MachineBusy)
+                if (Tester?.MachineBusy == true)
                 {
                     Tester.StopMotion();
                 }

@@ -368,6 +368,7 @@ namespace WELRORA.Mock.CameraService.Services
             bool returnValue = _parameterHandler.SetParameterValue(parameterId, value);
             if (returnValue)
             {
+                _isChangedSettingVisualized = false;
                 // ForceCameraIOs is stored without raising the parameter change notification.
                 if (parameterId != GenICamParameterId.ForceCameraIOs)
                 {

@@ -971,9 +971,9 @@ namespace VFUWpfDemoApp
                 // VFI_BITMAP and VFI_BITMAP_GREY.
                 BitmapData bmpData = bmp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-                // The buffer size passed is width * height * 3. For example, 640x480 gives 921600
-                // bytes. It is the stride that matches the padded row length of the locked data.
-                imageBitmapSource.WritePixels(new Int32Rect(0, 0, imageBitmapSource.PixelWidth, imageBitmapSource.PixelHeight), bmpData.Scan0, bmp.Width * bmp.Height * 3, bmpData.Stride);
+                // The buffer size passed is stride * height, so the padded rows of the locked data
+                // are covered. For example, 640x480 gives 1920 * 480 = 921600 bytes.
+                imageBitmapSource.WritePixels(new Int32Rect(0, 0, imageBitmapSource.PixelWidth, imageBitmapSource.PixelHeight), bmpData.Scan0, bmpData.Stride * bmp.Height, bmpData.Stride);
 
                 // Unlock the bits.  
                 bmp.UnlockBits(bmpData);
