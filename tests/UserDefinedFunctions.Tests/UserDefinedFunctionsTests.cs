@@ -20,4 +20,11 @@ public class UserDefinedFunctionsTests
             Assert.Equal("Größe", reader.ReadElementContentAsString());
         }
     }
+
+    [Fact]
+    public void SqlNullIsReturnedAsNullTextAndNullXml()
+    {
+        Assert.True(UserDefinedFunctions.VarBinaryToSqlString(SqlBinary.Null).IsNull);
+        Assert.True(UserDefinedFunctions.VarBinaryToXml(SqlBinary.Null).IsNull);
+    }
 }

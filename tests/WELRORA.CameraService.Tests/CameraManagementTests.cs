@@ -71,6 +71,48 @@ namespace WELRORA.CameraService.Tests
         }
 
         /// <summary>
+        /// With the stage still, a new OffsetX shifts the streamed scene: 50 pixels further into
+        /// the scene puts its corner 50 pixels further left.
+        /// </summary>
+        [Fact]
+        public async Task MockCameraShowsAnOffsetChangedWhileTheStageIsStill()
+        {
+            ICameraManagementServiceUi management = StartManagement();
+            var camera = (IMockCameraServiceUi)management.OpenCamera("MOCK", CameraManagementApiType.Generic);
+            camera.SetAxisLinear(new StageAxis(), new StageAxis());
+            string scene = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var red = new Bitmap(100, 100))
+            {
+                using (Graphics graphics = Graphics.FromImage(red))
+                {
+                    graphics.Clear(Color.Red);
+                }
+
+                red.Save(scene, ImageFormat.Png);
+            }
+
+            camera.LoadBitmap(scene);
+            camera.SetDefaultFrameRate(25);
+            var frames = new BlockingCollection<Bitmap>();
+            camera.AddOnNewImageHandler(frames.Add);
+            try
+            {
+                await camera.PushCameraModeAsync(this, CameraMode.Streaming, ImageFormatType.FullResolution);
+                Assert.True(SceneCornerAt(frames, 962, 542), "scene corner at the frame centre");
+
+                camera.SetParameterValue(GenICamParameterId.OffsetX, 50L);
+
+                Assert.True(SceneCornerAt(frames, 912, 542), "scene corner follows the offset");
+            }
+            finally
+            {
+                await camera.PopCameraModeAsync(this);
+                management.CloseAllCameras();
+                File.Delete(scene);
+            }
+        }
+
+        /// <summary>
         /// The settings file keeps the parameters: a value changed after saving is back after
         /// loading.
         /// </summary>
