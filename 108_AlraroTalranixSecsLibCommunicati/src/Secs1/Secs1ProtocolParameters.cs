@@ -262,6 +262,11 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
+			// An empty Secs1 element has no params and no end element; the reader is left on it.
+			if (reader.IsEmptyElement)
+			{
+				return;
+			}
 			// Steps past the Secs1 start element and then reads params until the first end
 			// element, which for flat params is the closing Secs1 tag.
 			reader.Read();
