@@ -1039,6 +1039,7 @@ namespace WELRORA.Rorze.WaferLoader
 
                         ReportOnlineState(_bondTester != null && _bondTester.OnlineRemote);
 
+                        var pending = new List<byte>();
                         while (Online && !_disposed)
                         {
                             byte[] scratch = new byte[Socket.ReceiveBufferSize];
@@ -1056,8 +1057,16 @@ namespace WELRORA.Rorze.WaferLoader
                                 throw new WaferLoaderException("The 'wafer loader' has been disconnected (it may be shutdown)", ApplicationErrors.RemoteHostHasShutDownSocket);
                             }
 
-                            byte[] byteArrayOfSocketContents = new byte[ReceivedBytes];
-                            Array.Copy(scratch, byteArrayOfSocketContents, byteArrayOfSocketContents.Length);
+                            // A message cut across two reads waits for its terminator; only
+                            // complete messages are parsed.
+                            pending.AddRange(scratch.Take(ReceivedBytes));
+                            int lastTerminator = pending.LastIndexOf((byte)Terminator);
+                            if (lastTerminator < 0)
+                            {
+                                continue;
+                            }
+                            byte[] byteArrayOfSocketContents = pending.GetRange(0, lastTerminator + 1).ToArray();
+                            pending.RemoveRange(0, lastTerminator + 1);
 
                             try
                             {
