@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using WELRORA.ApplicationService.Models;
@@ -83,6 +84,20 @@ namespace WELRORA.Leadframe.Tests
 
             Assert.False(workholder.LeadframeDetected);
             Assert.False(Output(1)); // the grippers were not closed
+        }
+
+        [Fact]
+        public void SettingsWrittenWithoutWhitespaceAreRead()
+        {
+            var xml = "<WorkholderForLeadframesAutoAdjustable><MaxAllowedStripLength>0.3</MaxAllowedStripLength>"
+                + "<AbsPositionStripLoad><x>0.1</x></AbsPositionStripLoad>"
+                + "<MinAllowedStripWidth>0.02</MinAllowedStripWidth></WorkholderForLeadframesAutoAdjustable>";
+
+            var settings = workholder.GetSettings(Encoding.UTF8.GetBytes(xml));
+
+            Assert.Equal(0.3, settings.MaxAllowedStripLength);
+            Assert.Equal(0.1, settings.AbsPositionStripLoad.x);
+            Assert.Equal(0.02, settings.MinAllowedStripWidth);
         }
 
         [Fact]
