@@ -229,8 +229,8 @@ namespace WELRORA.ConcentricityCorrectionWizard.ViewModels
             {
                 if (x is Window wnd)
                 {
-                    // Save reloads this copy from the wizard and writes nothing to it, so edits
-                    // made here are not kept by this call.
+                    // The dialog's fields edit the wizard directly, so the edits are already kept;
+                    // Save only reloads this copy from the wizard.
                     this.FillImprintWizardSettings();
                     wnd.Close();
                 }
