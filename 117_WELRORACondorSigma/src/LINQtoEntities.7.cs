@@ -338,11 +338,15 @@ namespace WELRORA.CondorSigma {
                                         datastructure["Meas_EndDateTime"] = dto;
                                     }
                                     datastructure["Meas_MethodHystorieNr"] = m.MEAS_MethodHistoryNr;
+                                    datastructure["Meas_MethodNr"] = 0;
+                                    datastructure["Meas_MethodOrderNr"] = 0;
+                                    datastructure["Meas_MethodName"] = "none";
+                                    datastructure["Meas_MethodType"] = "unknown";
                                     // The method values (test speed, distance, touchdown,
-                                    // fallback, shear height) are instance fields. If the history
-                                    // number is null or equals latestHystorieNr, they are not
-                                    // reloaded, and the values from the previous read are written
-                                    // to this measurement.
+                                    // fallback, shear height) are instance fields. They are
+                                    // written to this measurement only when its method export
+                                    // object is loaded; otherwise the default values are written.
+                                    latestMethodExport = null;
                                     if (m.MEAS_MethodHistoryNr != null && m.MEAS_MethodHistoryNr != latestHystorieNr) {
                                         latestHystorieNr = m.MEAS_MethodHistoryNr;
                                         MHIS_MethodHistory mh = TryGetMethodHistoryFromHistorynr(m.MEAS_MethodHistoryNr.Value);
@@ -368,8 +372,8 @@ namespace WELRORA.CondorSigma {
                                                 latestMethodNr = mh.MHIS_MethodNr;
                                             }
                                         }
-                                        // This still runs when mh is null, so it reapplies the
-                                        // settings of the cached export object.
+                                        // This is skipped when mh is null, as no export object is
+                                        // then loaded for this measurement.
                                         if (latestMethodExport != null) {
                                             testspeed = latestMethodExport.TestSpeed;
                                             testdistance = latestMethodExport.TestDistance;
@@ -394,13 +398,13 @@ namespace WELRORA.CondorSigma {
                                             }
                                         }
                                     }
-                                    datastructure["Meas_MethodTestSpeed"] = testspeed;
-                                    datastructure["Meas_MethodTestDistance"] = testdistance;
-                                    datastructure["Meas_MethodTouchdownForce"] = touchdownforce;
-                                    datastructure["Meas_MethodTouchdownDistance"] = touchdowndist;
-                                    datastructure["Meas_MethodTouchdownSpeed"] = touchdownspeed;
-                                    datastructure["Meas_MethodShearheight"] = shearheight;
-                                    datastructure["Meas_MethodFallbackForce"] = fallbackforce;
+                                    datastructure["Meas_MethodTestSpeed"] = latestMethodExport != null ? (object)testspeed : 0;
+                                    datastructure["Meas_MethodTestDistance"] = latestMethodExport != null ? (object)testdistance : 0;
+                                    datastructure["Meas_MethodTouchdownForce"] = latestMethodExport != null ? (object)touchdownforce : null;
+                                    datastructure["Meas_MethodTouchdownDistance"] = latestMethodExport != null ? (object)touchdowndist : null;
+                                    datastructure["Meas_MethodTouchdownSpeed"] = latestMethodExport != null ? (object)touchdownspeed : null;
+                                    datastructure["Meas_MethodShearheight"] = latestMethodExport is IMethodExportShear ? (object)shearheight : null;
+                                    datastructure["Meas_MethodFallbackForce"] = latestMethodExport != null ? (object)fallbackforce : null;
                                     // The measurement's user history number is used without a null
                                     // check, unlike the sample's.
                                     UHIS_UserHistory uuh = TryGetUserHistoryFromNr(m.MEAS_UserHistoryNr);
