@@ -195,6 +195,7 @@ namespace WELRORA.CondorSigma
 					database.AddObject( "UGRP_UserGroups", dboUserGroupOperator );
 					authorisations.Level = EnOperatorLevel.Operator;
 					this.SetUserGroupAuthorisations( dboUserGroupOperator, authorisations );
+					this.SavePendingChanges();
 					this.SaveUsers( sampleOperators, dboUserGroupOperator.UGRP_UserGroupNr );
 
 					UGRP_UserGroups dboUserGroupEngineer = new UGRP_UserGroups();
@@ -202,6 +203,7 @@ namespace WELRORA.CondorSigma
 					database.AddObject( "UGRP_UserGroups", dboUserGroupEngineer );
 					authorisations.Level = EnOperatorLevel.Engineer;
 					this.SetUserGroupAuthorisations( dboUserGroupEngineer, authorisations );
+					this.SavePendingChanges();
 					this.SaveUsers( sampleEngineers, dboUserGroupEngineer.UGRP_UserGroupNr );
 
 					UGRP_UserGroups dboUserGroupSupervisor = new UGRP_UserGroups();
@@ -209,6 +211,7 @@ namespace WELRORA.CondorSigma
 					database.AddObject( "UGRP_UserGroups", dboUserGroupSupervisor );
 					authorisations.Level = EnOperatorLevel.Supervisor;
 					this.SetUserGroupAuthorisations( dboUserGroupSupervisor, authorisations );
+					this.SavePendingChanges();
 					this.SaveUsers( sampleSupervisors, dboUserGroupSupervisor.UGRP_UserGroupNr );
 				}
 			}
