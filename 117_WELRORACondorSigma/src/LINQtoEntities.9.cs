@@ -112,7 +112,7 @@ namespace WELRORA.CondorSigma
 				try
 				{
 					// A missing file is only reported; the method does not throw.
-					if (!File.Exists(Path.Combine(databaseDirectory, "SPCDatabase.mdf")))
+					if (databaseDirectory != null && !File.Exists(Path.Combine(databaseDirectory, "SPCDatabase.mdf")))
 					{
 						Utils.ReportProgress("Database file not created.");
 					}
