@@ -62,9 +62,9 @@ namespace WELRORA.CondorSigma
             _all_fielditems = all_fielditems;
             _fitem = fitem;
             this.DataContext = fitem;
-            // The stored value is parsed in the current UI culture, the same culture
+            // The stored value is parsed in the current culture, the same culture
             // ToShortDateString writes; an unreadable value falls back to today.
-            if (!DateTime.TryParse(_fitem.FITM_Value, CultureInfo.CurrentUICulture, DateTimeStyles.AssumeLocal, out _date))
+            if (!DateTime.TryParse(_fitem.FITM_Value, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal, out _date))
             {
                 _date = DateTime.Today;
             }
