@@ -383,7 +383,7 @@ namespace WELRORA.CondorSigma
             camera.SetAllowFullResolution(memory.AllowFullResolution);
             camera.SetShowToolOverlay(memory.ShowToolOverlay);
             camera.SetAllowRelativeMoves(memory.AllowRelativeMoves);
-            camera.SetAllowFullResolution(memory.AllowFullResolution);
+            camera.SetBlueGain(memory.BlueGain);
             camera.SetFitImage(memory.FitImage);
             camera.SetFlipXCoordinate(memory.FlipXCoordinate);
             camera.SetShouldFlipImageHorizontally(memory.ShouldFlipImageHorizontally);
@@ -737,7 +737,14 @@ namespace WELRORA.CondorSigma
                         if (shouldStart)
                         {
                             config.ServiceUiRef = SigmaApplicationResolver.SigmaMainResolver.ResolveService(serviceId);
-                            await config.ServiceUiRef.LoadSharedClassesAsync(this);
+                            try
+                            {
+                                await config.ServiceUiRef.LoadSharedClassesAsync(this);
+                            }
+                            catch (Exception ex)
+                            {
+                                Utils.HandleException(ex, false);
+                            }
                         }
                         Trace.WriteLine($"  {serviceId,-50} | {serviceStatus}");
                     }
