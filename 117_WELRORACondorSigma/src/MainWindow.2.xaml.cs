@@ -207,8 +207,8 @@ namespace WELRORA.CondorSigma
             try
             {
                 // A ManagementException here leaves _pluggableDeviceFactory unassigned while
-                // tester creation below still goes ahead, so any failure from RegisterUsbDevice on
-                // a null factory ends up in the outer exception path.
+                // tester creation below still goes ahead, without registering the tester with
+                // the factory.
                 _pluggableDeviceFactory = new PluggableDeviceFactory.PluggableDeviceFactory();
             }
             catch (ManagementException ex)
@@ -243,7 +243,8 @@ namespace WELRORA.CondorSigma
 
                     // asPluggableTester is null when the tester does not implement
                     // IPluggableDevice, and it is still passed to the factory in that case.
-                    _pluggableDeviceFactory.RegisterUsbDevice(asPluggableTester);
+                    if (_pluggableDeviceFactory != null)
+                        _pluggableDeviceFactory.RegisterUsbDevice(asPluggableTester);
                 }
                 else
                 {
