@@ -193,14 +193,17 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
         // When accumulating, the first equal error found has its counter increased and nothing is
         // inserted; when no equal error exists, a new line is added as usual.
         if (accumulate)
-            // If possible, we do not add a new error, but increase the counter of the preceding error.
-            foreach (BaseError error in errorCollection)
-                if (error.IncrementNumberIfEqual(baseError))
-                {
-                    add = false;
-                    // no new error is added, only the number of identical errors is increased. These errors, are all added on one single line
-                    break;
-                }
+            lock (errorCollection)
+            {
+                // If possible, we do not add a new error, but increase the counter of the preceding error.
+                foreach (BaseError error in errorCollection)
+                    if (error.IncrementNumberIfEqual(baseError))
+                    {
+                        add = false;
+                        // no new error is added, only the number of identical errors is increased. These errors, are all added on one single line
+                        break;
+                    }
+            }
 
         if (add)
             WpfControlExtensions.QueueInvoke(() =>
@@ -210,7 +213,10 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
                     // Inserted at index 0 so the newest error is at the top of the list. The
                     // insert runs through the UI dispatcher because the collection may be bound to
                     // the window.
-                    errorCollection.Insert(0, baseError);
+                    lock (errorCollection)
+                    {
+                        errorCollection.Insert(0, baseError);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -531,10 +537,12 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
         Utils.ReportProgress("RMU back into sensor position");
     }
 
+    private bool _closingMovesDone;
+
     private async void MainWindow_Closing(object sender, CancelEventArgs e)
     {
         // A cancelled confirmation returns before anything is logged or shut down.
-        if (MachineParameters.ConfirmBeforeClose && !_skipConfirmClose)
+        if (!_closingMovesDone && MachineParameters.ConfirmBeforeClose && !_skipConfirmClose)
         {
             MessageBoxResult result = Utils.MessageBoxImpl.MessageBoxShow(this, "Are you sure you want to close the Sigma Application?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
             if (result != MessageBoxResult.Yes)
@@ -554,7 +562,7 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
             bool makesSenseToAskForParking = MakesSenseToAskForParking();
             // The dialog is shown only when there is something to ask about; cancelling the dialog
             // also cancels closing.
-            if (muIsInSpreadPosition || makesSenseToAskForParking)
+            if (!_closingMovesDone && (muIsInSpreadPosition || makesSenseToAskForParking))
             {
                 WindowAskToParkEtc windowAskToParkEtc = new(muIsInSpreadPosition, makesSenseToAskForParking);
                 bool? dialogResult = windowAskToParkEtc.ShowDialog();
@@ -568,22 +576,34 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
                     bool haveToPark = makesSenseToAskForParking && windowAskToParkEtc.SigmaShouldBeParked;
                     Trace.WriteLine($"{nameof(haveToPark)}: {haveToPark}");
 
-                    // The awaited task lets the UI keep working. But e.Cancel is read when this
-                    // handler first awaits, so closing is not held back until the moves finish.
-                    await TaskServices.RunTask(callingFunctionName, () =>
+                    // The awaited task lets the UI keep working. e.Cancel is read when this
+                    // handler first awaits, so this close is cancelled and the window is closed
+                    // again on the UI thread once the moves finish.
+                    e.Cancel = true;
+                    try
                     {
-                        // Unspreading runs before parking; PerformUnspread already uses the lower
-                        // park height when a park follows.
-                        Tester.WrapAroundJoyStick(() =>
+                        await TaskServices.RunTask(callingFunctionName, () =>
                         {
-                            if (haveToUnspread)
-                                PerformUnspread(haveToPark);
+                            // Unspreading runs before parking; PerformUnspread already uses the lower
+                            // park height when a park follows.
+                            Tester.WrapAroundJoyStick(() =>
+                            {
+                                if (haveToUnspread)
+                                    PerformUnspread(haveToPark);
 
-                            if (haveToPark)
-                                Tester.PerformPark();
-                        }, true, true, false);
-                    }).ConfigureAwait(false);
+                                if (haveToPark)
+                                    Tester.PerformPark();
+                            }, true, true, false);
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        Utils.HandleException(ex);
+                    }
 
+                    _closingMovesDone = true;
+                    Close();
+                    return;
                 }
                 else
                 {
@@ -737,9 +757,8 @@ public sealed partial class MainWindow : Window, IUserRightsEvaluator, IMefCompo
                     }
                     catch (System.IO.IOException ex)
                     {
-                        // The returned description is not used, so an IO error here is neither
-                        // shown nor traced.
-                        Utils.DescribeException(ex);
+                        // An IO error here is reported like any other setup failure.
+                        Utils.HandleException(ex);
                     }
                     catch (Exception ex)
                     {
