@@ -987,7 +987,7 @@ namespace WELRORA.CondorSigma
 
                     FirstLoadOfTestScreen();
                 }
-                else if (_repository.TryGetUserFromUserName(user.Name) is USER_Users databaseUser) // getting user from name, because user from the repository might be a newer copy (e.g. logged in by remote)
+                else if (_repository?.TryGetUserFromUserName(user.Name) is USER_Users databaseUser) // getting user from name, because user from the repository might be a newer copy (e.g. logged in by remote)
                 {
                     if (databaseUser.USER_UserGroupNr.HasValue &&
                         _repository.TryGetUserGroupFromGroupNr(databaseUser.USER_UserGroupNr.Value) is UGRP_UserGroups assignedUserGroup)
