@@ -542,7 +542,7 @@ namespace WELRORA.CondorSigma
                         newWindowWithDataTemplate.Content = new ContentControl
                         {
                             Content = dataContextAsAlsoControllableModuleViewModel,
-                            ContentTemplate = (DataTemplate)dataTemplates?[dataContextAsAlsoControllableModuleViewModel.ModuleTemplate]
+                            ContentTemplate = (DataTemplate)dataTemplates?[dataContextAsAlsoControllableModuleViewModel.ModuleTemplate.ToString()]
                         };
                         newWindowWithDataTemplate.Title = dataContextAsAlsoControllableModuleViewModel.ModuleName;
                         newWindowWithDataTemplate.WindowStartupLocation = WindowStartupLocation.CenterScreen;
