@@ -742,8 +742,7 @@ namespace WELRORA.CondorSigma
 									rcod_stat = AddStatRcod(tres, meas.MEAS_ResultcodeIndex.Value, perc);
 
 								if (rcod_stat != null)
-									rcod_stat.EnableObservation(mres.MRES_Result *
-											tres.unit_factor, resultisfail) ;
+									rcod_stat.EnableObservation(val, resultisfail) ;
 							}
 						}
 					}
@@ -974,6 +973,7 @@ namespace WELRORA.CondorSigma
 								{
 									stat.PercentageComparison = tres.unit_factor * _sensorassembly.GetForceRange();
 									stat.compvalue = samp.SAMP_ComparisonValue * tres.unit_factor;
+									tres.all_result_stats.compvalue = stat.compvalue;
 								}
 							}
 							stat.AddorDelWeighted(
@@ -1126,9 +1126,9 @@ namespace WELRORA.CondorSigma
 		private object RecurseGroupItems(CollectionViewGroup group, SPCDatabase.MEAS_Measurements meas, object group_object, int level)
 		{
 			object returnvalue = null;
-			// A leaf group holds measurements, which are compared by MEAS_Index. A group with no
-			// items is handled as an inner group and descends one level deeper.
-			if (group.Items.Count > 0)
+			// A leaf group holds measurements, which are compared by MEAS_Index. A group holding
+			// subgroups, or no items, is handled as an inner group and descends one level deeper.
+			if (group.Items.Count > 0 && !(group.Items[0] is CollectionViewGroup))
 			{
 				Type itemtype = group.Items[0].GetType();
 
