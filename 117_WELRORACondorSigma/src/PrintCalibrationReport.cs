@@ -302,6 +302,9 @@ namespace WELRORA.CondorSigma
                 // would add measurements to the groups of the first one.
                 CurrCalibrationReferenceStatistics = null;
                 PrevCalibrationReferenceStatistics = null;
+                repcaldata = null;
+                listmeasprev = null;
+                prevcalstats = null;
 
                 machineParameters = App.MachineParameters;
 
@@ -676,7 +679,10 @@ namespace WELRORA.CondorSigma
                         repcaldata.currformmaxweight = FormattedCalculatedForce(repcaldata.currmaxweight, culture);
 
                         // use non-breaking spaces (to avoid linefeed in the middle of the number). 
-                        repcaldata.currmethodsettings = calmethod.ToString().Replace(" ", "\u00A0").Replace(Environment.NewLine, "; ").Replace("\u00A0\u00A0", ""); 
+                        if (calmethod != null)
+                        {
+                            repcaldata.currmethodsettings = calmethod.ToString().Replace(" ", "\u00A0").Replace(Environment.NewLine, "; ").Replace("\u00A0\u00A0", ""); 
+                        }
 
                         // The calibration times come from the applied constants, not from the
                         // measurement set.
@@ -970,16 +976,16 @@ namespace WELRORA.CondorSigma
                 //weight
                 calstat.calcweightforce = CalculatedForce(calstat.weight, culture);
                 calstat.formweight = FormattedCalculatedForce(calstat.weight, culture);
-                calstat.calccompweightforce = CalculatedForce(calstat.weight * calstat.compensation, culture);
-                calstat.formcompweightforce = FormattedCalculatedForce(calstat.weight * calstat.compensation, culture);
+                calstat.calccompweightforce = CalculatedForce(calstat.weight, culture);
+                calstat.formcompweightforce = FormattedCalculatedForce(calstat.weight, culture);
                 calstat.weightunit = UnitForcePreset.Unit;
             }
             else
             {
                 calstat.calcweightforce = CalculatedMassFromForce(calstat.weight, culture);
                 calstat.formweight = FormattedMassFromForce(calstat.weight, culture);
-                calstat.calccompweightforce = CalculatedMassFromForce(calstat.weight * calstat.compensation, culture);
-                calstat.formcompweightforce = FormattedMassFromForce(calstat.weight * calstat.compensation, culture);
+                calstat.calccompweightforce = CalculatedMassFromForce(calstat.weight, culture);
+                calstat.formcompweightforce = FormattedMassFromForce(calstat.weight, culture);
                 calstat.weightunit = UnitMassPreset.Unit;
             }
             //General Statistics
