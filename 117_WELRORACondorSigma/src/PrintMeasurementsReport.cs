@@ -1494,62 +1494,62 @@ namespace WELRORA.CondorSigma
                                     if (limsdvmin.HasValue && !(double.IsInfinity((double)limsdvmin.Value)))
                                     {
                                         printstat.sdvmin = limsdvmin;
-                                        printstat.calcsdvmin = (double)calcconv.Convert(limsdvmin, typeof(double?), null, userculture);
+                                        printstat.calcsdvmin = (calcconv == null ? limsdvmin : (double)calcconv.Convert(limsdvmin, typeof(double?), null, userculture));
                                         printstat.formsdvmin = accuconv.Convert(limsdvmin, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limsdvlcl.HasValue && !(double.IsInfinity((double)limsdvlcl.Value)))
                                     {
                                         printstat.sdvlcl = limsdvlcl;
-                                        printstat.calcsdvlcl = (double)calcconv.Convert(limsdvlcl, typeof(double?), null, userculture);
+                                        printstat.calcsdvlcl = (calcconv == null ? limsdvlcl : (double)calcconv.Convert(limsdvlcl, typeof(double?), null, userculture));
                                         printstat.formsdvlcl = accuconv.Convert(limsdvlcl, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limsdvmle.HasValue && !(double.IsInfinity((double)limsdvmle.Value)))
                                     {
                                         printstat.sdvta = limsdvmle;
-                                        printstat.calcsdvta = (double)calcconv.Convert(limsdvmle, typeof(double?), null, userculture);
+                                        printstat.calcsdvta = (calcconv == null ? limsdvmle : (double)calcconv.Convert(limsdvmle, typeof(double?), null, userculture));
                                         printstat.formsdvta = accuconv.Convert(limsdvmle, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limsdvucl.HasValue && !(double.IsInfinity((double)limsdvucl.Value)))
                                     {
                                         printstat.sdvucl = limsdvucl;
-                                        printstat.calcsdvucl = (double)calcconv.Convert(limsdvucl, typeof(double?), null, userculture);
+                                        printstat.calcsdvucl = (calcconv == null ? limsdvucl : (double)calcconv.Convert(limsdvucl, typeof(double?), null, userculture));
                                         printstat.formsdvucl = accuconv.Convert(limsdvucl, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limsdvmax.HasValue && !(double.IsInfinity((double)limsdvmax.Value)))
                                     {
                                         printstat.sdvmax = limsdvmax;
-                                        printstat.calcsdvmax = (double)calcconv.Convert(limsdvmax, typeof(double?), null, userculture);
+                                        printstat.calcsdvmax = (calcconv == null ? limsdvmax : (double)calcconv.Convert(limsdvmax, typeof(double?), null, userculture));
                                         printstat.formsdvmax = accuconv.Convert(limsdvmax, typeof(double?), null, userculture).ToString();
                                     }
                                     // sample average
                                     if (limxbarmin.HasValue && !(double.IsInfinity((double)limxbarmin.Value)))
                                     {
                                         printstat.xbarmin = limxbarmin;
-                                        printstat.calcxbarmin = (double)calcconv.Convert(limxbarmin, typeof(double?), null, userculture);
+                                        printstat.calcxbarmin = (calcconv == null ? limxbarmin : (double)calcconv.Convert(limxbarmin, typeof(double?), null, userculture));
                                         printstat.formxbarmin = accuconv.Convert(limxbarmin, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limxbarlcl.HasValue && !(double.IsInfinity((double)limxbarlcl.Value)))
                                     {
                                         printstat.xbarlcl = limxbarlcl;
-                                        printstat.calcxbarlcl = (double)calcconv.Convert(limxbarlcl, typeof(double?), null, userculture);
+                                        printstat.calcxbarlcl = (calcconv == null ? limxbarlcl : (double)calcconv.Convert(limxbarlcl, typeof(double?), null, userculture));
                                         printstat.formxbarlcl = accuconv.Convert(limxbarlcl, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limxbarmle.HasValue && !(double.IsInfinity((double)limxbarmle.Value)))
                                     {
                                         printstat.xbarTA = limxbarmle;
-                                        printstat.calcxbarTA = (double)calcconv.Convert(limxbarmle, typeof(double?), null, userculture);
+                                        printstat.calcxbarTA = (calcconv == null ? limxbarmle : (double)calcconv.Convert(limxbarmle, typeof(double?), null, userculture));
                                         printstat.formxbarTA = accuconv.Convert(limxbarmle, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limxbarucl.HasValue && !(double.IsInfinity((double)limxbarucl.Value)))
                                     {
                                         printstat.xbarucl = limxbarucl;
-                                        printstat.calcxbarucl = (double)calcconv.Convert(limxbarucl, typeof(double?), null, userculture);
+                                        printstat.calcxbarucl = (calcconv == null ? limxbarucl : (double)calcconv.Convert(limxbarucl, typeof(double?), null, userculture));
                                         printstat.formxbarucl = accuconv.Convert(limxbarucl, typeof(double?), null, userculture).ToString();
                                     }
                                     if (limxbarmax.HasValue && !(double.IsInfinity((double)limxbarmax.Value)))
                                     {
                                         printstat.xbarmax = limxbarmax;
-                                        printstat.calcxbarmax = (double)calcconv.Convert(limxbarmax, typeof(double?), null, userculture);
+                                        printstat.calcxbarmax = (calcconv == null ? limxbarmax : (double)calcconv.Convert(limxbarmax, typeof(double?), null, userculture));
                                         printstat.formxbarmax = accuconv.Convert(limxbarmax, typeof(double?), null, userculture).ToString();
                                     }
 
