@@ -115,6 +115,7 @@ namespace WELRORA.CondorSigma
         {
             this.endElement = endElement;
             this.ReadXml(reader);
+            this.endElement = null;
         }
 
         /// <summary>
@@ -124,7 +125,13 @@ namespace WELRORA.CondorSigma
         public void ReadXml(XmlReader reader)
         {
             // Reads node by node until the end tag given in endElement; when it is null, the loop
-            // runs to the end of the input.
+            // stops at the end tag of the element the reader starts on.
+            int startDepth = reader.NodeType == XmlNodeType.Element ? reader.Depth : -1;
+            if (endElement == null && startDepth >= 0 && reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             while (reader.Read())
             {
                 try
@@ -173,7 +180,7 @@ namespace WELRORA.CondorSigma
                         // Every end tag that doesn't match is consumed as well, so nested closings
                         // don't stop the loop.
                         case XmlNodeType.EndElement:
-                            if (reader.Name == endElement)
+                            if (reader.Name == endElement || (endElement == null && reader.Depth <= startDepth))
                             {
                                 reader.ReadEndElement();
                                 return;
