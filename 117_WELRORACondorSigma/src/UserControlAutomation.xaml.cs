@@ -310,6 +310,10 @@ namespace WELRORA.CondorSigma
 
                         LoadEditWindow(selectedAutomation);
                     }
+                    else
+                    {
+                        this._automationRunOrEditService.SetEditMode(false);
+                    }
                 }
                 catch (Exception exception)
                 {
@@ -622,6 +626,7 @@ namespace WELRORA.CondorSigma
             catch (Exception ex)
             {
                 Utils.HandleException(ex);
+                this._automationRunOrEditService.SetEditMode(false);
             }
         }
 
