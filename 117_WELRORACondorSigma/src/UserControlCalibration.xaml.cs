@@ -343,8 +343,8 @@ namespace WELRORA.CondorSigma
 						this.repository.GetSensorAssemblyFromSensorSetting(this.sensor_setting);
 
 						this.calibration_measurements = this.repository.GetCalibrationMeasurementsFromSensorSetting(this.sensor_setting);
-						this.calibration_measurements.VerifyTarget(this.Tester.AccuracyInBits);
-						if (sensor != null)
+						this.calibration_measurements?.VerifyTarget(this.Tester.AccuracyInBits);
+						if (sensor != null && this.calibration_measurements != null)
 						{
 							// The multisegment flag follows the data type actually held by the
 							// sensor, overriding the stored measurements.
@@ -352,7 +352,7 @@ namespace WELRORA.CondorSigma
 							if (sensordata is ICalibrationDataPolynominal)
 								this.calibration_measurements.multisegment = false;
 							else
-							if (sensordata.GetType() == typeof(SensorCalibrationDataWithMultipleSegments))
+							if (sensordata?.GetType() == typeof(SensorCalibrationDataWithMultipleSegments))
 								this.calibration_measurements.multisegment = true;
 						}
 
@@ -685,6 +685,7 @@ namespace WELRORA.CondorSigma
 			Utils45.OperatorLogSend(this, "comboSensorList_SelectionChanged");
 			int selectedPosition = 0;
 			IMeasurementUnit mu = null;
+			bool proceed = false;
 			TaskServices.PerformInvokeDispatcherAction(() =>
 			{
 				if (!(sender is ComboBox sensorcombo))
@@ -718,8 +719,13 @@ namespace WELRORA.CondorSigma
 					Trace.WriteLineIf(false, "Not acting because the requested sensor is already selected");
 					return;
 				}
+				proceed = true;
 				sensorcombo.IsEnabled = false;
 			}, functionName + ", Prepare the sensor combo box for changing the sensor");
+			if (!proceed)
+			{
+				return;
+			}
 			await TaskServices.RunTask("UserControlCalibration.comboSensorList_SelectionChanged,rotate to the selected sensor", () => this.Tester.SelectSensorByPosition(selectedPosition, true)).ConfigureAwait(false);
 			// After ConfigureAwait(false) this continues on a pool thread, so control access goes
 			// through the dispatcher.
@@ -902,7 +908,7 @@ namespace WELRORA.CondorSigma
 								var pcalarr = new double[comparers.Length];
 								var dCalculated = new double[avgs.Length];
 								pcalarr[0] = 0; // If a one weight calibration is done the offset should be set to 0.
-								pcalarr[1] = comparers[0] / avgs[0];
+								pcalarr[1] = comparers[1] / avgs[1];
 								for (int coefnr = 0; coefnr < pcalarr.Length; coefnr++)
 								{
 									Trace.WriteLine("Coefficient Nr : " + coefnr + " value: " + pcalarr[coefnr]);
