@@ -134,7 +134,8 @@ namespace WELRORA.CondorSigma
                     // Only _teststats_PropertyChanged is ever attached in this constructor, so
                     // removing _stats_PropertyChanged here has no effect. It is harmless because
                     // removing a handler that was never added is allowed.
-                    _stats.PropertyChanged -= _stats_PropertyChanged;
+                    if (_stats != null)
+                        _stats.PropertyChanged -= _stats_PropertyChanged;
                 }
                 catch (Exception exc)
                 {
@@ -170,6 +171,11 @@ namespace WELRORA.CondorSigma
                     List<HistogramData> hist = stats.Histogram;
                     if (hist != null)
                     {
+                        var axisToClear = histArea.PrimaryAxis;
+                        if (axisToClear != null && axisToClear.CustomLabels != null)
+                        {
+                            axisToClear.CustomLabels.Clear();
+                        }
                         foreach (HistogramData h in hist)
                         {
                             Syncfusion.Windows.Chart.ChartAxisLabel label1 = new Syncfusion.Windows.Chart.ChartAxisLabel();
@@ -184,8 +190,8 @@ namespace WELRORA.CondorSigma
                                 var customlabels = primaryaxis.CustomLabels;
                                 if (customlabels != null)
                                 {
-                                    // Custom labels are added but never removed, so each reload
-                                    // stacks a new set of labels on top of the old ones.
+                                    // Labels from an earlier load are cleared before this loop,
+                                    // so only the current bins are labelled.
                                     customlabels.Add(label1);
                                 }
                             }
