@@ -846,7 +846,7 @@ namespace WELRORA.CondorSigma
 
         private void DisplayAreaOfInterest(IMethod method, List<GraphForceData> graphDatas)
         {
-            MeasurementGraphSettings mgs = method.MeasurementGraphSettings;
+            MeasurementGraphSettings mgs = method?.MeasurementGraphSettings;
 
 
             CalculateTimeToUserPreference calctime = new CalculateTimeToUserPreference();
