@@ -1386,7 +1386,7 @@ namespace WELRORA.CondorSigma
                 {
                     // A row with a method number opens the stored method at its history number.
                     // Otherwise the method is read from the measurement's result file.
-                    if (rw["MHIS_MethodHistoryNr"] != null && rw["MHIS_MethodNr"] != null )
+                    if ((rw["MHIS_MethodHistoryNr"] is int) && (rw["MHIS_MethodNr"] is int))
                     {
                         if (repository != null)
                         {
