@@ -157,6 +157,7 @@ namespace WELRORA.CondorSigma
                 machineParameters.ResultCode = null;
             }
 
+            selection = -1;
             listResultCodes.Items.Clear();
             int count = 0;
             var view = _dvs_resultcodes.View;
