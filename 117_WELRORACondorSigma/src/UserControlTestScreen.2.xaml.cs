@@ -185,6 +185,8 @@ namespace WELRORA.CondorSigma
                    testerSettingNr = repository.TryGetTesterSettingNrFromSerialNr(serial_nr);
 
                    form = this.CreateOrGetFormAndFormItems(formName, formItems);
+                   if (form != null)
+                       this.FormNr = form.FORM_FormNr;
 
                    // A form found or created by name wins. Otherwise formNr is looked up. With
                    // neither, the sample is created without a form and FormNr becomes 0.
