@@ -59,7 +59,7 @@ namespace WELRORA.CondorSigma
                             if (gswc != null && gswc.Count > 0)
                             {
                                 UserControlDataGridStatistics uesampstat = new UserControlDataGridStatistics(gswc, itemdictionary, formfield_columns, resulttype, Properties.Resources.F2_Sample_statistics_for, Properties.Resources.Sample_nr, _grrmode);
-                                thegrid.RowDefinitions.Add(rd0);
+                                thegrid.RowDefinitions.Add(rd00);
                                 thegrid.Children.Add(uesampstat);
                                 Grid.SetRow(uesampstat, itemcounter);
                                 itemcounter++;
