@@ -336,9 +336,9 @@ namespace WELRORA.CondorSigma
                 }
                 finally
                 {
-                    // EndEdit runs in finally so the grid leaves its init state even if grading or
+                    // EndInit runs in finally so the grid leaves its init state even if grading or
                     // saving throws.
-                    dbSamples.EndEdit();
+                    dbSamples.EndInit();
                     if (currentMeasurementAccepted == true)
                     {
 
@@ -380,7 +380,7 @@ namespace WELRORA.CondorSigma
         {
             selectedmeas.sampnr = 0;
             selectedmeas.measnr = 0;
-            selectedmeas.measurements = null;
+            selectedmeas.measurement = null;
         }
 
         private void ClearSelectedMeasurementInDataGid()
