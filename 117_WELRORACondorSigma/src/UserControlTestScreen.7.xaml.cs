@@ -128,7 +128,7 @@ namespace WELRORA.CondorSigma
                         var reslist = resultcodes.ToList();
                         if (reslist != null)
                         {
-                            var selected = machineParameters.ResultCode = reslist.Find(Predicates.ByResultcodeGroupandCodeNr(grp.RCGR_ResultcodeGroupNr, codenr.Value));
+                            var selected = reslist.Find(Predicates.ByResultcodeGroupandCodeNr(grp.RCGR_ResultcodeGroupNr, codenr.Value));
                             if (selected != null)
                                 machineParameters.ResultCode = selected;
                         }
@@ -372,15 +372,15 @@ namespace WELRORA.CondorSigma
                         {
                             oldcode = resultcodes.ToList().Find(Predicates.ByResultcodeIndexNr(measitem.MEAS_ResultcodeIndex.Value));
                         }
+                        var oldperc = measitem.MEAS_Percentage;
                         measitem.MEAS_ResultcodeIndex = machineParameters.ResultCode.RCOD_Index;
                         measitem.MEAS_Percentage = machineParameters.ResultcodePercentage;
 
                         if (oldcode != null)
                         {
                             // The measurement's percentage has already been overwritten above, so
-                            // the old-percentage argument here is the new value, not what was
-                            // stored before.
-                            measresultstats.ChangeGrading(measitem, oldcode, machineParameters.ResultCode, measitem.MEAS_Percentage, meas.MEAS_Percentage);
+                            // the old-percentage argument here is the value saved before that.
+                            measresultstats.ChangeGrading(measitem, oldcode, machineParameters.ResultCode, oldperc, meas.MEAS_Percentage);
                         }
                     }
                     repository.SavePendingChanges();
