@@ -822,7 +822,7 @@ namespace WELRORA.CondorSigma
 							repository.MeasurementSaveDetails(measurement, machineParameters.ResultsDir, meas.MEAS_SampleNr, meas.MEAS_MeasurementNr);
 
 							// Grading is considered only when the method has a result code group.
-							if (method.METH_ResultcodeGroupNr.HasValue)
+							if (method != null && method.METH_ResultcodeGroupNr.HasValue)
 							{
 								if (IsGradingRequired(true, meas, measurement, method, machineParameters.CurrentlySelectedMethod))
 								{
