@@ -327,7 +327,7 @@ namespace WELRORA.CondorSigma
                     SaveFileDialog dlg = new SaveFileDialog()
                     {
                         // Set filter for file extension and default file extension
-                        Filter = "PNG Image|*.png|JPeg Image|*.jpg|Bitmap Image|*.bmp|Gif Image|*.gif|XPS file|xps",
+                        Filter = "PNG Image|*.png|JPeg Image|*.jpg|Bitmap Image|*.bmp|Gif Image|*.gif|XPS file|*.xps",
                         Title = WELRORA.CondorSigma.Resources.Save_chart_as_bitmap_image_file_or_xps_file
                     };
                     // When the dialog is cancelled, FileName is empty and nothing is written.
