@@ -43,12 +43,17 @@ namespace WELRORA.CondorSigma
             // its field's FIELD_InputMask.
             UserControlField.MaskHasChanged +=
             	new UserControlField.MaskChanged(OnMaskHasChanged);
+            this.Loaded += (s, args) =>
+            {
+                UserControlField.MaskHasChanged -= OnMaskHasChanged;
+                UserControlField.MaskHasChanged += OnMaskHasChanged;
+            };
 
             _item = item;
             _field = field;
-            // FITM_Value is parsed with the current UI culture. A value that is empty or not a
+            // FITM_Value is parsed with the current culture. A value that is empty or not a
             // date leaves the picker on today.
-            if (!DateTime.TryParse(_item.FITM_Value, System.Globalization.CultureInfo.CurrentUICulture, System.Globalization.DateTimeStyles.AssumeLocal, out _date))
+            if (!DateTime.TryParse(_item.FITM_Value, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out _date))
                 _date = DateTime.Today;
 
             this.DataContext = item;
@@ -72,6 +77,7 @@ namespace WELRORA.CondorSigma
         private void UserControlFieldItem_Unloaded(object sender, RoutedEventArgs e)
         { 
             Utils45.LogFunctionCall(this);
+            UserControlField.MaskHasChanged -= OnMaskHasChanged;
             try
             {
                 // Writes pending edits made through the bindings of this item when the control
