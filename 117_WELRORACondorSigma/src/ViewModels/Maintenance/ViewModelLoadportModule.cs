@@ -127,9 +127,8 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
         #region Protected Members
 
         /// <summary>
-        /// Cancels, disposes and clears the shared source. Commands that read
-        /// CancellationTokenSource.Token afterwards fail until a duration test creates a new
-        /// source.
+        /// Cancels, disposes and clears the shared source. Commands that run afterwards use no
+        /// cancellation token until a duration test creates a new source.
         /// </summary>
         protected virtual async void CancelStressTest()
         {
@@ -153,18 +152,18 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
         {
             // The token is read when the task body runs, so the source current at that moment
             // applies.
-            await Task.Run( () => _loadportOHTAGVServiceUI.LoadToDecenter( CancellationTokenSource.Token ) ).ConfigureAwait (false);
+            await Task.Run( () => _loadportOHTAGVServiceUI.LoadToDecenter( CancellationTokenSource?.Token ?? CancellationToken.None ) ).ConfigureAwait (false);
         }
 
         protected virtual async void LoadToLeadframeLoader()
         {
-            await Task.Run( () => _loadportOHTAGVServiceUI.LoadToLeadframeLoader( CancellationTokenSource.Token ) ).ConfigureAwait (false);
+            await Task.Run( () => _loadportOHTAGVServiceUI.LoadToLeadframeLoader( CancellationTokenSource?.Token ?? CancellationToken.None ) ).ConfigureAwait (false);
         }
 
         protected virtual async void MoveToLoad()
         {
             await Task.Run( () => _loadportOHTAGVServiceUI.WaitMoveMagazineToLoadReady( _loadportSettings.MaxWaitTimeMoveToLoad,
-                                                                                        CancellationTokenSource.Token ) )
+                                                                                        CancellationTokenSource?.Token ?? CancellationToken.None ) )
                       .ConfigureAwait (false);
         }
 
@@ -216,6 +215,8 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
             _cancellationTokenSource = new CancellationTokenSource();
             var cancellationToken = CancellationTokenSource.Token;
 
+            try
+            {
             await Task.Run(
                 () =>
                 {
@@ -236,6 +237,10 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
                         _loadportOHTAGVServiceUI.WaitMoveMagazineToLoadReady( 2, cancellationToken );
                     }
                 }).ConfigureAwait (false);
+            }
+            catch (OperationCanceledException)
+            {
+            }
         }
 
         protected virtual async void UnloadFromDecenter()
