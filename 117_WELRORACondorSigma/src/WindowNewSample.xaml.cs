@@ -413,6 +413,12 @@ namespace WELRORA.CondorSigma
                 {
                     Utils.HandleException(ex2);
                     scanError = ex2.Message;
+                    WpfControlExtensions.QueueInvoke(() =>
+                    {
+                        textMessages.Text = CondorSigma.Resources.WindowNewSample_ErrorWhileScanningBarcode + scanError;
+                        barcodeScanError = true;
+                        EnableFormControls(autoBarcodeScan);
+                    });
                 }
             });
         }
