@@ -82,10 +82,7 @@ namespace WELRORA.CondorSigma
         private void ButtonOK_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this, "ButtonOK_Click");
-            // DialogResult is set before the selection is checked, so the dialog reports true even
-            // when no history was selected and the message box is shown.
-            this.DialogResult = true;
-
+            // DialogResult is set to true only once calibration data has been read.
             try
             {
                 SHIS_SensorSettingHistory sensor = listSensorCalibrations.SelectedItem as SHIS_SensorSettingHistory;
@@ -93,7 +90,10 @@ namespace WELRORA.CondorSigma
                 {
                     ISensorAssembly assembly = repository.GetSensorAssemblyFromHistory(sensor.HistoryNr);
                     if (assembly != null)
+                    {
                         CalibrationData = assembly.Sensor.CalibrationData.GetByteArrayFromCalibrationData();
+                        this.DialogResult = true;
+                    }
                     this.Close();
 
                 }
