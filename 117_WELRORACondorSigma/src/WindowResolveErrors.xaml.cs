@@ -27,13 +27,13 @@ namespace WELRORA.CondorSigma
         {
             this.Owner = owner;
 
-            // Only TextBlocks are added here, while the resolve button reads the children as
-            // CheckBoxes; casting a TextBlock fails and is caught, leaving SelectedBaseErrors
-            // empty.
+            // Each error is added as a CheckBox whose DataContext is the error, which the resolve
+            // button reads back from the children.
             foreach (BaseError error in resolvableErrors)
             {
                 TextBlock text = new TextBlock() {Text = error.ErrorString};
-                placeHolderResolvableErrors.Children.Add(text);
+                CheckBox checkbox = new CheckBox() {Content = text, DataContext = error};
+                placeHolderResolvableErrors.Children.Add(checkbox);
             }
 
         }
