@@ -13,6 +13,7 @@ namespace WELRORA.CondorSigma
         public WindowSelectUserGroup()
         {
             InitializeComponent();
+            UserGroupNr = null;
 
             Context context = Context.GetInstance();
             machineParameters = context.MachineParameters as MachineParameters;
