@@ -45,7 +45,7 @@ namespace WELRORA.CondorSigma
 		private IDefect lastDefect = null;
 
 		/// <summary>
-		/// Assigned only when reference point 2 is marked.
+		/// Assigned when reference point 2 is marked, and cleared when the reference points are reset.
 		/// </summary>
 		private Matrix2D rotationMatrix = null;
 		private readonly IReportGenerator reportGenerator;
@@ -926,6 +926,7 @@ namespace WELRORA.CondorSigma
 				ReferencePoint1 = default(Point);
 				IndexReferencePoint2 = default(System.Drawing.Point);
 				ReferencePoint2 = default(Point);
+				rotationMatrix = null;
 			}
 
 			AbsolutePosition = null;
@@ -1378,7 +1379,8 @@ namespace WELRORA.CondorSigma
 							await Tester.TakePictureAtToolPositionAsync(Tester.StagePositionForPicturesOfDie, new List<PositionAndFilename> { new PositionAndFilename { Position = posWithFocusZPosition, Filename = fullFilenameAsPng } }, (FocusFindingModel) null).ConfigureAwait(false);
 
 							// load the image
-							var pngImage = System.Drawing.Image.FromFile(fullFilenameAsPng);
+							using (var pngImage = System.Drawing.Image.FromFile(fullFilenameAsPng))
+							{
 
 							// mark the image with specific points
 							var bitmapManipulation = new WaferMapBitmapManipulation(waferMap, rotationMatrix, IndexReferencePoint1, ReferencePoint1, ReverseX, ReverseY);
@@ -1401,6 +1403,7 @@ namespace WELRORA.CondorSigma
 							// source file open while the image exists, so it cannot be saved over.
 							// This also keeps the unmarked picture.
 							pngImage.Save(fullFilenameMarkedAsPng);
+							}
 
 						}, true, true, false).ConfigureAwait(false);
 				}).ConfigureAwait(false);
