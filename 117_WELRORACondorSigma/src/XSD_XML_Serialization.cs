@@ -277,6 +277,7 @@ namespace WELRORA.CondorSigma
             nroflifts = 5;
             nrofprelifts = 2;
             calibrationtype = caltype;
+            calibrationmethod = null;
 
             // Both lists are replaced, so any earlier measurements are dropped.
             calibrationmeasurements = new BindingList<CalibrationMeasurement>();
@@ -332,8 +333,8 @@ namespace WELRORA.CondorSigma
                 }
             }
 
-            // Also catches a method left from an earlier call only when none was ever set; a
-            // previous value is not cleared at the start.
+            // A previous value is cleared at the start, so a method from an earlier call is never
+            // kept.
             if(calibrationmethod == null)
             {
                 throw new CalibrationMethodforSensorAssemblyNotAvailableException(
