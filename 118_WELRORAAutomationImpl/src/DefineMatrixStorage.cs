@@ -29,11 +29,12 @@ namespace WELRORA.AutomationImpl
 
         /// <summary>
         /// Reads until the DefineMatrixStorage end tag and ignores unknown elements. A
-        /// "List&lt;CheckedXYElement&gt;" or "CheckedXYElement" element that comes before
+        /// "CheckedXYElementList" or "CheckedXYElement" element that comes before
         /// "RandomizedList" finds RandomizedList null and throws.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
+            List<CheckedXYElement> currentGroup = null;
             while (reader.Read())
             {
                 switch (reader.NodeType)  
@@ -53,18 +54,19 @@ namespace WELRORA.AutomationImpl
                             case "RandomizedList":
                                 RandomizedList = new List<object>();
                                 break;
-                            case "List<CheckedXYElement>":
+                            case "CheckedXYElementList":
                                 // Opens a new group. The CheckedXYElement entries that follow are
-                                // added to this group until another group starts.
-                                RandomizedList.Add(new List<CheckedXYElement>() as object);
+                                // added to this group until the group's end tag.
+                                currentGroup = new List<CheckedXYElement>();
+                                RandomizedList.Add(currentGroup as object);
                                 break;
                             case "CheckedXYElement":
                                 var element = new CheckedXYElement();
                                 element.ReadXml(reader);
-                                // An element goes into the group opened last. If the last entry is
-                                // a single element, or there is none, the element goes into the
+                                // An element goes into the group that is currently open. If no
+                                // group is open, the element goes into the
                                 // top-level list as a single entry.
-                                var currentList = RandomizedList.LastOrDefault() as List<CheckedXYElement>;
+                                var currentList = currentGroup;
                                 if (currentList == null)
                                 {
                                     RandomizedList.Add(element);
@@ -82,6 +84,10 @@ namespace WELRORA.AutomationImpl
                         if (reader.Name == "DefineMatrixStorage")
                         {
                             return;
+                        }
+                        if (reader.Name == "CheckedXYElementList")
+                        {
+                            currentGroup = null;
                         }
                         break;
                 }  
@@ -118,7 +124,7 @@ namespace WELRORA.AutomationImpl
                         {
                             // The reader looks for this exact name, so it must stay the same in
                             // both methods.
-                            writer.WriteStartElement("List<CheckedXYElement>");
+                            writer.WriteStartElement("CheckedXYElementList");
                             foreach (var item in itemList)
                             {
                                 item.WriteXml(writer);
