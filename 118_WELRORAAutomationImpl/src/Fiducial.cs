@@ -190,6 +190,7 @@ namespace WELRORA.AutomationImpl
                             // The constructor count is zero-based here, so a fiducial with no
                             // Order or FiducialName element gets "{name} 0" as its default name.
                             var fid = new Fiducial(name, list.Count);
+                            fid.Order = 0;
                             fid.ReadXml(reader);
                             // An Order of 0 is treated as unset, so the fiducial gets a one-based
                             // position instead. The third fiducial read gets Order 3.
