@@ -245,7 +245,7 @@ namespace WELRORA.AutomationImpl
 
         /// <summary>
         /// A selected index past the end resets the selection to 0 and returns null for this call.
-        /// The next call then returns the first fiducial. A negative index is not guarded.
+        /// The next call then returns the first fiducial. A negative index selects the first fiducial.
         /// </summary>
         public Fiducial CurrentBaseFiducial
         {
@@ -253,6 +253,8 @@ namespace WELRORA.AutomationImpl
             {
                 if (BaseFiducials == null || BaseFiducials.Count == 0)
                     return null;
+                if (SelectedBaseFiducial < 0)
+                    SelectedBaseFiducial = 0;
                 if (BaseFiducials.Count <= SelectedBaseFiducial)
                 {
                     SelectedBaseFiducial = 0;
@@ -268,6 +270,8 @@ namespace WELRORA.AutomationImpl
             {
                 if (RotationalFiducials == null || RotationalFiducials.Count == 0)
                     return null;
+                if (SelectedRotationalFiducial < 0)
+                    SelectedRotationalFiducial = 0;
                 if (RotationalFiducials.Count <= SelectedRotationalFiducial)
                 {
                     SelectedRotationalFiducial = 0;
@@ -292,9 +296,9 @@ namespace WELRORA.AutomationImpl
             // This is the default for XML without a FiducialType element. A FiducialType element
             // read later replaces it.
             FiducialType = "FiducialRecognitionApiImplWithSyvelia";
-            // There is no end-element check, so this reads until the reader is exhausted. It
-            // expects a reader scoped to this element.
-            while (reader.Read())
+            // Reading stops at the end of the generic root element, so elements after this step
+            // are left for the caller.
+            while (reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Name == GenericRootElementName))
             {
                 switch (reader.NodeType)
                 {
