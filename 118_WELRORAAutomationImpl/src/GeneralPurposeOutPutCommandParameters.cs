@@ -85,10 +85,12 @@ namespace WELRORA.AutomationImpl
 
         public override void ReadXml(System.Xml.XmlReader reader)
         {
-            // This loop has no end-element check on the root, so it keeps reading until the reader
-            // runs out of nodes.
+            // Reading stops at the end of the generic root element, so elements after this step
+            // are left for the caller.
             while (reader.Read())
             {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Name == GenericRootElementName)
+                    return;
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     switch (reader.Name)
