@@ -94,7 +94,7 @@ namespace WELRORA.AutomationImpl
             if (x == 0 && y < 0)
                 return -(Math.PI / 2);
 
-            if (x < 0)
+            if (x > 0)
                 return Math.Atan(y / x);
            
             return Math.Atan(y / x) + Math.PI;
