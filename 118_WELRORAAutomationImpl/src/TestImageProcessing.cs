@@ -353,7 +353,7 @@ namespace WELRORA.AutomationImpl
         Position e = EndPoint;
         if (CalculatedStartPoint == null)
         {
-          CalculatedStartPoint = s;
+          CalculatedStartPoint = new Position() { x = s.x, y = s.y, z = s.z, p = s.p };
         }
 
         if (CalculatedEndPoint == null)
@@ -809,6 +809,7 @@ namespace WELRORA.AutomationImpl
         // Reading BaseTestVector seeds the Calculated points, so it must come before any use of
         // them that depends on this call.
         Position vector = BaseTestVector;
+        startPoint = CalculatedStartPoint;
         if ((vector != null) && (startPoint != null))
         {
           // Test point is the start plus the scaled wire vector. Example: start x=0, end offset
