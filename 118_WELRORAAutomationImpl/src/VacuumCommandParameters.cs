@@ -139,6 +139,8 @@ namespace WELRORA.AutomationImpl
         /// <returns>True if values are the same.</returns>
         public bool Equals(VacuumCommandParameters other)
         {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
             // Only the two enable flags are compared; CommandType and base class members are not.
             if (EnableVacuum1 != other.EnableVacuum1) return false;
             if (EnableVacuum2 != other.EnableVacuum2) return false;
