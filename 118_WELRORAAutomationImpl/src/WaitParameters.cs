@@ -74,8 +74,10 @@ namespace WELRORA.AutomationImpl
         /// <param name="reader">Data reader.</param>
         public override void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            bool advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -84,12 +86,14 @@ namespace WELRORA.AutomationImpl
                         {
                             case "TimeMode":
                                 TimeMode = bool.Parse(reader.ReadElementString());
+                                advanced = true;
                                 break;
                             case "Wait":
                                 // Invariant culture on both read and write keeps '.' as the
                                 // decimal separator on any machine locale, for example 1500.5 is
                                 // stored and read back as "1500.5".
                                 Wait = double.Parse(reader.ReadElementString(), CultureInfo.InvariantCulture);
+                                advanced = true;
                                 break;
                         }
 
