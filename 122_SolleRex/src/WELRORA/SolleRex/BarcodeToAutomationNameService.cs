@@ -273,7 +273,7 @@ namespace WELRORA.SolleRex
 
         public void ReportConfiguration(XmlWriter writer)
         {
-            writer.WriteStartElement("SolleRex barcode to recipe name service");
+            writer.WriteStartElement("SolleRexBarcodeToRecipeNameService");
             writer.WriteAttributeString("type", this.GetType().FullName);
             writer.WriteEndElement();
         }
