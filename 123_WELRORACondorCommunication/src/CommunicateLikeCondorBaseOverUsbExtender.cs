@@ -624,7 +624,7 @@ namespace WELRORA.CondorCommunication
 
                     // No answer received 
                     // Only for getAnswer commands
-                    if (getAnswer && (answer == null))
+                    if (getAnswer && (answer == null || answer.Length == 0))
                     {
                         CommunicateLikeCondorBaseOverUsbExtender.Command cmd = (CommunicateLikeCondorBaseOverUsbExtender.Command)aCommand[0];
                         
