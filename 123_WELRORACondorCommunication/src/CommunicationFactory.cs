@@ -16,9 +16,13 @@ namespace WELRORA.CondorCommunication
         {
             try
             {
-                // Returns null rather than throwing when the adapter does not answer; the null is
-                // returned as is and the parallel port is never tried.
-                return GetCondorCommunicationChannelUsingUsb();
+                // Returns null rather than throwing when the adapter does not answer; in that case
+                // the parallel port is tried next.
+                ICommunicateLikeCondorExtended usbChannel = GetCondorCommunicationChannelUsingUsb();
+                if (usbChannel != null)
+                {
+                    return usbChannel;
+                }
             }
             catch (NoUsbToDigitalIOConverterException e)
             {
