@@ -366,7 +366,7 @@ namespace WELRORA.CondorDevices
         }
         public SensorInfo GetSensorByIndex(int index)
         {
-            if (Sensors != null)
+            if (Sensors != null && Sensors.Count > 0)
             {
                 // An index past the end falls back to the first sensor. With three sensors, index
                 // 5 returns Sensors[0].
