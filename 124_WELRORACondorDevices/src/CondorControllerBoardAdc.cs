@@ -991,7 +991,7 @@ namespace WELRORA.CondorDevices
         {
             Trace.WriteLine(String.Format("TrySetToolProtectionLimitToLowerLevel({0:F3} [N])", forceLimit));
 
-            if (Ok)
+            if (Ok && calibrationInfo != null)
             {
                 // get the current adc value
                 ReadAdcValues();
@@ -2649,7 +2649,7 @@ namespace WELRORA.CondorDevices
         {
             double overtravelTime = overTravelDistance / overTravelVelocity;
             // The result is always rounded up to a whole number.
-            double numberOfSamples = overtravelTime / sampleFrequency;
+            double numberOfSamples = overtravelTime * sampleFrequency;
             return (int)Math.Ceiling(numberOfSamples);
         }
 
