@@ -599,24 +599,29 @@ namespace WELRORA.CondorDevices
                 // wait till ready
                 // switch nodes stepper off if timeouts or errors occured
 
-                for (int axisIndex = 0; axisIndex < Axes.Length; axisIndex++)
+                try
                 {
-                    AxisParameters axis = Axes[axisIndex];
-                    if (axis != null && !axis.Disabled)
+                    for (int axisIndex = 0; axisIndex < Axes.Length; axisIndex++)
                     {
-                        active = true;
-                        HomeSingleAxis(axis);
+                        AxisParameters axis = Axes[axisIndex];
+                        if (axis != null && !axis.Disabled)
+                        {
+                            active = true;
+                            HomeSingleAxis(axis);
+                        }
                     }
                 }
-
-                // undo artificial working areas
-
-                for (int axisIndex = 0; axisIndex < Axes.Length; axisIndex++)
+                finally
                 {
-                    AxisParameters axis = Axes[axisIndex];
-                    if (axis != null)
+                    // undo artificial working areas
+
+                    for (int axisIndex = 0; axisIndex < Axes.Length; axisIndex++)
                     {
-                        SetWorkArea(axisIndex, axis.WorkAreaMinInSteps, axis.WorkAreaMaxInSteps);
+                        AxisParameters axis = Axes[axisIndex];
+                        if (axis != null)
+                        {
+                            SetWorkArea(axisIndex, axis.WorkAreaMinInSteps, axis.WorkAreaMaxInSteps);
+                        }
                     }
                 }
 
@@ -712,7 +717,11 @@ namespace WELRORA.CondorDevices
         public void Abort()
         {
             Trace.WriteLine(Name + ".Abort");
-            StopMoving();
+            abortRequest = true;
+            lock (syncObject)
+            {
+                StopMoving();
+            }
         }
 
         byte NegateVelocitySetpoint(byte velocity)
@@ -917,12 +926,15 @@ namespace WELRORA.CondorDevices
 
                 int oldPos = axisParameters.PositionInSteps;
                 
-                while (!ready)
+                while (!ready || abortRequest)
                 {
                     if (DateTime.Now > timeoutAt)
                     {
                         if (timeoutPositioningProblemCounter != null)
                             timeoutPositioningProblemCounter.Increment();
+
+                        InitStopWait();
+                        EnableAxis(axisParameters, false);
 
                         // The timeout comes from the axis. Each poll sleeps waitTime (1000 ms), so
                         // a 30 s homing timeout allows about 30 polls before this throws.
@@ -930,6 +942,8 @@ namespace WELRORA.CondorDevices
                     }
                     else if (abortRequest)
                     {
+                        InitStopWait();
+                        EnableAxis(axisParameters, false);
                         throw new HomingAbortedException(string.Format("Homing of {0}-axis aborted because of abort request", axisParameters.Name));
                     }
 
@@ -1267,8 +1281,8 @@ namespace WELRORA.CondorDevices
                         if (axisParameters.SensorHome && axisParameters.SensorEnd && !axisParameters.Disabled)
                         {
                             OnNewErrorMsg(string.Format("home/end sensors malfunction of axis {0}", axisParameters.Name));
+                            EnableAxis(axisParameters, false);
                             axisParameters.Disabled = true;
-                            EnableAxis(axisParameters, !axisParameters.Disabled);
                         }
                     }
 
@@ -1282,8 +1296,8 @@ namespace WELRORA.CondorDevices
                             if (axisParameters.SensorHome && axisParameters.SensorEnd && !axisParameters.Disabled)
                             {
                                 OnNewErrorMsg(string.Format("home/end sensors malfunction of axis {0}", axisParameters.Name));
+                                EnableAxis(axisParameters, false);
                                 axisParameters.Disabled = true;
-                                EnableAxis(axisParameters, !axisParameters.Disabled);
                             }
                         }
                     }
