@@ -119,7 +119,7 @@ namespace WELRORA.CondorDevices
          if (!String.IsNullOrEmpty(Serial))
          {
             int snr;
-            if (int.TryParse(Serial.Substring(1, 3), out snr))
+            if (Serial.Length >= 4 && int.TryParse(Serial.Substring(1, 3), out snr))
             {
                if (snr != id)
                {
