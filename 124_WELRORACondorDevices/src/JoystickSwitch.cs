@@ -54,6 +54,10 @@ namespace WELRORA.CondorDevices
 						_filteredSwitch1 = value;
 					}
 				}
+				else
+				{
+					_filteredSwitch0 = value;
+				}
 			}
 		}
 
