@@ -22,10 +22,12 @@ namespace WELRORA.CondorDevices
             this.sensorInfo = new SensorInfo(PredefinedSensor.PositionZuncalibrated);
 
             this.Configuration = "1P";
+
+            this.TypeOfAxis = AxisType.PK243M;
         }
 
         /// <summary>
-        /// Not set by the constructor, so it keeps the enum's default until loaded or edited.
+        /// Set by the constructor to the only defined axis type; loading or editing may change it.
         /// </summary>
         public AxisType TypeOfAxis { get; set; }
 
