@@ -19,7 +19,7 @@ namespace WELRORA.CondorDevices
 			var toolLimit = (int)value;
 
 			if (toolLimit == 32767)
-				return new SolidColorBrush(Colors.Yellow);
+				return toolLimit.ToString(culture);
 			if (toolLimit == 65280)
 				return "OFF";
 			if (toolLimit == 32512)
@@ -27,7 +27,7 @@ namespace WELRORA.CondorDevices
 			if (toolLimit == 1023)
 				return "MIN";
 
-			return new SolidColorBrush(Colors.Green);
+			return toolLimit.ToString(culture);
 		}
 		/// <summary>
 		/// Conversion is one way, so bind this converter only with OneWay bindings.
