@@ -283,8 +283,8 @@ namespace WELRORA.CondorDevices
             out bufferValueHw,
             out fsyncValueHw);
 
-            // Only offset and limitInAdCounts raise PropertyChanged. The other assignments change
-            // the properties without notifying their bound controls.
+            // Only offset and limitInAdCounts raise PropertyChanged themselves. The other
+            // properties are announced together after the assignments.
             this.filterSize = filtsizeHw;
             this.compressionfactor = compfactorHw;
             this.gain = gainHw;
@@ -300,6 +300,7 @@ namespace WELRORA.CondorDevices
             this.gainValue = gainValueHw;
             this.bufferValue = bufferValueHw;
             this.fsyncValue = fsyncValueHw;
+            OnPropertyChanged(string.Empty);
             tbToolprotectionLimitInNewton.Text = limitInNewtonHw;
             // The check reads the property assigned above, so it must stay after that assignment.
             // Only the exact hardware value 65535 - 255 = 65280 (0xFF00) counts as disabled; any
@@ -447,7 +448,7 @@ namespace WELRORA.CondorDevices
         private void btnSetToolProtectionLimitInADCounts_Click(object sender, RoutedEventArgs e)
         {
             Trace.WriteLine(Utils.Timestamp + " btnSetToolProtectionLimitInADCounts_Click");
-            if (this.adc != null)
+            if (this.adc != null && this.limitInAdCounts >= 0 && this.limitInAdCounts <= ushort.MaxValue)
                 this.adc.SetToolProtectionLimitInADCounts(unchecked((ushort)(this.limitInAdCounts)));
         }
 
