@@ -55,7 +55,7 @@ namespace WELRORA.CondorDevices
       /// </summary>
       private void bw_HomeAllAxes(object sender, DoWorkEventArgs e)
       {
-         CondorControllerBoardDualStage controllerBoardDualStage = this.DataContext as CondorControllerBoardDualStage;
+         CondorControllerBoardDualStage controllerBoardDualStage = e.Argument as CondorControllerBoardDualStage;
 
          if (controllerBoardDualStage != null)
          {
@@ -86,7 +86,7 @@ namespace WELRORA.CondorDevices
          bw.DoWork += bw_HomeAllAxes;
 
          // Go.
-         bw.RunWorkerAsync();
+         bw.RunWorkerAsync(this.DataContext);
       }
       #endregion
    }
