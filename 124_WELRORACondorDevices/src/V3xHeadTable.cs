@@ -541,11 +541,11 @@ namespace WELRORA.CondorDevices {
         public void DumpToFile(string fileName) {
             List<byte> bytes = new List<byte>();
             bytes.AddRange(GetV3xImage());
-            // Sensors are written after the image using Version100, while the image itself is
-            // always written in the latest layout. Shorter files written this way are reread by
+            // Sensors are written after the image in the latest layout, the same layout as the
+            // image itself. Shorter files written this way are reread by
             // the continuous path.
             foreach (SensorInfo sensorInfo in this.sensorsInfo) {
-                bytes.AddRange(sensorInfo.GetBytes(this.Version100));
+                bytes.AddRange(sensorInfo.GetBytes(LatestVersion100));
             }
             File.WriteAllBytes(fileName, bytes.ToArray());
         }
