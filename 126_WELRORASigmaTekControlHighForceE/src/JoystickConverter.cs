@@ -256,7 +256,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         {
             if (supportsVoltageZeroOffset)
             {
-                this.sigmatecGateway.Write(VoltageZeroOffset, (uint)offset);
+                this.sigmatecGateway.Write(VoltageZeroOffset, unchecked((uint)(int)offset));
             }
             else
             {
