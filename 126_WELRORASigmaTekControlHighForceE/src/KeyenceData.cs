@@ -98,8 +98,8 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         /// <param name="triggerDistance">in meter.</param>
         internal void SetTouchdownPosition(double triggerDistance)
         {
-            // A negative distance has no valid result in this unsigned cast.
-            this.sigmaTek.Write(this.TouchdownPosition, (uint)(triggerDistance * tensOfNanoMeterPerMeter));
+            // Casting through int keeps the signed bit pattern of a negative distance.
+            this.sigmaTek.Write(this.TouchdownPosition, (uint)(int)(triggerDistance * tensOfNanoMeterPerMeter));
         }
 
         /// <summary>
