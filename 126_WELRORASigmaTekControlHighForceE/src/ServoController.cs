@@ -379,10 +379,10 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         private void SetWorkAreaLimitsInPositionUnits(double workAreaMinUnits, double workAreaMaxUnits)
         {
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1}: Writing workarea limits, min: {2}, max: {3}.", Utils.Timestamp, Utils45.GetNameOfCallingFunction(), workAreaMinUnits, workAreaMaxUnits));
-            // The same uint cast applies to both limits, so a negative limit is not written as its
-            // signed value.
-            sigmaTek.Write(SwMinPosWorkarea, (uint)workAreaMinUnits, null);
-            sigmaTek.Write(SwMaxPosWorkarea, (uint)workAreaMaxUnits, null);
+            // The same cast applies to both limits, so a negative limit is written as its signed
+            // bit pattern.
+            sigmaTek.Write(SwMinPosWorkarea, (uint)(int)workAreaMinUnits, null);
+            sigmaTek.Write(SwMaxPosWorkarea, (uint)(int)workAreaMaxUnits, null);
         }
 
         /// <summary>
@@ -449,7 +449,7 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             // A zero conversion factor yields 0.0 instead of dividing by zero.
             if (axisSIUnitsToInternalPositionUnits != 0.0)
             {
-                return (double)sigmaTek.ServerRead(ServerName + ".LatchedPosition") / axisSIUnitsToInternalPositionUnits;
+                return (double)(int)sigmaTek.ServerRead(ServerName + ".LatchedPosition") / axisSIUnitsToInternalPositionUnits;
             }
             return 0.0;
         }
@@ -559,9 +559,9 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             {
                 throw new MustBeHomedException(string.Format("{0}-axis must be homed", MotionAxis));
             }
-            // Casting to uint means negative or fractional targets do not reach the controller as
-            // the signed value.
-            sigmaTek.Write(NewPosition, (uint)targetPositionInUnits, null);
+            // The target is truncated to int and sent as its signed bit pattern; fractions are
+            // dropped.
+            sigmaTek.Write(NewPosition, (uint)(int)targetPositionInUnits, null);
             sigmaTek.Write(MoveSpeed, (uint)speedInUnitsPerSec, null);
         }
 
