@@ -54,9 +54,8 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
                 {
                     _isPoweredOn = value;
                     OnPropertyChanged(nameof(IsPoweredOn));
-                    // Unlike the other setters, this handler call has no null check. A null
-                    // handler throws here once power-on changes.
-                    this.servoControllerEventHandler.OnServoControllerAxisPoweredOn(value);
+                    // Like the other setters, this handler call allows a null handler.
+                    this.servoControllerEventHandler?.OnServoControllerAxisPoweredOn(value);
                 }
             }
         }
