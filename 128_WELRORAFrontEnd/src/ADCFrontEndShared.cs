@@ -1037,7 +1037,7 @@ namespace WELRORA.FrontEnd
             }
             else
             {
-                return ((UInt16)Math.Round(value * 65536.0 / vRef));
+                return ((UInt16)Math.Min(65535.0, Math.Round(value * 65536.0 / vRef)));
             }
         }
 
