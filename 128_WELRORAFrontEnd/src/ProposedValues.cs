@@ -65,6 +65,8 @@ namespace WELRORA.FrontEnd {
             }
         }
 
+        double _xtraGain = 1.0;
+
         double _optimalGain;
 
         public double OptimalGain {
@@ -84,6 +86,7 @@ namespace WELRORA.FrontEnd {
         /// </summary>
         internal void proposeGain (ADCFrontEnd frontEnd, double idealTotalGain, double xtraGain, bool proposeNewGainRegisterValues) {
             OptimalGain = idealTotalGain;
+            _xtraGain = xtraGain;
             Utils.ReportProgress(string.Format(CultureInfo.InvariantCulture, "OptimalGain = {0:F2}", OptimalGain));
             if (proposeNewGainRegisterValues) {
                 Trace.WriteLine(MethodBase.GetCurrentMethod().Name);
@@ -129,8 +132,8 @@ namespace WELRORA.FrontEnd {
 
             // No clamping is applied here, so the result can fall outside the 1/3 to 1 range that
             // proposeGain enforces.
-            GainDAC = OptimalGain / (FEGain * OutputAmplifierGain);
-            GainDAC = OptimalGain / (FEGain * OutputAmplifierGain);
+            GainDAC = OptimalGain / _xtraGain / (FEGain * OutputAmplifierGain);
+            GainDAC = OptimalGain / _xtraGain / (FEGain * OutputAmplifierGain);
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "GainDAC             = {0,12:F8}", GainDAC));
 
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "Realizable gain     = {0,6:F2}", OutputAmplifierGain * FEGain * GainDAC));
