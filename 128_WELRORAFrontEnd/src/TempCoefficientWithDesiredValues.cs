@@ -90,14 +90,15 @@ namespace WELRORA.FrontEnd
         }
 
         /// <summary>
-        /// Copies only the AD count values; DesiredGainDAC and DesiredZeroDAC start at 0 until set
-        /// or rebuilt.
+        /// Copies the AD count values together with DesiredGainDAC and DesiredZeroDAC.
         /// </summary>
         public TempCoefficientWithDesiredValues(TempCoefficientWithDesiredValues p)
             : base(p)
         {
             DesiredGainDACInADCounts = p.DesiredGainDACInADCounts;
             DesiredZeroDACInADCounts = p.DesiredZeroDACInADCounts;
+            DesiredGainDAC = p.DesiredGainDAC;
+            DesiredZeroDAC = p.DesiredZeroDAC;
         }
 
         #endregion
