@@ -45,7 +45,7 @@ namespace WELRORA.FrontEnd {
 			double m1 = (measuredPoints[1].y + measuredPoints[0].y - k1 * (measuredPoints[1].x + measuredPoints[0].x)) / 2;
 
 			// Passing null skips the sanity checks in ADCountsToDegreesCelsius.
-			var tc1 = new TemperatureConverterLinear(k1, m1, null);
+			var tc1 = new TemperatureConverterLinear(1.0 / k1, -m1 / k1, null);
 			Trace.WriteLine(string.Format("{0}: {1}", MethodBase.GetCurrentMethod().Name, tc1.ToString()));
 			return tc1;
 		}
