@@ -342,32 +342,37 @@ namespace WELRORA.FrontEnd
             bool isUpdateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
             this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
 
-            // Programming requires the test pin to be high already. This method never raises it
-            // itself, and the check runs after UpdateOutput has been turned off.
-            if (!this.frontEndCommunicator.GetTestPin())
+            try
             {
-                throw new WELRORAApplicationException("Test pin must be high prior to writing eeprom");
+                // Programming requires the test pin to be high already. This method never raises it
+                // itself, and the check runs after UpdateOutput has been turned off.
+                if (!this.frontEndCommunicator.GetTestPin())
+                {
+                    throw new WELRORAApplicationException("Test pin must be high prior to writing eeprom");
+                }
+
+                // Register communication is inhibited while the eeprom is written. This flag and
+                // UpdateOutput are restored in the finally block, even if storing or verifying throws.
+                this.adcFrontEnd.InhibitCommunicationUntilFEHasReadAllEeproms = true;
+                WELRORA.UtilsManaged.Utils.ReportProgress("Writing eeprom ...");
+                this.imageStore.StoreFrontEndData(bytes);
+                WELRORA.UtilsManaged.Utils.ReportProgress("Verifying ...");
+                byte[] verifyBytes = this.imageStore.RetrieveFrontEndData();
+                // Reads the image back and compares it with what was written, so a write that did not
+                // take throws before success is reported.
+                WELRORA.UtilsManaged.Utils.ThrowIfNotEqual(bytes, verifyBytes);
+                WELRORA.UtilsManaged.Utils.ReportProgress("Verification successful");
+
+                // The communication inhibit is held for one second after the verified write, before it
+                // is released. Moving the release before the sleep would let register traffic resume
+                // immediately after the eeprom write.
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1));
             }
-
-            // Register communication is inhibited while the eeprom is written. If storing or
-            // verifying throws, this flag and UpdateOutput are not restored, because there is no
-            // finally block here.
-            this.adcFrontEnd.InhibitCommunicationUntilFEHasReadAllEeproms = true;
-            WELRORA.UtilsManaged.Utils.ReportProgress("Writing eeprom ...");
-            this.imageStore.StoreFrontEndData(bytes);
-            WELRORA.UtilsManaged.Utils.ReportProgress("Verifying ...");
-            byte[] verifyBytes = this.imageStore.RetrieveFrontEndData();
-            // Reads the image back and compares it with what was written, so a write that did not
-            // take throws before success is reported.
-            WELRORA.UtilsManaged.Utils.ThrowIfNotEqual(bytes, verifyBytes);
-            WELRORA.UtilsManaged.Utils.ReportProgress("Verification successful");
-
-            // The communication inhibit is held for one second after the verified write, before it
-            // is released. Moving the release before the sleep would let register traffic resume
-            // immediately after the eeprom write.
-            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1));
-            this.adcFrontEnd.InhibitCommunicationUntilFEHasReadAllEeproms = false;
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+            finally
+            {
+                this.adcFrontEnd.InhibitCommunicationUntilFEHasReadAllEeproms = false;
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+            }
         }
 
         /// <summary>
@@ -396,10 +401,16 @@ namespace WELRORA.FrontEnd
             // Output updates from the schematic diagram are suspended while registers are read,
             // then restored to the previous setting. An exception from ReadAllRegisters leaves
             // them off.
-            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram?.UpdateOutput ?? false;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            }
             this.adcFrontEnd.ReadAllRegisters(this.frontEndCommunicator);
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+            }
 
             if (isTestPinHigh)
             {
