@@ -52,7 +52,12 @@ namespace WELRORA.FrontEnd
             // only set once the control is in the visual tree.
             this.Loaded += (s, e) =>
               {
-                  if (null == tempCoefficients)
+                  if (null != tempCoefficients && null != this.tempCoefficientLookupTable)
+                  {
+                      // Built from the caller's list on an earlier Loaded; the edited rows are
+                      // kept as they are.
+                  }
+                  else if (null == tempCoefficients)
                   {
                       this.tempCoefficientLookupTable = UserControlFrontEndEeprom.FromList(
                           eeprom.TempCoefficientLookupTable);
