@@ -34,6 +34,11 @@ namespace WELRORA.FrontEnd
 
 		System.Threading.Timer timer;
 
+		/// <summary>
+		/// Held while a timer tick or a load/unload cycle measures, so the two do not interleave.
+		/// </summary>
+		private readonly object measureLock = new object();
+
 		private double _sensitivity;
 		public double Sensitivity
 		{
@@ -248,6 +253,10 @@ namespace WELRORA.FrontEnd
 							timer = new Timer(
 								delegate (object o)
 								{
+									if (!Monitor.TryEnter(measureLock))
+									{
+										return;
+									}
 									try
 									{
 										if (UpdateOutput)
@@ -270,6 +279,10 @@ namespace WELRORA.FrontEnd
 									catch (Exception x)
 									{
 										Utils.HandleException(x);
+									}
+									finally
+									{
+										Monitor.Exit(measureLock);
 									}
 								});
 						}
@@ -708,20 +721,23 @@ namespace WELRORA.FrontEnd
 				await Task.Run(() =>
 				{
 					Utils45.LogStartBackgroundTask(this, "Load/Unload cycle", "btnLoadUnloadCycle_Click");
-					// The min/max are cleared so that the diff covers only the loaded and unloaded
-					// readings of this cycle.
-					ResetMinMaxDiff();
+					lock (measureLock)
+					{
+						// The min/max are cleared so that the diff covers only the loaded and unloaded
+						// readings of this cycle.
+						ResetMinMaxDiff();
 
-					applyLoadProvider.Load();
-					DoMeasure();
-					// Unload must come last: the offset proposal below uses the most recent 24-bit
-					// reading as the zero-load output.
-					applyLoadProvider.Unload();
-					DoMeasure();
+						applyLoadProvider.Load();
+						DoMeasure();
+						// Unload must come last: the offset proposal below uses the most recent 24-bit
+						// reading as the zero-load output.
+						applyLoadProvider.Unload();
+						DoMeasure();
 
-					proposedValues.proposeOffsetFromVoltage(frontEnd, measuredValues24bit.ADCOutputInVolt, FrontEndEditorParameters.VzeroLoadSollwert, FrontEndEditorParameters.XtraGain);
+						proposedValues.proposeOffsetFromVoltage(frontEnd, measuredValues24bit.ADCOutputInVolt, FrontEndEditorParameters.VzeroLoadSollwert, FrontEndEditorParameters.XtraGain);
 
-					CalculateProposedValues(true);
+						CalculateProposedValues(true);
+					}
 					Utils.ReportProgress("Frontend load/unload cycle finished");
 				}).ConfigureAwait(false);
 			}
