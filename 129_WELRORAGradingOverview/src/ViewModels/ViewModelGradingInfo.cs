@@ -435,6 +435,9 @@ namespace WELRORA.GradingOverview.ViewModels
                     // re-announced for the bindings to refresh.
                     OnPropertyChanged("ResultcodeIndex");
                     OnPropertyChanged("ResultcodeNr");
+                    OnPropertyChanged("Percentage");
+                    OnPropertyChanged("GroupNr");
+                    OnPropertyChanged("ReultcodeGroupName");
                     OnPropertyChanged("ResultcodeDescription");
                     OnPropertyChanged("GradingPicture");
                     OnPropertyChanged("MeasurementDisabledEnabledImageName");
