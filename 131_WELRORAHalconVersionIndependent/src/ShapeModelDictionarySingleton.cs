@@ -193,8 +193,8 @@ namespace WELRORA.Halcon.VersionIndependent
             if (propertyName == "Name")
             {
                 // A name is rejected only when it is already a key, so with no dictionary set
-                // every name passes. ContainsKey throws if Name is null while a dictionary is set.
-                if (this.ShapeModelDictionary != null && this.ShapeModelDictionary.ContainsKey(this.Name))
+                // every name passes. A null Name is not looked up and also passes.
+                if (this.ShapeModelDictionary != null && this.Name != null && this.ShapeModelDictionary.ContainsKey(this.Name))
                 {
                     message = "Error";
                     // Validation also drives OkEnabled, so the OK button follows the last check of
@@ -287,12 +287,17 @@ namespace WELRORA.Halcon.VersionIndependent
             }
 
             // An empty name gets a numbered default from the current count; with 2 entries that is
-            // "Shapemodel 3". That name may already exist after a deletion.
+            // "Shapemodel 3". If that name already exists, the number is raised until it is free.
             if (Name == null || Name == string.Empty)
             {
                 // Throws if no dictionary has been set, because only SetDictionary creates one.
                 int countdicionary = this.ShapeModelDictionary.Count;
-                Name = string.Format("Shapemodel {0}", countdicionary + 1);
+                do
+                {
+                    countdicionary++;
+                    Name = string.Format("Shapemodel {0}", countdicionary);
+                }
+                while (this.ShapeModelDictionary.ContainsKey(Name));
             }
 
             // An existing name has its bytes replaced in place; the list already holds that name
