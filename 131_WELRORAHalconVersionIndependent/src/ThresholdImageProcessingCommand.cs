@@ -251,9 +251,11 @@ namespace WELRORA.Halcon.VersionIndependent
                 }
                 else
                 {
-                    // Later thresholds are added by reference, so the clone and the original share
-                    // those Threshold objects.
-                    clone.Thresholds.Add(thres);
+                    // Later thresholds are copied into new Threshold objects, so the clone does not
+                    // share them with the original.
+                    var copy = new Threshold();
+                    thres.CopyProperties(thres, copy);
+                    clone.Thresholds.Add(copy);
                 }
 
                 count++;
