@@ -1164,7 +1164,7 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModel
             for (int i = 0; i < _encontrastvalues.Count; i++)
             {
                 var item = _encontrastvalues[i];
-                list.Add(EnumUtils.stringValueOf((ENContrasts)item));
+                list.Add(EnumUtils.stringValueOf(item));
             }
             return list;
         }
