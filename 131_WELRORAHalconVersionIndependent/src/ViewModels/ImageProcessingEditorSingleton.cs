@@ -150,12 +150,17 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                     });
 
                     // The first search runs before the dialog opens, so it shows a current result;
-                    // unlike the handler, exceptions here are not caught.
+                    // unlike the handler, exceptions here are passed on to the caller.
                     try
                     {
                         _busy = true;
                         Mouse.OverrideCursor = Cursors.Wait;
                         this.FindShapeModel(currentmodel);
+                    }
+                    catch
+                    {
+                        subscription.Dispose();
+                        throw;
                     }
                     finally
                     {
