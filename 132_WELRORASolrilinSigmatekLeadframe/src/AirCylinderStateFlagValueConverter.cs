@@ -22,9 +22,12 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// Toggles the flag rather than setting it from value, e.g. state 0b0101 with parameter
-			// 0b0100 gives 0b0001.
-			target ^= ((tAirCylinderState)parameter);
+			// Sets or clears the flag from value, e.g. state 0b0101 with parameter
+			// 0b0100 and value false gives 0b0001.
+			if ((bool)value)
+				target |= ((tAirCylinderState)parameter);
+			else
+				target &= ~((tAirCylinderState)parameter);
 			return target;
 		}
 	}
