@@ -311,12 +311,14 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                 IsErrorOccured = true;
                 Utils.ReportProgress("An error occured during the leadframe loader's infeed magazine life cycle !");
                 Utils.ReportError(new LeadframeLoaderException("An error occured during the leadframe loader's infeed magazine life cycle ! Error : " + ex.Message, ApplicationErrors.LeadframeSlotNumberNotValid));
-                // A failed infeed is reported, not rethrown, and the carrier is unloaded again so
+                // A failed infeed is reported and rethrown, after the carrier is unloaded again so
                 // that the loadport does not keep a half-loaded magazine.
                 UnloadCarrier(cancellationToken);
+                _bondTester.MachineBusy = false;
+                throw;
             }
 
-            _bondTester.MachineBusy = true;
+            _bondTester.MachineBusy = false;
         }
 
         /// <summary>
@@ -355,9 +357,8 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 				}
 			}
 
-			// The magazine is found through _leadframeParameters, which is set only by
-			// SetLeadframeParameters and can differ from LeadframeParametersMachineIsSetupFor.
-			IMagazineParameters magazineParameters = LookupMagazineParameters(_leadframeParameters.NameAssociatedMagazineParameters);
+			// The magazine is found through LeadframeParametersMachineIsSetupFor, whichever way it was set.
+			IMagazineParameters magazineParameters = LookupMagazineParameters(LeadframeParametersMachineIsSetupFor.NameAssociatedMagazineParameters);
 			string substrateId = _leadframeLoadingAlgorithm.Load(slotNr, LeadframeParametersMachineIsSetupFor, magazineParameters, ParametersForHandlingLeadframes, _isSubstrateIdRequired, cancellationToken);
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -438,22 +439,22 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
 			try
 			{
-				// The task is not awaited, so its exceptions do not reach this catch; the catch
-				// only sees failures to start the task.
+				// The task is awaited, so its exceptions reach this catch and stop the loadport
+				// from unloading.
 				Task.Run(() =>
 				{
 					DischargeMagazine(cancellationToken);
 					cancellationToken.ThrowIfCancellationRequested();
-				});
+				}).GetAwaiter().GetResult();
 			}
 			catch (Exception ex)
 			{
 				Utils.HandleException(ex);
+				throw;
 			}
 
 			// Nothing shown ever sets this handle, so the wait always lasts the full 5 s and the
-			// loadport is unloaded afterwards. Meanwhile, the discharge started above runs on its
-			// own task.
+			// loadport is unloaded afterwards. The discharge above has finished by then.
 			EventWaitHandle isUnloadMagazineStartsAllowedHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
 			if (!isUnloadMagazineStartsAllowedHandle.WaitOne(TimeSpan.FromSeconds(5)))
 			{
@@ -752,6 +753,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                             return;
 
                         this.ResetAlarmsAndStart();
+                        this.SendLoaderCommand(tLoaderCommands.Lc_InfeedMagazine, TimeoutChangeMagazine, cancellationToken);
                     }
 
                     try
@@ -896,7 +898,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
                 Utils.HandleExpectedException(eject);
 
-                ChangeMagazineAndWaitNoMagazinePresent(cancellationToken);
+                DischargeMagazine(cancellationToken);
                 this.SendMagazineParameters(this.RecipeExternal, leadframeParameters, magazineParameters, out leadframeLoaderWillBeAdjusted, cancellationToken);
             }
         }
@@ -1163,13 +1165,13 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
         public int GetNumberOfElementsInARow()
         {
-            if (this._leadframeParameters == null)
+            if (this.LeadframeParametersMachineIsSetupFor == null)
             {
                 throw new NoLeadframeTypeSelectedException();
             }
 
             // A null position list counts as zero elements.
-            List<double> lElementInARow = this._leadframeParameters.PositionsOfElementsInARow;
+            List<double> lElementInARow = this.LeadframeParametersMachineIsSetupFor.PositionsOfElementsInARow;
 
             if (lElementInARow == null)
             {
@@ -1183,12 +1185,12 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
         public int GetNumberOfLeadframesInMagazine()
         {
-            if (this._leadframeParameters == null)
+            if (this.LeadframeParametersMachineIsSetupFor == null)
             {
                 throw new NoLeadframeTypeSelectedException();
             }
 
-            IMagazineParameters mp = this.LookupMagazineParameters(this._leadframeParameters.NameAssociatedMagazineParameters);
+            IMagazineParameters mp = this.LookupMagazineParameters(this.LeadframeParametersMachineIsSetupFor.NameAssociatedMagazineParameters);
             return (int) mp.NrOfSlots;
         }
 
@@ -1562,7 +1564,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 
 		public void ReportConfiguration(XmlWriter writer)
 		{
-			writer.WriteStartElement("Leadframe loader");
+			writer.WriteStartElement("LeadframeLoader");
 			writer.WriteAttributeString("type", GetType().FullName);
 
 			this.ReportConfiguration(writer, PLC_Info);
@@ -2230,7 +2232,7 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
                         errorMessage += string.Format(" (busy adjusting {0})", string.Join(", ", busyAxes));
                     }
 
-                    throw new LeadframeLoaderException(errorMessage, ApplicationErrors.TimeoutWhileWaitingForClearBusyFlag);
+                    throw new LeadframeLoaderTimeoutException(errorMessage, ApplicationErrors.TimeoutWhileWaitingForClearBusyFlag);
                 }
 
                 cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(0.3));
