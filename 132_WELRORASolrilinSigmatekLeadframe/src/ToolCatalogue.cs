@@ -19,9 +19,8 @@ namespace WELRORA.Solrilin.Sigmatek.LeadframeLoader
 		public ToolCatalogue(SigmaTekBasedLeadframeLoader leadframeLoader)
 		{
 			this.leadframeLoader = leadframeLoader;
-			// Only FileActionBusy is listed as a server object; the four triggers are not in this
-			// list.
-			allServerObjects = new List<SigmaTekObject>() { FileActionBusy };
+			// The four triggers and FileActionBusy are listed as server objects.
+			allServerObjects = new List<SigmaTekObject>() { SaveToFile, LoadFromFile, SaveToUsb, LoadFromUsb, FileActionBusy };
 		}
 
 		/// <summary>
