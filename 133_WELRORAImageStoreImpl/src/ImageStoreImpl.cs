@@ -313,9 +313,9 @@ namespace WELRORA.ImageStoreImpl
 			{
 				FileInfo fileInfo = new FileInfo(location);
 				int memoryCapacity = GetMaxCapacity();
-				// The limit is checked against the file length before padding and checksum are
+				// The limit is checked against the file length after padding and checksum are
 				// added.
-				if (fileInfo.Length <= memoryCapacity)
+				if (((fileInfo.Length + 3) / 4) * 4 + 4 <= memoryCapacity)
 				{
 					byte[] bytes = File.ReadAllBytes(location);
 					bytes = DecorateWithChecksum_4ByteAligned(bytes);
