@@ -85,6 +85,10 @@ namespace WELRORA.ImageStoreImpl
 				}
 				catch (ByteDataStore.EepromVerificationException e)
 				{
+					if (nrOfAttempts >= 3)
+					{
+						throw; // last attempt failed, let the caller handle it
+					}
 					Utils.HandleException(e, false); // reports an error with a messagebox and continues
 					continue; // try again
 				}
