@@ -378,14 +378,19 @@ namespace WELRORA.Keyence.Scanner
             {
                 this.Connect();
                 this.Send("LON");
+                var scanSocket = UseDataSocket ? DataSocket : CommandSocket;
+                if (scanSocket != null)
+                {
+                    scanSocket.ReceiveTimeout = Math.Max(100, (int)(maxWaitTime * 1000));
+                }
                 try
                 {
                     this.ReceiveAndParseData();
                 }
                 catch (SocketException exception)
                 {
-                    // Reached when no data arrives within the 100 ms receive timeout set in
-                    // Connect, or on another socket error. CANCEL goes over the command socket,
+                    // Reached when no data arrives within maxWaitTime (at least 100 ms), or on
+                    // another socket error. CANCEL goes over the command socket,
                     // which is still open here. Other exception types propagate after the
                     // connection is closed.
                     this.Send("CANCEL");
