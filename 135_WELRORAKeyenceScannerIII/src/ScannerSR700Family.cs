@@ -729,6 +729,7 @@ namespace WELRORA.Keyence.ScannerIII
                 // This must be set before writing, because a fast reply can be parsed before Write
                 // returns.
                 LastKeyenceCommand = cmd;
+                _receiveDone.Reset();
                 CommandStream.Write(bytes.ToArray(), 0, bytes.Count);
 
                 if (waitMaxTime != 0 && !_receiveDone.WaitOne(TimeSpan.FromSeconds(MaxResponseTimeLimit)))
@@ -737,7 +738,7 @@ namespace WELRORA.Keyence.ScannerIII
                 }
 
                 // The event is reset after waiting, so a reply signalled before the wait still
-                // releases it. A late reply can still release the next command early.
+                // releases it. It is also reset before each write, so an earlier signal is cleared.
                 _receiveDone?.Reset();
             }
         }
