@@ -272,7 +272,7 @@ namespace WELRORA.Indexer
 
         public void ReportConfiguration(XmlWriter writer)
         {
-            writer.WriteStartElement("Leadframe handling module");
+            writer.WriteStartElement("LeadframeHandlingModule");
             writer.WriteAttributeString("type", GetType().FullName);
             writer.WriteElementString("Name", Name);
             writer.WriteEndElement();
