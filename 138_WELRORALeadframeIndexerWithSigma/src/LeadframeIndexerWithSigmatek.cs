@@ -87,7 +87,12 @@ namespace WELRORA.LeadframeIndexerWithSigmatek
             // value through this cast.
             sigmaTek.Write(TrackWidth, (uint)newPositionInInternalUnits);
             sigmaTek.Write(Cmd, 2); // Move absolute
-            // The wait returns at once if InPosition is already set when the move command is sent.
+            // When the target differs from the actual position, InPosition must first clear so a
+            // flag left over from the previous stop does not end the wait before the motion.
+            if (ActPos.Value != newPositionInInternalUnits)
+            {
+                WaitAxisState(tLmcAxisStatus.InPosition, false, maxWaitTime: 60, cancellationToken);
+            }
             WaitAxisState(tLmcAxisStatus.InPosition, true, maxWaitTime: 60, cancellationToken);
         }
 
