@@ -22,7 +22,7 @@ namespace WELRORA.Lib {
 	[DataContract(Namespace="http://www.welrora.com")]
 	[XmlInclude(typeof(MeasurementForce))]
     public abstract class BaseMeasurement : IXmlSerialize, INotifyPropertyChanged {
-        private static int _sampleNr = 0;
+        private int _sampleNr = 0;
         private int _measurementNr;
         private ResultCode _resultCode;
         private double _gradingPercentage;
