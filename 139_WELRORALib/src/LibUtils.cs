@@ -71,6 +71,11 @@ namespace WELRORA.Lib {
 					    m1.Close();
 					    m1 = null;
 				    }
+				    if (m2 != null) {
+					    m2.ReleaseMutex();
+					    m2.Close();
+					    m2 = null;
+				    }
 				    return true;
 			    }
             }
