@@ -369,11 +369,15 @@ namespace WELRORA.Lib
                 buffer.AddRange(BitConverter.GetBytes((UInt16)ToolType));
             }
 
-            Trace.Assert(buffer.Count == SensorInfo.GetSize(version100));
+            // Each version only appends bytes, so an older record is a prefix of the full layout.
+            int sizeRecord = SensorInfo.GetSize(version100);
+            if (buffer.Count > sizeRecord) buffer.RemoveRange(sizeRecord, buffer.Count - sizeRecord);
+            Trace.Assert(buffer.Count == sizeRecord);
             byte[] record = buffer.ToArray();
             // The checksum is calculated over the whole record while its own slot still holds
-            // zero, and the result is then written into that slot.
-            record[placeChecksum] = V3xChecksumCalculations.CalculateChecksum(record, record.Length);
+            // zero, and the result is then written into that slot when the version has one.
+            if (placeChecksum < record.Length)
+                record[placeChecksum] = V3xChecksumCalculations.CalculateChecksum(record, record.Length);
 
             return record;
         }
