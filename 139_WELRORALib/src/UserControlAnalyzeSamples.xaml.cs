@@ -146,16 +146,16 @@ namespace WELRORA.Lib
           //bovengrens
           ChartValueType controlLimitUCL = new ChartValueType() { Label = "Upper Control Limit", Color = Colors.Red };
           List<Point> controlLimitUCLValues = new List<Point>();
-          controlLimitUCLValues.Add(new Point(samplesWithStatistics[0].Number, controlLimits.UpperControlLimitAvgSbased));
-          controlLimitUCLValues.Add(new Point(samplesWithStatistics[samplesWithStatistics.Length - 1].Number, controlLimits.UpperControlLimitAvgSbased));
+          controlLimitUCLValues.Add(new Point(samplesWithStatistics[0].Number, controlLimits.UpperControlLimitS));
+          controlLimitUCLValues.Add(new Point(samplesWithStatistics[samplesWithStatistics.Length - 1].Number, controlLimits.UpperControlLimitS));
           linechartDatas.Add(new LineChartData(controlLimitUCL, controlLimitUCLValues));
       }
       ChartValueType controlLimitLCL = new ChartValueType() { Label = "Lower Control Limit", Color = Colors.Orange };
 
       //ondergrens
       List<Point> controlLimitLCLValues = new List<Point>();
-      controlLimitLCLValues.Add(new Point(samplesWithStatistics[0].Number, controlLimits.LowerControlLimitAvgSbased));
-      controlLimitLCLValues.Add(new Point(samplesWithStatistics[samplesWithStatistics.Length - 1].Number, controlLimits.LowerControlLimitAvgSbased));
+      controlLimitLCLValues.Add(new Point(samplesWithStatistics[0].Number, controlLimits.LowerControlLimitS));
+      controlLimitLCLValues.Add(new Point(samplesWithStatistics[samplesWithStatistics.Length - 1].Number, controlLimits.LowerControlLimitS));
       linechartDatas.Add(new LineChartData(controlLimitLCL, controlLimitLCLValues));
 
       ChartValueType result = new ChartValueType() { Label = "force", Color = Colors.Green };
