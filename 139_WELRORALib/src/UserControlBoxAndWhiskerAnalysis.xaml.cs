@@ -115,9 +115,16 @@ namespace WELRORA.Lib
         
         private static void OptimizeDisplayRange(ref double min, ref double max, out int nrOflines, out int precision)
         {
+            if (max <= min)
+            {
+                // Widen a zero range around the value so the scale keeps a usable span.
+                double pad = Math.Abs(max) > 0 ? Math.Abs(max) / 10.0 : 1.0;
+                min -= pad;
+                max += pad;
+            }
             double diff = max - min;
             // Gives one decade below the range. Example: range 37 gives log10 1.57, floored to 1,
-            // minus 1 gives 0, so the step is 1 with 0 decimals. A range of 0 gives -Infinity.
+            // minus 1 gives 0, so the step is 1 with 0 decimals. A range of 0 was widened above.
             double magnitude = Math.Floor(Math.Log(diff) / Math.Log(10)) - 1;  // how many precision?
 
             if (magnitude < 0)
