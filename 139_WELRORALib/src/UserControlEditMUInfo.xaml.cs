@@ -33,6 +33,8 @@ namespace WELRORA.Lib
         {
             InitializeComponent();
 
+            DataContext = muInfo;
+
             // Edit rights are applied here after InitializeComponent, because the text boxes do
             // not exist before it.
             MachineParameters = machineParameters;
