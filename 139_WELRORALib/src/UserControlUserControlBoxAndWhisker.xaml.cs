@@ -37,7 +37,8 @@ namespace WELRORA.Lib
                 Avg = 0.3, // just a demo value
                 Max = 0.8, // just a demo value
                 StdDev = 0.2 // just a demo value
-            }, FrameworkPropertyMetadataOptions.None)
+            }, FrameworkPropertyMetadataOptions.None,
+            (d, e) => ((UserControlUserControlBoxAndWhisker)d).DrawLines())
         );
 
         public UserControlUserControlBoxAndWhisker()
@@ -46,8 +47,7 @@ namespace WELRORA.Lib
 
             this.ShowControlLimitsAsRectangle = true;
 
-            // Drawing happens only on resize. A new DisplayMemberBinding value does not redraw
-            // until the size changes.
+            // Drawing happens on resize and whenever a new DisplayMemberBinding value is set.
             SizeChanged += (s, e) => DrawLines();
         }
 
