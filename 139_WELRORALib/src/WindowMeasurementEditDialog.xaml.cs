@@ -48,7 +48,8 @@ namespace WELRORA.Lib
                     {
                         this.cbResultCode.ItemsSource = denominator.ResultCodes;
                         //In order to get the selected result code the index should be copied from Method 
-                        baseMeasurement.ResultCode.IndexResultCodeGroup = denominator.IndexResultCodeGroup;
+                        if (baseMeasurement.ResultCode != null)
+                            baseMeasurement.ResultCode.IndexResultCodeGroup = denominator.IndexResultCodeGroup;
                         // Each selectable code gets the group's index as well, so the list items
                         // and the current code carry the same group index.
                         foreach (ResultCode resultCode in denominator.ResultCodes)
