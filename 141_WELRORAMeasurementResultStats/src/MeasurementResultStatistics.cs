@@ -251,7 +251,7 @@ namespace WELRORA.MeasurementResultStats
         #endregion
 
         /// <summary>
-        /// Categories compare by value for int, string, MeasurementPercentage and List of object;
+        /// Categories compare by value for int, long, double, decimal, string, MeasurementPercentage and List of object;
         /// any other type, or a null on either side, never matches, so such a category gets a new
         /// group each time it is looked up.
         /// </summary>
@@ -265,6 +265,8 @@ namespace WELRORA.MeasurementResultStats
                 // Boxed ints would compare by reference with ==, so they are unboxed before
                 // comparing.
                 if (statcategory is int statint && category is int categoryint) return statint == categoryint;
+
+                if (statcategory is long || statcategory is double || statcategory is decimal) return statcategory.Equals(category);
 
                 if (statcategory is string statstring && category is string categorystring) return statstring == categorystring;
 
@@ -1201,7 +1203,7 @@ namespace WELRORA.MeasurementResultStats
         {
             object group_item_name = null;
             
-            if (group.Items.Count > 0)
+            if (group.Items.Count > 0 && group.Items.FirstOrDefault() is ISPCMeasurement)
             {
                 if (group.Items.FirstOrDefault() is ISPCMeasurement)
                 {
