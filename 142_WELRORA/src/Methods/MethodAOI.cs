@@ -731,12 +731,16 @@ namespace WELRORA.Methods
                         var measurement = new Measurements.MeasurementAOI(tester, this, null, time);
                         foreach (var rij in Distancetoolkitmeasurement)
                         {
-                            // ElementAt(index) assumes every group has at least nrmeasurements
-                            // entries. Without DeterminePercentage that is enforced by
+                            // Not every group needs nrmeasurements entries. Without
+                            // DeterminePercentage that is enforced by
                             // GetNrMeasurementsFromToolkitresults, but with DeterminePercentage
                             // only the Percentage group was counted, so a shorter group of another
-                            // type throws here.
-                            var location = rij.ElementAt(index);
+                            // type is skipped for the missing entries.
+                            var location = rij.ElementAtOrDefault(index);
+                            if (location == null)
+                            {
+                                continue;
+                            }
                             // Row and Column are overwritten by each group in turn, so the
                             // position kept is the one from the last group in
                             // ProcessToolkitResults order.
@@ -1066,8 +1070,8 @@ namespace WELRORA.Methods
         }
 
         /// <summary>
-        /// other must not be null. ImageProcessingProgram is compared with SequenceEqual, which
-        /// throws when either side is null, while ExposureSettings uses Utils.Compare instead.
+        /// other must not be null. ImageProcessingProgram and ExposureSettings are compared with
+        /// Utils.Compare.
         /// </summary>
         public bool Equals(MethodAOI other)
         {
@@ -1123,7 +1127,7 @@ namespace WELRORA.Methods
             {
                 return false;
             }
-            if (!ImageProcessingProgram.SequenceEqual(other.ImageProcessingProgram))
+            if (!UtilsManaged.Utils.Compare(ImageProcessingProgram, other.ImageProcessingProgram))
             {
                 return false;
             }
