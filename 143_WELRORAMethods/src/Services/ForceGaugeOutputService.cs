@@ -71,6 +71,7 @@ namespace WELRORA.Methods.Services
                 port.StopBits = serialportsettings.StopBits;
                 port.Parity = serialportsettings.Parity;
 
+                using (cancelationtoken.Register(() => port.Close()))
                 using (port)
                 {
                     port.Open();
@@ -101,9 +102,8 @@ namespace WELRORA.Methods.Services
                                 if (!(cancelationtoken.IsCancellationRequested))
                                 {
                                     // ReadLine blocks until the port's NewLine arrives or
-                                    // ReadTimeout expires; cancellation is only checked between
-                                    // reads, so a silent gauge can hold this loop open after
-                                    // cancel is requested.
+                                    // ReadTimeout expires; cancelling closes the port, which ends
+                                    // a read still waiting on a silent gauge.
                                     string data = port.ReadLine();
                                     endtime = DateTime.Now;
 
