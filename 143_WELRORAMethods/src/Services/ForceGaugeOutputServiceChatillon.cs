@@ -74,6 +74,8 @@ namespace WELRORA.Methods.Services
 
 					try
 					{
+						// Closing the port on cancellation ends a pending read.
+						using (cancelationtoken.Register(() => serialPort.Close()))
 						if (serialPort.IsOpen)
 						{
 							DateTime measurementend = DateTime.Now;
@@ -91,8 +93,7 @@ namespace WELRORA.Methods.Services
 								// receive measurement value from device
 								if (!cancelationtoken.IsCancellationRequested)
 								{
-									// Blocks until a full line arrives; with the default infinite
-									// read timeout a silent gauge keeps this loop here even after
+									// Blocks until a full line arrives or the port is closed on
 									// cancellation.
 									string buffer = serialPort.ReadLine();
 
@@ -110,6 +111,9 @@ namespace WELRORA.Methods.Services
 								}
 							} while (!cancelationtoken.IsCancellationRequested);
 						}
+					}
+					catch (Exception) when (cancelationtoken.IsCancellationRequested)
+					{
 					}
 					finally
 					{
