@@ -42,9 +42,11 @@ namespace WELRORA.Methods.Services
 			{
 				return false;
 			}
-			// The activation result is not checked, so continueWith runs even if activation
-			// failed.
-			GSVactivate(port, 1);
+			// A failed activation returns false and continueWith does not run.
+			if (GSVactivate(port, 1) < 0)
+			{
+				return false;
+			}
 			continueWith(port);
 			return true;
 		}
