@@ -309,7 +309,7 @@ namespace WELRORA.Methods
 					}
 					else
 					{
-						new SensorNotAvailableException("Sensor in sensor module '" + activeSensorAssembly + "' not defined");
+						throw new SensorNotAvailableException("Sensor in sensor module '" + activeSensorAssembly + "' not defined");
 					}
 				}
 				else
@@ -1131,7 +1131,7 @@ namespace WELRORA.Methods
 			if (MoveAfterLiftDistance != other.MoveAfterLiftDistance) { return false; }
 			if (MoveToolFreeDistance != other.MoveToolFreeDistance) { return false; }
 
-			if(!ReferenceEquals(LiftDetection, other.LiftDetection)) {return false;}
+			if(!WELRORA.UtilsManaged.Utils.Equals(LiftDetection, other.LiftDetection)) {return false;}
 
 			return true;
 		}
