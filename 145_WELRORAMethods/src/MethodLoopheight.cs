@@ -490,8 +490,15 @@ namespace WELRORA.Methods
 
 		public bool Equals(MethodLoopheight other)
 		{
+			if (ReferenceEquals(other, null))
+			{
+				return false;
+			}
 			// ReSharper disable once PossibleNullReferenceException
-			return true;
+			return base.Equals(other)
+				&& MovementSpeed.Equals(other.MovementSpeed)
+				&& object.Equals(LoopheightParameters, other.LoopheightParameters)
+				&& object.Equals(AutoHookParameters, other.AutoHookParameters);
 		}
 
 		public override bool Equals(object other)
