@@ -536,11 +536,15 @@ namespace WELRORA.Methods
         {
             EnableTouchdown = source.EnableTouchdown;
             TouchdownParameters = new TouchdownParameters(source.TouchdownParameters);
-            // The cleaning touchdown parameters are shared with the source object, while the main
-            // touchdown parameters are copied.
-            TouchdownParametersForCleaning = source.TouchdownParametersForCleaning;
+            // The cleaning touchdown parameters are copied as well.
+            PullHeight = source.PullHeight;
+            EnableTouchdownForCleaning = source.EnableTouchdownForCleaning;
+            TouchdownParametersForCleaning = source.TouchdownParametersForCleaning != null
+                ? new TouchdownParameters(source.TouchdownParametersForCleaning)
+                : null;
 
             EnableTweezer = source.EnableTweezer;
+            KeepTweezerClosed = source.KeepTweezerClosed;
             this.PinchParameters = new PinchParameters(source.PinchParameters);
 
             TestSpeed = source.TestSpeed;
@@ -554,7 +558,19 @@ namespace WELRORA.Methods
             AutoHookParameters = new AutoHookParameters(source.AutoHookParameters);
 
             EnableLoopheight = source.EnableLoopheight;
+            EnableForceMeasurementDuringLoopheight = source.EnableForceMeasurementDuringLoopheight;
             LoopheightParameters = new Loopheight(source.LoopheightParameters);
+
+            EnableBasicClean = source.EnableBasicClean;
+            BasicCleanParameters = source.BasicCleanParameters;
+            EnableElaborateClean = source.EnableElaborateClean;
+            IntervalElaborateClean = source.IntervalElaborateClean;
+
+            TriggerOutputWhenForceExceeded = source.TriggerOutputWhenForceExceeded;
+            TriggerForce = source.TriggerForce;
+            StopTestingOnExternalTrigger = source.StopTestingOnExternalTrigger;
+
+            AutoGradingSettings = source.AutoGradingSettings;
         }
 
         /// <summary>
@@ -1389,7 +1405,8 @@ namespace WELRORA.Methods
             }
 
             // update concentricity correction vector for accurate movement on axis P
-            if (measurementUnit.AxisP != null &&
+            if (AutoHookParameters != null &&
+                measurementUnit.AxisP != null &&
                 measurementUnit.AxisP.ConcentricityCorrectionVector != null)
             {
                 {
