@@ -343,7 +343,7 @@ namespace WELRORA.Methods {
 
                 FinishMeasurement(measurement, tester);
                 TestMessage = $"Exception of type '{ex.GetType().Name}' occurred. Actual test was already started before exception. Measurement is stored but will be disabled.";
-                return Task.FromResult(new Tuple<bool, IMeasurement>(false, null));
+                return Task.FromResult(new Tuple<bool, IMeasurement>(false, measurement));
             }
             finally {
                 // The inner try keeps an exception from moving up or returning from skipping the
