@@ -309,7 +309,7 @@ namespace WELRORA.Methods
                             "Force tolerances: Null = {0:F1} [N]; Measurement = {1:F1} [N]; Sensor Max = {2:F1} [N]",
                             nullToleranceForce, measurementToleranceForce, sensor.MaxValue));
                     }
-                    else new SensorNotAvailableException(string.Format("Sensor in sensor module '{0}' not defined", currentSensorAssembly));
+                    else throw new SensorNotAvailableException(string.Format("Sensor in sensor module '{0}' not defined", currentSensorAssembly));
                 }
                 else throw new SensorAssemblyNotAvailableException("Sensor module not available");
 
