@@ -67,7 +67,7 @@ namespace WELRORA.QueryModel.Helper
             }
 
             query = $@"SELECT DISTINCT FORM_FormNr FormNr
-                                    ,FORM_Description Name     
+                                    ,FORM_Description Description     
                      FROM dbo.[FORM_Forms] WITH (NOLOCK)
                      WHERE FORM_FormNr IN ({dataquery})
                      ORDER BY FORM_Description";
