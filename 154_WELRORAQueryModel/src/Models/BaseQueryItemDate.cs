@@ -100,8 +100,10 @@ namespace WELRORA.QueryModel.Models
 		{
 			var queryItem = new BaseQueryItemDate();
 
-			// Only base properties are copied, so the clone's dates are today.
+			// Base properties are copied, then the date range.
 			this.CloneBaseProperties(queryItem);
+			queryItem.StartDate = this.StartDate;
+			queryItem.EndDate = this.EndDate;
 
 			return queryItem;
 		}
