@@ -189,8 +189,10 @@ namespace WELRORA.QueryModel.Models
         {
             var queryItem = new BaseQueryItemInteger();
 
-            // Only base properties are copied, so the clone's start and end are 0.
+            // Base properties are copied, then the start and end values.
             this.CloneBaseProperties(queryItem);
+            queryItem.StartValue = this.StartValue;
+            queryItem.EndValue = this.EndValue;
 
             return queryItem;
         }
