@@ -4,6 +4,7 @@ namespace WELRORA.QueryModel.Models
 	using System;
 	using System.Xml.Serialization;
 	using System.Globalization;
+	using System.Runtime.Serialization;
 	using UtilsManaged;
 	using WELRORA.QueryModel.Helper;
     using System.Windows.Data;
@@ -16,8 +17,7 @@ namespace WELRORA.QueryModel.Models
 	{
 		/// <summary>
 		/// The converter and unit are not serialized. Binary deserialization runs no constructor,
-		/// so they stay null until ResultType changes: the string getters then read null and string
-		/// writes store the open bounds.
+		/// so they are rebuilt from the result type once deserialization completes.
 		/// </summary>
 		[NonSerialized]
 		private IValueConverter _converter;
@@ -220,6 +220,12 @@ namespace WELRORA.QueryModel.Models
 			this.UpdateUnit(ResultType);
 		}
 
+		[OnDeserialized]
+		private void OnDeserializedResult(StreamingContext context)
+		{
+			this.UpdateConverter(_resultType);
+		}
+
 		/// <summary>
 		/// Update the converter
 		/// </summary>
@@ -253,9 +259,11 @@ namespace WELRORA.QueryModel.Models
 		{
 			BaseQueryItemResult queryItem = new BaseQueryItemResult();
 
-			// Only base properties are copied, so the clone has the default result type and open
-			// bounds.
+			// Base properties are copied, then the result type and bounds.
 			this.CloneBaseProperties(queryItem);
+			queryItem.ResultType = this.ResultType;
+			queryItem.StartValue = this.StartValue;
+			queryItem.EndValue = this.EndValue;
 
 			return queryItem;
 		}
