@@ -252,6 +252,11 @@ namespace WELRORA.QueryModel.ViewModels
 		{
 			ModelQueryEntity.Clone(QueryEntity, _originalQueryEntity);
 			QueryItemHelpers.SetModificationDateTime(_originalQueryEntity);
+			// A query whose settings row was not read gets new settings, so its settings are saved too.
+			if (_querySettings == null)
+			{
+				_querySettings = new ModelQueryEntitySettings { QueryNr = _originalQueryEntity.QueryNr };
+			}
 			//save unitsettings
 			if (QueryUnitSettings != null)
 			{
