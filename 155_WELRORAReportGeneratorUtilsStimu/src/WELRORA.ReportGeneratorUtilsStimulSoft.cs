@@ -613,9 +613,9 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
         {
             grrstatistics = new PrintGRRStatistics();
 
-            // Null measurements or fewer than two rows leave all GRR figures at their defaults,
-            // because the sample sigma divides by n − 1.
-            var cnt = this.measurements?.Count();
+            // Null measurements or fewer than two rows with a difference leave all GRR figures at
+            // their defaults, because the sample sigma divides by n − 1.
+            var cnt = this.measurements?.Count(m => m.Difference != null);
             if (cnt > 1)
             {
                 double? totalsum = this.measurements.Sum(m => m.Difference);
@@ -628,7 +628,7 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                     this.grrstatistics.CurFormDifferencesAvg = accuformforceformatter.Convert(this.grrstatistics.CurDifferencesAvg, typeof(string), null,userculture).ToString();
 
                     double? sumofsquares = this.measurements.Sum(m => m.Difference * m.Difference);
-                    cnt = this.measurements?.Count();
+                    cnt = this.measurements?.Count(m => m.Difference != null);
                     double? squareoftotalsum = totalsum * totalsum;
                     // The sample standard deviation uses the single-pass form sqrt((n·Σd² − (Σd)²)
                     // / (n(n−1))). For differences 1, 2, 3: n = 3, Σd = 6, Σd² = 14, (3·14 − 36) /
@@ -990,8 +990,8 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
 
         /// <summary>
         /// The control limits of the averages and standard deviations come from the SPC parameters
-        /// for this result type. Values found for one type are still set while the next type is
-        /// processed, because the locals are not reset inside the loop.
+        /// for this result type. The locals are reset for each result type, so a type without
+        /// parameters gets no limits.
         /// </summary>
         private void FillSampleStatistics(MeasurementResultStats.MeasurementResultStatistics measstats, MeasurementResultStats.SPCParametersForStatistics spcstatisticsparameters)
         {
@@ -1020,6 +1020,9 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                         TestResultType type = (TestResultType)teststat.result_nr;
 
                         GetUnitSettings(type, out IValueConverter calcconverter, out IValueConverter formconverter, out IValueConverter accuconverter, out string unit);
+
+                        sdvmin = sdvlcl = sdvta = sdvucl = sdvmax = null;
+                        xbarmin = xbarlcl = xbarta = xbarucl = xbarmax = null;
 
                         // Load the standard deviation boundaries defined in the method. 
                         if (spcstatisticsparameters != null)
@@ -1554,14 +1557,14 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                 // The fail limits are converted with the converters cached for this result type.
                 // This relies on the conversion block above having set them for the current result
                 // number.
-                data.calc_MRES_LFL = (double)calcconverter.Convert(data.MRES_LFL, typeof(double), null, userculture);
+                data.calc_MRES_LFL = calcconverter != null ? (double)calcconverter.Convert(data.MRES_LFL, typeof(double), null, userculture) : data.MRES_LFL;
                 data.form_MRES_LFL = formconverter.Convert(data.MRES_LFL, typeof(string), null, userculture).ToString();
             }
 
             if (ufl != null)
             {
                 data.MRES_UFL = (double)ufl;
-                data.calc_MRES_UFL = (double)calcconverter.Convert(data.MRES_UFL, typeof(double), null, userculture);
+                data.calc_MRES_UFL = calcconverter != null ? (double)calcconverter.Convert(data.MRES_UFL, typeof(double), null, userculture) : data.MRES_UFL;
                 data.form_MRES_UFL = formconverter.Convert(data.MRES_UFL, typeof(string), null, userculture).ToString();
             }
 
@@ -1818,10 +1821,11 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
 
                 data.SHIS_SensorHistoryNr = (int)record["SHIS_SensorHistoryNr"];
 
-                // Sensor assembly, calibration data and the comparison value are loaded only when
-                // the sensor history number changes or no assembly is cached. Rows that share the
-                // history number reuse the cached name, type and calibration time set below.
-                if (prevsensorhistorynr != (int)data.SHIS_SensorHistoryNr || (assembly == null))
+                // Sensor assembly, calibration data and the comparison value are loaded when the
+                // sensor history number changes, no assembly is cached, or the row has a comparison
+                // value. Other rows that share the history number reuse the cached name, type and
+                // calibration time set below.
+                if (prevsensorhistorynr != (int)data.SHIS_SensorHistoryNr || (assembly == null) || record["SAMP_ComparisonValue"].GetType() != typeof(DBNull))
                 {
                     if (data.SHIS_SensorHistoryNr != null)
                     {
