@@ -14,8 +14,8 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 	public class LeadframeHandlingModuleViewModel
 	{
 		/// <summary>
-		/// Non-null exactly while a background move runs; every command's CanExecute keys off it,
-		/// so Stop is also disabled during a move.
+		/// Non-null exactly while a background move runs; every command's CanExecute except Stop keys off it,
+		/// so Stop stays enabled during a move and cancels it.
 		/// </summary>
 		CancellationTokenSource cancellationTokenSource = null;
 
@@ -45,11 +45,11 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 		{
 			OptionalExtensions = optionalExtensions;
 
-			// All commands share one predicate, so no second action can start while homing or
+			// All commands except Stop share one predicate, so no second action can start while homing or
 			// width setting is in progress.
 			StartHomingCommand    = new RelayCommand(StartHoming_Click,    () => cancellationTokenSource == null);
 			SetWidthCommand       = new RelayCommand(SetWidth_Click,       () => cancellationTokenSource == null);
-			StopCommand           = new RelayCommand(Stop_Click,           () => cancellationTokenSource == null);
+			StopCommand           = new RelayCommand(Stop_Click,           () => true);
 			ClampGrippersCommand  = new RelayCommand(ClampGrippers_Click,  () => cancellationTokenSource == null);
 			UnclampGrippersCommand= new RelayCommand(UnclampGrippers_Click,() => cancellationTokenSource == null);
 			ClampMaskCommand      = new RelayCommand(ClampMask_Click,      () => cancellationTokenSource == null);
@@ -133,6 +133,8 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 			try
 			{
 				OptionalExtensions.Stop();
+				try { cancellationTokenSource?.Cancel(); }
+				catch (ObjectDisposedException) { } // the move has already finished
 			}
 			catch (Exception e)
 			{
