@@ -654,7 +654,12 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
             }
 
             // ServoController_Table exists only when the leadframe handling option is present;
-            // mustBeChanged is reported by the servo controller.
+            // mustBeChanged is reported by the servo controller, and without it no change is needed.
+            if (ServoController_Table == null)
+            {
+                mustBeChanged = false;
+                return;
+            }
             ServoController_Table.CheckLeadframeWidth(width, out mustBeChanged);
         }
         public void AdjustToStripSize(double length, double width, CancellationToken cancellationToken)
@@ -671,7 +676,7 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
                 throw ex;
             }
 
-            ServoController_Table.SetLeadframeWidth(width, cancellationToken);
+            ServoController_Table?.SetLeadframeWidth(width, cancellationToken);
         }
         #endregion IWorkholderForLeadframesAdjustable
 
