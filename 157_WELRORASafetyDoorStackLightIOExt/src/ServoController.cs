@@ -211,8 +211,8 @@ namespace WELRORA.SafetyDoor_StackLight_IOExtension
 
             // Unlike SetWorkArea, this takes doubles and truncates toward zero before the uint
             // cast.
-            sigmaTek.Write(SwMinPosWorkarea, (uint)workAreaMinUnits);
-            sigmaTek.Write(SwMaxPosWorkarea, (uint)workAreaMaxUnits);
+            sigmaTek.Write(SwMinPosWorkarea, (uint)(int)workAreaMinUnits);
+            sigmaTek.Write(SwMaxPosWorkarea, (uint)(int)workAreaMaxUnits);
         }
 
         /// <summary>
