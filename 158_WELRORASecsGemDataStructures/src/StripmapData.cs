@@ -203,6 +203,11 @@ namespace WELRORA.SecsGemDataStructures
                     return false;
                 }
 
+                if (SubstrateMapSizeX > 0 && SubstrateMapSizeY > 0 && (BincodeMatrix == null) != (stripmapdata.BincodeMatrix == null))
+                {
+                    return false;
+                }
+
                 if (SubstrateMapSizeX > 0 && SubstrateMapSizeY > 0 && BincodeMatrix != null)
                 {
                     for (int x = 0; x < SubstrateMapSizeX; ++x)
