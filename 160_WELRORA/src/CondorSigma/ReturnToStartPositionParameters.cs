@@ -170,9 +170,10 @@ namespace WELRORA.CondorSigma
             if ((object)other == null)
                 return false;
 
-            // MovementDistance does not take part in equality or the hash. Two settings that
-            // differ only in distance compare as equal.
+            // MovementDistance takes part in equality but not in the hash.
             if (this.IncludeInGraph != other.IncludeInGraph)
+                return false;
+            if (this.MovementDistance != other.MovementDistance)
                 return false;
             if (this.MovementSpeed != other.MovementSpeed)
                 return false;
