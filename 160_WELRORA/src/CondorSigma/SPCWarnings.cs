@@ -105,9 +105,9 @@ namespace WELRORA.CondorSigma
             {
                 foreach (SPCWarning w in l)
                 {
-                    // Unlike the other checks the raw value is passed, so the factor is never
-                    // applied for engineer unlock.
-                    rv = rv || w.CheckIfValueIsUnlockByEngineer(val, type, stattype);
+                    // Like the other checks the value is scaled by the factor before it is
+                    // compared for engineer unlock.
+                    rv = rv || w.CheckIfValueIsUnlockByEngineer(CalcValue(val, factor, type, stattype), type, stattype);
                 }
             }
             return rv;
