@@ -257,7 +257,7 @@ namespace WELRORA.CondorSigma
 
         private void GetCoefficients(double adcTemperatureLowerTemperature, double normalisedAdcForceLowerTemperature, double adcTemperatureHigherTemperature, double normalisedAdcForceHigherTemperature, out double coeff0, out double coeff1)
         {
-            if (adcTemperatureLowerTemperature < adcTemperatureHigherTemperature)
+            if (adcTemperatureLowerTemperature <= adcTemperatureHigherTemperature)
             {
                 // Temperature ADC is expected to fall as temperature rises; a reversed pair is
                 // rejected.
