@@ -363,9 +363,9 @@ namespace WELRORA.CondorSigma
                                 this.UserUnitSettings.ReadXml(reader);
                                 break;
                             case "Password":
-                                // ReadElementString moves the reader past the end tag, so the next
-                                // read starts after the Password element.
-                                this.Password = Convert.FromBase64String(reader.ReadElementString());
+                                // ReadString leaves the reader on the end tag, so the next read
+                                // starts after the Password element.
+                                this.Password = Convert.FromBase64String(reader.ReadString());
                                 break;
                             // Older boolean form, mapped to Disabled or Full. A later
                             // JoystickSpeedLevel element overrides it.
