@@ -32,6 +32,7 @@ namespace WELRORA.Methods
         private double _measurementtime;
         private uint measstrindex;
         private uint measendindex;
+        private volatile bool _cancelled;
 
         public double ForceGaugeProperty
         {
@@ -95,8 +96,8 @@ namespace WELRORA.Methods
         {
             try
             {
-                // Start is disabled for good, since the window closes when sampling ends; this
-                // prevents two overlapping sampling loops.
+                // Start stays disabled while sampling runs, since the window closes when sampling
+                // ends; this prevents two overlapping sampling loops.
                 buttonStart.IsEnabled = false;
                 // The entered values are saved to the statics before sampling so they carry over
                 // even if the window is later cancelled.
@@ -105,6 +106,8 @@ namespace WELRORA.Methods
                
                 Task.Run(() =>
                 {
+                    try
+                    {
                     _tester.EnableJoysticks(false, false);
                     DateTime t0 = DateTime.Now;
 
@@ -147,7 +150,11 @@ namespace WELRORA.Methods
                         // measurement yields roughly 100 entries at most.
                         System.Threading.Thread.Sleep(TimeSpan.FromSeconds(0.1));
 
-                    } while (elapsedTime.TotalSeconds < _measurementtime);
+                    } while (elapsedTime.TotalSeconds < _measurementtime && !_cancelled);
+                    if (_cancelled)
+                    {
+                        return;
+                    }
                     // The average covers sample indices from the first to the last good reading.
                     // If no reading succeeded, both indices keep their previous values, which
                     // start at zero.
@@ -159,7 +166,7 @@ namespace WELRORA.Methods
                         try
                         {
                             Window win = Window.GetWindow(this);
-                            if (win != null)
+                            if (win != null && !_cancelled)
                             {
                                 MeasurementPerformed = true;
                                 win.Close();
@@ -171,6 +178,15 @@ namespace WELRORA.Methods
                         }
                     }
                     );
+                    }
+                    catch (Exception ex)
+                    {
+                        WpfControlExtensions.QueueInvoke(() =>
+                        {
+                            Utils.HandleException(ex);
+                            buttonStart.IsEnabled = true;
+                        });
+                    }
                 }
                 );
             }
@@ -186,6 +202,7 @@ namespace WELRORA.Methods
         {
             try
             {
+                _cancelled = true;
                 Window win = Window.GetWindow(this);
                 if (win != null)
                 {
