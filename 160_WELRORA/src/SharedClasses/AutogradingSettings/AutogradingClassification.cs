@@ -53,8 +53,10 @@ namespace WELRORA.SharedClasses.AutogradingSettings
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            bool positioned = false;
+            while (positioned || reader.Read())
             {
+                positioned = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -63,10 +65,10 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             string elementName = reader.Name;
                             switch (elementName)
                             {
-                                case "Name": Name = reader.ReadElementContentAsString(); break;
+                                case "Name": Name = reader.ReadElementContentAsString(); positioned = true; break;
                                 // Boolean.Parse accepts "True"/"False" in any case, matching
                                 // ToString in WriteXml; any other text throws FormatException.
-                                case "Enabled": Enabled = Boolean.Parse(reader.ReadElementContentAsString()); break;
+                                case "Enabled": Enabled = Boolean.Parse(reader.ReadElementContentAsString()); positioned = true; break;
                                 default: XmlUtils.HandleUnhandledElement(reader, elementName, GetType(), false, true); break;
                             }
                         }
