@@ -68,7 +68,8 @@ namespace WELRORA.SharedClasses.AutogradingSettings
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 switch (reader.NodeType)
                 {
@@ -78,8 +79,8 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             string elementName = reader.Name;
                             switch (elementName)
                             {
-                                case "Discription": Discription = reader.ReadElementContentAsString(); break;
-                                case "Name": Name = reader.ReadElementContentAsString(); break;
+                                case "Discription": Discription = reader.ReadElementContentAsString(); continue;
+                                case "Name": Name = reader.ReadElementContentAsString(); continue;
                                 default: XmlUtils.HandleUnhandledElement(reader, elementName, GetType(), false, true); break;
                             }
                         }
@@ -87,6 +88,7 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                     case XmlNodeType.EndElement:
                         return;
                 }
+                reader.Read();
             }
         }
 
