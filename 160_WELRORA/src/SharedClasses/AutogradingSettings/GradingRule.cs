@@ -29,8 +29,10 @@ namespace WELRORA.SharedClasses.AutogradingSettings
         {
             GradingRulesDictionary = new Dictionary<int, string>();
             int i = 0;
-            while (reader.Read())
+            bool positioned = false;
+            while (positioned || reader.Read())
             {
+                positioned = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -40,8 +42,8 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             switch (elementName)
                             {
                                 // ReadElementContentAsInt throws if the text is not an integer.
-                                case "ResulcodeIndex": ResulcodeIndex = reader.ReadElementContentAsInt(); break;
-                                case "GradingRuleRow": GradingRulesDictionary.Add(i, reader.ReadElementContentAsString()); i++; break;
+                                case "ResulcodeIndex": ResulcodeIndex = reader.ReadElementContentAsInt(); positioned = true; break;
+                                case "GradingRuleRow": GradingRulesDictionary.Add(i, reader.ReadElementContentAsString()); i++; positioned = true; break;
                                 default: XmlUtils.HandleUnhandledElement(reader, elementName, GetType(), false, true); break;
                             }
                         }
