@@ -403,8 +403,8 @@ namespace WELRORA.SharedClasses.AutogradingSettings.ViewModels
                 if (!string.IsNullOrEmpty(command.Value))
                 {
                     // Matched by Description; the value is written to the first matching parameter
-                    // in each script config. The second loop assumes HalconScriptConfigModelTwo is
-                    // set.
+                    // in each script config. The second loop is skipped when HalconScriptConfigModelTwo
+                    // is not set.
                     foreach (FileParameter fileParameter in AutogradingSettings.HalconScriptModel.HalconScriptConfigModel.FileParameters)
                     {
                         if (fileParameter.Description == command.Description)
@@ -414,7 +414,7 @@ namespace WELRORA.SharedClasses.AutogradingSettings.ViewModels
                         }
                     }
 
-                    foreach (FileParameter fileParameter in AutogradingSettings.HalconScriptModel.HalconScriptConfigModelTwo.FileParameters)
+                    foreach (FileParameter fileParameter in AutogradingSettings.HalconScriptModel.HalconScriptConfigModelTwo?.FileParameters ?? Enumerable.Empty<FileParameter>())
                     {
                         if (fileParameter.Description == command.Description)
                         {
@@ -571,6 +571,11 @@ namespace WELRORA.SharedClasses.AutogradingSettings.ViewModels
         /// </summary>
         private void SaveRules()
         {
+            if (SelectedResultCode == null)
+            {
+                return;
+            }
+
             GradingRule grule = new GradingRule();
             grule.GradingRulesDictionary = new Dictionary<int, string>();
             grule.ResulcodeIndex = (int) SelectedResultCode.Index;
