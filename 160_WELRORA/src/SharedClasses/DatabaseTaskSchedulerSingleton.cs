@@ -116,9 +116,8 @@ namespace WELRORA.SharedClasses
                     }
                     if (succes)
                     {
-                        // Finish is reached only on success. After five failures Busy stays true
-                        // and the token source is kept, so AwaitRunningTask keeps returning this
-                        // task and the next StopRunningTask call cancels it.
+                        // Finish is called here on success, and after the loop when all tries
+                        // have failed, so Busy is cleared in both cases.
                         Finish();   // set Busy = false, so the databaseTask can start a new task
                         stopwatch.Stop();
                         // The count i + 1 is 1-based; success on the third attempt logs "number of
@@ -127,6 +126,7 @@ namespace WELRORA.SharedClasses
                         return;
                     }
                 }
+                Finish();   // all tries failed; set Busy = false, so a new task can start
             };
             return result;
         }
