@@ -41,8 +41,8 @@ namespace WELRORA.SharedClasses
 
             // Seeds the state with the steady-state value for a constant input equal to the first
             // sample, which reduces the start-up transient. The division is infinite or NaN when
-            // b0 + b1 + b2 is 0, for example for a section with numerator 1, -2, 1.
-            double x_new = x[0] / (b0 + b1 + b2);
+            // a0 + a1 + a2 is 0.
+            double x_new = x[0] / (this.denominator[0] + this.denominator[1] + this.denominator[2]);
             double x_last = x_new;
 
             double[] y = new double[x.Length];
@@ -380,8 +380,8 @@ namespace WELRORA.SharedClasses
 
         /// <summary>
         /// Multiplies each section's numerator by the scale value with the same index. Scale values
-        /// beyond the section count are ignored; with four scale values and three sections, the
-        /// fourth one is never used. Missing scale values count as 1.
+        /// beyond the section count are ignored here; with four scale values and three sections, the
+        /// fourth one is applied to the output by Apply. Missing scale values count as 1.
         /// </summary>
         private static List<BiQuadFilterSection> Convert(IList<BiQuadFilterSection> biQuadFilterSections, IList<double> scaleValues)
         {
@@ -431,6 +431,11 @@ namespace WELRORA.SharedClasses
             for (int i = 0; i < scaledBiQuadFilterSections.Count; ++i)
             {
                 result = dest = scaledBiQuadFilterSections[i].Apply(result);
+            }
+            if (ScaleValues.Count > scaledBiQuadFilterSections.Count)
+            {
+                double outputGain = ScaleValues[scaledBiQuadFilterSections.Count];
+                dest = Array.ConvertAll(dest, value => value * outputGain);
             }
             return dest;
         }
