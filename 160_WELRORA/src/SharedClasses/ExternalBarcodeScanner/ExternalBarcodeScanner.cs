@@ -78,6 +78,7 @@ namespace WELRORA.SharedClasses.ExternalBarcodeScanner
         /// </summary>
         public string ScanAndWait(double maxWaitTime)
         {
+            bool scanFinished = false;
             System.Timers.Timer timer = new System.Timers.Timer(maxWaitTime) { AutoReset = false };
             timer.Elapsed += (s, e) =>
             {
@@ -85,7 +86,8 @@ namespace WELRORA.SharedClasses.ExternalBarcodeScanner
                 {
                     try
                     {
-                        StopScanning();
+                        if (!scanFinished)
+                            StopScanning();
                     }
                     catch (Exception ex)
                     {
@@ -94,7 +96,16 @@ namespace WELRORA.SharedClasses.ExternalBarcodeScanner
                 }));
             };
             timer.Start();
-            StartScanning(_barcodeHost);
+            try
+            {
+                StartScanning(_barcodeHost);
+            }
+            finally
+            {
+                scanFinished = true;
+                timer.Stop();
+                timer.Dispose();
+            }
             return ScannedBarcode;
        }
 
