@@ -334,11 +334,11 @@ namespace WELRORA.SharedClasses
         }
 
         /// <summary>
-        /// This constructor leaves the base severity in place, while all the other message
-        /// constructors set Error.
+        /// Like all the other message constructors, this constructor sets Error.
         /// </summary>
         public ToolProtectionLimitExceededException(string message) : base(message, defaultError)
         {
+            ErrorSeverity = defaultSeverity;
         }
 
         public ToolProtectionLimitExceededException(string message, Exception inner) : base(message, defaultError, inner)
