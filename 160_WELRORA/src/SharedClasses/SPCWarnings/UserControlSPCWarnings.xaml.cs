@@ -31,7 +31,10 @@ namespace WELRORA.SharedClasses.SPCWarnings
         SPCWarning newSPCWarning = new SPCWarning();
         // The new warning goes into the model list first, so the list box and Warnings stay in the
         // same order.
-        spcWarnings.Warnings.Add(newSPCWarning);
+        if (spcWarnings != null && spcWarnings.Warnings != null)
+        {
+          spcWarnings.Warnings.Add(newSPCWarning);
+        }
         this.listSPCWarnings.Items.Add(newSPCWarning.GetSPCWarningUI(testResultDefinitions, user));
       };
 
@@ -43,7 +46,7 @@ namespace WELRORA.SharedClasses.SPCWarnings
           // The model entry is found through DataContext; the row is still removed from the list
           // box even if that lookup fails.
           SPCWarning spcWarning = UCSPCWarning.DataContext as SPCWarning;
-          if (spcWarning != null)
+          if (spcWarning != null && spcWarnings != null && spcWarnings.Warnings != null)
           {
             spcWarnings.Warnings.Remove(spcWarning);
           }
