@@ -97,9 +97,16 @@ namespace WELRORA.SharedClasses.SPCWarnings.ViewModels
             }
             set
             {
-                // Assigning null is ignored, so once a warning is selected, SelectedWarning never
-                // becomes null again.
-                if (value != null)
+                // Assigning null clears the selection.
+                if (value == null)
+                {
+                    if (_selectedWarning != null)
+                    {
+                        _selectedWarning = null;
+                        OnPropertyChanged("SelectedWarning");
+                    }
+                }
+                else
                 {
                     // Compared with the decorator's Equals, which compares wrapped warnings.
                     if (!value.Equals(_selectedWarning))
