@@ -18,8 +18,9 @@ namespace WELRORA.SigmaInterfaces
             // Notifications for other pins are ignored.
             if (Index == e.Index)
             {
-                // The input's Value property is not updated here; only subscribers of
+                // The input's Value property is updated, then subscribers of
                 // DigitalInputChanged hear the new state.
+                Value = e.Value;
                 onDigitalInputChanged(e.Value);
             }
         }
