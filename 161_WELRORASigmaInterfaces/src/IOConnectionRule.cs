@@ -347,7 +347,7 @@ namespace WELRORA.SigmaInterfaces {
             // container grows as the loop runs, duplicates inside toApply are added once. The rule
             // objects themselves are added, not copies.
             foreach (var rule in toApply) {
-                var container1 = container;
+                IEnumerable<IOConnectionRule> container1 = container;
                 if (!ContainsRuleForFunction(container1, in rule))
                     container.Add(rule);
             }
@@ -408,7 +408,7 @@ namespace WELRORA.SigmaInterfaces {
                 listOfIOPins.AddRange(digitalOutputs);
             }
             foreach (var ioConnectionRule in ioConnectionRules) {
-                var ioPins = listOfIOPins;
+                IEnumerable<IOPin> ioPins = listOfIOPins;
                 AssignNamesToIOPin(in ioConnectionRule, ioPins);
             }
         }
