@@ -275,7 +275,13 @@ namespace WELRORA.SigmaTek.Base
             {
                 if (disposing)
                 {
-                    Clear();
+                    try
+                    {
+                        Clear();
+                    }
+                    catch (SigmaTekNotConnectedException)
+                    {
+                    }
                 }
 
                 base.Dispose(disposing);
