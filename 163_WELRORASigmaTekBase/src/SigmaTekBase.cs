@@ -300,25 +300,27 @@ namespace WELRORA.SigmaTek.Base {
 
             if (!_disposed) {
 
-                // Teardown needs a live connection; a disconnected instance only gets marked as
-                // disposed, and its refresh list is left as it is.
-                if (disposing && Connected) {
+                // Teardown runs whenever a handle was opened, even if going online failed
+                // afterwards; an instance without a handle only gets marked as disposed.
+                if (disposing && (Connected || this.ocbNum >= 0)) {
 
                     // Dispose of managed resources here by destroying the refresh list and closing the ocb num
                     lock (syncObjectWriteDataToSigmaTek) {
                         try {
-                            CheckConnection();
-                            // The refresh list is destroyed before the connection handle is
-                            // closed, so no callback runs against a closed handle.
-                            CreateRefreshList(false, variableNames, 0, null);
-                            OcbClose(ocbNum);
-                            Connected = false;
+                            if (Connected) {
+                                CheckConnection();
+                            }
                         }
                         catch (SigmaTekNotConnectedException ex) {
                             // A connection that cannot be re-established here is logged rather
                             // than thrown, so disposal still completes.
                             Utils.HandleExpectedException(ex, true);
                         }
+                        // The refresh list is destroyed before the connection handle is
+                        // closed, so no callback runs against a closed handle.
+                        CreateRefreshList(false, variableNames, 0, null);
+                        OcbClose(ocbNum);
+                        Connected = false;
                     }
                 }
 
@@ -498,12 +500,12 @@ namespace WELRORA.SigmaTek.Base {
                 Trace.WriteLine($"{Utils45.GetNameOfCallingFunction()}(create: {create})");
 
                 if (create) {
-                    // The delegate is stored even when a list already exists, yet the native list
-                    // keeps the delegate it was created with.
-                    this.refreshListCallbackManaged = refreshListCallback;
                     // A second create while a list exists is a no-op, so the monitored objects can
                     // only change by destroying the list first.
                     if (!this.ocbNumRefreshList.HasValue) {
+                        // The delegate is stored only when a new list is created, so it is the one
+                        // the native list keeps.
+                        this.refreshListCallbackManaged = refreshListCallback;
                         this.variableNames = new List<string>();
 
                         // The callback receives each variable's position in objectsToMonitor as
@@ -573,8 +575,8 @@ namespace WELRORA.SigmaTek.Base {
                 Trace.WriteLine($"{Utils45.GetNameOfCallingFunction()}(create: {create})");
 
                 if (create) {
-                    this.refreshListCallbackManaged = refreshListCallback;
                     if (!this.ocbNumRefreshList.HasValue) {
+                        this.refreshListCallbackManaged = refreshListCallback;
                         this.variableNames = new List<string>();
 
                         // Same rules as the overload above: the callback data is the index in
