@@ -31,6 +31,7 @@ namespace WELRORA.SigmaTek.IoExtension
         public UserControlSigmaTek(SigmaTek sigmaTek, IUserRightsEvaluator userRightsEvaluator) : this()
         {
             this.sigmaTek = sigmaTek;
+            UserRightsEvaluator = userRightsEvaluator;
             // Bindings in this control resolve against the SigmaTek instance.
             DataContext = sigmaTek;
 
