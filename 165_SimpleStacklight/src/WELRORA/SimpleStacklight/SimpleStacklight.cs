@@ -15,6 +15,7 @@ namespace WELRORA.SimpleStacklight
     public class SimpleStacklight : SimpleINotifyPropertyChangedImplementation, IDigitalOutputConsumer, IStacklightMef
     {
         static System.Timers.Timer buzzerTimer;
+        static readonly object buzzerLock = new object();
         private bool buzzing;
         IDigitalOutput redLight;
         IDigitalOutput orangeLight;
@@ -184,11 +185,19 @@ namespace WELRORA.SimpleStacklight
                 timeInMs = 1000; //Default=1000ms
             }
 
-            buzzerTimer = new System.Timers.Timer(timeInMs);
-            buzzerTimer.Elapsed += new ElapsedEventHandler(StopBuzzingEvent);
-            buzzerTimer.Start();
-            this.Buzzing = true;
-            this.Buzzer.Write(true);
+            lock (buzzerLock)
+            {
+                if (buzzerTimer != null)
+                {
+                    buzzerTimer.Stop();
+                    buzzerTimer.Dispose();
+                }
+                buzzerTimer = new System.Timers.Timer(timeInMs);
+                buzzerTimer.Elapsed += new ElapsedEventHandler(StopBuzzingEvent);
+                buzzerTimer.Start();
+                this.Buzzing = true;
+                this.Buzzer.Write(true);
+            }
         }
 
 
@@ -199,10 +208,18 @@ namespace WELRORA.SimpleStacklight
         /// </summary>
         private void StopBuzzingEvent(object source, ElapsedEventArgs e)
         {
-            buzzerTimer.Stop();
-            buzzerTimer.Dispose();
-            this.Buzzer.Write(false);
-            this.Buzzing = false;
+            var timer = (System.Timers.Timer)source;
+            timer.Stop();
+            timer.Dispose();
+            lock (buzzerLock)
+            {
+                if (timer != buzzerTimer)
+                {
+                    return;
+                }
+                this.Buzzer.Write(false);
+                this.Buzzing = false;
+            }
         }
 
         /// <summary>
@@ -232,7 +249,7 @@ namespace WELRORA.SimpleStacklight
                     case SegmentColors.Green: green = true; break;
                     case SegmentColors.Red: red = true; break;
                     case SegmentColors.Yellow: yellow = true; break;
-                    case SegmentColors.RedBlinking: yellow = true; break;
+                    case SegmentColors.RedBlinking: red = true; break;
                 }
             }
 
