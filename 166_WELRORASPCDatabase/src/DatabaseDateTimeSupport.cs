@@ -65,7 +65,7 @@ namespace WELRORA.SPCDatabase
             try
             {
                 // Times before 1980 are clamped, so they store as date 0, time 0.
-                DateTimeOffset datetime_loc = (datetime < _startDate19800101) ? _startDate19800101 : datetime;
+                DateTime datetime_loc = (datetime.LocalDateTime < _startDate19800101) ? _startDate19800101 : datetime.LocalDateTime;
                 var diffTime = datetime_loc - _startDate19800101; // defferencde between times
                 date = diffTime.Days; // days from start date
                 // Example: 1980-01-02 06:00 gives date 1 and time 21,600,000.
