@@ -984,6 +984,7 @@ namespace WELRORA.SPCDatabase
 	            if (MEAS_SampleNr != value)
 	            {
 	                MEAS_SampleNr = value;
+	                _measurementPicturePattern = null;
 	                OnSPCMeasurementPropertyChanged();
 	                // These three are derived from the sample number, so their bindings are
 	                // refreshed too.
@@ -1002,6 +1003,7 @@ namespace WELRORA.SPCDatabase
 	            if (MEAS_MeasurementNr != value)
 	            {
 	                MEAS_MeasurementNr = value;
+	                _measurementPicturePattern = null;
 	                OnSPCMeasurementPropertyChanged();
 	                OnSPCMeasurementPropertyChanged("MeasurementPicturePattern");
 	                OnSPCMeasurementPropertyChanged("MeasurementFileName");
@@ -1023,8 +1025,8 @@ namespace WELRORA.SPCDatabase
 	    {
 	        get
 	        {
-	            // Null means "not yet computed", so the pattern is built once on first read and
-	            // reused after that. An empty string counts as a value and is returned as is.
+	            // Null means "not yet computed", so the pattern is built on first read and
+	            // reused until a number changes. An empty string counts as a value and is returned as is.
 	            if (_measurementPicturePattern == null)
 	            {
 	                // initialized when first called
