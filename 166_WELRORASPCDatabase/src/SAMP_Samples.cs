@@ -729,7 +729,7 @@ namespace WELRORA.SPCDatabase
 		/// Gets the end date.
 		/// </summary>
 		/// <value>The end date.</value>
-		public DateTime? EndDate => EndDateTime?.DateTime;
+		public DateTime? EndDate => EndDateTime?.Date;
 
 		/// <summary>
 		/// Gets the end time.
