@@ -219,9 +219,10 @@ namespace WELRORA.SPCDatabase
             // and measurement number.
             database.AddObject("MEAS_Measurements", meas);
             database.SaveChanges();
-            // Result rows are only added, updated or deleted in the context here. They reach the
-            // store on the next SaveChanges of this context.
+            // Result rows are added, updated or deleted in the context here and saved right
+            // after.
             SaveMeasurementResults(measurement, meas, true);
+            database.SaveChanges();
         }
 
         /// <summary>
