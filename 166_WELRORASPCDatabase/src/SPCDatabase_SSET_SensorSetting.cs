@@ -927,10 +927,10 @@ namespace WELRORA.SPCDatabase
         #region ISPCTesterHistory implementation
 
         /// <summary>
-        /// HistoryNr returns THIS_TesterSettingNr, not the key THIS_TesterHistoryNr, so two history
-        /// rows with the same setting number report the same HistoryNr through ISPCTesterHistory.
+        /// HistoryNr returns the key THIS_TesterHistoryNr, so each history row reports its own
+        /// HistoryNr through ISPCTesterHistory.
         /// </summary>
-        public Int32 HistoryNr { get { return THIS_TesterSettingNr; } }
+        public Int32 HistoryNr { get { return THIS_TesterHistoryNr; } }
         
         /// <summary>
         /// SerialNr is never null for a tracked row, because the underlying setter throws on null.
