@@ -356,6 +356,7 @@ namespace WELRORA.SPCModel.Services
 
                 foreach (var spcmeasurement in sorted)
                 {
+                    exportOK = true;
                     foreach (var item in measurementExports)
                     {
                         spcDataProviderInterface.FillDataStructureDefinition(dataStructureForExport, spcmeasurement.SampleNr, spcmeasurement.MeasurementNr);
@@ -370,8 +371,8 @@ namespace WELRORA.SPCModel.Services
                             {
                                 exportOK = false;
                                 // The break skips the remaining exporters for this measurement.
-                                // exportOK is never reset, so a failure also stops results being
-                                // flagged for all later measurements.
+                                // exportOK is reset for each measurement, so a failure only stops
+                                // this measurement's results being flagged.
                                 break;
                             }
 
