@@ -144,7 +144,7 @@ namespace WELRORA.SPCModel.Services
 				}
 				else if (resultCodes != null)
 				{
-					ISPCResultcode res = _machineParameters.ResultCode = resultCodes.Find(Predicates.ByResultcodeGroupandKeyNr(rcgr.GroupNr, codenr.Value));
+					ISPCResultcode res = resultCodes.Find(Predicates.ByResultcodeGroupandKeyNr(rcgr.GroupNr, codenr.Value));
 					if (res != null)
 					{
 						_machineParameters.ResultCode = res;
@@ -361,14 +361,15 @@ namespace WELRORA.SPCModel.Services
 								long? resultcodeIndex = applyMeasurement.ResultcodeIndex;
 								oldResultcode3 = spcResultCodes2.Find(Predicates.ByResultcodeIndexNr(resultcodeIndex.Value));
 							}
+							byte? oldResultcodePercentage3 = applyMeasurement.ResultcodePercentage;
 							SetResultCode(applyMeasurement, new long?(_machineParameters.ResultCode.Index));
 							applyMeasurement.ResultcodePercentage = _machineParameters.ResultcodePercentage;
 							if (oldResultcode3 != null)
 							{
 								// Statistics are updated only for measurements that already had a
-								// code. The percentage was just overwritten, so the same new value
-								// is passed as both old and new.
-								viewModelTestScreen.MeasurementResultStatistics.ChangeGrading(applyMeasurement, oldResultcode3, _machineParameters.ResultCode, applyMeasurement.ResultcodePercentage, meas.ResultcodePercentage);
+								// code. The percentage held before the overwrite is passed as the
+								// old value.
+								viewModelTestScreen.MeasurementResultStatistics.ChangeGrading(applyMeasurement, oldResultcode3, _machineParameters.ResultCode, oldResultcodePercentage3, meas.ResultcodePercentage);
 							}
 						}
 						_spcDataProviderInterface.Save();
@@ -581,11 +582,14 @@ namespace WELRORA.SPCModel.Services
 					{
 						UtilsParentWindowTracking.WrapAroundShowDialogWindow(_gradingWindowServices.GetGradingWindow(rcgr, resultCodes, _tester, measurement.SampleNr, gradingRunSettings, mset, resultType));
 					}, "GradingServices.PerformGradingRun, open grading window for grading run", true);
-					// After the run, each selected measurement's code object is reloaded from its
-					// possibly changed index.
+					// After the run, each graded selected measurement's code object is reloaded
+					// from its possibly changed index.
 					foreach (ISPCMeasurement measurement2 in selectedMeasurements)
 					{
-						SetResultCode(measurement2, measurement2.ResultcodeIndex);
+						if (measurement2.ResultcodeIndex != null)
+						{
+							SetResultCode(measurement2, measurement2.ResultcodeIndex);
+						}
 					}
 				}
 			}
