@@ -54,8 +54,8 @@ namespace WELRORA.SPCModel.Services
         {
             var joyStickHandler = tester != null ? ((ITesterSupportForEditingMethods)tester).GetJoystickButtonFuctionalityHandler() : null;
             ViewModelRemark viewModelRemark = new ViewModelRemark(selectedMeasurement.Remark, "Measurement remark", null, tester);
-            // The handler is null when tester is null, so this call needs a tester to be supplied.
-            joyStickHandler.WrapAroundRememberingProgrammableJoystickCommands(() =>
+            // The handler is null when tester is null; the dialog is then shown without it.
+            void ShowDialog()
             {
                 var viewWindowRemark = new ViewWindowRemark(viewModelRemark);
                 UtilsParentWindowTracking.WrapAroundShowDialogWindow(viewWindowRemark);
@@ -76,7 +76,15 @@ namespace WELRORA.SPCModel.Services
                         }
                     }
                 }
-            });
+            }
+            if(joyStickHandler != null)
+            {
+                joyStickHandler.WrapAroundRememberingProgrammableJoystickCommands(ShowDialog);
+            }
+            else
+            {
+                ShowDialog();
+            }
 
             return viewModelRemark.Confirmed;
         }
