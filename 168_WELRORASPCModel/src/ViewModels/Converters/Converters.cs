@@ -38,9 +38,9 @@ namespace WELRORA.SPCModel.ViewModels.Converters
             {
                 unitFormatString += "0"; // Fill format string with zero's after decimal separator
             }
-            // Uses the culture's currency separator, not the number separator. Example: en-US and
-            // 3 decimals give "0#.000".
-            unitFormatString = "0#" + culture.NumberFormat.CurrencyDecimalSeparator + unitFormatString; // 0# is provided for display of values < 1.0 (and < - 1.0 naturally)
+            // Uses the '.' placeholder, which formatting renders as the culture's decimal
+            // separator. Example: 3 decimals give "0#.000" for every culture.
+            unitFormatString = "0#" + "." + unitFormatString; // 0# is provided for display of values < 1.0 (and < - 1.0 naturally)
             return unitFormatString;
         }
         #endregion
