@@ -280,11 +280,11 @@ namespace WELRORA.SPCModel.ViewModels
                         Vector difference = _startPoint - mousePos;
 
                         // A drag only starts once the pointer has moved beyond the system drag
-                        // threshold on both axes, e.g. more than 4 pixels right and 4 down with a
-                        // 4 pixel threshold; a purely horizontal move never starts one.
+                        // threshold on either axis, e.g. more than 4 pixels right or 4 down with a
+                        // 4 pixel threshold.
                         if (mouseEventArgs.LeftButton == MouseButtonState.Pressed &&
-                            Math.Abs(difference.X) > SystemParameters.MinimumHorizontalDragDistance &&
-                            Math.Abs(difference.Y) > SystemParameters.MinimumVerticalDragDistance)
+                            (Math.Abs(difference.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                            Math.Abs(difference.Y) > SystemParameters.MinimumVerticalDragDistance))
                         {
                             DependencyObject ctrl = mouseEventArgs.Source as DependencyObject;
 
