@@ -411,8 +411,8 @@ namespace WELRORA.SPCModel.ViewModels
         /// </summary>
         private void GradingCheck()
         {
-            // Dereferences the parent without a check, so every caller needs a non-null parent.
-            List<ISPCResultcode> grads = _viewModelGradingOverview.Resultcodes;
+            // A null parent is treated like a missing code list.
+            List<ISPCResultcode> grads = _viewModelGradingOverview?.Resultcodes;
             if ((_measRecord == null) || (_measRecord.ResultcodeIndex == null) || (grads == null))
             {
                 _rcod = null;
