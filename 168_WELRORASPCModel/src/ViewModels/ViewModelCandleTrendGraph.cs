@@ -83,19 +83,20 @@ public sealed class ViewModelCandleTrendGraph : ViewModelBaseGraph, ICandleTrend
 
     /// <summary>
     /// Pads the axis 10% around the data: mins of 5 and maxes of 20 give an axis from 4.5 to 22.
-    /// Only _dynamicMaxValues gates this, so a fixed lower limit is also overwritten once an upper
-    /// one is dynamic.
+    /// Each end is rescaled only while it is dynamic, so a fixed limit is kept.
     /// </summary>
     private void SetDynamicMinMaxValues()
     {
-        if (!_dynamicMaxValues) return;
-        ValueMinimum = 0;
-        ValueMaximum = 0;
+        if (!_dynamicMinValues && !_dynamicMaxValues) return;
+        if (_dynamicMinValues) ValueMinimum = 0;
+        if (_dynamicMaxValues) ValueMaximum = 0;
         // Leaves the axis at 0..0 when there is nothing to plot, since Min and Max throw on an
         // empty sequence.
         if (_statistics == null || _statistics.Count == 0) return;
-        ValueMinimum = 0.9 * _statistics.Min(s => s.Min);
-        ValueMaximum = 1.1 * _statistics.Max(s => s.Max);
+        var min = _statistics.Min(s => s.Min);
+        var max = _statistics.Max(s => s.Max);
+        if (_dynamicMinValues) ValueMinimum = min - 0.1 * Math.Abs(min);
+        if (_dynamicMaxValues) ValueMaximum = max + 0.1 * Math.Abs(max);
     }
     /// <summary>
     /// A null collection leaves the previous state untouched. Each call subscribes another
