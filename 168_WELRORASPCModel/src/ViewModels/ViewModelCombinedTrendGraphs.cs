@@ -112,13 +112,13 @@ public class ViewModelCombinedTrendGraphs : ViewModelBaseGraph, ICombinedTrendGr
         if (_dynamicminvalues)
         {
             Value1Minimum = 0.9 * _statistics.Min(s => s.Avg);
-            Value2Minimum = 0.9 * (_statistics.Min(s => s.StandardDev) ?? 0);
         }
+        Value2Minimum = 0.9 * (_statistics.Min(s => s.StandardDev) ?? 0);
         if (_dynamicmaxvalues)
         {
             Value1Maximum = 1.1 * _statistics.Max(s => s.Avg);
-            Value2Maximum = 1.1 * (_statistics.Max(s => s.StandardDev) ?? 0);
         }
+        Value2Maximum = 1.1 * (_statistics.Max(s => s.StandardDev) ?? 0);
     } 
     /// <summary>
     /// A null collection leaves the previous state untouched. Each call adds another
@@ -141,6 +141,8 @@ public class ViewModelCombinedTrendGraphs : ViewModelBaseGraph, ICombinedTrendGr
         Value2Format = Value1Format;
         ShowControlLimitsValue1 = Visibility.Collapsed;
         ShowControlLimitsValue2 = Visibility.Collapsed;
+        _dynamicminvalues = true;
+        _dynamicmaxvalues = true;
         SetDynamicMinMaxValues();
         _statistics.CollectionChanged += (s, e) =>
         {
