@@ -753,7 +753,7 @@ namespace WELRORA.CondorDevices
                     SensorInfoSummaryForHeadTable sensorInfoSummary = hTable.sensorInfoSummary[idx];
                     if (sensorInfoSummary != null)
                     {
-                        byte[] serializedSensorInfo = sensorInfo.GetBytes(hTable.Version100);
+                        byte[] serializedSensorInfo = sensorInfo.GetBytes(V3xHeadTable.LatestVersion100);
 
                         StoreEEPromImage(16384 + sensorInfoSummary.Position * 512, serializedSensorInfo);
 
