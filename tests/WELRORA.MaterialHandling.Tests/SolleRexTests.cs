@@ -90,5 +90,20 @@ namespace WELRORA.MaterialHandling.Tests
                 Assert.Contains("RESULTCODE = NG", refused.Message);
             }
         }
+
+        [Fact]
+        public void ReportsItsConfigurationAsWellFormedXml()
+        {
+            var service = new BarcodeToAutomationNameService();
+            var report = new StringBuilder();
+            using (var writer = XmlWriter.Create(report))
+            {
+                service.ReportConfiguration(writer);
+            }
+
+            var document = new XmlDocument();
+            document.LoadXml(report.ToString());
+            Assert.Equal(typeof(BarcodeToAutomationNameService).FullName, document.DocumentElement.GetAttribute("type"));
+        }
     }
 }
