@@ -145,6 +145,7 @@ namespace WELRORA.SharedClasses.Calibration
             nroflifts = 5;
             nrofprelifts = 2; 
             calibrationtype = caltype;
+            calibrationmethod = null;
             // Both lists are replaced, so any measurements held from an earlier run are discarded.
             calibrationmeasurements = new System.ComponentModel.BindingList<CalibrationMeasurement>();
             temperaturemeasurements = new System.ComponentModel.BindingList<TemperatureMeasurement>();
