@@ -89,7 +89,7 @@ namespace WELRORA.FrontEnd
             this.placeHolderEeprom.Content = this.eeprom.GetUserControlFrontEndEeprom(this.adcFrontEnd);
 
             // The schematic diagram is created only when a force reader is supplied. Later
-            // handlers use userControlFrontEndSchematicDiagram without a null check.
+            // handlers check userControlFrontEndSchematicDiagram for null.
             if (forceReader != null)
             {
                 this.userControlFrontEndSchematicDiagram = new UserControlFrontEndSchematicDiagram(this.adcFrontEnd, this.eeprom, frontEndCommunicator, forceReader, applyLoadProvider, frontEndEditorParameters);
@@ -260,8 +260,11 @@ namespace WELRORA.FrontEnd
 
             // UpdateOutput is suspended for the compare and store, and restored in finally even if
             // storing throws.
-            bool updateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            bool updateOutput = this.userControlFrontEndSchematicDiagram?.UpdateOutput ?? false;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            }
 
             try
             {
@@ -278,7 +281,10 @@ namespace WELRORA.FrontEnd
             }
             finally
             {
-                this.userControlFrontEndSchematicDiagram.UpdateOutput = updateOutput;
+                if (this.userControlFrontEndSchematicDiagram != null)
+                {
+                    this.userControlFrontEndSchematicDiagram.UpdateOutput = updateOutput;
+                }
             }
         }
 
@@ -339,8 +345,11 @@ namespace WELRORA.FrontEnd
                 throw new WELRORAApplicationException("The PC software only allows programming the front end of the selected sensor");
             }
 
-            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram?.UpdateOutput ?? false;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            }
 
             try
             {
@@ -371,7 +380,10 @@ namespace WELRORA.FrontEnd
             finally
             {
                 this.adcFrontEnd.InhibitCommunicationUntilFEHasReadAllEeproms = false;
-                this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+                if (this.userControlFrontEndSchematicDiagram != null)
+                {
+                    this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+                }
             }
         }
 
@@ -429,10 +441,16 @@ namespace WELRORA.FrontEnd
             {
                 throw new WELRORAApplicationException("The PC software only allows writing front end registers for the selected sensor");
             }
-            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram?.UpdateOutput ?? false;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            }
             this.adcFrontEnd.WriteAllRegisters(this.frontEndCommunicator);
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+            }
         }
 
         /// <summary>
@@ -578,12 +596,18 @@ namespace WELRORA.FrontEnd
                 Utils45.LogStartBackgroundTask(this, "Read eeprom");
                 try
                 {
-                    bool isUpdateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
-                    this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+                    bool isUpdateOutput = this.userControlFrontEndSchematicDiagram?.UpdateOutput ?? false;
+                    if (this.userControlFrontEndSchematicDiagram != null)
+                    {
+                        this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+                    }
                     byte[] bytes = this.imageStore.RetrieveFrontEndData();
                     this.eeprom.FromBytes(bytes);
                     this.adcFrontEnd.InitializeFromADCFrontEndEeprom(this.eeprom);
-                    this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+                    if (this.userControlFrontEndSchematicDiagram != null)
+                    {
+                        this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -695,8 +719,11 @@ namespace WELRORA.FrontEnd
             this.gbButtons.IsEnabled = false;
             // UpdateOutput is restored in finally, even when the dialog is cancelled or the
             // restore fails.
-            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram.UpdateOutput;
-            this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            bool isUpdateOutput = this.userControlFrontEndSchematicDiagram?.UpdateOutput ?? false;
+            if (this.userControlFrontEndSchematicDiagram != null)
+            {
+                this.userControlFrontEndSchematicDiagram.UpdateOutput = false;
+            }
 
             try
             {
@@ -732,7 +759,10 @@ namespace WELRORA.FrontEnd
             finally
             {
                 this.gbButtons.IsEnabled = true;
-                this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+                if (this.userControlFrontEndSchematicDiagram != null)
+                {
+                    this.userControlFrontEndSchematicDiagram.UpdateOutput = isUpdateOutput;
+                }
             }
         }
 
