@@ -750,11 +750,11 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
                         }
                         else if (args.Key == Key.A & Key_ShiftUp)
                         {
-                            AnalyseNext();
+                            BatchNextImageAnalyseCommand.Execute(null);
                         }
                         else if (args.Key == Key.E & Key_ShiftUp)
                         {
-                            ExecuteNext();
+                            BatchNextImageExecuteCommand.Execute(null);
                         }
                     }
                 }
