@@ -26,7 +26,7 @@ namespace WELRORA.Lib
         public string InfoTester;
         public string InfoMeasurementUnit;
 
-        private static int _sampleNr;
+        private int _sampleNr;
 
         [XmlIgnore]
         private ISimpleTester Tester { get; set; }
