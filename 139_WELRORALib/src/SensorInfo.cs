@@ -383,8 +383,8 @@ namespace WELRORA.Lib
         }       
 
         /// <summary>
-        /// Field order must mirror BytesToSensorInfo exactly. The 1.22 layout is always written,
-        /// and ToolType is added only for 1.27.
+        /// Field order must mirror BytesToSensorInfo exactly. The 1.22 layout is built and cut to the
+        /// size of version100, and ToolType is added only for 1.27.
         /// </summary>
         public byte[] GetBytes(int version100)
         {
@@ -465,14 +465,17 @@ namespace WELRORA.Lib
             }
 
             // Guards the layout. Every field added here must be matched in GetSize and in
-            // BytesToSensorInfo.
-            Trace.Assert(returnValue.Count == GetSize(version100));
+            // BytesToSensorInfo. Each version only appends bytes, so an older record is a prefix.
+            int sizeRecord = GetSize(version100);
+            if (returnValue.Count > sizeRecord) returnValue.RemoveRange(sizeRecord, returnValue.Count - sizeRecord);
+            Trace.Assert(returnValue.Count == sizeRecord);
 
             // The checksum is computed over the whole array while the slot is still 0, so
             // afterwards all bytes XOR to 170, as CheckChecksum requires.
             byte[] ret = returnValue.ToArray();
             // calculate checksum after everything is writtenn, set appropriate element
-            ret[checksumIndex] = V3xChecksumCalculations.CalculateChecksum( ret, ret.Length);
+            if (checksumIndex < ret.Length)
+                ret[checksumIndex] = V3xChecksumCalculations.CalculateChecksum( ret, ret.Length);
             return ret;
         }
 
