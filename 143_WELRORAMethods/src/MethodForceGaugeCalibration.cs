@@ -620,7 +620,7 @@ namespace WELRORA.Methods
                 }
                 else
                 {
-                    new SensorNotAvailableException(string.Format("Sensor in sensor module '{0}' not defined", sensorAssembly.ToString()));
+                    throw new SensorNotAvailableException(string.Format("Sensor in sensor module '{0}' not defined", sensorAssembly.ToString()));
                 }
             }
             else
