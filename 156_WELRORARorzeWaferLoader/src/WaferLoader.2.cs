@@ -491,6 +491,7 @@ namespace WELRORA.Rorze.WaferLoader
             double dForceValueInNewton = 0.0;
             string sSensorName = String.Empty;
             string sMethodName = String.Empty;
+            bool anyMessageSent = false;
 
             foreach (var dictionary in dictionariesWithMeasurementData)
             {
@@ -515,10 +516,10 @@ namespace WELRORA.Rorze.WaferLoader
                     iMeasurementSequenceNumber, dForceValueInNewton, UnitForcePreset.Unit, sSensorName, sMethodName, RecipeName);
                 Trace.WriteLine(string.Format("{0} =>Export Rorze: Export message without export formatter: '{1}'", WELRORA.UtilsManaged.Utils.Timestamp, sMessage));
                 Send(MessagesToWaferLoader.Result, false, sMessage);
-                return true;
+                anyMessageSent = true;
             }
 
-            return false;
+            return anyMessageSent;
         }
 
         public bool RunExport(IList<Dictionary<string, object>> dictionariesWithMeasurementData, 
@@ -1099,9 +1100,9 @@ namespace WELRORA.Rorze.WaferLoader
                     }
                     finally
                     {
+                        Online = false;
                         if (!listenLoopStartedAtLeastOnce)
                         {
-                            Online = false;
                             listenLoopStartedAtLeastOnce = true;
                         }
                     }
