@@ -41,6 +41,21 @@ namespace WELRORA.Lib.Tests
             Assert.Equal(0.5, read.calibrationInfo.PolynomeFactor1, 9);
         }
 
+        // A head of an older layout version (1.20) gets a record of that version's size whose
+        // checksum holds, so the record reads back.
+        [Fact]
+        public void SensorRecordOfAnOlderHeadVersionReadsBack()
+        {
+            var sensor = new SensorInfo { SerialNumber = "S1234" };
+            sensor.calibrationInfo.CalibrationDate = new DateTime(2019, 7, 21);
+            sensor.calibrationInfo.CalibrationExpiredDate = new DateTime(2020, 7, 21);
+            sensor.calibrationInfo.Dddf = 1.25;
+            byte[] blob = sensor.GetBytes(120);
+
+            Assert.Equal(SensorInfo.GetSize(120), blob.Length);
+            Assert.Equal(SensorInfo.GetSize(120), new SensorInfo().BytesToSensorInfo(blob, 0, 120));
+        }
+
         [Fact]
         public void DamagedOrUnprogrammedSensorRecordIsRejected()
         {

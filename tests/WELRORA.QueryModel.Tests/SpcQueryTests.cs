@@ -112,6 +112,16 @@ namespace WELRORA.QueryModel.Tests
         }
 
         [Fact]
+        public void ACloneOfADateOrNumberFilterFiltersTheSameRange()
+        {
+            var dates = new BaseQueryItemDate { FieldName = "meas.MEAS_StartDate", StartDate = new System.DateTime(2020, 3, 1), EndDate = new System.DateTime(2020, 3, 31) };
+            var numbers = new BaseQueryItemInteger { FieldName = "meas.MEAS_MeasurementNr", StartValue = 2, EndValue = 5 };
+
+            Assert.Equal(dates.QueryString, dates.Clone().QueryString);
+            Assert.Equal(numbers.QueryString, numbers.Clone().QueryString);
+        }
+
+        [Fact]
         public void ADatabaseThatCannotBeReachedGivesNoQueries()
         {
             var service = ResolveQueryService();

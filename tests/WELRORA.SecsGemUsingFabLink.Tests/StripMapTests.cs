@@ -81,6 +81,17 @@ namespace WELRORA.SecsGemUsingFabLink.Tests
             }
         }
 
+        /// <summary>A map without cells differs from a map of the same size with cells, both ways.</summary>
+        [Fact]
+        public void AMapWithoutCellsDiffersFromTheSameMapWithCells()
+        {
+            var withoutCells = new StripmapData { ObjectId = "S5", SubstrateMapSizeX = 1, SubstrateMapSizeY = 1 };
+            var withCells = new StripmapData(withoutCells) { BincodeMatrix = new IBincodeData[,] { { new BincodeData { Bincode = '1' } } } };
+
+            Assert.False(withoutCells.Equals(withCells));
+            Assert.False(withCells.Equals(withoutCells));
+        }
+
         /// <summary>A V1016 map is read as V0211; a map of another substrate is refused.</summary>
         [Fact]
         public void MapsOfTheNewerVersionAreReadAndMapsOfAnotherSubstrateRefused()
