@@ -77,12 +77,12 @@ namespace WELRORA.SPCModel.Services
         /// <returns>true if ok was pressed else false.</returns>
         public static bool ShowRemarkDialog(ISPCSample sample, ITester tester)
         {
-            var joyStickButtonFunctionalityHandler = tester.GetJoystickButtonFuctionalityHandler();
+            var joyStickButtonFunctionalityHandler = tester?.GetJoystickButtonFuctionalityHandler();
 
             var viewModel = new ViewModelRemark(sample.Remark, "Sample remark", null, tester);
             // The dialog runs inside the joystick wrapper, so the programmable joystick commands
-            // in place before the dialog are kept across it.
-            joyStickButtonFunctionalityHandler.WrapAroundRememberingProgrammableJoystickCommands(delegate
+            // in place before the dialog are kept across it; without a tester it runs alone.
+            System.Action showDialog = delegate
             {
                 var window = new ViewWindowRemark(viewModel);
                 window.WrapAroundShowDialogWindow();
@@ -92,7 +92,15 @@ namespace WELRORA.SPCModel.Services
                     // was.
                     sample.Remark = viewModel.Remark;
                 }
-            });
+            };
+            if (joyStickButtonFunctionalityHandler != null)
+            {
+                joyStickButtonFunctionalityHandler.WrapAroundRememberingProgrammableJoystickCommands(showDialog);
+            }
+            else
+            {
+                showDialog();
+            }
 
             return viewModel.Confirmed;
         }
