@@ -111,12 +111,14 @@ public class ViewModelCombinedTrendGraphs : ViewModelBaseGraph, ICombinedTrendGr
         if (_statistics == null || _statistics.Count == 0) return;
         if (_dynamicminvalues)
         {
-            Value1Minimum = 0.9 * _statistics.Min(s => s.Avg);
+            var min = _statistics.Min(s => s.Avg);
+            Value1Minimum = min - 0.1 * System.Math.Abs(min);
         }
         Value2Minimum = 0.9 * (_statistics.Min(s => s.StandardDev) ?? 0);
         if (_dynamicmaxvalues)
         {
-            Value1Maximum = 1.1 * _statistics.Max(s => s.Avg);
+            var max = _statistics.Max(s => s.Avg);
+            Value1Maximum = max + 0.1 * System.Math.Abs(max);
         }
         Value2Maximum = 1.1 * (_statistics.Max(s => s.StandardDev) ?? 0);
     } 

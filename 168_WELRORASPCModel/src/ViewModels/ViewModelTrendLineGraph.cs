@@ -91,8 +91,7 @@ namespace WELRORA.SPCModel.ViewModels
 
         /// <summary>
         /// With data the range is padded by 10%: results 50..80 give 45..88. Without data both
-        /// dynamic bounds drop to 0. The factors assume positive values; negative results would be
-        /// scaled toward zero instead.
+        /// dynamic bounds drop to 0. Negative results are padded outward too.
         /// </summary>
         private void SetDynamicMinMaxValues()
         {
@@ -105,10 +104,12 @@ namespace WELRORA.SPCModel.ViewModels
                 return;
             }
 
+            var min = _measurementResults.Min(r => r.CalculatedResult);
+            var max = _measurementResults.Max(r => r.CalculatedResult);
             if (_dynamicminvalues)
-                ValueMinimum = 0.9 * _measurementResults.Min(r => r.CalculatedResult);
+                ValueMinimum = min - 0.1 * Math.Abs(min);
             if (_dynamicmaxvalues)
-                ValueMaximum = 1.1 * _measurementResults.Max(r => r.CalculatedResult);
+                ValueMaximum = max + 0.1 * Math.Abs(max);
         }
 
         private void AddMeasurementsToMeasurementResults(IEnumerable<ISPCMeasurement> measurements, TestResultType resultType, double factor)
