@@ -45,5 +45,28 @@ namespace WELRORA.Database.Tests
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
             }
         }
+
+        [Fact]
+        public void TheEndDateOfAClosedSampleIsItsDayWithoutTheTime()
+        {
+            // Day 1 at 06:00, i.e. 1980-01-02 06:00.
+            var sample = new SAMP_Samples { SAMP_StartDate = 1, SAMP_StartTime = 21600000, SAMP_EndDate = 1, SAMP_EndTime = 21600000 };
+
+            Assert.Equal(new DateTime(1980, 1, 2), sample.EndDate);
+            Assert.Equal(sample.StartDate, sample.EndDate);
+        }
+
+        [Fact]
+        public void ThePicturePatternFollowsANewSampleOrMeasurementNumber()
+        {
+            var measurement = new MEAS_Measurements { SampleNr = 1, MeasurementNr = 1 };
+            Assert.Equal(WELRORA.CondorSigma.BaseMeasurement.MeasurementPicturesPattern(1, 1), measurement.MeasurementPicturePattern);
+
+            measurement.SampleNr = 2;
+            Assert.Equal(WELRORA.CondorSigma.BaseMeasurement.MeasurementPicturesPattern(2, 1), measurement.MeasurementPicturePattern);
+
+            measurement.MeasurementNr = 3;
+            Assert.Equal(WELRORA.CondorSigma.BaseMeasurement.MeasurementPicturesPattern(2, 3), measurement.MeasurementPicturePattern);
+        }
     }
 }

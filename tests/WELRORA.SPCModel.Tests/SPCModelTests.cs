@@ -56,4 +56,14 @@ public class SPCModelTests
             File.Delete(file);
         }
     }
+
+    [Fact]
+    public void GraphLabelsKeepTheirDecimalPlacesUnderAGermanCulture()
+    {
+        var german = new System.Globalization.CultureInfo("de-DE");
+
+        string format = WELRORA.SPCModel.ViewModels.Converters.UnitConversionFormatting.UnitGraphFormat(german, 3);
+
+        Assert.Equal("12,346", 12.3456.ToString(format, german));
+    }
 }
