@@ -41,8 +41,8 @@ namespace UtilsSQLServer
         /// </summary>
         public static void DateTimeOffsettoIntDateIntTime(this DateTimeOffset datetime, out Int32 date, out Int32 time)
         {
-            date = (datetime - DatabaseBaseDate).Days;
-            time = (Int32)(datetime - DatabaseBaseDate - TimeSpan.FromDays(date)).TotalMilliseconds;
+            date = (datetime.LocalDateTime - DatabaseBaseDate).Days;
+            time = (Int32)(datetime.LocalDateTime - DatabaseBaseDate - TimeSpan.FromDays(date)).TotalMilliseconds;
         }
     }
 }

@@ -47,10 +47,10 @@ namespace WELRORA.CondorSigma
         {
             // Whole days only; for a moment before 1980 this is negative, because TimeSpan.Days
             // truncates toward zero.
-            date = (datetime - new DateTime(1980, 1, 1)).Days;
+            date = (datetime.LocalDateTime - new DateTime(1980, 1, 1)).Days;
             // Remaining milliseconds within that day, e.g. 1980-01-02 01:00 gives date 1, time
             // 3600000.
-            time = (Int32)(datetime - new DateTime(1980, 1, 1) - TimeSpan.FromDays(date)).TotalMilliseconds;
+            time = (Int32)(datetime.LocalDateTime - new DateTime(1980, 1, 1) - TimeSpan.FromDays(date)).TotalMilliseconds;
         }
     }
 }
