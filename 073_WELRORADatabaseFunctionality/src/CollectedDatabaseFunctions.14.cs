@@ -133,12 +133,14 @@ namespace WELRORA.DatabaseFunctionality
                                 // The method settings are cached in fields and only loaded again
                                 // when the method history number changes between calls. Exporting
                                 // the measurements of a sample one after another therefore loads
-                                // the method only once. If the number is unchanged or null, the
-                                // values from the earlier call are used again.
+                                // the method only once. If the number is unchanged, the values
+                                // from the earlier call are used again; a null number or a missing
+                                // history leaves no method cached.
                                 if (!latestmethodHystoryNr.HasValue || latestmethodHystoryNr != measurementWhereSamplenrAndMeasnr.MEAS_MethodHistoryNr)
                                 {
                                     latestmethodHystoryNr = measurementWhereSamplenrAndMeasnr.MEAS_MethodHistoryNr;
                                     MHIS_MethodHistory mhis = measurementWhereSamplenrAndMeasnr.MHIS_MethodHistory;
+                                    latestMethod = null;
                                     if (mhis != null)
                                     {
                                         // The current method is preferred when it still exists.
@@ -160,10 +162,9 @@ namespace WELRORA.DatabaseFunctionality
                                     datastructure["Meas_MethodName"] = latestmethodname;
                                     datastructure["Meas_MethodType"] = latestmethodtype;
                                 }
-                                // The test speed, distance and force fields are only updated when
-                                // the method can be exported. If it can't, the values left over
-                                // from the previous measurement are written out again, and the
-                                // same is true of the shear height for methods without shear.
+                                // The test speed, distance and force fields take the values of
+                                // the method when it can be exported, and the default values
+                                // otherwise; the shear height is null for methods without shear.
                                 if (latestMethod is IMethodExport methodToExportFrom)
                                 {
                                     testspeed = methodToExportFrom.TestSpeed;
@@ -174,10 +175,12 @@ namespace WELRORA.DatabaseFunctionality
                                     fallbackforce = methodToExportFrom.FallbackForce;
                                     cleansurfacespeed = methodToExportFrom.CleanSurfaceSpeed;
                                     cleansurfacedist = methodToExportFrom.CleanSurfaceDistance;
-                                    if (methodToExportFrom is IMethodExportShear methodToExportShearHeightFrom)
-                                    {
-                                        shearheight = methodToExportShearHeightFrom.ShearHeightDistance;
-                                    }
+                                    shearheight = (methodToExportFrom as IMethodExportShear)?.ShearHeightDistance;
+                                }
+                                else
+                                {
+                                    testspeed = testdistance = 0;
+                                    touchdownforce = touchdownspeed = touchdowndist = fallbackforce = shearheight = cleansurfacespeed = cleansurfacedist = null;
                                 }
                                 datastructure["Meas_MethodTestSpeed"] = testspeed;
                                 datastructure["Meas_MethodTestDistance"] = testdistance;

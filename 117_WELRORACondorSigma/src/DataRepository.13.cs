@@ -137,6 +137,7 @@ namespace WELRORA.CondorSigma
                                 {
                                     latestmethodHystoryNr = meas.MEAS_MethodHistoryNr;
                                     MHIS_MethodHistory metHistory = meas.MHIS_MethodHistory;
+                                    latestMethod = null;
                                     if (metHistory != null)
                                     {
                                         // The current method is preferred. Only when it no longer
@@ -169,10 +170,9 @@ namespace WELRORA.CondorSigma
                                     datastructure["Meas_MethodType"] = latestmethodtype;
                                 }
 
-                                // The test parameters are fields, and they are updated only when
-                                // the cached method exposes IMethodExport. Shear height is updated
-                                // only for shear methods, so for other methods it keeps the value
-                                // set by an earlier call.
+                                // The test parameters are fields. They take the values of the
+                                // cached method when it exposes IMethodExport, and the default
+                                // values otherwise; shear height is null for methods without shear.
                                 var casttovalid = latestMethod as IMethodExport;
                                 if (casttovalid != null)
                                 {
@@ -185,8 +185,12 @@ namespace WELRORA.CondorSigma
                                     cleansurfacespeed = casttovalid.CleanSurfaceSpeed;
                                     cleansurfacedist = casttovalid.CleanSurfaceDistance;
                                     var casttoshearvalid = casttovalid as IMethodExportShear;
-                                    if (casttoshearvalid != null)
-                                        shearheight = casttoshearvalid.ShearHeightDistance;
+                                    shearheight = casttoshearvalid?.ShearHeightDistance;
+                                }
+                                else
+                                {
+                                    testspeed = testdistance = 0;
+                                    touchdownforce = touchdownspeed = touchdowndist = fallbackforce = shearheight = cleansurfacespeed = cleansurfacedist = null;
                                 }
                                 datastructure["Meas_MethodTestSpeed"] = testspeed;
                                 datastructure["Meas_MethodTestDistance"] = testdistance;
