@@ -274,12 +274,12 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                     this.repcaldata.currmaxweight = measurements.Max(w => (w.compvalue * unitfactor));
                     this.repcaldata.currcalcmaxweight = this.CalculatedForce(this.repcaldata.currmaxweight, culture);
                     this.repcaldata.currformmaxweight = this.FormattedCalculatedForce(this.repcaldata.currmaxweight, culture);
-                    this.repcaldata.currmethodsettings = method.ToString();
+                    this.repcaldata.currmethodsettings = method?.ToString();
                     // Spaces become no-break spaces and line breaks become "; ", then every pair
                     // of no-break spaces is dropped. For example, "Speed:  5" + newline + "Hold 2"
                     // becomes "Speed:5; Hold" + no-break space + "2". The space after the
                     // semicolon is added after the space replacement, so it stays breakable.
-                    this.repcaldata.currmethodsettings = this.repcaldata.currmethodsettings.Replace(" ", "\u00A0").Replace(Environment.NewLine, "; ").Replace("\u00A0\u00A0", ""); //no break tags may not be inside the string.
+                    this.repcaldata.currmethodsettings = this.repcaldata.currmethodsettings?.Replace(" ", "\u00A0").Replace(Environment.NewLine, "; ").Replace("\u00A0\u00A0", ""); //no break tags may not be inside the string.
 
                     this.repcaldata.currcaldatetime = caldata.LastCalibrationTime;
                     this.repcaldata.currduedatetime = caldata.DueCalibrationTime;
@@ -701,8 +701,8 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                 calstats.calcweightforce = this.CalculatedForce(calstats.weight, culture);
                 calstats.formweight = this.FormattedCalculatedForce(calstats.weight, culture);
 
-                calstats.calccompweightforce = this.CalculatedForce(calstats.weight * calstats.compensation, culture);
-                calstats.formcompweightforce = this.FormattedCalculatedForce(calstats.weight * calstats.compensation, culture);
+                calstats.calccompweightforce = this.CalculatedForce(calstats.weight, culture);
+                calstats.formcompweightforce = this.FormattedCalculatedForce(calstats.weight, culture);
 
                 calstats.weightunit = UnitForcePreset.Unit;
             }
@@ -713,8 +713,8 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                 calstats.calcweightforce = this.CalculatedMassFromForce(calstats.weight, culture);
                 calstats.formweight = this.FormattedMassFromForce(calstats.weight, culture);
 
-                calstats.calccompweightforce = this.CalculatedMassFromForce(calstats.weight * calstats.compensation, culture);
-                calstats.formcompweightforce = this.FormattedMassFromForce(calstats.weight * calstats.compensation, culture);
+                calstats.calccompweightforce = this.CalculatedMassFromForce(calstats.weight, culture);
+                calstats.formcompweightforce = this.FormattedMassFromForce(calstats.weight, culture);
 
                 calstats.weightunit = UnitMassPreset.Unit;
             }
