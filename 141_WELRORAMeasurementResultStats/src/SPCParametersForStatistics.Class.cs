@@ -132,9 +132,9 @@ namespace WELRORA.MeasurementResultStats
                         TestResultDefinition item = testresults.Find(r => r.TestResultType == spcparameter.TestResultType);
                         if (item != null)
                         {
-                            // Existing entries take the method's SPCParameters object itself, not
-                            // a copy, unlike new entries, which are copies.
-                            control.SPCParameters = item.SPCParameters;
+                            // Existing entries take a copy of the method's SPCParameters, like new
+                            // entries.
+                            control.SPCParameters = SPCParameters.CopySPCParameters(item.SPCParameters);
                         }
                     }                     
                 }
