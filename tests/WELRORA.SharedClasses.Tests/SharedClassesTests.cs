@@ -176,5 +176,23 @@ namespace WELRORA.SharedClasses.Tests
                 Assert.Equal(samples.Select(s => (s.Index, s.Time, s.zPos, s.Force)), fromCsv.Select(s => (s.Index, s.Time, s.zPos, s.Force)));
             }
         }
+
+        [Fact]
+        public void SensorSpecificPositionStopsAtItsOwnEndTag()
+        {
+            const string xml = "<Positions><Position><Name>Clean</Name><Enabled>True</Enabled></Position><Position><Name>Unload</Name><Enabled>False</Enabled></Position></Positions>";
+            using (var reader = XmlReader.Create(new StringReader(xml)))
+            {
+                reader.MoveToContent();
+                reader.Read();
+                var position = new SensorSpecificPosition(null);
+                position.ReadXml(reader);
+
+                Assert.Equal("Clean", position.Name);
+                Assert.True(position.Enabled);
+                Assert.Equal("Position", reader.Name);
+                Assert.Equal(XmlNodeType.Element, reader.NodeType);
+            }
+        }
     }
 }
