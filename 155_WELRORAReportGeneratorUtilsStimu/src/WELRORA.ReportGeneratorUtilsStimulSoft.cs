@@ -1077,64 +1077,64 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
                                     if (sdvmin != null && double.IsInfinity((double)sdvmin) == false)
                                     {
                                         data.sdvmin = sdvmin;
-                                        data.calcsdvmin = (double) calcconverter.Convert(sdvmin, typeof(double?), null, userculture);
+                                        data.calcsdvmin = (calcconverter == null ? sdvmin : (double)calcconverter.Convert(sdvmin, typeof(double?), null, userculture));
                                         data.formsdvmin = accuconverter.Convert(sdvmin, typeof(double?), null, userculture).ToString();
                                     }
                                     if (sdvlcl != null && double.IsInfinity((double)sdvlcl) == false)
                                     {
                                         data.sdvlcl = sdvlcl;
-                                        data.calcsdvlcl = (double)calcconverter.Convert(sdvlcl, typeof(double?), null, userculture);
+                                        data.calcsdvlcl = (calcconverter == null ? sdvlcl : (double)calcconverter.Convert(sdvlcl, typeof(double?), null, userculture));
                                         data.formsdvlcl = accuconverter.Convert(sdvlcl, typeof(double?), null, userculture).ToString();
                                     }
                                     if (sdvta != null && double.IsInfinity((double)sdvta) == false)
                                     {
                                         data.sdvta = sdvta;
-                                        data.calcsdvta = (double)calcconverter.Convert(sdvta, typeof(double?), null, userculture);
+                                        data.calcsdvta = (calcconverter == null ? sdvta : (double)calcconverter.Convert(sdvta, typeof(double?), null, userculture));
                                         data.formsdvta = accuconverter.Convert(sdvta, typeof(double?), null, userculture).ToString();
                                     }
                                     if (sdvucl != null && double.IsInfinity((double)sdvucl) == false)
                                     {
                                         data.sdvucl = sdvucl;
-                                        data.calcsdvucl = (double)calcconverter.Convert(sdvucl, typeof(double?), null, userculture);
+                                        data.calcsdvucl = (calcconverter == null ? sdvucl : (double)calcconverter.Convert(sdvucl, typeof(double?), null, userculture));
                                         data.formsdvucl = accuconverter.Convert(sdvucl, typeof(double?), null, userculture).ToString();
                                     }
 
                                     if (sdvmax != null && double.IsInfinity((double)sdvmax) == false)
                                     {
                                         data.sdvmax = sdvmax;
-                                        data.calcsdvmax = (double)calcconverter.Convert(sdvmax, typeof(double?), null, userculture);
+                                        data.calcsdvmax = (calcconverter == null ? sdvmax : (double)calcconverter.Convert(sdvmax, typeof(double?), null, userculture));
                                         data.formsdvmax = accuconverter.Convert(sdvmax, typeof(double?), null, userculture).ToString();
                                     }
 
                                     if (xbarmin != null && double.IsInfinity((double)xbarmin) == false)
                                     {
                                         data.xbarmin = xbarmin;
-                                        data.calcxbarmin = (double) calcconverter.Convert(xbarmin, typeof(double?), null, userculture);
+                                        data.calcxbarmin = (calcconverter == null ? xbarmin : (double)calcconverter.Convert(xbarmin, typeof(double?), null, userculture));
                                         data.formxbarmin = accuconverter.Convert(xbarmin, typeof(double?), null, userculture).ToString();
                                     }
                                     if (xbarlcl != null && double.IsInfinity((double)xbarlcl) == false )
                                     {
                                         data.xbarlcl = xbarlcl;
-                                        data.calcxbarlcl = (double)calcconverter.Convert(xbarlcl, typeof(double?), null, userculture);
+                                        data.calcxbarlcl = (calcconverter == null ? xbarlcl : (double)calcconverter.Convert(xbarlcl, typeof(double?), null, userculture));
                                         data.formxbarlcl = accuconverter.Convert(xbarlcl, typeof(double?), null, userculture).ToString();
                                     }
                                     if (xbarta != null && double.IsInfinity((double)xbarta) == false)
                                     {
                                         data.xbarTA = xbarta;
-                                        data.calcxbarTA = (double)calcconverter.Convert(xbarta, typeof(double?), null, userculture);
+                                        data.calcxbarTA = (calcconverter == null ? xbarta : (double)calcconverter.Convert(xbarta, typeof(double?), null, userculture));
                                         data.formxbarTA = accuconverter.Convert(xbarta, typeof(double?), null, userculture).ToString();
                                     }
                                     if (xbarucl != null && double.IsInfinity((double)xbarucl) == false)
                                     {
                                         data.xbarucl = xbarucl;
-                                        data.calcxbarucl = (double)calcconverter.Convert(xbarucl, typeof(double?), null, userculture);
+                                        data.calcxbarucl = (calcconverter == null ? xbarucl : (double)calcconverter.Convert(xbarucl, typeof(double?), null, userculture));
                                         data.formxbarucl = accuconverter.Convert(xbarucl, typeof(double?), null, userculture).ToString();
                                     }
 
                                     if (xbarmax != null && double.IsInfinity((double)xbarmax) == false)
                                     {
                                         data.xbarmax = xbarmax;
-                                        data.calcxbarmax = (double)calcconverter.Convert(xbarmax, typeof(double?), null, userculture);
+                                        data.calcxbarmax = (calcconverter == null ? xbarmax : (double)calcconverter.Convert(xbarmax, typeof(double?), null, userculture));
                                         data.formxbarmax = accuconverter.Convert(xbarmax, typeof(double?), null, userculture).ToString();
                                     }
 
