@@ -114,8 +114,8 @@ namespace WELRORA.CondorSigma
 		public List<TestResultTypeStatistic> result_stats; //public
 
 		/// <summary>
-		/// Matches only when both categories have the same runtime type: int, string or
-		/// MeasurementPercentage. A null on either side, or mixed types such as an int against a
+		/// Matches only when both categories have the same runtime type: int, long, double, decimal,
+		/// string or MeasurementPercentage. A null on either side, or mixed types such as an int against a
 		/// string, never matches, so a lookup misses and a new category is added.
 		/// </summary>
 		private static Predicate<GeneralStatisticsWithCategory> ByCategory(object category)
@@ -152,6 +152,8 @@ namespace WELRORA.CondorSigma
 
 					return measpercentage0.Equals(measpercentage1);
 				}
+				else if (stat_cat is long || stat_cat is double || stat_cat is decimal)
+					return stat_cat.Equals(searched_cat);
 				return false;
 			};
 		}
