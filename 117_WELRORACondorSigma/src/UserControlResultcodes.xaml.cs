@@ -508,11 +508,10 @@ namespace WELRORA.CondorSigma
                 Point mousePos = e.GetPosition(null);
                 Vector diff = _startPoint - mousePos;
 
-                // Both X and Y must exceed the system drag distance, so a purely horizontal or
-                // purely vertical movement never starts a drag.
+                // A drag starts once X or Y exceeds the system drag distance.
                 if (e.LeftButton == MouseButtonState.Pressed &&
-                    (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance) &&
-                    (Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
+                    ((Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance) ||
+                    (Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)))
                 {
                     // Get the dragged listbox
                     ListBox listbox = sender as ListBox;

@@ -130,14 +130,14 @@ namespace WELRORA.CondorSigma
         private void listFormFields_MouseMove(object sender, 
                                               MouseEventArgs e)
         {
-            // Both axes must pass the system minimum. With a minimum of 4 px, moving 10 px right
-            // and 2 px down starts no drag.
+            // Either axis must pass the system minimum. With a minimum of 4 px, moving 10 px right
+            // and 2 px down starts a drag.
             Point mousePos = e.GetPosition(null);
             Vector diff = _startPoint - mousePos;
 
             if (e.LeftButton == MouseButtonState.Pressed &&
-                (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance) &&
-                (Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
+                ((Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance) ||
+                (Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)))
             {
                 // Get the dragged ListViewItem
                 ListBox l = sender as ListBox;
