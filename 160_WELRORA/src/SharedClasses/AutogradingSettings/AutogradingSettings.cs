@@ -395,13 +395,13 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             string elementName = reader.Name;
                             switch (elementName)
                             {
-                                case "EnableAutograding": EnableAutograding = bool.Parse(reader.ReadElementContentAsString()); break;
-                                case "AutogradeWhenClosingSample": AutogradeWhenClosingSample = bool.Parse(reader.ReadElementContentAsString()); break;
-                                case "OfflineGrading": OfflineGrading = bool.Parse(reader.ReadElementContentAsString()); break;
-                                case "IsPullMethod": IsPullMethod = bool.Parse(reader.ReadElementContentAsString()); break;
-                                case "Autofocus": Autofocus = bool.Parse(reader.ReadElementContentAsString()); break;
+                                case "EnableAutograding": EnableAutograding = bool.Parse(reader.ReadString()); break;
+                                case "AutogradeWhenClosingSample": AutogradeWhenClosingSample = bool.Parse(reader.ReadString()); break;
+                                case "OfflineGrading": OfflineGrading = bool.Parse(reader.ReadString()); break;
+                                case "IsPullMethod": IsPullMethod = bool.Parse(reader.ReadString()); break;
+                                case "Autofocus": Autofocus = bool.Parse(reader.ReadString()); break;
                                 // A value that does not parse gives 0.
-                                case "ResultCodeGroupNr": int.TryParse(reader.ReadElementContentAsString(), out int elem); ResultCodeGroupNr = elem; break;
+                                case "ResultCodeGroupNr": int.TryParse(reader.ReadString(), out int elem); ResultCodeGroupNr = elem; break;
                                 case "AutogradingClassification":
                                     AutogradingClassification autogradingClassification = new AutogradingClassification();
                                     autogradingClassification.ReadXml(reader);

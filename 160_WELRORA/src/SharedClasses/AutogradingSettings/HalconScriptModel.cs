@@ -48,19 +48,19 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             switch (localName)
                             {
                                 case "ScriptName":
-                                    this.ScriptName = reader.ReadElementContentAsString();
+                                    this.ScriptName = reader.ReadString();
                                     break;
                                 case "ProcedureName":
-                                    this.ProcedureName = reader.ReadElementContentAsString();
+                                    this.ProcedureName = reader.ReadString();
                                     break;
                                 case "TwoScripts":
                                     // bool.Parse accepts the "True"/"False" written by WriteXml
                                     // and throws on anything else; int.Parse likewise throws on a
                                     // non-numeric count.
-                                    this.TwoScripts = bool.Parse(reader.ReadElementContentAsString());
+                                    this.TwoScripts = bool.Parse(reader.ReadString());
                                     break;
                                 case "NrOfOutputs":
-                                    this.NrOfOutputs = int.Parse(reader.ReadElementContentAsString());
+                                    this.NrOfOutputs = int.Parse(reader.ReadString());
                                     break;
                                 // Each parameter reads its own children and returns at its end
                                 // element, so this loop continues with the next sibling.
@@ -154,16 +154,16 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             switch (localName)
                             {
                                 case "Key":
-                                    this.Key = reader.ReadElementContentAsString();
+                                    this.Key = reader.ReadString();
                                     break;
                                 case "Value":
-                                    this.Value = reader.ReadElementContentAsString();
+                                    this.Value = reader.ReadString();
                                     break;
                                 case "Description":
-                                    this.Description = reader.ReadElementContentAsString();
+                                    this.Description = reader.ReadString();
                                     break;
                                 case "FileFilter":
-                                    this.FileFilter = reader.ReadElementContentAsString();
+                                    this.FileFilter = reader.ReadString();
                                     break;
                                 default:
                                     XmlUtils.HandleUnhandledElement(reader, localName, this.GetType(), false, true);
@@ -231,16 +231,16 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             switch (localName)
                             {
                                 case "Key":
-                                    this.Key = reader.ReadElementContentAsString();
+                                    this.Key = reader.ReadString();
                                     break;
                                 case "Value":
-                                    this.Value = reader.ReadElementContentAsString();
+                                    this.Value = reader.ReadString();
                                     break;
                                 case "Description":
-                                    this.Description = reader.ReadElementContentAsString();
+                                    this.Description = reader.ReadString();
                                     break;
                                 case "IsProceduresPath":
-                                    this.IsProceduresPath = bool.Parse(reader.ReadElementContentAsString());
+                                    this.IsProceduresPath = bool.Parse(reader.ReadString());
                                     break;
                                 default:
                                     XmlUtils.HandleUnhandledElement(reader, localName, this.GetType(), false, true);
@@ -323,10 +323,10 @@ namespace WELRORA.SharedClasses.AutogradingSettings
                             switch (localName)
                             {
                                 case "HalconScriptFile":
-                                    this.HalconScriptFile = reader.ReadElementContentAsString();
+                                    this.HalconScriptFile = reader.ReadString();
                                     break;
                                 case "HalconScriptFileTwo":
-                                    this.HalconScriptFileTwo = reader.ReadElementContentAsString();
+                                    this.HalconScriptFileTwo = reader.ReadString();
                                     break;
                                 case "HalconScriptConfigModel":
                                     // A fresh model is built and assigned only after reading, so
