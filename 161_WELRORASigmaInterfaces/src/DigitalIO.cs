@@ -199,6 +199,7 @@ namespace WELRORA.SigmaInterfaces
             // match its own index.
             if (Index == e.Index)
             {
+                Value = e.Value;
                 OnDigitalInputChanged(e.Value);
             }
         }
