@@ -338,7 +338,7 @@ namespace WELRORA.SPCModel.ViewModels
         {
             if (measurements == null || measurements.Count < 2) { return; }
 
-            CategoryProperty = TestResultTypeClass.TestResultTypeToTranslatableString(TestResultUnitSettings.GetCurrentTestresultType()) ?? "";
+            CategoryProperty = TestResultTypeClass.TestResultTypeToTranslatableString(resulttype) ?? "";
 
             SyncCurrentUnit();
             // The list is rebuilt completely, so loading a second time does not add the old
@@ -418,15 +418,15 @@ namespace WELRORA.SPCModel.ViewModels
                         {
                             double? valueend = valuestart + Interval;
 
-                            // Both ends are inclusive, so a value that falls exactly on a bin
-                            // border is counted in both neighbouring bins. Values below min or
+                            // A bin holds its start but not its end, except the last bin, which
+                            // holds both. Values below min or
                             // above the last bin end are not counted at all.
-                            int frequency = _measurementresultgradings.Count(mr => mr.Item2 == resultcode && mr.Item1 >= valuestart && mr.Item1 <= valueend);
+                            int frequency = _measurementresultgradings.Count(mr => mr.Item2 == resultcode && mr.Item1 >= valuestart && (mr.Item1 < valueend || (j == nrofintervals - 1 && mr.Item1 <= valueend)));
 
                             modelgradinghistogramdata.HistogramData.Add(new ModelHistogramData()
                             {                               
-                                StartEndString = string.Format(formatstring, valuestart * UnitCurrentTestResultPreset.Factor, UnitCurrentTestResultPreset.Culture) 
-                                     + " - " + string.Format(formatstring, valueend * UnitCurrentTestResultPreset.Factor, UnitCurrentTestResultPreset.Culture),
+                                StartEndString = string.Format(UnitCurrentTestResultPreset.Culture, formatstring, valuestart * UnitCurrentTestResultPreset.Factor) 
+                                     + " - " + string.Format(UnitCurrentTestResultPreset.Culture, formatstring, valueend * UnitCurrentTestResultPreset.Factor),
                                 Frequency = frequency
                             });
 
