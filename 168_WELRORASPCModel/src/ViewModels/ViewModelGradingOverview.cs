@@ -86,8 +86,7 @@ namespace WELRORA.SPCModel.ViewModels
             if (_spcDataProviderInterface != null)
             {
                 // Copies index and percentage onto a freshly fetched record. The Disabled flag is
-                // set on the passed-in record instead, so it is stored only if both refer to the
-                // same tracked entity.
+                // set on both the fetched and the passed-in record, so it is stored either way.
                 ISPCMeasurement dbMeasRec = _spcDataProviderInterface.GetSPCMeasurement(meas.SampleNr, meas.MeasurementNr);
                 if (dbMeasRec != null)
                 {
@@ -99,11 +98,11 @@ namespace WELRORA.SPCModel.ViewModels
                     {
                         if (rcod.Action == ENResultcodeAction.Disable)
                         {
-                            meas.Disabled = true;
+                            dbMeasRec.Disabled = meas.Disabled = true;
                         }
                         else
                         {
-                            meas.Disabled = false;
+                            dbMeasRec.Disabled = meas.Disabled = false;
                         }
                     }
                     _spcDataProviderInterface.Save();
