@@ -127,7 +127,7 @@ namespace WELRORA.SPCModel.ViewModels
                     if (automationNr == -1 || runNr == -1)
                     {
                         automationNr = measurementsWithAutomationNr.Max(m => m.AutomationNr.Value);
-                        runNr = measurementsWithAutomationNr.Max(m => m.AutomationRunNr.Value);
+                        runNr = measurementsWithAutomationNr.Where(m => m.AutomationNr.Value == automationNr).Max(m => m.AutomationRunNr.Value);
                     }
 
                     List<ISPCMeasurement> lastAutomationMeasurements = measurementsWithAutomationNr.Where(m => m.AutomationNr == automationNr && m.AutomationRunNr == runNr).ToList();
