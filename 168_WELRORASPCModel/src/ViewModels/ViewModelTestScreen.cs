@@ -303,6 +303,7 @@ namespace WELRORA.SPCModel.ViewModels
             if (this.Tester.MachineBusy && !this.AutomationMode)
             {
                 TesterServices.Instance.DoTestMachineBusy(this.Tester);
+                return;
             }
 
             //Wrap around joystick handling
@@ -3328,7 +3329,7 @@ namespace WELRORA.SPCModel.ViewModels
             {
                 // With offline grading the sample is not closed here. Only pending changes are
                 // saved, so the sample stays open for the offline grading.
-                if (machinesettings.AutoGradingSettings.OfflineGrading)
+                if (machinesettings.AutoGradingSettings?.OfflineGrading == true)
                 {
                     this._spcdataproviderinterface.SavePendingChanges();
                     return;
