@@ -163,8 +163,8 @@ namespace WELRORA.SPCModel.ViewModels
 
             _sampleNr = samplenr;
 
-            // Only this sample's measurements are shown; the handler below works on the whole
-            // collection.
+            // Only this sample's measurements are shown; the handler below filters added items the
+            // same way.
             IEnumerable<ISPCMeasurement> spcmeasurements = measurements.Where(m => m.SampleNr == samplenr);
 
             //ensure, that the currect settings are there, because the UpdateFromSPCMeasurment will cause multiple 
@@ -197,18 +197,20 @@ namespace WELRORA.SPCModel.ViewModels
                     //add new items
                     if (e.Action == NotifyCollectionChangedAction.Add)
                     {
-                        // Added items are not filtered by sample here.
-                        if (e.NewItems is IEnumerable<ISPCMeasurement> newMeasurements)
-                            AddMeasurementsToMeasurementResults(newMeasurements, resulttype,UnitCurrentTestResultPreset.Factor);
+                        // Only added items of this sample are taken.
+                        if (e.NewItems != null)
+                            AddMeasurementsToMeasurementResults(e.NewItems.OfType<ISPCMeasurement>().Where(m => m.SampleNr == samplenr), resulttype,UnitCurrentTestResultPreset.Factor);
                     }
                     
                     if (e.Action == NotifyCollectionChangedAction.Remove)
                     {
-                        if (e.OldItems is IEnumerable<ISPCMeasurement> oldMeasurements)
+                        if (e.OldItems != null)
                         {
-                            RemoveMeasurementsFromMeasurementResults(oldMeasurements);
+                            RemoveMeasurementsFromMeasurementResults(e.OldItems.OfType<ISPCMeasurement>());
                         }
                     }
+
+                    CollectionViewValues?.Refresh();
                 });
 
             // Sorting by MeasurementNr keeps the line in measurement order whatever order results
