@@ -27,7 +27,7 @@ namespace WELRORA.SPCModel.ViewModels
     {
         /// <summary>
         /// Both provider references come from SPCModel in the parameterless constructor and may be
-        /// null; GraphEngine guards with "?." but SetUnit reads the settings directly.
+        /// null; GraphEngine and SetUnit guard with "?.".
         /// </summary>
         protected ISPCDataProviderInterface _spcdataproviderinterface;
         protected ISPCDataProviderSettings _spcdataprovidersettings;
@@ -565,7 +565,7 @@ namespace WELRORA.SPCModel.ViewModels
         {
             // Replaces any settings passed in with the current user's; null when no user is logged
             // in.
-            _unitsettings = _spcdataprovidersettings.CurrentUser?.UserUnitSettings;
+            _unitsettings = _spcdataprovidersettings?.CurrentUser?.UserUnitSettings;
             TestResultUnitSettings.SetUserUnitforTestResult(SelectedTestResultType);
             TestResultUnitInBrackets = UnitCurrentTestResultPreset.UnitInBrackets;
             // The bracketed unit is also copied to the singleton so other views share the label.
