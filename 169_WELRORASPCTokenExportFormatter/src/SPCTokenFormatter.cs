@@ -325,13 +325,13 @@ namespace WELRORA.SPCTokenExportFormatter
         {
             string result;
 
-            // Longer sequences are swapped first, so "\\r\\n" becomes one placeholder and is not
+            // Longer sequences are swapped first, so "\\r\\n" becomes one CR LF pair and is not
             // split into "\\r" and "\\n".
-            result = buildstring.Replace("\\r\\n", "{0}").Replace("\\r", "{1}").Replace("\\n", "{2}").Replace("\\t", "{3}").ToString();
+            result = buildstring.Replace("\\r\\n", "\r\n").Replace("\\r", "\r").Replace("\\n", "\n").Replace("\\t", "\t").ToString();
 
-            // The text then goes through string.Format, so a literal brace in a token or separator
-            // text makes Format throw or be taken as a placeholder.
-            return string.Format(result, "\r\n", "\r", "\n", "\t");
+            // The control characters are put in directly, so braces in token or separator text
+            // are kept as they are.
+            return result;
         }
 
         /// <summary>Gets the export file name.</summary>
