@@ -159,10 +159,10 @@ namespace WELRORA.SPCTokenExportFormatter
                                 this.Name = reader.ReadString();
                                 break;
                             case "SeparatorObject":
-                                // ReadElementString moves past the end of SeparatorObject, unlike
-                                // ReadString on the other elements, so the following Read lands on
-                                // the next sibling.
-                                this.SeparatorObject = Convert.FromBase64String(reader.ReadElementString());
+                                // ReadString leaves the reader on the end of SeparatorObject, as on
+                                // the other elements, so the following Read lands on the next
+                                // sibling.
+                                this.SeparatorObject = Convert.FromBase64String(reader.ReadString());
                                 break;
                         }
 
