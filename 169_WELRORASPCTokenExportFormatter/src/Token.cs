@@ -344,8 +344,7 @@ namespace WELRORA.SPCTokenExportFormatter
 
 
         /// <summary>
-        /// Evaluation and the Numeric* settings are not copied, so a clone falls back to the field
-        /// defaults for them.
+        /// Copies every setting that affects Export, including Evaluation and the Numeric* settings.
         /// </summary>
         public ISPCToken Clone()
         {
@@ -355,7 +354,13 @@ namespace WELRORA.SPCTokenExportFormatter
                 Name = Name,
                 Variable = Variable,
                 Group = Group,
+                EvaluationObject = EvaluationObject,
                 FormatObject = FormatObject,
+                NumericSeparator = NumericSeparator,
+                NumericGroupSeparator = NumericGroupSeparator,
+                NumericDecimalDigits = NumericDecimalDigits,
+                NumericGroupSize = NumericGroupSize,
+                NumericUsedNegativePattern = NumericUsedNegativePattern,
                 ExportValueNotNullObject = ExportValueNotNullObject,
                 ExportValueNullObject = ExportValueNullObject,
                 ExportValueTextException = ExportValueTextException
