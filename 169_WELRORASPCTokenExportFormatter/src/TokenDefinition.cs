@@ -75,6 +75,10 @@ namespace WELRORA.SPCTokenExportFormatter
             // Replaces the list rather than appending, so a read never mixes with tokens added
             // earlier.
             this.TokenDefinitionList = new List<Token>(); // リストをクリアする
+            if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "TokenDefinition" && reader.IsEmptyElement)
+            {
+                return;
+            }
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -82,6 +86,12 @@ namespace WELRORA.SPCTokenExportFormatter
                     case System.Xml.XmlNodeType.Element:
                         switch (reader.Name)
                         {
+                            case "TokenDefinition":
+                                if (reader.IsEmptyElement)
+                                {
+                                    return;
+                                }
+                                break;
                             // Token reads its own element; this loop keeps advancing from wherever
                             // Token.ReadXml leaves the reader.
                             case "Token":   // トークン１件分
