@@ -325,9 +325,9 @@ namespace WELRORA.UtilsManaged
                     }
 
                     var t = task;
-                    // Only a task in WaitingForActivation is awaited here, which is the status a
-                    // pending async method returns with.
-                    if (t != null && t.Status == TaskStatus.WaitingForActivation)
+                    // Any assigned task is awaited here, whatever its status, so the dialog always
+                    // closes once the task has finished.
+                    if (t != null)
                     {
                         // StartNew with an async lambda returns a nested task that is not
                         // observed. All exceptions are therefore caught inside the lambda.
@@ -383,6 +383,7 @@ namespace WELRORA.UtilsManaged
                         try
                         {
                             Cancel.Invoke(s, e);
+                            cancellationTokenSource?.Cancel();
                         }
                         catch (Exception exception)
                         {
