@@ -41,6 +41,7 @@ namespace WELRORA.UtilsManaged
             {
                 if (!Thread.CurrentThread.CurrentCulture.Equals(newCulture))
                 {
+                    if (newCulture.IsReadOnly) newCulture = (CultureInfo)newCulture.Clone();
                     Thread.CurrentThread.CurrentCulture = newCulture;
                     // New threads start with this culture too, not just the calling thread.
                     CultureInfo.DefaultThreadCurrentCulture = newCulture;
@@ -54,6 +55,7 @@ namespace WELRORA.UtilsManaged
             {
                 if (!Thread.CurrentThread.CurrentUICulture.Equals(newUICulture))
                 {
+                    if (newUICulture.IsReadOnly) newUICulture = (CultureInfo)newUICulture.Clone();
                     Thread.CurrentThread.CurrentUICulture = newUICulture;
                     CultureInfo.DefaultThreadCurrentUICulture = newUICulture;
 
