@@ -89,6 +89,11 @@ namespace WELRORA.UtilsManaged
             // Only the top directory is searched. A missing directory makes GetFiles throw.
             foreach (var f in dinfo.GetFiles(directorySearchMask, SearchOption.TopDirectoryOnly))
             {
+                // The unversioned base file also matches the mask and carries no version.
+                if (string.Equals(f.Name, baseFileName, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
                 // Exceptions from the derived parser are not caught here, so one badly named
                 // matching file ends the whole search.
                 var foundVersion = GetVersionFromFilename(f.Name);
