@@ -102,9 +102,9 @@ namespace WELRORA.UtilsManaged
                 case EnPercentageUnit.promille:
                     decimals = 0;
                     accdecimals = 1;
-                    // Promille uses factor 0.1 against 1.0 for percent, with its own format from
+                    // Promille uses factor 10.0 against 1.0 for percent, with its own format from
                     // SiUnitsBase.
-                    SetFactorFormatUnit(0.1,
+                    SetFactorFormatUnit(10.0,
                         SiUnitsBase.PromilleUnitFormat,
                         SiUnits.UnitToString(EnPercentageUnit.promille),
                         culture);
