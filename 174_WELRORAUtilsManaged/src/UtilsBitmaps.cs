@@ -277,7 +277,7 @@ namespace WELRORA.UtilsManaged
             // SaveBitmapWithMetadata chose the encoder.
             var isPng = new FileInfo ( filename ).Extension.ToLowerInvariant ().Equals ( ".png" );
             // FileMode.Open throws if the file does not exist.
-            using (var stream = File.Open ( filename, FileMode.Open ))
+            using (var stream = File.Open ( filename, FileMode.Open, FileAccess.Read, FileShare.Read ))
             {
                 BitmapDecoder decoder = null;
 
