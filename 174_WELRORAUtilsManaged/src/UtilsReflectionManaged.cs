@@ -44,6 +44,7 @@ namespace WELRORA.UtilsManaged
       StringBuilder sb = new StringBuilder();
       sb.AppendLine("using System;");
       sb.AppendLine("using System.Diagnostics;");
+      sb.AppendLine("using System.Reflection;");
       sb.AppendLine("using System.Drawing;");
       foreach (string ns in usings)
         sb.AppendLine(string.Format("using {0};", ns));
@@ -70,7 +71,7 @@ namespace WELRORA.UtilsManaged
         sb.Append(parameterListWithTypes(parameters));
         sb.AppendLine(")");
         sb.AppendLine("{");
-        sb.Append("  original.");
+        sb.Append(method.ReturnType == typeof(void) ? "  original." : "  var result = original.");
         sb.Append(method.Name);
         sb.Append('(');
         sb.Append(parameterListWithoutTypesWith_out_modifier(parameters));
@@ -98,6 +99,7 @@ namespace WELRORA.UtilsManaged
           sb.Append(')');
         }
         sb.AppendLine(");");
+        if (method.ReturnType != typeof(void)) sb.AppendLine("  return result;");
         sb.AppendLine("}");
         sb.AppendLine();
       }
