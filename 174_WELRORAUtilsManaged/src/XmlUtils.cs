@@ -124,12 +124,16 @@ namespace WELRORA.UtilsManaged
 		// helps to handle unhandled elements: throws or simply skips them depending on the settings
 		public static void HandleUnhandledElement(XmlReader reader, string elementName, MemberInfo type, bool throwException = false, bool logError = true)
 		{
-			// With throwException false, the element's text is consumed by ReadString, so the
-			// reader moves past simple elements; logError is never used.
+			// With throwException false, the whole element is consumed and the reader is left on
+			// its end tag; logError is never used.
 			if (throwException)
 				throw new UtilsManagedException("No such element '" + elementName + "' in type '" + type.Name + "'", UtilsManagedApplicationErrors.ReadXmlError);
 			// either skips unknown element
-            reader.ReadString();
+			if (reader.NodeType == XmlNodeType.Element)
+				using (var subtree = reader.ReadSubtree())
+					while (subtree.Read()) { }
+			else
+				reader.ReadString();
 		}
 
 		/// <summary>
@@ -436,7 +440,7 @@ namespace WELRORA.UtilsManaged
             }
             // caused by encountering an unknown element in the file
             // in this case we delete the file
-            catch (XmlException e)
+            catch (Exception e) when (e is XmlException || e.InnerException is XmlException)
             {
                 e.HandleException(false);
                 try
