@@ -79,7 +79,7 @@ namespace WELRORA.UtilsManaged45
             // An absent key returns false and raises no event.
             if (Dictionary.ContainsKey(key))
             {
-                var item = Dictionary.Where(s => s.Key.Equals(key)).Single();
+                var item = new KeyValuePair<TKey, TValue>(key, Dictionary[key]);
 
                 Dictionary.Remove(item);
                 OnCollectionChanged(NotifyCollectionChangedAction.Remove,item);
@@ -155,6 +155,7 @@ namespace WELRORA.UtilsManaged45
 
         public bool Remove(KeyValuePair<TKey, TValue> item)
         {
+            if (!Dictionary.Contains(item)) return false;
             return Remove(item.Key);
         }
 
@@ -202,7 +203,7 @@ namespace WELRORA.UtilsManaged45
                     }
                 }
                 else
-                    Dictionary = new Dictionary<TKey,TValue>(items);
+                    Dictionary = new Dictionary<TKey,TValue>(items, ((Dictionary<TKey,TValue>)Dictionary).Comparer);
 
                 // The whole batch goes out as one Add event.
                 OnCollectionChanged(NotifyCollectionChangedAction.Add, items.ToArray());
