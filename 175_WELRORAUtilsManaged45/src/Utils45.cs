@@ -430,13 +430,15 @@ namespace WELRORA.UtilsManaged45
             composite.SetResolution(bmp1.HorizontalResolution, bmp1.VerticalResolution);
 
             // Draw both images
-            var graph = System.Drawing.Graphics.FromImage(composite);
+            using (var graph = System.Drawing.Graphics.FromImage(composite))
+            {
             // SourceOver blends the overlay's alpha onto the base instead of overwriting it, so
             // transparent overlay pixels let the base show through.
             graph.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
             graph.DrawImage(bmp1, 0, 0);
             // The overlay is drawn second, so it sits on top.
             graph.DrawImage(bmp2, 0, 0);
+            }
 
             // Write the composite image back
             if (pixelsize == null)
