@@ -25,9 +25,9 @@ namespace WELRORA.UtilsManaged45
         private string _usedTimeFormat = "{0:hh:mm:ss}";
         private string _usedCustomFormat = "{0:000000}";
         /// <summary>
-        /// Only the NumberFormatInfo constructor sets this, and the Number tab reads and writes it.
+        /// The NumberFormatInfo constructor replaces this writable default, and the Number tab reads and writes it.
         /// </summary>
-        private NumberFormatInfo _numberFormatInfo;
+        private NumberFormatInfo _numberFormatInfo = new NumberFormatInfo();
 
 
         /// <summary>
@@ -202,6 +202,7 @@ namespace WELRORA.UtilsManaged45
         {
             InitializeComponent();
             this.DataContext = this;
+            groupNumber.DataContext = _numberFormatInfo;
             // These are static and shared by every instance. Null after OK means no tab or combo
             // change happened; the No format tab gives an empty string instead.
             GeneratedFormat = null;
