@@ -94,7 +94,7 @@ namespace WELRORA.UtilsManaged45
             Utils45.OperatorLogSend(this, "btnCancel_Click");
             // This only signals cancellation; the running task must observe the token. The Cancel
             // button has IsCancel, so Esc also reaches here.
-            cancellationTokenSource.Cancel();
+            cancellationTokenSource?.Cancel();
         }
     }
 }
