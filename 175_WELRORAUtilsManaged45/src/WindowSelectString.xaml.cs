@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using WELRORA.UtilsManaged;
 
 namespace WELRORA.UtilsManaged45
@@ -10,8 +12,8 @@ namespace WELRORA.UtilsManaged45
         { get; private set; }
 
         /// <summary>
-        /// The ListBox binding is one-way, so this keeps the value given to the constructor; clicks
-        /// in the list do not change it.
+        /// The ListBox binding is one-way, so this starts with the value given to the constructor and
+        /// is updated from the list's selection changes.
         /// </summary>
         public string SelectedString
         { get; private set; }
@@ -19,6 +21,14 @@ namespace WELRORA.UtilsManaged45
         public WindowSelectString()
         {
             InitializeComponent();
+            AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(List_SelectionChanged));
+        }
+
+        private void List_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource is ListBox list) {
+                SelectedString = list.SelectedItem as string;
+            }
         }
 
         /// <param name="strings"></param>
