@@ -392,8 +392,10 @@ namespace WELRORA.VacuumOnDigitalIO
         public byte[] GetDefaultConfig()
         {
             // Replaces the current items with both valves enabled; this is a side effect on the
-            // live state, not only the returned bytes, and drops any assigned pins from the items.
+            // live state, not only the returned bytes; the assigned outputs are given to the new items.
             AirValveItems  = InitializeAirValveItems(enableAll: true);
+            AirValveItems[0].DigitalOutput = ApplyValve1;
+            AirValveItems[1].DigitalOutput = ApplyValve2;
 
             return GetConfiguration();
         }
