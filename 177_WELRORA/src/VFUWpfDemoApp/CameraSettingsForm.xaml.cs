@@ -855,6 +855,8 @@ namespace VFUWpfDemoApp
         {
             if (INIT_NoEvents) return;
             INIT_NoEvents = true;
+            try
+            {
             LedTarget connector;
             string selected = comboBoxLedTarget.SelectedItem as string;
             if (selected == c_LedRingConnector)
@@ -934,10 +936,10 @@ namespace VFUWpfDemoApp
                         throw new NotImplementedException();
                 }
             }
-            if (!ledMode1[0] && !ledMode1[1] && !ledMode1[2] && !ledMode1[3]) comboBoxLed1.Visibility = Visibility.Hidden;
-            if (!ledMode2[0] && !ledMode2[1] && !ledMode2[2] && !ledMode2[3]) comboBoxLed2.Visibility = Visibility.Hidden;
-            if (!ledMode3[0] && !ledMode3[1] && !ledMode3[2] && !ledMode3[3]) comboBoxLed3.Visibility = Visibility.Hidden;
-            if (!ledMode4[0] && !ledMode4[1] && !ledMode4[2] && !ledMode4[3]) comboBoxLed4.Visibility = Visibility.Hidden;
+            comboBoxLed1.Visibility = (!ledMode1[0] && !ledMode1[1] && !ledMode1[2] && !ledMode1[3]) ? Visibility.Hidden : Visibility.Visible;
+            comboBoxLed2.Visibility = (!ledMode2[0] && !ledMode2[1] && !ledMode2[2] && !ledMode2[3]) ? Visibility.Hidden : Visibility.Visible;
+            comboBoxLed3.Visibility = (!ledMode3[0] && !ledMode3[1] && !ledMode3[2] && !ledMode3[3]) ? Visibility.Hidden : Visibility.Visible;
+            comboBoxLed4.Visibility = (!ledMode4[0] && !ledMode4[1] && !ledMode4[2] && !ledMode4[3]) ? Visibility.Hidden : Visibility.Visible;
 
             byte prescalerValueCh0 = (byte)0;
             bool prescalerInfoCh0;
@@ -945,6 +947,8 @@ namespace VFUWpfDemoApp
             m_cameraWindow.m_vfuCameraObject.LedPrescalerGet(connector, LedMode.BLINK_CH0, prescalerValueCh0, out prescalerInfoCh0, out prescalerInfo);
             if (prescalerInfoCh0)
             {
+                sliderPreScalerCh0.Visibility = Visibility.Visible;
+                labelPreScaleraCh0.Visibility = Visibility.Visible;
                 sliderPreScalerCh0.Minimum = (prescalerInfo.prescalerValue.MinValue);
                 sliderPreScalerCh0.Maximum = (prescalerInfo.prescalerValue.MaxValue);
                 m_cameraWindow.m_vfuCameraObject.LedPrescalerGet(connector, LedMode.BLINK_CH0, out prescalerValueCh0);
@@ -962,6 +966,8 @@ namespace VFUWpfDemoApp
             m_cameraWindow.m_vfuCameraObject.LedPrescalerGet(connector, LedMode.BLINK_CH1, prescalerValueCh1, out prescalerInfoCh1, out prescalerInfo);
             if (prescalerInfoCh1)
             {
+                sliderPreScalerCh1.Visibility = Visibility.Visible;
+                labelPreScalerCh1.Visibility = Visibility.Visible;
                 sliderPreScalerCh1.Minimum = (prescalerInfo.prescalerValue.MinValue);
                 sliderPreScalerCh1.Maximum = (prescalerInfo.prescalerValue.MaxValue);
                 m_cameraWindow.m_vfuCameraObject.LedPrescalerGet(connector, LedMode.BLINK_CH1, out prescalerValueCh1);
@@ -980,6 +986,8 @@ namespace VFUWpfDemoApp
             m_cameraWindow.m_vfuCameraObject.LedPwmSet(connector, LedMode.BLINK_CH0, pwmValueCh0, out pwmInfoCh0, out pwmInfo);
             if (pwmInfoCh0)
             {
+                sliderPwmCh0.Visibility = Visibility.Visible;
+                labelPwmCh0.Visibility = Visibility.Visible;
                 sliderPwmCh0.Minimum = (pwmInfo.pwmValue.MinValue);
                 sliderPwmCh0.Maximum = (pwmInfo.pwmValue.MaxValue);
                 m_cameraWindow.m_vfuCameraObject.LedPwmGet(connector, LedMode.BLINK_CH0, out pwmValueCh0);
@@ -995,6 +1003,8 @@ namespace VFUWpfDemoApp
             m_cameraWindow.m_vfuCameraObject.LedPwmSet(connector, LedMode.BLINK_CH1, pwmValueCh1, out pwmInfoCh1, out pwmInfo);
             if (pwmInfoCh1)
             {
+                sliderPwmCh1.Visibility = Visibility.Visible;
+                labelPwmCh1.Visibility = Visibility.Visible;
                 sliderPwmCh1.Minimum = (pwmInfo.pwmValue.MinValue);
                 sliderPwmCh1.Maximum = (pwmInfo.pwmValue.MaxValue);
                 m_cameraWindow.m_vfuCameraObject.LedPwmGet(connector, LedMode.BLINK_CH1, out pwmValueCh1);
@@ -1006,8 +1016,12 @@ namespace VFUWpfDemoApp
                 labelPwmCh1.Visibility = Visibility.Hidden;
             }
 
+            }
+            finally
+            {
             // Re-enables the handlers once the controls match the new connector.
             INIT_NoEvents = false;
+            }
         }
 
 
