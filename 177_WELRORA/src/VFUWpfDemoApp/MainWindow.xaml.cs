@@ -30,6 +30,9 @@ namespace VFUWpfDemoApp
         private IVFUCam[] m_pnpVfuCameraObjects;
         private int m_node;
 
+        // Maps each raw device from the manager to the wrapper stored in m_VfuCameraList
+        private Dictionary<IVFUCam, IVFUCam> m_wrappedCameras = new Dictionary<IVFUCam, IVFUCam>();
+
         // Delegate for refresh of the treeView
         private delegate void RefreshTreeViewDelegate();
 
@@ -100,15 +103,22 @@ namespace VFUWpfDemoApp
                     // from the camera list.
                     foreach (var device in m_pnpVfuCameraObjects)
                     {
+                        IVFUCam wrappedDevice;
+                        if (!m_wrappedCameras.TryGetValue(device, out wrappedDevice))
+                        {
+                            continue;
+                        }
+                        m_wrappedCameras.Remove(device);
+
                         foreach (CameraWindow cameraWindow in m_cameraWindowList)
                         {
-                            if (cameraWindow.m_vfuCameraObject.Equals(device))
+                            if (cameraWindow.m_vfuCameraObject.Equals(wrappedDevice))
                             {
                                 cameraWindow.CloseCameraWindow();
                             }
                         }
 
-                        m_VfuCameraList.Remove(device);
+                        m_VfuCameraList.Remove(wrappedDevice);
                     }
                 }
                 else if (m_plugAction == PlugAction.Plugin) // A new camera is connected
@@ -117,7 +127,9 @@ namespace VFUWpfDemoApp
                     {
                         // Each new device is stored wrapped in vEyeCameraWithLogging, so the list
                         // holds wrappers rather than the raw manager objects.
-                        m_VfuCameraList.Add(new WELRORA.vEye_v1_1.vEyeCameraWithLogging(device));
+                        IVFUCam wrappedDevice = new WELRORA.vEye_v1_1.vEyeCameraWithLogging(device);
+                        m_wrappedCameras[device] = wrappedDevice;
+                        m_VfuCameraList.Add(wrappedDevice);
                     }
                 }
 
@@ -151,6 +163,8 @@ namespace VFUWpfDemoApp
                     }
                     catch (Exception)
                     {
+                        // Keep the tree aligned with m_VfuCameraList when a camera cannot be read.
+                        treeView.Items.Add(new TreeViewItem() { Header = "Camera (unavailable)" });
                     }
                 }
 
@@ -259,9 +273,6 @@ namespace VFUWpfDemoApp
             // Passed to every CameraWindow through m_closingWindowDelegate. Removing the window
             // lets its camera be opened again from the tree.
             m_cameraWindowList.Remove(cameraWindow);
-
-            // Deinitialize camera management
-            VfuCameraManager.Dispose();
         }
 
         private void MenuItem_About_Click(object sender, RoutedEventArgs e)
