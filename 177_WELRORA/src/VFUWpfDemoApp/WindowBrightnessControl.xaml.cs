@@ -48,15 +48,6 @@ namespace VFUWpfDemoApp
 
                     groupBoxMeasureRoi.IsEnabled = false;
 
-                    if ((string)comboBoxAec.SelectionBoxItem != c_Off)
-                    {
-                        GridIntegrationTime.IsEnabled = false;
-                    }
-                    if ((string)comboBoxAgc.SelectionBoxItem != c_Off)
-                    {
-                        GridGain.IsEnabled = false;
-                    }
-
                     comboBoxAec.IsEnabled = false;
                     comboBoxAgc.IsEnabled = false;
                 }
@@ -137,6 +128,18 @@ namespace VFUWpfDemoApp
                     else
                     {
                         comboBoxAgc.SelectedItem = c_Off;
+                    }
+
+                    if (abEnabled == true)
+                    {
+                        if ((string)comboBoxAec.SelectedItem != c_Off)
+                        {
+                            GridIntegrationTime.IsEnabled = false;
+                        }
+                        if ((string)comboBoxAgc.SelectedItem != c_Off)
+                        {
+                            GridGain.IsEnabled = false;
+                        }
                     }
 
                     // SPEED FACTOR update
@@ -401,9 +404,15 @@ namespace VFUWpfDemoApp
 
                 // get integration time
                 INIT_NoEvents = true;
-                ReadGainsandSetGainSlider();
-                ReadIntegrationAndUpdateIntegrationSlider();
-                INIT_NoEvents = false;
+                try
+                {
+                    ReadGainsandSetGainSlider();
+                    ReadIntegrationAndUpdateIntegrationSlider();
+                }
+                finally
+                {
+                    INIT_NoEvents = false;
+                }
             }
             catch (Exception ex)
             {
