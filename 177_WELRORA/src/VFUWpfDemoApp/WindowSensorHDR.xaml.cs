@@ -125,13 +125,13 @@ namespace VFUWpfDemoApp
                     slider_HDRT2Ratio.IsEnabled = false;
                     slider_HDRT3Ratio.IsEnabled = false;
 
-                    // In manual mode, V3 is disabled only for one knee. With two knees, its
-                    // enabled state is left unchanged.
+                    // In manual mode, V3 is disabled for one knee and enabled for two knees.
                     if (m_numberKneesis2 == true)
                     {
                         //Two knees
                         slider_HDRShutterWidth1.IsEnabled = true;
                         slider_HDRShutterWidth2.IsEnabled = true;
+                        slider_HDRV3.IsEnabled = true;
                     }
                     else
                     {
