@@ -495,6 +495,8 @@ namespace WELRORA.vEye_v1_1
 						var ex = new VEyeCameraException("We cannot save camera configuration in a formwat suitable for builds <= 6011 from 64 bit mode. Switch to a 32 bit mode version of the application", ApplicationErrors.CameraConfigSave64Bit);
 						ex.ShowInMessageBox = true;
 						Utils.ReportError(ex);
+						MakeFovMatchFovMax();
+						return;
 					}
 					else // 32 bit version: calculate the old checksum
 					{
@@ -1657,6 +1659,7 @@ namespace WELRORA.vEye_v1_1
 			}
 			catch (Exception ex)
 			{
+				recordVideo = null;
 				Utils.HandleException(ex);
 			}
 		}
@@ -2433,7 +2436,10 @@ namespace WELRORA.vEye_v1_1
 				for (var i = 0; i < imageChoiceIndexes.Length; i++)
 				{
 					if (cancellationTokenSource.IsCancellationRequested)
-						throw new ApplicationException("Cancellation requested");
+					{
+						Utils.ReportError(new ApplicationException("Cancellation requested"));
+						return;
+					}
 					var imageChoiceIndex = imageChoiceIndexes[i];
 					var imageFormat = ImageFormats[imageChoiceIndex];
 					ApplyImageFormat(imageFormat, false);
@@ -2473,6 +2479,10 @@ namespace WELRORA.vEye_v1_1
 				if (!wasStreaming)
 					StopStreaming();
 				optimizePixelClockFinished = true;
+			}
+			catch (OperationCanceledException oce)
+			{
+				Utils.ReportError(new ApplicationException("Cancellation requested", oce));
 			}
 			finally
 			{
