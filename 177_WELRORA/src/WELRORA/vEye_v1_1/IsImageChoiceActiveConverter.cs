@@ -20,8 +20,8 @@ namespace WELRORA.vEye_v1_1
             if ((values != null) &&
                 (values.Count()== 3) &&
                 (values[0] is CommonVisiosens.SimplifiedImageFormats) &&
-                ((values[1].GetType()) == typeof(List<CommonVisiosens.SimplifiedImageFormats>)) &&
-                ((values[2].GetType()) == typeof(CameraApiImplWithvEye)))
+                (values[1] != null) && ((values[1].GetType()) == typeof(List<CommonVisiosens.SimplifiedImageFormats>)) &&
+                (values[2] != null) && ((values[2].GetType()) == typeof(CameraApiImplWithvEye)))
             {
                 var simplifiedImageFormat = values[0] as CommonVisiosens.SimplifiedImageFormats;
                 var listOfFormats = values[1] as List<CommonVisiosens.SimplifiedImageFormats>;
