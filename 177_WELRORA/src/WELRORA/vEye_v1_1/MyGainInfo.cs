@@ -133,7 +133,7 @@ namespace WELRORA.vEye_v1_1
 
         public override int GetHashCode()
         {
-            return 0 ^ Gain.GetHashCode() ^ Supported.GetHashCode() ^ Value.GetHashCode();
+            return 0 ^ Gain.GetHashCode() ^ Value.GetHashCode();
         }
 
         public static MyGainInfo FromXml(XmlReader reader)
