@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using VFU;
@@ -128,18 +129,31 @@ namespace WELRORA.vEye_v1_1
         internal static Bitmap Bgr888ToBitmap(VfImage image)
         {
             var data = (byte[])image.ImageData;
-            unsafe
+            // GDI+ Format24bppRgb stores bytes in memory as B, G, R, so BGR data is used
+            // as is. The source rows are 3 * width bytes with no padding, e.g. 640 px wide gives
+            // 1920 bytes per row, and are copied into a Bitmap that owns its memory.
+            var bitmap = CopyRowsToBitmap(data, image.ImageWidth, image.ImageHeight, 3 * image.ImageWidth, PixelFormat.Format24bppRgb);
+            bitmap.Tag = data;
+            return bitmap;
+        }
+
+        private static Bitmap CopyRowsToBitmap(byte[] data, int width, int height, int sourceStride, PixelFormat pixelFormat)
+        {
+            var bitmap = new Bitmap(width, height, pixelFormat);
+            var bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, pixelFormat);
+            try
             {
-                fixed (byte* ptr = data)
+                var rowBytes = Math.Min(sourceStride, Math.Abs(bitmapData.Stride));
+                for (var y = 0; y < height; y++)
                 {
-                    // GDI+ Format24bppRgb stores bytes in memory as B, G, R, so BGR data is used
-                    // as is. The Bitmap wraps the array's memory without copying, and its rows are
-                    // 3 * width bytes with no padding added, e.g. 640 px wide gives 1920 bytes per
-                    // row.
-                    var bitmap = new Bitmap(image.ImageWidth, image.ImageHeight, 3 * image.ImageWidth, PixelFormat.Format24bppRgb, (IntPtr)ptr) { Tag = data };
-                    return bitmap;
+                    Marshal.Copy(data, y * sourceStride, bitmapData.Scan0 + y * bitmapData.Stride, rowBytes);
                 }
             }
+            finally
+            {
+                bitmap.UnlockBits(bitmapData);
+            }
+            return bitmap;
         }
 
         internal static Bitmap Rgb888ToBitmap(VfImage image)
@@ -201,15 +215,14 @@ namespace WELRORA.vEye_v1_1
             // The stride is taken from Rgb24's 24 bits per pixel. No red/blue swap is applied on
             // this path.
             var stride = CommonVisiosensUtils.StrideCalculate(mediaPixelFormat.BitsPerPixel, vfImage.ImageWidth);
-            unsafe
+            var sourceBitmap = vfImage.ImageData as Bitmap;
+            if (sourceBitmap != null)
             {
-                fixed (byte* p = vfImage.ImageData as byte[])
-                {
-                    var bitmap = new Bitmap(vfImage.ImageWidth, vfImage.ImageHeight, stride, CommonVisiosensUtils.MediaPixelFormatToImagingPixelFormat(mediaPixelFormat), (IntPtr)p);
-
-                    return bitmap;
-                }
+                return (Bitmap)sourceBitmap.Clone();
             }
+            var bitmap = CopyRowsToBitmap((byte[])vfImage.ImageData, vfImage.ImageWidth, vfImage.ImageHeight, stride, CommonVisiosensUtils.MediaPixelFormatToImagingPixelFormat(mediaPixelFormat));
+
+            return bitmap;
         }
 
 
