@@ -26,7 +26,7 @@ namespace WELRORA.WaferCleanerAndPusher
             pusher12Inch.CheckBothSensors();
             MovePusherDown(down, pusher12Inch,
                 () => Pin_MovePusher12InchDownAndCleanerUp.FunctionPin.Write(down),
-                () => Pin_MovePusher8InchDownAndCleanerUp.FunctionPin.Write(false));
+                () => { if (Pin_MovePusher8InchDownAndCleanerUp != null) Pin_MovePusher8InchDownAndCleanerUp.FunctionPin.Write(false); });
         }
 
         public bool Pusher12InchDown { get { return pusher12Inch.PusherDown; } }
