@@ -215,8 +215,10 @@ namespace WELRORA.WaferMapImportInf
         /// </summary>
         public static void ReadXml(List<InfBinCodeProperties> binCodesProperties, XmlReader reader)
         {
-            while (reader.Read())
+            bool advance = true;
+            while (!advance || reader.Read())
             {
+                advance = true;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
@@ -225,6 +227,8 @@ namespace WELRORA.WaferMapImportInf
                             InfBinCodeProperties entryProperties = new InfBinCodeProperties();
                             entryProperties.ReadXml(reader);
                             binCodesProperties.Add(entryProperties);
+                            // The entry's ReadXml already moved past its closing tag.
+                            advance = false;
                         }
                         break;
                     case XmlNodeType.EndElement:
