@@ -15,8 +15,8 @@ using WELRORA.WaferMapImport;
 namespace WELRORA.WaferMapImportInf
 {
     /// <summary>
-    /// Unknown until the first RowData line is parsed; a reader instance only ever detects its
-    /// format once.
+    /// Unknown until the first RowData line of a read is parsed; each read of a reader instance
+    /// detects its format anew.
     /// </summary>
     public enum InfFileBinFormat
     {
@@ -139,9 +139,10 @@ namespace WELRORA.WaferMapImportInf
             {
                 string line;
                 int iRow = 0;
-                // Gives a second read a fresh array sized by the new ROWCT. binFormat is not
-                // reset, so it keeps the format detected by an earlier read of this instance.
+                // Gives a second read a fresh array sized by the new ROWCT. binFormat is
+                // reset, so the format is detected again from this file.
                 RowData = null;
+                binFormat = InfFileBinFormat.Unknown;
                 while ((line = reader.ReadLine()) != null)
                 {
                     try
@@ -412,6 +413,10 @@ namespace WELRORA.WaferMapImportInf
             for (int iRow = 0; iRow < RowData.Length; iRow++)
             {
                 int[] row = RowData[iRow];
+                if (row == null)
+                {
+                    continue;
+                }
                 for (int iCol = 0; iCol < row.Length; iCol++)
                 {
                     int chipState = row[iCol];
@@ -643,6 +648,10 @@ namespace WELRORA.WaferMapImportInf
         private string ChipStates2String(int[] chipStates)
         {
             var builder = new StringBuilder();
+            if (chipStates == null)
+            {
+                return builder.ToString();
+            }
             for (int i = 0; i < chipStates.Length; i++)
             {
                 builder.Append(ChipState2String(chipStates[i], binFormat));
