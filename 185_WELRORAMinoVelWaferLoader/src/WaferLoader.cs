@@ -640,6 +640,7 @@ namespace WELRORA.MinoVel.WaferLoader
                     this.Online = true;
                     try
                     {
+                        var pending = new List<byte>();
                         while (this.Online)
                         {
                             byte[] bytes = new byte[128];
@@ -648,6 +649,12 @@ namespace WELRORA.MinoVel.WaferLoader
                                 throw new MinoVelWaferLoaderDisconnectedException("The wafer loader has been disconnected (it may be shutdown)", ApplicationErrors.RemoteHostHasShutDownSocket);
                             byte[] bytes2 = new byte[count];
                             Array.Copy(bytes, bytes2, bytes2.Length);
+                            pending.AddRange(bytes2);
+                            int end = pending.LastIndexOf((byte)'\n') + 1;
+                            if (end == 0)
+                                continue;
+                            bytes2 = pending.GetRange(0, end).ToArray();
+                            pending.RemoveRange(0, end);
                             try
                             {
                                 Parse(bytes2);
