@@ -73,12 +73,12 @@ namespace WELRORA.Wpf.ControlLibrary {
         }
 
         /// <summary>
-        /// Once the sample count reaches the canvas width, the oldest sample is dropped before the
+        /// Once the sample count reaches the canvas width, the oldest samples are dropped before the
         /// new one is appended.
         /// </summary>
         private void StoreValue() {
             if (values.Count > 0) {
-                if (values.Count == _canvas.ActualWidth) {
+                while (values.Count > 0 && values.Count >= (int)_canvas.ActualWidth) {
                     values.RemoveAt(0);
                 }
             }
@@ -143,7 +143,7 @@ namespace WELRORA.Wpf.ControlLibrary {
             _graphDataFigure.Segments = new PathSegmentCollection();
 
             int index = 0;
-            for (int i = (int)replacementColumnWidth; i < width; i++) {
+            for (int i = (int)replacementColumnWidth; i < width && index < scaledValues.Count; i++) {
                 double yPos = height - scaledValues[index] * height;
                 _graphDataFigure.Segments.Add(new LineSegment() { Point = new Point(i + 1, yPos) });
                 index++;
