@@ -46,7 +46,9 @@ namespace WELRORA.Wpf.ControlLibrary
         {
             // Get the object (the original source of event) 
             // that is at the point that was clicked..
-            DependencyObject obj = (DependencyObject)VisualTreeHelper.HitTest(control, p).VisualHit;
+            HitTestResult hitResult = VisualTreeHelper.HitTest(control, p);
+            if (hitResult == null) { return null; }
+            DependencyObject obj = (DependencyObject)hitResult.VisualHit;
 
             // Starting with that object, walk up the visual tree..
             while (VisualTreeHelper.GetParent(obj) != null)
