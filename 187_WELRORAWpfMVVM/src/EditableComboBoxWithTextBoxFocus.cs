@@ -27,9 +27,9 @@ namespace WELRORA.Wpf.MVVM
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // The template must contain an element named PART_EditableTextBox.
+            // The template contains an element named PART_EditableTextBox only while editable.
             _editBox = Template.FindName("PART_EditableTextBox", this) as UIElement;
-            _editBox.Focusable = true;
+            if (_editBox != null) _editBox.Focusable = true;
         }
     }
 }
