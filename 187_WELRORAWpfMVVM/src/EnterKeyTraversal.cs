@@ -57,10 +57,27 @@ namespace WELRORA.Wpf.MVVM
         {
             var item = sender as FrameworkElement;
             if (item == null) return;
-            // Both handlers go on unload; an element loaded again gets no traversal until
-            // IsEnabled is set false and back to true.
+            // Both handlers go on unload; they are attached again when the element is loaded
+            // again while IsEnabled is still true.
             item.Unloaded -= UE_Unloaded;
             item.PreviewKeyDown -= UE_PreviewKeyDown;
+            item.Loaded -= UE_Loaded;
+            item.Loaded += UE_Loaded;
+        }
+
+        /// <summary>
+        /// UE to specify if property is loaded again
+        /// </summary>
+        private static void UE_Loaded(object sender, RoutedEventArgs e)
+        {
+            var item = sender as FrameworkElement;
+            if (item == null) return;
+            item.Loaded -= UE_Loaded;
+            if (!GetIsEnabled(item)) return;
+            item.Unloaded -= UE_Unloaded;
+            item.Unloaded += UE_Unloaded;
+            item.PreviewKeyDown -= UE_PreviewKeyDown;
+            item.PreviewKeyDown += UE_PreviewKeyDown;
         }
 
         /// <summary>
