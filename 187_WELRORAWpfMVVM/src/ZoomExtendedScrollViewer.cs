@@ -125,6 +125,7 @@ namespace WELRORA.Wpf.MVVM
                 OnPropertyChanged("ZoomedWidth");
                 OnPropertyChanged("ExtendedCenterOffSetX");
                 OnPropertyChanged("ExtendedCenterOffSetY");
+                OnPropertyChanged("ContentMargin");
             }
         }
 
@@ -462,7 +463,7 @@ namespace WELRORA.Wpf.MVVM
 
             double shift = normalizedCenterOffSetX - center;
 
-            if (ScrollableWidth > 0)
+            if (scrollablesize > 0)
             {
                 double pos = normalizedCenterOffSetX + viewportsize / scrollablesize * shift;
                 // A negative position is dropped and the unshifted offset is returned instead.
