@@ -29,7 +29,7 @@ namespace WELRORA.Wpf.MVVM
 
         public static readonly DependencyProperty ZoomFactorProperty =
             DependencyProperty.Register(nameof(ZoomFactor), typeof(double),
-                typeof(ZoomableDraggableScrollViewer), new PropertyMetadata(0.0));
+                typeof(ZoomableDraggableScrollViewer), new PropertyMetadata(1.0));
 
         public double ContentWidth
         {
