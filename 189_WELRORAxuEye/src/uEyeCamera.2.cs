@@ -269,6 +269,16 @@ namespace WELRORA.xuEye
 
     private static void UpgradeUserSettings()
     {
+      Settings settings = Settings.Default;
+
+      // The flag is cleared and saved, so this block runs only on the first start after it is set.
+      if (settings.UpgradeSettings)
+      {
+        settings.Upgrade();
+        settings.UpgradeSettings = false;
+        settings.Save();
+      }
+
       try
       {
         multipleCameraStorages = GetMultipleCameraStoragesFromConfig();
@@ -282,15 +292,6 @@ namespace WELRORA.xuEye
       catch (Exception e)
       {
         WELRORA.UtilsManaged.Utils.HandleException(e);
-      }
-
-      Settings settings = Settings.Default;
-
-      // The flag is cleared and saved, so this block runs only on the first start after it is set.
-      if (settings.UpgradeSettings)
-      {
-        settings.UpgradeSettings = false;
-        settings.Save();
       }
 
       Trace.WriteLine("App.config (" + settings.GetType().FullName + "):");
@@ -308,7 +309,7 @@ namespace WELRORA.xuEye
       sbAppConfig.AppendLine(string.Format(lineFormat, nameof(settings.PlaySounds),
                                                             settings.PlaySounds));
       sbAppConfig.AppendLine(string.Format(lineFormat, nameof(settings.MultipleCameraStorages),
-                                                            GetMultipleCameraStoragesFromConfig()));
+                                                            multipleCameraStorages));
       sbAppConfig.AppendLine(string.Format(lineFormat, nameof(settings.UseHFRelatedFlipX),
                                                             settings.UseHFRelatedFlipX));
       sbAppConfig.AppendLine(string.Format(lineFormat, nameof(settings.UseHighestResolution),
@@ -910,6 +911,7 @@ namespace WELRORA.xuEye
 
     internal void LoadParametersFromFile(string file)
     {
+      bool wasStreaming = IsStreaming;
       if (IsStreaming)
       {
         StopStreaming();
@@ -952,7 +954,7 @@ namespace WELRORA.xuEye
       // instead of the old state.
       UpdateParameters();
 
-      if (IsStreaming)
+      if (wasStreaming)
       {
         StartStreaming();
       }
