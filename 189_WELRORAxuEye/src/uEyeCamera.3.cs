@@ -210,6 +210,7 @@ namespace WELRORA.xuEye
         {
             Utils45.LogFunctionCall(this);
             
+            var wasStreaming = IsStreaming;
             if (IsStreaming)
             {
                 StopStreaming(); 
@@ -261,7 +262,7 @@ namespace WELRORA.xuEye
                     CheckStatus(status);
                 }
             }
-            if (IsStreaming)
+            if (wasStreaming)
             {
                 StartStreaming();
             }
@@ -566,10 +567,10 @@ namespace WELRORA.xuEye
                     out hasCoaxialLight,
                     out maxLightIntensitySollwertCoaxialLight,
                     out maxLightIntensityMeasuredDuringCalibrationCoaxialLight);
-                // In layout 6 the factor is derived from the target intensity. A target of 0 would
-                // give a factor of 0, so that result is replaced by the default factor.
-                calibrationFactorDomeLight = maxLightIntensitySollwertDomeLight / defaultCalibrationFactor;
-                calibrationFactorCoaxialLight = maxLightIntensitySollwertCoaxialLight / defaultCalibrationFactor;
+                // In layout 6 the factor is derived from the target and measured intensities. A target
+                // or a measured intensity of 0 gives a factor of 0, which is replaced by the default factor.
+                calibrationFactorDomeLight = maxLightIntensityMeasuredDuringCalibrationDomeLight == 0 ? 0 : maxLightIntensitySollwertDomeLight / maxLightIntensityMeasuredDuringCalibrationDomeLight;
+                calibrationFactorCoaxialLight = maxLightIntensityMeasuredDuringCalibrationCoaxialLight == 0 ? 0 : maxLightIntensitySollwertCoaxialLight / maxLightIntensityMeasuredDuringCalibrationCoaxialLight;
                 if (calibrationFactorDomeLight == 0)
                 {
                     calibrationFactorDomeLight = defaultCalibrationFactor;
