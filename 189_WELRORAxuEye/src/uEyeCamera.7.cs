@@ -141,6 +141,7 @@ namespace WELRORA.xuEye
                                 // These are (partly) removed from this xml (we save all exposure parameters to uEyeExposureParameters.xml)
                                 // can be removed at some date.
                                 case ("ExposureParameters"):
+                                    reader.ReadSubtree().Close();
                                     break;
                                 case ("SerialNumber"):
                                     var serialNumber = reader.ReadString();
