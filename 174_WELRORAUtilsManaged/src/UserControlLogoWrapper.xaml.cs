@@ -55,7 +55,11 @@ namespace WELRORA.UtilsManaged
             }
             // Children are added, not replaced, so each call places another element below the
             // header.
-            placeHolderGraph.Children.Add(encapsulatedData.GetUIElementToPrint(print));
+            // An element kept by the data may still sit in the wrapper of an earlier preview or
+            // print; it is taken off that panel first, as an element can have one parent only.
+            var element = encapsulatedData.GetUIElementToPrint(print);
+            ((element as System.Windows.FrameworkElement)?.Parent as Panel)?.Children.Remove(element);
+            placeHolderGraph.Children.Add(element);
             placeHolderFileName.Text = encapsulatedData.FileName;
             placeHolderCompanyName.Text = encapsulatedData.CompanyString;
             placeHolderCompanyLogo.Source = GetCompanyLogo(encapsulatedData.CompanyLogoLocation);
