@@ -1176,6 +1176,10 @@ namespace VFUWpfDemoApp
             {
                 System.Windows.MessageBox.Show("Camera Error: " + ex.Message);
             }
+            finally
+            {
+                (vfImage.ImageData as System.Drawing.Bitmap)?.Dispose();
+            }
         }
 
         /// <summary>
