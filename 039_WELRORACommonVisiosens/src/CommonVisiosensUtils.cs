@@ -47,12 +47,11 @@ namespace WELRORA.CommonVisiosens
         }
 
         /// <summary>
-        /// Ignores bitsPerPixel and returns the width unchanged, so the result is a byte stride
-        /// only for one byte per pixel.
+        /// The byte stride of unpadded rows, for example 3 * width for 24 bits per pixel.
         /// </summary>
         public static int StrideCalculate(int bitsPerPixel, int windowWidth)
         {
-            return windowWidth;
+            return (bitsPerPixel + 7) / 8 * windowWidth;
         }
 
         /// <summary>
