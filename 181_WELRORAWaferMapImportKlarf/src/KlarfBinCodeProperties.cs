@@ -200,8 +200,10 @@ namespace WELRORA.WaferMapImportKlarf
 		{
 			// Only elements named BinCodeProperties become entries; others are skipped, and the
 			// first end element ends the list.
-			while (reader.Read())
+			bool advance = true;
+			while (!advance || reader.Read())
 			{
+				advance = true;
 				switch (reader.NodeType)
 				{
 					case XmlNodeType.Element:
@@ -213,6 +215,8 @@ namespace WELRORA.WaferMapImportKlarf
 							klarfBinCodeDefinition.ReadXml(reader);
 							// Duplicate bin codes are added as they come; nothing removes them.
 							binCodesProperties.Add(klarfBinCodeDefinition);
+							// The entry's ReadXml already moved past its closing tag.
+							advance = false;
 						}
 
 						break;
