@@ -40,7 +40,7 @@ namespace WELRORA.Wpf.MVVM
             base.OnApplyTemplate();
             // The template must name its edit part PART_EditableTextBox and give it this type.
             _editBox = Template.FindName("PART_EditableTextBox", this) as MaskedTextBoxFormsHost;
-            _editBox.Focusable = true;
+            if (_editBox != null) _editBox.Focusable = true;
         }
         public void SetFocus()
         {
