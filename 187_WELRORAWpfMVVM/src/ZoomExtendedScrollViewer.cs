@@ -37,7 +37,7 @@ namespace WELRORA.Wpf.MVVM
         /// </summary>
         public static readonly DependencyProperty ZoomFactorProperty =
             DependencyProperty.Register("ZoomFactor", typeof(double), typeof(ZoomExtendedScrollViewer),
-            new PropertyMetadata(0.0));
+            new PropertyMetadata(1.0));
 
         /// <summary>
         /// Dependency Property as the backing store for CenterOffset.
