@@ -27,5 +27,26 @@ namespace WELRORA.CameraService.Tests
             Assert.False(loaded.GetBrightness("unknown", out dome, out coaxial));
             Assert.Equal(0.0, dome);
         }
+
+        /// <summary>
+        /// Stored exposure settings written without whitespace: the value after CameraSettings is
+        /// read too, and the reader ends after the wrapper's end tag.
+        /// </summary>
+        [Fact]
+        public void ExposureSettingsAfterCameraSettingsAreRead()
+        {
+            const string xml = "<Root><ExposureSettingsStorage><CameraSettings>AQID</CameraSettings>" +
+                               "<FitImage>true</FitImage></ExposureSettingsStorage><Next>x</Next></Root>";
+            using (var reader = System.Xml.XmlReader.Create(new System.IO.StringReader(xml)))
+            {
+                reader.ReadToFollowing("ExposureSettingsStorage");
+                var storage = new ExposureSettingsStorage();
+                storage.ReadXml(reader);
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, storage.CameraSettings);
+                Assert.True(storage.FitImage);
+                Assert.Equal("Next", reader.Name);
+            }
+        }
     }
 }

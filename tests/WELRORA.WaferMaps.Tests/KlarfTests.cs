@@ -128,4 +128,27 @@ EndOfFile;
         Assert.Null(map.SampleSize);
         Assert.Equal("LOT7", map.LotID);
     }
+
+    [Fact]
+    public void BinCodeListWrittenWithoutIndentationIsReadWhole()
+    {
+        var written = new List<KlarfBinCodeProperties>
+        {
+            new KlarfBinCodeProperties { BinCode = 114, AutoSelect = true },
+            new KlarfBinCodeProperties { BinCode = 7, AutoSelect = false },
+            new KlarfBinCodeProperties { BinCode = 9, AutoSelect = true },
+        };
+        var text = new StringWriter();
+        using (var writer = System.Xml.XmlWriter.Create(text))
+        {
+            KlarfBinCodeProperties.WriteXml(written, writer);
+        }
+
+        var read = new List<KlarfBinCodeProperties>();
+        using (var reader = System.Xml.XmlReader.Create(new StringReader(text.ToString())))
+        {
+            KlarfBinCodeProperties.ReadXml(read, reader);
+        }
+        Assert.Equal(written, read);
+    }
 }
