@@ -28,14 +28,14 @@ namespace WELRORA.UtilsManaged
             if (parameter == null || parameter.GetType() != typeof(object[]))
                 return Binding.DoNothing;
 
-            var arr = (object[])parameter;
+            var numberAndText = (object[])parameter;
 
-            if (arr == null || arr.Length < 2 || arr[0].GetType() != typeof(int) || arr[1].GetType() != typeof(string))
+            if (numberAndText == null || numberAndText.Length < 2 || numberAndText[0].GetType() != typeof(int) || numberAndText[1].GetType() != typeof(string))
                 return Binding.DoNothing;
 
             // An int is formatted with the current culture, not the culture argument. With { 0,
             // "Auto" }: 0 gives "Auto", 5 gives "5".
-            return (int)value == (int)arr[0] ? arr[1]: value.ToString();
+            return (int)value == (int)numberAndText[0] ? numberAndText[1]: value.ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -46,16 +46,16 @@ namespace WELRORA.UtilsManaged
             if (parameter == null || parameter.GetType() != typeof(object[]))
                 return Binding.DoNothing;
 
-            var arr = (object[])parameter;
+            var numberAndText = (object[])parameter;
 
-            if (arr == null || arr.Length < 2 || arr[0].GetType() != typeof(int) || arr[1].GetType() != typeof(string))
+            if (numberAndText == null || numberAndText.Length < 2 || numberAndText[0].GetType() != typeof(int) || numberAndText[1].GetType() != typeof(string))
                 return Binding.DoNothing;
 
             // Any text that is not an integer, such as "Auto", maps to the first element. With {
             // 0, "Auto" }, "Auto" gives 0 and "12" gives 12.
             return int.TryParse((string)value, out var returnVal)
                 ? returnVal
-                : (int)arr[0];
+                : (int)numberAndText[0];
         }
     }
 }

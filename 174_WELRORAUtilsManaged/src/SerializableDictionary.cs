@@ -136,15 +136,15 @@ namespace WELRORA.UtilsManaged
             if (dictionary == null) {
                 throw new ArgumentNullException("dictionary");
             }
-            var rtnVal = new StringBuilder();
+            var text = new StringBuilder();
             foreach (var pair in dictionary)
             {
                 var val = pair.Value;
                 if (val != null) {
-                    rtnVal.AppendLine(string.Format("{0} -> '{1}'", pair.Key, val.ToString()));
+                    text.AppendLine(string.Format("{0} -> '{1}'", pair.Key, val.ToString()));
                 }
             }
-            return rtnVal.ToString();
+            return text.ToString();
         }
 
         /// <summary>

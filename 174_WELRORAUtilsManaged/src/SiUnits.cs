@@ -170,13 +170,13 @@ namespace WELRORA.UtilsManaged
         /// </summary>
         public static EnTemperatureUnit s2TemperatureUnit(string s)
         {
-            string str = s.ToUpper();
+            string upperCase = s.ToUpper();
             EnTemperatureUnit parsedTemperatureUnit;
             if (Enum.TryParse(s, out parsedTemperatureUnit))
             {
                 return parsedTemperatureUnit;
             }
-            return str.Equals("F") ? EnTemperatureUnit.degreesF : EnTemperatureUnit.degreesC; //°C is the default
+            return upperCase.Equals("F") ? EnTemperatureUnit.degreesF : EnTemperatureUnit.degreesC; //°C is the default
         }
     }
 

@@ -18,12 +18,12 @@ namespace WELRORA.UtilsManaged
                 var rem = lookupTable [crc & 0xF];
                 // The mask clears the top four bits after the shift.
                 crc = ( ushort ) ( ( crc >> 4 ) & 0x0FFF );
-                var tmp = bytes [i];
-                crc = ( ushort ) ( crc ^ rem ^ lookupTable [tmp & 0xF] );
+                var dataByte = bytes [i];
+                crc = ( ushort ) ( crc ^ rem ^ lookupTable [dataByte & 0xF] );
 
                 rem = lookupTable [crc & 0xF];
                 crc = ( ushort ) ( ( crc >> 4 ) & 0x0FFF );
-                crc = ( ushort ) ( crc ^ rem ^ lookupTable [ ( tmp >> 4 ) & 0xF] );
+                crc = ( ushort ) ( crc ^ rem ^ lookupTable [ ( dataByte >> 4 ) & 0xF] );
             }
             return crc;
         }

@@ -139,11 +139,11 @@ namespace WELRORA.UtilsManaged
             }
 
             // The value must be a boxed int; any other type throws InvalidCastException.
-            var s16 = (int)value;
+            var version = (int)value;
 
             // The high part is major and the low byte is minor: 515 gives "2.3", because 515 / 256
             // = 2 and 515 % 256 = 3.
-            return $"{s16 / 256}.{s16 % 256}";
+            return $"{version / 256}.{version % 256}";
         }
 
         /// <summary>
@@ -261,9 +261,9 @@ namespace WELRORA.UtilsManaged
             if (valDouble == 0)
                 return "∞";
 
-            var str = parameter as string;
+            var format = parameter as string;
             // The parameter is the format string: 0.5 with "{0:F1}" gives "2.0" in en-US.
-            return string.Format(culture, str, 1.0 / valDouble);
+            return string.Format(culture, format, 1.0 / valDouble);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
@@ -679,12 +679,12 @@ namespace WELRORA.UtilsManaged
             if (value == null)
                 return Binding.DoNothing;
 
-            var str = parameter as string;
-            if (str != null)
+            var format = parameter as string;
+            if (format != null)
             {
                 // gf/µm is the reciprocal of µm/gf. A source value of zero gives positive
                 // infinity, formatted with the culture's infinity symbol.
-                return string.Format(culture, str, 1.0 / (this.factor * (double)value));
+                return string.Format(culture, format, 1.0 / (this.factor * (double)value));
             }
 
             return (1.0 / (this.factor * (double)value)).ToString(culture);

@@ -244,14 +244,14 @@ namespace WELRORA.UtilsManaged
             XmlUtils.XmlWriteWithTypeInfoFile(file, "Root", obj as IXmlSerializable);
 
             // now, read this file
-            var obj2 = new T();
+            var readBack = new T();
             using (XmlReader reader = XmlReader.Create(file))
             {
-                (obj2 as IXmlSerializable).ReadXml(reader);
+                (readBack as IXmlSerializable).ReadXml(reader);
             }
 
             // check results
-            bool result = obj.Equals(obj2);
+            bool result = obj.Equals(readBack);
             // delete the temporary file
             File.Delete(file);
 
@@ -514,8 +514,7 @@ namespace WELRORA.UtilsManaged
             // if xml file cannot be read, try to fix by finding a bk file
             if (File.Exists(bkXmlFile))
             {
-                var obj2 = XmlRead<T>(bkXmlFile);
-                return obj2;
+                return XmlRead<T>(bkXmlFile);
             }
 
             // we have to return something, so return default construct
