@@ -425,8 +425,7 @@ namespace WELRORA.CoreCondorSigma
                 return null;
             }
 
-            var result = cameraList.FirstOrDefault(c => c.GetSerialNumber() == serialNumber);
-            return result;
+            return cameraList.FirstOrDefault(c => c.GetSerialNumber() == serialNumber);
         }
 
         internal bool CameraPresent(string cameraSerialNumber)

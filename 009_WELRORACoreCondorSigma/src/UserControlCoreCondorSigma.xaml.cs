@@ -325,12 +325,12 @@ namespace WELRORA.CoreCondorSigma
                     var joysticks = coreCondorSigma.JoystickParametersList;
                     if (joysticks != null)
                     {
-                        foreach (var item1 in joysticks)
+                        foreach (var joystick in joysticks)
                         {
                             // The Send button's Tag holds the same instance the editor works on.
                             // Send therefore transmits whatever was edited there, not the entry in
                             // JoystickParametersList.
-                            JoystickParameters item = item1.Clone() as JoystickParameters;
+                            JoystickParameters item = joystick.Clone() as JoystickParameters;
                             var stackPanel = new StackPanel();
                             stackPanel.Children.Add(item.getUiElementEditProperies());
                             Button button = new Button { Content = "Send", Tag = item };

@@ -1562,22 +1562,22 @@ namespace WELRORA.CoreCondorSigmaSimulator
 
 			// Same rules as the single-output query. The 14 values go out in this order: six
 			// position flags, head clamp, tool clamp, then the six detect inputs.
-			bool value0 = this.PositionCurrentSensor == 0;
-			bool value1 = this.PositionCurrentSensor == 1;
-			bool value2 = this.PositionCurrentSensor == 2;
-			bool value3 = this.PositionCurrentSensor == 3;
-			bool value4 = this.PositionCurrentSensor == 4;
-			bool value5 = this.PositionCurrentSensor == 5;
-			bool value6 = this.headRotationClamp;
-			bool value7 = this.ToolClamped;
-			bool value8 = Math.Abs(this.PositionInDegrees) < 0.1;
-			bool value9 = Math.Abs(this.PositionInDegrees) < 0.1;
-			bool value10 = Math.Abs(this.PositionInDegrees) < 0.1;
-			bool value11 = Math.Abs(this.PositionInDegrees) < 0.1;
-			bool value12 = Math.Abs(this.PositionInDegrees) < 0.1;
-			bool value13 = Math.Abs(this.PositionInDegrees) < 0.1;
+			bool headPositionOpto0 = this.PositionCurrentSensor == 0;
+			bool headPositionOpto1 = this.PositionCurrentSensor == 1;
+			bool headPositionOpto2 = this.PositionCurrentSensor == 2;
+			bool headPositionOpto3 = this.PositionCurrentSensor == 3;
+			bool headPositionOpto4 = this.PositionCurrentSensor == 4;
+			bool headPositionOpto5 = this.PositionCurrentSensor == 5;
+			bool headRotationClampOpto = this.headRotationClamp;
+			bool shearheightClampOpto = this.ToolClamped;
+			bool paxisHomingOpto0 = Math.Abs(this.PositionInDegrees) < 0.1;
+			bool paxisHomingOpto1 = Math.Abs(this.PositionInDegrees) < 0.1;
+			bool paxisHomingOpto2 = Math.Abs(this.PositionInDegrees) < 0.1;
+			bool paxisHomingOpto3 = Math.Abs(this.PositionInDegrees) < 0.1;
+			bool paxisHomingOpto4 = Math.Abs(this.PositionInDegrees) < 0.1;
+			bool paxisHomingOpto5 = Math.Abs(this.PositionInDegrees) < 0.1;
 
-			this.SendMUEventSensorOutput_AllDigital(value0, value1, value2, value3, value4, value5, value6, value7, value8, value9, value10, value11, value12, value13);
+			this.SendMUEventSensorOutput_AllDigital(headPositionOpto0, headPositionOpto1, headPositionOpto2, headPositionOpto3, headPositionOpto4, headPositionOpto5, headRotationClampOpto, shearheightClampOpto, paxisHomingOpto0, paxisHomingOpto1, paxisHomingOpto2, paxisHomingOpto3, paxisHomingOpto4, paxisHomingOpto5);
 		}
 
 		void HandleGetShearHeightClampEncoderCounter()
@@ -2327,30 +2327,30 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			this.SendData(bytes);
 		}
 
-		void SendMUEventSensorOutput_AllDigital(bool value0, bool value1, bool value2, bool value3, bool value4, bool value5, bool value6, bool value7, bool value8, bool value9, bool value10, bool value11, bool value12, bool value13)
+		void SendMUEventSensorOutput_AllDigital(bool headPositionOpto0, bool headPositionOpto1, bool headPositionOpto2, bool headPositionOpto3, bool headPositionOpto4, bool headPositionOpto5, bool headRotationClampOpto, bool shearheightClampOpto, bool paxisHomingOpto0, bool paxisHomingOpto1, bool paxisHomingOpto2, bool paxisHomingOpto3, bool paxisHomingOpto4, bool paxisHomingOpto5)
 		{
-			this.LogSend(Utils45.GetNameOfCallingFunction() + "(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}", value0, value1, value2, value3, value4, value5, value6, value7, value8, value9, value10, value11, value12, value13) + ")");
+			this.LogSend(Utils45.GetNameOfCallingFunction() + "(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}", headPositionOpto0, headPositionOpto1, headPositionOpto2, headPositionOpto3, headPositionOpto4, headPositionOpto5, headRotationClampOpto, shearheightClampOpto, paxisHomingOpto0, paxisHomingOpto1, paxisHomingOpto2, paxisHomingOpto3, paxisHomingOpto4, paxisHomingOpto5) + ")");
 
 			List<byte> bytes = new List<byte>
 			{
 				100,
 				(byte)eventGroupMU.SensorOutput_AllDigital
 			};
-			bytes.AddRange(TesterBitConverter.GetBytes(value0));
-			bytes.AddRange(TesterBitConverter.GetBytes(value1));
-			bytes.AddRange(TesterBitConverter.GetBytes(value2));
-			bytes.AddRange(TesterBitConverter.GetBytes(value3));
-			bytes.AddRange(TesterBitConverter.GetBytes(value4));
-			bytes.AddRange(TesterBitConverter.GetBytes(value5));
-			bytes.AddRange(TesterBitConverter.GetBytes(value6));
-			bytes.AddRange(TesterBitConverter.GetBytes(value7));
-			bytes.AddRange(TesterBitConverter.GetBytes(value8));
-			bytes.AddRange(TesterBitConverter.GetBytes(value9));
+			bytes.AddRange(TesterBitConverter.GetBytes(headPositionOpto0));
+			bytes.AddRange(TesterBitConverter.GetBytes(headPositionOpto1));
+			bytes.AddRange(TesterBitConverter.GetBytes(headPositionOpto2));
+			bytes.AddRange(TesterBitConverter.GetBytes(headPositionOpto3));
+			bytes.AddRange(TesterBitConverter.GetBytes(headPositionOpto4));
+			bytes.AddRange(TesterBitConverter.GetBytes(headPositionOpto5));
+			bytes.AddRange(TesterBitConverter.GetBytes(headRotationClampOpto));
+			bytes.AddRange(TesterBitConverter.GetBytes(shearheightClampOpto));
+			bytes.AddRange(TesterBitConverter.GetBytes(paxisHomingOpto0));
+			bytes.AddRange(TesterBitConverter.GetBytes(paxisHomingOpto1));
 
-			bytes.AddRange(TesterBitConverter.GetBytes(value10));
-			bytes.AddRange(TesterBitConverter.GetBytes(value11));
-			bytes.AddRange(TesterBitConverter.GetBytes(value12));
-			bytes.AddRange(TesterBitConverter.GetBytes(value13));
+			bytes.AddRange(TesterBitConverter.GetBytes(paxisHomingOpto2));
+			bytes.AddRange(TesterBitConverter.GetBytes(paxisHomingOpto3));
+			bytes.AddRange(TesterBitConverter.GetBytes(paxisHomingOpto4));
+			bytes.AddRange(TesterBitConverter.GetBytes(paxisHomingOpto5));
 
 			this.SendData(bytes);
 		}
