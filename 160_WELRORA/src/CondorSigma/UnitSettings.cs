@@ -579,8 +579,7 @@ namespace WELRORA.CondorSigma
                         }
                         break;
                     case XmlNodeType.EndElement:
-                        string temporary = reader.Name;
-                        if (temporary == UnitSettings.GenericRootElementName)
+                        if (reader.Name == UnitSettings.GenericRootElementName)
                         {
                             return;
                         }

@@ -104,8 +104,7 @@ namespace WELRORA.CondorSigma
             // and a new null replaces a non-null value.
             set
             {
-                byte[] array = value;
-                if (array == null)
+                if (value == null)
                 {
                     if (this._password == null)
                     {
@@ -114,7 +113,7 @@ namespace WELRORA.CondorSigma
                 }
                 else
                 {
-                    if (this._password != null && array.SequenceEqual(this._password))
+                    if (this._password != null && value.SequenceEqual(this._password))
                     {
                         return;
                     }
@@ -444,8 +443,7 @@ namespace WELRORA.CondorSigma
                         }
                         break;
                     case XmlNodeType.EndElement:
-                        string temporary = reader.Name;
-                        if (temporary == User.GenericRootElementName)
+                        if (reader.Name == User.GenericRootElementName)
                         {
                             return;
                         }

@@ -38,8 +38,8 @@ namespace WELRORA.SharedClasses.SharedClassesConverters
                 {
                     type = (TestResultType)values[1];
                     // We must have correct unit, and correct value display.
-                    UtilsUnitPresets.TestResultType2Strings(type, out var format, out var culture1, out var factor);
-                    return UtilsManaged.FormattingConverterHelper.Convert((double)values[0], targetType, format, culture1, factor);
+                    UtilsUnitPresets.TestResultType2Strings(type, out var format, out var presetCulture, out var factor);
+                    return UtilsManaged.FormattingConverterHelper.Convert((double)values[0], targetType, format, presetCulture, factor);
                 }
                 catch (Exception ex) { Utils.HandleException(ex, false); }
             }
@@ -54,9 +54,9 @@ namespace WELRORA.SharedClasses.SharedClassesConverters
             {
                 string tobecleed = (string)value;
 
-                UtilsUnitPresets.TestResultType2Strings(type, out var format, out var culture1, out var factor);
+                UtilsUnitPresets.TestResultType2Strings(type, out var format, out var presetCulture, out var factor);
                 // We must have correct unit, and correct value display.
-                ret[0] = UtilsManaged.FormattingConverterHelper.ConvertBack(tobecleed, targetTypes[0], format, culture1, factor);
+                ret[0] = UtilsManaged.FormattingConverterHelper.ConvertBack(tobecleed, targetTypes[0], format, presetCulture, factor);
                 // Returns the remembered type so the second binding receives it unchanged.
                 ret[1] = type;
                 return ret;

@@ -164,8 +164,7 @@ namespace WELRORA.SharedClasses.Users
         /// <returns>A string representation of this instance.</returns>
         public override string ToString()
         {
-            string str = this.UCName + " " + this.UAName + " " + this.UAText + " " + this.UAVisibility.ToString() + " " + this.UAEnabled;
-            return str;
+            return this.UCName + " " + this.UAName + " " + this.UAText + " " + this.UAVisibility.ToString() + " " + this.UAEnabled;
         }
         
         /// <summary>

@@ -101,13 +101,13 @@ namespace WELRORA.SharedClasses.AOIOverView.Views
         {
             Utils45.OperatorLogSend(this);
 
-            var vm1 = this.DataContext as ViewModelAOIOverView;
+            var viewModel = this.DataContext as ViewModelAOIOverView;
             
             try
             {
                 // The image is saved at 100 percent zoom, whatever zoom the user has set.
-                vm1?.Zoom100Percent();
-                vm1?.SaveControlAsImage(viewBox);
+                viewModel?.Zoom100Percent();
+                viewModel?.SaveControlAsImage(viewBox);
             }
             catch (System.Exception exc)
             {
@@ -116,7 +116,7 @@ namespace WELRORA.SharedClasses.AOIOverView.Views
             finally
             {
                 // Runs in finally so the user's zoom comes back even if saving throws.
-                vm1?.RestoreZoomFactor();
+                viewModel?.RestoreZoomFactor();
             }
         }
     }
