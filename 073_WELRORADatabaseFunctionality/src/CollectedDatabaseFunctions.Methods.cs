@@ -459,8 +459,7 @@ namespace WELRORA.DatabaseFunctionality
 
             lock (syncObject)
             {
-                var rcod = _dataContext.RCOD_Resultcodes.Where(rcode => rcode.RCOD_ResultcodeGroupNr == groupnr && rcode.RCOD_ResultcodeNr == codenr).FirstOrDefault();
-                return rcod;
+                return _dataContext.RCOD_Resultcodes.Where(rcode => rcode.RCOD_ResultcodeGroupNr == groupnr && rcode.RCOD_ResultcodeNr == codenr).FirstOrDefault();
             }
         }
 
@@ -620,8 +619,7 @@ namespace WELRORA.DatabaseFunctionality
 
             lock (syncObject)
             {
-                var rcgr = _dataContext.RCGR_ResultcodeGroups.Where(rcgr => rcgr.RCGR_ResultcodeGroupNr == groupnr).FirstOrDefault();
-                return rcgr;
+                return _dataContext.RCGR_ResultcodeGroups.Where(rcgr => rcgr.RCGR_ResultcodeGroupNr == groupnr).FirstOrDefault();
             }
         }
         #endregion

@@ -135,12 +135,12 @@ namespace WELRORA.xuEye
 			}
 			else
 			{
-				DimmerWithPCA9633LedDriver dimmerWithPCA9633LedDriver2 = this.dimmer;
-				if (dimmerWithPCA9633LedDriver2 == null)
+				DimmerWithPCA9633LedDriver dimmerWithPCA9633LedDriver = this.dimmer;
+				if (dimmerWithPCA9633LedDriver == null)
 				{
 					return;
 				}
-				dimmerWithPCA9633LedDriver2.Dim(this.channel, this.CalibrationFactor * factor);
+				dimmerWithPCA9633LedDriver.Dim(this.channel, this.CalibrationFactor * factor);
 				return;
 			}
 		}
@@ -190,7 +190,7 @@ namespace WELRORA.xuEye
 		/// <summary>
 		/// New lights start at 0.9 instead of full intensity.
 		/// </summary>
-		private double _calibrationFactor = 0.9;
+		private double _calibrationFactor = lightIntensityLimitNewLights;
 		
 		internal const double MaxLightIntensity = 1.0;
 		

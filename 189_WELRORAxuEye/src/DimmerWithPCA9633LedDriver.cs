@@ -37,23 +37,23 @@ namespace WELRORA.xuEye
 		/// </summary>
 		private static bool HasDevice(II2CService i2CService, int addressDevice)
 		{
-			bool flag = false;
+			bool deviceFound = false;
 			try
 			{
 				i2CService.Write(addressDevice, registerAddressCheckDimmability, new byte[] { 170 });
-				flag = i2CService.Read(addressDevice, registerAddressCheckDimmability)[0] == 170;
+				deviceFound = i2CService.Read(addressDevice, registerAddressCheckDimmability)[0] == 170;
 			}
 			catch (StatusErrorException ex) when (ex.Status == Status.IoRequestFailed)
 			{
 				Utils.HandleExpectedException(ex, false, false);
 			}
-			catch (StatusErrorException ex2)
+			catch (StatusErrorException ex)
 			{
-				Utils.HandleException(ex2, false);
+				Utils.HandleException(ex, false);
 			}
 			// The "not available" suffix is printed even when the result is true.
-			Trace.WriteLine(string.Format("{0}.HasDevice({1}) = {2} (I²C device not available)", typeof(DimmerWithPCA9633LedDriver).Name, addressDevice, flag));
-			return flag;
+			Trace.WriteLine(string.Format("{0}.HasDevice({1}) = {2} (I²C device not available)", typeof(DimmerWithPCA9633LedDriver).Name, addressDevice, deviceFound));
+			return deviceFound;
 		}
 
 		/// <summary>
@@ -72,24 +72,24 @@ namespace WELRORA.xuEye
 		{
 			if (channel == 0)
 			{
-				return 2;
+				return registerAddressDimmerDome;
 			}
 			if (channel != 1)
 			{
 				// Only channels 0 and 1 exist.
 				throw new ArgumentException(string.Format("{0} = {1}", "channel", channel));
 			}
-			return 3;
+			return registerAddressDimmerCoaxial;
 		}
 
 		public void Dim(int channel, double factor)
 		{
 			Utils45.LogFunctionCall(string.Format(CultureInfo.InvariantCulture, "{0}: {1}, {2}: {3:F3}", new object[] { "channel", channel, "factor", factor }), "Dim");
 			// Maps 0..1 to a byte with clamping. For example, 0.45 gives 115, and 1.2 gives 255.
-			int num = (int)Math.Round(factor * 255.0);
-			num = Math.Max(0, num);
-			num = Math.Min(num, byte.MaxValue);
-			this.iI2CService.Write(this.addressDevice, DimmerWithPCA9633LedDriver.ChannelToRegisterAddress(channel), new byte[] { (byte)num });
+			int brightness = (int)Math.Round(factor * 255.0);
+			brightness = Math.Max(0, brightness);
+			brightness = Math.Min(brightness, byte.MaxValue);
+			this.iI2CService.Write(this.addressDevice, DimmerWithPCA9633LedDriver.ChannelToRegisterAddress(channel), new byte[] { (byte)brightness });
 		}
 
 		private const int registerAddressDimmerDome = 2;

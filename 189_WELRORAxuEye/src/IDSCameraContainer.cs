@@ -81,12 +81,12 @@ namespace WELRORA.xuEye
 		{
 			try
 			{
-				Version value;
-				uEye.Info.System.GetApiVersion(out value);
-				IDSCameraContainer.LogReceive(string.Format("uEye.Info.System.GetApiVersion({0})", value));
-				IDSCameraContainer.ApiVersion = value;
+				Version apiVersion;
+				uEye.Info.System.GetApiVersion(out apiVersion);
+				IDSCameraContainer.LogReceive(string.Format("uEye.Info.System.GetApiVersion({0})", apiVersion));
+				IDSCameraContainer.ApiVersion = apiVersion;
 				// A driver below 4.90 is only reported. The container still loads.
-				if (value < IDSCameraContainer.minimalVersionDriver)
+				if (apiVersion < IDSCameraContainer.minimalVersionDriver)
 				{
 					Utils.ReportError(new uEyeCameraException(string.Format("Please update the driver for the IDS camera to version {0}", IDSCameraContainer.minimalVersionDriver), ApplicationErrors.UpdateDriver));
 				}
@@ -189,15 +189,15 @@ namespace WELRORA.xuEye
 		
 		private static List<uEyeCamera> GetRemovedCameras(IEnumerable<uEyeCamera> camerasBeforeRemove, IEnumerable<uEyeCamera> camerasAfterRemove)
 		{
-			List<uEyeCamera> list = new List<uEyeCamera>();
+			List<uEyeCamera> removedCameras = new List<uEyeCamera>();
 			foreach (uEyeCamera ueyeCamera in camerasBeforeRemove)
 			{
 				if (!IDSCameraContainer.Contains(camerasAfterRemove, ueyeCamera.SerialNumber))
 				{
-					list.Add(ueyeCamera);
+					removedCameras.Add(ueyeCamera);
 				}
 			}
-			return list;
+			return removedCameras;
 		}
 
 		
@@ -210,15 +210,15 @@ namespace WELRORA.xuEye
 			{
 				return new List<uEyeCamera>(camerasAfterAdd);
 			}
-			List<uEyeCamera> list = new List<uEyeCamera>();
+			List<uEyeCamera> addedCameras = new List<uEyeCamera>();
 			foreach (uEyeCamera ueyeCamera in camerasAfterAdd)
 			{
 				if (!IDSCameraContainer.Contains(camerasBeforeAdd, ueyeCamera.SerialNumber))
 				{
-					list.Add(ueyeCamera);
+					addedCameras.Add(ueyeCamera);
 				}
 			}
-			return list;
+			return addedCameras;
 		}
 
 		
@@ -259,12 +259,12 @@ namespace WELRORA.xuEye
 			int numDevices;
 			uEye.Info.Camera.GetNumberOfDevices(out numDevices);
 			IDSCameraContainer.LogReceive(string.Format("uEye.Info.Camera.GetNumberOfDevices({0})", numDevices));
-			CameraInformation[] array;
-			uEye.Info.Camera.GetCameraList(out array);
-			if (array != null)
+			CameraInformation[] cameraList;
+			uEye.Info.Camera.GetCameraList(out cameraList);
+			if (cameraList != null)
 			{
-				IDSCameraContainer.LogReceive(string.Format("uEye.Info.Camera.GetCameraList({0})", array.Length));
-				if (array.Length == 0)
+				IDSCameraContainer.LogReceive(string.Format("uEye.Info.Camera.GetCameraList({0})", cameraList.Length));
+				if (cameraList.Length == 0)
 				{
 					return null;
 				}
@@ -274,11 +274,10 @@ namespace WELRORA.xuEye
 				IDSCameraContainer.LogReceive("uEye.Info.Camera.GetCameraList(null)");
 				return null;
 			}
-			List<uEyeCamera> list = new List<uEyeCamera>();
-			CameraInformation[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			List<uEyeCamera> cameras = new List<uEyeCamera>();
+			for (int i = 0; i < cameraList.Length; i++)
 			{
-				CameraInformation cameraInformation = array2[i];
+				CameraInformation cameraInformation = cameraList[i];
 				Trace.WriteLine(IDSCameraContainer.CameraInformation2a(cameraInformation));
 				DeviceInformation deviceInformation;
 				// This call is made only for the log. Its result is not used to build the camera.
@@ -290,18 +289,18 @@ namespace WELRORA.xuEye
 					"deviceInformation",
 					IDSCameraContainer.DeviceInformation2a(deviceInformation)
 				}));
-				list.Add(new uEyeCamera(cameraInformation.DeviceID)
+				cameras.Add(new uEyeCamera(cameraInformation.DeviceID)
 				{
 					SerialNumber = cameraInformation.SerialNumber
 				});
 			}
 			// nrOfCameras is updated only when at least one camera exists, so it keeps its old
 			// count after all cameras are gone.
-			if (!Utils.IsNullOrEmpty<uEyeCamera>(list))
+			if (!Utils.IsNullOrEmpty<uEyeCamera>(cameras))
 			{
-				uEyeCamera.nrOfCameras = list.Count;
+				uEyeCamera.nrOfCameras = cameras.Count;
 			}
-			return list;
+			return cameras;
 		}
 
 		
