@@ -252,7 +252,7 @@ namespace WELRORA.Halcon.VersionIndependent
                 // Rebuilds the name list from the current dictionary first, so the selection below
                 // points at an entry that really is in the list.
                 this.SetDictionary(this.ShapeModelDictionary);
-                bool flag = false;
+                bool matchFound = false;
 
                 // Matching is by byte content, not reference. When several entries hold the same
                 // bytes, the last one found stays selected.
@@ -261,13 +261,13 @@ namespace WELRORA.Halcon.VersionIndependent
                     if (kvp.Value != null && kvp.Value.SequenceEqual(shapemodel))
                     {
                         this.SelectedName = this.TeachedShapeModelsNameCollection.Where(n => n == kvp.Key).FirstOrDefault();
-                        flag = true;
+                        matchFound = true;
                     }
                 }
 
                 // When no stored model has these bytes, the given name is selected even though it
                 // may not be in the list.
-                if (!flag)
+                if (!matchFound)
                 {
                     this.SelectedName = name;
                 }

@@ -22,8 +22,7 @@ namespace WELRORA.Lib
 		/// </summary>
 		public static Dictionary<EnError, ErrorMsgHandlingInfo> GetDefaultErrorMsgHandlingInfo()
 		{
-			Dictionary<EnError, ErrorMsgHandlingInfo> errorMsgHandlingInfo = new Dictionary<EnError, ErrorMsgHandlingInfo>();
-			return errorMsgHandlingInfo;
+			return new Dictionary<EnError, ErrorMsgHandlingInfo>();
 		}
 	}
     [System.Serializable]

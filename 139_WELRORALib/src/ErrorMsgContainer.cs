@@ -166,8 +166,7 @@ namespace WELRORA.Lib
             {
                 if (index < errors.Count) 
                 { 
-                    var errorMsgExtended = errors[index];
-                    return errorMsgExtended; 
+                    return errors[index]; 
                 }
                 return null; 
             }

@@ -10,8 +10,7 @@ public static class CalculateMoveHelpersForAutomationEntries
         if (poswithisrelative == null)
             return null;
 
-        PositionWithIsRelative positionWithIsRelative = new PositionWithIsRelative(poswithisrelative);
-        return positionWithIsRelative;
+        return new PositionWithIsRelative(poswithisrelative);
     }
 
     public static PositionWithIsRelative CalculateMovementPosition(PositionWithIsRelative curpos, PositionWithIsRelative movepos, FiducialPosition fiducialposition, Position calculatedoffset)

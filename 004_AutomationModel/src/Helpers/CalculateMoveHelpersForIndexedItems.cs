@@ -209,14 +209,14 @@ public static class CalculateMoveHelpersForIndexedItems
                                 {
                                     for (int i = currentindex - 1; i >= 0; i--)
                                     {
-                                        var item1 = containeritems[i];
-                                        if (item1 != null && item1 is not IndexedAutomationEntryContainer)
+                                        var previousItem = containeritems[i];
+                                        if (previousItem != null && previousItem is not IndexedAutomationEntryContainer)
                                         {
-                                            result = CalculatePositionFromIndexedItem(item1, result, ignorefiducials);
+                                            result = CalculatePositionFromIndexedItem(previousItem, result, ignorefiducials);
                                             if (result.IsChanged)
                                             {
-                                                if (item1.Item is IAutomationEntryWithPosition toword1)
-                                                    if (toword1.CanCalculatePosition())
+                                                if (previousItem.Item is IAutomationEntryWithPosition previousEntry)
+                                                    if (previousEntry.CanCalculatePosition())
                                                         break;
                                             }
                                         }

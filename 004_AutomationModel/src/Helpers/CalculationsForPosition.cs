@@ -168,8 +168,7 @@ namespace AutomationModel.Helpers
                 }
                 else return 3 * Math.PI / 2.0;
             }
-            var a = Math.Atan2(vector.y, vector.x);
-            return a;
+            return Math.Atan2(vector.y, vector.x);
         }
 
         /// <summary>

@@ -167,9 +167,9 @@ namespace AutomationModel.Models
             {
                 // celltype needs a parameterless constructor; a type that is not a SlotModel gives
                 // null and the exception below.
-                SlotModel obj = Activator.CreateInstance(celltype) as SlotModel;
+                SlotModel prototype = Activator.CreateInstance(celltype) as SlotModel;
 
-                if (obj != null)
+                if (prototype != null)
                 {
                     for (int i = (!oppositeRows ? 0 : rows - 1);
                     (!oppositeRows ? i < rows : i >= 0);
@@ -181,7 +181,7 @@ namespace AutomationModel.Models
                         {
                            // Every cell is a clone of one prototype; the prototype itself is never
                            // added.
-                           SlotModel tmp = obj.Clone();
+                           SlotModel tmp = prototype.Clone();
 
                             tmp.Set(i, j, this);
                             // Only this branch copies MatrixName to the children.

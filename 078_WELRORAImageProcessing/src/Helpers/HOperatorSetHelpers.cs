@@ -436,9 +436,9 @@ namespace WELRORA.ImageProcessing.Helpers
             return objCount;
         }
 
-        public static HTuple CreateDeepOcr(string value1, string value2)
+        public static HTuple CreateDeepOcr(string genParamName, string genParamValue)
         {
-            HOperatorSet.CreateDeepOcr(value1, value2, out var createdOcrHandle);
+            HOperatorSet.CreateDeepOcr(genParamName, genParamValue, out var createdOcrHandle);
             return createdOcrHandle;
         }
 

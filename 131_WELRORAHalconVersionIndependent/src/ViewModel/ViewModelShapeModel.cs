@@ -286,8 +286,8 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModel
                 string[] stringarr = new string[enarray.Length];
                 for (int i = 0; i < enarray.Length; i++)
                 {
-                    object obj = enarray.GetValue(i);
-                    stringarr[i] = EnumUtils.stringValueOf((ENContrasts)obj);
+                    object contrast = enarray.GetValue(i);
+                    stringarr[i] = EnumUtils.stringValueOf((ENContrasts)contrast);
                 }
                 return stringarr;
 
@@ -623,8 +623,8 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModel
                 string[] stringarr = new string[enarray.Length];
                 for (int i = 0; i < enarray.Length; i++)
                 {
-                    object obj = enarray.GetValue(i);
-                    stringarr[i] = EnumUtils.stringValueOf((ENAutoContrasts)obj);
+                    object autoContrast = enarray.GetValue(i);
+                    stringarr[i] = EnumUtils.stringValueOf((ENAutoContrasts)autoContrast);
                 }
                 return stringarr;
             }

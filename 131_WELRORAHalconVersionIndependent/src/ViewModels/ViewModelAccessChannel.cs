@@ -42,9 +42,9 @@ namespace WELRORA.Halcon.VersionIndependent.ViewModels
 
                     // The channel number is set to -1 and then back, so the command drops its
                     // cached image for the new colour space.
-                    var temp = AccessChannelCommand.ChannelNr;
+                    var channelNr = AccessChannelCommand.ChannelNr;
                     AccessChannelCommand.ChannelNr = -1; // reset to delete the hobject ! 
-                    AccessChannelCommand.ChannelNr = temp;
+                    AccessChannelCommand.ChannelNr = channelNr;
 
                 }
             }

@@ -69,9 +69,9 @@ namespace VFUWpfDemoApp
         {
             try
             {
-                string text1;
-                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank1, out text1);
-                textBox_UserString1.Text = text1;
+                string userString;
+                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank1, out userString);
+                textBox_UserString1.Text = userString;
             }
             catch (Exception ex)
             {
@@ -84,9 +84,9 @@ namespace VFUWpfDemoApp
         {
             try
             {
-                string text2;
-                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank2, out text2);
-                textBox_UserString2.Text = text2;
+                string userString;
+                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank2, out userString);
+                textBox_UserString2.Text = userString;
             }
             catch (Exception ex)
             {
@@ -99,9 +99,9 @@ namespace VFUWpfDemoApp
         {
             try
             {
-                string text3;
-                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank3, out text3);
-                textBox_UserString3.Text = text3;
+                string userString;
+                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank3, out userString);
+                textBox_UserString3.Text = userString;
             }
             catch (Exception ex)
             {
@@ -114,9 +114,9 @@ namespace VFUWpfDemoApp
         {
             try
             {
-                string text4;
-                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank4, out text4);
-                textBox_UserString4.Text = text4;
+                string userString;
+                m_cameraWindow.m_vfuCameraObject.UserFlashGet(UserFlashBank.Bank4, out userString);
+                textBox_UserString4.Text = userString;
             }
             catch (Exception ex)
             {
@@ -200,9 +200,9 @@ namespace VFUWpfDemoApp
         {
             try
             {
-                string text1;
-                m_cameraWindow.m_vfuCameraObject.CameraNameGet(out text1);
-                textBox_CameraName.Text = text1;
+                string cameraName;
+                m_cameraWindow.m_vfuCameraObject.CameraNameGet(out cameraName);
+                textBox_CameraName.Text = cameraName;
             }
             catch (Exception ex)
             {

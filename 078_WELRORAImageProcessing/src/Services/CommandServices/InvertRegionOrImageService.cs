@@ -28,16 +28,16 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 			// commands.
 			if (command.Image)
 			{
-				using (var temp1 = HOperatorSetHelpers.InvertImage(processdata.ReducedProcessedImage))
+				using (var invertedImage = HOperatorSetHelpers.InvertImage(processdata.ReducedProcessedImage))
 				{
 					// The new image is assigned before the using block disposes the temporary;
 					// this depends on the property setter keeping its own copy.
-					processdata.ReducedProcessedImage = temp1;
+					processdata.ReducedProcessedImage = invertedImage;
 				}
 
-				using (var temp1 = HOperatorSetHelpers.InvertImage(processdata.UnreducedProcessedImage))
+				using (var invertedImage = HOperatorSetHelpers.InvertImage(processdata.UnreducedProcessedImage))
 				{
-					processdata.UnreducedProcessedImage = temp1;
+					processdata.UnreducedProcessedImage = invertedImage;
 				}
 			}
 			else
@@ -47,7 +47,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 				if (!HalconHelperMethods.IsRegionEmptyCheck(processdata.InputRegion))
 				{
 					// The region inversion is the image domain minus the current input region.
-					using (var temp2 = HOperatorSetHelpers.Difference(processdata.UnreducedProcessedImage, processdata.InputRegion))
+					using (var invertedRegion = HOperatorSetHelpers.Difference(processdata.UnreducedProcessedImage, processdata.InputRegion))
 					{
 						// With a remembered region, the inverted region is also clipped to the
 						// most recently remembered one, as long as that region is not empty.
@@ -58,7 +58,7 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 								var lastRGns = processdata.RememberedRegions.LastOrDefault()?.Region;
 								if (!HalconHelperMethods.IsRegionEmptyCheck(lastRGns))
 								{
-									using (var intersection = HOperatorSetHelpers.Intersection(lastRGns, temp2))
+									using (var intersection = HOperatorSetHelpers.Intersection(lastRGns, invertedRegion))
 									{
 										processdata.InputRegion = intersection;
 										return;
@@ -66,14 +66,14 @@ namespace WELRORA.ImageProcessing.Services.CommandServices
 								}
 								// If there are no remembered regions or the last one is empty, the
 								// plain inverted region is used.
-								processdata.InputRegion = temp2;
+								processdata.InputRegion = invertedRegion;
 								return;
 							}
 
-							processdata.InputRegion = temp2;
+							processdata.InputRegion = invertedRegion;
 							return;
 						}
-						processdata.InputRegion = temp2;
+						processdata.InputRegion = invertedRegion;
 					}
 				}
 			}

@@ -219,20 +219,20 @@ namespace WELRORA.vEye_v1_1
 			// read UserStrings from flash
 			try
 			{
-				camera.UserFlashGet(UserFlashBank.Bank0, out var s0);
-				UserString1 = s0;
-				camera.UserFlashGet(UserFlashBank.Bank1, out var s1);
-				UserString2 = s1;
-				camera.UserFlashGet(UserFlashBank.Bank2, out var s2);
-				UserString3 = s2;
+				camera.UserFlashGet(UserFlashBank.Bank0, out var bank0Text);
+				UserString1 = bank0Text;
+				camera.UserFlashGet(UserFlashBank.Bank1, out var bank1Text);
+				UserString2 = bank1Text;
+				camera.UserFlashGet(UserFlashBank.Bank2, out var bank2Text);
+				UserString3 = bank2Text;
 
 				// read camera parameters
-				cameraParameters = UserFlashGetCheckedWithRetries(UserFlashBank.Bank3, out var s3);
+				cameraParameters = UserFlashGetCheckedWithRetries(UserFlashBank.Bank3, out var bank3Text);
 				var sb = new StringBuilder();
 				sb.AppendLine(explanation);
-				sb.Append(s3);
+				sb.Append(bank3Text);
 				Trace.WriteLine(sb.ToString());
-				UserString4 = s3;
+				UserString4 = bank3Text;
 			}
 			catch (ReadingFlashUnReliableException e)
 			{
@@ -476,9 +476,9 @@ namespace WELRORA.vEye_v1_1
 			string[] oldStrings = null;
 			try
 			{
-				oldStrings = UserFlashGetCheckedWithRetries(bankParameters, out var s0, true);
+				oldStrings = UserFlashGetCheckedWithRetries(bankParameters, out var parametersText, true);
 				cameraParameters = strings.ToArray(); // sets new cameraParameters as well.
-				UserString4 = s0;
+				UserString4 = parametersText;
 			}
 			catch (Exception e)
 			{
@@ -2093,14 +2093,14 @@ namespace WELRORA.vEye_v1_1
 		/// </summary>
 		private string GetSerialNumberWithRetries()
 		{
-			string s;
+			string serialNumber;
 			var retry = 0;
 			while (true)
 			{
 				try
 				{
-					camera.CameraInfoSerialNumberGet(out var s2);
-					s = s2;
+					camera.CameraInfoSerialNumberGet(out var readSerialNumber);
+					serialNumber = readSerialNumber;
 					break;
 				}
 				catch (InternalException e)
@@ -2112,7 +2112,7 @@ namespace WELRORA.vEye_v1_1
 					Thread.Sleep(TimeSpan.FromSeconds(.2));
 				}
 			}
-			return s;
+			return serialNumber;
 		}
 
 		private static string OperationDeviceInfo2a(OperationDeviceInfo operationDeviceInfo)
