@@ -526,17 +526,17 @@ namespace WELRORA.CoreCondorSigma
                 case eventGroupADC.SampleCalibrated:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
-                        uint num = TesterBitConverter.ToUInt32(data, i);
+                        uint sampleIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        double num2 = TesterBitConverter.ToDouble(data, i);
+                        double value = TesterBitConverter.ToDouble(data, i);
                         i += 8;
-                        HandleADCEventSampleCalibrated(channel, num, num2);
+                        HandleADCEventSampleCalibrated(channel, sampleIndex, value);
                         break;
                     }
                 case eventGroupADC.SensorOverloadDetected:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
-                        uint num6 = TesterBitConverter.ToUInt32(data, i);
+                        uint sampleIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
                         int lower_digital_limit = TesterBitConverter.ToInt32(data, i);
                         i += 4;
@@ -544,13 +544,13 @@ namespace WELRORA.CoreCondorSigma
                         i += 4;
                         int overload_value = TesterBitConverter.ToInt32(data, i);
                         i += 4;
-                        HandleADCEventSensorOverloadDetected(channel, num6, lower_digital_limit, upper_digital_limit, overload_value);
+                        HandleADCEventSensorOverloadDetected(channel, sampleIndex, lower_digital_limit, upper_digital_limit, overload_value);
                         break;
                     }
                 case eventGroupADC.SensorOverloadRevoked:
                     {
                         EnumADCChannels channel = (EnumADCChannels)data[i++];
-                        uint num7 = TesterBitConverter.ToUInt32(data, i);
+                        uint sampleIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
                         int lower_digital_limit = TesterBitConverter.ToInt32(data, i);
                         i += 4;
@@ -558,7 +558,7 @@ namespace WELRORA.CoreCondorSigma
                         i += 4;
                         int overload_value = TesterBitConverter.ToInt32(data, i);
                         i += 4;
-                        HandleADCEventSensorOverloadRevoked(channel, num7, lower_digital_limit, upper_digital_limit, overload_value);
+                        HandleADCEventSensorOverloadRevoked(channel, sampleIndex, lower_digital_limit, upper_digital_limit, overload_value);
                         break;
                     }
                 case eventGroupADC.SensorOverloadLimitsSet:
@@ -652,32 +652,32 @@ namespace WELRORA.CoreCondorSigma
                     {
                         uint echoIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        uint num = TesterBitConverter.ToUInt32(data, i);
+                        uint n = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        // The handler receives the buffer and offset and reads num bytes itself.
-                        // The skip that follows must use the same num so the parser stays aligned.
-                        HandleTestEventBulkEchoData(echoIndex, data, i, num);
-                        i += (int)num;
+                        // The handler receives the buffer and offset and reads n bytes itself.
+                        // The skip that follows must use the same n so the parser stays aligned.
+                        HandleTestEventBulkEchoData(echoIndex, data, i, n);
+                        i += (int)n;
                         break;
                     }
                 case eventGroupTest.BulkDataFromDsp:
                     {
                         uint index = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        uint num2 = TesterBitConverter.ToUInt32(data, i);
+                        uint nBytes = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        HandleTestEventBulkDataFromDsp(index, data, i, num2);
-                        i += (int)num2;
+                        HandleTestEventBulkDataFromDsp(index, data, i, nBytes);
+                        i += (int)nBytes;
                         break;
                     }
                 case eventGroupTest.ControlEchoData:
                     {
                         uint replyWithIndex = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        uint num = TesterBitConverter.ToUInt32(data, i);
+                        uint n = TesterBitConverter.ToUInt32(data, i);
                         i += 4;
-                        HandleTestEventControlEchoData(replyWithIndex, data, i, num);
-                        i += (int)num;
+                        HandleTestEventControlEchoData(replyWithIndex, data, i, n);
+                        i += (int)n;
                         break;
                     }
                 // An unknown test event means the rest of the buffer is unparseable, so everything

@@ -331,8 +331,8 @@ namespace WELRORA.DatabaseFunctionality
                                     // "Result_Force" and "Result_PassFailForce". The result is
                                     // matched by comparing ResultNr with the enum value cast to a
                                     // byte.
-                                    TestResultType[] array = (TestResultType[])Enum.GetValues(typeof(TestResultType));
-                                    foreach (TestResultType ttypval in array)
+                                    TestResultType[] resultTypes = (TestResultType[])Enum.GetValues(typeof(TestResultType));
+                                    foreach (TestResultType ttypval in resultTypes)
                                     {
                                         string correlationkey = "Result_Correlation" + ttypval;
                                         string resultkey = "Result_" + ttypval;

@@ -376,8 +376,7 @@ namespace WELRORA.xuEye
                 return;
             }
             // Stored in millionths like the other lengths, for example 1000 becomes 0.001.
-            double value9 = double.Parse(strings[index++], CultureInfo.InvariantCulture) / 1000000;
-            travelDistanceFindFocus = value9;
+            travelDistanceFindFocus = double.Parse(strings[index++], CultureInfo.InvariantCulture) / 1000000;
         }
 
         /// <summary>
@@ -454,8 +453,7 @@ namespace WELRORA.xuEye
             travelDistanceFindFocus = 2 * focalDepth; // Default if it does not appear in the array
             nrOfPicturesPerTravelDistance = int.Parse(strings[index++]);
             imageChoiceIndex = int.Parse(strings[index++]);
-            double value = double.Parse(strings[index++], CultureInfo.InvariantCulture) / 1000000;
-            travelDistanceFindFocus = value;
+            travelDistanceFindFocus = double.Parse(strings[index++], CultureInfo.InvariantCulture) / 1000000;
             // Dome light
             maxLightIntensitySollwertDomeLight = double.Parse(strings[index++], CultureInfo.InvariantCulture);
             // The second value of each light pair is passed out under its "measured during
