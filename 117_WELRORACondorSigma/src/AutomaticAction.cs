@@ -169,16 +169,16 @@ namespace WELRORA.CondorSigma
 		{
 			if (elementName == "MaxTimeSpan")
 			{
-				string str = reader.ReadString();
+				string maxTimeSpanText = reader.ReadString();
 				// Empty content maps to zero. For example, <MaxTimeSpan></MaxTimeSpan> gives
 				// TimeSpan.Zero.
-				if (string.IsNullOrEmpty(str))
+				if (string.IsNullOrEmpty(maxTimeSpanText))
 				{
 					MaxTimeSpan = TimeSpan.Zero;
 				}
 				else
 				{
-					MaxTimeSpan = TimeSpan.Parse(str);
+					MaxTimeSpan = TimeSpan.Parse(maxTimeSpanText);
 				}
 				return true;
 			}

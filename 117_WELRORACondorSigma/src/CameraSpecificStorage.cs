@@ -37,9 +37,9 @@ namespace WELRORA.CondorSigma
 						// Empty elements are skipped, so they keep the current value.
 						if (!reader.IsEmptyElement)
 						{
-							string str = reader.Name;
+							string elementName = reader.Name;
 
-							switch (str)
+							switch (elementName)
 							{
 								case "WindowPlacement":
 									// Stored as Base64 of the placement's bytes, mirroring
@@ -48,7 +48,7 @@ namespace WELRORA.CondorSigma
 									WindowPlacement = HelperWINDOWPLACEMENT.BytesToWindowPlacement(bytes);
 									break;
 								default:
-									XmlUtils.HandleUnhandledElement(reader, str, GetType());
+									XmlUtils.HandleUnhandledElement(reader, elementName, GetType());
 									break;
 							}
 						}

@@ -25,7 +25,7 @@ namespace WELRORA.CondorSigma
         public static readonly SoftwareUserInterfaceAuthorisations SoftwareAuthorisations = new SoftwareUserInterfaceAuthorisations();
 
                 
-#if false // Repeat of ReconnectDatabaseAndResetApplication in MainWindow.2.xaml.cs, which is the one built.
+#if false // Repeat of ReconnectDatabaseAndResetApplication in MainWindow.TesterDatabaseAndUserRights.cs, which is the one built.
         void  ReconnectDatabaseAndResetApplication()
         {
             Utils45.LogStartBackgroundTask(this);

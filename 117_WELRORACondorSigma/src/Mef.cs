@@ -398,15 +398,15 @@ namespace WELRORA.CondorSigma
         internal static List<SelectableMefAssemblyNameAndPath> TakePreviousSelectionIntoAccount(IEnumerable<MefAssemblyNameAndPath> mefAssemblies,
                                                                                        IEnumerable<SelectableMefAssemblyNameAndPath> previousSelections)
         {
-            List<SelectableMefAssemblyNameAndPath> temp = new List<SelectableMefAssemblyNameAndPath>();
+            List<SelectableMefAssemblyNameAndPath> selectableAssemblies = new List<SelectableMefAssemblyNameAndPath>();
             foreach (MefAssemblyNameAndPath mefAssembly in mefAssemblies)
             {                    
-                temp.Add(new SelectableMefAssemblyNameAndPath(mefAssembly)
+                selectableAssemblies.Add(new SelectableMefAssemblyNameAndPath(mefAssembly)
                 {
                     IsSelected = GetSelected(mefAssembly.Name, previousSelections),
                 });
             }
-            return temp;
+            return selectableAssemblies;
         }
 
         public static List<string> GetSelectedRelativePaths(IEnumerable<SelectableMefAssemblyNameAndPath> mefAssemblies)

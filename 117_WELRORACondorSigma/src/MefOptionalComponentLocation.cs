@@ -57,15 +57,15 @@ namespace WELRORA.CondorSigma
         internal static List<SelectableMefAssemblyNameAndPath> TakePreviousSelectionIntoAccount(IEnumerable<MefAssemblyNameAndPath> mefAssemblies,
                                                                                                     IEnumerable<MefOptionalComponentLocation> previousSelections)
         {
-            List<SelectableMefAssemblyNameAndPath> temp = new List<SelectableMefAssemblyNameAndPath>();
+            List<SelectableMefAssemblyNameAndPath> selectableAssemblies = new List<SelectableMefAssemblyNameAndPath>();
             foreach (MefAssemblyNameAndPath mefAssembly in mefAssemblies)
             {
-                temp.Add(new SelectableMefAssemblyNameAndPath(mefAssembly)
+                selectableAssemblies.Add(new SelectableMefAssemblyNameAndPath(mefAssembly)
                 {
                     IsSelected = WasAssemblySelected(mefAssembly, previousSelections),
                 });
             }
-            return temp;
+            return selectableAssemblies;
         }
 
         public override string ToString()

@@ -215,8 +215,8 @@ namespace WELRORA.CondorSigma
 
 					// Writes only when the XML differs from calmeasxmlstring, the snapshot taken
 					// at the last load, calculation or completed run.
-					var str = this.StoreCalibrationMeasurementsToXMLString(this.calibration_measurements);
-					if (str != this.calmeasxmlstring)
+					var calibrationMeasurementsXml = this.StoreCalibrationMeasurementsToXMLString(this.calibration_measurements);
+					if (calibrationMeasurementsXml != this.calmeasxmlstring)
 					{
 						Trace.WriteLine("Saving calibration measurements");
 						this.sensor_setting.SSET_CalibrationChange = false;

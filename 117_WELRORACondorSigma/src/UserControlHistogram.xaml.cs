@@ -278,8 +278,7 @@ namespace WELRORA.CondorSigma
             {
                 // The report is opened only when the graph image was saved; a false result ends
                 // silently.
-                bool ret = UtilsSyncfusion.SaveGraphForReport(histoGram);
-                if (ret)
+                if (UtilsSyncfusion.SaveGraphForReport(histoGram))
                 {
                     GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Histogram, false);
                 }
@@ -295,8 +294,7 @@ namespace WELRORA.CondorSigma
             Utils45.OperatorLogSend(this, "ButtonEdit_Click");
             try
             {
-                bool ret = UtilsSyncfusion.SaveGraphForReport(histoGram);
-                if (ret)
+                if (UtilsSyncfusion.SaveGraphForReport(histoGram))
                 {
                     GraphReport.Show(Window.GetWindow(this), machineParameters, WELRORA.CondorSigma.Resources.Histogram, true);
                 }

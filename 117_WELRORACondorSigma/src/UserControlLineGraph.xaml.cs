@@ -282,8 +282,7 @@ namespace WELRORA.CondorSigma
             Utils45.OperatorLogSend(this, "ButtonPrint_Click");
             try
             {
-                bool ret = UtilsSyncfusion.SaveGraphForReport(chartBoxPlot);
-                if (ret)
+                if (UtilsSyncfusion.SaveGraphForReport(chartBoxPlot))
                 {
                     GraphReport.Show(Window.GetWindow(this), App.MachineParameters, WELRORA.CondorSigma.Resources.Trend_graph, false);
                 }
@@ -299,8 +298,7 @@ namespace WELRORA.CondorSigma
             Utils45.OperatorLogSend(this, "ButtonEdit_Click");
             try
             {
-                bool ret = UtilsSyncfusion.SaveGraphForReport(chartBoxPlot);
-                if (ret)
+                if (UtilsSyncfusion.SaveGraphForReport(chartBoxPlot))
                 {
                     GraphReport.Show(Window.GetWindow(this), App.MachineParameters, WELRORA.CondorSigma.Resources.Trend_graph, true);
                 }

@@ -425,7 +425,7 @@ namespace WELRORA.CondorSigma
             Utils45.OperatorLogSend(this, "ButtonSave_Click");
 
             // to print in white background
-            List<Brush> temp = new List<Brush>();
+            List<Brush> savedBackgrounds = new List<Brush>();
             ChartAreasCollection acoll = syncMultiGraph.Areas;
 
             try
@@ -433,7 +433,7 @@ namespace WELRORA.CondorSigma
                 // to print in white background
                 foreach (ChartArea ca in acoll)
                 {
-                    temp.Add(ca.Background);
+                    savedBackgrounds.Add(ca.Background);
                     ca.Background = Brushes.White;
                 }
                 UtilsSyncfusion.SaveGraph(chartMultigraph1, null);
@@ -444,12 +444,12 @@ namespace WELRORA.CondorSigma
             }
             finally
             {
-                // Backgrounds are restored by position, so temp must hold one brush per area in
+                // Backgrounds are restored by position, so savedBackgrounds must hold one brush per area in
                 // the same order as acoll.
                 foreach (ChartArea ca in acoll)
                 {
                     int index = acoll.IndexOf(ca);
-                    ca.Background = temp[index];
+                    ca.Background = savedBackgrounds[index];
                 }
             }
         }

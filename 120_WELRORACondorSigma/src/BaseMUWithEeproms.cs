@@ -21,7 +21,7 @@ namespace WELRORA.CondorSigma
         {
             // The start index is kept because the cases advance i, and the base parser must see
             // the event from its first byte.
-            int i0 = i;
+            int startIndex = i;
             
             switch ((eventGroupMU) minorCommand)
             {
@@ -84,7 +84,7 @@ namespace WELRORA.CondorSigma
                     }
             }
 
-            return base.ParseMUEvent(minorCommand, data, i0);
+            return base.ParseMUEvent(minorCommand, data, startIndex);
         }
 
         private void HandleMUEventEepromCleared(MuChip chip, SensorState sensorStatus)
