@@ -418,17 +418,17 @@ namespace WELRORA.Halcon.PatternRecognition
                         // strict.
                         if (command.Nearest)
                         {
-                            HTuple num;
+                            HTuple connectionCount;
 
-                            HOperatorSet.CountObj(connections, out num);
+                            HOperatorSet.CountObj(connections, out connectionCount);
 
-                            if (num > 0)
+                            if (connectionCount > 0)
                             {
                                 double mindist = double.MaxValue;
 
-                                // HALCON object indices start at 1, so the loop runs from 1 to num
+                                // HALCON object indices start at 1, so the loop runs from 1 to connectionCount
                                 // inclusive.
-                                for (HTuple i = 1; i <= num; i = (HTuple)((int)i + 1))
+                                for (HTuple i = 1; i <= connectionCount; i = (HTuple)((int)i + 1))
                                 {
                                     HObject region;
 
@@ -1402,8 +1402,8 @@ namespace WELRORA.Halcon.PatternRecognition
             HTuple rowbegin, colbegin, rowend, colend, largetterradius;
             HOperatorSet.DiameterRegion(srectx, out rowbegin, out colbegin, out rowend, out colend, out largetterradius);
 
-            HTuple s1, centerrow, centercol;
-            HOperatorSet.AreaCenter(srectx, out s1, out centerrow, out centercol);
+            HTuple area, centerrow, centercol;
+            HOperatorSet.AreaCenter(srectx, out area, out centerrow, out centercol);
 
             int height = Math.Abs((int)(colend - colbegin)) + 1;
             int width = Math.Abs((int)(rowend - rowbegin)) + 1;
@@ -1936,11 +1936,11 @@ namespace WELRORA.Halcon.PatternRecognition
                     return;
                 }
 
-                HTuple num;
+                HTuple connectionCount;
 
-                HOperatorSet.CountObj(connections, out num);
+                HOperatorSet.CountObj(connections, out connectionCount);
 
-                for (HTuple i = 1; i <= num; i = (HTuple)((int)i + 1))
+                for (HTuple i = 1; i <= connectionCount; i = (HTuple)((int)i + 1))
                 {
                     HObject region;
 

@@ -880,9 +880,9 @@ namespace WELRORA.Halcon.PatternRecognition
 
                     for (int j = 0; j < numwidth; j++)
                     {
-                        var obj = regionObjects[j];
+                        var component = regionObjects[j];
 
-                        HOperatorSet.SmallestRectangle2(obj, out HTuple rectRow, out HTuple rectCol, out HTuple rectPhi, out HTuple rectLength1, out HTuple rectLength2);
+                        HOperatorSet.SmallestRectangle2(component, out HTuple rectRow, out HTuple rectCol, out HTuple rectPhi, out HTuple rectLength1, out HTuple rectLength2);
 
                         // SmallestRectangle2 returns half lengths, so they are doubled to give the
                         // full width and height.
@@ -892,24 +892,24 @@ namespace WELRORA.Halcon.PatternRecognition
                         // next component is checked, so a part touching two components is credited
                         // only to the first in connection order.
                         var removeObjc = new List<HObject>();
-                        foreach (var item2 in regionObjects2)
+                        foreach (var secondRegionPart in regionObjects2)
                         {
-                            HOperatorSet.Intersection(obj, item2, out HObject intersected);
+                            HOperatorSet.Intersection(component, secondRegionPart, out HObject intersected);
                             if (!procdata.IsRegionEmpty(intersected))
                             {
-                                HOperatorSet.AreaCenter(item2, out HTuple ca, out HTuple r, out HTuple c);
+                                HOperatorSet.AreaCenter(secondRegionPart, out HTuple ca, out HTuple r, out HTuple c);
                                 sizes[j] = sizes[j] + ca;
                                 percentages[j] = sizes[j] / average * 100;
-                                removeObjc.Add(item2);
+                                removeObjc.Add(secondRegionPart);
                             }
                         }
 
                         // The extra last slot of sizes holds the average; nothing below reads it.
                         sizes[sizes.Length - 1] = average;
                         
-                        foreach (var item3 in removeObjc)
+                        foreach (var countedPart in removeObjc)
                         {
-                            regionObjects2.Remove(item3);
+                            regionObjects2.Remove(countedPart);
                         }
                     }
                 }

@@ -75,9 +75,9 @@ namespace WELRORA.CommonVisiosens
             int length = sourceArr.Length;
             for (int index = 0; index < length; index += 3)
             {
-                byte num = sourceArr[index + 2];
+                byte temp = sourceArr[index + 2];
                 sourceArr[index + 2] = sourceArr[index];
-                sourceArr[index] = num;
+                sourceArr[index] = temp;
             }
         }
 
@@ -113,19 +113,17 @@ namespace WELRORA.CommonVisiosens
         {
             try
             {
-                Microsoft.Win32.SaveFileDialog saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
-                saveFileDialog1.DefaultExt = ".bmp";
-                saveFileDialog1.Filter = "BMP|*.bmp|JPG|*.jpg|GIF|*.gif|PNG|*.png|TIFF|*.tif";
-                Microsoft.Win32.SaveFileDialog saveFileDialog2 = saveFileDialog1;
-                bool? nullable1 = saveFileDialog2.ShowDialog();
-                bool flag = true;
+                Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
+                saveFileDialog.DefaultExt = ".bmp";
+                saveFileDialog.Filter = "BMP|*.bmp|JPG|*.jpg|GIF|*.gif|PNG|*.png|TIFF|*.tif";
+                bool? dialogResult = saveFileDialog.ShowDialog();
                 // Saves only when the dialog returned true. Cancel (false) and null both return
                 // without saving.
-                if (!(nullable1.GetValueOrDefault() == flag & nullable1.HasValue))
+                if (!(dialogResult.GetValueOrDefault() == true & dialogResult.HasValue))
                     return;
                 // Saves as Bgr32 whatever format the user picks. Any error from the dialog or the
                 // save is shown in a message box and not rethrown.
-                Utils.SaveBitmapSource(saveFileDialog2.FileName, bitmapSource, System.Windows.Media.PixelFormats.Bgr32);
+                Utils.SaveBitmapSource(saveFileDialog.FileName, bitmapSource, System.Windows.Media.PixelFormats.Bgr32);
             }
             catch (System.Exception ex)
             {

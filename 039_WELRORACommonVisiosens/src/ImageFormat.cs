@@ -69,11 +69,11 @@ namespace WELRORA.CommonVisiosens
             // width with skip 4 gives 1.0, the full field.
             this.FactorX = (double)this.SkipFactor * (double)this.WidthInPixels / (double)maxWidth;
             this.FactorY = (double)this.SkipFactor * (double)this.HeightInPixels / (double)maxHeight;
-            int num1 = this.SkipFactor * this.WidthInPixels;
-            int num2 = this.SkipFactor * this.HeightInPixels;
+            int coveredWidth = this.SkipFactor * this.WidthInPixels;
+            int coveredHeight = this.SkipFactor * this.HeightInPixels;
             // Centres the covered area, which is skip times size, within the sensor.
-            this.X = (maxWidth - num1) / 2;
-            this.Y = (maxHeight - num2) / 2;
+            this.X = (maxWidth - coveredWidth) / 2;
+            this.Y = (maxHeight - coveredHeight) / 2;
             // Forces Y to an even value, so an odd offset is lowered by one row.
             if (this.Y % 2 != 1)
                 return;

@@ -642,9 +642,9 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
             // Worked number: with a factor of 1,000,000 units per metre, margin 0.002 and offset
             // 0.001 this writes (int)(1,000,000 × 0.003) = 3000 units; the clamp above keeps the
             // sum between 0 and 0.004 m, so it is never negative.
-            int num = (int)(axisSIUnitsToInternalPositionUnits * (DefaultHomePositionMargin + homePosOffset));
-            RefFirstMove.Value = num;
-            sigmaTek.Write(RefFirstMove, (uint)num, null);
+            int firstMoveDistance = (int)(axisSIUnitsToInternalPositionUnits * (DefaultHomePositionMargin + homePosOffset));
+            RefFirstMove.Value = firstMoveDistance;
+            sigmaTek.Write(RefFirstMove, (uint)firstMoveDistance, null);
         }
 
         internal void EnableServoController(bool enable)
@@ -736,8 +736,8 @@ namespace WELRORA.SigmaTek.ControlHighForceEngine
         internal void BlockAxisInLastDirection()
         {
             // Reads the last travel direction from the controller and blocks that same direction.
-            uint num = sigmaTek.ServerRead(ServerName + ".LastDirection");
-            sigmaTek.Write(BlockedDirection, num, null);
+            uint lastDirection = sigmaTek.ServerRead(ServerName + ".LastDirection");
+            sigmaTek.Write(BlockedDirection, lastDirection, null);
         }
 
         private void WriteCommand(ServoControllerCommand cmd)

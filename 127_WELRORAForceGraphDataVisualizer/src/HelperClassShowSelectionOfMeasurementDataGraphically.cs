@@ -107,19 +107,19 @@ namespace WELRORA.ForceGraphDataVisualizer
 				// GetValue(null).
 				if (!(fieldInfo.Name == "value__"))
 				{
-					int num = EnumUtils.ToIntegral<int>(fieldInfo.GetValue(null));
+					int graphFlag = EnumUtils.ToIntegral<int>(fieldInfo.GetValue(null));
 					// Stops at the first value above 32 (RawForceCounts), so dFdt and later
 					// members are hidden; relies on GetFields keeping declaration order.
-					if (!offerToShowDetailedPositionInfo && num > 32)
+					if (!offerToShowDetailedPositionInfo && graphFlag > (int)GraphsToShowAgainstTime.RawForceCounts)
 					{
 						break;
 					}
 					CheckBox child = new CheckBox
 					{
 						Content = fieldInfo.Name,
-						Tag = num,
+						Tag = graphFlag,
 						Margin = new Thickness(3.0),
-						IsChecked = (((int)graphsToShowAgainstTime & num) != 0)
+						IsChecked = (((int)graphsToShowAgainstTime & graphFlag) != 0)
 					};
 					wrapPanel.Children.Add(child);
 				}

@@ -70,18 +70,18 @@ namespace WELRORA.SecsGemDataStructures
             // array.
             if (stripmapdata != null && stripmapdata.SubstrateMapSizeX > 0 && stripmapdata.SubstrateMapSizeY > 0)
             {
-                string[] array = new string[stripmapdata.SubstrateMapSizeY];
+                string[] bincodeRows = new string[stripmapdata.SubstrateMapSizeY];
                 for (int y = 0; y < stripmapdata.SubstrateMapSizeY; ++y)
                 {
-                    array[y] = string.Empty;
+                    bincodeRows[y] = string.Empty;
                     for (int x = 0; x < stripmapdata.SubstrateMapSizeX; ++x)
                     {
                         // Matrix is indexed [x, y]: each string is one row y read across x, the
                         // reverse of the creation loop's order.
-                        array[y] = string.Format("{0}{1}", array[y], stripmapdata.BincodeMatrix[x, y].Bincode);
+                        bincodeRows[y] = string.Format("{0}{1}", bincodeRows[y], stripmapdata.BincodeMatrix[x, y].Bincode);
                     }
                 }
-                return array;
+                return bincodeRows;
             }
             return null;
         }
@@ -98,10 +98,10 @@ namespace WELRORA.SecsGemDataStructures
                 SubstrateMapSizeY = bincodearraystrings.Length;
                 // Width is taken from the first row only; a shorter later row throws
                 // IndexOutOfRange and longer rows are cut.
-                var substrateMapSizeX = bincodearraystrings.FirstOrDefault();
-                if (substrateMapSizeX != null)
+                var firstRow = bincodearraystrings.FirstOrDefault();
+                if (firstRow != null)
                 {
-                    SubstrateMapSizeX = substrateMapSizeX.Length;
+                    SubstrateMapSizeX = firstRow.Length;
                     // An empty array or empty first row sets the sizes but leaves any earlier
                     // matrix in place.
                     if (SubstrateMapSizeY > 0 && SubstrateMapSizeX > 0)

@@ -541,7 +541,7 @@ namespace WELRORA.SigmaTek.Base {
                                     ocbNumRefreshListInt, ref srlVarInfo, callbackData, period, (LasalDllWrapper.CpReflist)0x10000),
                                     ApplicationErrors.CannotCreateRefreshList, nameof(LasalDllWrapper.LslRefreshListAdd));
                             }
-                            catch (SigmaTekException ex1) {
+                            catch (SigmaTekException ex) {
                                 Trace.WriteLine($"Object '{name}' is not recognized by '{this.AppliName}'");
                                 // The list's online state is traced only for the first failing
                                 // object, to keep the log short.
@@ -549,7 +549,7 @@ namespace WELRORA.SigmaTek.Base {
                                     Trace.WriteLine($"ocbNumRefreshListInt = {ocbNumRefreshListInt}, LslRefreshListIsOnline(ocbNumRefreshList) = {LasalDllWrapper.LslRefreshListIsOnline(ocbNumRefreshListInt)}");
                                     alreadyReportedIncorrectList = true;
                                 }
-                                Utils.HandleException(ex1, false);
+                                Utils.HandleException(ex, false);
                             }
                         }
 
@@ -602,9 +602,9 @@ namespace WELRORA.SigmaTek.Base {
                                     ocbNumRefreshListInt, ref srlVarInfo, callbackData, period, (LasalDllWrapper.CpReflist)0x10000),
                                     ApplicationErrors.CannotCreateRefreshList, nameof(LasalDllWrapper.LslRefreshListAdd));
                             }
-                            catch (SigmaTekException ex1) {
+                            catch (SigmaTekException ex) {
                                 Trace.WriteLine($"Object '{name}' is not recognized by '{this.AppliName}'");
-                                Utils.HandleException(ex1, false);
+                                Utils.HandleException(ex, false);
                             }
                         }
 
@@ -864,13 +864,13 @@ namespace WELRORA.SigmaTek.Base {
             // resolves the address without the cache or retries.
             uint address = LasalDllWrapper.GetLasalIdH(this.ocbNum, objectName);
 
-            string str;
-            var status = LasalDllWrapper.ReadStringH(this.ocbNum, out str, address);
+            string value;
+            var status = LasalDllWrapper.ReadStringH(this.ocbNum, out value, address);
             if (!status) {
                 throw new SigmaTekException($"Error while reading '{objectName}'", ApplicationErrors.ReadError);
             }
-            this.LogReceive($"{objectName}: '{str}'");
-            return str;
+            this.LogReceive($"{objectName}: '{value}'");
+            return value;
         }
 
         protected static void CheckOcbNum(int ocbNum)

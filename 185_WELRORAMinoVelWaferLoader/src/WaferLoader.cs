@@ -647,17 +647,17 @@ namespace WELRORA.MinoVel.WaferLoader
                             int count = socket.Receive(bytes);
                             if (count == 0)
                                 throw new MinoVelWaferLoaderDisconnectedException("The wafer loader has been disconnected (it may be shutdown)", ApplicationErrors.RemoteHostHasShutDownSocket);
-                            byte[] bytes2 = new byte[count];
-                            Array.Copy(bytes, bytes2, bytes2.Length);
-                            pending.AddRange(bytes2);
+                            byte[] receivedBytes = new byte[count];
+                            Array.Copy(bytes, receivedBytes, receivedBytes.Length);
+                            pending.AddRange(receivedBytes);
                             int end = pending.LastIndexOf((byte)'\n') + 1;
                             if (end == 0)
                                 continue;
-                            bytes2 = pending.GetRange(0, end).ToArray();
+                            receivedBytes = pending.GetRange(0, end).ToArray();
                             pending.RemoveRange(0, end);
                             try
                             {
-                                Parse(bytes2);
+                                Parse(receivedBytes);
                             }
                             catch (Exception ex)
                             {
@@ -686,9 +686,9 @@ namespace WELRORA.MinoVel.WaferLoader
                 catch (Exception ex)
                 {
                     Utils.HandleException(ex, false);
-                    int num = sleepTime;
-                    sleepTime = num + 1;
-                    Thread.Sleep(TimeSpan.FromSeconds(num));
+                    int secondsToSleep = sleepTime;
+                    sleepTime = secondsToSleep + 1;
+                    Thread.Sleep(TimeSpan.FromSeconds(secondsToSleep));
                     if (sleepTime > 60)
                     {
                         Trace.WriteLine("Too many errors, give up");

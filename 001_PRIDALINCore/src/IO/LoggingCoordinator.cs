@@ -611,7 +611,7 @@ namespace PRIDALIN.Core.IO
             // we move all datamembers from our current queue to a array, since we want
             // to fetch from the first one first. Dumping the null queue dequeues the
             // last inserted item again.
-            LoggingMessageItem[] array = queue.ToArray();
+            LoggingMessageItem[] queuedItems = queue.ToArray();
             queue.Clear();
 
             foreach (LoggingMessageItem item in pendingItems)
@@ -619,7 +619,7 @@ namespace PRIDALIN.Core.IO
                 queue.Enqueue(item);
             }
 
-            foreach (LoggingMessageItem item in array)
+            foreach (LoggingMessageItem item in queuedItems)
             {
                 queue.Enqueue(item);
             }

@@ -169,17 +169,17 @@ namespace WELRORA.NuGet.Communicators.TCP
         {
             ReportProgress("Listening ...");
             byte[] buffer = new byte[_inBufferSize];
-            int num;
+            int bytesRead;
             // Read returns 0 only when the server closes the stream. Each chunk holds whatever
             // arrived; it is not a message boundary. For example, a 1024-byte buffer that reads 10
             // bytes delivers a 10-byte array.
-            while ((num = _stream.Read(buffer, 0, buffer.Length)) != 0)
+            while ((bytesRead = _stream.Read(buffer, 0, buffer.Length)) != 0)
             {
                 // A receiver failure is logged and reading continues, so one bad chunk does not
                 // drop the connection.
                 try
                 {
-                    byte[] data = new byte[num];
+                    byte[] data = new byte[bytesRead];
                     Array.Copy(buffer, data, data.Length);
 
                     _receiver?.Receive(this, data, cancellationToken);
@@ -216,8 +216,8 @@ namespace WELRORA.NuGet.Communicators.TCP
 
         private void HandleException(Exception ex)
         {
-            string str = "\n-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-\n";
-            string message = str + ex.Message + "\n";
+            string separator = "\n-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-\n";
+            string message = separator + ex.Message + "\n";
             message = message + ex.StackTrace + "\n";
             message += "\n-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-o-\n";
             _log.Logger.Error(message);

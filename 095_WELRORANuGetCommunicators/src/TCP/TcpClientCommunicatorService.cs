@@ -147,12 +147,12 @@ namespace WELRORA.NuGet.Communicators.TCP
             // If there is no stream, this returns without throwing, so no reconnect follows.
             if (_stream != null)
             {
-                int num;
-                while ((num = _stream.Read(buffer, 0, buffer.Length)) != 0)
+                int bytesRead;
+                while ((bytesRead = _stream.Read(buffer, 0, buffer.Length)) != 0)
                 {
                     try
                     {
-                        byte[] data = new byte[num];
+                        byte[] data = new byte[bytesRead];
                         Array.Copy(buffer, data, data.Length);
 
                         // The async handler is invoked first, then the sync handler, and both

@@ -66,7 +66,7 @@ namespace WELRORA.NuGet.Communicators.TCP
                 _tcpListener = new TcpListener(IPAddress.Any, _port);
             else
                 _tcpListener = new TcpListener(IPAddress.Parse(_ipAddress), _port);
-            var cancellationToken1 = new CancellationToken();
+            var noCancellation = new CancellationToken();
             Task.Factory.StartNew(() =>
             {
                 try
@@ -81,7 +81,7 @@ namespace WELRORA.NuGet.Communicators.TCP
                     HandleException(ex);
                     ReportProgress(ex.Message + Environment.NewLine + "Restart this simulation");
                 }
-            }, cancellationToken1, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, noCancellation, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         public void RegisterReceiver(IReceiver receiver)
@@ -136,17 +136,17 @@ namespace WELRORA.NuGet.Communicators.TCP
                         while (Online && !_disposed)
                         {
                             byte[] bytes = new byte[_socket.ReceiveBufferSize];
-                            int num = _socket.Receive(bytes);
+                            int bytesRead = _socket.Receive(bytes);
                             // A read that exactly fills the buffer is treated as a possibly
                             // truncated message and ends this peer's session. For example, with a
                             // 1024-byte buffer, a 1024-byte read closes the connection.
-                            if (num == _socket.ReceiveBufferSize)
-                                throw new TcpListenerCommunicatorException(string.Format("Receiving {0} [bytes]. This is the max bufer size. The message has probably not been received completely", (object)num));
+                            if (bytesRead == _socket.ReceiveBufferSize)
+                                throw new TcpListenerCommunicatorException(string.Format("Receiving {0} [bytes]. This is the max bufer size. The message has probably not been received completely", (object)bytesRead));
                             // 0 bytes means the peer closed the connection.
-                            if (num == 0)
+                            if (bytesRead == 0)
                                 throw new TcpListenerCommunicatorException("'" + _hostName + "' has been disconnected (it may be shutdown)");
 
-                            byte[] buffer = new byte[num];
+                            byte[] buffer = new byte[bytesRead];
                             Array.Copy(bytes, buffer, buffer.Length);
 
                             try

@@ -74,15 +74,15 @@ namespace WELRORA.NuGet.Communicators.TCP
                             while (Online && !_disposed)
                             {
                                 byte[] bytes = new byte[_socket.ReceiveBufferSize];
-                                int num = _socket.Receive(bytes);
+                                int bytesRead = _socket.Receive(bytes);
                                 // A read that exactly fills the buffer ends the session as
                                 // possibly truncated. So does a 0-byte read.
-                                if (num == _socket.ReceiveBufferSize)
-                                    throw new TcpListenerCommunicatorException(string.Format("Receiving {0} [bytes]. This is the max bufer size. The message has probably not been received completely", (object)num));
-                                if (num == 0)
+                                if (bytesRead == _socket.ReceiveBufferSize)
+                                    throw new TcpListenerCommunicatorException(string.Format("Receiving {0} [bytes]. This is the max bufer size. The message has probably not been received completely", (object)bytesRead));
+                                if (bytesRead == 0)
                                     throw new TcpListenerCommunicatorException("'" + _hostName + "' has been disconnected (it may be shutdown)");
 
-                                byte[] buffer = new byte[num];
+                                byte[] buffer = new byte[bytesRead];
                                 Array.Copy(bytes, buffer, buffer.Length);
 
                                 try

@@ -81,8 +81,7 @@ public class RecipeExecutionService : IRecipeExecutionService
                             {
                                 if (item != null)
                                 {
-                                    IMethodExport item2 = item;
-                                    _remoteHost.ReportMethodParameters(item2);
+                                    _remoteHost.ReportMethodParameters(item);
                                 }
                             }
                         }

@@ -374,8 +374,7 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         FablinkResponseModelErrorHandler(resultUnloadport.ErrorList, "ChangeServiceStatusAsync");
       }
 
-      bool result = changeServiceStatusResult.Acknowledge == CarrierAcknowledge.Ok;
-      return result;
+      return changeServiceStatusResult.Acknowledge == CarrierAcknowledge.Ok;
     }
 
     /// <summary>

@@ -54,9 +54,9 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         {
             // Joins every reply error text with commas; an empty error list gives an empty details
             // string rather than failing.
-            string text = string.Join(",", replyErrors.Select((ReplyError error) => error.Text));
+            string errorDetails = string.Join(",", replyErrors.Select((ReplyError error) => error.Text));
             Utils.ReportProgress("An error occured while calling Secs gem " + commandName + "!");
-            Trace.WriteLine(Utils.Timestamp + "An error occured while calling " + commandName + " ! \n Error details: " + text);
+            Trace.WriteLine(Utils.Timestamp + "An error occured while calling " + commandName + " ! \n Error details: " + errorDetails);
         }
 
         /// <summary>

@@ -67,20 +67,20 @@ namespace WELRORA.SecsGemUsingFabLink.Services
         /// </summary>
         private GetAttributesRequest GetStripMapTemplate(string objId)
         {
-            string text = "";
-            string text2 = "StripMap";
-            string item = "MapData";
-            Utils45.LogFunctionCall("ObjSpec: '" + text + "', ObjectType: '" + text2 + "', objId: '" + objId + "'", GetType(), "GetStripMapTemplate");
-            return new GetAttributesRequest(text2)
+            string ownerSpecifier = "";
+            string objectType = "StripMap";
+            string attributeName = "MapData";
+            Utils45.LogFunctionCall("ObjSpec: '" + ownerSpecifier + "', ObjectType: '" + objectType + "', objId: '" + objId + "'", GetType(), "GetStripMapTemplate");
+            return new GetAttributesRequest(objectType)
             {
-                OwnerSpecifier = text,
+                OwnerSpecifier = ownerSpecifier,
                 ObjectIdentifiers = { objId },
                 AttributeFilters =
                 {
                     new AttributeFilter("SubStrateType", "Strip", ValueRelationship.Equal),
                     new AttributeFilter("OriginLocation", "LowerLeft", ValueRelationship.Equal)
                 },
-                AttributeNames = { item }
+                AttributeNames = { attributeName }
             };
         }
 

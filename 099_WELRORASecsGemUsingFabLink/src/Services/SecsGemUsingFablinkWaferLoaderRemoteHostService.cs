@@ -531,8 +531,8 @@ namespace WELRORA.SecsGemUsingFabLink.Services
 					{
 						// Conversion to user units requires the value to be a boxed double.
 						double val = (double)forcePeakValue;
-						string str = new FormatterForceToUserPreference().Convert(val, typeof(string), null, CultureInfo.InvariantCulture).ToString();
-						_secsGemUsingFablinkCommunicationClientService.SetVariable(CustomVariable.TestResultPeakForce, str);
+						string peakForceText = new FormatterForceToUserPreference().Convert(val, typeof(string), null, CultureInfo.InvariantCulture).ToString();
+						_secsGemUsingFablinkCommunicationClientService.SetVariable(CustomVariable.TestResultPeakForce, peakForceText);
 					}
 					else
 					{

@@ -305,14 +305,14 @@ namespace WELRORA.SecsGemUsingFabLink.Services
 						_secsGemImplUsingFabLink.Errors.Add(report);
 					}
 				}
-				catch (Exception ex3)
+				catch (Exception addErrorException)
 				{
-					Utils.HandleException(ex3);
+					Utils.HandleException(addErrorException);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception reportingException)
 			{
-				Utils.HandleException(ex2);
+				Utils.HandleException(reportingException);
 			}
 
 		}
@@ -558,9 +558,9 @@ namespace WELRORA.SecsGemUsingFabLink.Services
 									{
 										this.RaiseEvent(GemCollectionEvent.ProcessRecipeSelected);
 									}
-									catch (Exception ex3)
+									catch (Exception ex)
 									{
-										Utils.HandleException(ex3, false);
+										Utils.HandleException(ex, false);
 									}
 
 								});
