@@ -13,7 +13,7 @@ using Xunit;
 namespace WELRORA.CondorSigma.Tests
 {
     /// <summary>
-    /// The mock services the main window starts (MainWindow.8) in place of devices.
+    /// The mock services the main window starts (MainWindow.SoftwareModules.cs) in place of devices.
     /// </summary>
     public class MockServicesTests
     {

@@ -50,7 +50,7 @@ namespace WELRORA.MaterialHandling.Tests
         }
 
         /// <summary>
-        /// As the main window sets the clamper up (MainWindow.8): the communicator and both service
+        /// As the main window sets the clamper up (MainWindow.SoftwareModules.cs): the communicator and both service
         /// UIs come from the main container, registered as SigmaMainModule registers them; the
         /// protocol's Initialize starts the link, and the clamper blocks in Clamp and Unclamp until
         /// the device's result event.
