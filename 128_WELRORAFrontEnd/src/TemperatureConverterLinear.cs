@@ -33,10 +33,10 @@ namespace WELRORA.FrontEnd {
 		public static TemperatureConverterLinear FromMeasuredPoints () {
 			// Fits a line through two fixed calibration points, with x in Celsius and y in AD
 			// counts.
-			var measuredPoints = new c<double, ushort>[2];
+			var measuredPoints = new MeasuredPoint<double, ushort>[2];
 
-			measuredPoints[0] = new c<double, ushort>(15.0, 12431);
-			measuredPoints[1] = new c<double, ushort>(25.0, 11662);
+			measuredPoints[0] = new MeasuredPoint<double, ushort>(15.0, 12431);
+			measuredPoints[1] = new MeasuredPoint<double, ushort>(25.0, 11662);
 
 			// y = k * x + m;
 			double k1 = (measuredPoints[1].y - measuredPoints[0].y) / (measuredPoints[1].x - measuredPoints[0].x);

@@ -3,12 +3,12 @@ namespace WELRORA.FrontEnd
     /// <summary>
     /// A measured point (x, y).
     /// </summary>
-    internal class c<TX, TY>
+    internal class MeasuredPoint<TX, TY>
     {
         public readonly TX x;
         public readonly TY y;
 
-        public c(TX x, TY y)
+        public MeasuredPoint(TX x, TY y)
         {
             this.x = x;
             this.y = y;
