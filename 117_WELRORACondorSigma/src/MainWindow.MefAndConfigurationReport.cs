@@ -101,9 +101,9 @@ namespace WELRORA.CondorSigma
                     userControlAutomation.SetUIElementsWithAuthorisations(SoftwareAuthorisations.Authorisations);
                     placeHolderAutomation.Content = userControlAutomation;
                 }
-                else if (placeHolderAutomation.Content is UserControlAutomation userControlAutomation2)
+                else if (placeHolderAutomation.Content is UserControlAutomation existingUserControlAutomation)
                 {
-                    userControlAutomation2.SetUIElementsWithAuthorisations(SoftwareAuthorisations.Authorisations);
+                    existingUserControlAutomation.SetUIElementsWithAuthorisations(SoftwareAuthorisations.Authorisations);
                 }
             }
             else
@@ -329,7 +329,7 @@ namespace WELRORA.CondorSigma
 
             stringBuilder.AppendLine(Utils.Types2a("  {0,-33}: {1,2} ({2})", "Peripherals", Peripherals));
 
-            var menigan = new[]
+            var namedInstances = new[]
             {
                 new {InstanceName = "_barcodeScanner", Instance = (object)_barcodeScanner },
                 new {InstanceName = "_simpleInlineMachine", Instance = (object)_simpleInlineMachine },
@@ -366,9 +366,9 @@ namespace WELRORA.CondorSigma
                 new {InstanceName = "Evaluator", Instance = (object)Evaluator },
             };
 
-            foreach (var x in menigan)
+            foreach (var namedInstance in namedInstances)
             {
-                stringBuilder.AppendLine($"  {x.InstanceName,-33}: {(x.Instance != null ? 1 : 0),2} ({(x.Instance?.GetType().Name ?? "null")})");
+                stringBuilder.AppendLine($"  {namedInstance.InstanceName,-33}: {(namedInstance.Instance != null ? 1 : 0),2} ({(namedInstance.Instance?.GetType().Name ?? "null")})");
             }
             stringBuilder.AppendLine(Utils.Types2a("  {0,-33}: {1,2} ({2})", "Workholders", Workholders));
 
@@ -589,9 +589,9 @@ namespace WELRORA.CondorSigma
             {
                 ReportConfiguration(writer);
             }
-            var d = MachineParameters.ResourceDir;
-            xsltFile = System.IO.Path.Combine(d, @"Reports\ConfigurationReport2Html.xslt");
-            var cssFile = System.IO.Path.Combine(d, @"Reports\ConfigurationReport.css");
+            var resourceDir = MachineParameters.ResourceDir;
+            xsltFile = System.IO.Path.Combine(resourceDir, @"Reports\ConfigurationReport2Html.xslt");
+            var cssFile = System.IO.Path.Combine(resourceDir, @"Reports\ConfigurationReport.css");
 
             // The stylesheet is copied next to the HTML output, overwriting any existing copy; no
             // copy is made when the output path has no directory part.

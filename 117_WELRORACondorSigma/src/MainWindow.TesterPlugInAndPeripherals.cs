@@ -348,11 +348,11 @@ namespace WELRORA.CondorSigma
             try
             {
                 // ReSharper disable once RedundantAssignment
-                var tmp = (IKnownModuleEPTStatus)this;
+                var knownModuleEptStatus = (IKnownModuleEPTStatus)this;
 
                 // The window injects itself through its IKnownModuleEPTStatus role; the cast into
                 // a local is needed because 'this' cannot be passed by ref.
-                Tester.InjectIKnowModuleEPTStatus(tmp);
+                Tester.InjectIKnowModuleEPTStatus(knownModuleEptStatus);
             }
             catch (Exception ex)
             {

@@ -312,12 +312,12 @@ namespace WELRORA.CondorSigma
 
         void SetConfigFromBytesUsingXmlString(byte[] bytes)
         {
-            string str = TesterBitConverter.ByteArrayToString(bytes);
-            Trace.WriteLineIf(tsMuConfiguration.TraceVerbose, String.Format("Configuration = '{0}'", str));
+            string configXml = TesterBitConverter.ByteArrayToString(bytes);
+            Trace.WriteLineIf(tsMuConfiguration.TraceVerbose, String.Format("Configuration = '{0}'", configXml));
 
             // Fallback path: the bytes are first decoded to a string with TesterBitConverter, then
             // parsed as text.
-            using (StringReader sr = new StringReader(str))
+            using (StringReader sr = new StringReader(configXml))
             {
                 using (XmlReader reader = XmlReader.Create(sr))
                 {
@@ -482,9 +482,9 @@ namespace WELRORA.CondorSigma
             // throws, the reset is skipped, and later data events keep going into this buffer.
             serialNumberBytes = new byte[SensorConstants.sizeSerialNumber];
             SendCommandRetrieveEepromDataSync(chip, (uint)SensorConstants.sizeSerialNumber, (uint)SensorConstants.offsetToSerialNumber);
-            string s = TesterBitConverter.encoding.GetString(serialNumberBytes);
+            string serialNumber = TesterBitConverter.encoding.GetString(serialNumberBytes);
             serialNumberBytes = null;
-            return s;
+            return serialNumber;
         }
 
         #endregion
