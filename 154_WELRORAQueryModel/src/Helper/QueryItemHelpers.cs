@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UtilsSQLServer;
 using WELRORA.CondorSigma;
@@ -93,13 +95,33 @@ namespace WELRORA.QueryModel.Helper
             {
                 using (var stream = new MemoryStream(byteArray))
                 {
-                    return (T)new BinaryFormatter().Deserialize(stream);
+                    return (T)new BinaryFormatter { Binder = new QuerySettingsBinder() }.Deserialize(stream);
                 }
             }
             catch (Exception e)
             {
                 SpcQueryStaticLogger.HandleException(e);
                 return default(T);
+            }
+        }
+
+        /// <summary>
+        /// Lets the stored bytes build only what query settings hold: ModelPrefilterItems, its query
+        /// items, their lists, the result type and arrays of these (plus Array, the declared type of
+        /// the result item's list of result types); any other type fails the deserialization.
+        /// </summary>
+        private sealed class QuerySettingsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                Type item = type != null && type.IsArray ? type.GetElementType() : type;
+                if (item == typeof(ModelPrefilterItems) || typeof(BaseQueryItem).IsAssignableFrom(item) || item == typeof(List<BaseQueryItem>) ||
+                    item == typeof(List<string>) || item == typeof(TestResultType) || item == typeof(Array))
+                {
+                    return type;
+                }
+                throw new SerializationException("Type not allowed in query settings: " + typeName);
             }
         }
     }
