@@ -20,12 +20,6 @@ namespace PRIDALIN.Core.IO
             {
                 windowHelper = new WindowHelper();
             }
-            if (loggingConfigurator == null)
-            {
-                // Created once and reused by every later dialog.
-                loggingConfigurator = new LoggingConfigurator();
-                loggingConfigurator.Instance = LoggingCoordinator.Instance;
-            }
             // start the form in its own thread so that input in the main application does not close the dialog
             Thread t = new Thread(ThreadProc);
             // Windows Forms dialogs need a single-threaded apartment thread.
@@ -42,6 +36,9 @@ namespace PRIDALIN.Core.IO
         /// </summary>
         private static void ThreadProc()
         {
+            // Each dialog thread builds its own form, so its handles belong to the thread that shows it.
+            loggingConfigurator = new LoggingConfigurator();
+            loggingConfigurator.Instance = LoggingCoordinator.Instance;
             // ReSharper disable PossibleNullReferenceException
             loggingConfigurator.ShowDialog(windowHelper);
             // ReSharper restore PossibleNullReferenceException
