@@ -81,8 +81,10 @@ namespace PRIDALIN.FabLink.API.GEM300.Common
             // Slashes and backslashes become underscores, so the keys "a/b" and "a_b" land on the
             // same stored entry.
             var keyId = key.ToString().Replace("/", "_").Replace(@"\", "_");
-            // The type name is part of the key, so the same key used with two types never
-            // collides; for example type List`1 with key "X/1" gives "List`1-X_1".
+            // The type name is part of the key, so the same key used with two types of different
+            // names never collides; for example type List`1 with key "X/1" gives "List`1-X_1". The
+            // name has no type arguments, so List<string> and List<byte> share it and each needs a
+            // key of its own.
             return typeof(T).Name + "-" + keyId;
         }
 
