@@ -44,11 +44,14 @@ namespace PRIDALIN.FabLink.API.GEM300.JobManagement.Notifications
         }
 
         /// <summary>
-        /// Internal, so handlers outside the library only see ErrorList.
+        /// Gets process job identifier.
         /// </summary>
-        internal String JobIdentifier { get; }
+        public String JobIdentifier { get; }
 
-        internal ProcessJobState State { get; }
+        /// <summary>
+        /// Gets new job state.
+        /// </summary>
+        public ProcessJobState State { get; }
 
         /// <summary>
         /// Gets a list of the errors.
