@@ -204,7 +204,8 @@ namespace PRIDALIN.FabLink.API.Internal
 
             var xmlReply = await RequestAsync<JobManager_PRJobsInfo_ToolToJm_Request, JobManager_PRJobsInfo_ToolToJm_Reply>(xmlRequest, cancellationToken);
             var response = new GetProcessJobsResponse();
-            foreach (var job in xmlReply.PRJobList)
+            // A reply without a job list (the tool holds no process jobs) gives an empty result.
+            foreach (var job in xmlReply.PRJobList ?? new JobManager_PRJobsInfo_ToolToJm_ReplyPRJob[0])
             {
                 // The same rule as in GetJobAsync: anything other than Item0d is a substrate job.
                 if (job.MatType == JobManager_PRJobMatType.Item0d)
