@@ -135,8 +135,8 @@ namespace AutomationModel
 
             Order = cnt;
             FiducialName = newName;
-            // Fresh offset and focus model so a new fiducial writes a complete FocusFindingModel
-            // block and never hands out a null model.
+            // Fresh offset and focus model so a new fiducial writes its offset and a
+            // FocusFindingModel block and never hands out a null model.
             RelativePositionOffset = new Position();
             FocusFindingModel = new FocusFindingModel();
         }
@@ -271,9 +271,8 @@ namespace AutomationModel
         }
 
         /// <summary>
-        /// Element names must match the ones ReadXml switches on. Null image and exposure data are
-        /// left out, and reading then keeps whatever was already set. RelativePositionOffset is
-        /// read but not written here.
+        /// Element names must match the ones ReadXml switches on. Null image, exposure data and
+        /// offset are left out, and reading then keeps whatever was already set.
         /// </summary>
         public virtual void WriteXml(XmlWriter writer)
         {
@@ -285,6 +284,8 @@ namespace AutomationModel
             if (FiducialImage != null)
                 writer.WriteElementString("FiducialImage", Convert.ToBase64String(FiducialImage));
 
+            if (RelativePositionOffset != null)
+                XmlUtils.XmlWriteWithTypeInfo(writer, "RelativePositionOffset", RelativePositionOffset);
             writer.WriteElementString("Order", Order.ToString());
             writer.WriteElementString("OverruleFocusSettings", OverruleFocusSettings.ToString());
 
@@ -295,13 +296,17 @@ namespace AutomationModel
                 writer.WriteElementString("MaximumSearchDistance", FocusFindingModel.MaximumSearchDistance.ToString(CultureInfo.InvariantCulture));
                 writer.WriteElementString("DistanceBetweenConsecutiveFrames", FocusFindingModel.DistanceBetweenConsecutiveFrames.ToString(CultureInfo.InvariantCulture));
                 writer.WriteElementString("ImageFormat", ((int)FocusFindingModel.ImageFormat).ToString());
-                writer.WriteStartElement("FocusArea");
-                // Assumes FocusArea is set whenever FocusFindingModel is; a null area throws here.
-                writer.WriteElementString("X", FocusFindingModel.FocusArea.X.ToString());
-                writer.WriteElementString("Y", FocusFindingModel.FocusArea.Y.ToString());
-                writer.WriteElementString("Width", FocusFindingModel.FocusArea.Width.ToString());
-                writer.WriteElementString("Height", FocusFindingModel.FocusArea.Height.ToString());
-                writer.WriteEndElement(); // FocusArea
+                // A model without a focus area (as a new fiducial has) is written without the
+                // FocusArea element and reads back without one.
+                if (FocusFindingModel.FocusArea != null)
+                {
+                    writer.WriteStartElement("FocusArea");
+                    writer.WriteElementString("X", FocusFindingModel.FocusArea.X.ToString());
+                    writer.WriteElementString("Y", FocusFindingModel.FocusArea.Y.ToString());
+                    writer.WriteElementString("Width", FocusFindingModel.FocusArea.Width.ToString());
+                    writer.WriteElementString("Height", FocusFindingModel.FocusArea.Height.ToString());
+                    writer.WriteEndElement(); // FocusArea
+                }
                 writer.WriteEndElement(); // FocusFindingModel
             }
             writer.WriteEndElement();
