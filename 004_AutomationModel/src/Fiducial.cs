@@ -277,12 +277,17 @@ namespace AutomationModel
                 writer.WriteElementString("DistanceBetweenConsecutiveFrames", FocusFindingModel.DistanceBetweenConsecutiveFrames.ToString(CultureInfo.InvariantCulture));
                 writer.WriteElementString("ImageFormat", ((int)FocusFindingModel.ImageFormat).ToString());
 
-                writer.WriteStartElement("FocusArea");
-                writer.WriteElementString("X", FocusFindingModel.FocusArea.X.ToString());
-                writer.WriteElementString("Y", FocusFindingModel.FocusArea.Y.ToString());
-                writer.WriteElementString("Width", FocusFindingModel.FocusArea.Width.ToString());
-                writer.WriteElementString("Height", FocusFindingModel.FocusArea.Height.ToString());
-                writer.WriteEndElement();
+                // A model without a focus area (as the focus settings of SetFiducialEntry give) is
+                // written without the FocusArea element.
+                if (FocusFindingModel.FocusArea != null)
+                {
+                    writer.WriteStartElement("FocusArea");
+                    writer.WriteElementString("X", FocusFindingModel.FocusArea.X.ToString());
+                    writer.WriteElementString("Y", FocusFindingModel.FocusArea.Y.ToString());
+                    writer.WriteElementString("Width", FocusFindingModel.FocusArea.Width.ToString());
+                    writer.WriteElementString("Height", FocusFindingModel.FocusArea.Height.ToString());
+                    writer.WriteEndElement();
+                }
 
                 writer.WriteEndElement();
             }
