@@ -215,8 +215,10 @@ namespace AutomationModel.Helpers
         }
 
         /// <summary>
-        /// Reverses AngleToSigmaAngle: it undoes the flip, then the 90°, then the negation. With
-        /// ignoreRotation and no wire detection, it returns the negated start angle.
+        /// Reverses HalconAngleToSigmaAngle without its quadrant flip: in wire mode it undoes the
+        /// counter-clockwise 180°, then the 90°, then the negation. With ignoreRotation and no wire
+        /// detection, it returns the negated start angle. It does not reverse AngleToSigmaAngle,
+        /// which adds no 180° (its caller turns the angle).
         /// </summary>
         public static double SigmaAngleToAngle(double angle, bool wireDetectMode, bool clockWise, bool ignoreRotation, Position startPosition)
         {
