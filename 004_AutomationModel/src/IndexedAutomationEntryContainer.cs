@@ -659,15 +659,10 @@ namespace AutomationModel
                         }
                         else
                         {
-                            // first perform the safezheight if needed
                             if (settings.Cancellation.IsCancellationRequested)
                                 break;
-                            // The child container's own entry runs here and again inside its
-                            // Execute, so it runs twice.
-                            container.Item.SafeExecute(safeZHeight);
-                            if (settings.Cancellation.IsCancellationRequested)
-                                break;
-                            // then run the container entries with safe height disabled
+                            // The child container's Execute runs its own entry once per repeat,
+                            // then its entries.
                             container.Execute(safeZHeight);
                             if (settings.Cancellation.IsCancellationRequested)
                                 break;
