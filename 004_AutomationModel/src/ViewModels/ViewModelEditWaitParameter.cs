@@ -134,9 +134,17 @@ namespace AutomationModel.ViewModels
 
 
             WaitMessage = waitEntry.WaitMessage;
-            // FontSettings is the entry's own instance, so font and colour edits change the entry
-            // at once, even on Cancel.
-            FontSettings = waitEntry.FontSettings;
+            // A copy of the entry's font settings, so font and colour edits reach the entry only
+            // on Save.
+            FontSettings = new SerializableFontSettings
+            {
+                BackgroundColorHex = waitEntry.FontSettings.BackgroundColorHex,
+                TextColorHex = waitEntry.FontSettings.TextColorHex,
+                FontFamilyName = waitEntry.FontSettings.FontFamilyName,
+                FontSize = waitEntry.FontSettings.FontSize,
+                Italic = waitEntry.FontSettings.Italic,
+                Bold = waitEntry.FontSettings.Bold
+            };
             CloseDoor = waitEntry.CloseDoor;
             OperatorAssist = waitEntry.OperatorAssist;
         }
