@@ -65,11 +65,11 @@ namespace WELRORA.WaferMapImport
 				Y = referencePoint2.Y - referencePoint1.Y
 			};
 
-			rotationAngleWafer = SimpleVectorMathematics.CalculateAngleBetween2PointsOnACircle(v_from_refpoint1, v_from_refpoint2);
 			// Rotation fails when the two vectors differ too much in length to lie on one circle;
 			// that is reported with the radius difference.
 			try
 			{
+				rotationAngleWafer = SimpleVectorMathematics.CalculateAngleBetween2PointsOnACircle(v_from_refpoint1, v_from_refpoint2);
 				Matrix2D rotationMatrix = Matrix2D.GetRotationMatrix(rotationAngleWafer);
 				return rotationMatrix;
 			}
