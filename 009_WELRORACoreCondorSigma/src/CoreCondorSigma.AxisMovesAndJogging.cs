@@ -721,9 +721,8 @@ namespace WELRORA.CoreCondorSigma
         // 100, and with delta > 0 the result is 200 µm, i.e. 0.0002 m.
         internal double CycleNextMoveStep(double jogMoveStep, int delta)
         {
-            // The list must be ascending for NextIndex to work, so FrameRatePollTime must stay
-            // below 20 for the steps to remain in order.
-            int[] possibleJogMoveSteps = { FrameRatePollTime, 20, 50, 100, 200, 500, 1000 };
+            // The list must be ascending for NextIndex to work.
+            int[] possibleJogMoveSteps = { 10, 20, 50, 100, 200, 500, 1000 };
             int index = (int)Math.Round(jogMoveStep / 1e-6);
             int nextIndex = NextIndex(possibleJogMoveSteps, index, delta);
             return possibleJogMoveSteps[nextIndex] * 1e-6;
