@@ -521,12 +521,12 @@ namespace WELRORA.CoreCondorSigma {
 		protected internal void LinearAxisMoveAbsolute(TesterInterface.MotionAxes motionAxis, double targetPosition, double currentPosition, double speed, bool assertWorkArea = false, bool clip = false) {
 			// Clipping happens inside the action, after the work-area check and the speed checks.
 			// The work area is therefore checked against the unclipped target.
-			LinearAxisMoveAbsolute(motionAxis, targetPosition, currentPosition, speed, () => {
+			LinearAxisMoveAbsolute(motionAxis, targetPosition, currentPosition, speed, adjustedSpeed => {
 				if( clip ) {
 					var axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 					targetPosition = axis.ClipPosition(targetPosition);
 				}
-				SendCommandMotionMoveAbsPositionLinear(in motionAxis, targetPosition, speed);
+				SendCommandMotionMoveAbsPositionLinear(in motionAxis, targetPosition, adjustedSpeed);
 			}, assertWorkArea);
 		}
 
@@ -543,7 +543,7 @@ namespace WELRORA.CoreCondorSigma {
 			return timeoutTime;
 		}
 
-		private void LinearAxisMoveAbsolute(TesterInterface.MotionAxes motionAxis, double targetPosition, double currentPosition, double speed, Action action, bool assertWorkArea) {
+		private void LinearAxisMoveAbsolute(TesterInterface.MotionAxes motionAxis, double targetPosition, double currentPosition, double speed, Action<double> action, bool assertWorkArea) {
 			System.Diagnostics.Trace.WriteLineIf(tsTesterPositioningCommands.TraceVerbose, $"{Utils45.GetNameOfCallingFunction()}(motionAxis = {motionAxis}, targetPosition = {1e6 * targetPosition:F2} [µm], speed = {1e3 * speed} [mm/s], assertWorkArea = {assertWorkArea}");
 			BaseAxisLinear axis = LinearAxes[motionAxis - TesterInterface.MotionAxes.X];
 			
@@ -618,7 +618,7 @@ namespace WELRORA.CoreCondorSigma {
 					}
 
 					// Submit move command (action) ---------------------------------
-					action();
+					action(adjustedSpeed);
 					//-----------------------------------------------------------------
 
 					// while moving:
