@@ -35,7 +35,7 @@ namespace WELRORA.CoreCondorSigma
                 case JoystickMapping.MotionAxis_X: return "moves stage to the right";
                 case JoystickMapping.MotionAxis_Y: return "moves stage further away";
                 case JoystickMapping.MotionAxis_Z: return "moves stage down";
-                case JoystickMapping.MotionAxis_P: return "rotates p-axis clockwise";
+                case JoystickMapping.MotionAxis_P: return "rotates p-axis counter-clockwise";
                 case JoystickMapping.MotionAxis_T: return "rotates t-axis clockwise";
                 // Any other mapping value falls back to a generic text instead of throwing.
                 default: return "increments position";
