@@ -479,7 +479,7 @@ namespace WELRORA.CoreCondorSigma
         }
 
         /// <summary>
-        /// Runs on every property change of the selected set and re-prepares the equipment unless
+        /// Runs on every property change of the selected set and re-prepares the equipment when
         /// the selected set is the one the machine last used.
         /// </summary>
         private void SelectedLeadframe_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -648,8 +648,8 @@ namespace WELRORA.CoreCondorSigma
 
         /// <summary>
         /// Returns true when the machine has no recorded leadframe (null or empty name) or when the
-        /// names differ, and false only when both names are equal and non-empty. For example, ("A",
-        /// "") gives true, ("A", "B") gives true, ("A", "A") gives false.
+        /// names are equal, and false only when the names differ and the recorded one is non-empty.
+        /// For example, ("A", "") gives true, ("A", "A") gives true, ("A", "B") gives false.
         /// </summary>
         private static bool RecipeParametersShouldBeUpdated(string leadframeParametersName, string nameOfLastLeadframeParameters)
         {
@@ -657,7 +657,7 @@ namespace WELRORA.CoreCondorSigma
             {
                 return true;
             }
-            else if (leadframeParametersName != nameOfLastLeadframeParameters)
+            else if (leadframeParametersName == nameOfLastLeadframeParameters)
             {
                 return true;
             }
