@@ -32,13 +32,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits
                 return _isDone;
             }
 
-            // Assigning the current value is a no-op. No change notification is raised in either
-            // case.
+            // Assigning the current value is a no-op; a change is notified to the bound view.
             set
             {
                 if (_isDone != value)
                 {
                     _isDone = value;
+                    OnPropertyChanged("IsDone");
                 }
             }
         }

@@ -23,14 +23,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         public bool IsDone
         {
             get { return _isDone; }
-            // Unlike the other setters in these files, this one raises no property change
-            // notification.
             set 
             {
 
                 if (_isDone != value)
                 {
                     _isDone = value;
+                    OnPropertyChanged("IsDone");
                 }
             }
         }

@@ -24,6 +24,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         set {
           if (_isDone != value) {
             _isDone = value;
+            OnPropertyChanged("IsDone");
           }
         }
     }
