@@ -98,6 +98,17 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 			if (tsMuCommunication.TraceVerbose)
 				LogReceive(string.Format("{0}({1}, {2})", Utils45.GetNameOfCallingFunction(), sensorOutput_Dig, value));
 
+			// The value is stored before the waiter is signalled, in the flag that the port names:
+			// head position optos 0..5, the two clamp optos, then P-axis homing optos 0..5.
+			if (sensorOutput_Dig <= SensorOutput_Dig.HeadPositionOpto5)
+				this.SensorStateClasses[(int)sensorOutput_Dig].HeadPositionOpto = value;
+			else if (sensorOutput_Dig == SensorOutput_Dig.HeadRotationClampOpto)
+				HeadRotationClampOpto = value;
+			else if (sensorOutput_Dig == SensorOutput_Dig.ShearheightClampOpto)
+				ShearHeightClampOpto = value;
+			else if (sensorOutput_Dig <= SensorOutput_Dig.PaxisHomingOpto5)
+				this.SensorStateClasses[sensorOutput_Dig - SensorOutput_Dig.PaxisHomingOpto0].P_AxisHomingOpto = value;
+
 			if (waitReadySensorOutputDigital != null)
 				waitReadySensorOutputDigital.Set();
 		}
