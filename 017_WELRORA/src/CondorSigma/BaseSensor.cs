@@ -463,17 +463,17 @@ namespace WELRORA.CondorSigma {
           int hzIx = filternameWithoutExtension.IndexOf("MHz", StringComparison.OrdinalIgnoreCase);
           if (hzIx > 0) {
             // "MHz" is tried before "Hz" because "Hz" also matches inside "MHz". The number is
-            // read from index 2 up to the unit, so the first two characters are always skipped.
-            double res = Convert.ToDouble(filternameWithoutExtension.Substring(2, hzIx - 2)) / 1000.0;
+            // read from index 1 up to the unit, so the one-character prefix is skipped.
+            double res = Convert.ToDouble(filternameWithoutExtension.Substring(1, hzIx - 1)) / 1000.0;
             return res;
           }
           hzIx = filternameWithoutExtension.IndexOf("Hz", StringComparison.OrdinalIgnoreCase);
           // A unit found at index 0 does not count (hzIx > 0). A name with no unit falls through
           // to the throw after the block.
           if (hzIx > 0) {
-            // Worked example: "LP200Hz-a.flt" keeps "LP200Hz", finds "Hz" at index 5, and parses
-            // Substring(2, 3) = "200", giving 200.
-            double res = Convert.ToDouble(filternameWithoutExtension.Substring(2, hzIx - 2));
+            // Worked example: "X200Hz-a.flt" keeps "X200Hz", finds "Hz" at index 4, and parses
+            // Substring(1, 3) = "200", giving 200.
+            double res = Convert.ToDouble(filternameWithoutExtension.Substring(1, hzIx - 1));
             return res;
           }
         }
