@@ -136,10 +136,11 @@ namespace WELRORA.NuGet.BinaryUtilities
         {
             if (BitConverter.IsLittleEndian)
             {
-                // Reverses the four bytes in the caller's array in place, so after the call the
-                // buffer holds them in host order. Calling twice on the same buffer reads a
-                // different value.
-                Array.Reverse(value, index, 4);
+                // Reverses a copy of the four bytes, so the caller's buffer is left as it was.
+                var b = new byte[4];
+                Array.Copy(value, index, b, 0, 4);
+                Array.Reverse(b);
+                return BitConverter.ToSingle(b, 0);
             }
             return BitConverter.ToSingle(value, index);
         }
@@ -159,9 +160,11 @@ namespace WELRORA.NuGet.BinaryUtilities
         {
             if (BitConverter.IsLittleEndian)
             {
-                // Reverses the eight bytes of the caller's array in place, so the buffer is
-                // changed by the read.
-                Array.Reverse(bytes, index, 8);
+                // Reverses a copy of the eight bytes, so the caller's buffer is left as it was.
+                var b = new byte[8];
+                Array.Copy(bytes, index, b, 0, 8);
+                Array.Reverse(b);
+                return BitConverter.ToDouble(b, 0);
             }
             return BitConverter.ToDouble(bytes, index);
         }

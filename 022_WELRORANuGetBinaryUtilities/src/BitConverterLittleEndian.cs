@@ -51,9 +51,12 @@ namespace WELRORA.NuGet.BinaryUtilities
         {
             if (!BitConverter.IsLittleEndian)
             {
-                // Only on big-endian hosts this reverses the caller's four bytes in place,
-                // changing the buffer.
-                Array.Reverse(value, index, 4);
+                // Only on big-endian hosts: reverses a copy of the four bytes, so the caller's
+                // buffer is left as it was.
+                var b = new byte[4];
+                Array.Copy(value, index, b, 0, 4);
+                Array.Reverse(b);
+                return BitConverter.ToSingle(b, 0);
             }
             return BitConverter.ToSingle(value, index);
         }
@@ -73,8 +76,12 @@ namespace WELRORA.NuGet.BinaryUtilities
         {
             if (!BitConverter.IsLittleEndian)
             {
-                // Only on big-endian hosts this reverses the caller's eight bytes in place.
-                Array.Reverse(value, index, 8);
+                // Only on big-endian hosts: reverses a copy of the eight bytes, so the caller's
+                // buffer is left as it was.
+                var b = new byte[8];
+                Array.Copy(value, index, b, 0, 8);
+                Array.Reverse(b);
+                return BitConverter.ToDouble(b, 0);
             }
             return BitConverter.ToDouble(value, index);
         }
