@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using AutomationModel.Entries;
 using AutomationModel.Matrices;
@@ -33,6 +34,32 @@ namespace AutomationModel.Tests
             Assert.Equal(1, ((MatrixElementEntry)loaded.AutomationEntries[3]).Row);
             // Saved again, the loaded automation gives the same document.
             Assert.Equal(System.Text.Encoding.UTF8.GetString(saved), System.Text.Encoding.UTF8.GetString(loaded.GetByteArray()));
+        }
+    }
+
+    public class FiducialStorageTests
+    {
+        [Fact]
+        public void AnExportedFiducialImportsWithItsOffset()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                var fiducial = new BaseFiducial("Operator", 1) { RelativePositionOffset = new WELRORA.MoveApi.Position(0.001, -0.002, 0.0005, 90) };
+                fiducial.ExportFiducial(file);
+
+                var imported = new BaseFiducial();
+                imported.ImportFiducial(file);
+
+                Assert.Equal("Operator 1", imported.FiducialName);
+                Assert.Equal(new[] { 0.001, -0.002, 0.0005, 90 },
+                    new[] { imported.RelativePositionOffset.x, imported.RelativePositionOffset.y, imported.RelativePositionOffset.z, imported.RelativePositionOffset.p });
+                Assert.Equal(1, imported.Order);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }

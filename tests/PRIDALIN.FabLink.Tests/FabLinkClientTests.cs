@@ -146,6 +146,18 @@ namespace PRIDALIN.FabLink.Tests
             Assert.Equal("999", (string)refused.Element("ErrorList").Element("Error").Attribute("Code"));
         }
 
+        /// <summary>E40 through the GEM300 job manager: a tool that holds no process jobs lists none.</summary>
+        [Fact]
+        public async Task AToolWithoutProcessJobsListsNone()
+        {
+            loopback.Server.MessageProvider.Register<ToolToJobManagerMessage>(received =>
+                loopback.Server.MessageProvider.SendReplyAsync(received, new JobManagerToToolMessage { Message = "<Reply AckCode=\"0\" />" }));
+
+            var jobs = await LoopbackFixture.Within(loopback.Client.GetProcessJobManager().GetAllJobsAsync(new CancellationTokenSource(LoopbackFixture.Timeout).Token));
+
+            Assert.Empty(jobs.Jobs);
+        }
+
         /// <summary>Terminal messages (S10) both ways through the terminal services of the connection.</summary>
         [Fact]
         public async Task TerminalMessagesGoBothWays()

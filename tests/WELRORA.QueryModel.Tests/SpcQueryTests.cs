@@ -90,6 +90,20 @@ namespace WELRORA.QueryModel.Tests
         }
 
         [Fact]
+        public void StoredBytesBuildOnlyQuerySettings()
+        {
+            var items = Prefilter();
+            items.DynamicColumns.Add(new BaseQueryItemDate { FieldName = "meas.MEAS_StartDate", StartDate = new System.DateTime(2020, 3, 1) });
+            items.HiddenColumns.Add("Unit");
+
+            var copy = items.Serialize().Deserialize<ModelPrefilterItems>();
+
+            Assert.Equal(new System.DateTime(2020, 3, 1), ((BaseQueryItemDate)copy.DynamicColumns[0]).StartDate);
+            Assert.Equal("Unit", copy.HiddenColumns.Single());
+            Assert.Null(new System.Collections.ArrayList { "O'Brien" }.Serialize().Deserialize<object>());
+        }
+
+        [Fact]
         public void AnExportedQueryImportsWithItsSettings()
         {
             var service = ResolveQueryService();
