@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using WELRORA.UtilsManaged;
 
 namespace WELRORA.BridgeInterfaces
@@ -11,6 +12,11 @@ namespace WELRORA.BridgeInterfaces
     {
         public TemporarilyImageProcessingException(String message, ImageProcessingErrors applicationError, Exception inner) :
             base(message, applicationError, inner)
+        {
+        }
+
+        protected TemporarilyImageProcessingException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
         }
     }
