@@ -400,12 +400,12 @@ namespace WELRORA.SerialPortExport
                 double forceValue = 0;
                 if (currentMeasurementRecord.TryGetValue("Result_ForcePeakValue", out value))
                 {
-                    // A missing peak value leaves the force at 0, so the product sent is 0.
+                    // A missing peak value leaves the force at 0, so 0 is sent.
                     forceValue = (double)value;
                 }
 
-                // The factor defaults to 1 so that a missing correlation value leaves the force
-                // unchanged. For example, a peak of 12.5 with a factor of 0.98 sends 12.25.
+                // The peak value is already the correlated result (the data provider fills it with
+                // the result times this factor), so the factor is not applied a second time.
                 double correlationFactor = 1;
                 if (currentMeasurementRecord.TryGetValue("Result_CorrelationForcePeakValue", out value))
                 {
@@ -426,7 +426,7 @@ namespace WELRORA.SerialPortExport
                     isPullMethod = ((string)value) == "IMethodPull";
                 }
 
-                return SpcFormatter?.Format(measurementSequence, resultCode, forceValue * correlationFactor, sensorRange, isPullMethod);
+                return SpcFormatter?.Format(measurementSequence, resultCode, forceValue, sensorRange, isPullMethod);
             }
             else if (this.Formatter != null)
             {
