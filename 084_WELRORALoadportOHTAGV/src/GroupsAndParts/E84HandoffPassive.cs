@@ -131,12 +131,12 @@ namespace WELRORA.Loadport_OHT_AGV.GroupsAndParts
 
         #region /// Interface implementation ///
         /// <summary>
-        /// Takes effect at the next pass while ES is true; the loop then loads _nextState over it,
-        /// so only a pending Init transition is kept.
+        /// Takes effect at the next pass while ES is true: the loop then enters Init and runs its
+        /// entry actions.
         /// </summary>
         public void Reset()
         {
-            _state = StateType.Init;
+            _nextState = StateType.Init;
         }
 
         /// <summary>
