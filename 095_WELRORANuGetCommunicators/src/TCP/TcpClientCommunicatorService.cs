@@ -186,9 +186,9 @@ namespace WELRORA.NuGet.Communicators.TCP
 
             if (disposing)
             {
+                _disposed = true;
                 _stream?.Dispose();
                 _tcpClient?.Close();
-                _disposed = true;
             }
         }
 
