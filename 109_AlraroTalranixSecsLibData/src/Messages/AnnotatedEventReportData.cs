@@ -19,8 +19,8 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
         }
 
         /// <summary>
-        /// Builds L[dataId, ceId, L[reports]]; each report becomes L[rptId, L[vid], L[vid], ...],
-        /// one single-element list per variable.
+        /// Builds L[dataId, ceId, L[reports]]; each report becomes L[rptId, L[L[vid, value], ...]],
+        /// one pair per variable with its current value.
         /// </summary>
         public static AnnotatedEventReportData Create(INumericItem dataId, INumericItem ceId,
                                              IEnumerable<EventReport> reports)
@@ -34,14 +34,17 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
             {
                 var lir2 = new ListItem();
                 lir2.AddItem(report.RptId);
+                var lirv = new ListItem();
                 // Variables are cast to UInt4Item here, so any other item type in a report's
                 // variable list throws InvalidCastException.
                 foreach (UInt4Item varId in report.Variables)
                 {
                     var lir3 = new ListItem();
                     lir3.AddItem(new UInt4Item(varId.Value));
-                    lir2.AddItem(lir3);
+                    lir3.AddItem(EquipmentConfiguration.Instance.VariableCollection.GetVariableValue(varId));
+                    lirv.AddItem(lir3);
                 }
+                lir2.AddItem(lirv);
                 lir.AddItem(lir2);
             }
             li.AddItem(lir);
@@ -63,8 +66,7 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
         }
 
         /// <summary>
-        /// Reading expects each report as L[rptId, L[L[vid, value], ...]], with the pairs nested
-        /// one list deeper than Create writes them.
+        /// Reading expects each report as L[rptId, L[L[vid, value], ...]], as Create writes them.
         /// </summary>
         public List<MessageDatasets.AnnotatedEventReportSendItem> ReportList
         {
