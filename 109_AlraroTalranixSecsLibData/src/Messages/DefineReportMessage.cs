@@ -45,8 +45,8 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
         }
 
         /// <summary>
-        /// Each dictionary gives one inner list, which holds RPTID and VID-list pairs side by side.
-        /// Example: {5: [1,2]} gives the inner list [5, [1,2]].
+        /// Each dictionary entry gives one inner list of its RPTID and VID list.
+        /// Example: {5: [1,2], 6: [3]} gives the inner lists [5, [1,2]] and [6, [3]].
         /// </summary>
         public static DefineReportMessage Create(INumericItem dataid, IEnumerable<IDictionary<INumericItem, IEnumerable<INumericItem>>> reports)
         {
@@ -59,11 +59,11 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
             // Dictionary enumeration order decides the order of the pairs in the message.
             foreach (IDictionary<INumericItem, IEnumerable<INumericItem>> dictionary in reports)
             {
-                ListItem innerList = new ListItem();
-                outerList.AddItem(innerList);
-
                 foreach (KeyValuePair < INumericItem, IEnumerable<INumericItem> > kv in dictionary)
                 {
+                    ListItem innerList = new ListItem();
+                    outerList.AddItem(innerList);
+
                     ListItem listVids = new ListItem();
                     innerList.AddItem((Item)kv.Key);
                     innerList.AddItem(listVids);
