@@ -31,8 +31,8 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
         #region Factory Method
 
         /// <summary>
-        /// Same nesting as report definition: each dictionary yields [CEID, RPTID list] pairs in
-        /// one inner list.
+        /// Same nesting as report definition: each dictionary entry yields one inner list
+        /// [CEID, RPTID list].
         /// </summary>
         public static LinkEventReportMessage Create(INumericItem dataid, IEnumerable<IDictionary< INumericItem, IEnumerable<INumericItem> >> reports)
         {
@@ -44,13 +44,12 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
 
             foreach (IDictionary<INumericItem, IEnumerable<INumericItem>> dictionary in reports)
             {
-                ListItem innerList = new ListItem();
-                outerList.AddItem(innerList);
-
-                // Dictionary enumeration order sets the order of the event entries within each
-                // inner list.
+                // Dictionary enumeration order sets the order of the event entries.
                 foreach (KeyValuePair<INumericItem, IEnumerable<INumericItem>> kv in dictionary)
                 {
+                    ListItem innerList = new ListItem();
+                    outerList.AddItem(innerList);
+
                     ListItem listRpts = new ListItem();
                     innerList.AddItem((Item)kv.Key);
                     innerList.AddItem(listRpts);

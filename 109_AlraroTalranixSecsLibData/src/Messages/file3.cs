@@ -238,12 +238,10 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
             ListItem reportsItems = new ListItem();
             foreach (IDictionary<INumericItem, IEnumerable<IDictionary<INumericItem, Item>>> report in reports)
             {
-                ListItem reportItem = new ListItem();
                 foreach (KeyValuePair<INumericItem, IEnumerable<IDictionary<INumericItem, Item>>> reportItemInstance in report)
                 {
-                    // A report list gets a report id followed by its variable list for each key. A
-                    // dictionary with more than one key therefore gives a longer list than the two
-                    // items ReportList reads.
+                    // Each key gives one report list: the report id followed by its variable list.
+                    ListItem reportItem = new ListItem();
                     reportItem.AddItem((Item)reportItemInstance.Key);
                     ListItem reportItemR = new ListItem();
                     foreach (IDictionary<INumericItem, Item> vidVidElement in reportItemInstance.Value)
@@ -260,9 +258,8 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
                     }
 
                     reportItem.AddItem(reportItemR);
+                    reportsItems.AddItem(reportItem);
                 }
-
-                reportsItems.AddItem(reportItem);
             }
 
             mainItem.AddItem(reportsItems);
