@@ -318,8 +318,9 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.Control
                     if (CommunicationStateModel.Instance.IsCommunicating)
                     {
                         Thread.Sleep(100);
-                        CommunicationStateModel.Instance.AreYouThere();
+                        // Set before the request, so a reply handled at once still finds GrantOnline.
                         subState = ControlStateModel.SubState.GrantOnline;
+                        CommunicationStateModel.Instance.AreYouThere();
                     }
                     else
                         Thread.Sleep(500);
