@@ -307,6 +307,14 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.LimitsMonitoring
                                     }
                                     else
                                     {
+                                        // A new VID has no LID to delete, so its null entries are dropped.
+                                        foreach (byte lid in new List<byte>(limvar.Limits.Keys))
+                                        {
+                                            if (limvar.Limits[lid] == null)
+                                            {
+                                                limvar.Limits.Remove(lid);
+                                            }
+                                        }
                                         _limitVariables.Add(limvar.VID, limvar);
                                         // Only a variable that is new to the dictionary is
                                         // registered with the comparer, so a VID is never
