@@ -436,10 +436,11 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         public void ReadXml(XmlReader reader)
         {
             // Skips forward to the element named equipmentconfiguration, ignoring case. The
-            // attributes below must be read while the reader sits on it.
+            // attributes below must be read while the reader sits on it. Input without it throws.
             while (!reader.LocalName.ToLower().Equals("equipmentconfiguration"))
             {
-                reader.Read();
+                if (!reader.Read())
+                    throw new XmlException("No EquipmentConfiguration element found");
             }
             // A missing or empty attribute keeps the current value.
             String attribut = reader.GetAttribute("MDLN");
