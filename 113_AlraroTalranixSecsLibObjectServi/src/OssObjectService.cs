@@ -863,6 +863,7 @@ namespace Alraro.Talranix.SecsLib.ObjectServices
                             }
                             else
                             {
+                                ack = ObjectAcknowledge.DeniedAtLeastOneObjectSpecified;
                                 err.Add(new ErrorItem(ErrorCode.INVALID_OBJECT_SPECIFIER, "No object with this ID: '" + objID + "'"));
                             }
                         }
@@ -871,8 +872,7 @@ namespace Alraro.Talranix.SecsLib.ObjectServices
 
             }
 
-            // ack stays Acknowledge here even when err holds entries; the errors travel only in
-            // the error list.
+            // An unknown object ID denies the request; its error travels in the error list.
             var primary = DeleteObjectAcknowledgeMessage.Create(ack, err);
             transaction.AddSecondary(primary);
             logger.Debug(transaction.Secondary.ToShortString());
