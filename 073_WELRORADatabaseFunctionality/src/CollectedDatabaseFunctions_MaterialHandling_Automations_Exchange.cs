@@ -220,7 +220,9 @@ namespace WELRORA.DatabaseFunctionality
                     // Old-format imports still hold separate entry, pattern and fiducial rows.
                     // These rows are attached to the new automation number before any conversion.
                     this.Compatibility511importAutomationEntries(automationHelper, automationNumber); // still hold AutomationEntries instead of 'FiducialAtAlignStation'
+                    this.Compatibility511importPatterns(automationHelper, automationNumber);
                     this.Compatibility511importPatternEntries(automationHelper, automationNumber);
+                    this.Compatibility511importFiducials(automationHelper, automationNumber);
                     this.Compatibility511importFiducialEntries(automationHelper, automationNumber);
 
                     automationHelper.AutomationScript = automationNew;
@@ -407,15 +409,13 @@ namespace WELRORA.DatabaseFunctionality
 
         private void Compatibility511importPatternEntries(AutomationHelper automationHelper, int automationNumber)
         {
-            IList<MACR_Patterns> patterns = automationHelper.Patterns;
-            if (patterns != null)
+            IList<MACR_PatternEntries> patternEntries = automationHelper.PatternEntries;
+            if (patternEntries != null)
             {
-                foreach (var pattern in patterns)
+                foreach (var entry in patternEntries)
                 {
-                    pattern.MACR_AutomationNr = automationNumber;
-                    // This assigns the pattern number to itself, so it has no effect.
-                    pattern.MACR_PatternNr = pattern.MACR_PatternNr;
-                    this._dataContext.AddObject("MACR_Patterns", pattern);
+                    entry.MACR_AutomationNr = automationNumber;
+                    this._dataContext.AddObject("MACR_PatternEntries", entry);
                     this.SavePendingChanges();
                 }
                 this.SavePendingChanges();
@@ -423,8 +423,25 @@ namespace WELRORA.DatabaseFunctionality
         }
 
         /// <summary>
-        /// This adds the same pattern objects as Compatibility511importPatternEntries, so only
-        /// one of the two is called for a helper.
+        /// Fiducials are added before their entries, which refer to them.
+        /// </summary>
+        private void Compatibility511importFiducials(AutomationHelper automationHelper, int automationNumber)
+        {
+            IList<MACR_Fiducial> fiducials = automationHelper.Fiducials;
+            if (fiducials != null)
+            {
+                foreach (var fiducial in fiducials)
+                {
+                    fiducial.MACR_AutomationNr = automationNumber;
+                    this._dataContext.AddObject("MACR_Fiducial", fiducial);
+                    this.SavePendingChanges();
+                }
+                this.SavePendingChanges();
+            }
+        }
+
+        /// <summary>
+        /// Patterns are added before their entries, which refer to them.
         /// </summary>
         private void Compatibility511importPatterns(AutomationHelper automationHelper, int automationNumber)
         {

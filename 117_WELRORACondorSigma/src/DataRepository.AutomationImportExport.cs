@@ -174,7 +174,9 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
                 // the file.
                 Compatibility511importAutomationEntries(automationHelper, oldAutomationNr);
 
+                Compatibility511importPatterns(automationHelper, oldAutomationNr);
                 Compatibility511importPatternEntries(automationHelper, oldAutomationNr);
+                Compatibility511importFiducials(automationHelper, oldAutomationNr);
                 Compatibility511importFiducialEntries(automationHelper, oldAutomationNr);
 
                 // From here on, the helper refers to the database entity, which the public
@@ -339,6 +341,23 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
     }
 
     /// <summary>
+    /// Fiducials are added before their entries, which refer to them.
+    /// </summary>
+    private void Compatibility511importFiducials(AutomationHelper automationHelper, int automationNumber)
+    {
+        var fiducials = automationHelper.Fiducials;
+        if (fiducials != null) {
+            foreach (var fid in fiducials)
+            {
+                fid.MACR_AutomationNr = automationNumber;
+                _dataContext.AddObject("MACR_Fiducial", fid);
+                SavePendingChanges();
+            }
+            SavePendingChanges();
+        }
+    }
+
+    /// <summary>
     /// Fiducial entries are added and saved one at a time after being bound to the given automation
     /// number.
     /// </summary>
@@ -358,13 +377,12 @@ public partial class DataRepository : IDataRepository, WELRORA.SharedClasses.ISP
 
     private void Compatibility511importPatternEntries(AutomationHelper automationHelper, int automationNumber)
     {
-        var patterns = automationHelper.Patterns;
-        if (patterns != null) {
-            foreach (var pat in patterns)
+        var patternEntries = automationHelper.PatternEntries;
+        if (patternEntries != null) {
+            foreach (var patEntry in patternEntries)
             {
-                pat.MACR_AutomationNr = automationNumber;
-                pat.MACR_PatternNr = pat.MACR_PatternNr;
-                _dataContext.AddObject("MACR_Patterns", pat);
+                patEntry.MACR_AutomationNr = automationNumber;
+                _dataContext.AddObject("MACR_PatternEntries", patEntry);
                 SavePendingChanges();
             }
             SavePendingChanges();
