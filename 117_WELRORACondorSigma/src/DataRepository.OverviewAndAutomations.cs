@@ -53,9 +53,8 @@ namespace WELRORA.CondorSigma
                     lock (syncObject)
                     {
                         bool bSaveChanges = false;
-                        // formnr.Value throws when formnr is null, so callers must always pass a
-                        // form number even though the parameter is nullable.
-                        FORM_Forms formobj = TryGetFormNr(formnr.Value);
+                        // A null formnr looks up no form and clears the stored form below.
+                        FORM_Forms formobj = formnr.HasValue ? TryGetFormNr(formnr.Value) : null;
                         if (formobj != null)
                             formname = formobj.Name;
                         // When forms select methods and the form carries a different method,
