@@ -182,8 +182,8 @@ namespace WELRORA.CondorSigma
 
 
         /// <summary>
-        /// editedProgram starts as the current program and is then replaced by the editor's result,
-        /// which is null when the editor returns nothing.
+        /// editedProgram starts as the current program and is then replaced by the editor's result;
+        /// when the editor returns nothing, the current program is kept.
         /// </summary>
         private void ShowEditControl(Window parentWindow, string picturePath, byte[] currentProgram, out byte[] editedProgram)
         {
@@ -205,7 +205,7 @@ namespace WELRORA.CondorSigma
                         ImageProcessingProgram = program;
                     }
                 }, "ShowEditControl", true);
-                editedProgram = program;
+                editedProgram = program ?? currentProgram;
 
 
             }
