@@ -132,8 +132,11 @@ namespace WELRORA.CondorSigma
                 reader.Read();
                 return;
             }
-            while (reader.Read())
+            // Set when the vector has read its end tag and left the reader on the next node.
+            bool onNextNode = false;
+            while (onNextNode || reader.Read())
             {
+                onNextNode = false;
                 try
                 {
                     switch (reader.NodeType)
@@ -162,8 +165,9 @@ namespace WELRORA.CondorSigma
                                     break;
                                 case "Vector":
                                     // Assumes Vector is not null, as the constructor ensures;
-                                    // reading stays inside the nested Vector element.
+                                    // the vector reads through its own end tag.
                                     this.Vector.ReadXml(reader);
+                                    onNextNode = true;
                                     break;
                                 default:
                                     // HandleUnhandledElement means we are backwards compatible.

@@ -208,8 +208,11 @@ namespace WELRORA.CondorSigma
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            while (reader.Read())
+            // Set when a step already left the reader on the next node, which Read would skip.
+            bool onNextNode = false;
+            while (onNextNode || reader.Read())
             {
+                onNextNode = false;
                 // A bad value is reported and skipped, and reading carries on with the next node.
                 try
                 {
@@ -292,6 +295,9 @@ namespace WELRORA.CondorSigma
                                             XmlUtils.HandleUnhandledElement(reader, namee, GetType());
                                             break;
                                     }
+                                    // Values stop on their own end tag; the nested objects read theirs
+                                    // as well and stop on the next node.
+                                    onNextNode = reader.NodeType != XmlNodeType.EndElement || reader.Name != namee;
                                 }
                             }
                             break;
@@ -311,6 +317,7 @@ namespace WELRORA.CondorSigma
                                     case "CleanPosition":
                                     case "TouchdownTestPosition":
                                         reader.ReadEndElement();
+                                        onNextNode = true;
                                         break;
                                     default:
                                         reader.ReadEndElement();
