@@ -23,6 +23,7 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
         private ILoadportOHTAGVServiceUI _loadportOHTAGVServiceUI;
         private LoadportServiceSettings _loadportSettings;
         private CancellationTokenSource _cancellationTokenSource;
+        private bool _durationTestRunning;
 
         #endregion
 
@@ -201,16 +202,17 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
         }
         
         /// <summary>
-        /// Runs only while no source exists: the one created at initialization blocks it until
-        /// CancelStressTest has cleared it.
+        /// Runs only while no duration test runs. It replaces the source, so CancelStressTest stops
+        /// the test; the source created at initialization, which the service holds, is not cancelled.
         /// </summary>
         protected virtual async void StartDurationTest()
         {
-            if ( _cancellationTokenSource != null)
+            if ( _durationTestRunning)
             {
                 return;
             }
 
+            _durationTestRunning = true;
             // Assigned through the field, so no property change is raised for the new source.
             _cancellationTokenSource = new CancellationTokenSource();
             var cancellationToken = CancellationTokenSource.Token;
@@ -240,6 +242,10 @@ namespace WELRORA.CondorSigma.ViewModels.Maintenance
             }
             catch (OperationCanceledException)
             {
+            }
+            finally
+            {
+                _durationTestRunning = false;
             }
         }
 
