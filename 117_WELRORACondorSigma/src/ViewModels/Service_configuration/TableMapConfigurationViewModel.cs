@@ -139,7 +139,7 @@ namespace WELRORA.CondorSigma.ViewModels.Service_configuration
 
         protected virtual void UpdateTesterWithTableMapSettings()
         {
-            if (Settings == null)
+            if (Settings == null || _tester == null)
             {
                 return;
             }
