@@ -97,15 +97,11 @@ namespace WELRORA.CondorSigma.ViewModels
         public void AddRealTimeMeasurement(double adCounts)
         {
             // When the buffer is full, index 2 is dropped so the Maximum and Minimum anchors stay
-            // in place. For example, size 5 [max,min,0,0,0] plus 7 gives [max,min,0,0,7]. Samples
-            // not below Maximum are discarded once full.
+            // in place. For example, size 5 [max,min,0,0,0] plus 7 gives [max,min,0,0,7].
             if (GraphData.Count == _graphBufferSize)
             {
-                if (adCounts < Maximum)
-                {
-                    GraphData.RemoveAt(2);
-                    GraphData.Add(adCounts);
-                }
+                GraphData.RemoveAt(2);
+                GraphData.Add(adCounts);
             }
             else
             {
