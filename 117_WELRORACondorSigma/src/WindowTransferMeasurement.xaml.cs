@@ -59,9 +59,6 @@ namespace WELRORA.CondorSigma
                                 // The details are read before the old measurement is deleted,
                                 // since they are looked up through the old entity.
                                 IMeasurement fullmeas = repo.MeasurementReadDetails(mp.ResultsDir,meas);
-                                // The old record is removed before the details are saved under the
-                                // new sample and measurement numbers.
-                                repo.DeleteMeasurement(meas, true);
 
                                 if (fullmeas != null)
                                 {
@@ -69,6 +66,9 @@ namespace WELRORA.CondorSigma
                                     // the new entity.
                                     repo.MeasurementSaveDetails(fullmeas, mp.ResultsDir, newMeasurementEntity.MEAS_SampleNr, newMeasurementEntity.MEAS_MeasurementNr);
                                 }
+                                // The old record is removed only after the details are saved under
+                                // the new sample and measurement numbers.
+                                repo.DeleteMeasurement(meas, true);
 
                             }
                         }

@@ -124,13 +124,13 @@ namespace WELRORA.SPCModel.ViewModels
                             m.UpdateAfterPictureChanged();
                         }
 
-                        // Details are read before the delete so they can be saved again under the
-                        // new sample and measurement numbers.
+                        // Details are read and saved again under the new sample and measurement
+                        // numbers before the old measurement is deleted.
                         var imeasurement = _spcDataProviderInterface.MeasurementReadDetails(measurement);
-                        _spcDataProviderInterface.DeleteSPCMeasurement(measurement, true);
 
                         if (imeasurement != null)
                             _spcDataProviderInterface.MeasurementSaveDetails(imeasurement, _applicationDirectories.ResultsDir, m.SampleNr, m.MeasurementNr);
+                        _spcDataProviderInterface.DeleteSPCMeasurement(measurement, true);
 
                         ReturnMeasurements.Add(measurement, m);
                     }
