@@ -677,14 +677,15 @@ namespace WELRORA.CondorSigma
         }
 
         /// <summary>
-        /// formNumber is accepted but only the method number and the cleared calibration-change
-        /// flag are written before saving.
+        /// Writes the method number, the form number and the cleared calibration-change flag
+        /// before saving.
         /// </summary>
         private void UpdateDboSensor(int sensorPosition, int methodNumber, int formNumber)
         {
             var dboSensor = GetDboSensorBySensorPosition(sensorPosition);
 
             dboSensor.SSET_MethodNr = methodNumber;
+            dboSensor.SSET_FormNr = formNumber;
             // Clears SSET_CalibrationChange on every method change made through this path.
             dboSensor.SSET_CalibrationChange = false;
             repository.SavePendingChanges();
