@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Alraro.Logger;
 using Alraro.Talranix.SecsLib.Common;
 using Alraro.Talranix.SecsLib.Common.Properties;
@@ -119,6 +120,23 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
             try
             {
                 Assert.Equal(Loaded.Replace("7:Door open", ""), InNewDomain(reader => reader.Read(file)));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public async Task A_file_without_the_configuration_element_is_read_to_its_end_and_keeps_the_defaults()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "gemcc-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><Configuration><Setting name=\"MDLN\" /></Configuration>");
+            try
+            {
+                var read = Task.Run(() => InNewDomain(reader => reader.Read(file)));
+                Assert.True(read == await Task.WhenAny(read, Task.Delay(20000)), "reading did not end");
+                Assert.Equal("ALARMS  | EVENTS  | REPORTS  | VARIABLES  | COMMANDS ", await read);
             }
             finally
             {

@@ -97,6 +97,37 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
         }
 
         [Fact]
+        public void A_limit_id_sent_with_an_empty_boundary_pair_for_a_variable_without_limits_is_not_stored()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.ACTIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.PASSIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+
+                // SV 1001 (U4) has no limits yet: LIMITID 1 is 40..50, LIMITID 2 has no boundaries.
+                host.Peer.DefineLimits(1001, 1, 50, 40, 2);
+                string limits = "";
+                for (int i = 0; i < 50 && limits == ""; i++)
+                {
+                    Thread.Sleep(100);
+                    limits = equipment.Peer.DefinedLimits();
+                }
+                Assert.Equal("1001:1", limits);
+            }
+        }
+
+        [Fact]
+        public void Deleting_an_object_that_does_not_exist_is_denied()
+        {
+            // No host: the object service's reply is only built, not sent.
+            using (var equipment = GemPeer.Start(false, ConnectMode.PASSIVE, GemPeer.FreePort()))
+            {
+                Assert.Equal(1, equipment.Peer.DeleteObject("CARRIER:NONE>"));
+            }
+        }
+
+        [Fact]
         public void A_trace_stopped_and_started_again_before_its_next_sample_keeps_sampling()
         {
             int port = GemPeer.FreePort();

@@ -6,12 +6,16 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Alraro.Logger;
+using Alraro.Talranix.SecsLib.Common;
 using Alraro.Talranix.SecsLib.Common.Properties;
 using Alraro.Talranix.SecsLib.Communication;
 using Alraro.Talranix.SecsLib.Communication.Hsms.Enums;
 using Alraro.Talranix.SecsLib.Data;
 using Alraro.Talranix.SecsLib.Data.Messages;
+using Alraro.Talranix.SecsLib.Data.Transaction;
+using Alraro.Talranix.SecsLib.Gem.Behavior;
 using Alraro.Talranix.SecsLib.Items;
+using Alraro.Talranix.SecsLib.ObjectServices;
 
 namespace Alraro.Talranix.SecsLib.Gem.Tests
 {
@@ -163,6 +167,40 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
                 new UInt4Item(totalSamples), new UInt4Item(groupSize), new ListItem(new UInt4Item(svid))));
             var reply = gem.SendMessage(msg, 10000) as TraceInitializeAcknowledgeMessage;
             return reply == null ? -1 : reply.Tiaack.Data[0];
+        }
+
+        /// <summary>
+        /// Host side: sends S2F45 for one VID, LIMITID lid with its upper and lower boundary and
+        /// LIMITID emptyLid with an empty boundary pair. No reply is awaited.
+        /// </summary>
+        public void DefineLimits(uint vid, byte lid, uint upper, uint lower, byte emptyLid)
+        {
+            var limits = new ListItem(new ListItem(new UInt1Item(lid), new ListItem(new UInt4Item(upper), new UInt4Item(lower))),
+                new ListItem(new UInt1Item(emptyLid), new ListItem()));
+            var body = new ListItem(new UInt4Item(1), new ListItem(new Item[] { new ListItem(new UInt4Item(vid), limits) }));
+            gem.SendMessage(Message.Parse(2, 45, body.ToBinary(), MessageDirection.HostToEquipment), 1000);
+        }
+
+        /// <summary>
+        /// Equipment side: the defined limits as VID:LIMITID,... ("null" for an entry without a limit).
+        /// </summary>
+        public string DefinedLimits()
+        {
+            return string.Join(" ", gem.GetDefinedLimits().Select(v => v.VID + ":" + string.Join(",", v.Limits.Select(l => l.Value == null ? "null" : l.Key.ToString()))));
+        }
+
+        /// <summary>
+        /// Equipment side: hands an S14F11 for one object to the object service, as the message
+        /// handler does, and returns the OBJACK of its reply, or -1 without one.
+        /// </summary>
+        public int DeleteObject(string objSpec)
+        {
+            var body = new ListItem(new AsciiItem(objSpec), new ListItem());
+            var t = new Transaction(new MessageIdentifier(), Message.Parse(14, 11, body.ToBinary(), MessageDirection.HostToEquipment), new TransactionItem(1));
+            ((IMessageConsumer)OssObjectService.Instance).PostSecsMessage(t);
+            for (int i = 0; i < 100 && t.Secondary == null; i++)
+                Thread.Sleep(100);
+            return t.Secondary == null ? -1 : Convert.ToInt32(((ListItem)((ListItem)t.Secondary.Item)[1])[0].ToString());
         }
 
         public int TraceCount() { return gem.GetCurrentTraces().Count; }

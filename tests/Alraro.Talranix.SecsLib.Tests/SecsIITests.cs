@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Alraro.Logger;
 using Alraro.Talranix.SecsLib.Common.CustomException;
 using Alraro.Talranix.SecsLib.Common.Properties;
 using Alraro.Talranix.SecsLib.Common.Utils;
@@ -133,6 +134,65 @@ namespace Alraro.Talranix.SecsLib.Tests
             Assert.Null(names.Ecid);
             Assert.Equal("", names.Ecname.Value);
             Assert.Equal(MessageDirection.HostToEquipment, TerminalRequestAcknowledge.Create(AcknowledgeCodeS10.AcceptForDisplay).Direction);
+        }
+
+        [Fact]
+        public void S6F18_carries_each_variable_of_a_report_with_its_value()
+        {
+            EquipmentConfiguration.Instance.VariableCollection.Add(new DataVariable(3001, "Lot id", "", new AsciiItem("LOT1"), GemVariableItem.CustomVariableItem));
+            try
+            {
+                var report = new EventReport(10, "Lot report");
+                report.Variables.Add(new UInt4Item(3001));
+
+                var read = AnnotatedEventReportData.Create(new UInt4Item(1), new UInt4Item(100), new[] { report }).ReportList.Single();
+
+                Assert.Equal(10u, (uint)(UInt4Item)read.Rptid);
+                Assert.Equal("LOT1", ((AsciiItem)read.Vid_V.Single().Value).Value);
+            }
+            finally
+            {
+                EquipmentConfiguration.Instance.VariableCollection.Remove(new UInt4Item(3001));
+                // The log manager's thread is a foreground thread.
+                LogManager.GetInstance().Dispose();
+            }
+        }
+
+        [Fact]
+        public void S2F33_keeps_every_report_of_one_dictionary()
+        {
+            var reports = new Dictionary<INumericItem, IEnumerable<INumericItem>> { { new UInt4Item(5), new INumericItem[] { new UInt4Item(1), new UInt4Item(2) } }, { new UInt4Item(6), new INumericItem[] { new UInt4Item(3) } } };
+
+            // A host message: the factory takes the direction from the IsHost setting.
+            Settings.Default["IsHost"] = true;
+            try
+            {
+                var read = DefineReportMessage.Create(new UInt4Item(1), new[] { reports }).EventReport;
+
+                Assert.Equal(new[] { "5:1,2", "6:3" }, read.Select(r => r.Rptid + ":" + string.Join(",", r.VidList)));
+            }
+            finally
+            {
+                Settings.Default["IsHost"] = false;
+            }
+        }
+
+        [Fact]
+        public void S2F35_keeps_every_event_of_one_dictionary()
+        {
+            var links = new Dictionary<INumericItem, IEnumerable<INumericItem>> { { new UInt4Item(100), new INumericItem[] { new UInt4Item(10) } }, { new UInt4Item(200), new INumericItem[] { new UInt4Item(10), new UInt4Item(11) } } };
+
+            Settings.Default["IsHost"] = true;
+            try
+            {
+                var read = LinkEventReportMessage.Create(new UInt4Item(1), new[] { links }).EventReport;
+
+                Assert.Equal(new[] { "100:10", "200:10,11" }, read.Select(e => e.Ceid + ":" + string.Join(",", e.RptidList)));
+            }
+            finally
+            {
+                Settings.Default["IsHost"] = false;
+            }
         }
 
         [Fact]

@@ -105,5 +105,33 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// The sensor settings kept in the configuration, written without indentation: each nested
+        /// offset or position is directly followed by the next setting, which the reader must not skip.
+        /// </summary>
+        [Fact]
+        public void SensorSettingsWrittenWithoutIndentationReadBackEverySetting()
+        {
+            var stored = new SensorSpecificStorage { NrOfTests = 5, AllowedNrOfTests = 1000, WarningMargin = 50 };
+            stored.OffsetFromToolToCameraRight.x = 0.002;
+            stored.UnloadPosition.Enabled = true;
+            var xml = new System.Text.StringBuilder();
+            using (var writer = System.Xml.XmlWriter.Create(xml, new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement("SensorSpecificStorage");
+                stored.WriteXml(writer);
+                writer.WriteEndElement();
+            }
+
+            var read = new SensorSpecificStorage();
+            using (var reader = System.Xml.XmlReader.Create(new StringReader(xml.ToString())))
+            {
+                reader.MoveToContent();
+                read.ReadXml(reader);
+            }
+
+            Assert.Equal(stored, read);
+        }
     }
 }

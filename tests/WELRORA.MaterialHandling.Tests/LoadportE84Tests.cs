@@ -156,5 +156,25 @@ namespace WELRORA.MaterialHandling.Tests
                 e84.Dispose();
             }
         }
+
+        [Fact]
+        public void AResetDuringAHandOffReturnsToInit()
+        {
+            var sent = new BlockingCollection<IDictionary<string, bool>>();
+            using (var passive = new E84HandoffPassive())
+            {
+                passive.PassiveCmds += (sender, cmds) => sent.Add(cmds);
+                passive.Initialize();
+                passive.Start();
+                passive.CS_0 = true;
+                passive.VALID = true;
+                passive.Load(true);
+                while (!Loopback.Next(sent).TryGetValue("L_REQ", out var on) || !on) { }
+
+                // Init drops the load request before the still-valid hand-off raises it again.
+                passive.Reset();
+                while (!Loopback.Next(sent).TryGetValue("L_REQ", out var on) || on) { }
+            }
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using Syvelia;
 using Syvelia.CV;
 using WELRORA.BridgeInterfaces;
@@ -81,6 +83,22 @@ namespace WELRORA.Syvelia.Tests
             {
                 var ex = Assert.Throws<TemporarilyImageProcessingException>(() => focus.GetFocusValue(bitmap));
                 Assert.Equal((int)ImageProcessingErrors.UnableToConvertBitmap, ex.ErrorNumber);
+            }
+        }
+
+        /// <summary>The temporary error is rebuilt from its serialized form, as when it crosses an application domain.</summary>
+        [Fact]
+        public void TemporaryErrorIsRebuiltFromItsSerializedForm()
+        {
+            var error = new TemporarilyImageProcessingException("Possibly temporarily conversion problem",
+                ImageProcessingErrors.UnableToConvertBitmap, new Exception("Unable to convert bitmap"));
+            var formatter = new BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, error);
+                stream.Position = 0;
+                var copy = Assert.IsType<TemporarilyImageProcessingException>(formatter.Deserialize(stream));
+                Assert.Equal((int)ImageProcessingErrors.UnableToConvertBitmap, copy.ErrorNumber);
             }
         }
 
