@@ -634,11 +634,11 @@ namespace WELRORA.CoreCondorSigma
             eventGroupTest eventGroupTest = (eventGroupTest)minorCommand;
             switch (eventGroupTest)
             {
-                // The position is not advanced here, so the returned index is the start of the
-                // debug values.
+                // The debug values carry no length and take the rest of the buffer, so all of it
+                // is consumed.
                 case eventGroupTest.DebugValues:
                     HandleTestEventDebugValues(data, i);
-                    break;
+                    return data.Length;
                 case eventGroupTest.BulkDataToDsp:
                     {
                         uint replyWithIndex = TesterBitConverter.ToUInt32(data, i);
