@@ -797,9 +797,9 @@ namespace WELRORA.CoreCondorSigma
         {
             Utils45.OperatorLogSend(this);
             // Each cancellable action replaces the shared token source. btnCancel_Click cancels
-            // whichever source is current, and the finally block disposes and clears it when the
-            // action ends.
-            CancellationTokenSourceAnyAction = new CancellationTokenSource();
+            // whichever source is current. The finally block disposes the action's own source and
+            // clears the property only while it still holds it.
+            var cancellationTokenSource = CancellationTokenSourceAnyAction = new CancellationTokenSource();
 
             try
             {
@@ -812,7 +812,7 @@ namespace WELRORA.CoreCondorSigma
                     CoreCondorSigma.PerformAction(() =>
                     {
                         CoreCondorSigma.GotoPositionMaxSpeed(CoreCondorSigma.AbsPositionRobotLoadUnload);
-                    }, CancellationTokenSourceAnyAction.Token);
+                    }, cancellationTokenSource.Token);
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -821,8 +821,9 @@ namespace WELRORA.CoreCondorSigma
             }
             finally
             {
-                CancellationTokenSourceAnyAction?.Dispose();
-                CancellationTokenSourceAnyAction = null;
+                if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+                    CancellationTokenSourceAnyAction = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
@@ -888,16 +889,16 @@ namespace WELRORA.CoreCondorSigma
         private async void btnTestMoveUntilLeadframeDetected_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
-            CancellationTokenSourceAnyAction = new CancellationTokenSource();
+            var cancellationTokenSource = CancellationTokenSourceAnyAction = new CancellationTokenSource();
             try
             {
                 await Task.Run(() =>
                 {
                     Utils45.LogStartBackgroundTask(this, "Detect position of right edge of leadframe", nameof(btnTestMoveUntilLeadframeDetected_Click));
 
-                    // The token is read from the property inside the task, so Cancel during
-                    // detection reaches the algorithm.
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.DetectPositionOfRightEdgeOfLeadframe(CancellationTokenSourceAnyAction.Token));
+                    // The action's own token is passed, so Cancel during detection reaches the
+                    // algorithm.
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.DetectPositionOfRightEdgeOfLeadframe(cancellationTokenSource.Token));
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -906,15 +907,16 @@ namespace WELRORA.CoreCondorSigma
             }
             finally
             {
-                CancellationTokenSourceAnyAction?.Dispose();
-                CancellationTokenSourceAnyAction = null;
+                if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+                    CancellationTokenSourceAnyAction = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
         private async void btnMoveIndexToTargetPosition_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
-            CancellationTokenSourceAnyAction = new CancellationTokenSource();
+            var cancellationTokenSource = CancellationTokenSourceAnyAction = new CancellationTokenSource();
             try
             {
                 await Task.Run(() =>
@@ -924,7 +926,7 @@ namespace WELRORA.CoreCondorSigma
 
                     // Uses the target X and index as they are when the task runs. Both come from
                     // the Indexer row.
-                    CoreCondorSigma.WrapAroundJoyStick(() => servicesForAutomation.LeadframeLoadingAlgorithm.MoveIndexToTargetPosition(XPositionCurrentlySelectedIndex, SelectedIndex, CancellationTokenSourceAnyAction.Token));
+                    CoreCondorSigma.WrapAroundJoyStick(() => servicesForAutomation.LeadframeLoadingAlgorithm.MoveIndexToTargetPosition(XPositionCurrentlySelectedIndex, SelectedIndex, cancellationTokenSource.Token));
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -933,8 +935,9 @@ namespace WELRORA.CoreCondorSigma
             }
             finally
             {
-                CancellationTokenSourceAnyAction?.Dispose();
-                CancellationTokenSourceAnyAction = null;
+                if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+                    CancellationTokenSourceAnyAction = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
@@ -949,16 +952,14 @@ namespace WELRORA.CoreCondorSigma
         private async void btnMoveMaskOverIndex_Click(object sender, RoutedEventArgs e)
         {
             Utils45.OperatorLogSend(this);
+            var cancellationTokenSource = CancellationTokenSourceAnyAction = new CancellationTokenSource();
             try
             {
-                // The source is created inside the try, unlike the other handlers, but the finally
-                // block clears it either way.
-                CancellationTokenSourceAnyAction = new CancellationTokenSource();
                 await Task.Run(() =>
                 {
                     Utils45.LogStartBackgroundTask(functionBackgroundTask: nameof(btnMoveMaskOverIndex_Click));
 
-                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.MoveMaskOverElementWithIndex(SelectedIndex, CancellationTokenSourceAnyAction.Token));
+                    CoreCondorSigma.WrapAroundJoyStick(() => CoreCondorSigma.LeadframeLoadingAlgorithm.MoveMaskOverElementWithIndex(SelectedIndex, cancellationTokenSource.Token));
                 }).ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
@@ -967,8 +968,9 @@ namespace WELRORA.CoreCondorSigma
             }
             finally
             {
-                CancellationTokenSourceAnyAction?.Dispose();
-                CancellationTokenSourceAnyAction = null;
+                if (CancellationTokenSourceAnyAction == cancellationTokenSource)
+                    CancellationTokenSourceAnyAction = null;
+                cancellationTokenSource.Dispose();
             }
         }
 
