@@ -898,13 +898,6 @@ namespace WELRORA.CondorSigmaMeasurementUnits
         {
             LogReceive(string.Format("{0}({1})", Utils45.GetNameOfCallingFunction("HandleMUEventHeadRotationInitializationRunCompleted"), successful));
 
-            // The waiter is released before the referenced flag and the dirty flag are updated.
-            var waitReadyForEvent = waitReadyCalibrationRun;
-            if (waitReadyForEvent != null)
-            {
-                waitReadyForEvent.Set();
-            }
-
             // A failed run keeps the earlier referenced state rather than clearing it.
             if (successful)
             {
@@ -916,6 +909,13 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 
             // The configuration is marked dirty after every run, whether or not it succeeded.
             ConfigIsDirty = true;
+
+            // The waiter is released after the referenced flag and the dirty flag are updated.
+            var waitReadyForEvent = waitReadyCalibrationRun;
+            if (waitReadyForEvent != null)
+            {
+                waitReadyForEvent.Set();
+            }
         }
     }
     #endregion  // Event Handlers
