@@ -200,9 +200,10 @@ namespace WELRORA.CondorSigmaMeasurementUnits
 				moveZWithTDDetection.MoveZ(zBeforeMovingUp - touchdownSensorMoveDownInTheAirDistance);
 				moveZWithTDDetection.MoveZ(zBeforeMovingUp, touchdownSensorMoveDownInTheAirTestSpeed);
 				// The flag is cleared before waiting so the monitor loop can leave. The task then
-				// has only 0.1 s to finish, or the test fails with a timeout.
+				// has 3 s to finish, more than one loop pass (0.1 s wait and a read of up to two
+				// 1 s tries), or the test fails with a timeout.
 				monitorTouchdownSensorOutput = false;
-				if(!task.Wait(TimeSpan.FromSeconds(0.1)))
+				if(!task.Wait(TimeSpan.FromSeconds(3)))
 				{
 					throw new MaintenanceTaskException("'" + GetType().Name + "' failed, timeout");
 				}
