@@ -123,7 +123,7 @@ namespace WELRORA.CondorSigmaMeasurementUnits {
                 await Task.Factory.StartNew(() =>
                 {
                     Utils45.LogStartBackgroundTask(this);
-                    this.measurementUnit.GetVersion();
+                    this.measurementUnit.TestEeprom();
                 }).ConfigureAwait(false);
             }
             catch (Exception exc)
