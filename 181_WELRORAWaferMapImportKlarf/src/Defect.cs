@@ -416,7 +416,7 @@ namespace WELRORA.WaferMapImportKlarf
 			if (ClassNumber != other.ClassNumber)								return false;
 			if (Test != other.Test)												return false;
 			if (ImageCount != other.ImageCount)									return false;
-			// DefectDescription is not compared here but is part of the hash code.
+			if (DefectDescription != other.DefectDescription)					return false;
 			if (!Utils.CompareLists(ImageList, other.ImageList))				return false;
 			if (ClusterNumber != other.ClusterNumber)							return false;
 			if (ReviewSample != other.ReviewSample)								return false;
@@ -459,8 +459,7 @@ namespace WELRORA.WaferMapImportKlarf
 			^ ClassNumber.GetHashCode()
 			^ Test.GetHashCode()
 			^ ImageCount.GetHashCode();
-			// A description is included only when it is set, so it can give equal defects
-			// different hashes.
+			// A description is included only when it is set.
 			if (DefectDescription != null)
 				hashCode ^= (DefectDescription.GetHashCode());
 			if (ImageList != null)
