@@ -52,18 +52,23 @@ namespace WELRORA.Wpf.MVVM
             {
                 _busy = true;
 
-                if (_execute != null)
+                try
                 {
-                    // ConfigureAwait(false) lets the continuation, and so the clearing of the
-                    // flag, run on a pool thread.
-                    await _execute().ConfigureAwait(false);
+                    if (_execute != null)
+                    {
+                        // ConfigureAwait(false) lets the continuation, and so the clearing of the
+                        // flag, run on a pool thread.
+                        await _execute().ConfigureAwait(false);
+                    }
+                    else if (_executeWithParam != null)
+                    {
+                        await _executeWithParam(parameter).ConfigureAwait(false);
+                    }
                 }
-                else if (_executeWithParam != null)
+                finally
                 {
-                    await _executeWithParam(parameter).ConfigureAwait(false);
+                    _busy = false;
                 }
-
-                _busy = false;
             }
         }
 
