@@ -86,8 +86,7 @@ namespace StacklightState
 		}
 
 		/// <summary>
-		/// Mode is copied here but is not written by WriteXml or read back, and Equals ignores it,
-		/// so it does not survive an XML round trip.
+		/// Mode is copied here and written by WriteXml, but Equals ignores it.
 		/// </summary>
 		public void Import(in StacklightState p)
 		{
@@ -146,6 +145,9 @@ namespace StacklightState
 				case nameof(DirTopDown):
 					DirTopDown = bool.Parse(reader.ReadString());
 					break;
+				case nameof(Mode):
+					Mode = (tBalluffMode)Enum.Parse(typeof(tBalluffMode), reader.ReadString());
+					break;
 				// Segments are read as StacklightSegment and widened to the interface; any other
 				// element name inside the list is left to ReadListItems.
 				case nameof(Segments):
@@ -169,6 +171,7 @@ namespace StacklightState
 			writer.WriteElementString(nameof(BuzzerVolume), BuzzerVolume.ToString());
 			writer.WriteElementString(nameof(RunningSpeed), RunningSpeed.ToString());
 			writer.WriteElementString(nameof(DirTopDown), DirTopDown.ToString());
+			writer.WriteElementString(nameof(Mode), Mode.ToString());
 			// A null list writes no Segments element at all, so reading it back leaves the default
 			// empty list.
 			if (Segments != null)
