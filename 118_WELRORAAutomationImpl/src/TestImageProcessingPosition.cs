@@ -80,9 +80,7 @@ namespace WELRORA.AutomationImpl
             PatternLevel = twip.PatternLevel;
             FiducialLevel = twip.FiducialLevel;
             MeasurementNr = twip.MeasurementNr;
-            // The copy always starts with PerformTest false, whatever the source holds, so the
-            // test has to be switched on again for the copy.
-            PerformTest = false;
+            PerformTest = twip.PerformTest;
             TestWithImageProcessing = twip.TestWithImageProcessing;
             DistX = twip.DistX;
             DistY = twip.DistY;
