@@ -98,8 +98,8 @@ namespace WELRORA.CondorDevices
         public double RotationalWorkAreaMax { get; set; }
 
         /// <summary>
-        /// The work-area limits are cast to uint, so a negative limit does not give a negative step
-        /// count here.
+        /// The cast to uint reinterprets a negative step count as a very large value, so these
+        /// limits only make sense for work areas at or above zero.
         /// </summary>
         public override uint WorkAreaMaxInSteps => (uint)ConvertPositionToSteps(RotationalWorkAreaMax);
 
