@@ -210,11 +210,10 @@ namespace WELRORA.CondorDevices
                             //System.Data is not reachable from here, so use the double.TryParse version
                             if (double.TryParse(version, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out dbVersion))
                             {
-                                // The cast truncates rather than rounds, so a parsed 1.17 that
-                                // lands just below 117 in binary floating point can come out as
-                                // 116. Only 100..999, meaning 1.00 to 9.99, counts as a usable
-                                // version.
-                                Version100 = (int)(dbVersion * 100);
+                                // Rounded, so a parsed 1.17 that lands just below 117 in binary
+                                // floating point still gives 117. Only 100..999, meaning 1.00 to
+                                // 9.99, counts as a usable version.
+                                Version100 = (int)Math.Round(dbVersion * 100);
                                 //if the version is properly parsed, the version should be between these so check it
                                 if (Version100 >= 100 && Version100 < 1000)
                                 {

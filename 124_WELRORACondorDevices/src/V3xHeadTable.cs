@@ -107,7 +107,7 @@ namespace WELRORA.CondorDevices {
                 string version2 = version.TrimStart(new char[] { 'v' });
                 double versionDbl;
                 if (Double.TryParse(version2, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out versionDbl)) {
-                    res.Version100 = (int)(versionDbl * 100.0);
+                    res.Version100 = (int)Math.Round(versionDbl * 100.0);
                 } else {
                     res.Version100 = 0;
                 }
