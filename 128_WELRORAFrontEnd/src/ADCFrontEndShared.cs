@@ -697,9 +697,12 @@ namespace WELRORA.FrontEnd
                                                          0.7324,
                                                          0.5528 };
         
+        /// <summary>
+        /// Code 7 has no threshold in the table and reads as NaN.
+        /// </summary>
         public double OverScaleThreshold
         {
-            get { return OverScaleThresholds[this.OverScaleThresholdIndex]; }
+            get { return this.OverScaleThresholdIndex < OverScaleThresholds.Length ? OverScaleThresholds[this.OverScaleThresholdIndex] : double.NaN; }
 
             set { this.OverScaleThresholdIndex = Utils.GetIndex(OverScaleThresholds, value); }
         }
