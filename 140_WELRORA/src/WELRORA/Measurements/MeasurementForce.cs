@@ -162,20 +162,18 @@ namespace WELRORA.Measurements
                 {
                     if (convertCommaToSeparator)
                     {
-                        // Other separators are turned into commas before matching. Matching is
-                        // done on lower-case text.
+                        // Other separators are turned into commas before matching. The column
+                        // header is matched on lower-case text; header lines keep their case.
                         line = line.Replace(separationCharacter, ',');
                     }
 
-                    line = line.ToLower();
-
                     // Only a header with a time column makes the sample reader expect time values.
-                    if (line == "index,x,y,z,,time,force")
+                    if (line.ToLower() == "index,x,y,z,,time,force")
                     {
                         hasTimeLine = true;
                         break;
                     }
-                    else if (line == "index,x,y,z,force")
+                    else if (line.ToLower() == "index,x,y,z,force")
                     {
                         break;
                     }
