@@ -250,7 +250,8 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
 
         /// <summary>
         /// In the user directory there should be at least the default report.
-        /// Makes sure the report directory exists and copies its files into it.
+        /// Makes sure the report directory exists and copies the files of the resources' report
+        /// directory into it.
         /// </summary>
         static void FillUserDirectoryWithReports(string directory)
         {
@@ -259,10 +260,10 @@ namespace WELRORA.ReportGeneratorUtilsStimulsoft
 
             //Directory can already exist
             Directory.CreateDirectory(directory);
-            DirectoryInfo info = new DirectoryInfo(directory);
+            DirectoryInfo info = new DirectoryInfo(Path.Combine(Utils.BaseDir, "Resources", "Reports"));
             // Each file is copied with overwrite set to true, so an existing file with the same
-            // name does not stop the loop.
-            foreach (FileInfo file in info.GetFiles())
+            // name does not stop the loop. Without a resources report directory nothing is copied.
+            foreach (FileInfo file in info.Exists ? info.GetFiles() : new FileInfo[0])
             {
                 file.CopyTo(Path.Combine(directory, file.Name), true);
             }
