@@ -163,8 +163,8 @@ namespace WELRORA.Lib
             V3xChecksumCalculations.CheckChecksum(blob, startAddress, sizeStoute, GetType());
 
             // Any exception in this block, including the too-old-version exception and reads past
-            // the end of blob, is only traced and not rethrown. The caller then gets an offset
-            // showing how far parsing got, and the object may be only partly filled.
+            // the end of blob, goes to Utils.HandleException and is not rethrown. The caller then
+            // gets an offset showing how far parsing got, and the object may be only partly filled.
             try
             {
                 this.SerialNumber = Utils.bytes2string(blob, offset, 8).Trim(); offset += 8;
@@ -282,7 +282,7 @@ namespace WELRORA.Lib
             }
             catch (Exception xx)
             {
-                Trace.WriteLine(Utils.DescribeException(xx));
+                Utils.HandleException(xx);
             }
 
             return offset;
