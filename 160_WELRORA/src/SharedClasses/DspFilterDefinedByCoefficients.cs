@@ -177,8 +177,8 @@ namespace WELRORA.SharedClasses
         }
 
         /// <summary>
-        /// Replaces type, stability and both coefficient lists from the sections. Each section's
-        /// coefficients are appended in section order.
+        /// Replaces type, stability and both coefficient lists from the sections. The lists become
+        /// the products (convolutions) of the sections' numerators and of their denominators.
         /// </summary>
         private void FromDirectFormSecondOrderSections(DirectFormSecondOrderSections directFormSecondOrderSections)
         {
@@ -218,15 +218,30 @@ namespace WELRORA.SharedClasses
                 }
 
                 // The scale value multiplies only the numerator. Denominator coefficients are
-                // copied unchanged. Example: scale 0.5 with section numerator 2, 4, 2 adds 1, 2,
-                // 1.
-                foreach (double d in biQuadFilterSection.numerator)
+                // taken unchanged. Example: scale 0.5 with section numerator 2, 4, 2 multiplies by
+                // 1, 2, 1.
+                MultiplyPolynomial(Numerator, biQuadFilterSection.numerator, scaleValue);
+                MultiplyPolynomial(Denominator, biQuadFilterSection.denominator, 1.0);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the coefficients in product by their convolution with scale times factor; an
+        /// empty product counts as 1. Example: 1, 1 times 1, 2, 1 gives 1, 3, 3, 1.
+        /// </summary>
+        internal static void MultiplyPolynomial(IList<double> product, IList<double> factor, double scale)
+        {
+            List<double> old = product.Count == 0 ? new List<double> { 1.0 } : new List<double>(product);
+            product.Clear();
+            for (int k = 0; k < old.Count + factor.Count - 1; k++)
+            {
+                product.Add(0.0);
+            }
+            for (int j = 0; j < old.Count; j++)
+            {
+                for (int k = 0; k < factor.Count; k++)
                 {
-                    Numerator.Add(scaleValue * d);
-                }
-                foreach (double d in biQuadFilterSection.denominator)
-                {
-                    Denominator.Add(d);
+                    product[j + k] += old[j] * scale * factor[k];
                 }
             }
         }

@@ -12,8 +12,8 @@ namespace WELRORA.SharedClasses
         /// <summary>
         /// Reads the section coefficients of a direct-form I second-order-section filter, given in
         /// the header as "const real64_t NUM[sections][3] = {...};" and "DEN[sections][3]". The
-        /// rows are concatenated: num holds b0,b1,b2 of section 1, then of section 2, and den the
-        /// a0,a1,a2 likewise.
+        /// rows are multiplied out: num holds the convolution of the sections' b0,b1,b2 rows, and
+        /// den that of their a0,a1,a2 rows.
         /// </summary>
         private static void ReadDirectFormI_SecondOrderSections(TextReader textReader, out double[] num, out double[] den)
         {
@@ -51,10 +51,13 @@ namespace WELRORA.SharedClasses
                 {
                     if (current.Count != expected)
                         throw new FilterFormatException(string.Format(CultureInfo.InvariantCulture, "Expected {0} coefficients but read {1}", expected, current.Count));
+                    List<double> product = new List<double>();
+                    for (int row = 0; row < current.Count; row += 3)
+                        DspFilterDefinedByCoefficients.MultiplyPolynomial(product, current.GetRange(row, Math.Min(3, current.Count - row)), 1.0);
                     if (readingNum)
-                        num = current.ToArray();
+                        num = product.ToArray();
                     else
-                        den = current.ToArray();
+                        den = product.ToArray();
                     current = null;
                     if (num != null && den != null)
                         return;
