@@ -20,7 +20,7 @@ namespace WELRORA.SPCModel.Services
         /// <param name="sample">The entered information</param>
         /// <param name="editingExistingSample"></param>
         /// <param name="info"></param>
-        /// <param name="formValues">The form values of the selected form. Please note the keys being in the dic are no fields nrs but the special index</param>
+        /// <param name="formValues">The form values of the selected form. The keys are the field numbers and the values the chosen item numbers, as CreateSPCSampleWithForm and EditSPCSampleWithForm take them</param>
         /// <param name="cacheForFieldItems"></param>
         /// <returns>User has hit OK or Cancel</returns>
         public static bool ShowEditSampleDialog(ISPCForms spcform, ISPCSample sample, bool editingExistingSample, string info, out Dictionary<int, int> formValues, string stringForParser, IDictionary<string, string> cacheForFieldItems = null)
