@@ -83,14 +83,14 @@ namespace WELRORA.UtilsManaged
                 case PixelFormat.Format32bppPArgb:
                 case PixelFormat.Format32bppArgb:
                     return 4;
-                case PixelFormat.Format4bppIndexed:
                 case PixelFormat.Format48bppRgb:
-                    // Returns 6 for both 4bpp indexed and 48bpp RGB.
                     return 6;
                 case PixelFormat.Format64bppPArgb:
                 case PixelFormat.Format64bppArgb:
                     return 8;
+                case PixelFormat.Format4bppIndexed:
                 case PixelFormat.Format8bppIndexed:
+                    // A 4bpp pixel takes half a byte; it is rounded up to the one byte it lies in.
                     return 1;
                 case PixelFormat.DontCare:
                 case PixelFormat.Max:
