@@ -308,8 +308,9 @@ namespace WELRORA.Halcon.VersionIndependent
                             case "Thresholds":
                                 reader.ReadString();
                                 break;
-                            // Nested thresholds are appended after the default first entry, so
-                            // loading a list of N gives N+1 thresholds.
+                            // ReadString on Thresholds stops at the first nested threshold, whose
+                            // values then fill the default first entry through the cases above; the
+                            // later ones are appended, so a list of N loads as N thresholds.
                             case "Threshold":
                                 var threshold = new Threshold();
                                 // Threshold.ReadXml consumes up to and including its own end tag,
