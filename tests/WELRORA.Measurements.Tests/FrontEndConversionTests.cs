@@ -21,4 +21,12 @@ public class FrontEndConversionTests
         Assert.Equal(0x8000, ADCFrontEndShared.ZeroDACVRefToReg01(2.048, 4.096));
         Assert.Equal(65535, ADCFrontEndShared.ZeroDACVRefToReg01(4.096 * 65535.8 / 65536.0, 4.096));
     }
+
+    [Fact]
+    public void OverScaleCodeSevenHasNoThreshold()
+    {
+        var frontEnd = new ADCFrontEndEeprom { Reg05_Cfg2OverUnder = 0x0038 };
+
+        Assert.True(double.IsNaN(frontEnd.OverScaleThreshold));
+    }
 }

@@ -1,9 +1,11 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Stimulsoft.Report;
 using WELRORA.ReportGeneratorUtilsStimulsoft;
 using WELRORA.SharedClasses;
+using WELRORA.UtilsManaged;
 using Xunit;
 
 namespace WELRORA.Reports.Tests
@@ -25,6 +27,21 @@ namespace WELRORA.Reports.Tests
             Assert.Matches(@"AutoPrint_\d{4}_\d{2}_\d{2}_\d{2}_\d{2}_\d{2}\.pdf$", pdf);
             Assert.StartsWith("%PDF", Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf)));
             Directory.Delete(directories.AutoPrintDir, true);
+        }
+
+        [Fact]
+        public void AMissingDefaultReportIsRestoredFromTheResourcesReportDirectory()
+        {
+            string resource = Path.Combine(Utils.BaseDir, "Resources", "Reports", "ReportRestored.mrt");
+            Directory.CreateDirectory(Path.GetDirectoryName(resource));
+            File.WriteAllText(resource, "default template");
+            string user = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+            typeof(UtilsStimulsoftReports).GetMethod("FillUserDirectoryWithReports", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { user });
+
+            Assert.Equal("default template", File.ReadAllText(Path.Combine(user, "ReportRestored.mrt")));
+            Directory.Delete(user, true);
+            File.Delete(resource);
         }
 
         private class Directories : IApplicationDirectories

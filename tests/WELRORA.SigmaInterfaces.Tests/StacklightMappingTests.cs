@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Text;
 using WELRORA.SemiE10SystemStateManager;
+using WELRORA.UtilsManaged;
 using Xunit;
 
 namespace WELRORA.SigmaInterfaces.Tests
@@ -54,6 +56,18 @@ namespace WELRORA.SigmaInterfaces.Tests
 
             Assert.True(mapper.Equals(loaded));
             Assert.Equal("3:Blue", Segments(loaded.StacklightStateFromSubState(SystemStateSubStateStandbyTime.NotLoggedIn)));
+        }
+
+        [Fact]
+        public void StateKeepsItsModeThroughSaveAndLoad()
+        {
+            var loaded = new StacklightState.StacklightState();
+            XmlUtils.SetConfiguration(XmlUtils.GetConfiguration(new StacklightState.StacklightState { Mode = (tBalluffMode)2 }.WriteXml, "State"), loaded.ReadXml, "State");
+            var old = new StacklightState.StacklightState();
+            XmlUtils.SetConfiguration(Encoding.UTF8.GetBytes("<State><DirTopDown>True</DirTopDown></State>"), old.ReadXml, "State");
+
+            Assert.Equal((tBalluffMode)2, loaded.Mode);
+            Assert.Equal(default(tBalluffMode), old.Mode);
         }
     }
 }

@@ -108,6 +108,14 @@ EndOfFile;
     }
 
     [Fact]
+    public void DefectsThatDifferOnlyInDescriptionAgreeInEqualsAndHashSet()
+    {
+        var scratch = new Defect { DefectId = 1, ClassNumber = 2, DefectDescription = "Scratch" };
+        var plain = new Defect { DefectId = 1, ClassNumber = 2 };
+        Assert.Equal(scratch.Equals(plain), new HashSet<Defect> { scratch }.Contains(plain));
+    }
+
+    [Fact]
     public void OtherFilesAreRefusedAndBrokenRecordsReported()
     {
         var map = new KlarfWaferMap();
