@@ -195,7 +195,7 @@ namespace WELRORA.vEye_v1_1
             try
             {
                 // IntegrationTime is scaled by one million, so 0.005 becomes 5000. The other
-                // slider passes IntegrationRegValue unscaled to the same call.
+                // slider passes IntegrationRegValue to the register-value overload.
                 this.camera.SetIntegrationTime(this.camera.IntegrationTime * 1e06);
             }
             catch (Exception X)
