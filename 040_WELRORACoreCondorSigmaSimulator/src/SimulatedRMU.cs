@@ -2398,7 +2398,7 @@ namespace WELRORA.CoreCondorSigmaSimulator
 			{
 				// Same mapping as in RebuildCache: muSensor0Configuration + 2 selects store 2. The
 				// result must lie in 0..5.
-				return this.storeConfigurationSensors[(int)(byte)(chip - MuChip.EepromSensor0)];
+				return this.storeConfigurationSensors?[(int)(byte)(chip - MuChip.EepromSensor0)];
 			}
 		}
 
