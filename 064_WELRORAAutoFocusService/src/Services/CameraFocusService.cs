@@ -674,11 +674,11 @@ namespace WELRORA.AutoFocusService.Services
                 var maxDiff = _focusSettingsToUse.MaximumSearchDistance * 0.05;
 
                 // Within 5% of the window from either end (0.1 mm for a 2 mm window), the method
-                // returns true without moving to the best position.
+                // returns false without moving to the best position.
                 if (diffMin <= maxDiff || diffMax <= maxDiff)
                 {
-                    // We have looked around the edge of our search area, so take over our found position
-                    return true;
+                    // The best lies at the edge of our search area, so the focus may lie beyond it
+                    return false;
                 }
 
                 cancelationToken.ThrowIfCancellationRequested();
@@ -710,7 +710,7 @@ namespace WELRORA.AutoFocusService.Services
                 // Runs after reaching the target or after the timeout, so that a move still in
                 // progress is stopped in both cases.
                 moveZ.StopAllMotion();
-                return false;
+                return bestPosition - MachinePositionError < currentPosition && currentPosition < bestPosition + MachinePositionError;
             }
             finally
             {
