@@ -64,12 +64,12 @@ namespace WELRORA.NuGet.Communicators.TCP
         }
 
         /// <summary>
-        /// The token passed in is not used. The loop runs on a fresh default token that is never
-        /// cancelled, so it retries until a connect succeeds or the communicator is disposed.
+        /// The loop runs on the token passed in, so it retries until a connect succeeds, the token
+        /// is cancelled or the communicator is disposed.
         /// </summary>
         private void InitiateConnection(CancellationToken e)
         {
-            var cancellationToken = new CancellationToken();
+            var cancellationToken = e;
             Task.Factory.StartNew(() =>
             {
                 try
