@@ -87,9 +87,9 @@ namespace Alraro.Talranix.SecsLib.Data.Messages
         #endregion
         #region Message Body Data Properties
 
-        public INumericItem Dataid
+        public INumericOrAsciiItem Dataid
         {
-            get { return (INumericItem)((ListItem)Item).Items[0]; }
+            get { return (INumericOrAsciiItem)((ListItem)Item).Items[0]; }
         }
 
         /// <summary>
