@@ -1,3 +1,4 @@
+using System;
 using Alraro.Talranix.SecsLib.Items;
 
 namespace Alraro.Talranix.SecsLib.Gem.Behavior.LimitsMonitoring
@@ -5,6 +6,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.LimitsMonitoring
     /// <summary>
     /// One numbered limit of a variable, with its lower and upper boundary items.
     /// </summary>
+    [Serializable]
     public class Limit
     {
         public byte LimitId { get; set; }
