@@ -311,11 +311,22 @@ namespace Alraro.Talranix.SecsLib.Gem.DataCollection
         }
 
         /// <summary>
-        /// Returns before the file is written. eqLock orders the queued saves.
+        /// Returns before the file is written. eqLock orders the queued saves. A failed save is
+        /// logged, as there is no caller left to take the exception.
         /// </summary>
         public void SaveEqConfigAsync()
         {
-            System.Threading.ThreadPool.QueueUserWorkItem((p) => SaveEqConfig());
+            System.Threading.ThreadPool.QueueUserWorkItem((p) =>
+            {
+                try
+                {
+                    SaveEqConfig();
+                }
+                catch (Exception e)
+                {
+                    logger.Warning(e);
+                }
+            });
         }
 
         public void SaveEqConfig()
