@@ -30,7 +30,7 @@ namespace Alraro.Talranix.SecsLib.ProcessingManagement.ProcessJob
                 {
                     // Any exception from the lookup yields null, so null means either no Active
                     // job or a failed lookup.
-                    return this.objectService.GetObject<ProcessJobObject>(p => p.PRJobState == ProcessJobState.Active);
+                    return this.objectService.GetObject<ProcessJobObject>(p => p.IsInState(ProcessJobState.Active));
                 }
                 catch
                 {
