@@ -241,10 +241,9 @@ namespace WELRORA.DatabaseFunctionality
         /// <param name="spcmeasurements">The spcmeasurements.</param>
         public void UpdateSPCMeasurementGradings(IList<ISPCMeasurement> spcmeasurements)
         {
-            // Only entries whose stored index differs from the current result code are remapped.
-            // An entry with ResultcodeIndex set must have a non-null SPCResultcode, or the
-            // comparison throws.
-            var spc2Update = spcmeasurements.Where(s => s.ResultcodeIndex != null && s.ResultcodeIndex != s.SPCResultcode.Index);
+            // Only entries whose stored index differs from the current result code are remapped;
+            // an entry with ResultcodeIndex set and no SPCResultcode gets the code of its index.
+            var spc2Update = spcmeasurements.Where(s => s.ResultcodeIndex != null && s.ResultcodeIndex != s.SPCResultcode?.Index);
             if (spc2Update != null)
             {
                 foreach (var m2u in spc2Update)

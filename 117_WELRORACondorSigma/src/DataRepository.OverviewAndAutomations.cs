@@ -148,10 +148,10 @@ namespace WELRORA.CondorSigma
         public void UpdateSPCMeasurementGradings(IList<ISPCMeasurement> spcmeasurements)
         {
             var spcmeaswithchangedgrading =
-                spcmeasurements.Where(s => s.ResultcodeIndex.HasValue && s.ResultcodeIndex != s.SPCResultcode.Index);
+                spcmeasurements.Where(s => s.ResultcodeIndex.HasValue && s.ResultcodeIndex != s.SPCResultcode?.Index);
 
             // Where never returns null; measurements without a result code index are left
-            // unchanged. A measurement whose SPCResultcode is null makes the filter throw.
+            // unchanged. A measurement whose SPCResultcode is null gets the code of its index.
             if (spcmeaswithchangedgrading != null)
                 foreach (ISPCMeasurement s in spcmeaswithchangedgrading)
                     s.SPCResultcode = GetSPCResultCodeByIndex(s.ResultcodeIndex.Value);
