@@ -249,7 +249,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
             string tableMapDataFile = ((IMoveApi)TableMapWizardModel.Tester)?.LocationXYTableMapData;
             if (!string.IsNullOrEmpty(tableMapDataFile))
             {
-                this.TableMapFileName = Path.GetFileName(tableMapDataFile);
+                this.TableMapFileName = tableMapDataFile;
             }
             this.CameraVacuumSelectionViewModel = new CameraVacuumSelectionViewModel(this.TableMapWizardModel);
         }
@@ -392,7 +392,7 @@ namespace WELRORA.TableMapSetupWizard.ViewModels
                                         && Path.GetFileName(openFileDialog.FileName).StartsWith("R_T_P")
                                         && (XYTableMapWithStagePositionEntriesHelper.FromFile(tableMapFile).Any(c => c.Key.ToString() == this.TableMapWizardModel.SelectedStagePosition.StagePosition.ToString())))
                                     {
-                                        TableMapFileName = Path.GetFileName(openFileDialog.FileName);
+                                        TableMapFileName = openFileDialog.FileName;
                                         correctFile = true;
                                     }
                                     if (!correctFile)

@@ -120,15 +120,16 @@ namespace WELRORA.CondorSigma.ViewModels.Service_configuration
 
                 if (!string.IsNullOrEmpty(LocationXyTableMapData))
                 {
-                    // Preselects the current file inside the map data directory.
+                    // Preselects the current file; a name without folder is taken inside the map
+                    // data directory.
                     openFileDialog.FileName = Path.Combine(myDocs, LocationXyTableMapData);
                 }
 
                 if (openFileDialog.ShowDialog() == true)
                 {
-                    // Only the file name is kept. Applying combines it with _xyTableMapDataDir
-                    // again.
-                    LocationXyTableMapData = Path.GetFileName(openFileDialog.FileName);
+                    // The full path is kept. Applying combines it with _xyTableMapDataDir, which
+                    // leaves a rooted path as it is, so a file from any folder is sent.
+                    LocationXyTableMapData = openFileDialog.FileName;
                 }
             }
             catch (Exception ex)
