@@ -985,11 +985,6 @@ public class ADCFrontEnd : ADCFrontEndShared, IVRefProvider
 
 	void UpdateCollectionsDependOnVRef(double VRef)
 	{
-		// The VRef argument is always overwritten with VRefFE_theoretical, so the three lists are
-		// built for 4.096 V whatever the caller passes in; the constructor's call therefore never
-		// depends on VRefExternal or Reg03 bit 8.
-		VRef = VRefFE_theoretical;
-		
 		Trace.WriteLine
 		(
 			string.Format
