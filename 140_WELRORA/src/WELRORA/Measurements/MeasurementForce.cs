@@ -654,9 +654,7 @@ namespace WELRORA.Measurements
                                 var e = filteredMeasurementSamples[indexPeak];
                                 if (e != null)
                                 {
-                                    // This line assumes MeasurementEvents is not null whenever
-                                    // peak search is enabled.
-                                    MeasurementEvents.Add(new MeasurementEvent
+                                    AddMeasurementEvent(new MeasurementEvent
                                     {
                                         MeasurementEventType = MeasurementEventType.PeakfinderPeak,
                                         Description = "Peak found",
@@ -700,7 +698,7 @@ namespace WELRORA.Measurements
                                 var e = filteredMeasurementSamples[indexPeak];
                                 if (e != null)
                                 {
-                                    MeasurementEvents.Add(new MeasurementEvent
+                                    AddMeasurementEvent(new MeasurementEvent
                                     {
                                         MeasurementEventType = MeasurementEventType.PeakfinderTrough,
                                         Description = "Trough found",
