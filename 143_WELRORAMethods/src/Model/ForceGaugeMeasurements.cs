@@ -22,8 +22,8 @@ namespace WELRORA.Methods.Model
         {
             get
             {
-                // Start minus End, so the value is negative or zero when End follows Start.
-                return (Start - End).TotalMilliseconds;
+                // End minus Start, so the value is positive or zero when End follows Start.
+                return (End - Start).TotalMilliseconds;
             }
         }
 
