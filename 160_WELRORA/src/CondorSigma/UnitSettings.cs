@@ -472,13 +472,9 @@ namespace WELRORA.CondorSigma
                 this.EnableAutoRangingTime = false;
             }
 
-            // The quantities are copied before the preferred units. Setting a changed force or
-            // length unit afterwards overwrites ForceQuantity or LengthQuantity with the value
-            // derived from that unit, so the copied quantity does not survive in that case.
-            this.EnergyQuantity = unitSetting.EnergyQuantity;
-            this.ForceQuantity = unitSetting.ForceQuantity;
-            this.LengthQuantity = unitSetting.LengthQuantity;
-            this.MassQuantity = unitSetting.MassQuantity;
+            // The quantities are copied after the preferred units. Setting a changed force or
+            // length unit overwrites ForceQuantity or LengthQuantity with the value derived from
+            // that unit, so the copied quantity must come last to survive.
             this.PreferredAngleUnit = unitSetting.PreferredAngleUnit;
             this.PreferredEnergyUnit = unitSetting.PreferredEnergyUnit;
             this.PreferredForceUnit = unitSetting.PreferredForceUnit;
@@ -486,6 +482,10 @@ namespace WELRORA.CondorSigma
             this.PreferredMassUnit = unitSetting.PreferredMassUnit;
             this.PreferredTemperatureUnit = unitSetting.PreferredTemperatureUnit;
             this.PreferredTimeUnit = unitSetting.PreferredTimeUnit;
+            this.EnergyQuantity = unitSetting.EnergyQuantity;
+            this.ForceQuantity = unitSetting.ForceQuantity;
+            this.LengthQuantity = unitSetting.LengthQuantity;
+            this.MassQuantity = unitSetting.MassQuantity;
             this.TimeQuantity = unitSetting.TimeQuantity;
         }
 
