@@ -445,15 +445,14 @@ namespace WELRORA.WaferMapImportKlarf
 		/// <returns></returns>
 		public override int GetHashCode()
 		{
-			// TestedWithSigma is left out, so changing it does not change the hash.
+			// TestedWithSigma is left out, so changing it does not change the hash. XSize and
+			// YSize are left out too, as Equals compares them with a tolerance.
 			var hashCode = DefectId.GetHashCode() ^ X.GetHashCode()
 			^ Y.GetHashCode()
 			^ XRel.GetHashCode()
 			^ YRel.GetHashCode()
 			^ XIndex.GetHashCode()
 			^ YIndex.GetHashCode()
-			^ XSize.GetHashCode()
-			^ YSize.GetHashCode()
 			^ DefectArea.GetHashCode()
 			^ DSize.GetHashCode()
 			^ ClassNumber.GetHashCode()
