@@ -15,8 +15,6 @@ namespace WELRORA.Wpf.ControlLibrary
 
         private int paddingBetweenBars { get; set; }
 
-        private bool m_bMinMaxCalculated;
-
         protected double m_maxValue;
         protected double m_minValue;
 
@@ -131,13 +129,8 @@ namespace WELRORA.Wpf.ControlLibrary
 
             graphCanvas.Children.Clear();
 
-            // Min and max are computed only on the first draw, so later changes to Data are not
-            // rescaled.
-            if (!m_bMinMaxCalculated)
-            {
-                CalculateMinMaxValues();
-                m_bMinMaxCalculated = true;
-            }
+            // Min and max are computed on every draw, so new Data is rescaled.
+            CalculateMinMaxValues();
 
             // Gridline step is the value span covered by OptimalGridlineSpacingY pixels, rounded
             // by Closest_1_2_5_Pow10.
