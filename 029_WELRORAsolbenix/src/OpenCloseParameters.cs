@@ -80,8 +80,8 @@ namespace WELRORA.solbenix
         }
 
         /// <summary>
-        /// Only IO failures are traced and swallowed; any other exception from the write reaches
-        /// the caller.
+        /// IO failures are traced and then rethrown; any exception from the write reaches the
+        /// caller.
         /// </summary>
         public void Save(string file)
         {
@@ -96,6 +96,7 @@ namespace WELRORA.solbenix
             catch (IOException e)
             {
                 System.Diagnostics.Trace.WriteLine(Utils.DescribeException(e));
+                throw;
             }
         }
 
