@@ -114,8 +114,12 @@ namespace AutomationModel
       ITester tester = GetTester();
       TesterServices.UnSpread(tester, GetActiveRunSettings());
       this.Parent.ToolPosition();
-      // Always closes by ClosingForce; ForceControl and ClosingDistance are used only in ToString.
-      tester.CloseTweezer(ClosingForce);
+      // Distance control closes the active tool's tweezer to ClosingDistance, holding
+      // ClosingForce if it is reached on the way; force control closes by ClosingForce.
+      if (!ForceControl && tester.CurrentlyActiveSensorAssembly?.Tool is IHasTweezer hasTweezer)
+        tester.GetTweezer(hasTweezer)?.CloseTweezer(false, ClosingForce, ClosingDistance);
+      else
+        tester.CloseTweezer(ClosingForce);
     }
 
     public override string ToString()

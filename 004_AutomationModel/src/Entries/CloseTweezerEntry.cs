@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using WELRORA.SharedClasses;
+using WELRORA.CondorSigma;
 using AutomationModel.Services;
 using WELRORA.UtilsManaged;
 
@@ -12,8 +13,7 @@ namespace AutomationModel.Entries
     public class CloseTweezerEntry : AutomationEntry
     {
         /// <summary>
-        /// Chooses which of the two closing parameters the description shows; execution below
-        /// always closes by force.
+        /// Chooses force or distance control, for execution and the description.
         /// </summary>
         private bool _forceControl = true;
         private double _closingForce = 30.0;
@@ -89,8 +89,12 @@ namespace AutomationModel.Entries
             TesterServices.UnSpread(tester, GetActiveRunSettings());
 
             Parent.ToToolStagePosition(false);
-            // ClosingDistance and ForceControl are not used here; only ClosingForce is passed.
-            tester.CloseTweezer(ClosingForce);
+            // Distance control closes the active tool's tweezer to ClosingDistance, holding
+            // ClosingForce if it is reached on the way; force control closes by ClosingForce.
+            if (!ForceControl && tester.CurrentlyActiveSensorAssembly?.Tool is IHasTweezer hasTweezer)
+                tester.GetTweezer(hasTweezer)?.CloseTweezer(false, ClosingForce, ClosingDistance);
+            else
+                tester.CloseTweezer(ClosingForce);
 
             return Task.CompletedTask;
         }
