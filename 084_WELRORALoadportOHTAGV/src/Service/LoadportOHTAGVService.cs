@@ -344,6 +344,10 @@ namespace WELRORA.Loadport_OHT_AGV.Service
                         });
                     }
 
+                    // Without the loadport's safety view there is no content to show a modal copy of.
+                    if (_loadport.systemSafeWizardView == null)
+                        return;
+
                     WELRORA.UtilsManaged.WpfControlExtensions.Invoke(() =>
                     {
                         // The modal window takes on the content, style and data context of the
