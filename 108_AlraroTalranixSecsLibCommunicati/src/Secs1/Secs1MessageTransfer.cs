@@ -605,7 +605,7 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
                 case Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.IS_SECONDARY:
                   if (newBlock.IsSecondary) {
                     currentState_TRANSACTION_BLOCK_RECEIVE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.IS_FIRST_BLOCK_SECONDARY;
-                  } else { //Next block of secondary message
+                  } else { //Next block of primary message
                     Timers.interBlockTimerSet = false;
                     blockMessage.Add(newBlock);
                     currentState_TRANSACTION_BLOCK_RECEIVE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.IS_LAST_BLOCK;
@@ -636,8 +636,10 @@ namespace Alraro.Talranix.SecsLib.Communication.Secs1 {
                       Timers.ResetInterBlockTimer();
                       Timers.interBlockTimerSet = true;
                       // This records the header the next block must carry: same system bytes and
-                      // the block number plus one.
-                      e4Transactions[currentTransactionId].SetExpectedBlockHeader(GetNextBlockHeader());
+                      // the block number plus one. A primary has no entry of ours, so it gets one
+                      // under its own system bytes; an open request's expected header is kept.
+                      currentTransactionId = (int)newBlock.BlockHeader.SystemBytes;
+                      e4Transactions[currentTransactionId] = new E4Transaction(GetNextBlockHeader(), null);
                       currentState_TRANSACTION_BLOCK_RECEIVE = Alraro.Talranix.SecsLib.Communication.Secs1.Enums.STATE_TRANSACTION_BLOCK_RECEIVE.BLOCK_RECEIVED;
                     }
                   } else {
