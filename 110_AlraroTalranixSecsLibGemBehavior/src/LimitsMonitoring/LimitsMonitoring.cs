@@ -458,8 +458,8 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.LimitsMonitoring
         }
 
         /// <summary>
-        /// The direction is taken from old and new values, and each limit's boundary is then
-        /// compared against the new value only.
+        /// The direction is taken from old and new values, and a limit is reported only when the
+        /// new value reaches a boundary that the old value had not reached.
         /// </summary>
         private void CheckLimitVariables(uint vid, Item oldValue, Item newValue)
         {
@@ -486,8 +486,8 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.LimitsMonitoring
                 if (transitionType == TransitionType.UpperToLowerZone)
                 {
                     // When the value is falling, a transition is reported for each limit whose
-                    // upper boundary is at or below the new value.
-                    if (newValue.IsGreater(limit.UpperBoundary) || newValue.Equals(limit.UpperBoundary))
+                    // lower boundary was below the old value and is at or above the new value.
+                    if ((newValue.IsLower(limit.LowerBoundary) || newValue.Equals(limit.LowerBoundary)) && limit.LowerBoundary.IsLower(oldValue))
                     {
                         limitTrigger.Add(limit.LimitId,transitionType);
                         Console.WriteLine(limit.LimitId + " " + transitionType);
@@ -498,8 +498,8 @@ namespace Alraro.Talranix.SecsLib.Gem.Behavior.LimitsMonitoring
                 else
                 {
                     // When the value is rising, a transition is reported for each limit whose
-                    // lower boundary is at or above the new value.
-                    if (newValue.IsLower(limit.LowerBoundary) || newValue.Equals(limit.LowerBoundary))
+                    // upper boundary was above the old value and is at or below the new value.
+                    if ((newValue.IsGreater(limit.UpperBoundary) || newValue.Equals(limit.UpperBoundary)) && limit.UpperBoundary.IsGreater(oldValue))
                     {
                         limitTrigger.Add(limit.LimitId, transitionType);
                         Console.WriteLine(limit.LimitId + " " + transitionType);
