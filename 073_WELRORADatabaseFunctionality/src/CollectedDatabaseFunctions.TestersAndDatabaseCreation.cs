@@ -631,10 +631,12 @@ namespace WELRORA.DatabaseFunctionality
 
                 try
                 {
-                    // With an empty databaseDirectory, Path.Combine yields just "<name>.mdf",
-                    // relative to the current directory. The full path is returned only if that
-                    // file exists; otherwise the result is null.
-                    var databaseFileName = Path.Combine(databaseDirectory, databaseName + ".mdf");
+                    // With an empty databaseDirectory the server chose the folder, so the server
+                    // is asked where the file is. The full path is returned only if that file
+                    // exists; otherwise the result is null.
+                    var databaseFileName = !string.IsNullOrEmpty(databaseDirectory)
+                        ? Path.Combine(databaseDirectory, databaseName + ".mdf")
+                        : Utils.GetDatabasePhysicalLocation(new SqlConnectionStringBuilder { DataSource = connectionString, IntegratedSecurity = true }.ConnectionString, databaseName);
                     if (File.Exists(databaseFileName))
                     {
                         return databaseFileName;

@@ -287,8 +287,11 @@ namespace WELRORA.CondorSigma
                 try
                 {
                     // Example: databaseDirectory "C:\Data" and databaseName "SPCDatabase" give
-                    // "C:\Data\SPCDatabase.mdf".
-                    var databaseFilePath = Path.Combine(databaseDirectory, databaseName + ".mdf");
+                    // "C:\Data\SPCDatabase.mdf". Without a directory the server chose the folder,
+                    // so the server is asked where the file is.
+                    var databaseFilePath = !String.IsNullOrEmpty(databaseDirectory)
+                        ? Path.Combine(databaseDirectory, databaseName + ".mdf")
+                        : Utils.GetDatabasePhysicalLocation(new SqlConnectionStringBuilder { DataSource = connectionString, IntegratedSecurity = true }.ConnectionString, databaseName);
                     if (File.Exists(databaseFilePath))
                     {
                         return databaseFilePath;
