@@ -118,6 +118,28 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
         }
 
         [Fact]
+        public void A_limit_is_reported_once_when_the_value_rises_past_its_upper_boundary()
+        {
+            int port = GemPeer.FreePort();
+            using (var equipment = GemPeer.Start(false, ConnectMode.ACTIVE, port))
+            using (var host = GemPeer.Start(true, ConnectMode.PASSIVE, port))
+            {
+                Assert.NotNull(equipment.Peer.WaitFor("COMM EnabledCommunicating", 15000));
+                host.Peer.DefineLimits(1001, 1, 50, 40, 2);
+                for (int i = 0; i < 50 && equipment.Peer.DefinedLimits() == ""; i++)
+                    Thread.Sleep(100);
+                // The monitor first takes the value as it is (42), then follows its changes.
+                Thread.Sleep(200);
+
+                // SV 1001 goes from 42 to 60 (past 50), then falls to 55, still above 50.
+                equipment.Peer.SetVariable(1001, 60);
+                Assert.Equal("ZONE 1001 1 LowerToUpperZone", equipment.Peer.WaitFor("ZONE", 3000));
+                equipment.Peer.SetVariable(1001, 55);
+                Assert.Null(equipment.Peer.WaitFor("ZONE 1001 1 UpperToLowerZone", 1000));
+            }
+        }
+
+        [Fact]
         public void Deleting_an_object_that_does_not_exist_is_denied()
         {
             // No host: the object service's reply is only built, not sent.

@@ -89,6 +89,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
             Settings.Default["CommConfig"] = commConfig;
             gem = new GemController();
             gem.CommStateChangedEvent += (s, e) => Add("COMM " + e.State);
+            gem.ZoneTransitionEvent += (s, e) => Add("ZONE " + e.VID + " " + e.LimitId + " " + e.TransitionType);
             gem.RemoteCommandEvent += (s, e) =>
             {
                 Add("RCMD " + e.RemoteCommand.Rcmd);
@@ -135,6 +136,7 @@ namespace Alraro.Talranix.SecsLib.Gem.Tests
         }
 
         public bool RaiseEvent(uint ceid, uint waitMs) { return gem.RaiseEvent(ceid, waitMs); }
+        public void SetVariable(uint vid, uint value) { gem.SetVariable(vid, new UInt4Item(value)); }
         public void AlarmSet(uint alid) { gem.AlarmSet(alid); }
         public void AlarmClear(uint alid) { gem.AlarmClear(alid); }
 

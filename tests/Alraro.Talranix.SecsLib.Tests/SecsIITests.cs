@@ -178,6 +178,20 @@ namespace Alraro.Talranix.SecsLib.Tests
         }
 
         [Fact]
+        public void S2F33_that_deletes_all_reports_reads_back_an_ASCII_DATAID()
+        {
+            Settings.Default["IsHost"] = true;
+            try
+            {
+                Assert.Equal<object>(new AsciiItem("D1"), DefineReportMessage.Create(new AsciiItem("D1")).Dataid);
+            }
+            finally
+            {
+                Settings.Default["IsHost"] = false;
+            }
+        }
+
+        [Fact]
         public void S2F35_keeps_every_event_of_one_dictionary()
         {
             var links = new Dictionary<INumericItem, IEnumerable<INumericItem>> { { new UInt4Item(100), new INumericItem[] { new UInt4Item(10) } }, { new UInt4Item(200), new INumericItem[] { new UInt4Item(10), new UInt4Item(11) } } };

@@ -170,11 +170,11 @@ namespace WELRORA.Database.Tests
 
                 var focus = new CameraFocusServiceUi();
                 focus.Initialize();
-                bool failed = await focus.FindFocusAsync(camera.Object, moveZ.Object,
+                bool found = await focus.FindFocusAsync(camera.Object, moveZ.Object,
                     new FocusFindingModel { MaximumSearchDistance = 300e-6, DistanceBetweenConsecutiveFrames = 5e-6, FocusArea = new FocusArea { Width = 32, Height = 32 } },
                     CancellationToken.None);
 
-                Assert.False(failed, $"sharp at {sharpMicrometer} µm");
+                Assert.True(found, $"sharp at {sharpMicrometer} µm");
                 Assert.InRange(z.Position * 1e6, sharpMicrometer - 15, sharpMicrometer + 15);
             }
         }

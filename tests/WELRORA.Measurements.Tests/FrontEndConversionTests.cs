@@ -23,6 +23,15 @@ public class FrontEndConversionTests
     }
 
     [Fact]
+    public void CoarseOffsetChoicesAreScaledByTheExternalReference()
+    {
+        var frontEnd = new ADCFrontEnd();
+
+        // Entries 16 on hold the table as is, so entry 17 is table value 1, at the external 2.5 V.
+        Assert.Equal((1 * 0.00085 * frontEnd.VRef * 1000).ToString("F2"), frontEnd.CoarseOffsetValuesDependingOnVRef[17]);
+    }
+
+    [Fact]
     public void OverScaleCodeSevenHasNoThreshold()
     {
         var frontEnd = new ADCFrontEndEeprom { Reg05_Cfg2OverUnder = 0x0038 };

@@ -46,6 +46,15 @@ public class MethodsTests : IDisposable
     }
 
     [Fact]
+    public void ForceGaugeReadingLastsFromItsStartToItsReply()
+    {
+        var start = new DateTime(2024, 1, 1, 12, 0, 0);
+        var reading = new ForceGaugeMeasurements { Start = start, End = start.AddMilliseconds(40) };
+
+        Assert.Equal(40, reading.Milliseconds);
+    }
+
+    [Fact]
     public void DynamicCalibrationReadsAStoredMeasurementAndCorrectsTheDistanceForDeflection()
     {
         string path = Path.Combine(directory, "measurement.csv");

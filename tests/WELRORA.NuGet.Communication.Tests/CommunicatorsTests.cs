@@ -22,11 +22,14 @@ namespace WELRORA.NuGet.Communication.Tests
     {
         private readonly TestLog _log = new TestLog();
 
-        /// <summary>An IReceiver that keeps what arrives and each online change.</summary>
-        private sealed class Receiver : IReceiver
+        /// <summary>An IReceiver that keeps what arrives, each online change and each connection state.</summary>
+        private sealed class Receiver : IReceiver, ISupportsChangeConnectionState
         {
             public readonly BlockingCollection<byte[]> Data = new BlockingCollection<byte[]>();
             public readonly BlockingCollection<bool> Online = new BlockingCollection<bool>();
+            public readonly BlockingCollection<ConnectionState> States = new BlockingCollection<ConnectionState>();
+
+            public void ChangeConnectionState(ConnectionState connectionState) => States.Add(connectionState);
 
             public void Receive(ICommunicator communicator, byte[] data, CancellationToken cancellationToken) => Data.Add(data);
 
@@ -87,6 +90,29 @@ namespace WELRORA.NuGet.Communication.Tests
                 Assert.Equal(ConnectionState.Connecting, Loopback.Next(states));
                 Assert.Contains("refused", Loopback.Next(_log.Errors), StringComparison.OrdinalIgnoreCase);
                 Assert.False(client.Online);
+            }
+        }
+
+        [Fact]
+        public void TcpClientStopsRetryingWhenItsTokenIsCancelled()
+        {
+            var port = Loopback.FreePort();
+            var receiver = new Receiver();
+            using (var cancel = new CancellationTokenSource())
+            using (var client = new TcpClientCommunicator("sensor", "127.0.0.1", port, 1024, _log))
+            {
+                client.RegisterReceiver(receiver);
+                client.Initialize(cancel.Token);
+                Assert.Equal(ConnectionState.Connecting, Loopback.Next(receiver.States));
+                cancel.Cancel();
+                Thread.Sleep(200);
+
+                // The server comes up after the cancel: a stopped loop never connects to it.
+                var server = new TcpListener(IPAddress.Loopback, port);
+                server.Start();
+                Thread.Sleep(1500);
+                Assert.False(server.Pending());
+                server.Stop();
             }
         }
 

@@ -71,6 +71,15 @@ namespace WELRORA.SharedClasses.Tests
         }
 
         [Fact]
+        public void SyncedUnitSettingsKeepTheSourceForceQuantity()
+        {
+            var source = new UnitSettings { PreferredForceUnit = UtilsManaged.EnForceUnit.GramForce, ForceQuantity = UtilsManaged.EnUnitQuantity.gf };
+            var target = new UnitSettings();
+            target.SyncUnitSettings(source);
+            Assert.Equal(UtilsManaged.EnUnitQuantity.gf, target.ForceQuantity);
+        }
+
+        [Fact]
         public void CalibrationPolynomialConvertsCountsToForceAndBack()
         {
             // Linear: 0.001 N per count with 0.05 N offset.

@@ -116,6 +116,15 @@ EndOfFile;
     }
 
     [Fact]
+    public void DefectsWhoseSizesDifferWithinTheToleranceShareAHashSetEntry()
+    {
+        var first = new Defect { DefectId = 1, XSize = 0.1, YSize = 0.2 };
+        var second = new Defect { DefectId = 1, XSize = 0.1 + 1e-12, YSize = 0.2 };
+        Assert.True(first.Equals(second));
+        Assert.Contains(second, new HashSet<Defect> { first });
+    }
+
+    [Fact]
     public void OtherFilesAreRefusedAndBrokenRecordsReported()
     {
         var map = new KlarfWaferMap();
